@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class ScriptFollowLinkedPoints : MonoBehaviour {
+
+	void Start () {
+		
+	}
+	
+	void Update () {
+		
+	}
+}

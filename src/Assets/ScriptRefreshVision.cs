@@ -1,0 +1,15 @@
+using UnityEngine;
+
+/// <summary>
+/// Issues a vision refresh event to the visibility controller.
+/// </summary>
+public class refreshvision : ScriptStep
+{
+    public string Target;
+
+    public override void Begin()
+    {
+        Camera.main.GetComponent<DisplayModeBase>().RefreshVisible();
+        Finished();
+    }
+}

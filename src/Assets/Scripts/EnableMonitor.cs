@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class EnableMonitor : MonoBehaviour
+{
+    public void OnEnable()
+    {
+        Debug.Log(gameObject.name + " has been enabled");
+    }
+
+    public void OnDisable()
+    {
+        Debug.Log(gameObject.name + " has been disabled");
+    }
+}

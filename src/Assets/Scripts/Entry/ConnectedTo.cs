@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class ConnectedTo : MonoBehaviour {
+
+	public enum ConnectionType {component, feed, isolationpoint}
+	public string Name;
+	public ConnectionType CType;
+	public GameObject To;
+	public Material ActiveMaterial;
+	public Material[] Normal;
+	public bool Navigable = true;
+}

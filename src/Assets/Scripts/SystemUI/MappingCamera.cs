@@ -1,0 +1,41 @@
+using UnityEngine;
+
+public class MappingCamera : MonoBehaviour
+{
+	public float Mult = 4f;
+	public float WheelSensitivity = 0.2f;
+	private OrbitalCamera Orb;
+	private Camera Cam;
+
+	private void Start()
+	{
+		Orb = base.gameObject.GetComponent<OrbitalCamera>();
+		if (Orb.enabled)
+		{
+			base.enabled = false;
+		}
+		Cam = base.GetComponentInChildren<Camera>();
+	}
+
+	private void Update()
+	{
+		if (!Camera.main.transform.parent.GetComponent<OrbitalCamera>().LockControls)
+		{
+			float num = Mult * Time.deltaTime;
+			if (Input.GetKey(KeyCode.LeftShift))
+			{
+				num *= 10f;
+			}
+			if (Input.GetKey(KeyCode.RightShift))
+			{
+				num *= 10f;
+			}
+			base.transform.Translate(Input.GetAxis("Horizontal") * num, Input.GetAxis("Vertical") * num, 0f);
+			float axis = Input.GetAxis("Mouse ScrollWheel");
+			if (axis != 0f)
+			{
+				Cam.orthographicSize -= axis * WheelSensitivity * num;
+			}
+		}
+	}
+}

@@ -1,0 +1,26 @@
+using UnityEngine;
+
+public class DisplayModeSwitch : MonoBehaviour
+{
+	// Use this for initialization
+	void Start ()
+    {
+		
+	}
+	
+	// Update is called once per frame
+	void Update ()
+    {
+	    if (Input.GetKeyDown(KeyCode.T))
+        {
+            DisplayModeBase DMB = Camera.main.GetComponent<DisplayModeBase>();
+            if (DMB.ModeName == "Thermal")
+            {
+                DMB.ModeName = "None";
+            } else
+            {
+                DMB.ModeName = "Thermal";
+            }
+        }
+	}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class DisplayRegion : MonoBehaviour
+{
+    public string Name;
+}

@@ -1,0 +1,169 @@
+using System;
+using System.Threading;
+using UnityEngine;
+using ColabClient;
+using UnityEngine.UI;
+using MumbleProtocol;
+using NSpeex;
+
+class UnityWebSocketCollabClient : WebSocketCollabClient
+{
+    private SpeexDecoder Decoder = null;
+    private short[] DecodeBuffer = new short[1048576];
+
+    private AudioSource ASrc = null;
+    private AudioClip AC;
+    private int LastWrite = 0;
+    private const int AudioLoopPoint = 441000;
+
+    public void ChangeGroup(int GroupID)
+    {
+
+    }
+
+    public void UpdateList()
+    {
+
+    }
+
+    public override void ChannelsChanged()
+    {
+        Debug.Log("The channel list has changed - time to update it (Thread Safe)");
+        Con.ChannelUpdateRequired = true;
+    }
+
+    private static BandMode GetBandMode(int sampleRate)
+    {
+        BandMode mode = BandMode.Narrow;
+        if (sampleRate <= 8000)
+        {
+            mode = BandMode.Narrow;
+        }
+        else if (sampleRate <= 16000)
+        {
+            mode = BandMode.Wide;
+        }
+        else
+        {
+            mode = BandMode.UltraWide;
+        }
+        return mode;
+    }
+
+    public override void NewSpeexData(byte[] buffer, int offset, ulong Sequence)
+    {
+        Debug.LogError("NEWSPEEXDATA");
+        System.Random R = new System.Random();
+
+        #region // Setup
+
+        if (Decoder == null)
+        {
+            BandMode Mode = GetBandMode(44100);
+            Decoder = new SpeexDecoder(Mode, true);
+        }
+
+        #endregion
+
+        #region // Decode The Data
+        int BufLen = Decoder.Decode(buffer, offset, buffer.Length - offset, DecodeBuffer, 0, false);
+        #endregion
+
+        #region // Setup the AudioClip's Circular Buffer
+        if (AC == null)
+        {
+            // Create a new clip
+            AC = AudioClip.Create("Incoming Audio", AudioLoopPoint, 1, 44100, false);
+        }
+        #endregion
+
+        #region // Buffer The Decoded Data
+
+        float[] FOut = new float[BufLen];
+        for (int i = 0; i < BufLen; i++)
+        {
+            FOut[i] = (float)(((float)DecodeBuffer[i]) / 32767f);
+            FOut[i] = (float)(R.NextDouble() * 2) - 1;
+        }
+
+        Debug.Log("Writing out a total of " + BufLen + " bytes to the audio sample.");
+
+        LastWrite = 0;
+        if (ASrc != null)
+        {
+            LastWrite = ASrc.timeSamples + 1024;
+        }
+
+        if (LastWrite + BufLen > AudioLoopPoint)
+        {
+            Debug.Log("Forget this!");
+            LastWrite = 0;
+            AC.SetData(FOut, LastWrite);
+        }
+        else
+        {
+            AC.SetData(FOut, LastWrite);
+        }
+        if (ASrc == null)
+        {
+            ASrc = Camera.main.gameObject.AddComponent<AudioSource>();
+            if (ASrc != null)
+            {
+                ASrc.loop = true;
+                ASrc.clip = AC;
+                ASrc.Play();
+            }
+        }
+        #endregion
+    }
+
+    #region // CollabClient Event Handlers
+    public override void Connected(int Sess)
+    {
+        Con.HasConnected();
+        base.Connected(Sess);
+    }
+
+    public override void UsersChanged()
+    {
+        ChannelsChanged();
+    }
+
+    public override void UserStateChanged(User U)
+    {
+        ChannelsChanged();
+    }
+
+    public override void ChannelAdded(Channel C)
+    {
+        ChannelsChanged();
+    }
+
+    public override void UserAdded(User U)
+    {
+        ChannelsChanged();
+    }
+
+    public override void ChannelRemoved(Channel C)
+    {
+        ChannelsChanged();
+    }
+
+    public override void UserRemoved(User U)
+    {
+        ChannelsChanged();
+    }
+
+    public override void NewTextMessage(string Msg, uint From, bool IsPrivate)
+    {
+        if (Con == null) Con = CollabConnection.Instance;
+        Con.TextMessageArrived(Msg, (int)From, IsPrivate);
+    }
+
+    public override IncomingVoice CreateIVoice()
+    {
+        // No need to support voice communication at this time.
+        return null;
+    }
+    #endregion
+}

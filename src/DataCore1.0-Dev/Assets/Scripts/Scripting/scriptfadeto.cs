@@ -1,0 +1,33 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+class scriptfadeto : ScriptStep {
+    float Timing = -1;
+    Color BaseColor = Color.black;
+    public string Colour = "black";
+
+    public override void Begin()
+    {
+        State = StepStyle.blocking;
+        Timing = Time.time;
+        Parent.UI.FadeTo.gameObject.SetActive(true);
+        Parent.UI.FadeTo.gameObject.transform.parent.gameObject.SetActive(true);
+        if (Colour == "white")
+            BaseColor = Color.white;
+    }
+
+    public override void OnUpdate()
+    {
+        float fOpacity = (Time.time - Timing);
+        Parent.UI.FadeTo.color = new Color(BaseColor.r, BaseColor.g, BaseColor.b, fOpacity);
+        if (fOpacity > 1.0f)
+        {
+            Finished();
+        }
+    }
+    public override void Cleanup()
+    {
+        Parent.UI.FadeTo.gameObject.SetActive(false);
+        base.Cleanup();
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+using System;
+
+public class InteractionNamer : MonoBehaviour
+{
+	public String Name;
+}

@@ -1,0 +1,22 @@
+using UnityEngine;
+
+public class FocusOn : Interaction {
+
+	public override void Interact(Interactor I)
+	{
+		if (VRCameraState.Style == VRStyle.Standalone)
+		{
+			scriptperspective.Standalone (gameObject, "auto");
+			Running = false;
+			Camera.main.GetComponent<ControlledBy> ().Obj.GetComponent<PerspectiveUI> ().LockCameraToAsset (gameObject);
+		} else
+		{
+			VRInspector.SelectAsset (gameObject);
+		}
+	}
+
+	public override bool isReady()
+	{
+		return true;
+	}
+}

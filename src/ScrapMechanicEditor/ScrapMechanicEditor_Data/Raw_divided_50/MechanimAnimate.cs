@@ -1,0 +1,65 @@
+using System;
+using UnityEngine;
+
+public class MechanimAnimate : MonoBehaviour
+{
+	public string StateName;
+
+	public int Layer;
+
+	public bool Reverse;
+
+	public Animator ToOperate;
+
+	private Animator Anm;
+
+	public float Percentage;
+
+	private int FrameDelay;
+
+	private SharedVariable Prop;
+
+	private float Last;
+
+	private void Start()
+	{
+		this.Anm = base.gameObject.GetComponent<Animator>();
+		this.PropertyUpdated();
+	}
+
+	public void Update()
+	{
+		if (this.FrameDelay > 0)
+		{
+			this.FrameDelay--;
+		}
+		if (this.Percentage != this.Last)
+		{
+			this.PropertyUpdated();
+			this.Last = this.Percentage;
+		}
+	}
+
+	public void PropertyUpdated()
+	{
+		if (float.IsNaN(this.Percentage))
+		{
+			return;
+		}
+		float num = this.Percentage / 100f;
+		if (this.Reverse)
+		{
+			num = 1f - num;
+		}
+		if (num == 0f)
+		{
+			num = 0.01f;
+		}
+		if (num == 1f)
+		{
+			num = 0.99f;
+		}
+		this.ToOperate.Play(this.StateName, -1, num);
+		this.FrameDelay = 3;
+	}
+}

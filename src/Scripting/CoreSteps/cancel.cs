@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class cancel : ScriptStep {
+
+    public override void Begin() {
+        Finished();
+    }
+
+
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+
+public class cleanup:ScriptStep {
+    string CleanPersistent = "true";
+
+    public override void Begin()
+    {
+		bool Persist = BoolActive(CleanPersistent);
+        Parent.Cleanup(Persist);
+        Finished();
+    }
+
+}

@@ -1,0 +1,26 @@
+using UnityEngine;
+
+public class emit : ScriptStep {
+    public string Target;
+	ParticleSystem Sys;
+	bool WasRunning;
+
+	public override void Begin() {
+
+		GameObject Target2 = Parent.GetObjectByName(Target);
+		Sys = Target2.GetComponent<ParticleSystem>();
+		Sys.enableEmission = true;
+		Sys.Play();
+		WasRunning = false;
+	}
+
+	public override void OnUpdate () {
+		if (Sys.isPlaying) {
+			WasRunning = true;
+		}
+		if (!Sys.isPlaying && WasRunning) {
+			Debug.Log("Emission Complete!");
+			Finished();
+		}
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class SubScriptStep : ScriptStep
+{
+    public SubScriptStep():base()
+	{
+
+	}
+}

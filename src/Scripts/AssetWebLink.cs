@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class AssetWebLink : MonoBehaviour {
+    public string LinkName;
+    public string URL;
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class ScriptAndSet : Interaction
+{
+    ScriptSystem2 Current;
+
+    public override void Interact(Interactor I)
+    {
+        
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class DynamicLODDisable : DynamicBehaviour {
+
+    public override Created Apply() {
+        foreach (GameObject SuccessfulApply in ShaderHistory.FindParts(gameObject)) { 
+            AdvancedLOD.RemoveObject(gameObject);
+        }
+
+        return new Created(Internals.ToArray());
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class DisableForMobile : MonoBehaviour {
+    public string[] Behaviours;
+
+    // Use this for initialization
+    void Start() {
+    }
+}

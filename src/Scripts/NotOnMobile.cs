@@ -1,0 +1,17 @@
+using UnityEngine;
+
+public class NotOnMobile : MonoBehaviour {
+    void DestroyAllChildren(GameObject GO) {
+        for (int i = 0; i < GO.transform.childCount; i++) {
+            GameObject Child = GO.transform.GetChild(i).gameObject;
+
+            DestroyAllChildren(Child);
+        }
+
+        Destroy(GO);
+    }
+
+    // Use this for initialization
+    void Start() {
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class repeat : ScriptStep
+{
+    
+    public override void Begin()
+    {
+        Finished();
+    }
+}

@@ -1,0 +1,79 @@
+using UnityEngine;
+
+public class scriptorbitcamera : ScriptStep
+{
+	public string Target;
+	public string Position;
+	public string HeightOffset = "0";
+	public string Distance;
+	public string Speed;
+	public string Steps = "360";
+	scriptanimateposition Movement = new scriptanimateposition();
+	private GameObject CameraObject;
+	private GameObject TempObject;
+
+	public override void Begin()
+	{
+		base.Begin();
+		CameraObject = Camera.main.transform.parent.gameObject;
+		Vector3 Pos = ScriptStep.ParseVector3(Position);
+
+		TempObject = new GameObject();
+		TempObject.name = "ScriptOrbitCamera_FollowObject";
+		TempObject.transform.SetParent(GameObject.Find("Dynamic Object Base").transform);
+        if (Target == "")
+        {
+            TempObject.transform.position = Pos;
+        }
+        else
+        {
+			GameObject TargetObject = VEAssetHierarchy.Find(Target, null);
+            TempObject.transform.position = TargetObject.transform.position;
+        }
+		TempObject.transform.rotation = Quaternion.identity;
+		float HO = float.Parse(HeightOffset);
+		float St = float.Parse(Steps);
+		float Step = 0;
+		float Amount = (St/360);
+		float Dist = float.Parse(Distance);
+		string Output = "";
+		while (Step < 360)
+		{
+			Vector3 TargetPos = TempObject.transform.position + (TempObject.transform.forward * Dist);
+			Debug.Log("Adding to String " + TargetPos.ToString());
+			Output += TargetPos.x + "," + (TargetPos.y + HO) + "," + TargetPos.z;
+			if (Step + Amount < 360)
+			{
+				Output += " ";
+			}
+			Step += Amount;
+			TempObject.transform.Rotate(0, Amount,0);
+		}
+		Debug.Log("Hopefully moving through steps: " + Output);
+		Movement.Positions = Output;
+		Movement.Target = "Camera";
+		Movement.FaceTowardsObject = TempObject.name;
+		Movement.Speed = Speed;
+		Movement.Begin();
+
+	}
+
+	public override void OnUpdate()
+	{
+		if (Movement.IsFinished)
+		{
+			if (TempObject != null)
+			{
+				Destroy(TempObject);
+			}
+			Finished();
+        }
+        else
+        {
+			Movement.OnUpdate();
+        }
+		base.OnUpdate();
+	}
+
+	
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class scriptremovelastsubcamera : ScriptStep
+{
+    public override void Begin()
+    {
+        base.Begin();
+        RoamingCameras.RemoveSubCamera("last");
+        Finished();
+    }
+}

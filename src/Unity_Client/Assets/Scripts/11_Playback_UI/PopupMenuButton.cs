@@ -1,0 +1,25 @@
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.EventSystems;
+
+
+    public class PopupMenuButton : MonoBehaviour
+    {
+
+        public int ID;
+
+        public string Code;
+
+
+        public PopupListMenu Menu;
+        public void ButtonPressed()
+        {
+            Menu.ButtonPressed(ID, Code);
+        if (VRCameraState.Style != VRCameraState.PlaybackStyle.FullFlatScreen)
+        {
+            if (Code == "!CANCEL!")
+                VRUIPanel.Back();
+        }
+    }
+
+    }

@@ -1,0 +1,25 @@
+using UnityEngine;
+using UnityEngine.UI;
+using ScriptSystem2;
+
+public class rulesystem : ScriptStep {
+
+	public string On = "yes";
+	
+	public override void Begin(){
+
+		GameObject ruleObj = GameObject.Find ("Plant Rules");
+		if (ruleObj != null) 
+		{
+			if(On == "yes"){
+				ruleObj.active = true;
+			}
+			else{
+				ruleObj.active = false;
+			}
+		}
+
+
+		Finished ();
+	}
+}
