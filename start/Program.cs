@@ -1,0 +1,39 @@
+// The program's start: what the engine does when it opens the first scene. It registers the scenes that the code
+// loads by name, hands the server address on through InterScene as the launcher does, loads "Virtual Environment"
+// and runs the loop until Application.Quit (or --frames N for a try).
+using System;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public static class Program {
+    public static int Main(string[] args) {
+        int frames = -1;
+        string server = null;
+        for (int i = 0; i < args.Length; i++) {
+            switch (args[i]) {
+                case "--frames": frames = int.Parse(args[++i]); break;
+                case "--server": server = args[++i]; break;
+                case "--data": Application.RootFolder = args[++i]; break;
+                default: Console.Error.WriteLine("usage: ARDIVirtualEnvironment [--server host:port] [--frames N] [--data folder]"); return 2;
+            }
+        }
+        Scenes.Register();
+        if (server != null) HandOnServer(server);
+        SceneManager.LoadScene(Scenes.VirtualEnvironment);
+        EngineLoop.RealTime = true;
+        if (frames >= 0) EngineLoop.RunFrames(frames);
+        else EngineLoop.Run();
+        return 0;
+    }
+
+    /// <summary>As the launcher does before it loads the environment: the address and port go into InterScene.</summary>
+    public static void HandOnServer(string server) {
+        InterScene inter = InterScene.Get();
+        int colon = server.LastIndexOf(':');
+        if (colon > 0 && int.TryParse(server.Substring(colon + 1), out int port)) {
+            inter.ServerURL = server.Substring(0, colon);
+            inter.Port = port;
+        }
+        else inter.ServerURL = server;
+    }
+}
