@@ -3,7 +3,7 @@ using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 
-using ScriptSystem2;
+using static ScriptSystem2;
 
 public class scriptaddmesh : ScriptStep
 {

@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using ScriptSystem2;
+using static ScriptSystem2;
 
 public class scriptduplicateobject : ScriptStep {
 

@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using ScriptSystem2;
+using static ScriptSystem2;
 
 public class scriptremove : ScriptStep {
 

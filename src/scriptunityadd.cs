@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using ScriptSystem2;
+using static ScriptSystem2;
 
 public class scriptaddshape : ScriptStep
 {

@@ -50,8 +50,11 @@ public class scriptaddlinkedpoints : ScriptStep
                 }
             }
 
-            Vector3 P = new Vector3(float.Parse(parts[0]), float.Parse(parts[1]), float.Parse(parts[2]));
-            P = EnvironmentConstraints.ARDIToUnity(P);
+            Vector3 P;
+            if (parts.Length != 3)
+                P = VEAssetHierarchy.Find(Pnt).transform.position;
+            else
+                P = EnvironmentConstraints.ARDIToUnity(new Vector3(float.Parse(parts[0]), float.Parse(parts[1]), float.Parse(parts[2])));
 
             var LP = new ShowLinkageSmooth.LinkagePoint();
             LP.position = P;

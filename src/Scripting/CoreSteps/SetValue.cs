@@ -2,9 +2,9 @@ using UnityEngine;
 using System;
 
 public class setvalue : ScriptStep {
-	string Target = "";
-	string Property = "";
-	string Value = "";
+	public string Target = "";
+	public string Property = "";
+	public string Value = "";
 	
 	protected BindingReflectionOptions T;
 	

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 public class cleanup:ScriptStep {
-    string CleanPersistent = "true";
+    public string CleanPersistent = "true";
 
     public override void Begin()
     {

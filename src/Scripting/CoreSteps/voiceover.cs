@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using ScriptSystem2;
+using static ScriptSystem2;
 
 public class voiceover : ScriptStep {
 	AudioSource Src;

@@ -19,7 +19,7 @@ public class waitforclick : ScriptStep {
 			UI.UI.SetActive(true);
 			IEnabledIt = true;
 		}
-		if (VRCameraState.Style != VRRenderType.PC) {
+		if (VRCameraState.Style != VRCameraState.VRStyle.none) {
 			if (VRUIPanel.Instance != null) {
 				Animator Anim = UI.UI.GetComponent<Animator>();
 				if (Anim != null) {
@@ -46,7 +46,7 @@ public class waitforclick : ScriptStep {
 		} else {
 			Parent.UI.Next.SetActive(false);
 		}
-		if (VRCameraState.Style != VRRenderType.PC) {
+		if (VRCameraState.Style != VRCameraState.VRStyle.none) {
 			if (VRUIPanel.Instance != null) {
 				if (ScriptStep.BoolActive(AllowNext)) {
 					UI.Next.SetActive(true);
@@ -87,7 +87,7 @@ public class waitforclick : ScriptStep {
 		
         UI.HideLittleText();
         UI.HideBigText();
-		if (VRCameraState.Style != VRRenderType.PC) {
+		if (VRCameraState.Style != VRCameraState.VRStyle.none) {
 			VRUIPanel.Close();
 			VRUIPanel.Instance.ScriptStepMode = false;
 		}

@@ -4,7 +4,7 @@ using UnityEngine;
 
 public class ScriptStep
 {
-    public enum StepStyle { running, stopped, blocking, persistent, finished};      // The state of the script step
+    public enum StepStyle { running, stopped, blocking, persistent, finished, pending};      // The state of the script step
     public ScriptSystem2 Parent;
     public StepStyle State = StepStyle.stopped;
 
@@ -35,6 +35,16 @@ public class ScriptStep
 
     public virtual void OnUpdate()
     {
+    }
+
+    protected static void Destroy(UnityEngine.Object O, float T = 0f)
+    {
+        UnityEngine.Object.Destroy(O, T);
+    }
+
+    protected static T Instantiate<T>(T Original) where T : UnityEngine.Object
+    {
+        return UnityEngine.Object.Instantiate(Original);
     }
 
     protected void Finished()           // Starts the script again by forcing the state to stopped.

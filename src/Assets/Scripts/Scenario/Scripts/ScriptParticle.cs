@@ -1,5 +1,5 @@
 using UnityEngine;
-using ScriptSystem2;
+using static ScriptSystem2;
 using UnityEngine.UI;
 
 public class scriptaddparticle : ScriptStep {

@@ -1,5 +1,5 @@
 using UnityEngine;
-using ScriptSystem2;
+using static ScriptSystem2;
 
 public class visionmode : ScriptStep {
 
@@ -21,6 +21,7 @@ public class scriptvisionoption : ScriptStep {
   public string Value = "true";
   public override void Begin () {
     IconToolbar.SetOption (Name, ParseBool(Value));
+    Finished();
   }
   
   public override void Cleanup () {

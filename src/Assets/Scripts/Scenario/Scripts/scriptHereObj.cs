@@ -1,5 +1,5 @@
 using UnityEngine;
-using ScriptSystem2;
+using static ScriptSystem2;
 
 public class scriptselectasset : ScriptStep {
 
@@ -12,7 +12,7 @@ public class scriptselectasset : ScriptStep {
     TargetObject = VEAssetHierarchy.Find(Target);
     if (TargetObject!=null) {
       VEMouseUI.Interact (TargetObject);
-      if (ScriptStep.BoolActive(UpdatePerspective) && VRCameraState.Style==VREnum.None) {
+      if (ScriptStep.BoolActive(UpdatePerspective) && VRCameraState.Style==VRCameraState.VRStyle.none) {
         scriptperspective.Standalone (TargetObject, "auto");
       }
     }

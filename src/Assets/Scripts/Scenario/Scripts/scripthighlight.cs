@@ -1,5 +1,5 @@
 using UnityEngine;
-using ScriptSystem2;
+using static ScriptSystem2;
 
 public class scripthighlight : ScriptStep {
 

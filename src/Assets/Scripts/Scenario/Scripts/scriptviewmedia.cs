@@ -1,5 +1,5 @@
 using UnityEngine;
-using ScriptSystem2;
+using static ScriptSystem2;
 using UnityEngine.UI;
 using UnityEngine.Events;
 
@@ -51,7 +51,7 @@ public class scriptviewmedia : ScriptStep {
     if (Parent.UI!=null && Type!=MediaType.Null) {
       Parent.UI.ShowMedia();
       State = StepStyle.blocking;
-      if (VRCameraState.Style!=VREnum.None) {
+      if (VRCameraState.Style!=VRCameraState.VRStyle.none) {
         Parent.UI.ViewCaption.text = "";
       }
       else {
@@ -121,7 +121,7 @@ public class scriptviewmedia : ScriptStep {
       if (!WaitNext) { Finished(); }
       Loaded = true;
 
-      if (VRCameraState.Style!=VREnum.None && VRUIPanel.Instance!=null) {
+      if (VRCameraState.Style!=VRCameraState.VRStyle.none && VRUIPanel.Instance!=null) {
         VRUIPanel.Instance.CopyUIToPanel (RT.gameObject, true);
         VRUIPanel.Instance.ScriptStepMode = true;
       }
@@ -150,7 +150,7 @@ public class scriptviewmedia : ScriptStep {
         RI.gameObject.GetComponent<RectTransform>().sizeDelta = ImgSize;
         Loaded = true;
 
-        if (VRCameraState.Style!=VREnum.None && VRUIPanel.Instance!=null) {
+        if (VRCameraState.Style!=VRCameraState.VRStyle.none && VRUIPanel.Instance!=null) {
           VRUIPanel.Instance.CopyUIToPanel (RI.gameObject, true);
           VRUIPanel.Instance.ScriptStepMode = true;
         }
@@ -164,7 +164,7 @@ public class scriptviewmedia : ScriptStep {
       if (Scenario.Instance!=null) {
         Scenario.ActionComplete ("NextPressed");
       }
-      if (VRCameraState.Style!=VREnum.None) {
+      if (VRCameraState.Style!=VRCameraState.VRStyle.none) {
         VRUIPanel.Close();
         VRUIPanel.Instance.ScriptStepMode = false;
       }

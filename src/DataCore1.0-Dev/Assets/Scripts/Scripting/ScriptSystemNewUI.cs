@@ -76,7 +76,7 @@ public class ScriptSystemNewUI : MonoBehaviour {
     }
     public void HandlePopupClick(PopupConfirm.Result Res)
     {
-        if (Res == PopupConfirm.Result.confurmed)
+        if (Res == PopupConfirm.Result.yes)
         {
             if (CancelAction != null)
                 CancelAction();
