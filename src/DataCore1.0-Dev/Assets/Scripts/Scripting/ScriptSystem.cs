@@ -115,6 +115,7 @@ public class ScriptSystem2 : MonoBehaviour
             SR.State = ScriptResource.DownloadState.success;
         } else
         {
+            SR.State = ScriptResource.DownloadState.failed;
             Debug.LogError("Unable to download external resource " + Folder + SR.URL + " : " + SR.Content.error);
             AlarmManager.AddError("Unable to download external resource " + SR.URL + " : " + SR.Content.error, Color.red, true, AlarmDetail.AlarmPriority.ErrorCritical);
         }
