@@ -24,6 +24,9 @@ public static class Scenes {
 
         GameObject core = Prepare("DataCore");
         core.AddComponent<DataCore>();
+        core.AddComponent<FaderSystem>();
+        core.AddComponent<SearchIndex>();
+        core.AddComponent<EnvironmentConstraints>();
 
         camera.SetActive(true);
         core.SetActive(true);

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using VELaunch;
 
 [ExecuteInEditMode]
 public class InteractionSystem : MonoBehaviour

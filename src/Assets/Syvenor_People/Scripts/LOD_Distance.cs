@@ -3,8 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.IO.IsolatedStorage;
 using UnityEngine;
-using MetroSimulator;
-using LondonUndergroundSimulator;
 #endregion
 
 public class LOD_Distance : MonoBehaviour, ILODBehaviour

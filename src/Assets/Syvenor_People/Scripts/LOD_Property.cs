@@ -2,8 +2,6 @@
 using System;
 using System.IO.IsolatedStorage;
 using UnityEngine;
-using MetroSimulator;
-using LondonUndergroundSimulator;
 #endregion
 
 public class LOD_Property : MonoBehaviour, ILODBehaviour, ISharedPropertyUser

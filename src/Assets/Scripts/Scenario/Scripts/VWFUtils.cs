@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using ScriptSystem2;
+using static ScriptSystem2;
 
 public class VEAssetHierarchy {
 
