@@ -27,8 +27,15 @@ public static class Scenes {
         core.AddComponent<FaderSystem>();
         core.AddComponent<SearchIndex>();
         core.AddComponent<EnvironmentConstraints>();
+        core.AddComponent<ControlSystem>();
+        core.AddComponent<SceneReloader>();
+
+        GameObject events = Prepare("EventSystem");
+        events.AddComponent<UnityEngine.EventSystems.EventSystem>();
+        events.AddComponent<UnityEngine.EventSystems.StandaloneInputModule>();
 
         camera.SetActive(true);
         core.SetActive(true);
+        events.SetActive(true);
     }
 }

@@ -67,7 +67,7 @@ public class ChangeOverlay : MonoBehaviour, IDSSSubscriber {
                 return;
             }
         }
-        foreach (SharedProperty SP in Properties)
+        foreach (SharedVariable SP in Properties)
         {
             if (Value != SP.Value)
             {
@@ -171,7 +171,7 @@ public class ChangeOverlay : MonoBehaviour, IDSSSubscriber {
                 return;
             }
         }
-        SharedProperty SP = Properties[0];
+        SharedVariable SP = (SharedVariable)Properties[0];
         
         if (!TrackChanges.ContainsKey(SP))
         {

@@ -1010,7 +1010,7 @@ public class ShaderHistory : MonoBehaviour
 
     }
 
-    public static void UpdateBaseMaterials(GameObject G, bool Children = false)
+    public static void UpdateBaseMaterials(GameObject G, bool Children = false, bool doTranslucencyShift = false)
     {
         GameObject[] Objects = null;
 
@@ -1029,6 +1029,7 @@ public class ShaderHistory : MonoBehaviour
         foreach (GameObject O in Objects)
         {
             Instance.UpdateObjectBaseMaterials(O);
+            if (doTranslucencyShift) Instance.OrderRendering(O);
         }
 
 

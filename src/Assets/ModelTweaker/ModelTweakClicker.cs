@@ -2046,7 +2046,7 @@ public class ModelTweakClicker : MonoBehaviour
             }
         }
 
-        DataCore DC = DataCore.GetCore();
+        GameObject DC = DataCore.GetCore();
         InteractionSystem IS = DC.GetComponent<InteractionSystem>();
         InteractionSystem.Resync();
     }
@@ -2432,7 +2432,7 @@ public class ModelTweakClicker : MonoBehaviour
 
         if (CreateVariable)
         {
-            DataCore DC = DataCore.GetCore();
+            GameObject DC = DataCore.GetCore();
             InteractionSystem IS = DC.GetComponent<InteractionSystem>();
             IS.UpdateList();
             InteractionSystem.Resync();
