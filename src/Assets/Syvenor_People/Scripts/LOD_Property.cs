@@ -27,7 +27,7 @@ public class LOD_Property : MonoBehaviour, ILODBehaviour, ISharedPropertyUser
 			PropertyUpdated();
 		}
 		
-		if (Matched == true)
+		if (Overridden ? OverrideState : Matched)
 		{
 			if (Hidden)
 			{
@@ -46,11 +46,13 @@ public class LOD_Property : MonoBehaviour, ILODBehaviour, ISharedPropertyUser
 	private void Apply()
 	{
 		Vanish(gameObject, false);
+		Hidden = true;
 	}
 	
 	private void UnApply()
 	{
 		Vanish(gameObject, true);		
+		Hidden = false;
 	}
 	
 	private void Vanish(GameObject G, bool Dir)
