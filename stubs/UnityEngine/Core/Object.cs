@@ -58,7 +58,11 @@ namespace UnityEngine {
                 foreach (Component c in g.components)
                     if (!c.destroyed && type.IsInstanceOfType(c) && (!(c is Behaviour b) || b.enabled)) found.Add(c);
             }
-            return found.ToArray();
+            if (!typeof(Object).IsAssignableFrom(type)) return found.ToArray();
+            // As in Unity, the array is of the asked type, so `(GameObject[])FindObjectsOfType(typeof(GameObject))` holds.
+            var typed = (Object[])Array.CreateInstance(type, found.Count);
+            found.CopyTo(typed);
+            return typed;
         }
 
         // ---- Instantiate ----
