@@ -1,9 +1,7 @@
 using System;
 using System.Net.Sockets;
-using ARCC;
 using System.Collections.Generic;
 using System.Xml;
-using ObvoDex;
 using UnityEngine;
 using System.Collections;
 using UnityEngine.Networking;
@@ -232,7 +230,7 @@ public class UnifiedMarkerTracking : MonoBehaviour, EscapableAction {
 
 			Height = (Splits-1) * 0.5f;
 
-			RecentScans.RegisterScan(AssetName,AssetIdentity);
+			SearchUI.RegisterScan(AssetName,AssetIdentity);
 		}
 		XmlNodeList nodes = doc.GetElementsByTagName("properties");
 		int PropCounter = 0;

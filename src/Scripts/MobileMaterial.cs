@@ -36,5 +36,7 @@ public class MobileMaterial : MonoBehaviour {
 
     // Use this for initialization
     void Start() {
+        if (Application.isMobilePlatform)
+            SwapMaterials(gameObject);
     }
 }

@@ -1,4 +1,3 @@
-using Meldanor;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -284,7 +283,7 @@ public class ControlClient
                 var Obj = VEMouseUI.GetSelectedObject();
                 if (Obj != null)
                 {
-                    var iden = Obj.GetComponent<Meldanor.Identity>();
+                    var iden = Obj.GetComponent<Identity>();
                     if (iden != null)
                     {
                         SendResponse(iden.ARDIID.ToString());

@@ -4,7 +4,6 @@ using System.Net.Sockets;
 using System.IO;
 using System.Collections;
 using System.Threading;
-using Meldanor;
 using System;
 using System.Text;
 using UnityEngine;
@@ -67,7 +66,7 @@ public class LocalIPCServer : MonoBehaviour
     /// If the main coroutine is running
     /// </summary>
     private bool Executing = true;
-    public MELDANORServer Srv;
+    public ARDIServer Srv;
     
     /// <summary>
     /// List of custom handlers
@@ -116,7 +115,7 @@ public class LocalIPCServer : MonoBehaviour
     /// </summary>
     void Start()
     {
-        Srv = DataCore.GetCore().GetComponent<MELDANORServer>();
+        Srv = DataCore.GetCore().GetComponent<ARDIServer>();
         Instance = this;
         StartCoroutine(RunningSocket());
     }

@@ -25,10 +25,11 @@ namespace UnityEngine {
         public static string productName { get { return "ARDI Virtual Environment"; } }
         public static string companyName { get { return "Optrix"; } }
         public static string identifier { get { return "com.optrix.ve"; } }
-        public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
+        /// <summary>Settable by the host (stand-in only), to run as on another platform; EngineLoop.Reset sets it back.</summary>
+        public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
         public static bool isEditor { get { return false; } }
         public static bool isPlaying { get { return true; } }
-        public static bool isMobilePlatform { get { return false; } }
+        public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
         public static bool isFocused { get { return true; } }
         public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
         public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }

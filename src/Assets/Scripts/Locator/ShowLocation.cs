@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using llcIP;
 
 public class ShowLocation : MonoBehaviour , EscapableAction {
 

@@ -17,6 +17,11 @@ public class Actioneer : MonoBehaviour
 
     List<ActionData> Actions = new List<ActionData>();
 
+    void Awake()
+    {
+        Instance = this;
+    }
+
     public static void Action(string Action, string Parameters)
     {
         Instance.Acted(Action, Parameters);

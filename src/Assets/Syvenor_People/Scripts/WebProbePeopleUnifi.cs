@@ -4,9 +4,6 @@ using System.Collections.Generic;
 using System.Xml;
 using System.IO.IsolatedStorage;
 using UnityEngine;
-using MetroSimulator;
-using MetroSimulator2017;
-using LondonUndergroundSimulator;
 
 public class WebProbePeopleUnifi : MonoBehaviour
 {

@@ -10,6 +10,7 @@ public class MotionTracer : MonoBehaviour
 	Vector3 m_OriginalUp = Vector3.zero;
 	public Material TraceMaterial;
 	Vector3[] Outline;
+	GameObject TheTrace;
 
 	// Use this for initialization
 	void Start ()
@@ -34,7 +35,11 @@ public class MotionTracer : MonoBehaviour
 
 	void Redraw()
 	{
-		GameObject TheTrace = new GameObject();
+		if (TheTrace != null)
+		{
+			Destroy(TheTrace);
+		}
+		TheTrace = new GameObject();
 		TheTrace.name = gameObject.name + " Trail";
 		TheTrace.transform.SetParent(transform);
 		TheTrace.transform.position = Vector3.zero;

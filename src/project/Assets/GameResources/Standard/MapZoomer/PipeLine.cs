@@ -122,11 +122,8 @@ public class PipeLine : MonoBehaviour {
         //We Have Map Info!
         if( MapInfo != null ) {
             for( int i = 0; i < Parts.Length; i++ ) {
-                OldStates[i] = Parts[i].Status;
-                Parts[i].Status = 0;
-            }
-            for( int i = 0; i < Parts.Length; i++ ) {
                 if( OldStates[i] != Parts[i].Status ) {
+                    OldStates[i] = Parts[i].Status;
                     if( Parts[i].Status == 1 ) {
                         Parts[i].Point.transform.GetChild( 0 ).gameObject.GetComponent<Renderer>().material = BadPoint;
                     } else {

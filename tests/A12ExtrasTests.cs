@@ -1,0 +1,221 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class A12ExtrasTests {
+    static GameObject MainCamera() {
+        var cam = new GameObject("Main Camera") { tag = "MainCamera" };
+        cam.AddComponent<Camera>();
+        return cam;
+    }
+
+    [Fact]
+    public void MapZoomReadsItsSequenceZoomsIntoTheClickedSiteAndLoadsOutdoor() {
+        Engine.Fresh(0.1f);
+        string oldFolder = Resources.Folder;
+        Resources.Folder = Path.Combine(Application.RootFolder, "resources");
+        try {
+            string site = Path.Combine(Resources.Folder, "Map", "Pumpstation");
+            Directory.CreateDirectory(site);
+            File.WriteAllText(Path.Combine(site, "sequence.xml"), "<sequence><zoomlevel scale=\"0.5\"/><zoomlevel scale=\"0.25\"/><zoomlevel scale=\"0.5\"/></sequence>");
+            for (int i = 1; i <= 3; i++) File.WriteAllBytes(Path.Combine(site, i + ".png"), new Texture2D(4, 4).EncodeToPNG());
+            EngineLoop.RegisterScene("Outdoor", () => new GameObject("Outdoor Terrain"));
+
+            var map = new GameObject("Map");
+            GameObject mapBase = GameObject.CreatePrimitive(PrimitiveType.Quad);
+            mapBase.name = "MapBase";
+            mapBase.transform.SetParent(map.transform);
+            mapBase.transform.localScale = new Vector3(40, 20, 1);
+            var zoom = map.AddComponent<DynamicMapZoom>();
+            zoom.StartLat = "10 0 0"; zoom.EndLat = "11 0 0"; zoom.StartLong = "20 0 0"; zoom.EndLong = "21 0 0";
+            zoom.MoveTiming = 0.5f; zoom.ZoomTiming = 1f;
+            zoom.MapMaterial = new Material(Shader.Find("Standard"));
+            GameObject pin = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            pin.transform.position = new Vector3(0, 0, -2);
+            var point = pin.AddComponent<ClickablePoint>();
+            point.Name = "Pumpstation"; point.Lat = "10 15 0"; point.Long = "20 45 0";
+            GameObject cam = MainCamera();
+            cam.transform.position = new Vector3(0, 0, -10);
+            var chooser = cam.AddComponent<PointChooser>();
+            chooser.Map = zoom;
+            chooser.Layers = ~0;
+
+            EngineLoop.RunFrames(2);
+            Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
+            Input.SetMouseButton(0, true);
+            EngineLoop.RunFrames(1);
+            Input.SetMouseButton(0, false);
+            Assert.True(EngineLoop.RunUntil(() => GameObject.Find("Zoom Level 3") != null, 20));
+
+            Assert.Equal("Pumpstation", zoom.Target);
+            Assert.False(chooser.enabled);
+            Assert.Same(GameObject.Find("Zoom Level 2").transform, GameObject.Find("Zoom Level 3").transform.parent);
+            Assert.Equal(0.25f, GameObject.Find("Zoom Level 2").transform.localScale.x);
+            Assert.True(EngineLoop.RunUntil(() => zoom.transform.localScale.x > 50, 40));
+            Vector2 offset = mapBase.GetComponent<Renderer>().material.GetTextureOffset("_MainTex");
+            Assert.Equal(0.25f, offset.x, 3);
+            Assert.Equal(0.25f, offset.y, 3);
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Outdoor", 40));
+            Assert.NotNull(GameObject.Find("Outdoor Terrain"));
+        } finally {
+            Resources.Folder = oldFolder;
+        }
+    }
+
+    [Fact]
+    public void VoxelDemoMeshesOnlyTheVisibleFacesOfA3ddFile() {
+        Engine.Fresh();
+        // 4 x 3 x 3 voxels, one int a line (x, then y from the top, then z): two solid voxels side by side in the middle.
+        var lines = new System.Collections.Generic.List<string> { "4", "3", "3" };
+        for (int x = 0; x < 4; x++)
+            for (int y = 0; y < 3; y++)
+                for (int z = 0; z < 3; z++)
+                    lines.Add((x == 1 || x == 2) && y == 1 && z == 1 ? "1" : "0");
+        Directory.CreateDirectory(Path.Combine(Application.dataPath, "data"));
+        File.WriteAllLines(Path.Combine(Application.dataPath, "data", "output.3dd"), lines);
+
+        var g = new GameObject("Voxels");
+        g.SetActive(false);
+        var display = g.AddComponent<VoxelDisplay>();
+        display.Settings = new[] { new VoxelDisplaySettings { Name = "Rock", Value = 1, Colour = new Color32(120, 90, 60, 255), Visible = true } };
+        var renderer = g.AddComponent<VoxRenderer>();
+        renderer.VoxelData = g.AddComponent<VoxData>();
+        renderer.Display = display;
+        renderer.Mat = new[] { new Material(Shader.Find("Standard")) };
+        g.SetActive(true);
+        EngineLoop.RunFrames(2);
+
+        Mesh mesh = g.transform.Find("Voxel Mesh Segment #1").GetComponent<MeshFilter>().sharedMesh;
+        Assert.Equal(10 * 4, mesh.vertices.Length); // 2 cubes x 6 faces, less the 2 faces they share
+        Assert.Equal(10 * 6, mesh.triangles.Length);
+        Assert.All(mesh.colors32, c => Assert.Equal(120, c.r));
+    }
+
+    [Fact]
+    public void FpsDemoReloadsFiresMarksTheWallAndCyclesTheInventory() {
+        Engine.Fresh(0.1f);
+        GameObject cam = MainCamera();
+        GameObject wall = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        wall.transform.position = new Vector3(0, 0, 5);
+        wall.transform.localScale = new Vector3(10, 10, 1);
+        Resources.RegisterPrefab("FPS/Impact", () => new GameObject("Impact"));
+        GameObject impact = Resources.Load<GameObject>("FPS/Impact");
+        var fire = new AnimationClip { name = "fire", wrapMode = WrapMode.ClampForever };
+        var reload = new AnimationClip { name = "reload", wrapMode = WrapMode.ClampForever };
+        fire.SetCurve("", typeof(Transform), "localPosition.z", AnimationCurve.Linear(0, 0, 0.2f, 1));
+        reload.SetCurve("", typeof(Transform), "localPosition.y", AnimationCurve.Linear(0, 0, 0.5f, 1));
+        var fireSound = AudioClip.Create("bang", 44100, 1, 44100, false);
+        Resources.RegisterPrefab("FPS/Rifle", () => {
+            var gun = new GameObject("Rifle");
+            var anim = gun.AddComponent<Animation>();
+            anim.AddClip(fire, "fire");
+            anim.AddClip(reload, "reload");
+            var flash = new GameObject("Flash");
+            flash.transform.SetParent(gun.transform);
+            var gf = gun.AddComponent<GunFire>();
+            gf.FireAnim = fire; gf.ReloadAnim = reload; gf.FireSound = fireSound;
+            gf.Flash = flash; gf.Impact = impact; gf.CollisionMask = ~0;
+            return gun;
+        });
+        Resources.RegisterPrefab("FPS/Torch", () => new GameObject("Torch"));
+        var player = new GameObject("Player");
+        var hand = new GameObject("Hand");
+        hand.transform.SetParent(player.transform);
+        var delivery = player.AddComponent<WeaponDelivery>();
+        delivery.ConnectionPoint = hand.transform;
+        delivery.Items = new[] {
+            new InventoryItem { Name = "Rifle", Prefab = Resources.Load<GameObject>("FPS/Rifle") },
+            new InventoryItem { Name = "Torch", Prefab = Resources.Load<GameObject>("FPS/Torch") } };
+
+        EngineLoop.RunFrames(1);
+        Input.SetKey(KeyCode.G, true); EngineLoop.RunFrames(1); Input.SetKey(KeyCode.G, false);
+        GunFire rifle = delivery.Current.GetComponent<GunFire>();
+        Assert.Same(hand.transform, rifle.transform.parent);
+        Assert.Equal(GunFire.WeaponState.reloading, rifle.State);
+        Assert.True(EngineLoop.RunUntil(() => rifle.State == GunFire.WeaponState.loaded, 20), "loaded");
+        Assert.Equal(32, rifle.ShotsRemaining);
+
+        Input.SetMouseButton(0, true); EngineLoop.RunFrames(1); Input.SetMouseButton(0, false);
+        Assert.Equal(31, rifle.ShotsRemaining);
+        Assert.Same(fireSound, rifle.Src.clip);
+        Assert.True(rifle.Src.isPlaying, "playing");
+        Assert.True(rifle.Flash.activeSelf, "flash");
+        GameObject mark = Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Single(o => o.name == "Impact(Clone)");
+        Assert.Equal(4.5f, mark.transform.position.z, 3);
+
+        Input.SetKey(KeyCode.G, true); EngineLoop.RunFrames(1); Input.SetKey(KeyCode.G, false);
+        EngineLoop.RunFrames(1);
+        Assert.Equal("Torch(Clone)", delivery.Current.name);
+        Assert.True(rifle == null, "gone");
+        Input.SetKey(KeyCode.G, true); EngineLoop.RunFrames(1); Input.SetKey(KeyCode.G, false);
+        Assert.Null(delivery.Current);
+    }
+
+    [Fact]
+    public void MobileHelpersRemoveObjectsAndSwapMaterialsByPlatform() {
+        Engine.Fresh();
+        var desktop = new Material(Shader.Find("Standard")) { name = "Desk" };
+        var mobile = new Material(Shader.Find("Standard")) { name = "Phone" };
+        GameObject MakeScene(out GameObject onlyChild, out Renderer swapped) {
+            var only = new GameObject("Touch Controls");
+            only.AddComponent<OnlyOnMobile>();
+            onlyChild = new GameObject("Joystick");
+            onlyChild.transform.SetParent(only.transform);
+            GameObject pump = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            pump.GetComponent<Renderer>().sharedMaterial = desktop;
+            pump.AddComponent<MobileMaterial>().Swap = new[] { new SwapMat { Desktop = desktop, Mobile = mobile } };
+            swapped = pump.GetComponent<Renderer>();
+            return only;
+        }
+
+        GameObject onDesktop = MakeScene(out GameObject desktopChild, out Renderer desktopPump);
+        EngineLoop.RunFrames(2);
+        Assert.True(onDesktop == null && desktopChild == null);
+        Assert.Equal("Desk", desktopPump.sharedMaterial.name.Replace(" (Instance)", ""));
+
+        Application.platform = RuntimePlatform.Android;
+        GameObject onPhone = MakeScene(out GameObject phoneChild, out Renderer phonePump);
+        EngineLoop.RunFrames(2);
+        Assert.True(onPhone != null && phoneChild != null);
+        Assert.Same(mobile, phonePump.sharedMaterial);
+    }
+
+    [Fact]
+    public void OddsAndEndsMarkTheRoadShowTheLogoAndLogActions() {
+        Engine.Fresh();
+        var road = new GameObject("Road Marking");
+        road.SetActive(false);
+        var marking = road.AddComponent<LineMarking>();
+        marking.Points = new[] { new Vector3(0, 0, 0), new Vector3(0, 0, 2), new Vector3(2, 0, 2) };
+        road.SetActive(true);
+
+        GameObject logo = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        logo.transform.position = new Vector3(0, 5, 10);
+        var laser = new GameObject("Laser");
+        laser.transform.position = new Vector3(0, 5, 0);
+        var indicator = new GameObject("Light Indicator");
+        var egg = laser.AddComponent<EE_Sequence>();
+        egg.Logo = logo; egg.LightIndicator = indicator; egg.Delay = 3;
+        new GameObject("Actions").AddComponent<Actioneer>();
+        EngineLoop.RunFrames(1);
+
+        Mesh ribbon = road.GetComponent<MeshFilter>().sharedMesh;
+        Assert.Equal(8, ribbon.vertices.Length);
+        Assert.Equal(18, ribbon.triangles.Length);
+        Assert.True(Vector3.Distance(new Vector3(-0.1f, 0, 0), ribbon.vertices[0]) < 1e-4f);
+        Assert.True(Vector3.Distance(new Vector3(2, 0, 1.9f), ribbon.vertices[7]) < 1e-4f);
+        Assert.True(logo.GetComponent<MeshRenderer>().enabled);
+        EngineLoop.RunFrames(3);
+        Assert.False(indicator.activeSelf);
+        Assert.False(logo.GetComponent<MeshRenderer>().enabled);
+
+        string logged = null;
+        Application.LogCallback capture = (message, stack, type) => { if (message.StartsWith("ACTION")) logged = message; };
+        Application.logMessageReceived += capture;
+        Actioneer.Action("open", "Valve 3"); // the static call reaches the instance of the scene
+        Application.logMessageReceived -= capture;
+        Assert.Equal("ACTION: <open Valve 3>", logged);
+    }
+}
