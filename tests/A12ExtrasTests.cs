@@ -65,6 +65,42 @@ public class A12ExtrasTests {
     }
 
     [Fact]
+    public void PipelineStopsSitAtTheirLatLongAndFollowTheirStatus() {
+        Engine.Fresh();
+        var map = new GameObject("Map");
+        GameObject mapBase = GameObject.CreatePrimitive(PrimitiveType.Quad);
+        mapBase.transform.SetParent(map.transform);
+        mapBase.transform.localScale = new Vector3(40, 20, 1);
+        var zoom = map.AddComponent<DynamicMapZoom>();
+        zoom.StartLat = "10 0 0"; zoom.EndLat = "11 0 0"; zoom.StartLong = "20 0 0"; zoom.EndLong = "21 0 0";
+        Resources.RegisterPrefab("Map/Stop", () => {
+            var stop = new GameObject("Stop");
+            GameObject.CreatePrimitive(PrimitiveType.Sphere).transform.SetParent(stop.transform);
+            stop.AddComponent<ClickablePoint>();
+            return stop;
+        });
+        var pipe = map.AddComponent<PipeLine>();
+        pipe.GoodPoint = new Material(Shader.Find("Standard")) { name = "Good" };
+        pipe.BadPoint = new Material(Shader.Find("Standard")) { name = "Bad" };
+        pipe.PipelinePoint = Resources.Load<GameObject>("Map/Stop");
+        pipe.Parts = new[] {
+            new PipelineStop { Name = "Well", Lat = "10 15 0", Long = "20 15 0" },
+            new PipelineStop { Name = "Terminal", Lat = "10 45 0", Long = "20 30 0" } };
+        EngineLoop.RunFrames(2);
+
+        Assert.Equal(2, map.GetComponent<LineRenderer>().positionCount);
+        Assert.Equal(new Vector3(-10, 5, -2), pipe.Parts[0].Point.transform.position);
+        Assert.Equal("Terminal", pipe.Parts[1].Point.GetComponent<ClickablePoint>().Name);
+        Renderer terminal = pipe.Parts[1].Point.transform.GetChild(0).GetComponent<Renderer>();
+        pipe.Parts[1].Status = 1;
+        EngineLoop.RunFrames(2);
+        Assert.Same(pipe.BadPoint, terminal.sharedMaterial);
+        pipe.Parts[1].Status = 0;
+        EngineLoop.RunFrames(1);
+        Assert.Same(pipe.GoodPoint, terminal.sharedMaterial);
+    }
+
+    [Fact]
     public void VoxelDemoMeshesOnlyTheVisibleFacesOfA3ddFile() {
         Engine.Fresh();
         // 4 x 3 x 3 voxels, one int a line (x, then y from the top, then z): two solid voxels side by side in the middle.
