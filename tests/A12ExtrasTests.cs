@@ -235,6 +235,8 @@ public class A12ExtrasTests {
         var egg = laser.AddComponent<EE_Sequence>();
         egg.Logo = logo; egg.LightIndicator = indicator; egg.Delay = 3;
         new GameObject("Actions").AddComponent<Actioneer>();
+        var forklift = new GameObject("Forklift");
+        forklift.AddComponent<MotionTracer>();
         EngineLoop.RunFrames(1);
 
         Mesh ribbon = road.GetComponent<MeshFilter>().sharedMesh;
@@ -246,6 +248,11 @@ public class A12ExtrasTests {
         EngineLoop.RunFrames(3);
         Assert.False(indicator.activeSelf);
         Assert.False(logo.GetComponent<MeshRenderer>().enabled);
+        forklift.transform.position = new Vector3(1, 0, 0);
+        EngineLoop.RunFrames(1);
+        forklift.transform.position = new Vector3(2, 0, 0);
+        EngineLoop.RunFrames(70);
+        Assert.Equal(1, forklift.transform.childCount); // one trail, redrawn
 
         string logged = null;
         Application.LogCallback capture = (message, stack, type) => { if (message.StartsWith("ACTION")) logged = message; };
