@@ -29,6 +29,7 @@ public static class Scenes {
         core.AddComponent<EnvironmentConstraints>();
         core.AddComponent<ControlSystem>();
         core.AddComponent<SceneReloader>();
+        core.AddComponent<ShowTagged>();
 
         GameObject events = Prepare("EventSystem");
         events.AddComponent<UnityEngine.EventSystems.EventSystem>();
