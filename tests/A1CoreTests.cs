@@ -207,4 +207,23 @@ public class A1CoreTests {
         Assert.Equal(Scenes.VirtualEnvironment, SceneManager.GetActiveScene().name);
         Assert.Equal(DateTime.Now.ToString("HH:mm"), DataCore.GetCore().GetComponent<SceneReloader>().GetReloadInterval());
     }
+
+    [Fact]
+    public void IdentityFollowsRedirectsAndKnowsItsOwnParts() {
+        Core();
+        Transform root = new GameObject("Dynamic Object Base").transform;
+        GameObject site = new GameObject("Site"); site.transform.SetParent(root);
+        GameObject pump = Asset("Pump", 5); pump.transform.SetParent(site.transform);
+        GameObject casing = Part("Casing", pump.transform), flare = Part("Flare", pump.transform);
+        flare.tag = "Effect";
+        GameObject motor = Asset("Motor", 6); motor.transform.SetParent(pump.transform);
+        GameObject alias = Asset("Alias", 7);
+        alias.GetComponent<Identity>().Redirect = pump;
+
+        Assert.Equal("@/Site/Pump", pump.GetComponent<Identity>().GetFullGamePath());
+        Assert.Same(pump.GetComponent<Identity>(), Identity.Get(alias));
+        Assert.Same(pump.GetComponent<Identity>(), alias.GetComponent<Identity>().Follow());
+        Assert.Equal(new[] { pump, casing }, Identity.GetObjectsKnownBy(pump.GetComponent<Identity>()));
+        Assert.Equal(new[] { pump, casing }, Identity.GetObjectsUnder(casing));
+    }
 }
