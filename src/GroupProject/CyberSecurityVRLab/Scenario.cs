@@ -407,7 +407,7 @@ public class Scenario : MonoBehaviour {
 		{
 			LockUI = Steps[CurrentStep].LockUIButtons;
 
-			if (VRCameraState.Style == VRCameraState.CameraStyle.Mouse)
+			if (VRCameraState.Style == VRCameraState.VRStyle.none)
 			{
 				VEMouseUI.SetInteractLock(Steps[CurrentStep].InteractLock);
 			}
@@ -548,7 +548,7 @@ public class Scenario : MonoBehaviour {
 
 			// If the Selected UI is valid, and we are in desktop mode
 			// enable/disable the interaction of its buttons
-			if (VRCameraState.Style == VRCameraState.CameraStyle.Mouse)
+			if (VRCameraState.Style == VRCameraState.VRStyle.none)
 			{
 				GameObject selectedUI = VEMouseUI.GetSelectedUI();
 				if (selectedUI != null)
@@ -575,7 +575,7 @@ public class Scenario : MonoBehaviour {
 
 			LockUI = Steps[CurrentStep].LockUIButtons;
 
-			if (VRCameraState.Style == VRCameraState.CameraStyle.Mouse)
+			if (VRCameraState.Style == VRCameraState.VRStyle.none)
 			{
 				VEMouseUI.SetInteractLock(Steps[CurrentStep].InteractLock);
 			}
@@ -630,7 +630,7 @@ public class Scenario : MonoBehaviour {
 					else
 					{
 						Highlight = null;
-						if (VRCameraState.Style == VRCameraState.CameraStyle.Mouse)
+						if (VRCameraState.Style == VRCameraState.VRStyle.none)
 						{
 							Highlight = VEMouseUI.GetSelectedUI();
 						}
