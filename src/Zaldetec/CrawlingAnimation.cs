@@ -160,7 +160,7 @@ public class CrawlingAnimation : MonoBehaviour, ISharedPropertyUser
             }
         }
         
-        return null;
+        return Base.GetComponent<CrawlingConstraints>();
     }
 
     // Update is called once per frame

@@ -91,7 +91,7 @@ public class FaderBillboard : MonoBehaviour, ISharedPropertyUser
 
         if (V == null && PropertyName != "")
         {
-            V = InteractionSystem.Depend(gameObject, this, PropertyName);
+            V = (SharedVariable)InteractionSystem.Depend(gameObject, this, PropertyName);
         }
 
         if (Activated)

@@ -32,6 +32,7 @@ public class MultiInputStateResponse : MonoBehaviour, ISharedPropertyUser
     {
         if (!AllDone)
         {
+            AllDone = true;
             for (int i = 0; i < Properties.Length; i++)
             {
                 Properties[i].Prop = InteractionSystem.Depend(gameObject, this, Properties[i].Property);

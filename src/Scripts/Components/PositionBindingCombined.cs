@@ -73,6 +73,7 @@ public class PositionBindingCombined : MonoBehaviour, ISharedPropertyUser, ARDIH
             Trail.transform.parent = transform;
             Trail.transform.localScale = Vector3.one;
         }
+        Motion = Trail.GetComponent<MovementTracking3D>();
         string[] Parts = B.Split(new char[] { ',' });
         double[] Offsets = new double[3];
         try

@@ -1,0 +1,179 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class A10ResponsesTests {
+    static GameObject Part(string name, Vector3 at, Transform parent = null) {
+        var g = new GameObject(name);
+        if (parent != null) g.transform.SetParent(parent, false);
+        g.transform.position = at;
+        return g;
+    }
+
+    static Camera MainCamera(Vector3 at) {
+        var cam = new GameObject("Main Camera").AddComponent<Camera>();
+        cam.gameObject.tag = "MainCamera";
+        cam.transform.position = at;
+        return cam;
+    }
+
+    [Fact]
+    public void LinkagesHoldTheirConstraintsAfterTheDriverMoves() {
+        Engine.Fresh();
+        GameObject target = Part("Target", new Vector3(0, 0, 5));
+        var point = Part("Pointer", Vector3.zero).AddComponent<KinPointTowards>();
+        point.Target = target;
+        var stretch = Part("Stretcher", Vector3.zero).AddComponent<KinStretchTowards>();
+        stretch.Target = target; stretch.Axis = KinStretchTowards.StretchAxis.ZAxis;
+        var lockAxis = Part("Locked", new Vector3(3, 0, 0)).AddComponent<LockAxis>();
+        lockAxis.Target = target.transform;
+        var cylinder = Part("Cylinder", Vector3.zero).AddComponent<CylinderStroke>();
+        cylinder.Rod = Part("Rod", Vector3.zero, cylinder.transform);
+        cylinder.Rod.transform.localPosition = new Vector3(0, 0, 2);
+        cylinder.Percentage = 100;
+        GameObject parent = Part("Arm", Vector3.zero);
+        var flat = Part("Flat", new Vector3(0, 0, 2)).AddComponent<MaintainFlatVector>();
+        flat.Parent = parent;
+        EngineLoop.RunFrames(1);
+
+        target.transform.position = new Vector3(6, 3, 8);
+        cylinder.Percentage = 25;
+        parent.transform.rotation = Quaternion.Euler(0, 90, 0);
+        EngineLoop.RunFrames(1);
+
+        Assert.True(Vector3.Angle(point.transform.forward, target.transform.position) < 0.1f);
+        Assert.Equal(new Vector3(6, 3, 8).magnitude / 5f, stretch.transform.localScale.z, 3);
+        Assert.Equal(new Vector3(3, 3, 0), lockAxis.transform.position);
+        Assert.Equal(0.5f, cylinder.Rod.transform.localPosition.z, 4);
+        Assert.True((flat.transform.position - new Vector3(2, 0, 0)).magnitude < 1e-3f);
+        Assert.Equal(2f, (flat.transform.position - parent.transform.position).magnitude, 3);
+    }
+
+    [Fact]
+    public void BillboardsFaceTheCameraWholeOrAboutOneAxis() {
+        Engine.Fresh();
+        Camera cam = MainCamera(new Vector3(0, 0, -10));
+        var full = Part("Full", Vector3.zero).AddComponent<SymetricalBillboard>();
+        var yaw = Part("Yaw", Vector3.zero).AddComponent<PivotTrack>();
+        yaw.PivotOn = PivotTrack.PivotAxisName.PivotOnY;
+        EngineLoop.RunFrames(1);
+
+        cam.transform.position = new Vector3(10, 10, 0);
+        EngineLoop.RunFrames(1);
+
+        Assert.True(Vector3.Angle(full.transform.forward, cam.transform.position) < 0.1f);
+        Assert.True(Vector3.Angle(yaw.transform.forward, Vector3.right) < 0.1f);
+        Assert.Equal(0f, yaw.transform.forward.y, 4);
+    }
+
+    [Fact]
+    public void TexturesAndShaderFloatsScrollWithTime() {
+        Engine.Fresh(0.5f);
+        GameObject flow = GameObject.CreatePrimitive(PrimitiveType.Quad);
+        var move = flow.AddComponent<TextureMove>();
+        move.speed = 2; move.direction = new Vector2(1, 0);
+        GameObject holo = GameObject.CreatePrimitive(PrimitiveType.Quad);
+        holo.AddComponent<HolographicTexture>();
+        GameObject spin = GameObject.CreatePrimitive(PrimitiveType.Quad);
+        spin.AddComponent<SpinDistortion>();
+        EngineLoop.RunFrames(3);
+        float before = flow.GetComponent<MeshRenderer>().sharedMaterial.GetTextureOffset("_MainTex").x;
+        EngineLoop.RunFrames(3);
+
+        Assert.Equal(before + 3f, flow.GetComponent<MeshRenderer>().sharedMaterial.GetTextureOffset("_MainTex").x, 3);
+        Assert.Equal((Time.time / 4f) % 1f, holo.GetComponent<MeshRenderer>().material.GetFloat("_Movement"), 4);
+        Assert.Equal(Time.time, spin.GetComponent<MeshRenderer>().material.GetTextureOffset("_NoiseTex").x, 4);
+    }
+
+    [Fact]
+    public void FbxTakeAnimatesThePartsOverTime() {
+        Engine.Fresh(0.05f);
+        GameObject root = Part("Machine", Vector3.zero);
+        GameObject arm = Part("Arm", Vector3.zero, root.transform);
+        var builder = new Lamination.LanimBuilder();
+        Lamination.ChannelBuilder turn = builder.AddChannel("Arm/Rotate:Y");
+        turn.Keyframes[0] = 0; turn.Keyframes[2] = 90;
+        Lamination.ChannelBuilder slide = builder.AddChannel("Translate:X");
+        slide.Keyframes[0] = 0; slide.Keyframes[2] = 4;
+        Assert.Same(turn, builder.AddChannel("Arm/Rotate:Y"));
+        Assert.True(builder.Valid());
+        var lam = root.AddComponent<Laminator>();
+        lam.anim = builder.Create();
+        lam.Speed = 1;
+        EngineLoop.RunFrames(20);
+
+        Assert.Equal(2f, lam.anim.TotalTime);
+        Assert.Equal(45f, arm.transform.localEulerAngles.y, 1);
+        Assert.Equal(2f, root.transform.localPosition.x, 2);
+        EngineLoop.RunFrames(40);
+        Assert.Equal(90f, arm.transform.localEulerAngles.y, 1);
+        Assert.Equal(0f, lam.Speed);
+    }
+
+    [Fact]
+    public void StretchedModelAndTrailMeshesAreBuiltFromTheSlice() {
+        Engine.Fresh(0.5f);
+        GameObject pipe = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        pipe.name = "Pipe";
+        var stretch = pipe.AddComponent<StretchModel>();
+        stretch.Axis = new Vector3(0, 0, 1);
+        stretch.StretchPoints.Add(new Vector3(0, 0, 4));
+        stretch.StretchPoints.Add(new Vector3(0, 0, 8));
+        GameObject mover = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        mover.name = "Mover";
+        mover.AddComponent<Trailer>();
+        EngineLoop.RunFrames(1);
+        for (int i = 1; i <= 4; i++) { mover.transform.position = new Vector3(0, 0, i); EngineLoop.RunFrames(3); }
+
+        Mesh stretched = pipe.GetComponent<MeshFilter>().sharedMesh;
+        Assert.Equal("Pipe Stretch", stretched.name);
+        Assert.Equal(0f, stretched.bounds.min.z, 3);
+        Assert.Equal(8f, stretched.bounds.max.z, 3);
+        Assert.Equal(0.5f, stretched.bounds.max.x, 3);
+        Assert.Equal(new Vector3(0, 0, 8), pipe.transform.Find("Front").position);
+        Assert.Equal(0f, pipe.transform.Find("Front").GetComponent<MeshFilter>().sharedMesh.bounds.max.z, 3);
+        Mesh trail = Object.FindObjectsOfType<MeshFilter>().Select(f => f.sharedMesh).First(m => m != null && m.name == "Mover Trail");
+        Assert.Equal(-0.5f, trail.bounds.min.z, 3);
+        Assert.Equal(4.5f, trail.bounds.max.z, 3);
+        Assert.True(trail.triangles.Length > 0);
+    }
+
+    [Fact]
+    public void SliceOutlineWeldsOnlyWhenSmoothingAndPartsSplitAtTheCut() {
+        Mesh cube = GameObject.CreatePrimitive(PrimitiveType.Cube).GetComponent<MeshFilter>().sharedMesh;
+        var slice = new Slicing.ModelSlice { mesh = cube, Percentage = 0.75f, Axis = Vector3.up, Smoothing = false };
+        Slicing.Outline hard = slice.GetOutline();
+        slice.Smoothing = true;
+        Slicing.Outline smooth = slice.GetOutline();
+
+        Assert.Equal(0.25f, hard.OffsetLength, 4);
+        Assert.Equal(hard.Edges.Length * 2, hard.Vectors.Length);
+        Assert.True(smooth.Vectors.Length < hard.Vectors.Length);
+        Assert.All(smooth.Vectors, v => Assert.Equal(0f, v.y, 4));
+        Assert.All(smooth.Normals, n => Assert.Equal(1f, n.magnitude, 3));
+        Assert.Equal(0.25f, slice.GetPartMesh(true).bounds.size.y, 3);
+        Assert.Equal(0.75f, slice.GetPartMesh(false).bounds.size.y, 3);
+    }
+
+    [Fact]
+    public void VibrationOscillatesAndTextMeshesFollowTheirStrings() {
+        Engine.Fresh(0.25f);
+        var spin = Part("Fan", Vector3.zero).AddComponent<VibrateResponse>();
+        spin.amount = 2; spin.speed = 1;
+        var text = Part("Readout", Vector3.zero).AddComponent<TextUpdateResponse>();
+        text.TM = Part("Value", Vector3.zero).AddComponent<TextMesh>();
+        text.LabelTM = Part("Label", Vector3.zero).AddComponent<TextMesh>();
+        text.Text = "12.5 bar"; text.Label = "Pressure";
+        EngineLoop.RunFrames(1);
+        float first = spin.transform.localEulerAngles.y;
+        EngineLoop.RunFrames(2);
+        text.Text = "13.0 bar";
+        EngineLoop.RunFrames(1);
+
+        Assert.NotEqual(first, spin.transform.localEulerAngles.y);
+        Assert.Equal("13.0 bar", text.TM.text);
+        Assert.Equal("Pressure", text.LabelTM.text);
+        text.enabled = false;
+        Assert.False(text.TM.gameObject.activeSelf);
+    }
+}
