@@ -50,6 +50,34 @@ public class A10ResponsesTests {
     }
 
     [Fact]
+    public void HingedPartsKeepTheirAbsoluteAnglesAndCylindersFollowTheirEnds() {
+        Engine.Fresh();
+        GameObject boom = Part("Boom", Vector3.zero);
+        var hold = Part("Bucket", new Vector3(0, 0, 3), boom.transform).AddComponent<HoldAbsoluteAngle>();
+        hold.Amount = 30;
+        var level = Part("Level", new Vector3(0, 0, 5), boom.transform).AddComponent<AbsoluteAngleSingle>();
+        level.Angle = 10;
+        GameObject end = Part("RodEnd", new Vector3(0, 0, 4));
+        var cyl = Part("Barrel", Vector3.zero).AddComponent<CylinderMove>();
+        cyl.ConnectedTo = end.transform; cyl.RodEnd = end.transform;
+        cyl.Rod = Part("Rod", new Vector3(0, 0, 1), cyl.transform).transform;
+        var turn = Part("Turner", new Vector3(2, 0, 0)).AddComponent<KinTurnTowards>();
+        turn.Target = end;
+        EngineLoop.RunFrames(2);
+        Quaternion levelFlat = level.transform.rotation;
+
+        boom.transform.rotation = Quaternion.Euler(-20, 0, 0);
+        end.transform.position = new Vector3(0, 3, 6);
+        EngineLoop.RunFrames(2);
+
+        Assert.Equal(-0.5f, hold.transform.up.y, 3);
+        Assert.True(Quaternion.Angle(levelFlat, level.transform.rotation) < 0.1f);
+        Assert.True(Vector3.Angle(cyl.transform.forward, end.transform.position) < 0.1f);
+        Assert.Equal((end.transform.position.magnitude - 1f) / 3f, cyl.Rod.localPosition.z, 3);
+        Assert.True(Vector3.Angle(turn.transform.forward, end.transform.position - turn.transform.position) < 0.1f);
+    }
+
+    [Fact]
     public void BillboardsFaceTheCameraWholeOrAboutOneAxis() {
         Engine.Fresh();
         Camera cam = MainCamera(new Vector3(0, 0, -10));
