@@ -24,6 +24,7 @@ public static class Scenes {
 
         GameObject core = Prepare("DataCore");
         core.AddComponent<DataCore>();
+        core.AddComponent<IndicatorVis>();
 
         camera.SetActive(true);
         core.SetActive(true);

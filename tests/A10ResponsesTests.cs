@@ -184,6 +184,27 @@ public class A10ResponsesTests {
     }
 
     [Fact]
+    public void IndicatorsShowAndHideTogetherByCallOrKey() {
+        Engine.Fresh();
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        GameObject tag = Part("Tag", Vector3.zero);
+        tag.tag = "Indicator";
+        GameObject label = Part("Label", Vector3.zero, tag.transform);
+        EngineLoop.RunFrames(1);
+        Assert.False(IndicatorVis.IsVisible());
+        Assert.False(label.activeSelf);
+
+        IndicatorVis.On();
+        EngineLoop.RunFrames(1);
+        Assert.True(tag.activeSelf && label.activeSelf);
+        Input.SetKey(KeyCode.LeftShift, true);
+        EngineLoop.RunFrames(1);
+        Input.SetKey(KeyCode.LeftShift, false);
+        Assert.False(IndicatorVis.IsVisible());
+        Assert.False(tag.activeSelf || label.activeSelf);
+    }
+
+    [Fact]
     public void VibrationOscillatesAndTextMeshesFollowTheirStrings() {
         Engine.Fresh(0.25f);
         var spin = Part("Fan", Vector3.zero).AddComponent<VibrateResponse>();
