@@ -78,6 +78,34 @@ public class A10ResponsesTests {
     }
 
     [Fact]
+    public void BoneKeysTweakAPlainBoneAndALevelledOne() {
+        Engine.Fresh();
+        GameObject body = Part("Body", Vector3.zero);
+        GameObject plain = Part("Jaw", Vector3.zero, body.transform);
+        GameObject levelled = Part("Cab", Vector3.zero, body.transform);
+        levelled.transform.localRotation = Quaternion.Euler(0, 0, 90);
+        levelled.AddComponent<KinLevelOut>().Amount = 10;
+        var bones = body.AddComponent<BoneController>();
+        bones.Bones = new[] {
+            new BoneController.BoneControlSetup { Name = "Jaw", Bone = plain, Axis = BoneController.BoneControlSetup.BAxis.XAxis },
+            new BoneController.BoneControlSetup { Name = "Cab", Bone = levelled, Axis = BoneController.BoneControlSetup.BAxis.YAxis } };
+        EngineLoop.RunFrames(1);
+        Input.SetKey(KeyCode.RightArrow, true);
+        EngineLoop.RunFrames(60);
+        Input.SetKey(KeyCode.DownArrow, true);
+        EngineLoop.RunFrames(1);
+        Input.SetKey(KeyCode.DownArrow, false);
+        EngineLoop.RunFrames(59);
+        Input.SetKey(KeyCode.RightArrow, false);
+        body.transform.rotation = Quaternion.Euler(-15, 40, 0);
+        EngineLoop.RunFrames(2);
+
+        Assert.Equal(5f, plain.transform.localEulerAngles.x, 1);
+        Assert.Equal(15f, levelled.GetComponent<KinLevelOut>().Amount, 1);
+        Assert.Equal(15f, Mathf.Asin(-levelled.transform.right.y) * Mathf.Rad2Deg, 1);
+    }
+
+    [Fact]
     public void BillboardsFaceTheCameraWholeOrAboutOneAxis() {
         Engine.Fresh();
         Camera cam = MainCamera(new Vector3(0, 0, -10));
