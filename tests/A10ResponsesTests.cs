@@ -112,6 +112,8 @@ public class A10ResponsesTests {
         var full = Part("Full", Vector3.zero).AddComponent<SymetricalBillboard>();
         var yaw = Part("Yaw", Vector3.zero).AddComponent<PivotTrack>();
         yaw.PivotOn = PivotTrack.PivotAxisName.PivotOnY;
+        var spin = Part("Sign", Vector3.zero).AddComponent<FaceCamera>();
+        spin.Face = FaceCamera.FacingMode.spinonx;
         EngineLoop.RunFrames(1);
 
         cam.transform.position = new Vector3(10, 10, 0);
@@ -120,6 +122,24 @@ public class A10ResponsesTests {
         Assert.True(Vector3.Angle(full.transform.forward, cam.transform.position) < 0.1f);
         Assert.True(Vector3.Angle(yaw.transform.forward, Vector3.right) < 0.1f);
         Assert.Equal(0f, yaw.transform.forward.y, 4);
+        cam.transform.position = new Vector3(10, 0, 0);
+        EngineLoop.RunFrames(1);
+        Assert.True(Vector3.Angle(spin.transform.forward, Vector3.right) < 0.1f);
+    }
+
+    [Fact]
+    public void FollowerKeepsItsOffsetAndTurnsWithItsTarget() {
+        Engine.Fresh();
+        GameObject leader = Part("Shearer", Vector3.zero);
+        var follow = Part("Cable", Vector3.zero).AddComponent<FollowPosition>();
+        follow.ToFollow = leader.transform; follow.Offset = new Vector3(0, 1, -2);
+        follow.Rotation = true; follow.ROffset = new Vector3(0, 90, 0);
+        leader.transform.position = new Vector3(5, 0, 5);
+        leader.transform.rotation = Quaternion.Euler(0, 30, 0);
+        EngineLoop.RunFrames(1);
+
+        Assert.Equal(new Vector3(5, 1, 3), follow.transform.position);
+        Assert.Equal(120f, follow.transform.eulerAngles.y, 2);
     }
 
     [Fact]
