@@ -13,7 +13,7 @@ public class EnabledResponse : MonoBehaviour,ISharedPropertyUser
 	// Use this for initialization
 	void Start ()
 	{
-		Prop = InteractionSystem.Depend(gameObject,this,Property);
+		Prop = InteractionSystem.DependAlways(gameObject,this,Property);
 	}
 
 	void Able(GameObject G,bool Dir)
