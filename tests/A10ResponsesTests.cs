@@ -63,18 +63,26 @@ public class A10ResponsesTests {
         cyl.Rod = Part("Rod", new Vector3(0, 0, 1), cyl.transform).transform;
         var turn = Part("Turner", new Vector3(2, 0, 0)).AddComponent<KinTurnTowards>();
         turn.Target = end;
+        var joint = Part("Rocker", new Vector3(0, 0, -10)).AddComponent<KinJointSolver2>();
+        joint.LocalPoint = Part("Plug", new Vector3(-2, 0, -10), joint.transform).transform;
+        GameObject crank = Part("Crank", new Vector3(4, 0, -10));
+        joint.RotatingPoint = Part("CrankPin", new Vector3(4, 0, -7), crank.transform).transform;
+        joint.Link = Part("Link", new Vector3(4, 0, -7));
         EngineLoop.RunFrames(2);
         Quaternion levelFlat = level.transform.rotation;
 
         boom.transform.rotation = Quaternion.Euler(-20, 0, 0);
         end.transform.position = new Vector3(0, 3, 6);
-        EngineLoop.RunFrames(2);
+        crank.transform.position = new Vector3(3, 0, -9);
+        EngineLoop.RunFrames(3);
 
         Assert.Equal(-0.5f, hold.transform.up.y, 3);
         Assert.True(Quaternion.Angle(levelFlat, level.transform.rotation) < 0.1f);
         Assert.True(Vector3.Angle(cyl.transform.forward, end.transform.position) < 0.1f);
         Assert.Equal((end.transform.position.magnitude - 1f) / 3f, cyl.Rod.localPosition.z, 3);
         Assert.True(Vector3.Angle(turn.transform.forward, end.transform.position - turn.transform.position) < 0.1f);
+        Assert.Equal(2f, (joint.LocalPoint.position - joint.transform.position).magnitude, 3);
+        Assert.Equal(3f, (joint.LocalPoint.position - crank.transform.position).magnitude, 3);
     }
 
     [Fact]
