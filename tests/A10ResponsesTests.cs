@@ -265,6 +265,8 @@ public class A10ResponsesTests {
         Engine.Fresh(0.25f);
         var spin = Part("Fan", Vector3.zero).AddComponent<VibrateResponse>();
         spin.amount = 2; spin.speed = 1;
+        var shake = Part("Pump", new Vector3(0, 3, 0)).AddComponent<VibratePosResponse>();
+        shake.amount = 0.5f; shake.speed = 1;
         var text = Part("Readout", Vector3.zero).AddComponent<TextUpdateResponse>();
         text.TM = Part("Value", Vector3.zero).AddComponent<TextMesh>();
         text.LabelTM = Part("Label", Vector3.zero).AddComponent<TextMesh>();
@@ -276,6 +278,13 @@ public class A10ResponsesTests {
         EngineLoop.RunFrames(1);
 
         Assert.NotEqual(first, spin.transform.localEulerAngles.y);
+        float low = float.MaxValue, high = float.MinValue;
+        for (int i = 0; i < 8; i++) {
+            EngineLoop.RunFrames(1);
+            low = Mathf.Min(low, shake.transform.localPosition.y); high = Mathf.Max(high, shake.transform.localPosition.y);
+        }
+        Assert.True(high > low);
+        Assert.Equal(3f, (low + high) / 2, 4);
         Assert.Equal("13.0 bar", text.TM.text);
         Assert.Equal("Pressure", text.LabelTM.text);
         text.enabled = false;
