@@ -29,6 +29,7 @@ public static class Scenes {
         core.AddComponent<EnvironmentConstraints>();
         core.AddComponent<ControlSystem>();
         core.AddComponent<SceneReloader>();
+        core.AddComponent<ShowTagged>();
         core.AddComponent<IndicatorVis>();
 
         GameObject events = Prepare("EventSystem");
