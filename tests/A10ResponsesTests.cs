@@ -179,6 +179,8 @@ public class A10ResponsesTests {
         turn.Keyframes[0] = 0; turn.Keyframes[2] = 90;
         Lamination.ChannelBuilder slide = builder.AddChannel("Translate:X");
         slide.Keyframes[0] = 0; slide.Keyframes[2] = 4;
+        Lamination.ChannelBuilder grow = builder.AddChannel("Arm/Scale:X");
+        grow.Keyframes[0] = 1; grow.Keyframes[2] = 3;
         Assert.Same(turn, builder.AddChannel("Arm/Rotate:Y"));
         Assert.True(builder.Valid());
         var lam = root.AddComponent<Laminator>();
@@ -189,6 +191,7 @@ public class A10ResponsesTests {
         Assert.Equal(2f, lam.anim.TotalTime);
         Assert.Equal(45f, arm.transform.localEulerAngles.y, 1);
         Assert.Equal(2f, root.transform.localPosition.x, 2);
+        Assert.Equal(new Vector3(2, 1, 1), arm.transform.localScale);
         EngineLoop.RunFrames(40);
         Assert.Equal(90f, arm.transform.localEulerAngles.y, 1);
         Assert.Equal(0f, lam.Speed);
