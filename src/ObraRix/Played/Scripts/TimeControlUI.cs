@@ -726,7 +726,7 @@ public class TimeControlUI : MonoBehaviour
             A.SetBool("ComparisonOpen", false);
             SpeedIndicator.text = "Paused";
             bool WasComparison = false;
-            if ((ARDIPlaybackEngine.Status == ARDIHistoryPlayback.HistorianStatus.off || ARDIPlaybackEngine.Status == ARDIHistoryPlayback.HistorianStatus.livecomparison))
+            if ((ARDIPlaybackEngine.Status == ARDIHistoryPlayback.HistorianStatus.live || ARDIPlaybackEngine.Status == ARDIHistoryPlayback.HistorianStatus.livecomparison))
                 WasComparison = true;
             ARDIPlaybackEngine.DisableComparison();
             if (!WasComparison)
@@ -759,7 +759,7 @@ public class TimeControlUI : MonoBehaviour
             {
                 ComparisonTime = DateTime.MinValue;
                 ComparisonPending = true;
-                if (ARDIPlaybackEngine.Status == ARDIHistoryPlayback.HistorianStatus.off)
+                if (ARDIPlaybackEngine.Status == ARDIHistoryPlayback.HistorianStatus.live)
                 {
                     ComparisonTimeText.text = "SELECT";
                     ComparisonTimeSubtitle.text = "DATE/TIME";
@@ -790,7 +790,7 @@ public class TimeControlUI : MonoBehaviour
             CompareControl.GetComponentInChildren<Text>().text = "Compare";
             A.SetBool("ComparisonOpen", true);
             ComparisonPending = true;
-            if (ARDIPlaybackEngine.Status == ARDIHistoryPlayback.HistorianStatus.off)
+            if (ARDIPlaybackEngine.Status == ARDIHistoryPlayback.HistorianStatus.live)
             {
                 if (CompareWhen)
                 {
@@ -876,7 +876,7 @@ public class TimeControlUI : MonoBehaviour
     public void CommitRange()
     {
         CommittedSpanLength = (int)SpanLength;
-        if (DSS.Stat != DynamicServerSource.Status.Normal && DSS.Stat == DynamicServerSource.Status.Error)
+        if (DSS.Stat != DynamicServerSource.Status.Processing && DSS.Stat == DynamicServerSource.Status.Error)
         {
             JumpTo(DateTime.Now - TimeSpan.FromSeconds(CommittedSpanLength), DateTime.Now);
             DSS.Pause();
@@ -934,7 +934,7 @@ public class TimeControlUI : MonoBehaviour
         }
         
         string Mode = "LIVE";
-        if (DSS.Stat == DynamicServerSource.Status.Normal || DSS.Stat == DynamicServerSource.Status.Error)
+        if (DSS.Stat == DynamicServerSource.Status.Processing || DSS.Stat == DynamicServerSource.Status.Error)
         {
             Mode = "NO";
             SubStateText.text = "CONNECTION";
@@ -1901,7 +1901,7 @@ public class TimeControlUI : MonoBehaviour
         TimeScroller.MaxRange = End;
         SpanTextA.text = "<b>" + TimeScroller.MinRange.ToString("hh:mm") + "</b> " + TimeScroller.MinRange.ToString("dd/MM/yyyy");
         SpanTextB.text = "<b>" + TimeScroller.MaxRange.ToString("hh:mm") + "</b> " + TimeScroller.MaxRange.ToString("dd/MM/yyyy");
-        if (ARDIPlaybackEngine.Status == ARDIHistoryPlayback.HistorianStatus.off)
+        if (ARDIPlaybackEngine.Status == ARDIHistoryPlayback.HistorianStatus.live)
             ARDIPlaybackEngine.EnableHistorian();
         ARDIPlaybackEngine.CurrentViewTime = CurrentDate;
         ARDIPlaybackEngine.PlaybackSpeed = 0;
@@ -1928,7 +1928,7 @@ public class TimeControlUI : MonoBehaviour
     public void CompareTo(DateTime Start, DateTime End)
     {
         ComparisonTime = Start;
-        if(ARDIPlaybackEngine.Status == ARDIHistoryPlayback.HistorianStatus.off)
+        if(ARDIPlaybackEngine.Status == ARDIHistoryPlayback.HistorianStatus.live)
         ComparisonTime = Start.AddSeconds((End - Start).TotalSeconds / 2);
 
         ARDIPlaybackEngine.EnableComparison(1, ComparisonTime);

@@ -2129,6 +2129,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 		instant = 0,
 		playback = 1,
 		range = 2,
+		pause = 3,
 	}
 
 	public enum HistorianStatus

@@ -31,6 +31,7 @@ public class Mapping
 public class PlaybackUI : MonoBehaviour, EscapableAction
 {	
 	public string BaseDirectory = @"c:\MVX\Data\";
+	public string BatchFile = @"c:\MVX\Furnace\Furnace.bxml";
 	public int Span = 60*24;	
 	public Texture2D TimelinePointerA;	
 	public Texture2D TimelinePointerB;	
@@ -79,7 +80,7 @@ public class PlaybackUI : MonoBehaviour, EscapableAction
 	
 	void Start()
 	{
-		LoadBatchFile(@"c:\MVX\Furnace\Furnace.bxml");
+		LoadBatchFile(BatchFile);
 		
 		Initialise();
 	}

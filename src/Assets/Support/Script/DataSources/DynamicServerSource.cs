@@ -395,7 +395,7 @@ public class DynamicServerSource : MonoBehaviour
 
         try
         {
-            if (Prop.Format[0] == '|')
+            if (((SharedVariable)Prop).Format[0] == '|')
                 Animate = false;
         }
         catch

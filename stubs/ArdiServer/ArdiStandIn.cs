@@ -1,0 +1,446 @@
+// Stands in for the ARDI web server and its live-data service (shared/protocols.md sections 1 and 2), which the
+// program talks to and which can't be had here. It serves plain HTTP on 127.0.0.1 (web port and data port are
+// settings) and answers LAN discovery over UDP, computing every answer from the files of a data folder (README
+// of the folder: sample/README.md) and from the request. Writes (setlocation, setcameras, user settings, live
+// values pushed by a test) are stored back into the folder.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Security;
+using System.Text;
+using System.Threading;
+
+namespace ArdiServer {
+    public class ArdiStandIn {
+        public readonly string Folder;
+        readonly HttpHost web, data;
+        readonly int discoveryPort;
+        UdpClient discovery;
+        readonly object gate = new object();
+        readonly Dictionary<string, string> authCodes = new Dictionary<string, string>();
+        readonly Dictionary<string, Subscription> subscriptions = new Dictionary<string, Subscription>();
+        int nextId = 1;
+        static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
+        const string Stamp = "yyyy-MM-dd HH:mm:ss";
+
+        class Subscription { public Dictionary<string, string> Sent = new Dictionary<string, string>(); public List<string[]> Messages = new List<string[]>(); }
+
+        /// <summary>dataPort 0 = webPort + 1; discoveryPort 0 = no discovery.</summary>
+        public ArdiStandIn(string folder, int webPort, int dataPort = 0, int discoveryPort = 0) {
+            Folder = folder;
+            web = new HttpHost(webPort, Handle);
+            data = new HttpHost(dataPort != 0 ? dataPort : webPort + 1, Handle);
+            this.discoveryPort = discoveryPort;
+        }
+
+        public int WebPort { get { return web.Port; } }
+        public int DataPort { get { return data.Port; } }
+
+        public void Start() {
+            web.Start();
+            data.Start();
+            if (discoveryPort != 0) {
+                discovery = new UdpClient(new IPEndPoint(IPAddress.Loopback, discoveryPort));
+                new Thread(Announce) { IsBackground = true, Name = "ArdiServer:discovery" }.Start();
+            }
+        }
+
+        public void Stop() {
+            web.Stop();
+            data.Stop();
+            if (discovery != null) discovery.Close();
+        }
+
+        /// <summary>A free loopback port whose number does not begin with 80 or 443 (see shared/protocols.md 0.1).</summary>
+        public static int FreePort() {
+            while (true) {
+                var l = new TcpListener(IPAddress.Loopback, 0);
+                l.Start();
+                int p = ((IPEndPoint)l.LocalEndpoint).Port;
+                l.Stop();
+                if (!p.ToString().StartsWith("80") && !p.ToString().StartsWith("443") && !(p + 1).ToString().StartsWith("80")) return p;
+            }
+        }
+
+        // ---------- data folder ----------
+
+        string PathOf(string name) { return Path.Combine(Folder, name); }
+
+        /// <summary>Rows of a comma-separated table (first line = header); the last column keeps any further commas.</summary>
+        List<string[]> Rows(string name) {
+            var rows = new List<string[]>();
+            if (!File.Exists(PathOf(name))) return rows;
+            string[] lines = File.ReadAllLines(PathOf(name));
+            if (lines.Length == 0) return rows;
+            int cols = lines[0].Split(',').Length;
+            foreach (string l in lines.Skip(1)) {
+                if (l.Trim() == "" || l.StartsWith("#")) continue;
+                string[] r = l.Split(new[] { ',' }, cols);
+                if (r.Length == cols) rows.Add(r.Select(x => x.Trim()).ToArray());
+            }
+            return rows;
+        }
+
+        void WriteRows(string name, List<string[]> rows) {
+            string header = File.ReadAllLines(PathOf(name))[0];
+            File.WriteAllLines(PathOf(name), new[] { header }.Concat(rows.Select(r => string.Join(",", r))));
+        }
+
+        Dictionary<string, string> Site() {
+            var d = new Dictionary<string, string>();
+            if (File.Exists(PathOf("site.txt")))
+                foreach (string l in File.ReadAllLines(PathOf("site.txt"))) {
+                    int eq = l.IndexOf('=');
+                    if (eq > 0 && !l.StartsWith("#")) d[l.Substring(0, eq).Trim()] = l.Substring(eq + 1).Trim();
+                }
+            return d;
+        }
+
+        string SiteValue(string key, string fallback) { string v; return Site().TryGetValue(key, out v) ? v : fallback; }
+
+        Dictionary<string, string> Live() {
+            var d = new Dictionary<string, string>();
+            foreach (var r in Rows("live.csv")) d[r[0]] = r[1];
+            return d;
+        }
+
+        /// <summary>Sets a live value (stored into live.csv); subscribers get it at their next update.</summary>
+        public void SetLive(string code, string value) {
+            lock (gate) {
+                var rows = Rows("live.csv");
+                var row = rows.FirstOrDefault(r => r[0] == code);
+                if (row != null) row[1] = value; else rows.Add(new[] { code, value });
+                WriteRows("live.csv", rows);
+            }
+        }
+
+        /// <summary>Queues an out-of-band message (e.g. pchange, moved) for every subscriber.</summary>
+        public void PushMessage(string code, string value) {
+            lock (gate) foreach (var s in subscriptions.Values) s.Messages.Add(new[] { code, value });
+        }
+
+        static string X(string s) { return SecurityElement.Escape(s ?? ""); }
+        static string Commas(string spaced) { return string.Join(",", spaced.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)); }
+        string PropType(string id) { var p = Rows("properties.csv").FirstOrDefault(r => r[0] == id); return p == null ? "TEXT" : p[2]; }
+        string User(Request q) { string u; return q["apicode"] != null && authCodes.TryGetValue(q["apicode"], out u) ? u : "guest"; }
+
+        // ---------- HTTP ----------
+
+        Response Handle(Request q) {
+            lock (gate) {
+                switch (q.Path) {
+                    case "/api/connect": return Connect();
+                    case "/api/auth": return Auth(q);
+                    case "/api/licensecheck": return Response.Text("<licensecheck><module>" + X(q["module"]) + "</module><license>false</license></licensecheck>");
+                    case "/api/getuserpersistent": return Persistent(q);
+                    case "/api/setcameras": return SetCameras(q);
+                    case "/share/getusersettings": return UserSettings(q);
+                    case "/share/setusersettings": return SetUserSettings(q);
+                    case "/api/getconfiguration": return Configuration();
+                    case "/api/getenvironments": return Response.Text("<environments>" + string.Concat(Rows("environments.csv").Select(r => "<asset id=\"" + r[0] + "\" name=\"" + X(r[1]) + "\"/>")) + "</environments>");
+                    case "/api/getassethome": return AssetHome(q["id"]);
+                    case "/api/getenvdetail": return EnvDetail(q["id"]);
+                    case "/api/getenvmodel": return FileReply(PathOf("models/env" + q["id"] + ".obj"), "text/plain");
+                    case "/api/getobjmodel": return FileReply(PathOf("models/" + q["id"] + ".obj"), "text/plain");
+                    case "/api/ve/getscene":
+                    case "/api/getvedetail": return Scene(q);
+                    case "/api/asset/info": return AssetInfo(q["id"]);
+                    case "/api/getverelationships": return Relationships(q["id"], q["individual"] == "true");
+                    case "/api/getenvtags": return Response.Text("<tags>" + string.Concat(Rows("tags.csv").Where(r => InEnv(r[0], q["id"])).Select(r => "<tag asset=\"" + r[0] + "\" name=\"" + X(r[1]) + "\"/>")) + "</tags>");
+                    case "/api/getenvalerts": return Alerts(q["id"]);
+                    case "/api/gethistorybulk": return History(q, false);
+                    case "/api/gethistorybulk.php": return History(q, true);
+                    case "/api/trackobject": return Track(q);
+                    case "/api/setlocation":
+                    case "/api/setlocation.php": return SetLocation(q);
+                    case "/api/measurement": return Measurement(q["code"]);
+                    case "/subscribe": return Subscribe(q["codes"] ?? "");
+                    case "/update": return Update(q["id"]);
+                    case "/unsubscribe": subscriptions.Remove(q["id"] ?? ""); return Response.Text("<unsubscribed/>");
+                }
+                if (q.Path.StartsWith("/media/models/skins/")) {
+                    string[] p = q.Path.Split('/');
+                    return FileReply(PathOf("skins/" + p[4] + "/" + p[5]), "image/png");
+                }
+                return Response.NotFound();
+            }
+        }
+
+        static Response FileReply(string path, string type) {
+            if (!File.Exists(path)) return Response.NotFound();
+            return new Response { ContentType = type, Body = File.ReadAllBytes(path) };
+        }
+
+        Response Connect() {
+            var site = Site();
+            var sb = new StringBuilder("<ardi><name>" + X(SiteValue("name", "ARDI")) + "</name>");
+            sb.Append("<authrequired>" + X(SiteValue("authrequired", "no")) + "</authrequired>");
+            if (site.ContainsKey("site")) sb.Append("<sites><site url=\"" + X(site["site"].ToLower().Replace(' ', '_')) + "\">" + X(site["site"]) + "</site></sites>");
+            sb.Append("<service name=\"web\" port=\"" + WebPort + "\"/><service name=\"data\" port=\"" + DataPort + "\" host=\"127.0.0.1\"/>");
+            foreach (var kv in site.Where(k => k.Key.StartsWith("setting.")))
+                sb.Append("<setting name=\"" + X(kv.Key.Substring(8)) + "\">" + X(kv.Value) + "</setting>");
+            return Response.Text(sb + "</ardi>");
+        }
+
+        Response Auth(Request q) {
+            if (q.Method == "GET") return Response.Text("<auth><method>password</method></auth>");
+            var user = Rows("users.csv").FirstOrDefault(r => r[0] == q["username"] && r[1] == q["password"]);
+            if (user == null) return Response.Text("<auth><error>Invalid username or password</error></auth>");
+            string code = Guid.NewGuid().ToString("N");
+            authCodes[code] = user[0];
+            return Response.Text("<auth><authcode>" + code + "</authcode><level>" + X(user[2]) + "</level></auth>");
+        }
+
+        // Saved cameras, one "Name|x,y,z|ex,ey,ez|distance|locked" line each, in persistent/{user}.txt.
+        Response Persistent(Request q) {
+            string f = PathOf("persistent/" + User(q) + ".txt");
+            var sb = new StringBuilder("<persistent>");
+            if (File.Exists(f))
+                foreach (string l in File.ReadAllLines(f)) {
+                    string[] p = l.Split('|');
+                    if (p.Length < 4) continue;
+                    sb.Append("<camera name=\"" + X(p[0]) + "\" position=\"" + p[1] + "\" rotation=\"" + p[2] + "\" distance=\"" + p[3] + "\" parent=\"" + (p.Length > 4 ? p[4] : "0") + "\"/>");
+                }
+            return Response.Text(sb + "</persistent>");
+        }
+
+        Response SetCameras(Request q) {
+            int n = int.Parse(q["camcount"] ?? "0");
+            Directory.CreateDirectory(PathOf("persistent"));
+            File.WriteAllLines(PathOf("persistent/" + User(q) + ".txt"), Enumerable.Range(0, n).Select(i => q["camera" + i]).Where(c => c != null));
+            return Response.Text("<result>" + n + " cameras saved</result>");
+        }
+
+        Response UserSettings(Request q) {
+            string f = PathOf("usersettings/" + q["user"] + ".txt");
+            var sb = new StringBuilder("<settings>");
+            if (File.Exists(f))
+                foreach (string l in File.ReadAllLines(f)) {
+                    int eq = l.IndexOf('=');
+                    if (eq > 0) sb.Append("<" + l.Substring(0, eq) + ">" + X(l.Substring(eq + 1)) + "</" + l.Substring(0, eq) + ">");
+                }
+            return Response.Text(sb + "</settings>");
+        }
+
+        Response SetUserSettings(Request q) {
+            string f = PathOf("usersettings/" + q["user"] + ".txt");
+            var set = new Dictionary<string, string>();
+            if (File.Exists(f))
+                foreach (string l in File.ReadAllLines(f)) { int eq = l.IndexOf('='); if (eq > 0) set[l.Substring(0, eq)] = l.Substring(eq + 1); }
+            foreach (var kv in q.Form.Where(k => k.Key.StartsWith("set_"))) set[kv.Key.Substring(4)] = kv.Value;
+            Directory.CreateDirectory(PathOf("usersettings"));
+            File.WriteAllLines(f, set.Select(kv => kv.Key + "=" + kv.Value));
+            return Response.Text("<result>ok</result>");
+        }
+
+        Response Configuration() {
+            var sb = new StringBuilder("<configuration>");
+            foreach (var r in Rows("properties.csv")) {
+                sb.Append("<property id=\"" + r[0] + "\" name=\"" + X(r[1]) + "\" type=\"" + X(r[2]) + "\"");
+                foreach (string a in r[3].Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)) {
+                    int eq = a.IndexOf('=');
+                    sb.Append(" " + a.Substring(0, eq) + "=\"" + X(a.Substring(eq + 1)) + "\"");
+                }
+                sb.Append("/>");
+            }
+            foreach (var r in Rows("relationtypes.csv"))
+                sb.Append("<relationship id=\"" + r[0] + "\" name=\"" + X(r[1]) + "\" upname=\"" + X(r[2]) + "\" downname=\"" + X(r[3]) + "\" type=\"" + X(r[4]) + "\" passes=\"" + X(r[5]) + "\"/>");
+            return Response.Text(sb + "</configuration>");
+        }
+
+        string[] Asset(string id) { return Rows("assets.csv").FirstOrDefault(r => r[0] == id); }
+        bool InEnv(string asset, string env) { var a = Asset(asset); return a != null && a[2] == env; }
+
+        Response AssetHome(string id) {
+            var a = Asset(id);
+            string env = a != null ? a[2] : id;
+            var e = Rows("environments.csv").FirstOrDefault(r => r[0] == env);
+            if (e == null) return Response.NotFound();
+            return Response.Text("<home><environment id=\"" + e[0] + "\" name=\"" + X(e[1]) + "\"/></home>");
+        }
+
+        // environments.csv: id,name,extents "x y z",yaxis; one whole-environment level (*) drawn from models/env{id}.obj.
+        Response EnvDetail(string id) {
+            var e = Rows("environments.csv").FirstOrDefault(r => r[0] == id);
+            if (e == null) return Response.NotFound();
+            string[] ext = e[2].Split(' ');
+            return Response.Text("<environment><physicalextents>" + Commas(e[2]) + "</physicalextents><bounds><minx>0</minx><miny>0</miny><width>" + ext[0]
+                + "</width><height>" + ext[1] + "</height></bounds><yaxis>" + X(e[3]) + "</yaxis><levels><level id=\"0\" options=\"obj\">*</level></levels></environment>");
+        }
+
+        Response Scene(Request q) {
+            string only = q["onlyid"];
+            string env = q["id"];
+            var live = Live();
+            var sb = new StringBuilder("<scene>");
+            foreach (var a in Rows("assets.csv")) {
+                if (only != null ? a[0] != only : (a[2] != env && a[0] != env)) continue;
+                sb.Append("<asset id=\"" + a[0] + "\" name=\"" + X(a[1]) + "\" model=\"" + a[3] + "\" position=\"" + Commas(a[4]) + "\" rotation=\"" + Commas(a[5]) + "\" scale=\"" + Commas(a[6]) + "\"");
+                if (a[7] != "") sb.Append(" relativeto=\"" + a[7] + "\"");
+                sb.Append(">");
+                foreach (var v in Rows("values.csv").Where(v => v[0] == a[0])) {
+                    string code = v[0] + ":" + v[1] + ":" + v[2], cur;
+                    live.TryGetValue(code, out cur);
+                    string type = PropType(v[1]);
+                    string attr = type == "MEASUREMENT" ? "measurement" : type == "STATUS" ? "status" : type == "TEXT" ? "text" : "value";
+                    sb.Append("<value id=\"" + v[1] + "\" proptype=\"" + X(type) + "\" " + attr + "=\"@" + X(code) + ":" + X(cur ?? "") + "\" units=\"" + X(v[3]) + "\" min=\"" + v[4] + "\" max=\"" + v[5] + "\"/>");
+                }
+                sb.Append("</asset>");
+            }
+            return Response.Text(sb + "</scene>");
+        }
+
+        Response AssetInfo(string id) {
+            var live = Live();
+            var props = Rows("properties.csv");
+            var sb = new StringBuilder("<asset id=\"" + X(id) + "\">");
+            foreach (var v in Rows("values.csv").Where(v => v[0] == id)) {
+                var p = props.FirstOrDefault(r => r[0] == v[1]);
+                string code = v[0] + ":" + v[1] + ":" + v[2], cur;
+                live.TryGetValue(code, out cur);
+                sb.Append("<property id=\"" + v[1] + "\" name=\"" + X(p != null ? p[1] : v[2]) + "\" type=\"" + X(p != null ? p[2] : "TEXT") + "\"><value live=\"" + X(code) + "\">" + X(cur) + "</value></property>");
+            }
+            return Response.Text(sb + "</asset>");
+        }
+
+        // links.csv: from,to,rel. For an environment: every asset in it; with individual=true: that asset only.
+        Response Relationships(string id, bool individual) {
+            var ids = individual ? new List<string> { id } : Rows("assets.csv").Where(a => a[2] == id).Select(a => a[0]).ToList();
+            var links = Rows("links.csv");
+            var sb = new StringBuilder("<relationships>");
+            foreach (string a in ids) {
+                sb.Append("<asset id=\"" + a + "\">");
+                foreach (var l in links.Where(l => l[1] == a)) sb.Append("<relationship from=\"" + l[0] + "\" rel=\"" + l[2] + "\"/>");
+                foreach (var l in links.Where(l => l[0] == a)) sb.Append("<relationship to=\"" + l[1] + "\" rel=\"" + l[2] + "\"/>");
+                sb.Append("</asset>");
+            }
+            return Response.Text(sb + "</relationships>");
+        }
+
+        // alerts.csv: asset,id,name,state; a live value at {asset}:-1:{id} overrides the state.
+        Response Alerts(string env) {
+            var live = Live();
+            var sb = new StringBuilder("<alerts>");
+            foreach (var r in Rows("alerts.csv").Where(r => InEnv(r[0], env))) {
+                string state;
+                if (!live.TryGetValue(r[0] + ":-1:" + r[1], out state)) state = r[3];
+                sb.Append("<alert asset=\"" + r[0] + "\" id=\"" + r[1] + "\" name=\"" + X(r[2]) + "\" state=\"" + X(state) + "\"/>");
+            }
+            return Response.Text(sb + "</alerts>");
+        }
+
+        /// <summary>history.csv rows code,time (UTC yyyy-MM-dd HH:mm:ss),value of one code, in time order.</summary>
+        List<KeyValuePair<DateTime, string>> Samples(string code) {
+            return Rows("history.csv").Where(r => r[0] == code)
+                .Select(r => new KeyValuePair<DateTime, string>(DateTime.SpecifyKind(DateTime.ParseExact(r[1], Stamp, Inv), DateTimeKind.Utc), r[2]))
+                .OrderBy(s => s.Key).ToList();
+        }
+
+        // gethistorybulk: start/end in UTC, lines epoch,index,value. The .php form: local times, lines "date,index,value".
+        // Each point gives the value in force at start, then every sample up to end; avg/min/max give one aggregate line.
+        Response History(Request q, bool local) {
+            DateTimeStyles style = local ? DateTimeStyles.AssumeLocal | DateTimeStyles.AdjustToUniversal : DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal;
+            DateTime start = DateTime.ParseExact(q["start"], Stamp, Inv, style), end = DateTime.ParseExact(q["end"], Stamp, Inv, style);
+            string fn = q["function"] ?? "";
+            string[] points = (q["points"] ?? "").Split(new[] { q["delimiter"] ?? "_" }, StringSplitOptions.RemoveEmptyEntries);
+            var sb = new StringBuilder();
+            Func<DateTime, string> when = t => local ? t.ToLocalTime().ToString(Stamp, Inv) : ((long)(t - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds).ToString(Inv);
+            for (int i = 0; i < points.Length; i++) {
+                var s = Samples(points[i]);
+                var before = s.LastOrDefault(x => x.Key <= start);
+                var inRange = s.Where(x => x.Key > start && x.Key <= end).ToList();
+                if (before.Value != null) inRange.Insert(0, new KeyValuePair<DateTime, string>(start, before.Value));
+                if (inRange.Count == 0) continue;
+                if (fn == "avg" || fn == "min" || fn == "max") {
+                    var nums = inRange.Select(x => double.Parse(x.Value, Inv)).ToList();
+                    double agg = fn == "avg" ? nums.Average() : fn == "min" ? nums.Min() : nums.Max();
+                    sb.Append(when(start) + "," + i + "," + agg.ToString(Inv) + "\n");
+                }
+                else foreach (var x in inRange) sb.Append(when(x.Key) + "," + i + "," + x.Value + "\n");
+            }
+            return Response.Text(sb.ToString(), "text/plain");
+        }
+
+        // trackobject: the asset's {id}:13:position history ("x,y,z") as "date TAB x TAB y TAB z" lines.
+        Response Track(Request q) {
+            DateTime end = q["end"] != null ? DateTime.ParseExact(q["end"], Stamp, Inv, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal) : DateTime.UtcNow;
+            DateTime start = q["start"] != null ? DateTime.ParseExact(q["start"], Stamp, Inv, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal) : end.AddSeconds(-double.Parse(q["span"] ?? "3600", Inv));
+            var sb = new StringBuilder();
+            foreach (var x in Samples(q["id"] + ":13:position").Where(x => x.Key >= start && x.Key <= end))
+                sb.Append(x.Key.ToString(Stamp, Inv) + "\t" + x.Value.Replace(",", "\t") + "\n");
+            return Response.Text(sb.ToString(), "text/plain");
+        }
+
+        // setlocation: position/rotation/scale ("x,y,z" or "x, y, z") stored into the asset's row of assets.csv.
+        Response SetLocation(Request q) {
+            var rows = Rows("assets.csv");
+            var a = rows.FirstOrDefault(r => r[0] == q["id"]);
+            if (a == null) return Response.NotFound();
+            Func<string, string> spaced = v => string.Join(" ", v.Split(',').Select(p => p.Trim()));
+            if (q["position"] != null) a[4] = spaced(q["position"]);
+            if (q["rotation"] != null) a[5] = spaced(q["rotation"]);
+            if (q["scale"] != null) a[6] = spaced(q["scale"]);
+            WriteRows("assets.csv", rows);
+            return Response.Text("<result>location of " + X(a[1]) + " saved</result>");
+        }
+
+        // The web-polled value (WebPollUpdate): a live code's value with its units and range from values.csv.
+        Response Measurement(string code) {
+            string cur;
+            if (code == null || !Live().TryGetValue(code, out cur)) return Response.NotFound();
+            string[] c = code.Split(':');
+            var v = Rows("values.csv").FirstOrDefault(r => c.Length == 3 && r[0] == c[0] && r[1] == c[1] && r[2] == c[2]);
+            return Response.Text("<point><measurement>" + X(cur) + "</measurement><units>" + X(v != null ? v[3] : "") + "</units><min>"
+                + (v != null ? v[4] : "") + "</min><max>" + (v != null ? v[5] : "") + "</max></point>");
+        }
+
+        Response Subscribe(string codes) {
+            string id = (nextId++).ToString();
+            var sub = new Subscription();
+            foreach (string c in codes.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)) sub.Sent[c] = null;
+            subscriptions[id] = sub;
+            return Response.Text("<subscription><id>" + id + "</id>" + Changes(sub) + "</subscription>");
+        }
+
+        Response Update(string id) {
+            Subscription sub;
+            if (id == null || !subscriptions.TryGetValue(id, out sub)) return new Response { Status = 404, Body = Encoding.UTF8.GetBytes("<error>unknown subscription</error>") };
+            string points = Changes(sub);
+            string msgs = string.Concat(sub.Messages.Select(m => "<message code=\"" + X(m[0]) + "\" value=\"" + X(m[1]) + "\"/>"));
+            sub.Messages.Clear();
+            return Response.Text("<update>" + points + msgs + "</update>");
+        }
+
+        /// <summary>The subscribed points whose live value differs from what this subscriber was last sent.</summary>
+        string Changes(Subscription sub) {
+            var live = Live();
+            var sb = new StringBuilder();
+            foreach (string code in sub.Sent.Keys.ToList()) {
+                string v;
+                if (!live.TryGetValue(code, out v) || v == sub.Sent[code]) continue;
+                sub.Sent[code] = v;
+                sb.Append("<point code=\"" + X(code) + "\" value=\"" + X(v) + "\"/>");
+            }
+            return sb.ToString();
+        }
+
+        // ---------- LAN discovery ----------
+        // Answers "ARDISCOVER|{name}" for each name in site.txt "announce" with "ARDIANNOUNCE|{name}|{webPort}|{webPort}".
+        void Announce() {
+            while (true) {
+                IPEndPoint from = new IPEndPoint(IPAddress.Any, 0);
+                byte[] got;
+                try { got = discovery.Receive(ref from); } catch { return; }
+                string[] ask = Encoding.UTF8.GetString(got).Split('|');
+                if (ask.Length != 2 || ask[0] != "ARDISCOVER") continue;
+                if (!SiteValue("announce", "ARDI").Split(',').Select(n => n.Trim()).Contains(ask[1])) continue;
+                byte[] reply = Encoding.UTF8.GetBytes("ARDIANNOUNCE|" + ask[1] + "|" + WebPort + "|" + WebPort);
+                try { discovery.Send(reply, reply.Length, from); } catch { }
+            }
+        }
+    }
+}

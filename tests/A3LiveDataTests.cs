@@ -1,0 +1,83 @@
+using System;
+using System.IO;
+using ARDI;
+using ArdiServer;
+using UnityEngine;
+using Xunit;
+
+public class A3LiveDataTests {
+    /// <summary>A stand-in ARDI server on a free loopback port, serving a data folder written here from name/content pairs.</summary>
+    static ArdiStandIn Server(int discoveryPort, params string[] files) {
+        string folder = Path.Combine(Path.GetTempPath(), "ardi-" + Path.GetRandomFileName());
+        Directory.CreateDirectory(folder);
+        for (int i = 0; i < files.Length; i += 2) File.WriteAllText(Path.Combine(folder, files[i]), files[i + 1]);
+        var s = new ArdiStandIn(folder, ArdiStandIn.FreePort(), 0, discoveryPort);
+        s.Start();
+        return s;
+    }
+
+    [Fact]
+    public void WebPolledValueShowsTheServersMeasurementAndFollowsItsChanges() {
+        Engine.Fresh(0.1f);
+        var server = Server(0, "values.csv", "asset,property,node,units,min,max\n2,3,measurement,C,0,100\n",
+            "live.csv", "code,value\n2:3:measurement,21.5\n");
+        try {
+            var g = new GameObject("Gauge");
+            g.SetActive(false);
+            TextMesh text = g.AddComponent<TextMesh>();
+            var poll = g.AddComponent<WebPollUpdate>();
+            poll.URL = ":" + server.WebPort + "/api/measurement?code=2:3:measurement";
+            poll.RefreshTime = 1;
+            g.SetActive(true);
+            Assert.True(EngineLoop.RunUntil(() => text.text == "21.5C"));
+            server.SetLive("2:3:measurement", "30");
+            Assert.True(EngineLoop.RunUntil(() => text.text == "30C"));
+        }
+        finally { server.Stop(); }
+    }
+
+    [Fact]
+    public void DiscoveryFindsTheServerAnnouncedOnLoopbackAndNothingForAnotherName() {
+        int port = ArdiStandIn.FreePort();
+        var server = Server(port, "site.txt", "name=Plant\nannounce=ARDI,SiteSight\n");
+        string oldAddress = AutoDiscoveryClient.BroadcastAddress;
+        int oldPort = AutoDiscoveryClient.DiscoveryPort;
+        try {
+            AutoDiscoveryClient.BroadcastAddress = "127.0.0.1";
+            AutoDiscoveryClient.DiscoveryPort = port;
+            var found = new ARCC.AutoDiscoveryClient { ServerName = "SiteSight" }.GetRunningServer();
+            Assert.Equal("127.0.0.1", found.Endpoint.Address.ToString());
+            Assert.Equal(server.WebPort, found.WebServerPort);
+            Assert.Null(new AutoDiscoveryClient { ServerName = "Elsewhere", Timeout = 300 }.GetRunningServer());
+        }
+        finally {
+            AutoDiscoveryClient.BroadcastAddress = oldAddress;
+            AutoDiscoveryClient.DiscoveryPort = oldPort;
+            server.Stop();
+        }
+    }
+
+    [Fact]
+    public void MovementTraceDrawsATubeThroughTheRecordedPositionsAndTheBeaconRunsAlongIt() {
+        Engine.Fresh(0.1f);
+        var g = new GameObject("Forklift");
+        var trace = g.AddComponent<MovementTraceFromHistory>();
+        trace.BeaconPrefab = new GameObject("Beacon");
+        var tracer = g.AddComponent<Tracing3D>();
+        tracer.Tracker = trace;
+        DateTime t0 = new DateTime(2026, 1, 5, 8, 0, 0, DateTimeKind.Utc);
+        for (int i = 0; i < 4; i++) trace.AddPoint(t0.AddMinutes(5 * i), new Vector3(5 + 3 * i, 0, 20));
+        trace.Regenerate();
+        EngineLoop.RunFrames(2);
+
+        Mesh tube = GameObject.Find("ForkliftTrail Renderer").GetComponent<MeshFilter>().mesh;
+        Assert.Equal(4 + 3 * 5 * 4, tube.vertexCount);
+        Assert.Equal(new Vector3(14, 0, 20), trace.Beacon.transform.position);
+
+        tracer.Running = true;
+        EngineLoop.RunFrames(25);
+        Vector3 p = trace.Beacon.transform.position;
+        Assert.InRange(p.x, 5.5f, 8f);
+        Assert.Equal(20f, p.z, 3);
+    }
+}
