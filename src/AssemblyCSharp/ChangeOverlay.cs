@@ -229,7 +229,7 @@ public class ChangeOverlay : MonoBehaviour, IDSSSubscriber {
 
     void Update()
     {
-        if ((LiveSource.Stat == DynamicServerSource.Status.Idle) || (LiveSource.Stat == DynamicServerSource.Status.Error))
+        if ((LiveSource.Stat == DynamicServerSource.Status.Disconnected) || (LiveSource.Stat == DynamicServerSource.Status.Error))
         {
             WaitTimer = Time.time;
             ToggleButton.color = Color.yellow;

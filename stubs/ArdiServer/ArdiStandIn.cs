@@ -180,7 +180,7 @@ namespace ArdiServer {
             var sb = new StringBuilder("<ardi><name>" + X(SiteValue("name", "ARDI")) + "</name>");
             sb.Append("<authrequired>" + X(SiteValue("authrequired", "no")) + "</authrequired>");
             if (site.ContainsKey("site")) sb.Append("<sites><site url=\"" + X(site["site"].ToLower().Replace(' ', '_')) + "\">" + X(site["site"]) + "</site></sites>");
-            sb.Append("<service name=\"web\" port=\"" + WebPort + "\"/><service name=\"data\" port=\"" + DataPort + "\" host=\"127.0.0.1\"/>");
+            sb.Append("<service name=\"web\" port=\"" + WebPort + "\"/><service name=\"data\" port=\"" + DataPort + "\"/>");
             foreach (var kv in site.Where(k => k.Key.StartsWith("setting.")))
                 sb.Append("<setting name=\"" + X(kv.Key.Substring(8)) + "\">" + X(kv.Value) + "</setting>");
             return Response.Text(sb + "</ardi>");

@@ -49,7 +49,7 @@ public class UpdateConnectionButtonProps : MonoBehaviour
 			AR.ButtonAnimator.SetBool("Subscribed", true);
 		}
 
-		if (Src.Stat == DynamicServerSource.Status.NotProcessing)
+		if (Src.Stat == DynamicServerSource.Status.Disconnected)
 		{
 			AR.ButtonAnimator.SetBool("WantSubscription", true);
 			AR.ButtonAnimator.SetBool("Subscribed", false);

@@ -143,7 +143,7 @@ public class ConnectionDetails : UITransition {
             return;
         }
 
-        if(Srv.Connection == ARDIServer.ConnectionStatus.none)
+        if(Srv.Connection == ARDIServer.ConnectionStatus.disconnected)
         {
             Status.text = "No ARDI Connection Available"; NewConnection = true;
         }
