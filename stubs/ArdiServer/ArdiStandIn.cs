@@ -156,7 +156,11 @@ namespace ArdiServer {
                     case "/api/gethistorybulk.php": return History(q, true);
                     case "/api/trackobject": return Track(q);
                     case "/api/setlocation":
-                    case "/api/setlocation.php": return SetLocation(q);
+                    case "/api/setlocation.php":
+                    case "/api/setarlocation.php": return SetLocation(q);
+                    case "/api/ve/pipework": return Pipework(q);
+                    case "/api/asset/effects": return Effects(q);
+                    case "/api/saveconnection": return SaveConnection(q);
                     case "/api/measurement": return Measurement(q["code"]);
                     case "/subscribe": return Subscribe(q["codes"] ?? "");
                     case "/update": return Update(q["id"]);
@@ -386,6 +390,47 @@ namespace ArdiServer {
             if (q["scale"] != null) a[6] = spaced(q["scale"]);
             WriteRows("assets.csv", rows);
             return Response.Text("<result>location of " + X(a[1]) + " saved</result>");
+        }
+
+        // ve/pipework: the pipe of relationship rel on asset id, one point token per line in pipes/{id}_{rel}.txt; no points = delete.
+        Response Pipework(Request q) {
+            string f = PathOf("pipes/" + q["id"] + "_" + q["rel"] + ".txt");
+            var points = Enumerable.Range(1, 1000).Select(i => q["point" + i]).TakeWhile(p => p != null).ToList();
+            if (points.Count == 0 && !string.IsNullOrEmpty(q["points"])) points = q["points"].Split('|').ToList();
+            if (points.Count == 0) { if (File.Exists(f)) File.Delete(f); return Response.Text("<result>pipe removed</result>"); }
+            Directory.CreateDirectory(PathOf("pipes"));
+            File.WriteAllLines(f, points);
+            return Response.Text("<result>" + points.Count + " pipe points saved</result>");
+        }
+
+        // asset/effects: POST stores the effect and its atr_ attributes in effects/{id}.txt; GET lists them as behaviours.
+        Response Effects(Request q) {
+            string f = PathOf("effects/" + q["id"] + ".txt");
+            if (q.Method == "POST") {
+                var kept = File.Exists(f) ? File.ReadAllLines(f).Where(l => !l.StartsWith(q["effect"] + "|")).ToList() : new List<string>();
+                kept.Add(q["effect"] + "|" + string.Join("|", q.Form.Where(k => k.Key.StartsWith("atr_")).Select(k => k.Key.Substring(4) + "=" + k.Value)));
+                Directory.CreateDirectory(PathOf("effects"));
+                File.WriteAllLines(f, kept);
+                return Response.Text("<result>effect saved</result>");
+            }
+            var sb = new StringBuilder("<effects>");
+            if (File.Exists(f))
+                foreach (string l in File.ReadAllLines(f)) {
+                    string[] p = l.Split('|');
+                    sb.Append("<" + p[0]);
+                    foreach (string a in p.Skip(1).Where(a => a.Contains("="))) sb.Append(" " + a.Substring(0, a.IndexOf('=')) + "=\"" + X(a.Substring(a.IndexOf('=') + 1)) + "\"");
+                    sb.Append("/>");
+                }
+            return Response.Text(sb + "</effects>");
+        }
+
+        // saveconnection: a link fromid -> toid (relationship rel) added to links.csv.
+        Response SaveConnection(Request q) {
+            var rows = Rows("links.csv");
+            string rel = q["rel"] ?? "0";
+            if (!rows.Any(r => r[0] == q["fromid"] && r[1] == q["toid"] && r[2] == rel)) rows.Add(new[] { q["fromid"], q["toid"], rel });
+            WriteRows("links.csv", rows);
+            return Response.Text("<result>connection saved</result>", "text/plain");
         }
 
         // The web-polled value (WebPollUpdate): a live code's value with its units and range from values.csv.
