@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using ARDI;
 using ArdiServer;
 using UnityEngine;
@@ -16,6 +17,11 @@ public class A3LiveDataTests {
         return s;
     }
 
+    /// <summary>Runs frames until the condition holds, giving the HTTP threads real time (a millisecond a frame).</summary>
+    static bool Until(Func<bool> condition) {
+        return EngineLoop.RunUntil(() => { Thread.Sleep(1); return condition(); }, 20000);
+    }
+
     [Fact]
     public void WebPolledValueShowsTheServersMeasurementAndFollowsItsChanges() {
         Engine.Fresh(0.1f);
@@ -29,9 +35,9 @@ public class A3LiveDataTests {
             poll.URL = ":" + server.WebPort + "/api/measurement?code=2:3:measurement";
             poll.RefreshTime = 1;
             g.SetActive(true);
-            Assert.True(EngineLoop.RunUntil(() => text.text == "21.5C"));
+            Assert.True(Until(() => text.text == "21.5C"));
             server.SetLive("2:3:measurement", "30");
-            Assert.True(EngineLoop.RunUntil(() => text.text == "30C"));
+            Assert.True(Until(() => text.text == "30C"));
         }
         finally { server.Stop(); }
     }
