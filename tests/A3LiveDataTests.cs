@@ -86,4 +86,31 @@ public class A3LiveDataTests {
         Assert.InRange(p.x, 5.5f, 8f);
         Assert.Equal(20f, p.z, 3);
     }
+
+    [Fact]
+    public void RecordedHistoryGivesTheRecordInForceStepsByGranularityAndStopsAfterTheEnd() {
+        string file = Path.Combine(Path.GetTempPath(), "mvx-" + Path.GetRandomFileName() + ".txt");
+        File.WriteAllText(file, "Time\tTT101\tPT200\n2026-01-05 08:00:00\t20.5\t1.5\n2026-01-05 08:01:00\t22\t1.25\n\n2026-01-05 08:02:00\t25\t1\n");
+        var provider = new Historian.TDHistoryProvider();
+        provider.Open(file);
+        Assert.Equal("PT200", provider.Fields[1].Name);
+        var history = new Historian.InterHistory(provider) { Granularity = 60 };
+        Assert.True(history.Begin());
+
+        history.CurrentTime = new DateTime(2026, 1, 5, 7, 59, 0);
+        history.Update();
+        Assert.Equal(Historian.InterHistory.RecordingState.before, history.State);
+        history.CurrentTime = new DateTime(2026, 1, 5, 8, 1, 59);
+        history.Update();
+        Assert.Equal(Historian.InterHistory.RecordingState.during, history.State);
+        Assert.Equal(22f, history.Record.Values[0].Value);
+        Assert.Equal(1.25f, history.Record.Values[1].Value);
+        history.CurrentTime = new DateTime(2026, 1, 5, 8, 2, 30);
+        history.Update();
+        Assert.Equal(Historian.InterHistory.RecordingState.during, history.State);
+        history.CurrentTime = new DateTime(2026, 1, 5, 8, 3, 0);
+        history.Update();
+        Assert.Equal(Historian.InterHistory.RecordingState.after, history.State);
+        Assert.Equal(25f, history.Record.Values[0].Value);
+    }
 }
