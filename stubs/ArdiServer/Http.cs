@@ -72,8 +72,12 @@ namespace ArdiServer {
         void Serve(TcpClient c) {
             using (c) {
                 try {
+                    c.ReceiveTimeout = 10000;
                     Stream s = c.GetStream();
-                    string[] first = (ReadLine(s) ?? "").Split(' ');
+                    // Plain HTTP only: a TLS handshake (the client's https probe) is closed at once, so the client falls back to http.
+                    int b0 = s.ReadByte();
+                    if (b0 == -1 || b0 == 0x16) return;
+                    string[] first = ((char)b0 + (ReadLine(s) ?? "")).Split(' ');
                     if (first.Length < 2) return;
                     var req = new Request { Method = first[0] };
                     var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
