@@ -24,8 +24,19 @@ public static class Scenes {
 
         GameObject core = Prepare("DataCore");
         core.AddComponent<DataCore>();
+        core.AddComponent<FaderSystem>();
+        core.AddComponent<SearchIndex>();
+        core.AddComponent<EnvironmentConstraints>();
+        core.AddComponent<ControlSystem>();
+        core.AddComponent<SceneReloader>();
+        core.AddComponent<ShowTagged>();
+
+        GameObject events = Prepare("EventSystem");
+        events.AddComponent<UnityEngine.EventSystems.EventSystem>();
+        events.AddComponent<UnityEngine.EventSystems.StandaloneInputModule>();
 
         camera.SetActive(true);
         core.SetActive(true);
+        events.SetActive(true);
     }
 }
