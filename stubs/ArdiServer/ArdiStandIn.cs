@@ -162,6 +162,7 @@ namespace ArdiServer {
                     case "/api/asset/effects": return Effects(q);
                     case "/api/saveconnection": return SaveConnection(q);
                     case "/api/measurement": return Measurement(q["code"]);
+                    case "/tools/digitaltexture/gettexture": return FileReply(PathOf("digitaltextures/" + q["property"] + "_" + q["value"] + ".png"), "image/png");
                     case "/subscribe": return Subscribe(q["codes"] ?? "");
                     case "/update": return Update(q["id"]);
                     case "/unsubscribe": subscriptions.Remove(q["id"] ?? ""); return Response.Text("<unsubscribed/>");
