@@ -30,6 +30,7 @@ public static class Scenes {
         core.AddComponent<ControlSystem>();
         core.AddComponent<SceneReloader>();
         core.AddComponent<ShowTagged>();
+        core.AddComponent<IndicatorVis>();
 
         GameObject events = Prepare("EventSystem");
         events.AddComponent<UnityEngine.EventSystems.EventSystem>();
