@@ -258,4 +258,22 @@ public class A4ScriptsTests {
         EngineLoop.RunFrames(600);
         Assert.Equal(new Vector3(0, 2, 10), drone.transform.position);
     }
+
+    [Fact]
+    public void AttributesFillFieldsByTypeAnyCaseAndAFalseIfOrCleanupRuleHoldsItsSteps() {
+        ScriptSystemNewUI ui = ScriptPanel();
+        Asset("Pump 1");
+        ScriptSystem2 script = ScriptSystem2.Run(null, "<script><pause TIME='0.2'/><cameralookat target='Pump 1' timing='soon'/>" +
+            "<moveobject target='Pump 1' to='Pump 1' offset='0,0,0' timing='0.25'/><if property='Mode' value='X'><pause time='9'/></if>" +
+            "<comment text='kept'/><cleanup cleanpersistent='no'/><pause time='1'/><cleanup/><pause time='1'/></script>");
+        Assert.Equal("0.2", ((pause)script.GetStep(0)).time);
+        Assert.Equal(2f, ((cameralookat)script.GetStep(1)).Timing);
+        Assert.Equal(0.25f, ((moveobject)script.GetStep(2)).Timing);
+        EngineLoop.RunFrames(40);
+        Assert.True(ui.UI.activeSelf);      // a persistent caption outlives a cleanup that spares persistent steps
+        EngineLoop.RunFrames(60);
+        Assert.False(ui.UI.activeSelf);
+        EngineLoop.RunFrames(70);
+        Assert.True(script == null);        // the false if skipped its 9 s pause
+    }
 }
