@@ -218,7 +218,7 @@ public class DynamicLayoutManager : MonoBehaviour
 
         foreach (PositionDetail BC in Details)
         {
-            List<GameObject> Lines = RV.DisplayRelationship(BC.GO, Relationship, RelationshipVis.Direction.Both);
+            List<GameObject> Lines = new List<GameObject>(RV.DisplayRelationship(BC.GO, Relationship, RelationshipVis.Direction.Both));
             foreach (GameObject L in Lines)
             {
                 LineSet.Add(L);

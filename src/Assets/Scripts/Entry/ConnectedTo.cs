@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class ConnectedTo : MonoBehaviour {
 
-	public enum ConnectionType {component, feed, isolationpoint}
+	public enum ConnectionType {component, feed, isolationpoint, feedinto}
 	public string Name;
 	public ConnectionType CType;
 	public GameObject To;

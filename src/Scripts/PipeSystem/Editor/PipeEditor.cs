@@ -9,15 +9,15 @@ namespace PipeSystem {
 
 		public Material PipeMaterial;
 
-		public Superpipe Pipe;
+		public PipeSystem_Superpipe Pipe;
 
-		private List<SuperpipeElement> ControlPoints = new List<SuperpipeElement>();
+		private List<PipeSystem_SuperpipeElement> ControlPoints = new List<PipeSystem_SuperpipeElement>();
 
-		public Dictionary<GameObject, SuperpipeElement> ControlPointLinks = new Dictionary<GameObject, SuperpipeElement>();
+		public Dictionary<GameObject, PipeSystem_SuperpipeElement> ControlPointLinks = new Dictionary<GameObject, PipeSystem_SuperpipeElement>();
 
 
 		public void ClearControlPoints() {
-			foreach (KeyValuePair<GameObject, SuperpipeElement> pair in ControlPointLinks) {
+			foreach (KeyValuePair<GameObject, PipeSystem_SuperpipeElement> pair in ControlPointLinks) {
 				Destroy(pair.Key);
 			}
 
@@ -36,14 +36,14 @@ namespace PipeSystem {
 				return;
 			}
 
-			List<SuperpipeElement> toScan = new List<SuperpipeElement>();
+			List<PipeSystem_SuperpipeElement> toScan = new List<PipeSystem_SuperpipeElement>();
 			toScan.Add(Pipe.SuperBaseElement);
 			while(toScan.Count > 0) {
-				SuperpipeElement current = toScan[0];
+				PipeSystem_SuperpipeElement current = toScan[0];
 				ControlPoints.Add(current);
 				if(current.Children != null) {
 					foreach(GameObject child in current.Children) {
-						SuperpipeElement pc = child.GetComponent<SuperpipeElement>();
+						PipeSystem_SuperpipeElement pc = child.GetComponent<PipeSystem_SuperpipeElement>();
 						if(pc != null) {
 							toScan.Add(pc);
 						}
@@ -53,7 +53,7 @@ namespace PipeSystem {
 			}
 
 			int count = 0;
-			foreach(SuperpipeElement element in ControlPoints) {
+			foreach(PipeSystem_SuperpipeElement element in ControlPoints) {
 				GameObject target = GameObject.CreatePrimitive(PrimitiveType.Sphere);
 				target.name = "Pipe Control Point "+(++count);
 				target.layer = LayerMask.NameToLayer("Editor");
@@ -65,7 +65,7 @@ namespace PipeSystem {
 
 				ControlPointLinks.Add(target, element);
 
-				if(element.gameObject.GetComponent<Superpipe>() != null || element.ConnectedAssetID != null) {
+				if(element.gameObject.GetComponent<PipeSystem_Superpipe>() != null || element.ConnectedAssetID != null) {
 					target.GetComponent<MeshRenderer>().material = this.PrimaryCPMaterial;
 				} else {
 					target.GetComponent<MeshRenderer>().material = this.CPMaterial;
@@ -78,7 +78,7 @@ namespace PipeSystem {
 		}
 
 		private void OnDisable() {
-			foreach (KeyValuePair<GameObject, SuperpipeElement> pair in ControlPointLinks) {
+			foreach (KeyValuePair<GameObject, PipeSystem_SuperpipeElement> pair in ControlPointLinks) {
 				Destroy(pair.Key);
 			}
 
