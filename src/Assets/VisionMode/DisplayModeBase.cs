@@ -191,7 +191,8 @@ public partial class DisplayModeBase : MonoBehaviour, EscapableAction
     public enum DisplayModeStyle
     {
         normal,
-        bargraph
+        bargraph,
+        Analogue
     }
 
     public enum RangeMode
@@ -206,7 +207,9 @@ public partial class DisplayModeBase : MonoBehaviour, EscapableAction
     {
         Off,
         Rings,
-        Indicators
+        Indicators,
+        Values,
+        Colour
     }
 
     public struct RegionInfo
@@ -336,7 +339,7 @@ public partial class DisplayModeBase : MonoBehaviour, EscapableAction
                         DisplayMode DM = r.gameObject.GetComponent<DisplayMode>();
                         if (DM != null)
                         {
-                            if (DM.Visible)
+                            if (DM.Visible != DisplayMode.Visibility.always)
                             {
 
                             }

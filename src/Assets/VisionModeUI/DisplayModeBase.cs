@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using System;
 using System.Diagnostics;
 
-using TORDETIX;
 
 /// <summary>
 ///  Display Mode Base
@@ -917,11 +916,6 @@ public partial class DisplayModeBase : MonoBehaviour, EscapableAction {
         GO.active = Act;
     }
     
-    public enum RangeMode
-    {
-        camera,full,locked,scene
-    }
-
 	public void LockRange(float Min, float Max){
 		Locked = true;
 		LockLow = Min;

@@ -1,7 +1,5 @@
-using Obvemex.Mediapipe.Scripts;
 using System.Collections.Generic;
 using System.Diagnostics;
-using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

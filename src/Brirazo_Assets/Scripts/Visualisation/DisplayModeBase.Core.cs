@@ -561,4 +561,139 @@ public partial class DisplayModeBase : MonoBehaviour, EscapableAction {
             U.R = I.ToArray();
         } 
     }
+
+    /// <summary>
+    /// Seconds since 1970 (UTC), the form the ARDI server takes its time arguments in.
+    /// </summary>
+    private long EpochTime(System.DateTime When)
+    {
+        return (long)(When.ToUniversalTime() - new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc)).TotalSeconds;
+    }
+
+    /// <summary>
+    /// Frame driver: a changed ModeName starts a transition; otherwise the active mode's assets are coloured
+    /// and the view range follows the values (or stays where it was locked).
+    /// </summary>
+    private void Update()
+    {
+        if (ModeName != OldModeName || SubModeName != OldSubMode)
+        {
+            if (LoadingTransition) return;
+            OldModeName = ModeName;
+            OldSubMode = SubModeName;
+            InTransition = true;
+            ScreenTransition.SetBool("Transitioning", true);
+
+            CustomSamplerEnabled = ModeName.StartsWith("*") && CustomSampler != null;
+            ActiveMode = null;
+            if (CustomSamplerEnabled)
+            {
+                ActiveMode = new DisplayModeInfo();
+                ActiveMode.Name = ModeName;
+                ActiveMode.Title = CustomSampler.Name;
+            }
+            else if (ModeName != "" && ModeName.ToLower() != "none")
+            {
+                for (int i = 0; i < DisplayModes.Length; i++)
+                {
+                    if (DisplayModes[i].Name == ModeName) { ActiveMode = DisplayModes[i]; ModeID = i; break; }
+                }
+                if (ActiveMode == null)
+                {
+                    Debug.LogWarning("Display mode " + ModeName + " is not in the configuration");
+                    ModeName = OldModeName = "";
+                    InTransition = false;
+                    ScreenTransition.SetBool("Transitioning", false);
+                    return;
+                }
+            }
+            BeginTransition();
+            return;
+        }
+
+        if (ActiveMode == null || InTransition) return;
+
+        if (UpdateAssetVis(ViewMaximum - ViewMinimum))
+        {
+            if (Locked)
+            {
+                ViewMinimum = LockLow;
+                ViewMaximum = LockHigh;
+            }
+            else if (SoftLocked)
+            {
+                ViewMinimum = Mathf.Min(ViewMinimum, LowValue);
+                ViewMaximum = Mathf.Max(ViewMaximum, HighValue);
+            }
+            else
+            {
+                ViewMinimum = LowValue;
+                ViewMaximum = HighValue;
+            }
+            RangeDesc = ViewMinimum.ToString("0.##") + " - " + ViewMaximum.ToString("0.##");
+            if (RangeText != null) RangeText.text = RangeDesc;
+        }
+    }
+
+    /// <summary>
+    /// Finishes a transition: the assets of the new mode (or none) are gathered, coloured and the others faded.
+    /// </summary>
+    private void EndTransition()
+    {
+        foreach (VisionModeEffect E in AppliedEffects) E.Unapply();
+        AppliedEffects.Clear();
+        ToUpdate.Clear();
+        ClearMeshMaterials();
+
+        if (ActiveMode == null)
+        {
+            ResetOthers();
+            Escapable.RemoveEscapable(this);
+            foreach (DisplayModeLegend DML in Legends) DML.gameObject.SetActive(false);
+        }
+        else
+        {
+            ActiveVariableSet = new string[] { ActiveMode.Name };
+            ColourLookups[0] = ActiveMode.ColourLookup;
+            ReloadObjectList();
+            foreach (GameObject G in List)
+            {
+                if (Regions.Exists(R => R.Inactive && G.transform.IsChildOf(R.Region.transform))) continue;
+                Renderer[] Rs = G.GetComponentsInChildren<MeshRenderer>();
+                if (Rs.Length == 0) continue;
+                if (CustomSamplerEnabled)
+                {
+                    SharedVariable[] Vs = G.GetComponents<SharedVariable>();
+                    if (!CustomSampler.AllPropertiesPresent(ref Vs)) continue;
+                    List<SharedVariable> VL = new List<SharedVariable>(Vs);
+                    UpdateInfo UI = new UpdateInfo(Rs, Vs);
+                    UI.SEx = CustomSampler.BuildExpression(ref VL);
+                    ToUpdate.Add(UI);
+                    continue;
+                }
+                foreach (SharedVariable V in G.GetComponents<SharedVariable>())
+                {
+                    if (V.Name == ActiveMode.Name)
+                    {
+                        ToUpdate.Add(new UpdateInfo(Rs, V));
+                        break;
+                    }
+                }
+                foreach (VisionModeEffect E in G.GetComponents<VisionModeEffect>())
+                {
+                    E.Apply();
+                    AppliedEffects.Add(E);
+                }
+            }
+            if (ActiveMode.ReplaceOthers && OtherMaterial != null) SetOthers(OtherMaterial);
+            UsingDifShaders = true;
+            SwitchToNormalShaders();
+            Escapable.AddEscapable(this, false);
+            MinimumUpdates = ToUpdate.Count;
+        }
+
+        InTransition = false;
+        ScreenTransition.SetBool("Transitioning", false);
+        RefreshIndicators();
+    }
 }

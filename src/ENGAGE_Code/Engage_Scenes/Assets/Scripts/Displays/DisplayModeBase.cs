@@ -1,14 +1,9 @@
-using Sirenix.OdinInspector;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TMPro;
 using UnityEngine;
 using UnityEngine.XR;
-using UnityStandardAssets.ImageEffects;
-using Valve.Newtonsoft.Json;
 using UnityEngine.UI;
-using MotionToken;
 
 /// <summary>
 /// Controls display colour changing etc.
@@ -683,7 +678,7 @@ public partial class DisplayModeBase : MonoBehaviour, EscapableAction
                         }
                         else
                         {
-                            if (CustomSampler.Aggregator == Sampler.AggregatorType.OFF)
+                            if (CustomSampler.Aggregator == Sampler.AggregatorType.None)
                             {
                                 if (U.VoxelFor == null)
                                 {
@@ -1015,7 +1010,7 @@ public partial class DisplayModeBase : MonoBehaviour, EscapableAction
 
                                     if (ActiveMode != null)
                                     {
-                                        float Scale = ActiveMode.Slide;
+                                        float Scale = ActiveMode.SlideScale;
                                     }
                                     if (U.VoxelFor != null)
                                     {
@@ -1186,7 +1181,7 @@ public partial class DisplayModeBase : MonoBehaviour, EscapableAction
     /// </summary>
     void EnableBoxMode()
     {
-        if (VRCameraState.Style != VRCameraState.Styles.Normal)
+        if (VRCameraState.Style != VRCameraState.VRStyle.none)
             return;
 
         if (ActiveMode != null)
