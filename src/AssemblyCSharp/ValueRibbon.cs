@@ -423,7 +423,7 @@ public class ValueRibbon : DisplayComplexData
     {
         if (Reenabled)
         {
-            if (TimeControlUI.Instance.ARDIPlaybackEngine.Status == ARDIHistoryPlayback.TrackerMode.live)
+            if (TimeControlUI.Instance.ARDIPlaybackEngine.Status == ARDIHistoryPlayback.HistorianStatus.live)
             {
                 FixedDateStart = "";
                 FixedDateEnd = "";

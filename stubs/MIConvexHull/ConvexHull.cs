@@ -85,3 +85,11 @@ namespace MIConvexHull
         static double[] Cross(double[] a, double[] b) => new[] { a[1] * b[2] - a[2] * b[1], a[2] * b[0] - a[0] * b[2], a[0] * b[1] - a[1] * b[0] };
     }
 }
+
+namespace MIConvexHull
+{
+    /// <summary>A cell of a Delaunay triangulation (declared by callers; no triangulation is built here).</summary>
+    public abstract class TriangulationCell<TVertex, TCell> : ConvexFace<TVertex, TCell> where TVertex : IVertex where TCell : ConvexFace<TVertex, TCell>
+    {
+    }
+}

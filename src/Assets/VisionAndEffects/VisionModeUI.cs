@@ -186,7 +186,7 @@ public class VisionModeUI : UITransition
         foreach (var D in DMB.DisplayModes)
         {
             i++;            // So we can overwrite modes if present
-            if (D.Special == DisplayModeInfo.SpecialTypes.none && PresentMap[i] && !D.LowPriority)
+            if (D.Special == DisplayModeInfo.SpecialMode.none && PresentMap[i] && !D.LowPriority)
             {
                 var Name = D.Name;
                 var TLI = new TreeListItem ();
@@ -254,7 +254,7 @@ public class VisionModeUI : UITransition
         TreeListItem LastSpecial = null;
         foreach (var D in DMB.DisplayModes)
         {
-            if (D.Special != DisplayModeInfo.SpecialTypes.none)
+            if (D.Special != DisplayModeInfo.SpecialMode.none)
             {
                 if (!FirstSpecial)          // At the beginning
                 {
@@ -627,7 +627,7 @@ public class VisionModeUI : UITransition
         public bool Open;
     }
 
-    public void SelectDisplayMode(string Mode, string SubType, GameObject Gx, string Comparison = "", bool TogglePanel = false)
+    public void SelectDisplayMode(string Mode, string SubType, GameObject Gx = null, string Comparison = "", bool TogglePanel = false)
     {
         PopupCompareMode = Comparison;
         UnityEngine.Debug.Log ("Switching Mode: '" + Mode + "' / '" + SubType + "'");
