@@ -579,34 +579,35 @@ public partial class DisplayModeBase : MonoBehaviour, EscapableAction {
         if (ModeName != OldModeName || SubModeName != OldSubMode)
         {
             if (LoadingTransition) return;
-            OldModeName = ModeName;
-            OldSubMode = SubModeName;
-            InTransition = true;
-            ScreenTransition.SetBool("Transitioning", true);
-
-            CustomSamplerEnabled = ModeName.StartsWith("*") && CustomSampler != null;
-            ActiveMode = null;
-            if (CustomSamplerEnabled)
+            DisplayModeInfo Next = null;
+            bool Custom = ModeName.StartsWith("*") && CustomSampler != null;
+            if (Custom)
             {
-                ActiveMode = new DisplayModeInfo();
-                ActiveMode.Name = ModeName;
-                ActiveMode.Title = CustomSampler.Name;
+                Next = new DisplayModeInfo();
+                Next.Name = ModeName;
+                Next.Title = CustomSampler.Name;
             }
             else if (ModeName != "" && ModeName.ToLower() != "none")
             {
                 for (int i = 0; i < DisplayModes.Length; i++)
                 {
-                    if (DisplayModes[i].Name == ModeName) { ActiveMode = DisplayModes[i]; ModeID = i; break; }
+                    if (DisplayModes[i].Name == ModeName) { Next = DisplayModes[i]; ModeID = i; break; }
                 }
-                if (ActiveMode == null)
+                if (Next == null)
                 {
+                    // A mode the configuration lacks: say so and leave the scene as it was.
                     Debug.LogWarning("Display mode " + ModeName + " is not in the configuration");
-                    ModeName = OldModeName = "";
-                    InTransition = false;
-                    ScreenTransition.SetBool("Transitioning", false);
+                    ModeName = OldModeName;
+                    SubModeName = OldSubMode;
                     return;
                 }
             }
+            OldModeName = ModeName;
+            OldSubMode = SubModeName;
+            CustomSamplerEnabled = Custom;
+            ActiveMode = Next;
+            InTransition = true;
+            ScreenTransition.SetBool("Transitioning", true);
             BeginTransition();
             return;
         }
@@ -642,6 +643,11 @@ public partial class DisplayModeBase : MonoBehaviour, EscapableAction {
     {
         foreach (VisionModeEffect E in AppliedEffects) E.Unapply();
         AppliedEffects.Clear();
+        foreach (UpdateInfo U in ToUpdate)
+        {
+            if (U.R == null) continue;
+            foreach (Renderer R in U.R) if (R != null) ShaderHistory.Remove(R.gameObject, this, true);
+        }
         ToUpdate.Clear();
         ClearMeshMaterials();
 
@@ -658,7 +664,6 @@ public partial class DisplayModeBase : MonoBehaviour, EscapableAction {
             ReloadObjectList();
             foreach (GameObject G in List)
             {
-                if (Regions.Exists(R => R.Inactive && G.transform.IsChildOf(R.Region.transform))) continue;
                 Renderer[] Rs = G.GetComponentsInChildren<MeshRenderer>();
                 if (Rs.Length == 0) continue;
                 if (CustomSamplerEnabled)
@@ -676,6 +681,7 @@ public partial class DisplayModeBase : MonoBehaviour, EscapableAction {
                     if (V.Name == ActiveMode.Name)
                     {
                         ToUpdate.Add(new UpdateInfo(Rs, V));
+                        GetRegion(G.transform);
                         break;
                     }
                 }

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System;
 using System.Threading;
 using UnityEngine;
-using UnityEngine.VR;
 
 #if UNITY_EDITOR
 using UnityEditor;
@@ -1957,7 +1956,7 @@ public class SurfaceGuidedVoxelSystem : DisplayComplexData {
 
         UnityEngine.Debug.Log("Voxel System Special Shader Being Removed");
 
-        Material master = (Material)Resources.Load("Ixvolix/SGVS/SVGSNormal");
+        Material master = (Material)Resources.Load("Ixvolix/SGVS/SGVSNormal");
 
         MeshRenderer screenRenderer = gameObject.GetComponent<MeshRenderer>();
         screenRenderer.material = master;
