@@ -1,4 +1,3 @@
-using MumbleProtocol;
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -187,7 +186,7 @@ public class VisionModeUI : UITransition
         foreach (var D in DMB.DisplayModes)
         {
             i++;            // So we can overwrite modes if present
-            if (D.Special == DisplayModeInfo.SpecialTypes.none && PresentMap[i] && !D.LowPriority)
+            if (D.Special == DisplayModeInfo.SpecialMode.none && PresentMap[i] && !D.LowPriority)
             {
                 var Name = D.Name;
                 var TLI = new TreeListItem ();
@@ -255,7 +254,7 @@ public class VisionModeUI : UITransition
         TreeListItem LastSpecial = null;
         foreach (var D in DMB.DisplayModes)
         {
-            if (D.Special != DisplayModeInfo.SpecialTypes.none)
+            if (D.Special != DisplayModeInfo.SpecialMode.none)
             {
                 if (!FirstSpecial)          // At the beginning
                 {
@@ -408,7 +407,7 @@ public class VisionModeUI : UITransition
             i++;
         }
 
-        if (VRCameraState.Style != VRCameraState.Modes.desktop)
+        if (VRCameraState.Style != VRCameraState.VRStyle.none)
         {
             VRUI.RefreshDisplayMode();
             VRUIPanel.RefreshDisplayMode();
@@ -628,7 +627,7 @@ public class VisionModeUI : UITransition
         public bool Open;
     }
 
-    public void SelectDisplayMode(string Mode, string SubType, GameObject Gx, string Comparison = "", bool TogglePanel = false)
+    public void SelectDisplayMode(string Mode, string SubType, GameObject Gx = null, string Comparison = "", bool TogglePanel = false)
     {
         PopupCompareMode = Comparison;
         UnityEngine.Debug.Log ("Switching Mode: '" + Mode + "' / '" + SubType + "'");
@@ -770,7 +769,7 @@ public class VisionModeUI : UITransition
                             PopupUI.ClickHandler = HandleMe;
                             ChosenMode = DM.Name;
                             PopupUI.PopupAt(0, 0, PopupListMenu.AppearOnSide.right, Gx, "Select A Sub-Type");
-                            if (VRCameraState.Style != VRCameraState.Modes.desktop)
+                            if (VRCameraState.Style != VRCameraState.VRStyle.none)
                             {
                                 VRUIPanel.Popup(PopupUI.gameObject);
                             }
