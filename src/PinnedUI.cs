@@ -1,4 +1,3 @@
-using SuperSocket.ClientEngine;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;

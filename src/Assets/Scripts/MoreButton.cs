@@ -123,7 +123,7 @@ public class MoreButton : MonoBehaviour
                 Application.OpenURL(LinkedURL);
                 break;
             case "pin":
-                PinnedUI.Pinnie.AddTag(Prop);
+                PinnedUI.Pinnie.AddTag((SharedVariable)Prop);
                 if (VRCameraState.Style != 0)
                 {
                     VRUIPanel.SetPanel("Pins");

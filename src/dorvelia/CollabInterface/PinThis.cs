@@ -1,8 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using SimpleJSON;
-using SuperSocket.ClientEngine;
-using WebSocket4Net;
 
 public class PinThis : MonoBehaviour {
 

@@ -45,7 +45,7 @@ public class AlarmResponse : MonoBehaviour, ISharedPropertyUser {
         if (Prop.Value == AlarmValue) {
             if (!AlarmActive) {
                 AlarmManager.Alarm(new AlarmDetail() {
-                    Name = AlarmName,
+                    Name = AlarmName + " on " + (GetComponent<Identity>() != null ? GetComponent<Identity>().Name : gameObject.name),
                     Comment = Description,
                     Type = Relationship,
                     Stamp = Time.time,

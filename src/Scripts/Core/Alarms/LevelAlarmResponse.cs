@@ -55,7 +55,8 @@ public class LevelAlarmResponse : MonoBehaviour, ISharedPropertyUser {
 
     public void PropertyUpdated() {
         bool Trip = false;
-        float Eval = float.Parse(Prop.Value);
+        float Eval = Prop.AsFloat;
+        if (float.IsNaN(Eval)) return;
        
         Debug.Log("Alarm Comparison for " + Eval + " against " + PointA);
         if (Comparison == ComparisonFunction.High) {
@@ -80,7 +81,7 @@ public class LevelAlarmResponse : MonoBehaviour, ISharedPropertyUser {
             if (!AlarmActive) {
                 Debug.Log("Tripping Alarm! Awwwoooogah!");
                 AlarmManager.Alarm(new AlarmDetail() {
-                    Name = AlarmName,
+                    Name = AlarmName + " on " + (GetComponent<Identity>() != null ? GetComponent<Identity>().Name : gameObject.name),
                     Comment = Description,
                     Type = Relationship,
                     Stamp = Time.time,

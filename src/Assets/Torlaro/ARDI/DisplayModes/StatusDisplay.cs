@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using SocketIO;
 public class StatusIcons : MonoBehaviour, ISharedPropertyUser
 {
     public List<string> Properties = new List<string>();

@@ -96,7 +96,7 @@ public class PinList : UITransition
 			foreach(string items in Items)
 			{
 				string[] item = items.Split('|');
-				if(item.Length == 4)
+				if(item.Length >= 4)
 				{
 					AddPin(item[0], item[1], item[2].Replace('^', '|'), item[3]);
 				}

@@ -159,7 +159,7 @@ public class AlarmUI : UITransition {
                     {
                         try
                         {
-							VW.Properties.Add(SP);
+							VW.Properties.Add((SharedVariable)SP);
 						}
                         catch {
 						}
