@@ -113,7 +113,7 @@ public partial class A6AlarmsTests {
         EngineLoop.RunFrames(1);
 
         Vector3 icon = Camera.main.WorldToScreenPoint(pump.transform.position);
-        Input.mousePosition = new Vector3(icon.x, icon.y - 10, 0);
+        Input.mousePosition = new Vector3(icon.x, icon.y - 20, 0);
         Vector3 from = Camera.main.transform.position;
         Input.SetMouseButton(0, true);
         EngineLoop.RunFrames(1);
