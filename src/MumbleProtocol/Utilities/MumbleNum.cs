@@ -24,14 +24,15 @@ namespace ColabClient
 				 seq += (uint)(i << 8);
 				 return 2;
 			}
-			else if ((i & 0xF0) == 0xF0)
+			else if ((i & 0xFC) == 0xF0)
 			{
-				 seq = 0;
+				 seq = ((UInt64)buf[offset + 1] << 24) | ((UInt64)buf[offset + 2] << 16) | ((UInt64)buf[offset + 3] << 8) | buf[offset + 4];
 				 return 5;
 			}
 			else
 			{
 				 seq = 0;
+				 for (int b = 1; b <= 8; b++) seq = (seq << 8) | buf[offset + b];
 				 return 9;
 			}
 
@@ -51,11 +52,11 @@ namespace ColabClient
 			}
 			else if (Value < 4294967296)
 			{
-				 return new byte[] { (byte)0xf0, (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00 };
+				 return new byte[] { (byte)0xf0, (byte)(Value >> 24), (byte)(Value >> 16), (byte)(Value >> 8), (byte)Value };
 			}
 			else
 			{
-				 return new byte[] { (byte)0xf4, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
+				 return new byte[] { (byte)0xf4, (byte)(Value >> 56), (byte)(Value >> 48), (byte)(Value >> 40), (byte)(Value >> 32), (byte)(Value >> 24), (byte)(Value >> 16), (byte)(Value >> 8), (byte)Value };
 			}
 	  }
     }

@@ -1,0 +1,22 @@
+// Stand-in for the product's collaboration servers, run beside the program:
+//   mono CollabRelay.exe [--address 127.0.0.1] [--arcc-port 5225]
+using System;
+using System.Net;
+using System.Threading;
+
+namespace CollabRelay {
+    static class Program {
+        static void Main(string[] args) {
+            IPAddress address = IPAddress.Loopback;
+            int arccPort = 5225;
+            for (int i = 0; i + 1 < args.Length; i += 2) {
+                if (args[i] == "--address") address = IPAddress.Parse(args[i + 1]);
+                else if (args[i] == "--arcc-port") arccPort = int.Parse(args[i + 1]);
+            }
+            using (ArccRelay arcc = new ArccRelay(address, arccPort)) {
+                Console.WriteLine("ARCC relay on " + address + ":" + arcc.Port);
+                Thread.Sleep(Timeout.Infinite);
+            }
+        }
+    }
+}

@@ -1,0 +1,52 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using CollabRelay;
+using ColabClient;
+using UnityEngine;
+using Xunit;
+
+public class A7CollaborationTests {
+    /// <summary>Log lines of the run (from any thread), for the clients that only log what they got.</summary>
+    sealed class LogCapture : IDisposable {
+        readonly List<string> lines = new List<string>();
+        public LogCapture() { Application.logMessageReceivedThreaded += Add; }
+        void Add(string m, string s, LogType t) { lock (lines) lines.Add(m); }
+        public int Count(string text) { lock (lines) return lines.FindAll(l => l.Contains(text)).Count; }
+        public void Dispose() { Application.logMessageReceivedThreaded -= Add; }
+    }
+
+    static bool Wait(Func<bool> done) {
+        EngineLoop.RealTime = true;
+        return EngineLoop.RunUntil(done, 600);
+    }
+
+    [Fact]
+    public void PrototypeCollaborationLogsInToTheRelayAndReportsABadAddress() {
+        Engine.Fresh();
+        using (var relay = new ArccRelay(IPAddress.Loopback, 5225))
+        using (var log = new LogCapture()) {
+            var a = new GameObject("Collab A").AddComponent<Collaboration>();
+            a.Address = "127.0.0.1";
+            var bad = new GameObject("Collab bad").AddComponent<Collaboration>();
+            bad.Address = "no-such-host";
+            Assert.True(Wait(() => log.Count("Logged Into " + ArccRelay.ServerName + " version 1") == 1 && log.Count("Got New User List") == 1
+                && log.Count("Failed. Delaying and trying again. - An invalid IP address") == 1));
+            UnityEngine.Object.Destroy(a.gameObject);
+            UnityEngine.Object.Destroy(bad.gameObject);
+            EngineLoop.RunFrames(1);
+        }
+    }
+
+    [Fact]
+    public void MumbleNumbersRoundTripInEachLength() {
+        foreach (ulong v in new ulong[] { 5, 300, 16383, 70000, 4294967295, 4294967296, 0x0123456789ABCDEF }) {
+            byte[] bytes = MumbleNum.getBytes(v, false);
+            ulong back;
+            Assert.Equal(bytes.Length, MumbleNum.getValue(bytes, 0, out back));
+            Assert.Equal(v, back);
+        }
+        Assert.Equal(new[] { 1, 2, 5, 9 }, new[] { 5UL, 300UL, 70000UL, 1UL << 40 }.Select(v => MumbleNum.getBytes(v, false).Length));
+    }
+}
