@@ -39,6 +39,53 @@ public class A7CollaborationTests {
         }
     }
 
+    static bool Within(Func<bool> done) {
+        for (int i = 0; i < 500 && !done(); i++) System.Threading.Thread.Sleep(10);
+        return done();
+    }
+
+    [Fact]
+    public void ChatWebSocketClientsChatShareAndMoveChannelThroughTheRelay() {
+        using (var relay = new ChatRelay(IPAddress.Loopback, 0)) {
+            string server = "127.0.0.1:" + relay.Port;
+            var ann = new MELDANORChatWebSocket { Username = "ann" };
+            var bob = new MELDANORChatWebSocket { Username = "bob" };
+            var said = new List<string>();
+            MELDANORChatWebSocket.ShareMessageArgs share = null;
+            bob.onIncomingMessage += (s, m) => { lock (said) said.Add("bob<" + m.FromName + ":" + m.Content + (m.Private ? " (private)" : "")); };
+            ann.onSelfMessage += (s, m) => { lock (said) said.Add("ann<self:" + m.Content); };
+            bob.onIncomingShare += (s, m) => share = m;
+            ann.Connect(server);
+            bob.Connect(server);
+            Assert.True(Within(() => ann.Connected && bob.Connected && ann.Users.Count == 2 && bob.Users.Count == 2));
+            Assert.Equal("General", bob.Channel.Name);
+
+            ann.SendMessageToChannel("hello");
+            ann.SendMessageToUser("psst", bob.UserID);
+            ann.SendMessageToUser("SHARE^SHOWASSET^123", bob.UserID);
+            Assert.True(Within(() => share != null && said.Count == 4));
+            Assert.Equal(new[] { "ann<self:hello", "ann<self:psst", "bob<ann:hello", "bob<ann:psst (private)" }, said.OrderBy(x => x, StringComparer.Ordinal));
+            Assert.Equal(new object[] { "SHOWASSET", "123", "ann", true }, new object[] { share.Name, share.Payload, share.FromName, share.Private });
+
+            ann.AddChannel("Team");
+            Assert.True(Within(() => ann.Groups.Any(g => g.Name == "Team")));
+            ann.ChangeChannel(ann.Groups.First(g => g.Name == "Team").ID);
+            Assert.True(Within(() => ann.Channel.Name == "Team" && bob.Groups.Any(g => g.Name == "Team" && g.Users.Any(u => u.Name == "ann"))));
+            ann.SendMessageToChannel("in team");
+            System.Threading.Thread.Sleep(200);
+            Assert.Equal(5, said.Count);
+
+            var lost = new MELDANORChatWebSocket();
+            bool down = false;
+            lost.onDisconnected += (s, e) => down = true;
+            lost.Connect("127.0.0.1:1");
+            Assert.True(Within(() => down));
+            Assert.False(lost.Connected);
+            ann.Close();
+            bob.Close();
+        }
+    }
+
     [Fact]
     public void MumbleNumbersRoundTripInEachLength() {
         foreach (ulong v in new ulong[] { 5, 300, 16383, 70000, 4294967295, 4294967296, 0x0123456789ABCDEF }) {

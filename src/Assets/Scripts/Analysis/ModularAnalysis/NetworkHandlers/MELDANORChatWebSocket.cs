@@ -5,7 +5,6 @@ using UnityEngine;
 
 using WebSocket4Net;
 using SuperSocket.ClientEngine;
-using UnityEngine.EventSystems;
 public class MELDANORChatWebSocket
 {
     WebSocket m_Socket;
