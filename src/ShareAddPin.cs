@@ -48,6 +48,6 @@ public class ShareAddPin : MonoBehaviour, IShareHandler {
 
     public string ShareName()
     {
-        return("Ask for a Broadcast from user");
+        return("Send a Pin");
     }
 }

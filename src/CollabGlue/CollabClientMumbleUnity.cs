@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using ColabClient;
 using UnityEngine.UI;
-using MumbleProtocol;
 using NSpeex;
 
 class UnityMumbleCollabClient : BinaryCollabClient
@@ -81,7 +80,6 @@ class UnityMumbleCollabClient : BinaryCollabClient
         for (int i = 0; i < BufLen; i++)
         {
             FOut[i] = (float)(((float)DecodeBuffer[i]) / 32767f);
-            FOut[i] = (float)(R.NextDouble() * 2) - 1;
         }
 
         Debug.Log("Writing out a total of " + BufLen + " bytes to the audio sample.");

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using ColabClient;
 using UnityEngine.UI;
-using MumbleProtocol;
 using NSpeex;
 
 class UnityCollabClient : CollabClient
@@ -53,8 +52,6 @@ class UnityCollabClient : CollabClient
         }
 
     }
-
-    public CollabConnection Con;
 
     private SpeexDecoder Decoder = null;
     private short[] DecodeBuffer = new short[1048576];
@@ -129,7 +126,6 @@ class UnityCollabClient : CollabClient
         for (int i = 0; i < BufLen; i++)
         {
             FOut[i] = (float)(((float)DecodeBuffer[i]) / 32767f);
-            FOut[i] = (float) (R.NextDouble() * 2) - 1;
         }
 
         Debug.Log("Writing out a total of " + BufLen + " bytes to the audio sample.");

@@ -3,7 +3,6 @@ using System.Threading;
 using UnityEngine;
 using ColabClient;
 using UnityEngine.UI;
-using MumbleProtocol;
 using NSpeex;
 
 class UnityWebSocketCollabClient : WebSocketCollabClient
@@ -83,7 +82,6 @@ class UnityWebSocketCollabClient : WebSocketCollabClient
         for (int i = 0; i < BufLen; i++)
         {
             FOut[i] = (float)(((float)DecodeBuffer[i]) / 32767f);
-            FOut[i] = (float)(R.NextDouble() * 2) - 1;
         }
 
         Debug.Log("Writing out a total of " + BufLen + " bytes to the audio sample.");

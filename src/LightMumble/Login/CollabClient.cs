@@ -248,7 +248,7 @@ namespace ColabClient
 						 return D;
 				 }
 
-				 public byte[] GetFrameBytes(int Amount)
+				 public byte[] GetFrameBytes(int Amount = 0)
 				 {
 						short[] D = new short[Decoder.FrameSize * 3]; 
 

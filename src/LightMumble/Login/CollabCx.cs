@@ -8,8 +8,6 @@ using System.Net.Sockets;
 using UnityEngine;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Authentication;
-using ICSharpCode.SharpZipLib.GZip;
-using ICSharpCode.SharpZipLib.Zip;
 namespace ColabClient
 {
    internal class CollabCx

@@ -2,11 +2,8 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ICSharpCode.SharpZipLib.Zip;
-using VisualDevice;
 using UnityEngine.UI;
 using static PinnedUI;
-using HTC.UnityPlugin.Vive;
 
 public class ShareRemoveCamera : MonoBehaviour, IShareHandler {
     public RoamingCameras roaming;
