@@ -1,0 +1,99 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using CollabRelay;
+using ColabClient;
+using UnityEngine;
+using Xunit;
+
+public class A7CollaborationTests {
+    /// <summary>Log lines of the run (from any thread), for the clients that only log what they got.</summary>
+    sealed class LogCapture : IDisposable {
+        readonly List<string> lines = new List<string>();
+        public LogCapture() { Application.logMessageReceivedThreaded += Add; }
+        void Add(string m, string s, LogType t) { lock (lines) lines.Add(m); }
+        public int Count(string text) { lock (lines) return lines.FindAll(l => l.Contains(text)).Count; }
+        public void Dispose() { Application.logMessageReceivedThreaded -= Add; }
+    }
+
+    static bool Wait(Func<bool> done) {
+        EngineLoop.RealTime = true;
+        return EngineLoop.RunUntil(done, 600);
+    }
+
+    [Fact]
+    public void PrototypeCollaborationLogsInToTheRelayAndReportsABadAddress() {
+        Engine.Fresh();
+        using (var relay = new ArccRelay(IPAddress.Loopback, 5225))
+        using (var log = new LogCapture()) {
+            var a = new GameObject("Collab A").AddComponent<Collaboration>();
+            a.Address = "127.0.0.1";
+            var bad = new GameObject("Collab bad").AddComponent<Collaboration>();
+            bad.Address = "no-such-host";
+            Assert.True(Wait(() => log.Count("Logged Into " + ArccRelay.ServerName + " version 1") == 1 && log.Count("Got New User List") == 1
+                && log.Count("Failed. Delaying and trying again. - An invalid IP address") == 1));
+            UnityEngine.Object.Destroy(a.gameObject);
+            UnityEngine.Object.Destroy(bad.gameObject);
+            EngineLoop.RunFrames(1);
+        }
+    }
+
+    static bool Within(Func<bool> done) {
+        for (int i = 0; i < 500 && !done(); i++) System.Threading.Thread.Sleep(10);
+        return done();
+    }
+
+    [Fact]
+    public void ChatWebSocketClientsChatShareAndMoveChannelThroughTheRelay() {
+        using (var relay = new ChatRelay(IPAddress.Loopback, 0)) {
+            string server = "127.0.0.1:" + relay.Port;
+            var ann = new MELDANORChatWebSocket { Username = "ann" };
+            var bob = new MELDANORChatWebSocket { Username = "bob" };
+            var said = new List<string>();
+            MELDANORChatWebSocket.ShareMessageArgs share = null;
+            bob.onIncomingMessage += (s, m) => { lock (said) said.Add("bob<" + m.FromName + ":" + m.Content + (m.Private ? " (private)" : "")); };
+            ann.onSelfMessage += (s, m) => { lock (said) said.Add("ann<self:" + m.Content); };
+            bob.onIncomingShare += (s, m) => share = m;
+            ann.Connect(server);
+            bob.Connect(server);
+            Assert.True(Within(() => ann.Connected && bob.Connected && ann.Users.Count == 2 && bob.Users.Count == 2));
+            Assert.Equal("General", bob.Channel.Name);
+
+            ann.SendMessageToChannel("hello");
+            ann.SendMessageToUser("psst", bob.UserID);
+            ann.SendMessageToUser("SHARE^SHOWASSET^123", bob.UserID);
+            Assert.True(Within(() => share != null && said.Count == 4));
+            Assert.Equal(new[] { "ann<self:hello", "ann<self:psst", "bob<ann:hello", "bob<ann:psst (private)" }, said.OrderBy(x => x, StringComparer.Ordinal));
+            Assert.Equal(new object[] { "SHOWASSET", "123", "ann", true }, new object[] { share.Name, share.Payload, share.FromName, share.Private });
+
+            ann.AddChannel("Team");
+            Assert.True(Within(() => ann.Groups.Any(g => g.Name == "Team")));
+            ann.ChangeChannel(ann.Groups.First(g => g.Name == "Team").ID);
+            Assert.True(Within(() => ann.Channel.Name == "Team" && bob.Groups.Any(g => g.Name == "Team" && g.Users.Any(u => u.Name == "ann"))));
+            ann.SendMessageToChannel("in team");
+            System.Threading.Thread.Sleep(200);
+            Assert.Equal(5, said.Count);
+
+            var lost = new MELDANORChatWebSocket();
+            bool down = false;
+            lost.onDisconnected += (s, e) => down = true;
+            lost.Connect("127.0.0.1:1");
+            Assert.True(Within(() => down));
+            Assert.False(lost.Connected);
+            ann.Close();
+            bob.Close();
+        }
+    }
+
+    [Fact]
+    public void MumbleNumbersRoundTripInEachLength() {
+        foreach (ulong v in new ulong[] { 5, 300, 16383, 70000, 4294967295, 4294967296, 0x0123456789ABCDEF }) {
+            byte[] bytes = MumbleNum.getBytes(v, false);
+            ulong back;
+            Assert.Equal(bytes.Length, MumbleNum.getValue(bytes, 0, out back));
+            Assert.Equal(v, back);
+        }
+        Assert.Equal(new[] { 1, 2, 5, 9 }, new[] { 5UL, 300UL, 70000UL, 1UL << 40 }.Select(v => MumbleNum.getBytes(v, false).Length));
+    }
+}
