@@ -366,7 +366,7 @@ public class InSceneCameraUI : MonoBehaviour
           }
           ScrStr = "<script><movecamera target=\"" + TargetPath + "\" offset=\"" + Targ.x + "," + Targ.y + "," + Targ.z + "\" useworld=\"1\"/></script>";
         }
-        else if(SceneCam.CamType == InSceneCameras.Type._360)
+        else if(SceneCam.CamType == InSceneCameras.Type.Camera360)
         {
           Targ = go.transform.position;
           TargetPath = go.name;

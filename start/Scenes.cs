@@ -22,8 +22,15 @@ public static class Scenes {
         camera.AddComponent<Camera>();
         camera.transform.position = new Vector3(0, 10, -20);
 
+        // VRCameraState picks the rig: with no headset both VR rigs stay off and the main camera renders.
+        VRCameraState vr = camera.AddComponent<VRCameraState>();
+        vr.mainCam = camera;
+        vr.SteamVRRig = Prepare("SteamVR Rig");
+        vr.OculusVRRig = Prepare("Oculus Rig");
+
         GameObject core = Prepare("DataCore");
         core.AddComponent<DataCore>();
+        core.AddComponent<ControlSystem>();
 
         camera.SetActive(true);
         core.SetActive(true);

@@ -4,7 +4,7 @@ public class FocusOn : Interaction {
 
 	public override void Interact(Interactor I)
 	{
-		if (VRCameraState.Style == VRStyle.Standalone)
+		if (VRCameraState.Style == VRCameraState.VRStyle.none)
 		{
 			scriptperspective.Standalone (gameObject, "auto");
 			Running = false;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using SelnorioController;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
@@ -16,7 +15,7 @@ public class RoamingCameras : MonoBehaviour {
     public bool DebugKeys;
 
     public enum CameraSortType { ViewInPicture, ViewAll };
-    public enum CameraType { WorldCam, SecurityCam };
+    public enum CameraType { WorldCam, SecurityCam, CustomCam };
     public CameraSortType ViewSort = CameraSortType.ViewAll;
     public bool RightClickRemove = false;
 

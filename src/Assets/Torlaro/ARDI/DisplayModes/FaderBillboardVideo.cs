@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using SocketIO;
 using System;
 public class FaderBillboardVideo : MonoBehaviour
 {
@@ -148,7 +147,7 @@ public class FaderBillboardVideo : MonoBehaviour
         float viewHeight = 2 * Mathf.Tan(0.5f * deg2Rad * MainCam.fieldOfView);
         float d = cameraDistance*(width / viewHeight + 0.5f * width);
         float Correct = 0;
-        if(VRCameraState.Style!=VRCameraState.CameraStyle.Normal)
+        if(VRCameraState.Style!=VRCameraState.VRStyle.none)
         {
             Correct = VRDistanceModifier;
         }
@@ -212,7 +211,7 @@ public class FaderBillboardVideo : MonoBehaviour
                 if (NotificationText != null)
                 {
                     
-                    if (!Snapped&&!IgnoreSnapping&&VRCameraState.Style==VRCameraState.CameraStyle.Normal)
+                    if (!Snapped&&!IgnoreSnapping&&VRCameraState.Style==VRCameraState.VRStyle.none)
                     {
                         NotificationText.SetActive(true);
                         Button B = NotificationText.GetComponentInChildren<Button>();

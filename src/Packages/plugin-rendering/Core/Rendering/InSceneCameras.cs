@@ -40,7 +40,7 @@ public class InSceneCameras : MonoBehaviour
     }
 
     // Start is called before the first frame update
-    void Start()
+    void Awake()
     {
         Instance = this;
     }

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.XR;
 
 public class VRCameraState : MonoBehaviour {
-	public enum VRStyle {none, oculus, steam};
+	public enum VRStyle {none, oculus, steam, Peek, VideoPassthrough};
 	public enum CameraMode {none, walker};
 
 	//Force low spec mode even if the hardware is not

@@ -74,7 +74,7 @@ public class scriptperspective : ScriptStep
 
     static public void Standalone(GameObject Target, string Angle = "auto")
     {
-        if (VRCameraState.Style != default(VRStyle))
+        if (VRCameraState.Style != default(VRCameraState.VRStyle))
         {
             return;
         }
@@ -271,7 +271,7 @@ public class scriptperspective : ScriptStep
 
     public override void Begin()
     {
-        if (VRCameraState.Style != default(VRStyle))
+        if (VRCameraState.Style != default(VRCameraState.VRStyle))
         {
             Finished();
             return;

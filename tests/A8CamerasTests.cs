@@ -1,0 +1,93 @@
+// Area A8: cameras, navigation, VR and immersive room.
+using UnityEngine;
+using Xunit;
+
+public class A8CamerasTests {
+    static GameObject Start() {
+        Engine.Fresh();
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        return Camera.main.gameObject;
+    }
+
+    static CameraAndMovement Walker(GameObject camera) {
+        CameraAndMovement walk = camera.AddComponent<CameraAndMovement>();
+        camera.AddComponent<CharacterMotor>();
+        Input.SetKey(KeyCode.LeftControl, true);   // flight: no gravity
+        EngineLoop.RunFrames(1);
+        Input.SetKey(KeyCode.LeftControl, false);
+        return walk;
+    }
+
+    [Fact]
+    public void WalkModeMovesAndTurnsTheMainCameraFromTheAxes() {
+        GameObject camera = Start();
+        CameraAndMovement walk = Walker(camera);
+        Assert.Same(walk, ControlSystem.GetActiveControlMethod());
+        Vector3 from = camera.transform.position;
+
+        Input.SetAxis("Vertical", 1f);
+        EngineLoop.RunFrames(60);
+        Input.SetAxis("Vertical", 0f);
+        Vector3 moved = camera.transform.position - from;
+        Assert.InRange(moved.z, 5f, 10f);
+        Assert.InRange(Mathf.Abs(moved.x) + Mathf.Abs(moved.y), 0f, 0.01f);
+
+        Input.SetAxis("Mouse X", 1f);
+        EngineLoop.RunFrames(2);
+        Input.SetAxis("Mouse X", 0f);
+        Assert.Equal(16f, camera.transform.eulerAngles.y, 3);
+    }
+
+    [Fact]
+    public void MoveToLocksWalkingUntilTheTargetPoseIsReached() {
+        GameObject camera = Start();
+        Walker(camera);
+        Transform target = new GameObject("Start Pose").transform;
+        target.position = camera.transform.position + new Vector3(6f, 0f, 8f);
+        target.rotation = Quaternion.Euler(0f, 90f, 0f);
+
+        MoveTo move = camera.AddComponent<MoveTo>();
+        move.Target = target;
+        EngineLoop.RunFrames(1);
+        Assert.True(ControlSystem.isLocked);
+        Assert.False(CameraAndMovement.Active);
+
+        Assert.True(EngineLoop.RunUntil(() => !move.enabled, 600));
+        Assert.InRange(Vector3.Distance(target.position, camera.transform.position), 0f, 0.2f);   // it stops at 98% of the way
+        Assert.Equal(90f, camera.transform.eulerAngles.y, 2);
+        Assert.False(ControlSystem.isLocked);
+        Assert.True(CameraAndMovement.Active);
+    }
+
+    [Fact]
+    public void WithNoHeadsetTheDesktopCameraStaysAndVrOnlyObjectsHide() {
+        GameObject camera = Start();
+        GameObject steamOnly = new GameObject("SteamVR only");
+        VRDisableWhen hide = steamOnly.AddComponent<VRDisableWhen>();
+        hide.Mode = VRDisableWhen.VRDisableMode.steamvr;
+        hide.Not = true;
+        GameObject desktopOnly = new GameObject("Hidden in SteamVR");
+        desktopOnly.AddComponent<VRDisableWhen>().Mode = VRDisableWhen.VRDisableMode.steamvr;
+        EngineLoop.RunFrames(1);
+
+        Assert.Equal(VRCameraState.VRStyle.none, VRCameraState.Style);
+        Assert.False(VRCameraState.VREnabled);
+        Assert.Same(camera.GetComponent<Camera>(), VRCameraState.Current);
+        Assert.True(VRCameraState.ActiveCam.enabled);
+        Assert.Null(VRCameraState.CurrentRig);
+        Assert.False(VRCameraState.Instance.SteamVRRig.activeSelf || VRCameraState.Instance.OculusVRRig.activeSelf);
+        Assert.False(steamOnly.activeSelf);
+        Assert.True(desktopOnly.activeSelf);
+    }
+
+    [Fact]
+    public void BillboardFacesTheCameraTurnedByItsOffset() {
+        GameObject camera = Start();
+        GameObject board = new GameObject("Billboard");
+        board.transform.position = new Vector3(5f, 0f, 10f);
+        board.AddComponent<WatchCamera>().Offset = new Vector3(0f, 180f, 0f);
+        EngineLoop.RunFrames(1);
+        Vector3 toCamera = (camera.transform.position - board.transform.position).normalized;
+        Assert.Equal(-1f, Vector3.Dot(board.transform.forward, toCamera), 3);
+    }
+}
