@@ -14,7 +14,11 @@ public static class Program {
                 case "--frames": frames = int.Parse(args[++i]); break;
                 case "--server": server = args[++i]; break;
                 case "--data": Application.RootFolder = args[++i]; break;
-                default: Console.Error.WriteLine("usage: ARDIVirtualEnvironment [--server host:port] [--frames N] [--data folder]"); return 2;
+                // read by the code itself from the process's command line
+                case "-hwcursor": case "--kiosk": case "-igloo3DEnabled": case "-iglooSpoutReset":
+                case "-setVsync0": case "-setVsync1": case "-setVsync2": break;
+                case "-iglooCameraType": i++; break;
+                default: Console.Error.WriteLine("usage: ARDIVirtualEnvironment [--server host:port] [--frames N] [--data folder] [-hwcursor] [--kiosk] [-iglooCameraType T] [-igloo3DEnabled] [-iglooSpoutReset] [-setVsyncN]"); return 2;
             }
         }
         Scenes.Register();

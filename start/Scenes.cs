@@ -32,7 +32,42 @@ public static class Scenes {
         core.AddComponent<DataCore>();
         core.AddComponent<ControlSystem>();
 
+        GameObject igloo = Prepare("Igloo");
+        igloo.AddComponent<IglooOSC>();
+        IglooCameraCreator creator = igloo.AddComponent<IglooCameraCreator>();
+        creator.defaultCamera = IglooCameraCreator.CameraType.None;
+        creator.followTransform = camera.transform;
+        creator.iglooCameras = new[] {
+            IglooRig<IglooSpoutCamera3D>("Cylinder", 4), IglooRig<IglooCubeCameraBasic>("Cube", 4), IglooRig<IglooUnwrapCamera>("Unwrap", 4),
+            IglooRig<IglooSpoutCamera3D>("Cylinder6", 6), IglooRig<IglooCubeCameraBasic>("Cube3", 3) };
+        igloo.AddComponent<IglooInputController>();
+
         camera.SetActive(true);
         core.SetActive(true);
+        igloo.SetActive(true);
+    }
+
+    /// <summary>The Igloo camera rig prefabs that IglooCameraCreator instantiates by type: the rig with its stereo
+    /// control, the OSC camera controller and the follower of the player's camera.</summary>
+    static GameObject IglooRig<T>(string type, int walls) where T : IglooSpoutCamera3D {
+        string path = "Igloo/" + type + "Camera";
+        Resources.RegisterPrefab(path, () => {
+            var rig = new GameObject(type);
+            rig.AddComponent<CameraControl3D>();
+            T cam = rig.AddComponent<T>();
+            cam.numberOfCameras = walls;
+            if (cam is IglooCubeCameraBasic cube) cube.numWalls = walls;
+            if (cam is IglooUnwrapCamera unwrap) {
+                unwrap.numWalls = walls;
+                unwrap.spoutSenderLeft = new GameObject("Spout Left").AddComponent<Igloo.SpoutSenderShaderPass>();
+                unwrap.spoutSenderRight = new GameObject("Spout Right").AddComponent<Igloo.SpoutSenderShaderPass>();
+                unwrap.spoutSenderLeft.transform.SetParent(rig.transform);
+                unwrap.spoutSenderRight.transform.SetParent(rig.transform);
+            }
+            rig.AddComponent<IglooCameraController>();
+            rig.AddComponent<FollowObjectTransform>();
+            return rig;
+        });
+        return (GameObject)Resources.Load(path);
     }
 }

@@ -1,4 +1,7 @@
 // Area A8: cameras, navigation, VR and immersive room.
+using System.Linq;
+using System.Net.Sockets;
+using OscSimpl;
 using UnityEngine;
 using Xunit;
 
@@ -89,5 +92,26 @@ public class A8CamerasTests {
         EngineLoop.RunFrames(1);
         Vector3 toCamera = (camera.transform.position - board.transform.position).normalized;
         Assert.Equal(-1f, Vector3.Dot(board.transform.forward, toCamera), 3);
+    }
+
+    [Fact]
+    public void IglooRigComesFromTheCommandLineAndTurnsStereoOnByOsc() {
+        ReadCommandLineArgs.Args = new[] { "ve", "-iglooCameraType", "Cube" };
+        try { Start(); EngineLoop.RunFrames(2); }
+        finally { ReadCommandLineArgs.Args = null; }
+        IglooCubeCameraBasic rig = Object.FindObjectOfType<IglooCubeCameraBasic>();
+        Assert.Equal(8, rig.cameras.Count);
+        Assert.All(rig.cameras, c => Assert.NotNull(c.GetComponent<Spout.SpoutSender>()));
+        CameraControl3D stereo = rig.CameraControl3D;
+        Assert.Equal(new[] { 0f, 90f, 180f, 270f }, stereo.cameras3D.Select(p => Mathf.Round(p.leftEye.transform.eulerAngles.y)));
+        Assert.False(stereo.cameras3D[0].rightEye.enabled);
+
+        OscIn osc = IglooOSC.Instance.oscIn;
+        osc.Open(0);
+        byte[] packet = new OscMessage("/gameEngine/3D/enabled", 1f).ToBytes();
+        using (var udp = new UdpClient()) udp.Send(packet, packet.Length, "127.0.0.1", osc.port);
+        Assert.True(EngineLoop.RunUntil(() => stereo.is3dEnabled, 100000));
+        EngineLoop.RunFrames(1);
+        Assert.True(stereo.cameras3D.All(p => p.rightEye.enabled));
     }
 }
