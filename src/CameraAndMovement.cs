@@ -395,7 +395,7 @@ public class CameraAndMovement : MonoBehaviour, IControlMethod {
         if( RedirectY )
             rotationY = -transform.localEulerAngles.x;
         else
-            rotationY = transform.localEulerAngles.x;
+            rotationY = -transform.localEulerAngles.x;
         if (rotationY > maximumY || rotationY < minimumY) {
             if (rotationY + 360 >= minimumY && rotationY + 360 <= maximumY) {
                 rotationY = rotationY + 360;

@@ -114,4 +114,35 @@ public class A8CamerasTests {
         EngineLoop.RunFrames(1);
         Assert.True(stereo.cameras3D.All(p => p.rightEye.enabled));
     }
+
+    [Fact]
+    public void WalkToAndGoToPutThePlayerBesideTheAssetFacingIt() {
+        GameObject camera = Start();
+        Walker(camera);
+        GameObject pump = new GameObject("Pump");
+        pump.transform.position = new Vector3(20f, 0f, 10f);
+        FlyRoute walk = new GameObject("Navigation").AddComponent<FlyRoute>();
+        walk.Target = walk.Destination = pump;
+        walk.Speed = 20f;
+        EngineLoop.RunFrames(1);
+        Assert.True(ControlSystem.isLocked);
+        Assert.True(EngineLoop.RunUntil(() => walk == null, 600));
+        Assert.False(ControlSystem.isLocked);
+        AssertBeside(camera.transform, pump);
+
+        GameObject valve = new GameObject("Valve");
+        valve.transform.position = new Vector3(-30f, 0f, 5f);
+        Teleport go = new GameObject("Teleporter").AddComponent<Teleport>();
+        go.Tex = new Texture2D(1, 1);
+        go.Dest = valve;
+        Assert.True(EngineLoop.RunUntil(() => go == null, 600));
+        AssertBeside(camera.transform, valve);
+    }
+
+    static void AssertBeside(Transform player, GameObject asset) {
+        Vector3 d = player.position - asset.transform.position;
+        Assert.Equal(2.5f, new Vector2(d.x, d.z).magnitude, 2);
+        Assert.Equal(2f, d.y, 2);
+        Assert.Equal(1f, Vector3.Dot(player.forward, -d.normalized), 3);
+    }
 }
