@@ -30,7 +30,16 @@ public static class Scenes {
 
         GameObject core = Prepare("DataCore");
         core.AddComponent<DataCore>();
+        core.AddComponent<FaderSystem>();
+        core.AddComponent<SearchIndex>();
+        core.AddComponent<EnvironmentConstraints>();
         core.AddComponent<ControlSystem>();
+        core.AddComponent<SceneReloader>();
+        core.AddComponent<ShowTagged>();
+
+        GameObject events = Prepare("EventSystem");
+        events.AddComponent<UnityEngine.EventSystems.EventSystem>();
+        events.AddComponent<UnityEngine.EventSystems.StandaloneInputModule>();
 
         GameObject igloo = Prepare("Igloo");
         igloo.AddComponent<IglooOSC>();
@@ -44,6 +53,7 @@ public static class Scenes {
 
         camera.SetActive(true);
         core.SetActive(true);
+        events.SetActive(true);
         igloo.SetActive(true);
     }
 
