@@ -56,6 +56,12 @@ class MilestoneFeedWrapper : CameraFeed
 
     public override CameraSystem.CamFeedType GetFeedType() { return CameraSystem.CamFeedType.texturesequence; }
 
+  public override string GetFeedURL()
+  {
+    // Frames come one image at a time: there is no stream address
+    throw new System.NotSupportedException();
+  }
+
   public override bool IsPlaying()
   { return Playback; }
   public override bool Start(CameraFeed.FeedUpdate Upd = null)
