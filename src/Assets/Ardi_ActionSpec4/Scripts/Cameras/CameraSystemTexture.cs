@@ -73,7 +73,7 @@ public class CameraSystemTexture : MonoBehaviour
 		// First, determine if we need to redirect the feed between History Mode / Real-Time
 		if (FeedRunning)
 		{
-			if (Pbk != null && Pbk.Status != ARDIHistoryPlayback.ReplayStatus.off)
+			if (Pbk != null && Pbk.Status != ARDIHistoryPlayback.HistorianStatus.off)
 			{
 				// We ARE in History Mode
 				HistoricalFeed = true;
@@ -133,7 +133,7 @@ public class CameraSystemTexture : MonoBehaviour
 
 					UnityEngine.Debug.Log("Raw Image Size = " + RI.mainTexture.width + " x " + RI.mainTexture.height);
 
-					if (Pbk != null && Pbk.Status != ARDIHistoryPlayback.ReplayStatus.off)
+					if (Pbk != null && Pbk.Status != ARDIHistoryPlayback.HistorianStatus.off)
 					{
 						Feed.StartCameraStream(Pbk.CurrentViewTime, NewFrameAvailable);
 						HistoricalFeed = true;
