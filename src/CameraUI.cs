@@ -56,6 +56,12 @@ class MilestoneFeedWrapper : CameraFeed
 
     public override CameraSystem.CamFeedType GetFeedType() { return CameraSystem.CamFeedType.texturesequence; }
 
+  public override string GetFeedURL()
+  {
+    // Frames come one image at a time: there is no stream address
+    throw new System.NotSupportedException();
+  }
+
   public override bool IsPlaying()
   { return Playback; }
   public override bool Start(CameraFeed.FeedUpdate Upd = null)
@@ -366,7 +372,7 @@ public class InSceneCameraUI : MonoBehaviour
           }
           ScrStr = "<script><movecamera target=\"" + TargetPath + "\" offset=\"" + Targ.x + "," + Targ.y + "," + Targ.z + "\" useworld=\"1\"/></script>";
         }
-        else if(SceneCam.CamType == InSceneCameras.Type._360)
+        else if(SceneCam.CamType == InSceneCameras.Type.Camera360)
         {
           Targ = go.transform.position;
           TargetPath = go.name;
