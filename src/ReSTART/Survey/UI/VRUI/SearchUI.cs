@@ -1,6 +1,4 @@
 using UnityEngine;
-using LitJson;
-using SQLResolution;
 
 public class DebugOutPut : MonoBehaviour
 {
