@@ -517,7 +517,7 @@ public class PerspectiveUI : UITransition
 
     void DeleteConfirmed(PopupConfirm.Result Res)
     {
-        if (Res == PopupConfirm.Result.okay)
+        if (Res == PopupConfirm.Result.yes)
         {
 
             Cameras.Remove(CameraToRemove);
@@ -1324,7 +1324,7 @@ public class PerspectiveUI : UITransition
             EM = VRCameraState.ActiveCam.GetComponentInChildren<EditorMode>();
         }
 
-        if (EM != null && EM.CurrentMode == EditorMode.EditingMode.editMode)
+        if (EM != null && EM.CurrentMode != EditorMode.EditingMode.None)
         {
             if (Input.GetKeyDown(KeyCode.Alpha1))
             {

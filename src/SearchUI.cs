@@ -60,7 +60,7 @@ public class SearchUI : UITransition
     }
 
     public void Updated() {
-        if(VRCameraState.VREnabled == true && VRUIPanel.GetPanelState() == VRUIPanel.PanelMode.Search) {
+        if(VRCameraState.VREnabled == true && VRUIPanel.GetPanelState() == VRUIPanel.PanelState.Open) {
                 SearchIn = VRUIPanel.GetTargetInputField();                             // Input order may not be correct, under investigation.
         }
 
@@ -216,7 +216,7 @@ public class SearchUI : UITransition
         SearchIn.Select();                                                                                                      // Pop up the keyboard again and activate the input field.
         SearchIn.ActivateInputField();
 
-        if(VRCameraState.VREnabled == true && VRUIPanel.GetPanelState() == VRUIPanel.PanelMode.Search) {                      // Update the VR Panel to ensure the selectbale items match the search results otherwise, in VR, you see a false list which is also clickable.
+        if(VRCameraState.VREnabled == true && VRUIPanel.GetPanelState() == VRUIPanel.PanelState.Open) {                      // Update the VR Panel to ensure the selectbale items match the search results otherwise, in VR, you see a false list which is also clickable.
             VRUIPanel.Refresh();
         }
     }
@@ -352,7 +352,7 @@ public class SearchUI : UITransition
     // The URL will open the client web browser and go to the ARDI Web App where the user can set the missing details.
 
     void HandlePopupClick(PopupConfirm.Result Res) {
-        if(Res == PopupConfirm.Result.YES) {
+        if(Res == PopupConfirm.Result.yes) {
             Application.OpenURL(DataCore.GetCore().GetComponent<ARDIServer>().FullURL + "/detail/" + ForAsset);
         }
     }

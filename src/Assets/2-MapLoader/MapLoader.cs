@@ -226,6 +226,7 @@ public class MapLoader : MonoBehaviour
                 MA.ID = int.Parse(N.Attributes["id"].Value);
                 MA.Position = new Vector2(float.Parse(N.Attributes["x"].Value), float.Parse(N.Attributes["y"].Value));
                 MA.OnLevel = int.Parse(N.Attributes["onlevel"].Value);
+                Assets.Add(MA);
             }
 
             if (CurrentMap == null)

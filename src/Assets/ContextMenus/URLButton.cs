@@ -2,7 +2,6 @@ using UnityEngine;
 using TMPro;
 using System.Collections;
 using UnityEngine.Networking;
-using Valve.VR.InteractionSystem;
 
 public class URLButton : MonoBehaviour {
 

@@ -348,7 +348,7 @@ public class AugmentedUI:MonoBehaviour{
 							Application.OpenURL(Playlist[a].File);
 						}
 						if(Playlist[a].ItemType==PlayListItem.PlayListItemType.Script){
-							ScriptSystem2.Run(gameObject,Playlist[a].File,"");
+							ScriptSystem2.RunFile(gameObject,Playlist[a].File);
 							PullDown=Time.time;
 							NextPullDownItem=-1;
 							Opening=false;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using ICSharpCode.SharpZipLib.Zip;
 using System.Xml;
 using System.Collections.Generic;
 
@@ -797,7 +796,7 @@ public class NewUIMode : MonoBehaviour
                 }
 
                 //Also add the properties from parts.
-                List<GameObject> Parts = ShaderHistory.FindParts(Ident.gameObject, true);
+                GameObject[] Parts = ShaderHistory.FindParts(Ident.gameObject, true);
 
                 foreach (GameObject P in Parts)
                 {

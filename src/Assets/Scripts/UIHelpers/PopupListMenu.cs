@@ -153,7 +153,7 @@ public class PopupListMenu : MonoBehaviour
         if (Code == "")
             Code = Items[S];
 
-        if ((Code == "!Cancel!") && (VRCameraState.VREnabled) && (VRUIPanel.GetPanelState() == VRUIPanel.PanelState.regular))
+        if ((Code == "!Cancel!") && (VRCameraState.VREnabled) && (VRUIPanel.GetPanelState() == VRUIPanel.PanelState.Open))
         {
             VRUIPanel.Back();
         }
@@ -163,7 +163,7 @@ public class PopupListMenu : MonoBehaviour
 		if (ClickHandler == null)
         {
             gameObject.SetActive(false);
-            if ((VRCameraState.VREnabled) && (VRUIPanel.GetPanelState() == VRUIPanel.PanelState.regular))
+            if ((VRCameraState.VREnabled) && (VRUIPanel.GetPanelState() == VRUIPanel.PanelState.Open))
             {
                 VRUIPanel.Close(gameObject);
             }

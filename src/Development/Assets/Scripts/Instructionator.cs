@@ -40,7 +40,7 @@ public class Instructionator : MonoBehaviour
 		Restart();
 	}
 
-	void OnEnabled()
+	void OnEnable()
 	{
 		Restart();
 	}

@@ -130,7 +130,7 @@ public class PopupChoice : MonoBehaviour {
 			Code = Items[S];
 		}
 		
-		if(Code=="!Cancel!" && VRCameraState.VREnabled && VRUIPanel.GetPanelState() == VRUIPanel.VRUIPanelState.main)
+		if(Code=="!Cancel!" && VRCameraState.VREnabled && VRUIPanel.GetPanelState() == VRUIPanel.PanelState.Open)
 		{
 			VRUIPanel.Back();
 		}
@@ -139,7 +139,7 @@ public class PopupChoice : MonoBehaviour {
         {
 			gameObject.SetActive(false);
 			
-			if (VRCameraState.VREnabled && VRUIPanel.GetPanelState() == VRUIPanel.VRUIPanelState.main)
+			if (VRCameraState.VREnabled && VRUIPanel.GetPanelState() == VRUIPanel.PanelState.Open)
 			{
 				
 				VRUIPanel.Close(gameObject);
@@ -232,7 +232,7 @@ public class PopupChoice : MonoBehaviour {
 		
 		This.SetActive(true);	
 		
-		if (VRCameraState.VREnabled && VRUIPanel.GetPanelState() == VRUIPanel.VRUIPanelState.main)
+		if (VRCameraState.VREnabled && VRUIPanel.GetPanelState() == VRUIPanel.PanelState.Open)
 		{
 			VRUIPanel.Open(Panel);
 		}
@@ -408,7 +408,7 @@ public class PopupConfirm : MonoBehaviour {
 		
 		RT.anchoredPosition += Adjust;
 		
-		if (VRCameraState.VREnabled && VRUIPanel.GetPanelState() == VRUIPanel.VRUIPanelState.main)
+		if (VRCameraState.VREnabled && VRUIPanel.GetPanelState() == VRUIPanel.PanelState.Open)
 		{
 			VRUIPanel.Open(Panel);
 		}
