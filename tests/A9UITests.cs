@@ -1,4 +1,8 @@
+using System.Globalization;
+using System.IO;
+using System.Threading;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -44,5 +48,105 @@ public class A9UITests {
         EngineLoop.RunFrames(10);
         Assert.False(a.gameObject.activeSelf || b.gameObject.activeSelf);
         Assert.Equal(-35, footer.anchoredPosition.y, 3);
+    }
+
+    [Fact]
+    public void TranslationReadsCaptionsOfTheUsersLanguageWithVoiceOverAndFallsBackToTheDefault() {
+        Engine.Fresh(0.1f);
+        string ardi = Path.Combine(Application.streamingAssetsPath, "ARDI");
+        Directory.CreateDirectory(Path.Combine(ardi, "de"));
+        Directory.CreateDirectory(Path.Combine(ardi, "en"));
+        string nl = System.Environment.NewLine;
+        File.WriteAllText(Path.Combine(ardi, "de", "translation.txt"), ":Step1" + nl + "Ventil schliessen" + nl + "Drehen Sie das Ventil zu." + nl + nl + ":Step2" + nl + "Pumpe starten" + nl + "Druecken Sie Start." + nl);
+        File.WriteAllText(Path.Combine(ardi, "en", "translation.txt"), ":Step1" + nl + "Close the valve" + nl + "Turn the valve shut." + nl);
+        File.WriteAllBytes(Path.Combine(ardi, "de", "Step1.wav"), new byte[64]);
+        CultureInfo old = Thread.CurrentThread.CurrentCulture;
+        try {
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            var t = new GameObject("Translation").AddComponent<Translation>();
+            t.URLBase = "file://" + ardi + "/";
+            Assert.True(EngineLoop.RunUntil(() => t.LoadingComplete));
+            Assert.Equal("Pumpe starten", t.Get("Step2").Title);
+            Assert.Equal("Drehen Sie das Ventil zu.", t.Get("Step1").Description);
+            Translation.ClipLoad withVoice = t.Get("Step1").GetAudioClip(), silent = t.Get("Step2").GetAudioClip();
+            Assert.True(EngineLoop.RunUntil(() => withVoice.State != Translation.ClipLoad.ClipState.downloading && silent.State != Translation.ClipLoad.ClipState.downloading));
+            Assert.Equal(Translation.ClipLoad.ClipState.complete, withVoice.State);
+            Assert.Equal("Step1.wav", withVoice.Clip.name);
+            Assert.Equal(Translation.ClipLoad.ClipState.failed, silent.State);
+
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("fr-FR");
+            var f = new GameObject("Translation FR").AddComponent<Translation>();
+            f.URLBase = "file://" + ardi;
+            Assert.True(EngineLoop.RunUntil(() => f.LoadingComplete));
+            Assert.Equal("en", f.CountryCode);
+            Assert.Equal("Close the valve", f.Get("Step1").Title);
+            Assert.Null(f.Get("Step2"));
+        } finally {
+            Thread.CurrentThread.CurrentCulture = old;
+        }
+    }
+
+    static T Child<T>(GameObject parent, string name) where T : Component {
+        var go = new GameObject(name, typeof(RectTransform));
+        go.transform.SetParent(parent.transform);
+        return go.AddComponent<T>();
+    }
+
+    [Fact]
+    public void PopupTextEntryHandsBackWhatWasTypedAnEmptyEntryToo() {
+        Engine.Fresh(0.1f);
+        new GameObject("EventSystem").AddComponent<EventSystem>();
+        var canvas = new GameObject("Canvas", typeof(RectTransform));
+        canvas.AddComponent<Canvas>();
+        var popupGo = new GameObject("TextEntry", typeof(RectTransform));
+        popupGo.transform.SetParent(canvas.transform);
+        var popup = popupGo.AddComponent<PopupTextEntry>();
+        popup.Canvas = canvas;
+        popup.Panel = popupGo;
+        Child<Text>(popupGo, "Heading");
+        Child<Text>(popupGo, "Placeholder");
+        popup.EntryField = Child<InputField>(popupGo, "Entry");
+        var anchor = Child<Button>(canvas, "Rename");
+        popupGo.SetActive(false);
+        var got = new System.Collections.Generic.List<string>();
+        popup.TextHandler = s => got.Add(s);
+
+        popup.PopupAt(10, 0, PopupTextEntry.AppearOnSide.left, anchor.gameObject, "Rename asset", "New name");
+        Assert.True(popupGo.activeSelf);
+        Assert.Equal("Rename asset", PopupTextEntry.FindAssetNamed("Heading", popupGo).GetComponent<Text>().text);
+        Assert.Same(popup.EntryField.gameObject, EventSystem.current.currentSelectedGameObject);
+        popup.EntryField.text = "Pump 7";
+        popup.Commit();
+        Assert.False(popupGo.activeSelf);
+
+        popup.PopupAt(10, 0, PopupTextEntry.AppearOnSide.right, anchor.gameObject, "Rename asset", "New name");
+        Assert.Equal("", popup.EntryField.text);
+        popup.Commit();
+        popup.PopupAt(10, 0, PopupTextEntry.AppearOnSide.right, anchor.gameObject, "Rename asset", "New name");
+        popup.EntryField.text = "ignored";
+        popup.Cancel();
+        Assert.Equal(new[] { "Pump 7", "" }, got.ToArray());
+    }
+
+    [Fact]
+    public void InstructionatorCyclesItsTipsAndStartsOverWhenShownAgain() {
+        Engine.Fresh(0.1f);
+        var panel = new GameObject("Tips", typeof(RectTransform));
+        var tips = panel.AddComponent<Instructionator>();
+        tips.Texter = Child<Text>(panel, "Text");
+        Image zoom = Child<Image>(panel, "17"), move = Child<Image>(panel, "4682");
+        tips.InactiveColor = Color.grey; tips.ActiveColor = Color.yellow; tips.LingerTime = 0.5f;
+        tips.Queue.Add(new Instructionator.QueueItem { Name = "Zoom", Highlight = "17" });
+
+        EngineLoop.RunFrames(8);
+        Assert.Equal("Zoom", tips.Texter.text);
+        Assert.True(zoom.color == Color.yellow);
+        Assert.True(move.color == Color.grey);
+        Assert.True(EngineLoop.RunUntil(() => tips.Texter.text == "Move", 30));
+        Assert.True(EngineLoop.RunUntil(() => move.color == Color.yellow, 10));
+
+        panel.SetActive(false);
+        panel.SetActive(true);
+        Assert.Equal("Zoom", tips.Texter.text);
     }
 }
