@@ -21,6 +21,7 @@ public class A4ScriptsTests {
         ui.ScriptImagePanel.AddComponent<Animator>();
         new GameObject("Player").AddComponent<UniversalMediaPlayer>().transform.SetParent(ui.ScriptImagePanel.transform);
         ui.FadeTo = new GameObject("FadeTo").AddComponent<Image>();
+        ui.FadeTo.transform.SetParent(new GameObject("FadeCanvas").transform);
         ui.UI.SetActive(false);
         EngineLoop.RunFrames(1);
         return ui;
@@ -182,11 +183,11 @@ public class A4ScriptsTests {
         beam.AddComponent<Light>();
         prefab.SetActive(false);
         GameObject pump = Asset("Pump 1");
-        ScriptSystem2 script = ScriptSystem2.Run(null, "<script><fadeto colour='white'/><addbeacon target='Pump 1' color='1,0,0'/><voiceover name='missing'/>" +
+        ScriptSystem2 script = ScriptSystem2.Run(null, "<script><fadeto/><addbeacon target='Pump 1' color='1,0,0'/><voiceover name='missing'/>" +
             "<showimagemedia caption='Look'/><removebeacon target='Pump 1'/><waitforclick caption='end'/></script>", "file://" + Application.RootFolder);
         EngineLoop.RunFrames(70);
         Assert.True(EngineLoop.RunUntil(() => script.GetStep(2).State == ScriptStep.StepStyle.stopped));    // the missing voice-over gives up
-        Assert.True(ui.FadeTo.color.a >= 1 && ui.FadeTo.color.b == 1);
+        Assert.True(ui.FadeTo.color.a >= 1 && ui.FadeTo.color.r == 0);     // faded to black
         LightShaft shaft = Object.FindObjectOfType<LightShaft>();
         Assert.Same(pump, shaft.TargetObject);
         Assert.Equal(new Color(1, 0, 0, 0.1f), shaft.GetComponentInChildren<Light>().color);

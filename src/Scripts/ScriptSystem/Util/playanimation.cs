@@ -70,7 +70,7 @@ public class playanimation : ScriptStep
         {
             Debug.LogError("Unable To Start Animation!");
             Finished();
-            
+            return;
         }
         base.Begin();
     }
