@@ -12,8 +12,8 @@ public abstract class DisplayComplexData : MonoBehaviour
     public float InternalMax = float.MinValue;
     public float ViewMinimum;
     public float ViewMaximum;
-    public float Minimum = float.MinValue;
-    public float Maximum = float.MaxValue;
+    public float Minimum = 0;
+    public float Maximum = 100;
     public string Format = "0.00";
 
     public virtual void Activate() { }

@@ -1,5 +1,5 @@
 // Stand-in for MIConvexHull (the 3D convex hull library, old ConvexHull.Create API): a plain brute-force hull,
-// each face a triangle of input points with every other point on its inner side, wound outwards.
+// each face a plane with every other point on its inner side, its polygon fanned into triangles wound outwards.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -30,6 +30,7 @@ namespace MIConvexHull
         {
             var faces = new List<TFace>();
             var used = new HashSet<int>();
+            var planesDone = new HashSet<string>();
             int n = data.Count;
             for (int i = 0; i < n; i++)
                 for (int j = i + 1; j < n; j++)
@@ -39,22 +40,24 @@ namespace MIConvexHull
                         double[] nrm = Cross(Sub(b, a), Sub(c, a));
                         double len = Math.Sqrt(Dot(nrm, nrm));
                         if (len <= tolerance) continue;
-                        int above = 0, below = 0, onPlane = 0;
+                        nrm = nrm.Select(x => x / len).ToArray();
+                        int above = 0, below = 0;
+                        var onPlane = new List<int>();
                         for (int m = 0; m < n; m++)
                         {
-                            if (m == i || m == j || m == k) continue;
-                            double d = Dot(nrm, Sub(data[m].Position, a)) / len;
+                            double d = Dot(nrm, Sub(data[m].Position, a));
                             if (d > tolerance) above++;
                             else if (d < -tolerance) below++;
-                            else onPlane++;
+                            else onPlane.Add(m);
                         }
                         if (above > 0 && below > 0) continue;
-                        // a face plane holding more points: keep only triangles no other point lies inside
-                        if (onPlane > 0 && HasPointInside(data, i, j, k, nrm, tolerance)) continue;
-                        var verts = above > 0 ? new[] { data[i], data[k], data[j] } : new[] { data[i], data[j], data[k] };
-                        if (above > 0) nrm = new[] { -nrm[0], -nrm[1], -nrm[2] };
-                        faces.Add(new TFace { Vertices = verts, Normal = nrm.Select(x => x / len).ToArray() });
-                        used.Add(i); used.Add(j); used.Add(k);
+                        if (!planesDone.Add(string.Join(",", onPlane))) continue;
+                        if (above > 0) nrm = nrm.Select(x => -x).ToArray();
+                        // the face polygon: the hull of the points on this plane, wound anticlockwise about the outward normal
+                        List<int> poly = PlaneHull(data, onPlane, nrm);
+                        for (int t = 1; t + 1 < poly.Count; t++)
+                            faces.Add(new TFace { Vertices = new[] { data[poly[0]], data[poly[t]], data[poly[t + 1]] }, Normal = nrm });
+                        foreach (int v in poly) used.Add(v);
                     }
             return new ConvexHull<TVertex, TFace>
             {
@@ -63,21 +66,33 @@ namespace MIConvexHull
             };
         }
 
-        static bool HasPointInside<TVertex>(IList<TVertex> data, int i, int j, int k, double[] nrm, double tol) where TVertex : IVertex
+        // Andrew's monotone chain over the plane's points, in a 2D basis (u, n x u) of the plane.
+        static List<int> PlaneHull<TVertex>(IList<TVertex> data, List<int> idx, double[] nrm) where TVertex : IVertex
         {
-            double[] a = data[i].Position, b = data[j].Position, c = data[k].Position;
-            double len = Math.Sqrt(Dot(nrm, nrm));
-            for (int m = 0; m < data.Count; m++)
+            double[] o = data[idx[0]].Position;
+            double[] u = Sub(data[idx[1]].Position, o);
+            double ul = Math.Sqrt(Dot(u, u));
+            u = u.Select(x => x / ul).ToArray();
+            double[] w = Cross(nrm, u);
+            var pts = idx.Select(m => new[] { m, Dot(Sub(data[m].Position, o), u), Dot(Sub(data[m].Position, o), w) })
+                .OrderBy(p => p[1]).ThenBy(p => p[2]).ToList();
+            var hull = new List<double[]>();
+            for (int pass = 0; pass < 2; pass++)
             {
-                if (m == i || m == j || m == k) continue;
-                double[] p = data[m].Position;
-                if (Math.Abs(Dot(nrm, Sub(p, a)) / len) > tol) continue;
-                double s1 = Dot(nrm, Cross(Sub(b, a), Sub(p, a)));
-                double s2 = Dot(nrm, Cross(Sub(c, b), Sub(p, b)));
-                double s3 = Dot(nrm, Cross(Sub(a, c), Sub(p, c)));
-                if (s1 >= 0 && s2 >= 0 && s3 >= 0) return true;
+                int start = hull.Count;
+                foreach (var p in pass == 0 ? pts : Enumerable.Reverse(pts))
+                {
+                    while (hull.Count >= start + 2)
+                    {
+                        double[] p1 = hull[hull.Count - 2], p2 = hull[hull.Count - 1];
+                        if ((p2[1] - p1[1]) * (p[2] - p1[2]) - (p2[2] - p1[2]) * (p[1] - p1[1]) > 1e-12) break;
+                        hull.RemoveAt(hull.Count - 1);
+                    }
+                    hull.Add(p);
+                }
+                hull.RemoveAt(hull.Count - 1);
             }
-            return false;
+            return hull.Select(p => (int)p[0]).ToList();
         }
 
         static double[] Sub(double[] a, double[] b) => new[] { a[0] - b[0], a[1] - b[1], a[2] - b[2] };
