@@ -616,15 +616,17 @@ public partial class DisplayModeBase : MonoBehaviour, EscapableAction {
 
         if (UpdateAssetVis(ViewMaximum - ViewMinimum))
         {
-            if (Locked)
+            if (WidenOnly)
+            {
+                WidenLow = Mathf.Min(WidenLow, LowValue);
+                WidenHigh = Mathf.Max(WidenHigh, HighValue);
+                ViewMinimum = WidenLow;
+                ViewMaximum = WidenHigh;
+            }
+            else if (Locked || SoftLocked)
             {
                 ViewMinimum = LockLow;
                 ViewMaximum = LockHigh;
-            }
-            else if (SoftLocked)
-            {
-                ViewMinimum = Mathf.Min(ViewMinimum, LowValue);
-                ViewMaximum = Mathf.Max(ViewMaximum, HighValue);
             }
             else
             {
@@ -674,17 +676,14 @@ public partial class DisplayModeBase : MonoBehaviour, EscapableAction {
                     UpdateInfo UI = new UpdateInfo(Rs, Vs);
                     UI.SEx = CustomSampler.BuildExpression(ref VL);
                     ToUpdate.Add(UI);
-                    continue;
                 }
-                foreach (SharedVariable V in G.GetComponents<SharedVariable>())
+                else
                 {
-                    if (V.Name == ActiveMode.Name)
-                    {
-                        ToUpdate.Add(new UpdateInfo(Rs, V));
-                        GetRegion(G.transform);
-                        break;
-                    }
+                    SharedVariable V = System.Array.Find(G.GetComponents<SharedVariable>(), X => X.Name == ActiveMode.Name);
+                    if (V == null) continue;
+                    ToUpdate.Add(new UpdateInfo(Rs, V));
                 }
+                GetRegion(G.transform);
                 foreach (VisionModeEffect E in G.GetComponents<VisionModeEffect>())
                 {
                     E.Apply();
@@ -694,6 +693,7 @@ public partial class DisplayModeBase : MonoBehaviour, EscapableAction {
             if (ActiveMode.ReplaceOthers && OtherMaterial != null) SetOthers(OtherMaterial);
             UsingDifShaders = true;
             SwitchToNormalShaders();
+            Escapable.RemoveEscapable(this);
             Escapable.AddEscapable(this, false);
             MinimumUpdates = ToUpdate.Count;
         }
