@@ -1,0 +1,296 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class A10ResponsesTests {
+    static GameObject Part(string name, Vector3 at, Transform parent = null) {
+        var g = new GameObject(name);
+        if (parent != null) g.transform.SetParent(parent, false);
+        g.transform.position = at;
+        return g;
+    }
+
+    static Camera MainCamera(Vector3 at) {
+        var cam = new GameObject("Main Camera").AddComponent<Camera>();
+        cam.gameObject.tag = "MainCamera";
+        cam.transform.position = at;
+        return cam;
+    }
+
+    [Fact]
+    public void LinkagesHoldTheirConstraintsAfterTheDriverMoves() {
+        Engine.Fresh();
+        GameObject target = Part("Target", new Vector3(0, 0, 5));
+        var point = Part("Pointer", Vector3.zero).AddComponent<KinPointTowards>();
+        point.Target = target;
+        var stretch = Part("Stretcher", Vector3.zero).AddComponent<KinStretchTowards>();
+        stretch.Target = target; stretch.Axis = KinStretchTowards.StretchAxis.ZAxis;
+        var lockAxis = Part("Locked", new Vector3(3, 0, 0)).AddComponent<LockAxis>();
+        lockAxis.Target = target.transform;
+        var cylinder = Part("Cylinder", Vector3.zero).AddComponent<CylinderStroke>();
+        cylinder.Rod = Part("Rod", Vector3.zero, cylinder.transform);
+        cylinder.Rod.transform.localPosition = new Vector3(0, 0, 2);
+        cylinder.Percentage = 100;
+        GameObject parent = Part("Arm", Vector3.zero);
+        var flat = Part("Flat", new Vector3(0, 0, 2)).AddComponent<MaintainFlatVector>();
+        flat.Parent = parent;
+        EngineLoop.RunFrames(1);
+
+        target.transform.position = new Vector3(6, 3, 8);
+        cylinder.Percentage = 25;
+        parent.transform.rotation = Quaternion.Euler(0, 90, 0);
+        EngineLoop.RunFrames(1);
+
+        Assert.True(Vector3.Angle(point.transform.forward, target.transform.position) < 0.1f);
+        Assert.Equal(new Vector3(6, 3, 8).magnitude / 5f, stretch.transform.localScale.z, 3);
+        Assert.Equal(new Vector3(3, 3, 0), lockAxis.transform.position);
+        Assert.Equal(0.5f, cylinder.Rod.transform.localPosition.z, 4);
+        Assert.True((flat.transform.position - new Vector3(2, 0, 0)).magnitude < 1e-3f);
+        Assert.Equal(2f, (flat.transform.position - parent.transform.position).magnitude, 3);
+    }
+
+    [Fact]
+    public void HingedPartsKeepTheirAbsoluteAnglesAndCylindersFollowTheirEnds() {
+        Engine.Fresh();
+        GameObject boom = Part("Boom", Vector3.zero);
+        var hold = Part("Bucket", new Vector3(0, 0, 3), boom.transform).AddComponent<HoldAbsoluteAngle>();
+        hold.Amount = 30;
+        var level = Part("Level", new Vector3(0, 0, 5), boom.transform).AddComponent<AbsoluteAngleSingle>();
+        level.Angle = 10;
+        GameObject end = Part("RodEnd", new Vector3(0, 0, 4));
+        var cyl = Part("Barrel", Vector3.zero).AddComponent<CylinderMove>();
+        cyl.ConnectedTo = end.transform; cyl.RodEnd = end.transform;
+        cyl.Rod = Part("Rod", new Vector3(0, 0, 1), cyl.transform).transform;
+        var turn = Part("Turner", new Vector3(2, 0, 0)).AddComponent<KinTurnTowards>();
+        turn.Target = end;
+        var joint = Part("Rocker", new Vector3(0, 0, -10)).AddComponent<KinJointSolver2>();
+        joint.LocalPoint = Part("Plug", new Vector3(-2, 0, -10), joint.transform).transform;
+        GameObject crank = Part("Crank", new Vector3(4, 0, -10));
+        joint.RotatingPoint = Part("CrankPin", new Vector3(4, 0, -7), crank.transform).transform;
+        joint.Link = Part("Link", new Vector3(4, 0, -7));
+        EngineLoop.RunFrames(2);
+        Quaternion levelFlat = level.transform.rotation;
+
+        boom.transform.rotation = Quaternion.Euler(-20, 0, 0);
+        end.transform.position = new Vector3(0, 3, 6);
+        crank.transform.position = new Vector3(3, 0, -9);
+        EngineLoop.RunFrames(3);
+
+        Assert.Equal(-0.5f, hold.transform.up.y, 3);
+        Assert.True(Quaternion.Angle(levelFlat, level.transform.rotation) < 0.1f);
+        Assert.True(Vector3.Angle(cyl.transform.forward, end.transform.position) < 0.1f);
+        Assert.Equal((end.transform.position.magnitude - 1f) / 3f, cyl.Rod.localPosition.z, 3);
+        Assert.True(Vector3.Angle(turn.transform.forward, end.transform.position - turn.transform.position) < 0.1f);
+        Assert.Equal(2f, (joint.LocalPoint.position - joint.transform.position).magnitude, 3);
+        Assert.Equal(3f, (joint.LocalPoint.position - crank.transform.position).magnitude, 3);
+    }
+
+    [Fact]
+    public void BoneKeysTweakAPlainBoneAndALevelledOne() {
+        Engine.Fresh();
+        GameObject body = Part("Body", Vector3.zero);
+        GameObject plain = Part("Jaw", Vector3.zero, body.transform);
+        GameObject levelled = Part("Cab", Vector3.zero, body.transform);
+        levelled.transform.localRotation = Quaternion.Euler(0, 0, 90);
+        levelled.AddComponent<KinLevelOut>().Amount = 10;
+        var bones = body.AddComponent<BoneController>();
+        bones.Bones = new[] {
+            new BoneController.BoneControlSetup { Name = "Jaw", Bone = plain, Axis = BoneController.BoneControlSetup.BAxis.XAxis },
+            new BoneController.BoneControlSetup { Name = "Cab", Bone = levelled, Axis = BoneController.BoneControlSetup.BAxis.YAxis } };
+        EngineLoop.RunFrames(1);
+        Input.SetKey(KeyCode.RightArrow, true);
+        EngineLoop.RunFrames(60);
+        Input.SetKey(KeyCode.DownArrow, true);
+        EngineLoop.RunFrames(1);
+        Input.SetKey(KeyCode.DownArrow, false);
+        EngineLoop.RunFrames(59);
+        Input.SetKey(KeyCode.RightArrow, false);
+        body.transform.rotation = Quaternion.Euler(-15, 40, 0);
+        EngineLoop.RunFrames(2);
+
+        Assert.Equal(5f, plain.transform.localEulerAngles.x, 1);
+        Assert.Equal(15f, levelled.GetComponent<KinLevelOut>().Amount, 1);
+        Assert.Equal(15f, Mathf.Asin(-levelled.transform.right.y) * Mathf.Rad2Deg, 1);
+    }
+
+    [Fact]
+    public void BillboardsFaceTheCameraWholeOrAboutOneAxis() {
+        Engine.Fresh();
+        Camera cam = MainCamera(new Vector3(0, 0, -10));
+        var full = Part("Full", Vector3.zero).AddComponent<SymetricalBillboard>();
+        var yaw = Part("Yaw", Vector3.zero).AddComponent<PivotTrack>();
+        yaw.PivotOn = PivotTrack.PivotAxisName.PivotOnY;
+        var spin = Part("Sign", Vector3.zero).AddComponent<FaceCamera>();
+        spin.Face = FaceCamera.FacingMode.spinonx;
+        EngineLoop.RunFrames(1);
+
+        cam.transform.position = new Vector3(10, 10, 0);
+        EngineLoop.RunFrames(1);
+
+        Assert.True(Vector3.Angle(full.transform.forward, cam.transform.position) < 0.1f);
+        Assert.True(Vector3.Angle(yaw.transform.forward, Vector3.right) < 0.1f);
+        Assert.Equal(0f, yaw.transform.forward.y, 4);
+        cam.transform.position = new Vector3(10, 0, 0);
+        EngineLoop.RunFrames(1);
+        Assert.True(Vector3.Angle(spin.transform.forward, Vector3.right) < 0.1f);
+    }
+
+    [Fact]
+    public void FollowerKeepsItsOffsetAndTurnsWithItsTarget() {
+        Engine.Fresh();
+        GameObject leader = Part("Shearer", Vector3.zero);
+        var follow = Part("Cable", Vector3.zero).AddComponent<FollowPosition>();
+        follow.ToFollow = leader.transform; follow.Offset = new Vector3(0, 1, -2);
+        follow.Rotation = true; follow.ROffset = new Vector3(0, 90, 0);
+        leader.transform.position = new Vector3(5, 0, 5);
+        leader.transform.rotation = Quaternion.Euler(0, 30, 0);
+        EngineLoop.RunFrames(1);
+
+        Assert.Equal(new Vector3(5, 1, 3), follow.transform.position);
+        Assert.Equal(120f, follow.transform.eulerAngles.y, 2);
+    }
+
+    [Fact]
+    public void TexturesAndShaderFloatsScrollWithTime() {
+        Engine.Fresh(0.5f);
+        GameObject flow = GameObject.CreatePrimitive(PrimitiveType.Quad);
+        var move = flow.AddComponent<TextureMove>();
+        move.speed = 2; move.direction = new Vector2(1, 0);
+        GameObject holo = GameObject.CreatePrimitive(PrimitiveType.Quad);
+        holo.AddComponent<HolographicTexture>();
+        GameObject spin = GameObject.CreatePrimitive(PrimitiveType.Quad);
+        spin.AddComponent<SpinDistortion>();
+        EngineLoop.RunFrames(3);
+        float before = flow.GetComponent<MeshRenderer>().sharedMaterial.GetTextureOffset("_MainTex").x;
+        EngineLoop.RunFrames(3);
+
+        Assert.Equal(before + 3f, flow.GetComponent<MeshRenderer>().sharedMaterial.GetTextureOffset("_MainTex").x, 3);
+        Assert.Equal((Time.time / 4f) % 1f, holo.GetComponent<MeshRenderer>().material.GetFloat("_Movement"), 4);
+        Assert.Equal(Time.time, spin.GetComponent<MeshRenderer>().material.GetTextureOffset("_NoiseTex").x, 4);
+    }
+
+    [Fact]
+    public void FbxTakeAnimatesThePartsOverTime() {
+        Engine.Fresh(0.05f);
+        GameObject root = Part("Machine", Vector3.zero);
+        GameObject arm = Part("Arm", Vector3.zero, root.transform);
+        var builder = new Lamination.LanimBuilder();
+        Lamination.ChannelBuilder turn = builder.AddChannel("Arm/Rotate:Y");
+        turn.Keyframes[0] = 0; turn.Keyframes[2] = 90;
+        Lamination.ChannelBuilder slide = builder.AddChannel("Translate:X");
+        slide.Keyframes[0] = 0; slide.Keyframes[2] = 4;
+        Lamination.ChannelBuilder grow = builder.AddChannel("Arm/Scale:X");
+        grow.Keyframes[0] = 1; grow.Keyframes[2] = 3;
+        Assert.Same(turn, builder.AddChannel("Arm/Rotate:Y"));
+        Assert.True(builder.Valid());
+        var lam = root.AddComponent<Laminator>();
+        lam.anim = builder.Create();
+        lam.Speed = 1;
+        EngineLoop.RunFrames(20);
+
+        Assert.Equal(2f, lam.anim.TotalTime);
+        Assert.Equal(45f, arm.transform.localEulerAngles.y, 1);
+        Assert.Equal(2f, root.transform.localPosition.x, 2);
+        Assert.Equal(new Vector3(2, 1, 1), arm.transform.localScale);
+        EngineLoop.RunFrames(40);
+        Assert.Equal(90f, arm.transform.localEulerAngles.y, 1);
+        Assert.Equal(0f, lam.Speed);
+    }
+
+    [Fact]
+    public void StretchedModelAndTrailMeshesAreBuiltFromTheSlice() {
+        Engine.Fresh(0.5f);
+        GameObject pipe = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        pipe.name = "Pipe";
+        var stretch = pipe.AddComponent<StretchModel>();
+        stretch.Axis = new Vector3(0, 0, 1);
+        stretch.StretchPoints.Add(new Vector3(0, 0, 4));
+        stretch.StretchPoints.Add(new Vector3(0, 0, 8));
+        GameObject mover = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        mover.name = "Mover";
+        mover.AddComponent<Trailer>();
+        EngineLoop.RunFrames(1);
+        for (int i = 1; i <= 4; i++) { mover.transform.position = new Vector3(0, 0, i); EngineLoop.RunFrames(3); }
+
+        Mesh stretched = pipe.GetComponent<MeshFilter>().sharedMesh;
+        Assert.Equal("Pipe Stretch", stretched.name);
+        Assert.Equal(0f, stretched.bounds.min.z, 3);
+        Assert.Equal(8f, stretched.bounds.max.z, 3);
+        Assert.Equal(0.5f, stretched.bounds.max.x, 3);
+        Assert.Equal(new Vector3(0, 0, 8), pipe.transform.Find("Front").position);
+        Assert.Equal(0f, pipe.transform.Find("Front").GetComponent<MeshFilter>().sharedMesh.bounds.max.z, 3);
+        Mesh trail = Object.FindObjectsOfType<MeshFilter>().Select(f => f.sharedMesh).First(m => m != null && m.name == "Mover Trail");
+        Assert.Equal(-0.5f, trail.bounds.min.z, 3);
+        Assert.Equal(4.5f, trail.bounds.max.z, 3);
+        Assert.True(trail.triangles.Length > 0);
+    }
+
+    [Fact]
+    public void SliceOutlineWeldsOnlyWhenSmoothingAndPartsSplitAtTheCut() {
+        Mesh cube = GameObject.CreatePrimitive(PrimitiveType.Cube).GetComponent<MeshFilter>().sharedMesh;
+        var slice = new Slicing.ModelSlice { mesh = cube, Percentage = 0.75f, Axis = Vector3.up, Smoothing = false };
+        Slicing.Outline hard = slice.GetOutline();
+        slice.Smoothing = true;
+        Slicing.Outline smooth = slice.GetOutline();
+
+        Assert.Equal(0.25f, hard.OffsetLength, 4);
+        Assert.Equal(hard.Edges.Length * 2, hard.Vectors.Length);
+        Assert.True(smooth.Vectors.Length < hard.Vectors.Length);
+        Assert.All(smooth.Vectors, v => Assert.Equal(0f, v.y, 4));
+        Assert.All(smooth.Normals, n => Assert.Equal(1f, n.magnitude, 3));
+        Assert.Equal(0.25f, slice.GetPartMesh(true).bounds.size.y, 3);
+        Assert.Equal(0.75f, slice.GetPartMesh(false).bounds.size.y, 3);
+    }
+
+    [Fact]
+    public void IndicatorsShowAndHideTogetherByCallOrKey() {
+        Engine.Fresh();
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        GameObject tag = Part("Tag", Vector3.zero);
+        tag.tag = "Indicator";
+        GameObject label = Part("Label", Vector3.zero, tag.transform);
+        EngineLoop.RunFrames(1);
+        Assert.False(IndicatorVis.IsVisible());
+        Assert.False(label.activeSelf);
+
+        IndicatorVis.On();
+        EngineLoop.RunFrames(1);
+        Assert.True(tag.activeSelf && label.activeSelf);
+        Input.SetKey(KeyCode.LeftShift, true);
+        EngineLoop.RunFrames(1);
+        Input.SetKey(KeyCode.LeftShift, false);
+        Assert.False(IndicatorVis.IsVisible());
+        Assert.False(tag.activeSelf || label.activeSelf);
+    }
+
+    [Fact]
+    public void VibrationOscillatesAndTextMeshesFollowTheirStrings() {
+        Engine.Fresh(0.25f);
+        var spin = Part("Fan", Vector3.zero).AddComponent<VibrateResponse>();
+        spin.amount = 2; spin.speed = 1;
+        var shake = Part("Pump", new Vector3(0, 3, 0)).AddComponent<VibratePosResponse>();
+        shake.amount = 0.5f; shake.speed = 1;
+        var text = Part("Readout", Vector3.zero).AddComponent<TextUpdateResponse>();
+        text.TM = Part("Value", Vector3.zero).AddComponent<TextMesh>();
+        text.LabelTM = Part("Label", Vector3.zero).AddComponent<TextMesh>();
+        text.Text = "12.5 bar"; text.Label = "Pressure";
+        EngineLoop.RunFrames(1);
+        float first = spin.transform.localEulerAngles.y;
+        EngineLoop.RunFrames(2);
+        text.Text = "13.0 bar";
+        EngineLoop.RunFrames(1);
+
+        Assert.NotEqual(first, spin.transform.localEulerAngles.y);
+        float low = float.MaxValue, high = float.MinValue;
+        for (int i = 0; i < 8; i++) {
+            EngineLoop.RunFrames(1);
+            low = Mathf.Min(low, shake.transform.localPosition.y); high = Mathf.Max(high, shake.transform.localPosition.y);
+        }
+        Assert.True(high > low);
+        Assert.Equal(3f, (low + high) / 2, 4);
+        Assert.Equal("13.0 bar", text.TM.text);
+        Assert.Equal("Pressure", text.LabelTM.text);
+        text.enabled = false;
+        Assert.False(text.TM.gameObject.activeSelf);
+    }
+}
