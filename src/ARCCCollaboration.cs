@@ -36,6 +36,8 @@ public class ARCCCollaboration : MonoBehaviour {
 		Modules.Add (new SharableLocation ());
 		Modules.Add (new SharableSelectedObject ());
 		Modules.Add (new SharableSelectedObjectAR ());
+		Modules.Add (new SharableRoom ());
+		Modules.Add (new SharableViewpoint ());
 		foreach (Sharable S in Modules) {
 			S.Initialise ();
 		}

@@ -333,6 +333,7 @@ class SharableRoom : Sharable
 
     public void IncomingShare(string Settings)
     {
+        DataCore.GetCore().GetComponent<ARCCCollaboration>().RoomJoin(Settings);
     }
 
     public string GetIncomingShareName()
