@@ -26,12 +26,15 @@ public class ShareAskBroadcast : MonoBehaviour, IShareHandler {
 
     public string GetPayload()
     {
-        PopupList.gameObject.SetActive(true);
-        PopupList.Items = CollabConnection.GetUserNameList();
-        PopupList.ClickHandler = new PopupListMenu.HandleClick(HandleList);
-        PopupList.PopupAt(-(Screen.width/2),Screen.height/2,PopupListMenu.AppearOnSide.right,PopupList.gameObject,"Select User");
-        if (TargetUserID != -1)
-            CollabConnection.Instance.BroadcasterID = TargetUserID;
+        if (TargetUserID == -1)
+        {
+            PopupList.gameObject.SetActive(true);
+            PopupList.Items = CollabConnection.GetUserNameList();
+            PopupList.ClickHandler = new PopupListMenu.HandleClick(HandleList);
+            PopupList.PopupAt(-(Screen.width/2),Screen.height/2,PopupListMenu.AppearOnSide.right,PopupList.gameObject,"Select User");
+            return("");
+        }
+        CollabConnection.Instance.BroadcasterID = TargetUserID;
         return("ASKBROADCAST^" + TargetUserID.ToString());
     }
 
@@ -53,5 +56,7 @@ public class ShareAskBroadcast : MonoBehaviour, IShareHandler {
     public void HandleList(int i, string code)
     {
         TargetUserID = CollabConnection.GetServerUserIDFromName(code);
+        CollabConnection.Instance.SendShare(this);
+        TargetUserID = -1;
     }
 }
