@@ -1,0 +1,116 @@
+using System;
+using System.IO;
+using System.Threading;
+using ARDI;
+using ArdiServer;
+using UnityEngine;
+using Xunit;
+
+public class A3LiveDataTests {
+    /// <summary>A stand-in ARDI server on a free loopback port, serving a data folder written here from name/content pairs.</summary>
+    static ArdiStandIn Server(int discoveryPort, params string[] files) {
+        string folder = Path.Combine(Path.GetTempPath(), "ardi-" + Path.GetRandomFileName());
+        Directory.CreateDirectory(folder);
+        for (int i = 0; i < files.Length; i += 2) File.WriteAllText(Path.Combine(folder, files[i]), files[i + 1]);
+        var s = new ArdiStandIn(folder, ArdiStandIn.FreePort(), 0, discoveryPort);
+        s.Start();
+        return s;
+    }
+
+    /// <summary>Runs frames until the condition holds, giving the HTTP threads real time (a millisecond a frame).</summary>
+    static bool Until(Func<bool> condition) {
+        return EngineLoop.RunUntil(() => { Thread.Sleep(1); return condition(); }, 20000);
+    }
+
+    [Fact]
+    public void WebPolledValueShowsTheServersMeasurementAndFollowsItsChanges() {
+        Engine.Fresh(0.1f);
+        var server = Server(0, "values.csv", "asset,property,node,units,min,max\n2,3,measurement,C,0,100\n",
+            "live.csv", "code,value\n2:3:measurement,21.5\n");
+        try {
+            var g = new GameObject("Gauge");
+            g.SetActive(false);
+            TextMesh text = g.AddComponent<TextMesh>();
+            var poll = g.AddComponent<WebPollUpdate>();
+            poll.URL = ":" + server.WebPort + "/api/measurement?code=2:3:measurement";
+            poll.RefreshTime = 1;
+            g.SetActive(true);
+            Assert.True(Until(() => text.text == "21.5C"));
+            server.SetLive("2:3:measurement", "30");
+            Assert.True(Until(() => text.text == "30C"));
+        }
+        finally { server.Stop(); }
+    }
+
+    [Fact]
+    public void DiscoveryFindsTheServerAnnouncedOnLoopbackAndNothingForAnotherName() {
+        int port = ArdiStandIn.FreePort();
+        var server = Server(port, "site.txt", "name=Plant\nannounce=ARDI,SiteSight\n");
+        string oldAddress = AutoDiscoveryClient.BroadcastAddress;
+        int oldPort = AutoDiscoveryClient.DiscoveryPort;
+        try {
+            AutoDiscoveryClient.BroadcastAddress = "127.0.0.1";
+            AutoDiscoveryClient.DiscoveryPort = port;
+            var found = new ARCC.AutoDiscoveryClient { ServerName = "SiteSight" }.GetRunningServer();
+            Assert.Equal("127.0.0.1", found.Endpoint.Address.ToString());
+            Assert.Equal(server.WebPort, found.WebServerPort);
+            Assert.Null(new AutoDiscoveryClient { ServerName = "Elsewhere", Timeout = 300 }.GetRunningServer());
+        }
+        finally {
+            AutoDiscoveryClient.BroadcastAddress = oldAddress;
+            AutoDiscoveryClient.DiscoveryPort = oldPort;
+            server.Stop();
+        }
+    }
+
+    [Fact]
+    public void MovementTraceDrawsATubeThroughTheRecordedPositionsAndTheBeaconRunsAlongIt() {
+        Engine.Fresh(0.1f);
+        var g = new GameObject("Forklift");
+        var trace = g.AddComponent<MovementTraceFromHistory>();
+        trace.BeaconPrefab = new GameObject("Beacon");
+        var tracer = g.AddComponent<Tracing3D>();
+        tracer.Tracker = trace;
+        DateTime t0 = new DateTime(2026, 1, 5, 8, 0, 0, DateTimeKind.Utc);
+        for (int i = 0; i < 4; i++) trace.AddPoint(t0.AddMinutes(5 * i), new Vector3(5 + 3 * i, 0, 20));
+        trace.Regenerate();
+        EngineLoop.RunFrames(2);
+
+        Mesh tube = GameObject.Find("ForkliftTrail Renderer").GetComponent<MeshFilter>().mesh;
+        Assert.Equal(4 + 3 * 5 * 4, tube.vertexCount);
+        Assert.Equal(new Vector3(14, 0, 20), trace.Beacon.transform.position);
+
+        tracer.Running = true;
+        EngineLoop.RunFrames(25);
+        Vector3 p = trace.Beacon.transform.position;
+        Assert.InRange(p.x, 5.5f, 8f);
+        Assert.Equal(20f, p.z, 3);
+    }
+
+    [Fact]
+    public void RecordedHistoryGivesTheRecordInForceStepsByGranularityAndStopsAfterTheEnd() {
+        string file = Path.Combine(Path.GetTempPath(), "mvx-" + Path.GetRandomFileName() + ".txt");
+        File.WriteAllText(file, "Time\tTT101\tPT200\n2026-01-05 08:00:00\t20.5\t1.5\n2026-01-05 08:01:00\t22\t1.25\n\n2026-01-05 08:02:00\t25\t1\n");
+        var provider = new Historian.TDHistoryProvider();
+        provider.Open(file);
+        Assert.Equal("PT200", provider.Fields[1].Name);
+        var history = new Historian.InterHistory(provider) { Granularity = 60 };
+        Assert.True(history.Begin());
+
+        history.CurrentTime = new DateTime(2026, 1, 5, 7, 59, 0);
+        history.Update();
+        Assert.Equal(Historian.InterHistory.RecordingState.before, history.State);
+        history.CurrentTime = new DateTime(2026, 1, 5, 8, 1, 59);
+        history.Update();
+        Assert.Equal(Historian.InterHistory.RecordingState.during, history.State);
+        Assert.Equal(22f, history.Record.Values[0].Value);
+        Assert.Equal(1.25f, history.Record.Values[1].Value);
+        history.CurrentTime = new DateTime(2026, 1, 5, 8, 2, 30);
+        history.Update();
+        Assert.Equal(Historian.InterHistory.RecordingState.during, history.State);
+        history.CurrentTime = new DateTime(2026, 1, 5, 8, 3, 0);
+        history.Update();
+        Assert.Equal(Historian.InterHistory.RecordingState.after, history.State);
+        Assert.Equal(25f, history.Record.Values[0].Value);
+    }
+}
