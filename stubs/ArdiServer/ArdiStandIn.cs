@@ -39,6 +39,8 @@ namespace ArdiServer {
 
         public int WebPort { get { return web.Port; } }
         public int DataPort { get { return data.Port; } }
+        /// <summary>Port of the collaboration link (stubs/CollabRelay), announced by /api/connect as service "collab"; 0 = none.</summary>
+        public int CollabPort;
 
         public void Start() {
             web.Start();
@@ -186,6 +188,7 @@ namespace ArdiServer {
             sb.Append("<authrequired>" + X(SiteValue("authrequired", "no")) + "</authrequired>");
             if (site.ContainsKey("site")) sb.Append("<sites><site url=\"" + X(site["site"].ToLower().Replace(' ', '_')) + "\">" + X(site["site"]) + "</site></sites>");
             sb.Append("<service name=\"web\" port=\"" + WebPort + "\"/><service name=\"data\" port=\"" + DataPort + "\"/>");
+            if (CollabPort != 0) sb.Append("<service name=\"collab\" host=\"127.0.0.1\" port=\"" + CollabPort + "\"/>");
             foreach (var kv in site.Where(k => k.Key.StartsWith("setting.")))
                 sb.Append("<setting name=\"" + X(kv.Key.Substring(8)) + "\">" + X(kv.Value) + "</setting>");
             return Response.Text(sb + "</ardi>");
