@@ -741,7 +741,7 @@ public class NewUIMode : MonoBehaviour
 
         bool UseMouseTemplates = true;
 
-        if (VRCameraState.Style != VRCameraState.RealityStyle.Normal || TouchScreenControls.Enabled)
+        if (VRCameraState.Style != VRCameraState.VRStyle.none || TouchScreenControls.Enabled)
         {
             UseMouseTemplates = false;
         }
@@ -2340,7 +2340,7 @@ public class NewUIMode : MonoBehaviour
 					
                 VM.Initialise();
 
-                if (VRCameraState.Style != VRCameraState.RealityStyle.Normal)
+                if (VRCameraState.Style != VRCameraState.VRStyle.none)
                 {
                     VM.SetAllElementsOpaque();
                 }
@@ -2443,7 +2443,7 @@ public class NewUIMode : MonoBehaviour
             RD.Target = Ident.gameObject;
             RD.LoadDetail();
 
-			if ( VRCameraState.Style == VRCameraState.RealityStyle.Normal )
+			if ( VRCameraState.Style == VRCameraState.VRStyle.none )
 			{
 				VEMouseUI.Instance.CurrentMode = VEMouseUI.SpecialModes.walker;
 			}
@@ -2467,7 +2467,7 @@ public class NewUIMode : MonoBehaviour
         }
         else if (S != "Close")
         {
-			if ( VRCameraState.Style == VRCameraState.RealityStyle.Normal )
+			if ( VRCameraState.Style == VRCameraState.VRStyle.none )
 			{
 				VEMouseUI.Instance.CurrentMode = VEMouseUI.SpecialModes.none;
 			}

@@ -408,7 +408,7 @@ public class VisionModeUI : UITransition
             i++;
         }
 
-        if (VRCameraState.Style != VRCameraState.Modes.desktop)
+        if (VRCameraState.Style != VRCameraState.VRStyle.none)
         {
             VRUI.RefreshDisplayMode();
             VRUIPanel.RefreshDisplayMode();
@@ -770,7 +770,7 @@ public class VisionModeUI : UITransition
                             PopupUI.ClickHandler = HandleMe;
                             ChosenMode = DM.Name;
                             PopupUI.PopupAt(0, 0, PopupListMenu.AppearOnSide.right, Gx, "Select A Sub-Type");
-                            if (VRCameraState.Style != VRCameraState.Modes.desktop)
+                            if (VRCameraState.Style != VRCameraState.VRStyle.none)
                             {
                                 VRUIPanel.Popup(PopupUI.gameObject);
                             }

@@ -269,7 +269,7 @@ public class DisplayModeLegend : MonoBehaviour
 
     private void OnEnable()
     {
-        if (VRCameraState.Style == VRRenderStyle.Normal)
+        if (VRCameraState.Style == VRCameraState.VRStyle.none)
         {
             Refresh();
         }

@@ -316,7 +316,7 @@ public class PointerOverlayUI : MonoBehaviour
 
 	public static void UnregisterAllData()
 	{
-		if (VRCameraState.Style != VRCameraState.StyleType.default_) {return;}
+		if (VRCameraState.Style != VRCameraState.VRStyle.none) {return;}
 		PointerOverlayUI p = Camera.main.gameObject.GetComponent<PointerOverlayUI>();
 		for (int i = 0; i < p.Items.Count; i++)
 		{

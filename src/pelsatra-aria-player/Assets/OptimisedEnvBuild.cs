@@ -194,7 +194,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour {
         FocusTarget = Focus;
 
 
-        if (VRCameraState.Style == VRCameraState.VRStyle.desktop)
+        if (VRCameraState.Style == VRCameraState.VRStyle.none)
         {
             if (FocusTarget == null)
             {
@@ -229,14 +229,14 @@ public partial class OptimisedEnvBuild : MonoBehaviour {
 
                         if (Reloaded == false)
                         {
-                            if (VRCameraState.Style == VRCameraState.VRStyle.desktop)
+                            if (VRCameraState.Style == VRCameraState.VRStyle.none)
                             {
                                 scriptperspective.Apply(WhichRange, "auto");
                             }
                         }
                         else
                         {
-                            if (VRCameraState.Style == VRCameraState.VRStyle.desktop)
+                            if (VRCameraState.Style == VRCameraState.VRStyle.none)
                             {
                                 scriptperspective.Apply(WhichRange, "auto");
                             }
@@ -247,7 +247,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour {
             }
             else
             {
-                if (VRCameraState.Style == VRCameraState.VRStyle.desktop)
+                if (VRCameraState.Style == VRCameraState.VRStyle.none)
                 {
                     scriptperspective.Apply(FocusTarget, "auto");
                 }
@@ -261,7 +261,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour {
 
 
 
-        if (VRCameraState.Style != VRCameraState.VRStyle.desktop)
+        if (VRCameraState.Style != VRCameraState.VRStyle.none)
         {
             Debug.Log("VR Active");
             Debug.LogWarning("SteamVR is active - adjusting camera scale and size once it is available.");
@@ -656,7 +656,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour {
         FocusTarget = Focus;
 
 
-        if (VRCameraState.Style == VRCameraState.VRStyle.desktop)
+        if (VRCameraState.Style == VRCameraState.VRStyle.none)
         {
             if (FocusTarget == null)
             {
@@ -715,7 +715,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour {
 
         Debug.Log("VR Boundary: " + B);
 
-        if (VRCameraState.Style != VRCameraState.VRStyle.desktop)
+        if (VRCameraState.Style != VRCameraState.VRStyle.none)
         {
             Debug.Log("VR Active");
             Debug.LogWarning("SteamVR is active - adjusting camera scale and size once it is available.");

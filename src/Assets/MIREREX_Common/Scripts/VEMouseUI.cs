@@ -93,7 +93,7 @@ public class VEMouseUI : MonoBehaviour, EscapableAction {
         return Instance.InteractLock;
     }
     public static void Interact(GameObject G) {
-		if (VRCameraState.Style != VRCameraState.State.normal) { // Detect VR mode and if so markAssetSelected
+		if (VRCameraState.Style != VRCameraState.VRStyle.none) { // Detect VR mode and if so markAssetSelected
             VRInspector.SelectAsset(G);
         } else {
             if (!Instance.InteractLock) {
@@ -841,7 +841,7 @@ public class VEMouseUI : MonoBehaviour, EscapableAction {
         bool ControllerUsed = false;
 
         // Desktop assumed for now
-        if (VRCameraState.Style == VRCameraState.State.normal)
+        if (VRCameraState.Style == VRCameraState.VRStyle.none)
         {
             if (Input.GetButtonDown("AButton") // XBOX controller
                 || (VRCameraState.ActiveCam.transform.parent.GetComponent<OrbitalCamera>().KeyboardTargetting && Input.GetKeyDown(KeyCode.Space))) // Mimic "A button" behavior, for those wihout XBOX Controller
@@ -892,7 +892,7 @@ public class VEMouseUI : MonoBehaviour, EscapableAction {
         }
 
         
-        if (VRCameraState.Style == VRCameraState.State.normal)
+        if (VRCameraState.Style == VRCameraState.VRStyle.none)
         {
             if (!HoverOnUI) {
                 GameObject Hovered = InteriorRaycast.Cast(ray, Distance * 4, ColliderLayer);

@@ -15,7 +15,7 @@ using UnityEngine.EventSystems;
         public void ButtonPressed()
         {
             Menu.ButtonPressed(ID, Code);
-        if (VRCameraState.Style != VRCameraState.PlaybackStyle.FullFlatScreen)
+        if (VRCameraState.Style != VRCameraState.VRStyle.none)
         {
             if (Code == "!CANCEL!")
                 VRUIPanel.Back();

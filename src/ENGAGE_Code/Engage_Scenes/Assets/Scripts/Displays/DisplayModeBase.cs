@@ -1186,7 +1186,7 @@ public partial class DisplayModeBase : MonoBehaviour, EscapableAction
     /// </summary>
     void EnableBoxMode()
     {
-        if (VRCameraState.Style != VRCameraState.Styles.Normal)
+        if (VRCameraState.Style != VRCameraState.VRStyle.none)
             return;
 
         if (ActiveMode != null)
