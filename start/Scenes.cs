@@ -36,6 +36,7 @@ public static class Scenes {
         core.AddComponent<ControlSystem>();
         core.AddComponent<SceneReloader>();
         core.AddComponent<ShowTagged>();
+        core.AddComponent<InSceneCameras>();   // the registry that RegisterCamera fills (static Instance)
         core.AddComponent<IndicatorVis>();
 
         GameObject events = Prepare("EventSystem");

@@ -145,4 +145,15 @@ public class A8CamerasTests {
         Assert.Equal(2f, d.y, 2);
         Assert.Equal(1f, Vector3.Dot(player.forward, -d.normalized), 3);
     }
+
+    [Fact]
+    public void InSceneCamerasTakeRegistrationsMadeBeforeTheFirstFrame() {
+        Start();
+        GameObject panel = new GameObject("Gate camera");
+        InSceneCameras.RegisterCamera(panel, InSceneCameras.Type.CameraVideo);
+        InSceneCameras.RegisterCamera(panel, InSceneCameras.Type.CameraVideo);
+        Assert.Single(InSceneCameras.Instance.Cameras);
+        InSceneCameras.UnRegisterCamera(panel);
+        Assert.Empty(InSceneCameras.Instance.Cameras);
+    }
 }
