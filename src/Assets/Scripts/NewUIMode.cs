@@ -740,7 +740,7 @@ public class NewUIMode : MonoBehaviour
 
         bool UseMouseTemplates = true;
 
-        if (VRCameraState.Style != VRCameraState.RealityStyle.Normal || TouchScreenControls.Enabled)
+        if (VRCameraState.Style != VRCameraState.VRStyle.none || TouchScreenControls.Enabled)
         {
             UseMouseTemplates = false;
         }
@@ -2339,7 +2339,7 @@ public class NewUIMode : MonoBehaviour
 					
                 VM.Initialise();
 
-                if (VRCameraState.Style != VRCameraState.RealityStyle.Normal)
+                if (VRCameraState.Style != VRCameraState.VRStyle.none)
                 {
                     VM.SetAllElementsOpaque();
                 }
@@ -2442,7 +2442,7 @@ public class NewUIMode : MonoBehaviour
             RD.Target = Ident.gameObject;
             RD.LoadDetail();
 
-			if ( VRCameraState.Style == VRCameraState.RealityStyle.Normal )
+			if ( VRCameraState.Style == VRCameraState.VRStyle.none )
 			{
 				VEMouseUI.Instance.CurrentMode = VEMouseUI.SpecialModes.walker;
 			}
@@ -2466,7 +2466,7 @@ public class NewUIMode : MonoBehaviour
         }
         else if (S != "Close")
         {
-			if ( VRCameraState.Style == VRCameraState.RealityStyle.Normal )
+			if ( VRCameraState.Style == VRCameraState.VRStyle.none )
 			{
 				VEMouseUI.Instance.CurrentMode = VEMouseUI.SpecialModes.none;
 			}
