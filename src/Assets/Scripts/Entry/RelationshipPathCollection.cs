@@ -334,7 +334,35 @@ public class RelationshipPathCollection : MonoBehaviour {
 		}
 	}
 
+	// Solidifies every chain of this relationship, following each from a point that nothing leads into.
 	public void RenderPath (int RelationshipID) {
+		HashSet<int> Reached = new HashSet<int>();
+		foreach (Point P in AllPoints) {
+			foreach (int N in P.Next) {
+				if (N > 0) Reached.Add (N);
+			}
+		}
+		foreach (Point P in AllPoints) {
+			if (P.RelationshipID != RelationshipID || Reached.Contains (P.ID)) {
+				continue;
+			}
+			List<int> Chain = new List<int>();
+			Point Cur = P;
+			while (Cur != null && !Chain.Contains (Cur.ID)) {
+				Chain.Add (Cur.ID);
+				Point From = Cur;
+				Cur = null;
+				foreach (int N in From.Next) {
+					if (N > 0 && PointMap.ContainsKey (N)) {
+						Cur = PointMap[N];
+						break;
+					}
+				}
+			}
+			if (Chain.Count > 1) {
+				Solidify (Chain.ToArray (), "Relationship " + RelationshipID);
+			}
+		}
 	}
 
 	private class PointRenderDetail {

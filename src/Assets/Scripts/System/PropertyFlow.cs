@@ -78,8 +78,28 @@ public class PropertyFlowManager : MonoBehaviour
 		return T;
 	}
 
+	// Called by the environment builders once relationships and properties are in place:
+	// sets up the automatic flow along the relationship types that carry FlowVariables.
 	public void Apply ()
 	{
+		IS = DataCore.GetCore().GetComponent<InteractionSystem>();
+		FlowRels = new Dictionary<string,RelDetail>();
+		foreach(RelDetail R in DataCore.GetCore().GetComponent<RelationshipDetails>().Relationships)
+		{
+			if(R.FlowVariables != null && R.FlowVariables.Length > 0) FlowRels[R.Name] = R;
+		}
+		if(VarModes == null) VarModes = new Dictionary<string,FlowMode>();
+		VMPoints = new List<VMPoint>();
+		ChangesApplied = false;
+
+		// Copies made on the way are flowed on in turn, so each value runs the whole chain downstream.
+		for(int i=0;i<IS.Properties.Count;i++)
+		{
+			if(IS.Properties[i] is SharedVariable) FlowMap(IS.Properties[i]);
+		}
+		ApplyMonitoring();
+		ProcessVMPoints();
+		runcount++;
 	}
 
 	// Used by mixed monitoring and gauging objects to flow their monitored properties to autocopies
