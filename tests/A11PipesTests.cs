@@ -1,0 +1,73 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class A11PipesTests {
+    static GameObject Asset(string name, Vector3 at) {
+        var g = new GameObject(name);
+        g.transform.position = at;
+        return g;
+    }
+
+    [Fact]
+    public void RelationshipsAreDefinedBothWaysOnceAndFindTheirOtherSide() {
+        Engine.Fresh();
+        GameObject pump = Asset("Pump", Vector3.zero), tank = Asset("Tank", new Vector3(5, 0, 0));
+        RelatedTo.DefineRelationship("Feeds", pump, tank);
+        RelatedTo.DefineRelationship("Feeds", pump, tank);
+        EngineLoop.RunFrames(1);
+
+        RelatedTo down = pump.GetComponents<RelatedTo>().Single(), up = tank.GetComponents<RelatedTo>().Single();
+        Assert.True(down.Forwards && down.Target == tank && down.Relationship == "Feeds");
+        Assert.True(!up.Forwards && up.Target == pump);
+        Assert.Same(up, down.OppositeSide);
+        Assert.Same(down, up.OppositeSide);
+    }
+
+    [Fact]
+    public void LinkMeshesRunThroughTheirPointsAndRebuildWhenOneMoves() {
+        Engine.Fresh();
+        var cosmetic = Asset("Cable", Vector3.zero).AddComponent<CosmeticLinks>();
+        cosmetic.Points = new List<Vector3> { Vector3.zero, new Vector3(0, 0, 4), new Vector3(3, 0, 4) };
+        GameObject[] points = { Asset("P1", Vector3.zero), Asset("P2", new Vector3(0, 0, 4)), Asset("P3", new Vector3(3, 0, 4)) };
+        var link = Asset("Tube", Vector3.zero).AddComponent<LinkEditorAdjustable>();
+        link.WorldPoints = points;
+        foreach (GameObject p in points) p.AddComponent<RebuildOnChange>().Master = link;
+        EngineLoop.RunFrames(2);
+
+        Bounds cb = cosmetic.GetComponent<MeshFilter>().sharedMesh.bounds;
+        Assert.True(cb.Contains(new Vector3(0, 0, 2)) && cb.Contains(new Vector3(2, 0, 4)));
+        Mesh before = link.GetComponent<MeshFilter>().sharedMesh;
+        Assert.True(before.bounds.size.z > 3.5f && before.bounds.size.x > 2.5f);
+
+        points[2].transform.position = new Vector3(8, 0, 4);
+        EngineLoop.RunFrames(2);
+        Assert.True(link.GetComponent<MeshFilter>().sharedMesh.bounds.size.x > 7.5f);
+    }
+
+    [Fact]
+    public void KeyUPlaysTheNameThenTheTagClipsInOrder() {
+        Engine.Fresh();
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        GameObject valve = Asset("V-101", Vector3.zero);
+        valve.AddComponent<Identity>().Name = "Inlet Valve";
+        valve.AddComponent<Tagged>().Tags.Add("Isolation");
+        var info = Asset("Describer", Vector3.zero).AddComponent<RelationshipInfo>();
+        info.ObjectToDescribe = valve;
+        info.AudioPath = "Audio";
+        var lead = AudioClip.Create("which is an", 4410, 1, 44100, false);
+        info.TagDescriptions = new[] { new TagDescription { Name = "Isolation", Leading = lead, Tags = new[] { "Isolation" } } };
+        EngineLoop.RunFrames(1);
+
+        var heard = new List<string>();
+        Input.SetKey(KeyCode.U, true);
+        for (int i = 0; i < 20; i++) {
+            EngineLoop.RunFrames(1);
+            AudioSource s = Camera.main.GetComponent<AudioSource>();
+            if (s != null && s.clip != null && (heard.Count == 0 || heard.Last() != s.clip.name)) heard.Add(s.clip.name);
+            Input.SetKey(KeyCode.U, false);
+        }
+        Assert.Equal(new[] { "Inlet Valve", "which is an", "Isolation" }, heard);
+    }
+}
