@@ -70,4 +70,24 @@ public class A11PipesTests {
         }
         Assert.Equal(new[] { "Inlet Valve", "which is an", "Isolation" }, heard);
     }
+
+    [Fact]
+    public void ChoosingAPipeSetShowsOnlyThatSetAndEscHidesIt() {
+        Engine.Fresh();
+        GameObject water = Asset("Water", Vector3.zero), steam = Asset("Steam", Vector3.zero);
+        Asset("Segment", Vector3.zero).transform.SetParent(steam.transform);
+        water.SetActive(false); steam.SetActive(false);
+        var chooser = Asset("Chooser", Vector3.zero).AddComponent<ChoosePipe>();
+        chooser.Pipes = new[] { water, steam };
+        chooser.Begin();
+        Assert.True(water.activeSelf && !steam.activeSelf);
+
+        Input.mousePosition = new Vector3(Screen.width - 100, 25, 0);
+        Input.SetMouseButton(0, true); EngineLoop.RunFrames(1); Input.SetMouseButton(0, false); EngineLoop.RunFrames(1);
+        Assert.True(!water.activeSelf && steam.activeSelf && steam.transform.GetChild(0).gameObject.activeSelf);
+
+        Escapable.Escape();
+        Assert.False(steam.activeSelf);
+        Assert.False(chooser.enabled);
+    }
 }
