@@ -31,6 +31,7 @@ public static class Scenes {
         core.AddComponent<SceneReloader>();
         core.AddComponent<ShowTagged>();
         core.AddComponent<IndicatorVis>();
+        core.AddComponent<AlertOverlayCamera>();
 
         GameObject events = Prepare("EventSystem");
         events.AddComponent<UnityEngine.EventSystems.EventSystem>();
