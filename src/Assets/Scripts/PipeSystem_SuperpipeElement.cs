@@ -13,8 +13,8 @@ namespace PipeSystem
         public int ControlPointIndex = -1;
         public bool LockToAsset = false;
 
-        public Vector3 OffsetDir = Vector3.zero;
-        public float OffsetDistance = 0f;
+        Vector3 OffsetDir = Vector3.zero;
+        float OffsetDistance = 0f;
 
         Vector3 LastPosition;
         Quaternion LastRotation;

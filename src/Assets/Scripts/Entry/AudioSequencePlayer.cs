@@ -4,7 +4,7 @@ using UnityEngine;
 public class AudioSequencePlayer : MonoBehaviour
 {
     public AudioClip[] Clips;
-    public int Current = -1;
+    int Current = -1;
 
     AudioSource Source;
 

@@ -4,7 +4,7 @@ using UnityEngine;
 // On DataCore: draws the labels of Alerters whose objects are faded out or disabled.
 public class AlertOverlayCamera : MonoBehaviour
 {
-    public List<Alerter> Alerters = new List<Alerter>();
+    List<Alerter> Alerters = new List<Alerter>();
 
     public void AddAlerter(Alerter A)
     {
