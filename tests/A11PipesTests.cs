@@ -34,7 +34,12 @@ public class A11PipesTests {
         var link = Asset("Tube", Vector3.zero).AddComponent<LinkEditorAdjustable>();
         link.WorldPoints = points;
         foreach (GameObject p in points) p.AddComponent<RebuildOnChange>().Master = link;
+        var conduit = Asset("Conduit", Vector3.zero).AddComponent<LinkEditor>();
+        conduit.First = Asset("C1", Vector3.zero); conduit.Mid = Asset("C2", new Vector3(0, 0, 6)); conduit.Last = Asset("C3", new Vector3(6, 0, 6));
         EngineLoop.RunFrames(2);
+
+        Bounds sq = conduit.GetComponent<MeshFilter>().sharedMesh.bounds;
+        Assert.True(sq.size.x > 5.5f && sq.size.z > 5.5f);
 
         Bounds cb = cosmetic.GetComponent<MeshFilter>().sharedMesh.bounds;
         Assert.True(cb.Contains(new Vector3(0, 0, 2)) && cb.Contains(new Vector3(2, 0, 4)));
