@@ -30,7 +30,7 @@ public class RelationshipList : MonoBehaviour
             Text T = B.GetComponentInChildren<Text>();
             if (T != null)
                 T.text = Name;
-            B.GetComponent<Button>().onClick.AddListener(delegate { RV.ShowRelationship(G, Name); });
+            B.GetComponentInChildren<Button>().onClick.AddListener(delegate { RV.ShowRelationship(G, Name); });
             B.SetActive(true);
         }
         ButtonTemplate.SetActive(false);
