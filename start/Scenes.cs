@@ -38,6 +38,7 @@ public static class Scenes {
         core.AddComponent<ShowTagged>();
         core.AddComponent<InSceneCameras>();   // the registry that RegisterCamera fills (static Instance)
         core.AddComponent<IndicatorVis>();
+        core.AddComponent<AlertOverlayCamera>();
 
         GameObject events = Prepare("EventSystem");
         events.AddComponent<UnityEngine.EventSystems.EventSystem>();
