@@ -14,11 +14,6 @@ public partial class OptimisedEnvBuild : MonoBehaviour {
 		public Texture2D Image;
 	}
 
-	public enum BuildMode {
-		Interactive,
-		Editing
-	};
-
 	private partial class BindingInstructions : IComparable<BindingInstructions> {
 		public int CompareTo(BindingInstructions other) {
 			int res = AssetID.CompareTo(other.AssetID);

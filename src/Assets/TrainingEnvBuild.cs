@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Xml;
 using UnityEngine;
 using System;
-using SuperSocket.ClientEngine;
 using UnityEngine.UI;
 
 public partial class TrainingEnvBuild : MonoBehaviour

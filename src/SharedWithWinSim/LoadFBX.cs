@@ -398,7 +398,7 @@ public class FBXImporter
             return Found.ToArray();
         }
 
-        public string GetProperty(string Target, string Default = "")
+        public string GetProperty(string Target = "", string Default = "")
         {
             foreach (Property P in this.Properties)
             {

@@ -6,7 +6,6 @@ using UnityEngine.UI;
 using System.Reflection;
 using System;
 using System.Runtime.InteropServices;
-using TMPro;
 
 
 public partial class OptimisedEnvBuild : MonoBehaviour {
@@ -285,7 +284,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour {
 
                     // Check all Properties - do they exist in this Dynamic Behaviour? If so, assign 'em.
 
-                    foreach (PropertyInfo pi in T.GetProperties())
+                    foreach (System.Reflection.PropertyInfo pi in T.GetProperties())
                     {
                         Property = pi.Name.ToLower();
                         foreach (KeyValuePair<string, string> KP in BD.Properties)
@@ -922,7 +921,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour {
 
             yield return true;
 
-            WWW www = new WWW(ServerName + "/api/getvedetail?rels=no&val=yes&onlyid=" + AssetID + "&inenv" + EnvironmentAsset);
+            WWW www = new WWW(ServerName + "/api/getvedetail?rels=no&val=yes&onlyid=" + AssetID + "&inenv=" + EnvironmentAsset);
             yield return www;
 
             Behaviours.Clear();
@@ -937,7 +936,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour {
             if (www.text.IndexOf("<asset ")!=-1)
             {
 
-                StartConstruction(www.text);
+                yield return StartCoroutine(StartConstruction(www.text));
 
                 
 
@@ -957,7 +956,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour {
 
                 GameObject NewItem = Created[Created.Count - 1].G;
 
-                ApplyBehaviours();
+                yield return StartCoroutine(ApplyBehaviours());
 
 
 

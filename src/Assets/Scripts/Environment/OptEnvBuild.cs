@@ -4,30 +4,9 @@ using System.Xml;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
-using VEPropertySets;
 
 public partial class OptimisedEnvBuild : MonoBehaviour
 {
-    class ObjectIndex
-    {
-        public GameObject G;
-        public int AssetNumber;
-        public Vector2 SizeXY;
-        public bool Bound;
-        public string Script;
-        public string Extra;
-        public string ModelURI;
-        public string Label;
-        public string Description;
-
-        public ObjectIndex(GameObject G, int AssetID, Vector2 SizeXY)
-        {
-            this.G = G;
-            AssetNumber = AssetID;
-            this.SizeXY = SizeXY;
-        }
-    }
-
     private void LoadSVGEnvironment(string S, int Level, string Options, Vector3 Offsets, string Name)
     {
         Debug.Log("Loading Environment from 2D SVG Vector File...");

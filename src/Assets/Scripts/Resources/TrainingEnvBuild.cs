@@ -705,7 +705,7 @@ public partial class TrainingEnvBuild : MonoBehaviour {
 			GameObject G2 = GameObject.CreatePrimitive(PrimitiveType.Sphere);
 			yield return true;
 
-			WWW www = new WWW("http://" + ServerName + "/api/getvedetail?rels=no&val=yes&onlyid=" + AssetID + "&inenv" + EnvironmentAsset);
+			WWW www = new WWW("http://" + ServerName + "/api/getvedetail?rels=no&val=yes&onlyid=" + AssetID + "&inenv=" + EnvironmentAsset);
         	yield return www;
 
 			// Extra Stuff

@@ -1,14 +1,9 @@
 using System.Collections;
 using System.Collections.Generic;
-using SimpleJSON;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Networking;
-using TMPro;
-using Shapes2D;
-using Crosstales.FB;
 using System;
-using PointCloudRendering;
 public partial class TrainingEnvBuild : MonoBehaviour
 {
     private void ApplyBinding(BindingInstructions BI)

@@ -44,7 +44,11 @@ public partial class OptimisedEnvBuild : MonoBehaviour
     public enum BuildMode
     {
         Full,
-        Forward
+        Forward,
+        Interactive,
+        Editing,
+        GENERATE,
+        Primary
     }
 
     public BuildMode Mode = BuildMode.Full;

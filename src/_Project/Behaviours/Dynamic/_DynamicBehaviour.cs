@@ -68,6 +68,16 @@ public class DynamicBehaviour : IComparable<DynamicBehaviour>
         return C;
     }
 
+    protected static T Instantiate<T>(T Original) where T : UnityEngine.Object
+    {
+        return UnityEngine.Object.Instantiate(Original);
+    }
+
+    protected static void Destroy(UnityEngine.Object O)
+    {
+        UnityEngine.Object.Destroy(O);
+    }
+
     public static GameObject GetObjectByARDIID(int id)
     {
         Identity[] Identities = UnityEngine.Object.FindObjectsOfType<Identity>();
@@ -81,7 +91,7 @@ public class DynamicBehaviour : IComparable<DynamicBehaviour>
         return null;
     }
 
-    public int ParseInt(string S, int Default)
+    public int ParseInt(string S, int Default = 0)
     {
         try
         {

@@ -707,9 +707,9 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 
         // Destroy shared variables if they already exist on this obejct - 
         // we're about to overwrite them
-        foreach (SharedVariable s in G.GetComponents<SharedVariable>())
+        foreach (SharedVariable sv in G.GetComponents<SharedVariable>())
         {
-            DestroyImmediate( s );
+            DestroyImmediate( sv );
         }
 
         foreach (Interaction i in G.GetComponents<Interaction>())
@@ -788,13 +788,13 @@ public partial class OptimisedEnvBuild : MonoBehaviour
         // Set default range values...
         foreach (DisplayModeInfo D in DataCore.GetCore().GetComponent<DisplayModeBase>().DisplayModes)
         {
-            foreach (KeyValuePair<string, Vector2> S in IncomingRange)
+            foreach (KeyValuePair<string, Vector2> R in IncomingRange)
             {
-                if (D.Name == S.Key)
+                if (D.Name == R.Key)
                 {
                     if (D.DefaultRange.x == D.DefaultRange.y)
                     {
-                        D.DefaultRange = S.Value;
+                        D.DefaultRange = R.Value;
                     }
                 }
             }

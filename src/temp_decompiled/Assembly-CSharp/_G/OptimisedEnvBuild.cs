@@ -782,7 +782,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 	{
 		if (!FirstDataPulse && DataCore.GetCore().GetComponent<DynamicServerSource>().Subscribed)
 		{
-			UpdateCameraPosition();
+			StartCoroutine(UpdateCameraPosition());
 		}
 
 		if (BGLoads > 0 && !BGLoadingIndicator.gameObject.activeSelf)

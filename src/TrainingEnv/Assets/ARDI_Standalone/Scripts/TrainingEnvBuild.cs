@@ -478,7 +478,6 @@ public partial class TrainingEnvBuild : MonoBehaviour {
 		public int to;
 		public int type;
 	}
-	string LastSrvName = "";
 
 	class BURel {
 		public GameObject Obj;

@@ -1,0 +1,4 @@
+// The same movement for the Oculus rig.
+public class OculusVRNavigation : VRNavigation
+{
+}
