@@ -17,6 +17,7 @@ public class EnvOnlyBuild : MonoBehaviour
     void Start()
     {
         Levels = 1;
+        InitialTotal = Levels;
     }
 
     string ServerName = "";

@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 
-public class GridLocation : MonoBehaviour
+public class GridLocation : MonoBehaviour, IVirtualProperty
 {
     public string Units = "m";
     public float Scale = 1;

@@ -1,8 +1,6 @@
 #region Namespace(s)
 using System;
 using UnityEngine;
-using MetroSimulator;
-using LondonUndergroundSimulator;
 #endregion
 /// <summary>
 /// Dynamic object - Longwall Roof Deck

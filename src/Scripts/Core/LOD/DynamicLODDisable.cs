@@ -4,7 +4,7 @@ public class DynamicLODDisable : DynamicBehaviour {
 
     public override Created Apply() {
         foreach (GameObject SuccessfulApply in ShaderHistory.FindParts(gameObject)) { 
-            AdvancedLOD.RemoveObject(gameObject);
+            AdvancedLOD.RemoveObject(SuccessfulApply);
         }
 
         return new Created(Internals.ToArray());

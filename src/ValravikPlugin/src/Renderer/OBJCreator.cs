@@ -48,7 +48,7 @@ public class OBJCreator
 
             while (TempVCount > 0)
             {
-                TempVCount = PartialLoad(ref GO, ref Fl, ObjStart, VCount);
+                TempVCount = PartialLoad(ref GO, ref Fl, ObjStart, TempVCount);
                 ObjStart = ObjStart + FriCount - TempVCount;
 
                 if (RootObject == null)

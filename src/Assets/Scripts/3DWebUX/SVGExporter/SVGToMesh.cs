@@ -956,7 +956,7 @@ public class SVGMesh
 		Triangles.Clear ();
 		Colours.Clear ();
 
-		return false;
+		return true;
 	}
 
 	public Material TextMaterial;

@@ -1,5 +1,4 @@
-using Demonstrator.DynConstruct;
-using ScriptSystem2;
+using static ScriptSystem2;
 using UnityEngine;
 
 public class DynamicBeacon : DynamicBehaviour {
