@@ -62,4 +62,21 @@ public class A2EnvironmentTests {
         Assert.Equal(2, Triangles(G));
         Assert.Equal(4, G.GetComponentsInChildren<MeshFilter>().Sum(f => f.sharedMesh.vertexCount));
     }
+
+    // A2.15: an SVG floor plan becomes one vertex-coloured mesh (polygons triangulated) plus TextMesh labels.
+    [Fact]
+    public void SvgPlanBecomesAColouredMeshWithLabels() {
+        Engine.Fresh();
+        string svg = "<svg><polygon points=\"0,0 40,0 40,20 0,20\" fill=\"#ff0000\"/>" +
+                     "<polygon points=\"50,0 60,0 60,10 55,5 50,10\" fill=\"#0000ff\"/>" +
+                     "<text x=\"5\" y=\"5\" font-size=\"3\" fill=\"#000000\">Pump Room</text></svg>";
+        var G = new GameObject("Floor 1");
+        Assert.True(new SVGMesh().FromText(G, svg));
+        Mesh M = G.GetComponent<MeshFilter>().sharedMesh;
+        Assert.Equal(9, M.vertexCount);
+        Assert.Equal(2 + 3, M.triangles.Length / 3);
+        Assert.Equal(Color.red, M.colors[0]);
+        Assert.Equal(Color.blue, M.colors[8]);
+        Assert.Equal("Pump Room", G.GetComponentInChildren<TextMesh>().text);
+    }
 }

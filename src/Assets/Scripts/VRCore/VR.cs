@@ -5,6 +5,12 @@ public static class VR
 {
     public enum VRMode { none, steamvr, oculus }
 
+    // The display seen as a display: Mono is the plain screen, no VR headset.
+    public static class DisplayMode
+    {
+        public const VRMode Mono = VRMode.none;
+    }
+
     public static VRMode Mode
     {
         get

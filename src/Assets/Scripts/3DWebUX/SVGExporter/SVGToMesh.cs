@@ -519,7 +519,7 @@ public class SVGMesh
 							Debug.Log("Error Parsing "+Pt+"...");
 							continue;
 						}
-						if  ((P.x == Last.x) && (P.y == Last.y))
+						if  (Pts.Count > 0 && (P.x == Last.x) && (P.y == Last.y))
 						{
 							continue;
 						}
