@@ -79,4 +79,55 @@ public class A2EnvironmentTests {
         Assert.Equal(Color.blue, M.colors[8]);
         Assert.Equal("Pump Room", G.GetComponentInChildren<TextMesh>().text);
     }
+
+    // Binary FBX records: a node is (end offset, property count, property bytes, name, properties, children, null record).
+    static void Node(MemoryStream Out, string Name, byte[][] Props, params System.Action<MemoryStream>[] Children) {
+        long Start = Out.Position;
+        var W = new BinaryWriter(Out);
+        int PropLen = Props.Sum(p => p.Length);
+        W.Write(0); W.Write(Props.Length); W.Write(PropLen); W.Write((byte)Name.Length); W.Write(Encoding.ASCII.GetBytes(Name));
+        foreach (byte[] P in Props) W.Write(P);
+        foreach (var C in Children) C(Out);
+        if (Children.Length > 0) W.Write(new byte[13]);
+        long End = Out.Position;
+        Out.Position = Start; W.Write((int)End); Out.Position = End;
+    }
+    static byte[] Str(string S) { var B = Encoding.ASCII.GetBytes(S); return new byte[] { (byte)'S' }.Concat(System.BitConverter.GetBytes(B.Length)).Concat(B).ToArray(); }
+    static byte[] Dbl(double V) { return new byte[] { (byte)'D' }.Concat(System.BitConverter.GetBytes(V)).ToArray(); }
+    static byte[] Long(long V) { return new byte[] { (byte)'L' }.Concat(System.BitConverter.GetBytes(V)).ToArray(); }
+    static byte[] Ints(int[] V) { return new byte[] { (byte)'i' }.Concat(System.BitConverter.GetBytes(V.Length)).Concat(System.BitConverter.GetBytes(0)).Concat(System.BitConverter.GetBytes(V.Length * 4)).Concat(V.SelectMany(System.BitConverter.GetBytes)).ToArray(); }
+    static byte[] ZDoubles(double[] V) {
+        var Raw = new MemoryStream();
+        using (var D = new System.IO.Compression.DeflateStream(Raw, System.IO.Compression.CompressionMode.Compress, true)) { byte[] B = V.SelectMany(System.BitConverter.GetBytes).ToArray(); D.Write(B, 0, B.Length); }
+        byte[] Z = new byte[] { 0x78, 0x9C }.Concat(Raw.ToArray()).Concat(new byte[4]).ToArray();
+        return new byte[] { (byte)'d' }.Concat(System.BitConverter.GetBytes(V.Length)).Concat(System.BitConverter.GetBytes(1)).Concat(System.BitConverter.GetBytes(Z.Length)).Concat(Z).ToArray();
+    }
+
+    // A2.12: a binary FBX 7.4 (zlib-compressed vertex array, geometry linked to its model by id) becomes the named mesh.
+    [Fact]
+    public void BinaryFbxBecomesTheNamedMesh() {
+        Engine.Fresh();
+        var F = new MemoryStream();
+        F.Write(Encoding.ASCII.GetBytes("Kaydara FBX Binary  \0\x1a\0"), 0, 23);
+        F.Write(System.BitConverter.GetBytes(7400), 0, 4);
+        Node(F, "Objects", new byte[0][],
+            o => Node(o, "Geometry", new[] { Long(2001), Str("Box\0\x01Geometry"), Str("Mesh") },
+                g => Node(g, "Vertices", new[] { ZDoubles(new double[] { 0, 0, 0, 1, 0, 0, 1, 1, 0, 0, 1, 0 }) }),
+                g => Node(g, "PolygonVertexIndex", new[] { Ints(new[] { 0, 1, -3, 0, 2, -4 }) }),
+                g => Node(g, "LayerElementNormal", new[] { Ints(new[] { 0 }) }, l => Node(l, "MappingInformationType", new[] { Str("ByPolygon") }))),
+            o => Node(o, "Model", new[] { Long(1001), Str("Box\0\x01Model"), Str("Mesh") },
+                m => Node(m, "Properties70", new byte[0][], p => Node(p, "P", new[] { Str("Lcl Translation"), Str("Lcl Translation"), Str(""), Str("A"), Dbl(0), Dbl(0), Dbl(0) }))));
+        Node(F, "Connections", new byte[0][],
+            c => Node(c, "C", new[] { Str("OO"), Long(2001), Long(1001) }),
+            c => Node(c, "C", new[] { Str("OO"), Long(1001), Long(0) }));
+        F.Write(new byte[13], 0, 13);
+        F.Position = 0;
+
+        GameObject G = FBXCreator.CreateFromBinary(F);
+        Assert.NotNull(G);
+        MeshFilter MF = G.GetComponentsInChildren<MeshFilter>().Single();
+        Assert.Equal("Box", MF.gameObject.name);
+        Assert.Equal(4, MF.sharedMesh.vertexCount);
+        Assert.Equal(2, MF.sharedMesh.triangles.Length / 3);
+    }
 }
