@@ -144,8 +144,8 @@ namespace ArdiServer {
                     case "/api/getenvironments": return Response.Text("<environments>" + string.Concat(Rows("environments.csv").Select(r => "<asset id=\"" + r[0] + "\" name=\"" + X(r[1]) + "\"/>")) + "</environments>");
                     case "/api/getassethome": return AssetHome(q["id"]);
                     case "/api/getenvdetail": return EnvDetail(q["id"]);
-                    case "/api/getenvmodel": return FileReply(PathOf("models/env" + q["id"] + ".obj"), "text/plain");
-                    case "/api/getobjmodel": return FileReply(PathOf("models/" + q["id"] + ".obj"), "text/plain");
+                    case "/api/getenvmodel": return ModelReply("models/env" + q["id"] + (q["level"] != null ? "_" + q["level"] : ""));
+                    case "/api/getobjmodel": return ModelReply("models/" + q["id"]);
                     case "/api/ve/getscene":
                     case "/api/getvedetail": return Scene(q);
                     case "/api/asset/info": return AssetInfo(q["id"]);
@@ -173,6 +173,13 @@ namespace ArdiServer {
                 }
                 return Response.NotFound();
             }
+        }
+
+        // A model file by its base name: OBJ, PLY and SVG as text, FBX (ASCII or binary) as bytes.
+        Response ModelReply(string name) {
+            foreach (string ext in new[] { "obj", "ply", "svg" })
+                if (File.Exists(PathOf(name + "." + ext))) return FileReply(PathOf(name + "." + ext), "text/plain");
+            return FileReply(PathOf(name + ".fbx"), "application/octet-stream");
         }
 
         static Response FileReply(string path, string type) {
@@ -268,13 +275,20 @@ namespace ArdiServer {
             return Response.Text("<home><environment id=\"" + e[0] + "\" name=\"" + X(e[1]) + "\"/></home>");
         }
 
-        // environments.csv: id,name,extents "x y z",yaxis; one whole-environment level (*) drawn from models/env{id}.obj.
+        // environments.csv: id,name,extents "x y z",yaxis. levels.csv: env,id,name,options,z (model models/env{env}_{id});
+        // an environment without levels has one whole-environment level (*) drawn from models/env{id}.obj.
         Response EnvDetail(string id) {
             var e = Rows("environments.csv").FirstOrDefault(r => r[0] == id);
             if (e == null) return Response.NotFound();
             string[] ext = e[2].Split(' ');
             return Response.Text("<environment><physicalextents>" + Commas(e[2]) + "</physicalextents><bounds><minx>0</minx><miny>0</miny><width>" + ext[0]
-                + "</width><height>" + ext[1] + "</height></bounds><yaxis>" + X(e[3]) + "</yaxis><levels><level id=\"0\" options=\"obj\">*</level></levels></environment>");
+                + "</width><height>" + ext[1] + "</height></bounds><yaxis>" + X(e[3]) + "</yaxis><levels>" + Levels(id) + "</levels></environment>");
+        }
+
+        string Levels(string env) {
+            var levels = Rows("levels.csv").Where(l => l[0] == env).ToList();
+            if (levels.Count == 0) return "<level id=\"0\" options=\"obj\">*</level>";
+            return string.Concat(levels.Select(l => "<level id=\"" + l[1] + "\" options=\"" + X(l[3]) + "\" z=\"" + l[4] + "\">" + X(l[2]) + "</level>"));
         }
 
         Response Scene(Request q) {
@@ -293,6 +307,14 @@ namespace ArdiServer {
                     string type = PropType(v[1]);
                     string attr = type == "MEASUREMENT" ? "measurement" : type == "STATUS" ? "status" : type == "TEXT" ? "text" : "value";
                     sb.Append("<value id=\"" + v[1] + "\" proptype=\"" + X(type) + "\" " + attr + "=\"@" + X(code) + ":" + X(cur ?? "") + "\" units=\"" + X(v[3]) + "\" min=\"" + v[4] + "\" max=\"" + v[5] + "\"/>");
+                }
+                // behaviours.csv: asset,name,attributes (k=v;k=v)
+                var behaviours = Rows("behaviours.csv").Where(b => b[0] == a[0]).ToList();
+                if (behaviours.Count > 0) {
+                    sb.Append("<behaviours>");
+                    foreach (var b in behaviours)
+                        sb.Append("<" + b[1] + string.Concat(b[2].Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(kv => " " + kv.Split('=')[0] + "=\"" + X(kv.Substring(kv.IndexOf('=') + 1)) + "\"")) + "/>");
+                    sb.Append("</behaviours>");
                 }
                 sb.Append("</asset>");
             }
