@@ -1,4 +1,3 @@
-using Demonstrator.DynConstruct;
 using static ScriptSystem2;
 using UnityEngine;
 

@@ -1,0 +1,133 @@
+using System.IO;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+using Xunit;
+
+public class A2EnvironmentTests {
+    static int Triangles(GameObject G) {
+        return G.GetComponentsInChildren<MeshFilter>().Sum(f => f.sharedMesh.triangles.Length / 3);
+    }
+
+    // A2.12: an ASCII FBX (6.1 layout: the mesh inside its Model) becomes a GameObject with the mesh's faces.
+    [Fact]
+    public void AsciiFbxBecomesAMeshObject() {
+        Engine.Fresh();
+        string fbx = string.Join("\n", new[] {
+            "; FBX 6.1.0 project file",
+            "FBXHeaderExtension:  {",
+            "\tFBXVersion: 6100",
+            "}",
+            "Objects:  {",
+            "\tModel: \"Model::Box\", \"Mesh\" {",
+            "\t\tVertices: 0,0,0,1,0,0,1,1,0,0,1,0",
+            "\t\tPolygonVertexIndex: 0,1,-3,0,2,-4",
+            "\t\tProperties60:  {",
+            "\t\t\tProperty: \"Lcl Scaling\", \"Lcl Scaling\", \"A+\",1,1,1",
+            "\t\t}",
+            "\t}",
+            "}",
+            "Connections:  {",
+            "\tConnect: \"OO\", \"Model::Box\", \"Model::Scene\"",
+            "}",
+        });
+        GameObject G = FBXCreator.CreateFromText(fbx);
+        Assert.NotNull(G);
+        Mesh M = G.GetComponentsInChildren<MeshFilter>().Single().sharedMesh;
+        Assert.Equal(4, M.vertexCount);
+        Assert.Equal(2, M.triangles.Length / 3);
+    }
+
+    // A2.13: OBJ text becomes one GameObject holding its objects' triangles, single-face objects as anchors.
+    [Fact]
+    public void ObjTextBecomesMeshes() {
+        Engine.Fresh();
+        // Object A: two triangles; "Tip" has a single face, so it is an anchor (a marker child), not geometry.
+        string obj = "o A\nv 0 0 0\nv 1 0 0\nv 1 1 0\nv 0 1 0\nvn 0 0 1\nf 1//1 2//1 3//1\nf 1//1 3//1 4//1\n" +
+                     "o Tip\nv 0 0 2\nv 1 0 2\nv 0 1 2\nf 5//1 6//1 7//1\no B\nv 0 0 1\nv 1 0 1\nv 1 1 1\nf 8//1 9//1 10//1\n";
+        GameObject G = OBJCreator.CreateFromText(obj, "Model");
+        Assert.NotNull(G);
+        Assert.Equal(3, Triangles(G));
+        Assert.Contains(G.GetComponentsInChildren<Transform>(), t => t.name.Contains("Tip"));
+    }
+
+    // A2.14: an ASCII PLY becomes a mesh with its vertices and faces.
+    [Fact]
+    public void AsciiPlyBecomesAMesh() {
+        Engine.Fresh();
+        string ply = "ply\nformat ascii 1.0\nelement vertex 4\nproperty float x\nproperty float y\nproperty float z\nelement face 2\nproperty list uchar int vertex_indices\nend_header\n" +
+                     "0 0 0\n1 0 0\n1 1 0\n0 1 0\n3 0 1 2\n3 0 2 3\n";
+        GameObject G = PLYImport.ImportPLYFile(ply);
+        Assert.NotNull(G);
+        Assert.Equal(2, Triangles(G));
+        Assert.Equal(4, G.GetComponentsInChildren<MeshFilter>().Sum(f => f.sharedMesh.vertexCount));
+    }
+
+    // A2.15: an SVG floor plan becomes one vertex-coloured mesh (polygons triangulated) plus TextMesh labels.
+    [Fact]
+    public void SvgPlanBecomesAColouredMeshWithLabels() {
+        Engine.Fresh();
+        string svg = "<svg><polygon points=\"0,0 40,0 40,20 0,20\" fill=\"#ff0000\"/>" +
+                     "<polygon points=\"50,0 60,0 60,10 55,5 50,10\" fill=\"#0000ff\"/>" +
+                     "<text x=\"5\" y=\"5\" font-size=\"3\" fill=\"#000000\">Pump Room</text></svg>";
+        var G = new GameObject("Floor 1");
+        Assert.True(new SVGMesh().FromText(G, svg));
+        Mesh M = G.GetComponent<MeshFilter>().sharedMesh;
+        Assert.Equal(9, M.vertexCount);
+        Assert.Equal(2 + 3, M.triangles.Length / 3);
+        Assert.Equal(Color.red, M.colors[0]);
+        Assert.Equal(Color.blue, M.colors[8]);
+        Assert.Equal("Pump Room", G.GetComponentInChildren<TextMesh>().text);
+    }
+
+    // Binary FBX records: a node is (end offset, property count, property bytes, name, properties, children, null record).
+    static void Node(MemoryStream Out, string Name, byte[][] Props, params System.Action<MemoryStream>[] Children) {
+        long Start = Out.Position;
+        var W = new BinaryWriter(Out);
+        int PropLen = Props.Sum(p => p.Length);
+        W.Write(0); W.Write(Props.Length); W.Write(PropLen); W.Write((byte)Name.Length); W.Write(Encoding.ASCII.GetBytes(Name));
+        foreach (byte[] P in Props) W.Write(P);
+        foreach (var C in Children) C(Out);
+        if (Children.Length > 0) W.Write(new byte[13]);
+        long End = Out.Position;
+        Out.Position = Start; W.Write((int)End); Out.Position = End;
+    }
+    static byte[] Str(string S) { var B = Encoding.ASCII.GetBytes(S); return new byte[] { (byte)'S' }.Concat(System.BitConverter.GetBytes(B.Length)).Concat(B).ToArray(); }
+    static byte[] Dbl(double V) { return new byte[] { (byte)'D' }.Concat(System.BitConverter.GetBytes(V)).ToArray(); }
+    static byte[] Long(long V) { return new byte[] { (byte)'L' }.Concat(System.BitConverter.GetBytes(V)).ToArray(); }
+    static byte[] Ints(int[] V) { return new byte[] { (byte)'i' }.Concat(System.BitConverter.GetBytes(V.Length)).Concat(System.BitConverter.GetBytes(0)).Concat(System.BitConverter.GetBytes(V.Length * 4)).Concat(V.SelectMany(System.BitConverter.GetBytes)).ToArray(); }
+    static byte[] ZDoubles(double[] V) {
+        var Raw = new MemoryStream();
+        using (var D = new System.IO.Compression.DeflateStream(Raw, System.IO.Compression.CompressionMode.Compress, true)) { byte[] B = V.SelectMany(System.BitConverter.GetBytes).ToArray(); D.Write(B, 0, B.Length); }
+        byte[] Z = new byte[] { 0x78, 0x9C }.Concat(Raw.ToArray()).Concat(new byte[4]).ToArray();
+        return new byte[] { (byte)'d' }.Concat(System.BitConverter.GetBytes(V.Length)).Concat(System.BitConverter.GetBytes(1)).Concat(System.BitConverter.GetBytes(Z.Length)).Concat(Z).ToArray();
+    }
+
+    // A2.12: a binary FBX 7.4 (zlib-compressed vertex array, geometry linked to its model by id) becomes the named mesh.
+    [Fact]
+    public void BinaryFbxBecomesTheNamedMesh() {
+        Engine.Fresh();
+        var F = new MemoryStream();
+        F.Write(Encoding.ASCII.GetBytes("Kaydara FBX Binary  \0\x1a\0"), 0, 23);
+        F.Write(System.BitConverter.GetBytes(7400), 0, 4);
+        Node(F, "Objects", new byte[0][],
+            o => Node(o, "Geometry", new[] { Long(2001), Str("Box\0\x01Geometry"), Str("Mesh") },
+                g => Node(g, "Vertices", new[] { ZDoubles(new double[] { 0, 0, 0, 1, 0, 0, 1, 1, 0, 0, 1, 0 }) }),
+                g => Node(g, "PolygonVertexIndex", new[] { Ints(new[] { 0, 1, -3, 0, 2, -4 }) }),
+                g => Node(g, "LayerElementNormal", new[] { Ints(new[] { 0 }) }, l => Node(l, "MappingInformationType", new[] { Str("ByPolygon") }))),
+            o => Node(o, "Model", new[] { Long(1001), Str("Box\0\x01Model"), Str("Mesh") },
+                m => Node(m, "Properties70", new byte[0][], p => Node(p, "P", new[] { Str("Lcl Translation"), Str("Lcl Translation"), Str(""), Str("A"), Dbl(0), Dbl(0), Dbl(0) }))));
+        Node(F, "Connections", new byte[0][],
+            c => Node(c, "C", new[] { Str("OO"), Long(2001), Long(1001) }),
+            c => Node(c, "C", new[] { Str("OO"), Long(1001), Long(0) }));
+        F.Write(new byte[13], 0, 13);
+        F.Position = 0;
+
+        GameObject G = FBXCreator.CreateFromBinary(F);
+        Assert.NotNull(G);
+        MeshFilter MF = G.GetComponentsInChildren<MeshFilter>().Single();
+        Assert.Equal("Box", MF.gameObject.name);
+        Assert.Equal(4, MF.sharedMesh.vertexCount);
+        Assert.Equal(2, MF.sharedMesh.triangles.Length / 3);
+    }
+}
