@@ -35,7 +35,9 @@ public partial class A6AlarmsTests {
         Assert.Equal(new[] { "Pump fault", "Shift change" }, am.CurrentAlarms.Select(a => a.Name));
         Assert.Equal(Color.red, am.CurrentAlarms[0].AlarmColor);
         Assert.True(am.AlarmListChanged);
-        Assert.True(VRCameraState.Current.GetComponent<AudioSource>().isPlaying);
+        AudioSource tone = VRCameraState.Current.GetComponent<AudioSource>();
+        Assert.True(tone.isPlaying);
+        Assert.Same(am.NoticeClip, tone.clip);
         EngineLoop.RunFrames(1);
         Assert.False(am.AlarmListChanged);
 
@@ -121,5 +123,111 @@ public partial class A6AlarmsTests {
         EngineLoop.RunFrames(300);
         Assert.True((Camera.main.transform.position - pump.transform.position).magnitude
             < (from - pump.transform.position).magnitude - 10);
+    }
+
+    static GameObject Ui(string name, Transform parent) {
+        var g = new GameObject(name);
+        g.AddComponent<RectTransform>().SetParent(parent, false);
+        return g;
+    }
+
+    /// <summary>The notice column as the desktop UI holds it: an icon template, a tooltip, and the two bars it moves around.</summary>
+    static NoticeManager Notices() {
+        var panel = Ui("Notices", null);
+        panel.SetActive(false);
+        var nm = panel.AddComponent<NoticeManager>();
+        nm.Basis = Ui("Notice", panel.transform);
+        nm.Basis.AddComponent<UnityEngine.UI.RawImage>();
+        nm.Basis.AddComponent<NoticeItem>();
+        nm.Tooltip = Ui("Tooltip", panel.transform);
+        Ui("Text", nm.Tooltip.transform).AddComponent<UnityEngine.UI.Text>();
+        nm.DisplayModeScale = Ui("Scale", panel.transform);
+        nm.NameBar = Ui("Name Bar", panel.transform);
+        nm.Hub = DataCore.GetCore().AddComponent<TextureHub>();
+        panel.SetActive(true);
+        EngineLoop.RunFrames(1);
+        return nm;
+    }
+
+    /// <summary>The alarm panel: a scrolling list whose row template carries the alarm button, and the toolbar alarm button.</summary>
+    static AlarmUI AlarmPanel() {
+        var panel = Ui("Alarms", null);
+        panel.SetActive(false);
+        var ui = panel.AddComponent<AlarmUI>();
+        var scroll = Ui("Scroll", panel.transform);
+        scroll.AddComponent<UnityEngine.UI.ScrollRect>();
+        var content = Ui("Content", scroll.transform);
+        ui.VMButton = Ui("Alarm Row", content.transform);
+        ui.VMButton.AddComponent<UnityEngine.UI.Image>();
+        Ui("Text", ui.VMButton.transform).AddComponent<UnityEngine.UI.Text>();
+        ui.VMButton.AddComponent<UIAlarmButton>();
+        ui.VMButton.SetActive(false);
+        ui.AlarmButton = Ui("Alarm Button", null).AddComponent<UnityEngine.UI.Image>();
+        panel.SetActive(true);
+        return ui;
+    }
+
+    [Fact]
+    public void AlarmPanelListsTheAlarmsAndItsWatchersRaiseNotices() {
+        AlarmManager am = Alarms();
+        DataCore.GetCore().AddComponent<ARDIServer>();
+        NoticeManager nm = Notices();
+        AlarmUI ui = AlarmPanel();
+        SharedVariable boiler = Asset("Boiler", "Temp", "60", new Vector3(0, 0, 30));
+        ui.Watchers.Add(new AlarmUI.ValueWatcher { Name = "Hot Plant", Property = "Temp", Value = 80 });
+        AlarmManager.AddError("Pump fault", Color.red);
+        var stopped = boiler.gameObject.AddComponent<AlertProperty>();
+        stopped.Property = "Temp"; stopped.Function = AlertProperty.ValueComparison.greater; stopped.ReferenceValue = 90; stopped.Name = "Overheat";
+        EngineLoop.RunFrames(2);
+
+        boiler.Set("95");
+        EngineLoop.RunFrames(1);
+        Assert.Contains(am.CurrentAlarms, a => a.Name == "Hot Plant" && a.Priority == AlarmDetail.AlarmPriority.Watcher);
+        Assert.NotNull(GameObject.Find("Hot Plant"));
+        ui.OpenUI();
+        Transform content = ui.VMButton.transform.parent;
+        var rows = Enumerable.Range(0, content.childCount).Select(i => content.GetChild(i).GetComponent<UIAlarmButton>())
+            .Where(b => b.gameObject != ui.VMButton).ToList();
+        Assert.Equal(am.CurrentAlarms.Select(a => a.Name), rows.Select(b => b.GetComponentInChildren<UnityEngine.UI.Text>().text));
+        Assert.Equal(new Color(.8f, 0, 0, .8f), ui.AlarmButton.color);
+
+        Vector3 from = Camera.main.transform.position;
+        rows.Single(b => b.Origin == boiler.gameObject).Activate();
+        Assert.True((Camera.main.transform.position - boiler.transform.position).magnitude < (from - boiler.transform.position).magnitude);
+        rows.Single(b => b.Style == "Watcher").Activate();
+        Assert.Equal("Temp", DataCore.GetCore().GetComponent<DisplayModeBase>().ModeName);
+
+        boiler.Set("60");
+        EngineLoop.RunUntil(() => Time.time > 9f);
+        Assert.Empty(am.CurrentAlarms);
+        Assert.Null(GameObject.Find("Hot Plant"));
+    }
+
+    [Fact]
+    public void NoticesStackWithTooltipsAndAClickSwitchesTheVisionMode() {
+        Alarms();
+        NoticeManager nm = Notices();
+        var icon = new Texture2D(8, 8);
+        nm.PreloadedTextures.Add(new NoticeManager.Prebuilt { Name = "icons/heat.png", Texture = icon });
+        int heat = NoticeManager.Add("Heat", "icons/heat.png", "VISIONMODE:Thermal");
+        int gas = NoticeManager.Add("Gas", "icons/gas.png", "VISIONMODE:Gas");
+        Assert.Equal(heat, NoticeManager.Add("Heat", "icons/heat.png", "VISIONMODE:Thermal"));
+        EngineLoop.RunFrames(1);
+
+        GameObject heatIcon = GameObject.Find("Heat"), gasIcon = GameObject.Find("Gas");
+        Assert.Same(icon, heatIcon.GetComponent<UnityEngine.UI.RawImage>().texture);
+        Assert.Equal(nm.Spacing, gasIcon.GetComponent<RectTransform>().anchoredPosition.y - heatIcon.GetComponent<RectTransform>().anchoredPosition.y, 1);
+        gasIcon.GetComponent<NoticeItem>().ShowTooltip();
+        Assert.True(nm.Tooltip.activeSelf);
+        Assert.Equal("Gas", nm.Tooltip.GetComponentInChildren<UnityEngine.UI.Text>().text);
+        heatIcon.GetComponent<NoticeItem>().WhenClicked();
+        Assert.Equal("Thermal", DataCore.GetCore().GetComponent<DisplayModeBase>().ModeName);
+
+        Vector2 first = heatIcon.GetComponent<RectTransform>().anchoredPosition;
+        NoticeManager.Remove("Heat");
+        EngineLoop.RunFrames(1);
+        Assert.Null(GameObject.Find("Heat"));
+        Assert.Equal(first, gasIcon.GetComponent<RectTransform>().anchoredPosition);
+        Assert.Equal(gas, NoticeManager.Add("Gas", "", ""));
     }
 }

@@ -224,7 +224,7 @@ public class AlarmUI : UITransition {
             else {
                 if (VW.Active)
                 {
-                    Alms.UnregisterAlarm(VW.Name, this.gameObject);
+                    Alms.UnregisterAlarm(VW.Alm);
                     if (VW.NoticeID != -1)
                     {
                         NoticeManager.Remove(VW.NoticeID);
