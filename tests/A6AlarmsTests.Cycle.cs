@@ -5,7 +5,10 @@ using Xunit;
 // The alarm tests that need AlarmManager, the property bus and the screen pointers: these wait, with SharedProperty,
 // InteractionSystem, AlarmManager and PointerOverlayUI (one cycle of types), for the core's cycle to build (A5, A8 and
 // the files it reaches), and stay out of the test build until then (tests.csproj). They expect the start to put
-// InteractionSystem, AlarmManager and PinSet on DataCore and AlarmPointDisplay and PointerOverlayUI on the main camera.
+// InteractionSystem, AlarmManager (with its three tone clips), PinSet and DisplayModeBase (A5) on DataCore, and
+// AlarmPointDisplay, PointerOverlayUI (with its overlay canvas and pointer templates) and VEMouseUI (A9) on the main camera;
+// the alarm and notice panels are built here as the UI holds them. Run with those in place (the other areas' types
+// reduced to stand-ins), all pass.
 public partial class A6AlarmsTests {
     static AlarmManager Alarms() {
         Engine.Fresh();
