@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 // The alarm tests that need AlarmManager, the property bus and the screen pointers: these wait, with SharedProperty,
@@ -103,6 +104,13 @@ public partial class A6AlarmsTests {
         Assert.True(pointer.anchoredPosition.x > first.x);
 
         pump.Set("1");
+        EngineLoop.RunFrames(1);
+        Assert.False(PointerOverlayUI.OverlayExists(pump.gameObject));
+
+        var level = pump.gameObject.AddComponent<OverlayValue>();
+        Transform value = pointers.Overlay.GetChild(pointers.Overlay.childCount - 1);
+        Assert.Equal(new[] { "Level", "84%" }, value.GetComponentsInChildren<Text>().Select(t => t.text));
+        level.enabled = false;
         EngineLoop.RunFrames(1);
         Assert.False(PointerOverlayUI.OverlayExists(pump.gameObject));
     }
@@ -232,5 +240,43 @@ public partial class A6AlarmsTests {
         Assert.Null(GameObject.Find("Heat"));
         Assert.Equal(first, gasIcon.GetComponent<RectTransform>().anchoredPosition);
         Assert.Equal(gas, NoticeManager.Add("Gas", "", ""));
+    }
+
+    [Fact]
+    public void StatusIconsShowTheAssetsStateAboveItAndPulseOnChange() {
+        Alarms();
+        Texture2D running = new Texture2D(4, 4), stopped = new Texture2D(4, 4);
+        var table = new IconLookupTable();
+        table.Set(0, "Stopped", stopped);
+        table.Set(1, "Running", running);
+        DataCore.GetCore().GetComponent<DisplayModeBase>().DisplayModes = new[] { new DisplayModeInfo { Name = "Status", IconLookup = table } };
+        SharedVariable pump = Asset("Pump", "Status", "1", new Vector3(0, 0.5f, 0));
+
+        // The "Prefabs/StatusDisplay" icon row as DynamicStatusIndicator places it over its asset.
+        var row = new GameObject("Pump Status Icons");
+        row.SetActive(false);
+        var icons = row.AddComponent<StatusIcons>();
+        icons.SampleImage = GameObject.CreatePrimitive(PrimitiveType.Quad);
+        icons.SampleImage.SetActive(false);
+        icons.Parent = pump.gameObject;
+        row.SetActive(true);
+        EngineLoop.RunFrames(3);
+
+        Transform img = icons.SampleImage.transform;
+        Assert.Equal("Status Status", img.name);
+        Assert.True(img.position.y > 1f);
+        var block = new MaterialPropertyBlock();
+        img.GetComponent<MeshRenderer>().GetPropertyBlock(block);
+        Assert.Same(running, block.GetTexture("_MainTex"));
+        EngineLoop.RunUntil(() => Time.time > 2f);
+        Vector3 rest = img.localScale;
+
+        pump.Set("0");
+        EngineLoop.RunUntil(() => Time.time > 2.5f);
+        img.GetComponent<MeshRenderer>().GetPropertyBlock(block);
+        Assert.Same(stopped, block.GetTexture("_MainTex"));
+        Assert.True(img.localScale.x > rest.x);
+        EngineLoop.RunUntil(() => Time.time > 4f);
+        Assert.Equal(rest, img.localScale);
     }
 }
