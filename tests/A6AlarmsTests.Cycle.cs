@@ -7,8 +7,10 @@ using Xunit;
 // InteractionSystem, AlarmManager and PointerOverlayUI (one cycle of types), for the core's cycle to build (A5, A8 and
 // the files it reaches), and stay out of the test build until then (tests.csproj). They expect the start to put
 // InteractionSystem, AlarmManager (with its three tone clips), PinSet and DisplayModeBase (A5) on DataCore, and
-// AlarmPointDisplay, PointerOverlayUI (with its overlay canvas and pointer templates) and VEMouseUI (A9) on the main camera;
-// the alarm and notice panels are built here as the UI holds them. Run with those in place (the other areas' types
+// AlarmPointDisplay, PointerOverlayUI (with its overlay canvas and pointer templates, the change pointer carrying a
+// ChangePopup) and VEMouseUI (A9) on the main camera; the alarm, notice and pins panels are built here as the UI holds them.
+// The change monitor and pins also wait for DynamicServerSource, ARDIHistoryPlayback, TimeControlUI (A3), CollabConnection
+// (A7) and URLButton (A9). Run with those in place (the other areas' types
 // reduced to stand-ins), all pass.
 public partial class A6AlarmsTests {
     static AlarmManager Alarms() {
@@ -278,5 +280,71 @@ public partial class A6AlarmsTests {
         Assert.True(img.localScale.x > rest.x);
         EngineLoop.RunUntil(() => Time.time > 4f);
         Assert.Equal(rest, img.localScale);
+    }
+
+    /// <summary>The "Pins" panel: pinned-value and history row templates in a scrolling list, the list/history switch.</summary>
+    static PinnedUI PinsPanel() {
+        var panel = Ui("Pins", null);
+        panel.SetActive(false);
+        var pins = panel.AddComponent<PinnedUI>();
+        pins.BG = Ui("BG", panel.transform);
+        var content = Ui("Content", Ui("Scroll", pins.BG.transform).AddComponent<ScrollRect>().transform);
+        pins.MeasurementButton = Ui("Measurement", content.transform);
+        pins.EnumButton = Ui("Enumeration", content.transform);
+        foreach (GameObject b in new[] { pins.MeasurementButton, pins.EnumButton }) {
+            foreach (string t in new[] { "Name", "Location", "Value" }) Ui(t, b.transform).AddComponent<Text>();
+            b.SetActive(false);
+        }
+        pins.HistoryButton = Ui("History", content.transform);
+        for (int i = 0; i < 3; i++) { var c = Ui("Cell" + i, pins.HistoryButton.transform); c.AddComponent<Text>(); c.AddComponent<Button>(); }
+        pins.HistoryButton.SetActive(false);
+        pins.AlarmButton = Ui("Alarm", panel.transform).AddComponent<Image>();
+        pins.DropMode = Ui("Mode", panel.transform).AddComponent<Dropdown>();
+        pins.DropMode.options.Add(new Dropdown.OptionData("Pinned"));
+        pins.DropMode.options.Add(new Dropdown.OptionData("Recent"));
+        pins.ClearButton = Ui("Clear", panel.transform);
+        pins.StopButton = Ui("Stop", panel.transform);
+        pins.Toggle = panel.AddComponent<ToggleSet>();
+        pins.TimeControl = panel.AddComponent<TimeControlUI>();
+        panel.SetActive(true);
+        return pins;
+    }
+
+    [Fact]
+    public void ChangeMonitorMarksDigitalFlipsAndAnalogueSpikes() {
+        Alarms();
+        GameObject core = DataCore.GetCore();
+        core.AddComponent<ARDIHistoryPlayback>();
+        PinnedUI pins = PinsPanel();
+        pins.DropMode.value = 1;
+        core.SetActive(false);
+        var monitor = core.AddComponent<ChangeOverlay>();
+        monitor.LiveSource = core.AddComponent<DynamicServerSource>();
+        monitor.ToggleButton = Ui("Record", null).AddComponent<Image>();
+        monitor.HistoryUI = pins;
+        core.SetActive(true);
+        SharedVariable running = Asset("Pump", "Running", "0", new Vector3(0, 0, 20));
+        running.Animatable = false;
+        SharedVariable flow = Asset("Meter", "Flow", "10", new Vector3(5, 0, 20));
+        flow.Minimum = 0; flow.Maximum = 100;
+        EngineLoop.RunUntil(() => Time.time > 2.5f);
+        Assert.Contains(monitor, monitor.LiveSource.Monitoring);
+
+        monitor.DataChange(new SharedProperty[] { running }, "1");
+        ChangePopup flip = Camera.main.GetComponent<PointerOverlayUI>().Overlay.GetComponentsInChildren<ChangePopup>().Last();
+        Assert.Equal("Pump", flip.Title.text);
+        Assert.Equal("Running 1", flip.Changes.Single().Name);
+        Assert.Equal("0", running.Value);
+        foreach (float v in new[] { 10f, 10.5f, 9.5f, 10f, 10.2f, 9.8f }) monitor.DataChange(new SharedProperty[] { flow }, v);
+        monitor.DataChange(new SharedProperty[] { flow }, 60f);
+        ChangePopup spike = Camera.main.GetComponent<PointerOverlayUI>().Overlay.GetComponentsInChildren<ChangePopup>().Last();
+        Assert.Equal("Meter", spike.Title.text);
+        Assert.Equal(270f, spike.Changes.Single().Base.transform.Find("Icon").localEulerAngles.z, 1);
+
+        Transform history = pins.HistoryButton.transform.parent;
+        Assert.Equal(new[] { "Event On Pump", "Event On Meter" },
+            Enumerable.Range(0, history.childCount).Select(i => history.GetChild(i).name).Where(n => n.StartsWith("Event")));
+        monitor.enabled = false;
+        Assert.DoesNotContain(monitor, monitor.LiveSource.Monitoring);
     }
 }
