@@ -291,10 +291,8 @@ public partial class A6AlarmsTests {
         var content = Ui("Content", Ui("Scroll", pins.BG.transform).AddComponent<ScrollRect>().transform);
         pins.MeasurementButton = Ui("Measurement", content.transform);
         pins.EnumButton = Ui("Enumeration", content.transform);
-        foreach (GameObject b in new[] { pins.MeasurementButton, pins.EnumButton }) {
+        foreach (GameObject b in new[] { pins.MeasurementButton, pins.EnumButton })  // left active: rows find their texts
             foreach (string t in new[] { "Name", "Location", "Value" }) Ui(t, b.transform).AddComponent<Text>();
-            b.SetActive(false);
-        }
         pins.HistoryButton = Ui("History", content.transform);
         for (int i = 0; i < 3; i++) { var c = Ui("Cell" + i, pins.HistoryButton.transform); c.AddComponent<Text>(); c.AddComponent<Button>(); }
         pins.HistoryButton.SetActive(false);
@@ -346,5 +344,35 @@ public partial class A6AlarmsTests {
             Enumerable.Range(0, history.childCount).Select(i => history.GetChild(i).name).Where(n => n.StartsWith("Event")));
         monitor.enabled = false;
         Assert.DoesNotContain(monitor, monitor.LiveSource.Monitoring);
+    }
+
+    [Fact]
+    public void PinnedValuesShowLiveAreSavedAndReload() {
+        Alarms();
+        var live = DataCore.GetCore().AddComponent<DynamicServerSource>();
+        PinnedUI pins = PinsPanel();
+        SharedVariable flow = Asset("Meter", "Flow", "12", Vector3.zero);
+        flow.Format = "{0} l/s";
+        live.AddData(flow, "12.Flow", true, 0, false);
+        var pin = Ui("Pin", null).AddComponent<PinButton>();
+        pin.Var = flow;
+        EngineLoop.RunFrames(1);
+
+        pin.PinToggle();
+        Text value = pins.MeasurementButton.transform.parent.GetChild(3).Find("Value").GetComponent<Text>();
+        Assert.Equal("12 l/s", value.text);
+        Assert.Equal("Meter|Flow|{0} l/s|0|12.Flow", CollabConnection.GetConfigurationItem("PinList", ""));
+        flow.Set("15");
+        EngineLoop.RunFrames(1);
+        Assert.Equal("15 l/s", value.text);
+
+        PinnedUI reloaded = PinsPanel();
+        EngineLoop.RunFrames(1);
+        reloaded.LoadConfigurationPins();
+        Assert.Same(flow, reloaded.GetList().Single().Var);
+
+        pin.PinToggle();
+        Assert.Empty(PinnedUI.Pinnie.GetList());
+        Assert.Equal("", CollabConnection.GetConfigurationItem("PinList", "x"));
     }
 }
