@@ -1,11 +1,17 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 // The alarm tests that need AlarmManager, the property bus and the screen pointers: these wait, with SharedProperty,
 // InteractionSystem, AlarmManager and PointerOverlayUI (one cycle of types), for the core's cycle to build (A5, A8 and
 // the files it reaches), and stay out of the test build until then (tests.csproj). They expect the start to put
-// InteractionSystem, AlarmManager and PinSet on DataCore and AlarmPointDisplay and PointerOverlayUI on the main camera.
+// InteractionSystem, AlarmManager (with its three tone clips), PinSet and DisplayModeBase (A5) on DataCore, and
+// AlarmPointDisplay, PointerOverlayUI (with its overlay canvas and pointer templates, the change pointer carrying a
+// ChangePopup) and VEMouseUI (A9) on the main camera; the alarm, notice and pins panels are built here as the UI holds them.
+// The change monitor and pins also wait for DynamicServerSource, ARDIHistoryPlayback, TimeControlUI (A3), CollabConnection
+// (A7) and URLButton (A9). Run with those in place (the other areas' types
+// reduced to stand-ins), all pass.
 public partial class A6AlarmsTests {
     static AlarmManager Alarms() {
         Engine.Fresh();
@@ -35,7 +41,9 @@ public partial class A6AlarmsTests {
         Assert.Equal(new[] { "Pump fault", "Shift change" }, am.CurrentAlarms.Select(a => a.Name));
         Assert.Equal(Color.red, am.CurrentAlarms[0].AlarmColor);
         Assert.True(am.AlarmListChanged);
-        Assert.True(VRCameraState.Current.GetComponent<AudioSource>().isPlaying);
+        AudioSource tone = VRCameraState.Current.GetComponent<AudioSource>();
+        Assert.True(tone.isPlaying);
+        Assert.Same(am.NoticeClip, tone.clip);
         EngineLoop.RunFrames(1);
         Assert.False(am.AlarmListChanged);
 
@@ -100,6 +108,13 @@ public partial class A6AlarmsTests {
         pump.Set("1");
         EngineLoop.RunFrames(1);
         Assert.False(PointerOverlayUI.OverlayExists(pump.gameObject));
+
+        var level = pump.gameObject.AddComponent<OverlayValue>();
+        Transform value = pointers.Overlay.GetChild(pointers.Overlay.childCount - 1);
+        Assert.Equal(new[] { "Level", "84%" }, value.GetComponentsInChildren<Text>().Select(t => t.text));
+        level.enabled = false;
+        EngineLoop.RunFrames(1);
+        Assert.False(PointerOverlayUI.OverlayExists(pump.gameObject));
     }
 
     [Fact]
@@ -121,5 +136,243 @@ public partial class A6AlarmsTests {
         EngineLoop.RunFrames(300);
         Assert.True((Camera.main.transform.position - pump.transform.position).magnitude
             < (from - pump.transform.position).magnitude - 10);
+    }
+
+    static GameObject Ui(string name, Transform parent) {
+        var g = new GameObject(name);
+        g.AddComponent<RectTransform>().SetParent(parent, false);
+        return g;
+    }
+
+    /// <summary>The notice column as the desktop UI holds it: an icon template, a tooltip, and the two bars it moves around.</summary>
+    static NoticeManager Notices() {
+        var panel = Ui("Notices", null);
+        panel.SetActive(false);
+        var nm = panel.AddComponent<NoticeManager>();
+        nm.Basis = Ui("Notice", panel.transform);
+        nm.Basis.AddComponent<UnityEngine.UI.RawImage>();
+        nm.Basis.AddComponent<NoticeItem>();
+        nm.Tooltip = Ui("Tooltip", panel.transform);
+        Ui("Text", nm.Tooltip.transform).AddComponent<UnityEngine.UI.Text>();
+        nm.DisplayModeScale = Ui("Scale", panel.transform);
+        nm.NameBar = Ui("Name Bar", panel.transform);
+        nm.Hub = DataCore.GetCore().AddComponent<TextureHub>();
+        panel.SetActive(true);
+        EngineLoop.RunFrames(1);
+        return nm;
+    }
+
+    /// <summary>The alarm panel: a scrolling list whose row template carries the alarm button, and the toolbar alarm button.</summary>
+    static AlarmUI AlarmPanel() {
+        var panel = Ui("Alarms", null);
+        panel.SetActive(false);
+        var ui = panel.AddComponent<AlarmUI>();
+        var scroll = Ui("Scroll", panel.transform);
+        scroll.AddComponent<UnityEngine.UI.ScrollRect>();
+        var content = Ui("Content", scroll.transform);
+        ui.VMButton = Ui("Alarm Row", content.transform);
+        ui.VMButton.AddComponent<UnityEngine.UI.Image>();
+        Ui("Text", ui.VMButton.transform).AddComponent<UnityEngine.UI.Text>();
+        ui.VMButton.AddComponent<UIAlarmButton>();
+        ui.VMButton.SetActive(false);
+        ui.AlarmButton = Ui("Alarm Button", null).AddComponent<UnityEngine.UI.Image>();
+        panel.SetActive(true);
+        return ui;
+    }
+
+    [Fact]
+    public void AlarmPanelListsTheAlarmsAndItsWatchersRaiseNotices() {
+        AlarmManager am = Alarms();
+        DataCore.GetCore().AddComponent<ARDIServer>();
+        NoticeManager nm = Notices();
+        AlarmUI ui = AlarmPanel();
+        SharedVariable boiler = Asset("Boiler", "Temp", "60", new Vector3(0, 0, 30));
+        ui.Watchers.Add(new AlarmUI.ValueWatcher { Name = "Hot Plant", Property = "Temp", Value = 80 });
+        AlarmManager.AddError("Pump fault", Color.red);
+        var stopped = boiler.gameObject.AddComponent<AlertProperty>();
+        stopped.Property = "Temp"; stopped.Function = AlertProperty.ValueComparison.greater; stopped.ReferenceValue = 90; stopped.Name = "Overheat";
+        EngineLoop.RunFrames(2);
+
+        boiler.Set("95");
+        EngineLoop.RunFrames(1);
+        Assert.Contains(am.CurrentAlarms, a => a.Name == "Hot Plant" && a.Priority == AlarmDetail.AlarmPriority.Watcher);
+        Assert.NotNull(GameObject.Find("Hot Plant"));
+        ui.OpenUI();
+        Transform content = ui.VMButton.transform.parent;
+        var rows = Enumerable.Range(0, content.childCount).Select(i => content.GetChild(i).GetComponent<UIAlarmButton>())
+            .Where(b => b.gameObject != ui.VMButton).ToList();
+        Assert.Equal(am.CurrentAlarms.Select(a => a.Name), rows.Select(b => b.GetComponentInChildren<UnityEngine.UI.Text>().text));
+        Assert.Equal(new Color(.8f, 0, 0, .8f), ui.AlarmButton.color);
+
+        Vector3 from = Camera.main.transform.position;
+        rows.Single(b => b.Origin == boiler.gameObject).Activate();
+        Assert.True((Camera.main.transform.position - boiler.transform.position).magnitude < (from - boiler.transform.position).magnitude);
+        rows.Single(b => b.Style == "Watcher").Activate();
+        Assert.Equal("Temp", DataCore.GetCore().GetComponent<DisplayModeBase>().ModeName);
+
+        boiler.Set("60");
+        EngineLoop.RunUntil(() => Time.time > 9f);
+        Assert.Empty(am.CurrentAlarms);
+        Assert.Null(GameObject.Find("Hot Plant"));
+    }
+
+    [Fact]
+    public void NoticesStackWithTooltipsAndAClickSwitchesTheVisionMode() {
+        Alarms();
+        NoticeManager nm = Notices();
+        var icon = new Texture2D(8, 8);
+        nm.PreloadedTextures.Add(new NoticeManager.Prebuilt { Name = "icons/heat.png", Texture = icon });
+        int heat = NoticeManager.Add("Heat", "icons/heat.png", "VISIONMODE:Thermal");
+        int gas = NoticeManager.Add("Gas", "icons/gas.png", "VISIONMODE:Gas");
+        Assert.Equal(heat, NoticeManager.Add("Heat", "icons/heat.png", "VISIONMODE:Thermal"));
+        EngineLoop.RunFrames(1);
+
+        GameObject heatIcon = GameObject.Find("Heat"), gasIcon = GameObject.Find("Gas");
+        Assert.Same(icon, heatIcon.GetComponent<UnityEngine.UI.RawImage>().texture);
+        Assert.Equal(nm.Spacing, gasIcon.GetComponent<RectTransform>().anchoredPosition.y - heatIcon.GetComponent<RectTransform>().anchoredPosition.y, 1);
+        gasIcon.GetComponent<NoticeItem>().ShowTooltip();
+        Assert.True(nm.Tooltip.activeSelf);
+        Assert.Equal("Gas", nm.Tooltip.GetComponentInChildren<UnityEngine.UI.Text>().text);
+        heatIcon.GetComponent<NoticeItem>().WhenClicked();
+        Assert.Equal("Thermal", DataCore.GetCore().GetComponent<DisplayModeBase>().ModeName);
+
+        Vector2 first = heatIcon.GetComponent<RectTransform>().anchoredPosition;
+        NoticeManager.Remove("Heat");
+        EngineLoop.RunFrames(1);
+        Assert.Null(GameObject.Find("Heat"));
+        Assert.Equal(first, gasIcon.GetComponent<RectTransform>().anchoredPosition);
+        Assert.Equal(gas, NoticeManager.Add("Gas", "", ""));
+    }
+
+    [Fact]
+    public void StatusIconsShowTheAssetsStateAboveItAndPulseOnChange() {
+        Alarms();
+        Texture2D running = new Texture2D(4, 4), stopped = new Texture2D(4, 4);
+        var table = new IconLookupTable();
+        table.Set(0, "Stopped", stopped);
+        table.Set(1, "Running", running);
+        DataCore.GetCore().GetComponent<DisplayModeBase>().DisplayModes = new[] { new DisplayModeInfo { Name = "Status", IconLookup = table } };
+        SharedVariable pump = Asset("Pump", "Status", "1", new Vector3(0, 0.5f, 0));
+
+        // The "Prefabs/StatusDisplay" icon row as DynamicStatusIndicator places it over its asset.
+        var row = new GameObject("Pump Status Icons");
+        row.SetActive(false);
+        var icons = row.AddComponent<StatusIcons>();
+        icons.SampleImage = GameObject.CreatePrimitive(PrimitiveType.Quad);
+        icons.SampleImage.SetActive(false);
+        icons.Parent = pump.gameObject;
+        row.SetActive(true);
+        EngineLoop.RunFrames(3);
+
+        Transform img = icons.SampleImage.transform;
+        Assert.Equal("Status Status", img.name);
+        Assert.True(img.position.y > 1f);
+        var block = new MaterialPropertyBlock();
+        img.GetComponent<MeshRenderer>().GetPropertyBlock(block);
+        Assert.Same(running, block.GetTexture("_MainTex"));
+        EngineLoop.RunUntil(() => Time.time > 2f);
+        Vector3 rest = img.localScale;
+
+        pump.Set("0");
+        EngineLoop.RunUntil(() => Time.time > 2.5f);
+        img.GetComponent<MeshRenderer>().GetPropertyBlock(block);
+        Assert.Same(stopped, block.GetTexture("_MainTex"));
+        Assert.True(img.localScale.x > rest.x);
+        EngineLoop.RunUntil(() => Time.time > 4f);
+        Assert.Equal(rest, img.localScale);
+    }
+
+    /// <summary>The "Pins" panel: pinned-value and history row templates in a scrolling list, the list/history switch.</summary>
+    static PinnedUI PinsPanel() {
+        var panel = Ui("Pins", null);
+        panel.SetActive(false);
+        var pins = panel.AddComponent<PinnedUI>();
+        pins.BG = Ui("BG", panel.transform);
+        var content = Ui("Content", Ui("Scroll", pins.BG.transform).AddComponent<ScrollRect>().transform);
+        pins.MeasurementButton = Ui("Measurement", content.transform);
+        pins.EnumButton = Ui("Enumeration", content.transform);
+        foreach (GameObject b in new[] { pins.MeasurementButton, pins.EnumButton })  // left active: rows find their texts
+            foreach (string t in new[] { "Name", "Location", "Value" }) Ui(t, b.transform).AddComponent<Text>();
+        pins.HistoryButton = Ui("History", content.transform);
+        for (int i = 0; i < 3; i++) { var c = Ui("Cell" + i, pins.HistoryButton.transform); c.AddComponent<Text>(); c.AddComponent<Button>(); }
+        pins.HistoryButton.SetActive(false);
+        pins.AlarmButton = Ui("Alarm", panel.transform).AddComponent<Image>();
+        pins.DropMode = Ui("Mode", panel.transform).AddComponent<Dropdown>();
+        pins.DropMode.options.Add(new Dropdown.OptionData("Pinned"));
+        pins.DropMode.options.Add(new Dropdown.OptionData("Recent"));
+        pins.ClearButton = Ui("Clear", panel.transform);
+        pins.StopButton = Ui("Stop", panel.transform);
+        pins.Toggle = panel.AddComponent<ToggleSet>();
+        pins.TimeControl = panel.AddComponent<TimeControlUI>();
+        panel.SetActive(true);
+        return pins;
+    }
+
+    [Fact]
+    public void ChangeMonitorMarksDigitalFlipsAndAnalogueSpikes() {
+        Alarms();
+        GameObject core = DataCore.GetCore();
+        core.AddComponent<ARDIHistoryPlayback>();
+        PinnedUI pins = PinsPanel();
+        pins.DropMode.value = 1;
+        core.SetActive(false);
+        var monitor = core.AddComponent<ChangeOverlay>();
+        monitor.LiveSource = core.AddComponent<DynamicServerSource>();
+        monitor.ToggleButton = Ui("Record", null).AddComponent<Image>();
+        monitor.HistoryUI = pins;
+        core.SetActive(true);
+        SharedVariable running = Asset("Pump", "Running", "0", new Vector3(0, 0, 20));
+        running.Animatable = false;
+        SharedVariable flow = Asset("Meter", "Flow", "10", new Vector3(5, 0, 20));
+        flow.Minimum = 0; flow.Maximum = 100;
+        EngineLoop.RunUntil(() => Time.time > 2.5f);
+        Assert.Contains(monitor, monitor.LiveSource.Monitoring);
+
+        monitor.DataChange(new SharedProperty[] { running }, "1");
+        ChangePopup flip = Camera.main.GetComponent<PointerOverlayUI>().Overlay.GetComponentsInChildren<ChangePopup>().Last();
+        Assert.Equal("Pump", flip.Title.text);
+        Assert.Equal("Running 1", flip.Changes.Single().Name);
+        Assert.Equal("0", running.Value);
+        foreach (float v in new[] { 10f, 10.5f, 9.5f, 10f, 10.2f, 9.8f }) monitor.DataChange(new SharedProperty[] { flow }, v);
+        monitor.DataChange(new SharedProperty[] { flow }, 60f);
+        ChangePopup spike = Camera.main.GetComponent<PointerOverlayUI>().Overlay.GetComponentsInChildren<ChangePopup>().Last();
+        Assert.Equal("Meter", spike.Title.text);
+        Assert.Equal(270f, spike.Changes.Single().Base.transform.Find("Icon").localEulerAngles.z, 1);
+
+        Transform history = pins.HistoryButton.transform.parent;
+        Assert.Equal(new[] { "Event On Pump", "Event On Meter" },
+            Enumerable.Range(0, history.childCount).Select(i => history.GetChild(i).name).Where(n => n.StartsWith("Event")));
+        monitor.enabled = false;
+        Assert.DoesNotContain(monitor, monitor.LiveSource.Monitoring);
+    }
+
+    [Fact]
+    public void PinnedValuesShowLiveAreSavedAndReload() {
+        Alarms();
+        var live = DataCore.GetCore().AddComponent<DynamicServerSource>();
+        PinnedUI pins = PinsPanel();
+        SharedVariable flow = Asset("Meter", "Flow", "12", Vector3.zero);
+        flow.Format = "{0} l/s";
+        live.AddData(flow, "12.Flow", true, 0, false);
+        var pin = Ui("Pin", null).AddComponent<PinButton>();
+        pin.Var = flow;
+        EngineLoop.RunFrames(1);
+
+        pin.PinToggle();
+        Text value = pins.MeasurementButton.transform.parent.GetChild(3).Find("Value").GetComponent<Text>();
+        Assert.Equal("12 l/s", value.text);
+        Assert.Equal("Meter|Flow|{0} l/s|0|12.Flow", CollabConnection.GetConfigurationItem("PinList", ""));
+        flow.Set("15");
+        EngineLoop.RunFrames(1);
+        Assert.Equal("15 l/s", value.text);
+
+        PinnedUI reloaded = PinsPanel();
+        EngineLoop.RunFrames(1);
+        reloaded.LoadConfigurationPins();
+        Assert.Same(flow, reloaded.GetList().Single().Var);
+
+        pin.PinToggle();
+        Assert.Empty(PinnedUI.Pinnie.GetList());
+        Assert.Equal("", CollabConnection.GetConfigurationItem("PinList", "x"));
     }
 }
