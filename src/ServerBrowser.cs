@@ -189,7 +189,7 @@ public class ServerBrowser : UITransition
             ServerList.transform.parent.GetComponent<ScrollRect>().verticalNormalizedPosition = 1f;             // Shown from 0, we want 0 to 4 to be shown, so the user is shown the latest item first.
         }
         
-        if(VRCameraState.Style != VEVRCameraState.CameraStyle.Flat) {
+        if(VRCameraState.Style != VRCameraState.VRStyle.none) {
                 VRUIPanel.RefreshServerList();
         }
     }

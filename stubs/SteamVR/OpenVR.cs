@@ -17,6 +17,8 @@ namespace Valve.VR {
 
     public struct VREvent_Data_t { public VREvent_Keyboard_t keyboard; }
 
+    public enum EVROverlayError { None = 0 }
+
     public struct VREvent_t {
         public uint eventType;
         public uint trackedDeviceIndex;
@@ -27,6 +29,12 @@ namespace Valve.VR {
     /// <summary>The SteamVR overlay: its keyboard holds the text typed on it (none here).</summary>
     public class CVROverlay {
         public string KeyboardText = "";
+        public bool KeyboardShown;
+        public EVROverlayError ShowKeyboard(int eInputMode, int eLineInputMode, string pchDescription, uint unCharMax, string pchExistingText, bool bUseMinimalMode, ulong uUserValue) {
+            KeyboardShown = true;
+            KeyboardText = pchExistingText;
+            return EVROverlayError.None;
+        }
         public uint GetKeyboardText(StringBuilder pchText, uint cchText) {
             pchText.Clear();
             pchText.Append(KeyboardText.Length < cchText ? KeyboardText : KeyboardText.Substring(0, (int)cchText - 1));

@@ -2,10 +2,8 @@ using UnityEngine;
 using System.IO;
 using ICSharpCode.SharpZipLib.Zip;
 using UnityEngine.SceneManagement;
-using MumbleProtocol.Messages;
 using UnityEngine.XR;
 using UnityEngine.UI;
-using MumbleProtocol.Execution;
 
 
 public class ModelPreviewTD : MonoBehaviour

@@ -223,7 +223,7 @@ public class EditorTwo : MonoBehaviour
 		if (SelectedAsset != null && ZoomedIn)
 		{
 			bool TypingInField = false;
-			if (EventSystem.current.gameObject.GetComponent<Input>() != null)
+			if (EventSystem.current.gameObject.GetComponent<UnityEngine.UI.InputField>() != null)
 				TypingInField = true;
 
 			if (Action == CurrentAction.Tweaking && !Scenario.LockKeyboard && !TypingInField)

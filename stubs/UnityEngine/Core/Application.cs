@@ -79,6 +79,17 @@ namespace UnityEngine {
         public static void SetResolution(int w, int h, bool full, int preferredRefreshRate) { SetResolution(w, h, full); }
     }
 
+    public static class ScreenCapture {
+        /// <summary>Writes the screen (never drawn here: opaque black, as ReadPixels) as a PNG of Screen size times superSize.</summary>
+        public static void CaptureScreenshot(string filename) { CaptureScreenshot(filename, 1); }
+        public static void CaptureScreenshot(string filename, int superSize) {
+            int s = Math.Max(1, superSize);
+            var tex = new Texture2D(Screen.width * s, Screen.height * s, TextureFormat.RGB24, false);
+            tex.ReadPixels(new Rect(0, 0, tex.width, tex.height), 0, 0);
+            System.IO.File.WriteAllBytes(filename, tex.EncodeToPNG());
+        }
+    }
+
     public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
     public enum CursorMode { Auto = 0, ForceSoftware = 1 }
     public static class Cursor {

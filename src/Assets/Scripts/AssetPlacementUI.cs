@@ -1,0 +1,53 @@
+using System.Collections;
+using UnityEngine;
+
+/// <summary>
+/// Relocates an asset (EditorMode's Relocate tool): while enabled the asset follows the mouse over the scene;
+/// a left click drops it there and saves the new location of ARDIID to the server.
+/// </summary>
+public class AssetPlacementUI : MonoBehaviour
+{
+    public int ARDIID;
+    public GameObject ToRelocate;
+
+    void Update()
+    {
+        if (ToRelocate == null) return;
+
+        RaycastHit Hit;
+        Ray R = GetComponent<Camera>().ScreenPointToRay(Input.mousePosition);
+        foreach (RaycastHit H in Physics.RaycastAll(R))
+        {
+            if (H.transform.IsChildOf(ToRelocate.transform)) continue;
+            Hit = H;
+            ToRelocate.transform.position = Hit.point;
+            break;
+        }
+
+        if (Input.GetMouseButtonDown(0))
+        {
+            StartCoroutine(SavePosition(ARDIID, ToRelocate.transform));
+            ToRelocate = null;
+            this.enabled = false;
+        }
+    }
+
+    IEnumerator SavePosition(int id, Transform T)
+    {
+        ARDIServer ARDI = DataCore.GetCore().GetComponent<ARDIServer>();
+        WWWForm Form = new WWWForm();
+        Form.AddField("id", id);
+        Form.AddField("position", Shave(T.localPosition.ToString()));
+        Form.AddField("rotation", Shave(T.localRotation.ToString()));
+        Form.AddField("scale", Shave(T.localScale.ToString()));
+        Form.AddField("authcode", ARDI.AuthCode);
+        WWW webby = new WWW(ARDI.FullURL + "/api/setlocation", Form);
+        yield return webby;
+        Debug.Log("Saved Item Position - " + webby.text);
+    }
+
+    string Shave(string S)
+    {
+        return S.Substring(1, S.Length - 2);
+    }
+}
