@@ -82,6 +82,8 @@ public class IglooFirstPersonController : MonoBehaviour {
     public MOVEMENT_MODE movementMode;
     public bool m_invertPitch;
     public bool PlayerFrozen;
+    public float WalkSpeed = 5f;
+    public float RunSpeed = 10f;
 }
 
 public class FollowObjectTransform : MonoBehaviour {

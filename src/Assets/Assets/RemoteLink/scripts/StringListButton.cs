@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// A row of a StringList: the string it shows.
+/// </summary>
+public class StringListButton : MonoBehaviour
+{
+    public string Text;
+}
