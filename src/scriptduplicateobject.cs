@@ -20,7 +20,7 @@ public class scriptduplicateobject : ScriptStep {
 			}
 			else {
 
-				GameObject clone = GameObject.Instantiate(FoundObject);
+				GameObject clone = GameObject.Instantiate(FoundObject, FoundObject.transform.parent);   // beside its original, where the hierarchy finds it
 				clone.AddComponent<ScriptedObject>();
 				
 				if(AttachTo != null)

@@ -8,6 +8,7 @@ public class A4ScriptsTests {
         Engine.Fresh();
         EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
         DataCore.GetCore().AddComponent<ShaderHistory>();
+        DataCore.GetCore().AddComponent<DisplayModeBase>();
         ScriptSystemNewUI ui = DataCore.GetCore().AddComponent<ScriptSystemNewUI>();
         ui.UI = new GameObject("ScriptUI");
         ui.UI.AddComponent<Animator>();
@@ -17,19 +18,49 @@ public class A4ScriptsTests {
         ui.Next = new GameObject("Next");
         ui.Next.AddComponent<Image>();
         ui.Cancel = new GameObject("Cancel");
+        ui.Cancel.AddComponent<RectTransform>();
         ui.ScriptImagePanel = new GameObject("ScriptImagePanel");
         ui.ScriptImagePanel.AddComponent<Animator>();
         new GameObject("Player").AddComponent<UniversalMediaPlayer>().transform.SetParent(ui.ScriptImagePanel.transform);
         ui.FadeTo = new GameObject("FadeTo").AddComponent<Image>();
         ui.FadeTo.transform.SetParent(new GameObject("FadeCanvas").transform);
         ui.UI.SetActive(false);
+        GameObject env = new GameObject("Environment");     // the environment builder, its loading from ARDI left off
+        OptimisedEnvBuild.Bob = env.AddComponent<OptimisedEnvBuild>();
+        OptimisedEnvBuild.Bob.enabled = false;
+        new GameObject("Dynamic Object Base").transform.SetParent(env.transform);
         EngineLoop.RunFrames(1);
         return ui;
+    }
+
+    /// <summary>A part named name under parent, carrying T, as the popup prefabs hold them.</summary>
+    static T Part<T>(string name, GameObject parent) where T : Component {
+        GameObject g = new GameObject(name);
+        g.AddComponent<RectTransform>();
+        g.transform.SetParent(parent.transform, false);
+        return g.AddComponent<T>();
+    }
+
+    /// <summary>The choice popup: headings, image, panel, and a scrolling list with its button template.</summary>
+    static PopupChoice ChoicePopup() {
+        PopupChoice popup = new GameObject("Popup").AddComponent<PopupChoice>();
+        Part<Text>("Heading", popup.gameObject);
+        Part<Text>("Image Heading", popup.gameObject);
+        popup.Image = Part<Image>("Image", popup.gameObject).gameObject;
+        popup.Canvas = Part<RectTransform>("Canvas", popup.gameObject).gameObject;
+        popup.Panel = Part<RectTransform>("Panel", popup.Canvas).gameObject;
+        ScrollRect list = Part<ScrollRect>("List", popup.Panel);
+        popup.ListItem = Part<Button>("StyleButton", list.gameObject).gameObject;
+        popup.ListItem.AddComponent<PopupMenuButton>();
+        Part<Text>("Name", popup.ListItem);
+        popup.ScrollBar = Part<Scrollbar>("ScrollBar", popup.Panel).gameObject;
+        return popup;
     }
 
     static GameObject Asset(string name) {
         GameObject g = GameObject.CreatePrimitive(PrimitiveType.Cube);
         g.name = name;
+        g.transform.SetParent(GameObject.Find("Dynamic Object Base").transform);
         return g;
     }
 
@@ -119,7 +150,8 @@ public class A4ScriptsTests {
         ScriptPanel();
         Questionnaire quiz = new GameObject("Questionnaire").AddComponent<Questionnaire>();
         quiz.Questions = new System.Collections.Generic.List<Questionnaire.Question>();
-        quiz.Popup = new GameObject("Popup").AddComponent<PopupChoice>();
+        quiz.Popup = ChoicePopup();
+        quiz.Canvas = Part<RectTransform>("Canvas", new GameObject("UI")).gameObject;
         EngineLoop.RunFrames(1);
         ScriptSystem2 script = ScriptSystem2.Run(null, "<script><clearquestions/><addquestion question='Pump?' answers='on,off' correctanswer='1' index='q1'/>" +
             "<addquestion question='Valve?' answers='open,shut' correctanswer='0' index='q2'/><startquestionnaire showscore='true'/><comment text='done'/></script>");
@@ -216,6 +248,8 @@ public class A4ScriptsTests {
     public void TheCaptionPanelShowsBigTextAndItsCancelStopsTheScript() {
         ScriptSystemNewUI ui = ScriptPanel();
         ui.POC = new GameObject("Confirm").AddComponent<PopupConfirm>();
+        Part<Text>("Heading", ui.POC.gameObject);
+        ui.POC.Panel = Part<RectTransform>("Panel", ui.POC.gameObject).gameObject;
         GameObject pump = Asset("Pump 1");
         bool cancelled = false;
         ui.CancelAction = () => cancelled = true;

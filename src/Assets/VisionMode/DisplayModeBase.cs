@@ -228,7 +228,7 @@ public partial class DisplayModeBase : MonoBehaviour, EscapableAction
     public int OtherMask = (1 << 2) | (1 << 1) | (1 << 3);
     private LOD_Exceptions LevelOfDetail = new LOD_Exceptions();
     public List<ClipShaderSub> ClipShaders = new List<ClipShaderSub>();
-    string OldSubMode = "";
+    string OldSubMode = "None";     // as SubModeName starts, so the first frame starts no transition
     public List<Light> LightsToDisable = new List<Light>();
     private List<AOEMapping> ModeAOE = new List<AOEMapping>();
     private List<AOEConnection> AOEConnections = new List<AOEConnection>();
