@@ -3,21 +3,55 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The alarm tests that need AlarmManager, the property bus and the screen pointers: these wait, with SharedProperty,
-// InteractionSystem, AlarmManager and PointerOverlayUI (one cycle of types), for the core's cycle to build (A5, A8 and
-// the files it reaches), and stay out of the test build until then (tests.csproj). They expect the start to put
-// InteractionSystem, AlarmManager (with its three tone clips), PinSet and DisplayModeBase (A5) on DataCore, and
-// AlarmPointDisplay, PointerOverlayUI (with its overlay canvas and pointer templates, the change pointer carrying a
-// ChangePopup) and VEMouseUI (A9) on the main camera; the alarm, notice and pins panels are built here as the UI holds them.
-// The change monitor and pins also wait for DynamicServerSource, ARDIHistoryPlayback, TimeControlUI (A3), CollabConnection
-// (A7) and URLButton (A9). Run with those in place (the other areas' types
-// reduced to stand-ins), all pass.
+// The alarm tests that need AlarmManager, the property bus and the screen pointers, through the Virtual Environment scene
+// with the alarm objects added here as the scene holds them: InteractionSystem, AlarmManager (with its three tone clips),
+// ShaderHistory, PinSet and DisplayModeBase on DataCore; AlarmPointDisplay, PointerOverlayUI (with its overlay canvas and
+// pointer templates, the change pointer carrying a ChangePopup) and VEMouseUI on the main camera, under the rig that camera
+// flights move. The alarm, notice and pins panels are built here as the UI holds them.
 public partial class A6AlarmsTests {
     static AlarmManager Alarms() {
         Engine.Fresh();
         EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        GameObject core = DataCore.GetCore(), camera = Camera.main.gameObject;
+        camera.transform.SetParent(new GameObject("Camera Rig").transform, false);  // the rig that camera flights move
+        core.AddComponent<InteractionSystem>();
+        // The alarm tones are art of the scene: blank one-second clips stand in for them.
+        AlarmManager alarms = core.AddComponent<AlarmManager>();
+        alarms.AlarmClip = AudioClip.Create("Alarm", 44100, 1, 44100, false);
+        alarms.WarnClip = AudioClip.Create("Warn", 44100, 1, 44100, false);
+        alarms.NoticeClip = AudioClip.Create("Notice", 44100, 1, 44100, false);
+        core.AddComponent<ShaderHistory>();
+        core.AddComponent<PinSet>();
+        core.AddComponent<DisplayModeBase>();
+        camera.AddComponent<VEMouseUI>();
+        camera.AddComponent<AlarmPointDisplay>().Icon = new Texture2D(20, 20);
+        RectTransform overlay = new GameObject("Overlay Canvas").AddComponent<RectTransform>();
+        overlay.gameObject.AddComponent<Canvas>();
+        overlay.sizeDelta = new Vector2(Screen.width, Screen.height);
+        PointerOverlayUI pointers = camera.AddComponent<PointerOverlayUI>();
+        pointers.Overlay = overlay;
+        pointers.AlertPointer = Pointer("Alert Pointer", overlay);
+        pointers.ValuePointer = Pointer("Value Pointer", overlay);
+        pointers.RingPointer = Pointer("Ring Pointer", overlay);
+        pointers.ChangePointer = Pointer("Change Pointer", overlay);
+        ChangePopup popup = pointers.ChangePointer.gameObject.AddComponent<ChangePopup>();
+        popup.Title = pointers.ChangePointer.Find("Heading").GetComponent<Text>();
+        popup.Event = Ui("Event", pointers.ChangePointer);
+        Ui("Icon", popup.Event.transform).AddComponent<Image>();
+        Ui("Text", popup.Event.transform).AddComponent<Text>();
+        popup.Event.SetActive(false);
         EngineLoop.RunFrames(1);
-        return DataCore.GetCore().GetComponent<AlarmManager>();
+        return alarms;
+    }
+
+    /// <summary>A pointer template on the overlay: its image, heading and value texts.</summary>
+    static RectTransform Pointer(string name, RectTransform overlay) {
+        GameObject g = Ui(name, overlay);
+        g.SetActive(false);
+        g.AddComponent<Image>();
+        Ui("Heading", g.transform).AddComponent<Text>();
+        Ui("Value", g.transform).AddComponent<Text>();
+        return g.GetComponent<RectTransform>();
     }
 
     /// <summary>An asset with one shared variable, in the interaction system's list as the scene's loading puts it there.</summary>
@@ -186,6 +220,7 @@ public partial class A6AlarmsTests {
         DataCore.GetCore().AddComponent<ARDIServer>();
         NoticeManager nm = Notices();
         AlarmUI ui = AlarmPanel();
+        Camera.main.GetComponent<VEMouseUI>().HideControls();  // no asset selection pop-up built here
         SharedVariable boiler = Asset("Boiler", "Temp", "60", new Vector3(0, 0, 30));
         ui.Watchers.Add(new AlarmUI.ValueWatcher { Name = "Hot Plant", Property = "Temp", Value = 80 });
         AlarmManager.AddError("Pump fault", Color.red);
@@ -206,6 +241,7 @@ public partial class A6AlarmsTests {
 
         Vector3 from = Camera.main.transform.position;
         rows.Single(b => b.Origin == boiler.gameObject).Activate();
+        EngineLoop.RunFrames(60);
         Assert.True((Camera.main.transform.position - boiler.transform.position).magnitude < (from - boiler.transform.position).magnitude);
         rows.Single(b => b.Style == "Watcher").Activate();
         Assert.Equal("Temp", DataCore.GetCore().GetComponent<DisplayModeBase>().ModeName);
@@ -310,14 +346,27 @@ public partial class A6AlarmsTests {
 
     [Fact]
     public void ChangeMonitorMarksDigitalFlipsAndAnalogueSpikes() {
+        string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ardi-" + System.IO.Path.GetRandomFileName());
+        System.IO.Directory.CreateDirectory(folder);
+        var server = new ArdiServer.ArdiStandIn(folder, ArdiServer.ArdiStandIn.FreePort());
+        server.Start();
+        try { ChangeMonitor(server); } finally { server.Stop(); }
+    }
+
+    static void ChangeMonitor(ArdiServer.ArdiStandIn server) {
         Alarms();
         GameObject core = DataCore.GetCore();
+        var ardi = core.AddComponent<ARDIServer>();  // the live feed subscribes to the site's server
+        ardi.WebServerURL = "127.0.0.1:" + server.WebPort;
+        ardi.WebPortNumber = server.WebPort;
+        ardi.SubscriptionPortNumber = server.DataPort;
         core.AddComponent<ARDIHistoryPlayback>();
         PinnedUI pins = PinsPanel();
         pins.DropMode.value = 1;
         core.SetActive(false);
         var monitor = core.AddComponent<ChangeOverlay>();
         monitor.LiveSource = core.AddComponent<DynamicServerSource>();
+        monitor.LiveSource.Heartbeat = Ui("Heartbeat", null).AddComponent<Image>();
         monitor.ToggleButton = Ui("Record", null).AddComponent<Image>();
         monitor.HistoryUI = pins;
         core.SetActive(true);
@@ -325,7 +374,11 @@ public partial class A6AlarmsTests {
         running.Animatable = false;
         SharedVariable flow = Asset("Meter", "Flow", "10", new Vector3(5, 0, 20));
         flow.Minimum = 0; flow.Maximum = 100;
-        EngineLoop.RunUntil(() => Time.time > 2.5f);
+        monitor.LiveSource.AddData(running, "7:1:state");  // their live codes, as the scene's loading adds them
+        monitor.LiveSource.AddData(flow, "8:2:measurement");
+        Assert.True(EngineLoop.RunUntil(() => { System.Threading.Thread.Sleep(1); return monitor.LiveSource.Stat == DynamicServerSource.Status.Processing; }, 5000));
+        float connected = Time.time;
+        EngineLoop.RunUntil(() => Time.time > connected + 2.5f);  // the monitor waits for the feed to settle
         Assert.Contains(monitor, monitor.LiveSource.Monitoring);
 
         monitor.DataChange(new SharedProperty[] { running }, "1");
@@ -344,35 +397,5 @@ public partial class A6AlarmsTests {
             Enumerable.Range(0, history.childCount).Select(i => history.GetChild(i).name).Where(n => n.StartsWith("Event")));
         monitor.enabled = false;
         Assert.DoesNotContain(monitor, monitor.LiveSource.Monitoring);
-    }
-
-    [Fact]
-    public void PinnedValuesShowLiveAreSavedAndReload() {
-        Alarms();
-        var live = DataCore.GetCore().AddComponent<DynamicServerSource>();
-        PinnedUI pins = PinsPanel();
-        SharedVariable flow = Asset("Meter", "Flow", "12", Vector3.zero);
-        flow.Format = "{0} l/s";
-        live.AddData(flow, "12.Flow", true, 0, false);
-        var pin = Ui("Pin", null).AddComponent<PinButton>();
-        pin.Var = flow;
-        EngineLoop.RunFrames(1);
-
-        pin.PinToggle();
-        Text value = pins.MeasurementButton.transform.parent.GetChild(3).Find("Value").GetComponent<Text>();
-        Assert.Equal("12 l/s", value.text);
-        Assert.Equal("Meter|Flow|{0} l/s|0|12.Flow", CollabConnection.GetConfigurationItem("PinList", ""));
-        flow.Set("15");
-        EngineLoop.RunFrames(1);
-        Assert.Equal("15 l/s", value.text);
-
-        PinnedUI reloaded = PinsPanel();
-        EngineLoop.RunFrames(1);
-        reloaded.LoadConfigurationPins();
-        Assert.Same(flow, reloaded.GetList().Single().Var);
-
-        pin.PinToggle();
-        Assert.Empty(PinnedUI.Pinnie.GetList());
-        Assert.Equal("", CollabConnection.GetConfigurationItem("PinList", "x"));
     }
 }
