@@ -226,4 +226,241 @@ public class A1CoreTests {
         Assert.Equal(new[] { pump, casing }, Identity.GetObjectsKnownBy(pump.GetComponent<Identity>()));
         Assert.Equal(new[] { pump, casing }, Identity.GetObjectsUnder(casing));
     }
+
+    // A1.3-A1.14: the shared-property bus and what runs on it, with the bus managers added to DataCore as the scene holds them.
+    class Reader : MonoBehaviour, ISharedPropertyUser {
+        public int Updates; public string Path; public SharedProperty P; public bool Late;
+        void Start() { if (Late) InteractionSystem.DependLate(gameObject, this, Path); else P = InteractionSystem.Depend(gameObject, this, Path); }
+        public void PropertyUpdated() { Updates++; }
+    }
+
+    class Act : Interaction {
+        public int Done;
+        public override void Interact(Interactor I) { Done++; }
+    }
+
+    static GameObject BusCore() {
+        GameObject core = Core();
+        core.SetActive(false);
+        core.AddComponent<InteractionSystem>();
+        core.AddComponent<ShaderHistory>();
+        core.AddComponent<AdvancedLOD>().DMB = core.AddComponent<DisplayModeBase>();
+        core.SetActive(true);
+        OptimisedEnvBuild.Bob = new GameObject("Environment").AddComponent<OptimisedEnvBuild>();
+        OptimisedEnvBuild.Bob.enabled = false;
+        return core;
+    }
+
+    static SharedVariable Var(GameObject g, string name, string value, string format = null) {
+        var v = g.AddComponent<SharedVariable>(); v.Name = name; v.Value = value; v.Format = format; return v;
+    }
+
+    static GameObject Node(string name, Transform parent = null) {
+        var g = new GameObject(name); g.transform.SetParent(parent, false); return g;
+    }
+
+    [Fact]
+    public void BusNotifiesSubscribersAndFormatsValues() {
+        BusCore();
+        GameObject asset = Node("Asset", Node("Dynamic Object Base").transform);
+        SharedVariable temp = Var(asset, "Temp", "0", "{0:f1}°C");
+        var r = asset.AddComponent<Reader>(); r.Path = "Temp";
+        EngineLoop.RunFrames(2);
+        Assert.Same(temp, r.P);
+        temp.Set("42");
+        Assert.Equal(1, r.Updates);
+        Assert.Equal("42", InteractionSystem.GetValue("Asset.Temp"));
+        Assert.Equal("42.0°C", temp.AsString());
+        var onoff = Var(asset, "Pump", "1", "|0=Off|1=On");
+        Assert.Equal("On", onoff.AsString());
+        InteractionSystem.SetValue("Asset.Pump", "0");
+        Assert.Equal("Off", onoff.AsString());
+        Assert.Same(asset, VEAssetHierarchy.Find("Asset"));
+        Assert.Same(asset, VEAssetHierarchy.Find("/Asset"));
+    }
+
+    [Fact]
+    public void LateBindingResolvesWhenThePropertyAppears() {
+        BusCore();
+        GameObject asset = Node("Asset");
+        var r = asset.AddComponent<Reader>(); r.Path = "Flow"; r.Late = true;
+        EngineLoop.RunFrames(3);
+        Assert.Equal(0, r.Updates);
+        var flow = Var(asset, "Flow", "5");
+        EngineLoop.RunFrames(2);
+        int n = r.Updates;
+        Assert.True(n >= 1);
+        flow.Set("6");
+        Assert.True(r.Updates > n);
+    }
+
+    [Fact]
+    public void ConditionsSetTheTargetProperty() {
+        BusCore();
+        GameObject a = Node("Plant");
+        SharedVariable x = Var(a, "A", "0"), y = Var(a, "B", "0"), res = Var(a, "Out", ""), res2 = Var(a, "Out2", "");
+        var bl = a.AddComponent<BasicLogic>();
+        bl.Conditions = new[] { new BasicCondition { Variable = "A", Value = "1" }, new BasicCondition { Variable = "B", Value = "1" } };
+        bl.Comparison = BasicLogic.Expression.xor; bl.VariableName = "Out"; bl.ValueIfTrue = "T"; bl.ValueIfFalse = "F";
+        var cp = a.AddComponent<CalculatedSharedProperty>();
+        cp.Conditions = new[] { new BasicCondition { Variable = "A", Value = "1" }, new BasicCondition { Variable = "B", Value = "1" } };
+        cp.VariableName = "Out2"; cp.ValueIfTrue = "both"; cp.ValueIfFalse = "no";
+        EngineLoop.RunFrames(2);
+        x.Set("1");
+        Assert.Equal("T", res.Value); Assert.Equal("no", res2.Value);
+        y.Set("1");
+        Assert.Equal("F", res.Value); Assert.Equal("both", res2.Value);
+    }
+
+    [Fact]
+    public void DependentVariableMirrorsAndRenamerRenames() {
+        GameObject core = BusCore();
+        GameObject a = Node("Tank");
+        SharedVariable lvl = Var(a, "Level", "3"), old = Var(a, "Old", "1");
+        var dv = Node("Gauge", a.transform).AddComponent<DependentVariable>(); dv.Name = "Shown"; dv.Parent = "Level";
+        var rn = a.AddComponent<SVRenamer>(); rn.Property = old; rn.NewName = "New";
+        EngineLoop.RunFrames(2);
+        Assert.Equal("3", dv.Value);
+        lvl.Set("4");
+        Assert.Equal("4", dv.Value);
+        EngineLoop.RunFrames(5);
+        Assert.Equal("New", old.Name);
+        Assert.True(rn == null);
+        Assert.Same(old, core.GetComponent<InteractionSystem>().GetProperty("New", a));
+    }
+
+    [Fact]
+    public void InteractorListsEnabledActionsAndRunsOne() {
+        BusCore();
+        GameObject a = Node("Valve");
+        a.AddComponent<Identity>().Name = "Valve";
+        var state = Var(a, "Open", "1");
+        var close = a.AddComponent<Act>(); close.Name = "Close";
+        close.Conditions = new[] { new InteractionLink { Variable = "Open", Value = "1" } };
+        var open = a.AddComponent<Act>(); open.Name = "Open";
+        open.Conditions = new[] { new InteractionLink { Variable = "Open", Value = "0" } };
+        EngineLoop.RunFrames(2);
+        var I = new Interactor(a);
+        Assert.Equal(new[] { "Close" }, I.Interactions);
+        I.Interact("Close");
+        Assert.Equal(1, close.Done);
+        state.Set("0");
+        Assert.Equal(new[] { "Open" }, new Interactor(a).Interactions);
+    }
+
+    [Fact]
+    public void ShaderHistoryShowsTheTopOverrideAndRestores() {
+        GameObject core = BusCore();
+        EngineLoop.RunFrames(1);
+        GameObject g = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        Renderer r = g.GetComponent<Renderer>();
+        string orig = r.sharedMaterial.shader.name;
+        MonoBehaviour o1 = g.AddComponent<InteractionNamer>(), o2 = core.GetComponent<DataCore>();
+        ShaderHistory.AssignMaterial(g, new Material(Shader.Find("A")), o1, true, 1, false);
+        ShaderHistory.AssignMaterial(g, new Material(Shader.Find("B")), o2, true, 5, false);
+        Assert.Equal("B", r.sharedMaterial.shader.name);
+        ShaderHistory.Remove(g, o2, false);
+        Assert.Equal("A", r.sharedMaterial.shader.name);
+        ShaderHistory.Remove(g, o1, false);
+        Assert.Equal(orig, r.sharedMaterial.shader.name);
+        ShaderHistory.Hide(g, o1, false);
+        Assert.False(r.enabled);
+        ShaderHistory.RemoveAllHistoryFor(o1);
+        Assert.True(r.enabled);
+    }
+
+    [Fact]
+    public void CurveAnimatesAPropertyWithPauseAndResume() {
+        GameObject core = BusCore();
+        var lvl = Var(Node("Tank"), "Level", "0");
+        EngineLoop.RunFrames(1);
+        var pam = core.AddComponent<PropertyAnimationManager>();
+        pam.AddCurve(lvl, "0=0:5=100");
+        EngineLoop.FrameTime = 0.5f;
+        EngineLoop.RunFrames(5);
+        Assert.Equal(50f, lvl.AsFloat, 0);
+        pam.Pause();
+        EngineLoop.RunFrames(2);
+        Assert.Equal(50f, lvl.AsFloat, 0);
+        pam.Resume();
+        EngineLoop.RunFrames(10);
+        Assert.Equal(100f, lvl.AsFloat, 1);
+    }
+
+    [Fact]
+    public void LodTreeSwapsMeshesByDistance() {
+        BusCore();
+        EngineLoop.RunFrames(1);
+        GameObject pump = GameObject.CreatePrimitive(PrimitiveType.Cube); pump.name = "Pump";
+        Mesh hi = pump.GetComponent<MeshFilter>().sharedMesh;
+        GameObject lo = GameObject.CreatePrimitive(PrimitiveType.Sphere); lo.name = "LOD_1"; lo.transform.SetParent(pump.transform, false);
+        Mesh loMesh = lo.GetComponent<MeshFilter>().sharedMesh;
+        pump.AddComponent<LODTree>();
+        DataCore.GetCore().GetComponent<AdvancedLOD>().Building = false;
+        foreach (var (z, mesh) in new[] { (-2f, hi), (-200f, loMesh), (-2f, hi) }) {
+            Camera.main.transform.position = new Vector3(0, 0, z);
+            EngineLoop.RunFrames(3);
+            Assert.Same(mesh, pump.GetComponent<MeshFilter>().sharedMesh);
+        }
+    }
+
+    [Fact]
+    public void LodHideContentsHidesInnerPartsWhenFar() {
+        BusCore();
+        EngineLoop.RunFrames(1);
+        DataCore.GetCore().GetComponent<AdvancedLOD>().Building = false;
+        GameObject box = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        GameObject inner = GameObject.CreatePrimitive(PrimitiveType.Cube); inner.transform.SetParent(box.transform, false);
+        box.AddComponent<LODHideContents>();
+        foreach (float z in new[] { -2f, -300f, -2f }) {
+            Camera.main.transform.position = new Vector3(0, 0, z);
+            EngineLoop.RunFrames(3);
+            Assert.Equal(z > -100, inner.GetComponent<Renderer>().enabled);
+            Assert.True(box.GetComponent<Renderer>().enabled);
+        }
+    }
+
+    [Fact]
+    public void LodPropertyAndDistanceObeyExceptions() {
+        BusCore();
+        GameObject pump = Node("Pump", Node("Dynamic Object Base").transform);
+        var st = Var(pump, "State", "on");
+        Renderer part = GameObject.CreatePrimitive(PrimitiveType.Cube).GetComponent<Renderer>(); part.transform.SetParent(pump.transform, false);
+        var lp = pump.AddComponent<LOD_Property>(); lp.Property = "State"; lp.VisibleWhen = "on";
+        EngineLoop.RunFrames(2);
+        Assert.True(part.enabled);
+        st.Set("off"); EngineLoop.RunFrames(1);
+        Assert.False(part.enabled);
+        var ex = new LOD_Exceptions();
+        ex.Force(pump); EngineLoop.RunFrames(1);
+        Assert.True(part.enabled);
+        ex.Clear(); EngineLoop.RunFrames(1);
+        Assert.False(part.enabled);
+        st.Set("on"); EngineLoop.RunFrames(1);
+        Assert.True(part.enabled);
+
+        GameObject far = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        far.transform.position = new Vector3(0, 0, 500);
+        var ld = far.AddComponent<LOD_Distance>(); ld.Mode = LOD_Distance.LODMode.ThisObject;
+        EngineLoop.RunFrames(2);
+        Assert.False(far.GetComponent<Renderer>().enabled);
+        ex.Force(ld); EngineLoop.RunFrames(1);
+        Assert.True(far.GetComponent<Renderer>().enabled);
+        ex.UnForce(ld); EngineLoop.RunFrames(1);
+        Assert.False(far.GetComponent<Renderer>().enabled);
+    }
+
+    [Fact]
+    public void BeaconAddsAndRemovesItsHighlight() {
+        BusCore();
+        GameObject box = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        var ib = box.AddComponent<InteractionBeacon>();
+        ib.Highlight = new Material(Shader.Find("Hover")); ib.Active = true; ib.SetColor(Color.yellow);
+        EngineLoop.RunFrames(3);
+        Assert.Equal(2, box.GetComponent<Renderer>().sharedMaterials.Length);
+        Assert.Equal(1f, box.GetComponent<Renderer>().sharedMaterials[1].color.r);
+        UnityEngine.Object.Destroy(ib);
+        EngineLoop.RunFrames(1);
+        Assert.Single(box.GetComponent<Renderer>().sharedMaterials);
+    }
 }
