@@ -17,10 +17,27 @@ public static class Scenes {
         return g;
     }
 
+    static RectTransform Pointer(string name, RectTransform overlay) {
+        GameObject g = new GameObject(name);
+        g.SetActive(false);
+        RectTransform rt = g.AddComponent<RectTransform>();
+        rt.SetParent(overlay, false);
+        g.AddComponent<UnityEngine.UI.Image>();
+        new GameObject("Heading").AddComponent<UnityEngine.UI.Text>().transform.SetParent(rt, false);
+        new GameObject("Value").AddComponent<UnityEngine.UI.Text>().transform.SetParent(rt, false);
+        return rt;
+    }
+
     public static void BuildVirtualEnvironment() {
         GameObject camera = Prepare("Main Camera", "MainCamera");
         camera.AddComponent<Camera>();
         camera.transform.position = new Vector3(0, 10, -20);
+        // The camera sits in its orbit rig: VEMouseUI reads OrbitalCamera on the active camera's parent.
+        GameObject rig = Prepare("Camera Rig");
+        OrbitalCamera orbit = rig.AddComponent<OrbitalCamera>();
+        orbit.FlightReticle = Prepare("Flight Reticle").AddComponent<UnityEngine.UI.Image>();
+        orbit.FocusUI = Prepare("Focus UI");
+        camera.transform.SetParent(rig.transform);
 
         // VRCameraState picks the rig: with no headset both VR rigs stay off and the main camera renders.
         VRCameraState vr = camera.AddComponent<VRCameraState>();
@@ -36,9 +53,62 @@ public static class Scenes {
         core.AddComponent<ControlSystem>();
         core.AddComponent<SceneReloader>();
         core.AddComponent<ShowTagged>();
+        core.AddComponent<InteractionSystem>();
+        // The alarm tones are art of the scene: blank one-second clips stand in for them.
+        AlarmManager alarms = core.AddComponent<AlarmManager>();
+        alarms.AlarmClip = AudioClip.Create("Alarm", 44100, 1, 44100, false);
+        alarms.WarnClip = AudioClip.Create("Warn", 44100, 1, 44100, false);
+        alarms.NoticeClip = AudioClip.Create("Notice", 44100, 1, 44100, false);
+        core.AddComponent<PinSet>();
+        // DisplayModeBase: most code fetches it from DataCore; a few menus (MenuSubsystem, SideSlideMenu, MenuView,
+        // NewUIMode, ShowConnected) read it off Camera.main, which is the same object only where DataCore is the camera.
+        DisplayModeBase modes = core.AddComponent<DisplayModeBase>();
+        modes.ScreenTransition = Prepare("Screen Transition").AddComponent<Animator>();
+        modes.CameraModeList = Prepare("Camera Mode List").AddComponent<UnityEngine.UI.Image>();
+        modes.CameraOptionList = Prepare("Camera Option List").AddComponent<UnityEngine.UI.Image>();
+        modes.LockScaleImage = Prepare("Lock Scale").AddComponent<UnityEngine.UI.Image>();
+        modes.Legends = new DisplayModeLegend[0];
+
+        camera.AddComponent<VEMouseUI>();
+        camera.AddComponent<AlarmPointDisplay>().Icon = new Texture2D(20, 20);
+        GameObject canvas = Prepare("Overlay Canvas");
+        canvas.AddComponent<Canvas>();
+        RectTransform overlay = canvas.AddComponent<RectTransform>();
+        overlay.sizeDelta = new Vector2(Screen.width, Screen.height);
+        PointerOverlayUI pointers = camera.AddComponent<PointerOverlayUI>();
+        pointers.Overlay = overlay;
+        pointers.AlertPointer = Pointer("Alert Pointer", overlay);
+        pointers.ValuePointer = Pointer("Value Pointer", overlay);
+        pointers.RingPointer = Pointer("Ring Pointer", overlay);
+        pointers.ChangePointer = Pointer("Change Pointer", overlay);
+        ChangePopup popup = pointers.ChangePointer.gameObject.AddComponent<ChangePopup>();
+        popup.Title = pointers.ChangePointer.Find("Heading").GetComponent<UnityEngine.UI.Text>();
+        popup.Event = new GameObject("Event");
+        popup.Event.AddComponent<RectTransform>().SetParent(pointers.ChangePointer, false);
+        new GameObject("Icon").AddComponent<UnityEngine.UI.Image>().transform.SetParent(popup.Event.transform, false);
+        new GameObject("Text").AddComponent<UnityEngine.UI.Text>().transform.SetParent(popup.Event.transform, false);
+        popup.Event.SetActive(false);
+        canvas.SetActive(true);
         core.AddComponent<InSceneCameras>();   // the registry that RegisterCamera fills (static Instance)
         core.AddComponent<IndicatorVis>();
         core.AddComponent<AlertOverlayCamera>();
+        ARDIServer server = core.AddComponent<ARDIServer>();
+        server.UnlicensedIndicator = Prepare("Unlicensed Indicator");
+        server.AccessDenied = Prepare("Access Denied").AddComponent<ADeniedUI>();
+        core.AddComponent<DynamicServerSource>().Heartbeat = Prepare("Heartbeat").AddComponent<UnityEngine.UI.Image>();
+        core.AddComponent<ARDIHistoryPlayback>();
+        core.AddComponent<DataChangeRecorder>();
+        core.AddComponent<RelationshipDetails>();
+        core.AddComponent<RelationshipVis>();
+        core.AddComponent<PropertyFlowManager>();
+        core.AddComponent<ScriptSystemNewUI>();
+        core.AddComponent<CameraSystem>().ConnectString = "";
+
+        // The builder sits on "Environment", where VWFUtils finds it by name (RevertBehaviours looks on DataCore and finds none).
+        GameObject environment = Prepare("Environment");
+        OptimisedEnvBuild builder = environment.AddComponent<OptimisedEnvBuild>();
+        builder.BGLoadingIndicator = Prepare("Loading Indicator").AddComponent<Animator>();
+        builder.VRBGLoadingIndicator = Prepare("VR Loading Indicator");
 
         GameObject events = Prepare("EventSystem");
         events.AddComponent<UnityEngine.EventSystems.EventSystem>();
@@ -54,10 +124,12 @@ public static class Scenes {
             IglooRig<IglooSpoutCamera3D>("Cylinder6", 6), IglooRig<IglooCubeCameraBasic>("Cube3", 3) };
         igloo.AddComponent<IglooInputController>();
 
-        camera.SetActive(true);
         core.SetActive(true);
+        camera.SetActive(true);
+        rig.SetActive(true);
         events.SetActive(true);
         igloo.SetActive(true);
+        environment.SetActive(true);
     }
 
     /// <summary>The Igloo camera rig prefabs that IglooCameraCreator instantiates by type: the rig with its stereo

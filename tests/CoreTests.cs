@@ -49,7 +49,8 @@ public class CoreTests {
 
         Assert.True(left == null);
         Assert.Same(inter, InterScene.Get());
-        Assert.Equal(new object[] { "ardi.local", "op", "pw", 8080, 12 }, new object[] { inter.ServerURL, inter.Username, inter.Password, inter.Port, inter.AssetNumber });
+        ARDIServer srv = DataCore.GetCore().GetComponent<ARDIServer>();   // the new scene's server takes the details over
+        Assert.Equal("op:pw@ardi.local:8080#12", srv.FullServerName);
         Assert.Equal(Scenes.VirtualEnvironment, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
     }
 }

@@ -21,8 +21,7 @@ public class StartTests {
         Assert.Equal("DataCore", core.name);
         Assert.Equal(60, Application.targetFrameRate);
         Assert.Equal(10, Time.frameCount);
-        Assert.Equal("127.0.0.1", InterScene.Get().ServerURL);
-        Assert.Equal(8090, InterScene.Get().Port);
+        Assert.Equal("127.0.0.1:8090", core.GetComponent<ARDIServer>().FullServerName);   // the server took InterScene's details
         Assert.Same(Camera.main.gameObject, GameObject.FindWithTag("MainCamera"));
     }
 
