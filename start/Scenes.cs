@@ -68,6 +68,8 @@ public static class Scenes {
         modes.CameraOptionList = Prepare("Camera Option List").AddComponent<UnityEngine.UI.Image>();
         modes.LockScaleImage = Prepare("Lock Scale").AddComponent<UnityEngine.UI.Image>();
         modes.Legends = new DisplayModeLegend[0];
+        modes.DefaultVariableMaterial = new Material(Shader.Find("Standard"));
+        modes.DefaultDiscreteMaterial = new Material(Shader.Find("Standard"));
 
         camera.AddComponent<VEMouseUI>();
         camera.AddComponent<AlarmPointDisplay>().Icon = new Texture2D(20, 20);
@@ -95,12 +97,17 @@ public static class Scenes {
         ARDIServer server = core.AddComponent<ARDIServer>();
         server.UnlicensedIndicator = Prepare("Unlicensed Indicator");
         server.AccessDenied = Prepare("Access Denied").AddComponent<ADeniedUI>();
-        core.AddComponent<DynamicServerSource>().Heartbeat = Prepare("Heartbeat").AddComponent<UnityEngine.UI.Image>();
-        core.AddComponent<ARDIHistoryPlayback>();
+        DynamicServerSource dss = core.AddComponent<DynamicServerSource>();
+        dss.ARDI = server;
+        dss.Heartbeat = Prepare("Heartbeat").AddComponent<UnityEngine.UI.Image>();
+        TimeControlUI timeControl = Prepare("Time Control").AddComponent<TimeControlUI>();
+        timeControl.ProfileButton = Prepare("Profile Button");
+        core.AddComponent<ARDIHistoryPlayback>().TimeControl = timeControl;
         core.AddComponent<DataChangeRecorder>();
         core.AddComponent<RelationshipDetails>();
         core.AddComponent<RelationshipVis>();
         core.AddComponent<PropertyFlowManager>();
+        core.AddComponent<PropertyDisplay>().Overlay = pointers;
         core.AddComponent<ScriptSystemNewUI>();
         core.AddComponent<CameraSystem>().ConnectString = "";
 
@@ -109,6 +116,17 @@ public static class Scenes {
         OptimisedEnvBuild builder = environment.AddComponent<OptimisedEnvBuild>();
         builder.BGLoadingIndicator = Prepare("Loading Indicator").AddComponent<Animator>();
         builder.VRBGLoadingIndicator = Prepare("VR Loading Indicator");
+        builder.UIPlayList = Prepare("Play List").AddComponent<PlayUI>();
+        builder.VEText = Prepare("VE Text").AddComponent<UnityEngine.UI.Text>();
+        builder.DrawnIn = new Material(Shader.Find("Standard"));   // the environment's materials are scene art
+        builder.HoloBuildingMaterial = new Material(Shader.Find("Standard"));
+        builder.TimeControl = timeControl;
+        builder.LevelControl = Prepare("Level Control");
+        builder.LevelControl.AddComponent<LevelUI>();
+        builder.NameBar = Prepare("Name Bar");
+        builder.NameBar.AddComponent<UINameBar>();
+        builder.NameBar.AddComponent<UIToggleDisplay>();
+        new GameObject("Site Name").AddComponent<UnityEngine.UI.Text>().transform.SetParent(builder.NameBar.transform);
 
         GameObject events = Prepare("EventSystem");
         events.AddComponent<UnityEngine.EventSystems.EventSystem>();
