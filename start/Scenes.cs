@@ -110,6 +110,8 @@ public static class Scenes {
         core.AddComponent<PropertyDisplay>().Overlay = pointers;
         core.AddComponent<ScriptSystemNewUI>();
         core.AddComponent<CameraSystem>().ConnectString = "";
+        core.AddComponent<ShaderHistory>();   // static Instance, read by the builder and the display modes
+        core.AddComponent<LocalIPCServer>();   // the builder hands it the base of the dynamic objects (static Instance)
 
         // The builder sits on "Environment", where VWFUtils finds it by name (RevertBehaviours looks on DataCore and finds none).
         GameObject environment = Prepare("Environment");
@@ -120,9 +122,13 @@ public static class Scenes {
         builder.VEText = Prepare("VE Text").AddComponent<UnityEngine.UI.Text>();
         builder.DrawnIn = new Material(Shader.Find("Standard"));   // the environment's materials are scene art
         builder.HoloBuildingMaterial = new Material(Shader.Find("Standard"));
+        builder.Asset = new Material(Shader.Find("Standard"));
+        builder.EnableWhenDone = new GameObject[0];
         builder.TimeControl = timeControl;
         builder.LevelControl = Prepare("Level Control");
-        builder.LevelControl.AddComponent<LevelUI>();
+        LevelUI levels = builder.LevelControl.AddComponent<LevelUI>();
+        levels.PanelButton = Prepare("Level Panel Button");
+        Prepare("Level Panel").transform.SetParent(builder.LevelControl.transform);
         builder.NameBar = Prepare("Name Bar");
         builder.NameBar.AddComponent<UINameBar>();
         builder.NameBar.AddComponent<UIToggleDisplay>();
