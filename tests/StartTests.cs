@@ -1,4 +1,9 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using ArdiServer;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
@@ -37,4 +42,33 @@ public class StartTests {
         Assert.Equal(3, Time.frameCount);
         Assert.Equal(new[] { "Start", "Update", "Update", "Update" }, Recorder.Calls);
     }
+
+    [Fact]
+    public void StartWithTheSampleSiteConnectsAndBuildsItsAssets() {
+        Engine.Fresh();
+        string site = Path.Combine(Path.GetTempPath(), "ardi-site-" + Path.GetRandomFileName());
+        string sample = Path.Combine(Path.GetDirectoryName(Here()), "..", "stubs", "ArdiServer", "sample");
+        foreach (string f in Directory.GetFiles(sample, "*", SearchOption.AllDirectories)) {
+            string to = Path.Combine(site, f.Substring(sample.Length + 1));
+            Directory.CreateDirectory(Path.GetDirectoryName(to));
+            File.Copy(f, to);
+        }
+        var server = new ArdiStandIn(site, ArdiStandIn.FreePort());
+        server.Start();
+        try {
+            Program.HandOnServer("127.0.0.1:" + server.WebPort);
+            EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+            int[] ids = { };
+            Assert.True(EngineLoop.RunUntil(() => {
+                Thread.Sleep(1);
+                ids = Object.FindObjectsOfType<Identity>().Select(i => i.ARDIID).Distinct().OrderBy(i => i).ToArray();
+                return ids.Length >= 3;
+            }, 20000));
+            Assert.True(DataCore.GetCore().GetComponent<ARDIServer>().Connected);
+            Assert.Equal(new[] { 2, 3, 4 }, ids);   // Tank 1, Pump 1 and the Forklift of the sample's assets.csv
+        }
+        finally { server.Stop(); }
+    }
+
+    static string Here([CallerFilePath] string path = "") { return path; }
 }
