@@ -293,4 +293,118 @@ public class A10ResponsesTests {
         text.enabled = false;
         Assert.False(text.TM.gameObject.activeSelf);
     }
+
+    // The responses below join the property bus as the scene does: the Virtual Environment with InteractionSystem on DataCore,
+    // each asset under the environment's Dynamic Object Base, an Identity with one SharedVariable in the interaction system's list.
+    static void BusScene() {
+        Engine.Fresh(0.1f);
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        DataCore.GetCore().AddComponent<InteractionSystem>();
+        GameObject env = new GameObject("Environment");     // the environment builder, its loading from ARDI left off
+        OptimisedEnvBuild.Bob = env.AddComponent<OptimisedEnvBuild>();
+        OptimisedEnvBuild.Bob.enabled = false;
+        new GameObject("Dynamic Object Base").transform.SetParent(env.transform);
+        EngineLoop.RunFrames(1);
+    }
+
+    static SharedVariable Variable(string asset, string prop, string value, PrimitiveType shape = PrimitiveType.Cube) {
+        var g = GameObject.CreatePrimitive(shape);
+        g.name = asset;
+        g.transform.SetParent(GameObject.Find("Dynamic Object Base").transform, false);
+        g.AddComponent<Identity>().Name = asset;
+        var v = g.AddComponent<SharedVariable>();
+        v.Name = prop; v.Value = value;
+        InteractionSystem.ISys.UpdateList();
+        return v;
+    }
+
+    [Fact]
+    public void BoundValuesMoveTurnAndSpinTheirObjects() {
+        BusScene();
+        SharedVariable at = Variable("Crane", "Hook", "0|0|0");
+        var move = at.gameObject.AddComponent<PositionResponse>();
+        move.Property = "Hook";
+        SharedVariable angles = Variable("Boom", "Angles", "0,0,0");
+        angles.gameObject.AddComponent<RotationBindingCombined>().PropertyName = "Angles";
+        SharedVariable rpm = Variable("Fan", "RPM", "0");
+        rpm.gameObject.AddComponent<RotationSpeedResponse>().VarName = "RPM";
+        EngineLoop.RunFrames(1);
+
+        at.Set("1.5|0|2");
+        angles.Set("0,90,0");
+        rpm.Set("10");  // 60 degrees a second
+        float before = rpm.transform.eulerAngles.y;
+        EngineLoop.RunFrames(5);
+
+        Assert.Equal(new Vector3(1.5f, 0, 2), at.transform.localPosition);
+        Assert.True(Quaternion.Angle(Quaternion.Euler(0, 90, 0), angles.transform.localRotation) < 0.01f);
+        Assert.Equal(30f, Mathf.DeltaAngle(before, rpm.transform.eulerAngles.y), 2);
+        at.Set("");
+        EngineLoop.RunFrames(1);
+        Assert.True(at == null);  // an emptied position removes the object
+    }
+
+    [Fact]
+    public void ValuesShowHideTintAndEnableBehaviours() {
+        BusScene();
+        SharedVariable mode = Variable("Light", "Mode", "off");
+        GameObject lamp = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+        lamp.transform.SetParent(mode.transform, false);
+        var shown = lamp.AddComponent<EnabledResponse>();
+        shown.Property = "Mode"; shown.ActiveValues.Add("on"); shown.ActiveValues.Add("flash");
+        SharedVariable run = Variable("Motor", "Run", "0");
+        run.GetComponent<Renderer>().material.SetColor("_Tint", Color.white);  // the asset shader's tint
+        run.gameObject.AddComponent<ChangeColourResponse>().Property = "Run";
+        SharedVariable level = Variable("Tank", "Level", "50");
+        level.Minimum = 20; level.Maximum = 80;
+        var inRange = level.gameObject.AddComponent<BehaviourEnabledInRangeResponse>();
+        inRange.Property = "Level"; inRange.ToEnable = level.gameObject.AddComponent<VibrateResponse>();
+        EngineLoop.RunFrames(2);
+        Assert.True(inRange.ToEnable.enabled);
+
+        mode.Set("flash"); run.Set("1"); level.Set("95");
+        EngineLoop.RunFrames(2);
+        Assert.True(lamp.activeSelf);
+        Assert.Equal(new Color(0, 1, 0, 1), run.GetComponent<Renderer>().material.GetColor("_Tint"));
+        Assert.False(inRange.ToEnable.enabled);
+
+        mode.Set("off"); run.Set("0"); level.Set("30");
+        EngineLoop.RunFrames(2);
+        Assert.False(lamp.activeSelf);
+        Assert.Equal(new Color(1, 0, 0, 1), run.GetComponent<Renderer>().material.GetColor("_Tint"));
+        Assert.True(inRange.ToEnable.enabled);
+    }
+
+    [Fact]
+    public void SmootherRampsAVariableAndSetResetLatchesOnItsConditions() {
+        BusScene();
+        SharedVariable speed = Variable("Conveyor", "Speed", "0");
+        SharedVariable start = Variable("Panel", "Start", "0");
+        SharedVariable stop = Variable("Panel2", "Stop", "0");
+        SharedVariable latch = Variable("Relay", "Latched", "no");
+        new GameObject("Smoother").AddComponent<VariableSmoother>();
+        var sr = new GameObject("Latch").AddComponent<SetResetResponse>();
+        sr.VariableName = "Relay.Latched"; sr.SetValue = "yes"; sr.ResetValue = "no";
+        sr.OnSetVariable = "Panel.Start"; sr.OnSetValue = "1";
+        sr.OnResetVariable = "Panel2.Stop"; sr.OnResetValue = "1";
+        EngineLoop.RunFrames(1);
+
+        VariableSmoother.Smooth("Conveyor.Speed", 10, 5);  // two seconds
+        EngineLoop.RunFrames(10);
+        float half = speed.AsFloat;
+        EngineLoop.RunFrames(15);
+
+        Assert.InRange(half, 3f, 7f);
+        Assert.Equal("10", speed.Value);
+        Assert.Equal("no", latch.Value);
+        start.Set("1");
+        EngineLoop.RunFrames(1);
+        start.Set("0");
+        EngineLoop.RunFrames(1);
+        Assert.Equal("yes", latch.Value);
+        stop.Set("1");
+        EngineLoop.RunFrames(1);
+        Assert.Equal("no", latch.Value);
+    }
 }
+
