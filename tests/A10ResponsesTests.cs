@@ -406,5 +406,104 @@ public class A10ResponsesTests {
         EngineLoop.RunFrames(1);
         Assert.Equal("no", latch.Value);
     }
+
+    /// <summary>A one-second legacy clip on an Animation of g.</summary>
+    static AnimationClip Clip(GameObject g, string name) {
+        var clip = new AnimationClip { name = name, legacy = true };
+        clip.SetCurve("", typeof(Transform), "localPosition.y", AnimationCurve.Linear(0, 0, 1, 1));
+        g.AddComponent<Animation>().AddClip(clip, name);
+        return clip;
+    }
+
+    [Fact]
+    public void ValuesPlayClipsBothWaysAndSetAnimatorBools() {
+        BusScene();
+        SharedVariable door = Variable("Door", "Open", "0");
+        var anim = door.gameObject.AddComponent<AnimateResponse>();
+        anim.VarName = "Open"; anim.VarValue = "1"; anim.Anim = Clip(door.gameObject, "Swing");
+        SharedVariable pump = Variable("Pump", "Running", "0");
+        Animator animator = pump.gameObject.AddComponent<Animator>();
+        var flags = pump.gameObject.AddComponent<BooleanAnimationResponse>();
+        flags.PropertyName = "Running"; flags.BooleanName = "On";
+        EngineLoop.RunFrames(1);
+
+        door.Set("1"); pump.Set("2.5");
+        EngineLoop.RunFrames(1);
+        AnimationState swing = door.GetComponent<Animation>()["Swing"];
+        Assert.True(swing.enabled);
+        Assert.Equal(1f, swing.speed);
+        Assert.True(animator.GetBool("On"));
+        Assert.False(animator.GetBool("Unknown"));
+
+        door.Set("0"); pump.Set("0");
+        EngineLoop.RunFrames(1);
+        Assert.Equal(-2f, swing.speed);
+        Assert.True(swing.enabled);
+        Assert.False(animator.GetBool("On"));
+    }
+
+    [Fact]
+    public void BindingsWriteScaledCopiedAndAcceptedValuesIntoComponentMembers() {
+        BusScene();
+        SharedVariable level = Variable("Tank", "Level", "0");
+        level.Minimum = 0; level.Maximum = 200;
+        Light lamp = level.gameObject.AddComponent<Light>();
+        var range = level.gameObject.AddComponent<BindingResponse>();
+        range.IncomingProperty = "Level"; range.Comp = lamp; range.ComponentProperty = "intensity";
+        range.Mode = BindingResponse.BindingMode.range; range.Alpha = 1; range.Beta = 3;
+        TextMesh readout = new GameObject("Readout").AddComponent<TextMesh>();
+        var copy = level.gameObject.AddComponent<BindingResponse>();
+        copy.IncomingProperty = "Level"; copy.Comp = readout; copy.ComponentProperty = "text";
+        copy.Mode = BindingResponse.BindingMode.copy;
+        SharedVariable state = Variable("Motor", "State", "0");
+        var shake = state.gameObject.AddComponent<VibrateResponse>();
+        var accepted = state.gameObject.AddComponent<BooleanBindingResponse>();
+        accepted.IncomingProperty = "State"; accepted.Comp = shake; accepted.ComponentProperty = "amount";
+        accepted.AcceptedValues = new[] { 2, 3 };
+        EngineLoop.RunFrames(2);
+        Assert.Equal(0f, shake.amount);
+
+        level.Set("150"); state.Set("3");
+        EngineLoop.RunFrames(1);
+        Assert.Equal(2.5f, lamp.intensity, 4);
+        Assert.Equal("150", readout.text);
+        Assert.Equal(1f, shake.amount);
+        state.Set("4");
+        Assert.Equal(0f, shake.amount);
+    }
+
+    [Fact]
+    public void SwitchAndAppearPlayTheirClipThenToggleTheVariableAndLabel() {
+        BusScene();
+        SharedVariable power = Variable("Breaker", "Power", "0");
+        var sw = power.gameObject.AddComponent<Switch>();
+        sw.VariableName = "Power"; sw.Anim = Clip(power.gameObject, "Throw");
+        SharedVariable light = Variable("Lamp", "Lit", "0");
+        var toggle = light.gameObject.AddComponent<Switch>();  // no clip: toggles at once
+        toggle.VariableName = "Lit";
+        SharedVariable cover = Variable("Housing", "Cover", "0");
+        GameObject lid = new GameObject("Lid");
+        lid.SetActive(false);
+        var appear = cover.gameObject.AddComponent<Appear>();
+        appear.VariableName = "Cover"; appear.Target = lid; appear.Anim = Clip(lid, "Lift");
+        EngineLoop.RunFrames(1);
+        Assert.Equal("Turn On", sw.Name);
+
+        sw.Interact(null); toggle.Interact(null); appear.Interact(null);
+        Assert.Equal("1", light.Value);
+        Assert.Equal("Turn Off", toggle.Name);
+        Assert.True(lid.activeSelf);
+        Assert.Same(cover.transform, lid.transform.parent);
+        EngineLoop.RunFrames(5);
+        Assert.Equal("0", power.Value);
+        EngineLoop.RunUntil(() => power.Value == "1" && cover.Value == "1", 100);
+        Assert.Equal("Turn Off", sw.Name);
+        Assert.Equal("Turn Off", appear.Name);
+
+        appear.Interact(null);
+        EngineLoop.RunUntil(() => cover.Value == "0", 100);
+        Assert.False(lid.activeSelf);
+        Assert.Equal("Turn On", appear.Name);
+    }
 }
 

@@ -36,6 +36,7 @@ public class Appear : Interaction
     public override void Interact(Interactor I)
     {
         WasAnimating = false;
+        if (Prop.Value != AppearValue) Activate(Target, true);  // a hidden target's clip only plays once it is shown
         Target.GetComponent<Animation>().Play(Anim.name);
         State = Target.GetComponent<Animation>()[Anim.name];
         if (Prop.Value == AppearValue)
