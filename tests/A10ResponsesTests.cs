@@ -293,4 +293,217 @@ public class A10ResponsesTests {
         text.enabled = false;
         Assert.False(text.TM.gameObject.activeSelf);
     }
+
+    // The responses below join the property bus as the scene does: the Virtual Environment with InteractionSystem on DataCore,
+    // each asset under the environment's Dynamic Object Base, an Identity with one SharedVariable in the interaction system's list.
+    static void BusScene() {
+        Engine.Fresh(0.1f);
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        DataCore.GetCore().AddComponent<InteractionSystem>();
+        GameObject env = new GameObject("Environment");     // the environment builder, its loading from ARDI left off
+        OptimisedEnvBuild.Bob = env.AddComponent<OptimisedEnvBuild>();
+        OptimisedEnvBuild.Bob.enabled = false;
+        new GameObject("Dynamic Object Base").transform.SetParent(env.transform);
+        EngineLoop.RunFrames(1);
+    }
+
+    static SharedVariable Variable(string asset, string prop, string value, PrimitiveType shape = PrimitiveType.Cube) {
+        var g = GameObject.CreatePrimitive(shape);
+        g.name = asset;
+        g.transform.SetParent(GameObject.Find("Dynamic Object Base").transform, false);
+        g.AddComponent<Identity>().Name = asset;
+        var v = g.AddComponent<SharedVariable>();
+        v.Name = prop; v.Value = value;
+        InteractionSystem.ISys.UpdateList();
+        return v;
+    }
+
+    [Fact]
+    public void BoundValuesMoveTurnAndSpinTheirObjects() {
+        BusScene();
+        SharedVariable at = Variable("Crane", "Hook", "0|0|0");
+        var move = at.gameObject.AddComponent<PositionResponse>();
+        move.Property = "Hook";
+        SharedVariable angles = Variable("Boom", "Angles", "0,0,0");
+        angles.gameObject.AddComponent<RotationBindingCombined>().PropertyName = "Angles";
+        SharedVariable rpm = Variable("Fan", "RPM", "0");
+        rpm.gameObject.AddComponent<RotationSpeedResponse>().VarName = "RPM";
+        EngineLoop.RunFrames(1);
+
+        at.Set("1.5|0|2");
+        angles.Set("0,90,0");
+        rpm.Set("10");  // 60 degrees a second
+        float before = rpm.transform.eulerAngles.y;
+        EngineLoop.RunFrames(5);
+
+        Assert.Equal(new Vector3(1.5f, 0, 2), at.transform.localPosition);
+        Assert.True(Quaternion.Angle(Quaternion.Euler(0, 90, 0), angles.transform.localRotation) < 0.01f);
+        Assert.Equal(30f, Mathf.DeltaAngle(before, rpm.transform.eulerAngles.y), 2);
+        at.Set("");
+        EngineLoop.RunFrames(1);
+        Assert.True(at == null);  // an emptied position removes the object
+    }
+
+    [Fact]
+    public void ValuesShowHideTintAndEnableBehaviours() {
+        BusScene();
+        SharedVariable mode = Variable("Light", "Mode", "off");
+        GameObject lamp = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+        lamp.transform.SetParent(mode.transform, false);
+        var shown = lamp.AddComponent<EnabledResponse>();
+        shown.Property = "Mode"; shown.ActiveValues.Add("on"); shown.ActiveValues.Add("flash");
+        SharedVariable run = Variable("Motor", "Run", "0");
+        run.GetComponent<Renderer>().material.SetColor("_Tint", Color.white);  // the asset shader's tint
+        run.gameObject.AddComponent<ChangeColourResponse>().Property = "Run";
+        SharedVariable level = Variable("Tank", "Level", "50");
+        level.Minimum = 20; level.Maximum = 80;
+        var inRange = level.gameObject.AddComponent<BehaviourEnabledInRangeResponse>();
+        inRange.Property = "Level"; inRange.ToEnable = level.gameObject.AddComponent<VibrateResponse>();
+        EngineLoop.RunFrames(2);
+        Assert.True(inRange.ToEnable.enabled);
+
+        mode.Set("flash"); run.Set("1"); level.Set("95");
+        EngineLoop.RunFrames(2);
+        Assert.True(lamp.activeSelf);
+        Assert.Equal(new Color(0, 1, 0, 1), run.GetComponent<Renderer>().material.GetColor("_Tint"));
+        Assert.False(inRange.ToEnable.enabled);
+
+        mode.Set("off"); run.Set("0"); level.Set("30");
+        EngineLoop.RunFrames(2);
+        Assert.False(lamp.activeSelf);
+        Assert.Equal(new Color(1, 0, 0, 1), run.GetComponent<Renderer>().material.GetColor("_Tint"));
+        Assert.True(inRange.ToEnable.enabled);
+    }
+
+    [Fact]
+    public void SmootherRampsAVariableAndSetResetLatchesOnItsConditions() {
+        BusScene();
+        SharedVariable speed = Variable("Conveyor", "Speed", "0");
+        SharedVariable start = Variable("Panel", "Start", "0");
+        SharedVariable stop = Variable("Panel2", "Stop", "0");
+        SharedVariable latch = Variable("Relay", "Latched", "no");
+        new GameObject("Smoother").AddComponent<VariableSmoother>();
+        var sr = new GameObject("Latch").AddComponent<SetResetResponse>();
+        sr.VariableName = "Relay.Latched"; sr.SetValue = "yes"; sr.ResetValue = "no";
+        sr.OnSetVariable = "Panel.Start"; sr.OnSetValue = "1";
+        sr.OnResetVariable = "Panel2.Stop"; sr.OnResetValue = "1";
+        EngineLoop.RunFrames(1);
+
+        VariableSmoother.Smooth("Conveyor.Speed", 10, 5);  // two seconds
+        EngineLoop.RunFrames(10);
+        float half = speed.AsFloat;
+        EngineLoop.RunFrames(15);
+
+        Assert.InRange(half, 3f, 7f);
+        Assert.Equal("10", speed.Value);
+        Assert.Equal("no", latch.Value);
+        start.Set("1");
+        EngineLoop.RunFrames(1);
+        start.Set("0");
+        EngineLoop.RunFrames(1);
+        Assert.Equal("yes", latch.Value);
+        stop.Set("1");
+        EngineLoop.RunFrames(1);
+        Assert.Equal("no", latch.Value);
+    }
+
+    /// <summary>A one-second legacy clip on an Animation of g.</summary>
+    static AnimationClip Clip(GameObject g, string name) {
+        var clip = new AnimationClip { name = name, legacy = true };
+        clip.SetCurve("", typeof(Transform), "localPosition.y", AnimationCurve.Linear(0, 0, 1, 1));
+        g.AddComponent<Animation>().AddClip(clip, name);
+        return clip;
+    }
+
+    [Fact]
+    public void ValuesPlayClipsBothWaysAndSetAnimatorBools() {
+        BusScene();
+        SharedVariable door = Variable("Door", "Open", "0");
+        var anim = door.gameObject.AddComponent<AnimateResponse>();
+        anim.VarName = "Open"; anim.VarValue = "1"; anim.Anim = Clip(door.gameObject, "Swing");
+        SharedVariable pump = Variable("Pump", "Running", "0");
+        Animator animator = pump.gameObject.AddComponent<Animator>();
+        var flags = pump.gameObject.AddComponent<BooleanAnimationResponse>();
+        flags.PropertyName = "Running"; flags.BooleanName = "On";
+        EngineLoop.RunFrames(1);
+
+        door.Set("1"); pump.Set("2.5");
+        EngineLoop.RunFrames(1);
+        AnimationState swing = door.GetComponent<Animation>()["Swing"];
+        Assert.True(swing.enabled);
+        Assert.Equal(1f, swing.speed);
+        Assert.True(animator.GetBool("On"));
+        Assert.False(animator.GetBool("Unknown"));
+
+        door.Set("0"); pump.Set("0");
+        EngineLoop.RunFrames(1);
+        Assert.Equal(-2f, swing.speed);
+        Assert.True(swing.enabled);
+        Assert.False(animator.GetBool("On"));
+    }
+
+    [Fact]
+    public void BindingsWriteScaledCopiedAndAcceptedValuesIntoComponentMembers() {
+        BusScene();
+        SharedVariable level = Variable("Tank", "Level", "0");
+        level.Minimum = 0; level.Maximum = 200;
+        Light lamp = level.gameObject.AddComponent<Light>();
+        var range = level.gameObject.AddComponent<BindingResponse>();
+        range.IncomingProperty = "Level"; range.Comp = lamp; range.ComponentProperty = "intensity";
+        range.Mode = BindingResponse.BindingMode.range; range.Alpha = 1; range.Beta = 3;
+        TextMesh readout = new GameObject("Readout").AddComponent<TextMesh>();
+        var copy = level.gameObject.AddComponent<BindingResponse>();
+        copy.IncomingProperty = "Level"; copy.Comp = readout; copy.ComponentProperty = "text";
+        copy.Mode = BindingResponse.BindingMode.copy;
+        SharedVariable state = Variable("Motor", "State", "0");
+        var shake = state.gameObject.AddComponent<VibrateResponse>();
+        var accepted = state.gameObject.AddComponent<BooleanBindingResponse>();
+        accepted.IncomingProperty = "State"; accepted.Comp = shake; accepted.ComponentProperty = "amount";
+        accepted.AcceptedValues = new[] { 2, 3 };
+        EngineLoop.RunFrames(2);
+        Assert.Equal(0f, shake.amount);
+
+        level.Set("150"); state.Set("3");
+        EngineLoop.RunFrames(1);
+        Assert.Equal(2.5f, lamp.intensity, 4);
+        Assert.Equal("150", readout.text);
+        Assert.Equal(1f, shake.amount);
+        state.Set("4");
+        Assert.Equal(0f, shake.amount);
+    }
+
+    [Fact]
+    public void SwitchAndAppearPlayTheirClipThenToggleTheVariableAndLabel() {
+        BusScene();
+        SharedVariable power = Variable("Breaker", "Power", "0");
+        var sw = power.gameObject.AddComponent<Switch>();
+        sw.VariableName = "Power"; sw.Anim = Clip(power.gameObject, "Throw");
+        SharedVariable light = Variable("Lamp", "Lit", "0");
+        var toggle = light.gameObject.AddComponent<Switch>();  // no clip: toggles at once
+        toggle.VariableName = "Lit";
+        SharedVariable cover = Variable("Housing", "Cover", "0");
+        GameObject lid = new GameObject("Lid");
+        lid.SetActive(false);
+        var appear = cover.gameObject.AddComponent<Appear>();
+        appear.VariableName = "Cover"; appear.Target = lid; appear.Anim = Clip(lid, "Lift");
+        EngineLoop.RunFrames(1);
+        Assert.Equal("Turn On", sw.Name);
+
+        sw.Interact(null); toggle.Interact(null); appear.Interact(null);
+        Assert.Equal("1", light.Value);
+        Assert.Equal("Turn Off", toggle.Name);
+        Assert.True(lid.activeSelf);
+        Assert.Same(cover.transform, lid.transform.parent);
+        EngineLoop.RunFrames(5);
+        Assert.Equal("0", power.Value);
+        EngineLoop.RunUntil(() => power.Value == "1" && cover.Value == "1", 100);
+        Assert.Equal("Turn Off", sw.Name);
+        Assert.Equal("Turn Off", appear.Name);
+
+        appear.Interact(null);
+        EngineLoop.RunUntil(() => cover.Value == "0", 100);
+        Assert.False(lid.activeSelf);
+        Assert.Equal("Turn On", appear.Name);
+    }
 }
+
