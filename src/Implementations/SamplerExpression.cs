@@ -187,7 +187,6 @@ public class SamplerExpression {
                 default:
                     Operator = CurrentFrag.Class;
                     if (Operator == Fragment.FragType.and || Operator == Fragment.FragType.or) {
-                        Answers[AnswerId] = wId;
                         AnswerId++;
                         wId = 0;
                         Operator = Fragment.FragType.plus;
@@ -212,7 +211,7 @@ public class SamplerExpression {
     }
 
     public float GetValue() {
-        Fragment.FragType Operator = Fragment.FragType.variable;
+        Fragment.FragType Operator = Fragment.FragType.plus;
         float Workings = 0, wId = 0;
         for (int i = 0; i < Fragments.Length; i++) {
             CurrentFrag = Fragments[i];
