@@ -96,4 +96,49 @@ public class A7CollaborationTests {
         }
         Assert.Equal(new[] { 1, 2, 5, 9 }, new[] { 5UL, 300UL, 70000UL, 1UL << 40 }.Select(v => MumbleNum.getBytes(v, false).Length));
     }
+
+    static ARCCCollaboration Arcc(GameObject on, string user) {
+        PlayerPrefs.SetString("ARCCUsername", user);
+        ARCCCollaboration c = on.AddComponent<ARCCCollaboration>();
+        c.Address = "127.0.0.1";
+        c.DisableAutoscan = true;
+        EngineLoop.RunFrames(1);
+        return c;
+    }
+
+    [Fact]
+    public void ArccSessionLogsInMakesAndJoinsRoomsSharesAndBroadcastsToASubscriber() {
+        Engine.Fresh();
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        using (var relay = new ArccRelay(IPAddress.Loopback, 5225)) {
+            GameObject core = DataCore.GetCore();
+            ARCRemoteControl remote = core.AddComponent<ARCRemoteControl>();
+            ARCCCollaboration ann = Arcc(core, "ann");
+            ARCCCollaboration bob = Arcc(new GameObject("Bob"), "bob");
+            Assert.True(Wait(() => ann.Connected && bob.Connected && ann.Users.Count == 2 && bob.Users.Count == 2));
+            Assert.Equal(new[] { "ann", "bob" }, bob.Users.Select(u => u.Name));
+            Assert.Equal(ann.UserID, bob.Users[0].ID);
+            Assert.Equal(6, ann.Modules.Count);
+
+            ann.RoomCreate("Control");
+            Assert.True(Wait(() => bob.Rooms.Contains("Control")));
+            ann.RoomJoin("Control");
+            Assert.True(Wait(() => ann.RoomName == "Control" && ann.RoomMembers.SequenceEqual(new[] { "ann" })));
+
+            ann.SendText("SHARE|bob|OBJSELECT|Pump 1");
+            Assert.True(Wait(() => bob.ShareRequests.Count == 1));
+            Assert.Equal(new[] { "ann", "OBJSELECT", "Pump 1" }, new[] { bob.ShareRequests[0].From, bob.ShareRequests[0].Action, bob.ShareRequests[0].Params });
+
+            bob.SendText("SUB|ann");
+            Assert.True(Wait(() => remote.Mode == ARCRemoteControl.ControlMode.Broadcasting));
+            ARCRemoteControl.TriggerShare("JOINROOM");
+            ARCRemoteControl.Action("LOCATION", "1,2,3", true);
+            Assert.True(Wait(() => bob.ShareRequests.Count == 3));
+            Assert.Equal(new[] { "!|JOINROOM|Control", "!|LOCATION|1,2,3" }, bob.ShareRequests.Skip(1).Select(r => r.From + "|" + r.Action + "|" + r.Params));
+            UnityEngine.Object.Destroy(bob.gameObject);
+            Assert.True(Wait(() => remote.Mode == ARCRemoteControl.ControlMode.None));
+            UnityEngine.Object.Destroy(ann);
+            EngineLoop.RunFrames(1);
+        }
+    }
 }
