@@ -3,6 +3,7 @@ using System.Linq;
 using System.Net.Sockets;
 using OscSimpl;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class A8CamerasTests {
@@ -155,5 +156,101 @@ public class A8CamerasTests {
         Assert.Single(InSceneCameras.Instance.Cameras);
         InSceneCameras.UnRegisterCamera(panel);
         Assert.Empty(InSceneCameras.Instance.Cameras);
+    }
+    static OrbitalCamera Orbit(GameObject camera) {
+        GameObject pivot = new GameObject("Orbit");
+        pivot.SetActive(false);
+        camera.transform.SetParent(pivot.transform, false);
+        camera.transform.localPosition = new Vector3(0f, 0f, -20f);
+        OrbitalCamera orbit = pivot.AddComponent<OrbitalCamera>();
+        orbit.Mode = OrbitalCamera.OrbitMode.AlwaysMoving;
+        orbit.FlightReticle = new GameObject("Reticle").AddComponent<Image>();
+        orbit.FocusUI = new GameObject("Focus");
+        pivot.SetActive(true);
+        EngineLoop.RunFrames(1);
+        return orbit;
+    }
+
+    [Fact]
+    public void OrbitCameraTurnsAndZoomsTheMainCameraAroundItsPivot() {
+        GameObject camera = Start();
+        OrbitalCamera orbit = Orbit(camera);
+        Assert.Same(orbit, ControlSystem.GetActiveControlMethod());
+
+        Input.SetAxis("Mouse X", 1f);
+        Input.SetAxis("Mouse Y", 1f);
+        EngineLoop.RunFrames(1);
+        Input.SetAxis("Mouse X", 0f);
+        Input.SetAxis("Mouse Y", 0f);
+        Assert.Equal(2f, orbit.transform.eulerAngles.y, 3);     // MouseSensitivityX
+        Assert.Equal(359f, orbit.transform.eulerAngles.x, 3);   // pitches up by MouseSensitivityY
+
+        Input.SetAxis("Mouse ScrollWheel", 1f);
+        EngineLoop.RunFrames(1);
+        Input.SetAxis("Mouse ScrollWheel", 0f);
+        Assert.Equal(-18f, camera.transform.localPosition.z, 3); // wheel 0.2 of half the distance
+    }
+
+    [Fact]
+    public void CamTransitionHandsControlToTheWalkerAndEscapeReturnsToOrbit() {
+        GameObject camera = Start();
+        OrbitalCamera orbit = Orbit(camera);
+        GameObject walker = new GameObject("Walker");
+        walker.SetActive(false);
+        walker.transform.position = new Vector3(10f, 2f, 0f);
+        CameraAndMovement walk = walker.AddComponent<CameraAndMovement>();
+        walker.AddComponent<CharacterMotor>();
+        GameObject eyes = new GameObject("Eyes");
+        eyes.transform.SetParent(walker.transform, false);
+        eyes.AddComponent<Camera>();
+        walker.SetActive(true);
+        EngineLoop.RunFrames(1);
+        ControlSystem.ActiveControlMethod(orbit);
+
+        CamTransition swap = new GameObject("Switch").AddComponent<CamTransition>();
+        swap.Camera1 = camera;
+        swap.Camera2 = eyes;
+        swap.Toggle();
+        EngineLoop.RunFrames(60);
+        Assert.False(swap.SecondCamera);
+        Assert.InRange(Vector3.Distance(camera.transform.position, eyes.transform.position), 0.01f, 30f);   // on its way
+        Assert.True(EngineLoop.RunUntil(() => swap.SecondCamera, 200));
+        Assert.Same(walk, ControlSystem.GetActiveControlMethod());
+        Assert.False(orbit.gameObject.activeSelf);
+        Assert.True(walker.activeSelf);
+
+        swap.Escaped();
+        Assert.True(orbit.gameObject.activeSelf);
+        Assert.False(walker.activeSelf);
+        Assert.True(EngineLoop.RunUntil(() => !swap.SecondCamera, 200));
+        Assert.Same(orbit, ControlSystem.GetActiveControlMethod());
+        Assert.True(orbit.enabled);
+    }
+
+    [Fact]
+    public void LocalCameraSourceLoopsTheFolderOfJpegsInOrder() {
+        Start();
+        string folder = System.IO.Path.Combine(Application.RootFolder, "Gate");
+        System.IO.Directory.CreateDirectory(folder);
+        for (byte i = 1; i <= 3; i++) System.IO.File.WriteAllBytes(System.IO.Path.Combine(folder, "f" + i + ".jpg"), new[] { i });
+        GameObject host = new GameObject("CCTV");
+        host.SetActive(false);
+        CameraSystem cctv = host.AddComponent<CameraSystem>();
+        cctv.ConnectString = "local;" + folder + ";5";
+        host.SetActive(true);
+        EngineLoop.RunFrames(2);
+        Assert.True(cctv.Connected);
+        Assert.Equal(new[] { "Gate" }, cctv.Cameras);
+
+        var seen = new System.Collections.Generic.List<byte>();
+        CameraFeed feed = cctv.GetFeed("Gate");
+        Assert.True(feed.Start(frame => seen.Add(frame[0])));
+        Assert.True(feed.IsPlaying());
+        EngineLoop.RunFrames(70);   // a frame every 0.2 s (strictly more, so every 13th frame)
+        Assert.Equal(new byte[] { 1, 2, 3, 1, 2 }, seen.Take(5));
+        feed.Stop();
+        int n = seen.Count;
+        EngineLoop.RunFrames(30);
+        Assert.Equal(n, seen.Count);
     }
 }

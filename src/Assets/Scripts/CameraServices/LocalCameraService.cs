@@ -26,7 +26,7 @@ public class LocalCameraService : CameraHost {
 
 	public String[] GetCameraList()
 	{
-		return new String[] { "Couldn't Help It" };
+		return new String[] { Path.GetFileName(MC.Folder.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar)) };
 	}
 
 	bool CameraHost.IsConnected()
@@ -145,7 +145,7 @@ public class LocalImageFeed : MonoBehaviour
 		Feeders.Remove(LFW);
 	}
 
-	int FileIndex = 0;
+	int FileIndex = -1;
 
 	float LastUpdate = 0.0f;
 
