@@ -1246,12 +1246,15 @@ public class OrbitalCamera : MonoBehaviour, IControlMethod
 
     public void LookAt(Vector3 V)
     {
-
+        SetRotation(Quaternion.LookRotation(V - Controls.transform.position));
     }
 
     public void SetRotation(Quaternion V)
     {
-
+        Vector3 At = Controls.transform.position; // turn the pivot so the camera keeps its place and faces along V
+        transform.rotation = V * Quaternion.Inverse(Controls.transform.localRotation);
+        transform.position += At - Controls.transform.position;
+        Sync();
     }
 
     private float MovementTiming = -1f;

@@ -253,4 +253,18 @@ public class A8CamerasTests {
         EngineLoop.RunFrames(30);
         Assert.Equal(n, seen.Count);
     }
+    [Fact]
+    public void ControlSystemTurnsTheActiveOrbitCameraToLookAtAPoint() {
+        GameObject camera = Start();
+        Orbit(camera);
+        Vector3 at = camera.transform.position, target = new Vector3(30f, 0f, 5f);
+        ControlSystem.LookAt(target);
+        EngineLoop.RunFrames(2);   // no input: the view stays
+        Assert.InRange(Vector3.Distance(at, camera.transform.position), 0f, 0.001f);
+        Assert.Equal(1f, Vector3.Dot(camera.transform.forward, (target - at).normalized), 3);
+        ControlSystem.SetRotation(Quaternion.Euler(0f, -90f, 0f));
+        EngineLoop.RunFrames(1);
+        Assert.Equal(-1f, camera.transform.forward.x, 3);
+        Assert.InRange(Vector3.Distance(at, camera.transform.position), 0f, 0.001f);
+    }
 }
