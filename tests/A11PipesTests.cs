@@ -95,4 +95,71 @@ public class A11PipesTests {
         Assert.False(steam.activeSelf);
         Assert.False(chooser.enabled);
     }
+
+    static GameObject Core() {
+        Engine.Fresh();
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        GameObject core = DataCore.GetCore();
+        core.SetActive(false);
+        if (core.GetComponent<InteractionSystem>() == null) core.AddComponent<InteractionSystem>();
+        if (core.GetComponent<ShaderHistory>() == null) core.AddComponent<ShaderHistory>();
+        if (core.GetComponent<RelationshipDetails>() == null) core.AddComponent<RelationshipDetails>();
+        core.SetActive(true);
+        return core;
+    }
+
+    static SharedVariable Var(GameObject g, string name, string value) {
+        var v = g.AddComponent<SharedVariable>(); v.Name = name; v.Value = value; return v;
+    }
+
+    [Fact]
+    public void PropertyFlowCopiesValuesDownAChainAndManualFlowsResetAway() {
+        GameObject core = Core();
+        core.GetComponent<RelationshipDetails>().Relationships = new[] { new RelDetail { ID = 1, Name = "Feeds", FlowVariables = new[] { "Flow" } } };
+        GameObject pump = Asset("Pump", Vector3.zero), pipe = Asset("Pipe", Vector3.one), tank = Asset("Tank", Vector3.one * 2), gauge = Asset("Gauge", Vector3.zero);
+        RelatedTo.DefineRelationship("Feeds", pump, pipe);
+        RelatedTo.DefineRelationship("Feeds", pipe, tank);
+        SharedVariable flow = Var(pump, "Flow", "5"), level = Var(pump, "Level", "1"), reading = Var(gauge, "Reading", "0");
+        EngineLoop.RunFrames(1);
+        core.GetComponent<InteractionSystem>().UpdateList();
+        var pfm = core.AddComponent<PropertyFlowManager>();
+        pfm.Apply();
+        pfm.Flow(level, reading);
+        SharedVariable copy = tank.GetComponents<SharedVariable>().Single(v => v.Name == "Flow");
+        Assert.Same(flow, pfm.GetOrigin(copy));
+
+        flow.Set("9"); level.Set("3");
+        EngineLoop.RunFrames(3);
+        Assert.Equal("9", copy.Value);
+        Assert.Equal("3", reading.Value);
+
+        pfm.Reset();
+        level.Set("4");
+        EngineLoop.RunFrames(3);
+        Assert.Equal("3", reading.Value);
+    }
+
+    [Fact]
+    public void ShowConnectedHighlightsFeedsAndIsolationPointsAndEscUndoes() {
+        Core();
+        Camera.main.gameObject.AddComponent<DisplayModeBase>();
+        var active = new Material(Shader.Find("Standard"));
+        GameObject pump = Asset("Pump", Vector3.zero), feed = Asset("Feed", Vector3.one), valve = Asset("Valve", Vector3.one * 2);
+        foreach (GameObject g in new[] { pump, feed, valve }) g.AddComponent<MeshRenderer>().materials = new[] { new Material(Shader.Find("Standard")) };
+        var f = pump.AddComponent<ConnectedTo>(); f.CType = ConnectedTo.ConnectionType.feed; f.To = feed; f.ActiveMaterial = active;
+        var v = pump.AddComponent<ConnectedTo>(); v.CType = ConnectedTo.ConnectionType.isolationpoint; v.To = valve; v.Name = "V-1"; v.ActiveMaterial = active;
+        var show = pump.AddComponent<ShowConnected>();
+        EngineLoop.RunFrames(1);
+
+        show.Interact(null);
+        EngineLoop.RunFrames(2);
+        Assert.Same(active, feed.GetComponent<Renderer>().materials[0]);
+        Assert.Same(active, valve.GetComponent<Renderer>().materials[0]);
+        Assert.NotSame(active, pump.GetComponent<Renderer>().materials[0]);
+        Assert.Equal("Hide Connections", show.Name);
+
+        Escapable.Escape();
+        EngineLoop.RunFrames(2);
+        Assert.Equal("Show Connections", show.Name);
+    }
 }
