@@ -162,4 +162,40 @@ public class A11PipesTests {
         EngineLoop.RunFrames(2);
         Assert.Equal("Show Connections", show.Name);
     }
+
+    [Fact]
+    public void ShowRelatedDrawsTheLinksListsTheRelationshipsAndEscClears() {
+        GameObject core = Core();
+        core.SetActive(false);
+        core.GetComponent<RelationshipDetails>().Relationships = new[] { new RelDetail { ID = 1, Name = "Feeds", Colour = Color.blue } };
+        core.AddComponent<RelationshipPathCollection>();
+        var ardi = core.AddComponent<ARDIServer>(); ardi.enabled = false;
+        ardi.ARDIRelationships.Add(new ARDIServer.Rel { Name = "Feeds", ID = 1 });
+        var vis = core.AddComponent<RelationshipVis>();
+        vis.Links = new List<GameObject>();
+        vis.Sidebar = Asset("Sidebar", Vector3.zero);
+        vis.RelList = Asset("RelList", Vector3.zero).AddComponent<RelationshipList>();
+        vis.RelList.ButtonTemplate = Asset("Button", Vector3.zero);
+        vis.RelList.ButtonTemplate.transform.SetParent(vis.RelList.transform);
+        vis.RelList.ButtonTemplate.AddComponent<UnityEngine.UI.Button>();
+        core.SetActive(true);
+        GameObject pump = Asset("Pump", Vector3.zero), tank = Asset("Tank", new Vector3(6, 0, 0));
+        RelatedTo.DefineRelationship("Feeds", pump, tank);
+        var show = pump.AddComponent<ShowRelated>();
+        EngineLoop.RunFrames(2);
+
+        show.Interact(null);
+        EngineLoop.RunFrames(2);
+        GameObject link = vis.Links.Single();
+        Assert.Equal("Feeds Link", link.name);
+        Assert.True(link.GetComponent<MeshFilter>().sharedMesh.bounds.size.x > 4f);
+        Assert.NotNull(vis.RelList.transform.Find("Feeds"));
+        Assert.False(vis.Sidebar.activeSelf);
+
+        Escapable.Escape();
+        EngineLoop.RunFrames(1);
+        Assert.Empty(vis.Links);
+        Assert.True(link == null);
+        Assert.True(vis.Sidebar.activeSelf && !vis.RelList.gameObject.activeSelf);
+    }
 }
