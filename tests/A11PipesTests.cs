@@ -95,4 +95,107 @@ public class A11PipesTests {
         Assert.False(steam.activeSelf);
         Assert.False(chooser.enabled);
     }
+
+    static GameObject Core() {
+        Engine.Fresh();
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        GameObject core = DataCore.GetCore();
+        core.SetActive(false);
+        if (core.GetComponent<InteractionSystem>() == null) core.AddComponent<InteractionSystem>();
+        if (core.GetComponent<ShaderHistory>() == null) core.AddComponent<ShaderHistory>();
+        if (core.GetComponent<RelationshipDetails>() == null) core.AddComponent<RelationshipDetails>();
+        core.SetActive(true);
+        return core;
+    }
+
+    static SharedVariable Var(GameObject g, string name, string value) {
+        var v = g.AddComponent<SharedVariable>(); v.Name = name; v.Value = value; return v;
+    }
+
+    [Fact]
+    public void PropertyFlowCopiesValuesDownAChainAndManualFlowsResetAway() {
+        GameObject core = Core();
+        core.GetComponent<RelationshipDetails>().Relationships = new[] { new RelDetail { ID = 1, Name = "Feeds", FlowVariables = new[] { "Flow" } } };
+        GameObject pump = Asset("Pump", Vector3.zero), pipe = Asset("Pipe", Vector3.one), tank = Asset("Tank", Vector3.one * 2), gauge = Asset("Gauge", Vector3.zero);
+        RelatedTo.DefineRelationship("Feeds", pump, pipe);
+        RelatedTo.DefineRelationship("Feeds", pipe, tank);
+        SharedVariable flow = Var(pump, "Flow", "5"), level = Var(pump, "Level", "1"), reading = Var(gauge, "Reading", "0");
+        EngineLoop.RunFrames(1);
+        core.GetComponent<InteractionSystem>().UpdateList();
+        var pfm = core.AddComponent<PropertyFlowManager>();
+        pfm.Apply();
+        pfm.Flow(level, reading);
+        SharedVariable copy = tank.GetComponents<SharedVariable>().Single(v => v.Name == "Flow");
+        Assert.Same(flow, pfm.GetOrigin(copy));
+
+        flow.Set("9"); level.Set("3");
+        EngineLoop.RunFrames(3);
+        Assert.Equal("9", copy.Value);
+        Assert.Equal("3", reading.Value);
+
+        pfm.Reset();
+        level.Set("4");
+        EngineLoop.RunFrames(3);
+        Assert.Equal("3", reading.Value);
+    }
+
+    [Fact]
+    public void ShowConnectedHighlightsFeedsAndIsolationPointsAndEscUndoes() {
+        Core();
+        Camera.main.gameObject.AddComponent<DisplayModeBase>();
+        var active = new Material(Shader.Find("Standard"));
+        GameObject pump = Asset("Pump", Vector3.zero), feed = Asset("Feed", Vector3.one), valve = Asset("Valve", Vector3.one * 2);
+        foreach (GameObject g in new[] { pump, feed, valve }) g.AddComponent<MeshRenderer>().materials = new[] { new Material(Shader.Find("Standard")) };
+        var f = pump.AddComponent<ConnectedTo>(); f.CType = ConnectedTo.ConnectionType.feed; f.To = feed; f.ActiveMaterial = active;
+        var v = pump.AddComponent<ConnectedTo>(); v.CType = ConnectedTo.ConnectionType.isolationpoint; v.To = valve; v.Name = "V-1"; v.ActiveMaterial = active;
+        var show = pump.AddComponent<ShowConnected>();
+        EngineLoop.RunFrames(1);
+
+        show.Interact(null);
+        EngineLoop.RunFrames(2);
+        Assert.Same(active, feed.GetComponent<Renderer>().materials[0]);
+        Assert.Same(active, valve.GetComponent<Renderer>().materials[0]);
+        Assert.NotSame(active, pump.GetComponent<Renderer>().materials[0]);
+        Assert.Equal("Hide Connections", show.Name);
+
+        Escapable.Escape();
+        EngineLoop.RunFrames(2);
+        Assert.Equal("Show Connections", show.Name);
+    }
+
+    [Fact]
+    public void ShowRelatedDrawsTheLinksListsTheRelationshipsAndEscClears() {
+        GameObject core = Core();
+        core.SetActive(false);
+        core.GetComponent<RelationshipDetails>().Relationships = new[] { new RelDetail { ID = 1, Name = "Feeds", Colour = Color.blue } };
+        core.AddComponent<RelationshipPathCollection>();
+        var ardi = core.AddComponent<ARDIServer>(); ardi.enabled = false;
+        ardi.ARDIRelationships.Add(new ARDIServer.Rel { Name = "Feeds", ID = 1 });
+        var vis = core.AddComponent<RelationshipVis>();
+        vis.Links = new List<GameObject>();
+        vis.Sidebar = Asset("Sidebar", Vector3.zero);
+        vis.RelList = Asset("RelList", Vector3.zero).AddComponent<RelationshipList>();
+        vis.RelList.ButtonTemplate = Asset("Button", Vector3.zero);
+        vis.RelList.ButtonTemplate.transform.SetParent(vis.RelList.transform);
+        vis.RelList.ButtonTemplate.AddComponent<UnityEngine.UI.Button>();
+        core.SetActive(true);
+        GameObject pump = Asset("Pump", Vector3.zero), tank = Asset("Tank", new Vector3(6, 0, 0));
+        RelatedTo.DefineRelationship("Feeds", pump, tank);
+        var show = pump.AddComponent<ShowRelated>();
+        EngineLoop.RunFrames(2);
+
+        show.Interact(null);
+        EngineLoop.RunFrames(2);
+        GameObject link = vis.Links.Single();
+        Assert.Equal("Feeds Link", link.name);
+        Assert.True(link.GetComponent<MeshFilter>().sharedMesh.bounds.size.x > 4f);
+        Assert.NotNull(vis.RelList.transform.Find("Feeds"));
+        Assert.False(vis.Sidebar.activeSelf);
+
+        Escapable.Escape();
+        EngineLoop.RunFrames(1);
+        Assert.Empty(vis.Links);
+        Assert.True(link == null);
+        Assert.True(vis.Sidebar.activeSelf && !vis.RelList.gameObject.activeSelf);
+    }
 }
