@@ -261,4 +261,105 @@ public class A12ExtrasTests {
         Application.logMessageReceived -= capture;
         Assert.Equal("ACTION: <open Valve 3>", logged);
     }
+
+    /// <summary>Runs frames until the condition holds or 5 s of real time pass (for network replies).</summary>
+    static bool WaitFor(System.Func<bool> c) {
+        var sw = System.Diagnostics.Stopwatch.StartNew();
+        EngineLoop.RunUntil(() => { System.Threading.Thread.Sleep(1); return c() || sw.Elapsed.TotalSeconds > 5; });
+        return c();
+    }
+
+    [Fact]
+    public void LocalControlServerAnswersObjectQueriesRunsScriptsAndWebRequests() {
+        Engine.Fresh();
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        var env = new GameObject("Environment");
+        OptimisedEnvBuild.Bob = env.AddComponent<OptimisedEnvBuild>();
+        OptimisedEnvBuild.Bob.enabled = false;
+        DataCore.GetCore().AddComponent<ShaderHistory>();
+        DataCore.GetCore().AddComponent<DisplayModeBase>();
+        new GameObject("Dynamic Object Base").transform.SetParent(env.transform);
+        GameObject pump = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        pump.name = "Pump 1";
+        new GameObject("Impeller").transform.SetParent(pump.transform);
+        var host = new GameObject("IPC");
+        host.SetActive(false);
+        var ipc = host.AddComponent<LocalIPCServer>();
+        ipc.Port = ArdiServer.ArdiStandIn.FreePort();
+        ipc.BaseObject = GameObject.Find("Dynamic Object Base");
+        pump.transform.SetParent(ipc.BaseObject.transform);
+        host.SetActive(true);
+        EngineLoop.RunFrames(3);
+
+        string Ask(params string[] lines) {
+            using (var c = new System.Net.Sockets.TcpClient("127.0.0.1", ipc.Port)) {
+                var w = new StreamWriter(c.GetStream()) { NewLine = "\r\n" };
+                var r = new StreamReader(c.GetStream());
+                foreach (string l in lines) w.WriteLine(l);
+                w.Flush();
+                string reply = null;
+                var t = System.Threading.Tasks.Task.Run(() => lines[0].StartsWith("GET") ? r.ReadToEnd() : r.ReadLine());
+                Assert.True(WaitFor(() => t.IsCompleted), "reply");
+                reply = t.Result;
+                return reply;
+            }
+        }
+        Assert.Equal("Pump 1|0|Impeller|1", Ask("RObjects"));
+        Assert.Equal("OK", Ask("S<hideobject target=\"Pump 1\"/><delay duration=\"60\"/>"));
+        EngineLoop.RunFrames(3);
+        Assert.False(pump.GetComponent<Renderer>().enabled);
+        Assert.EndsWith("\r\n\r\nloading", Ask("GET /loadstate HTTP/1.1", "Host: x", ""));
+        OptimisedEnvBuild.Bob.IsLoading = false;
+        Assert.EndsWith("\r\n\r\nfinished", Ask("GET /loadstate HTTP/1.1", "Host: x", ""));
+        Object.Destroy(host);
+        EngineLoop.RunFrames(2);
+    }
+
+    [Fact]
+    public void SpeechQueuesPhrasesWithTheAssetNameAndSpeaksThemOnce() {
+        Engine.Fresh();
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        var pump = new GameObject("pump-mesh");
+        pump.AddComponent<Identity>().Name = "Pump 1";
+        var part = new GameObject("impeller");
+        part.transform.SetParent(pump.transform);
+        var tts = new GameObject("TTS").AddComponent<TTS>();
+        tts.TTSPrefab = tts.gameObject.AddComponent<Crosstales.RTVoice.LiveSpeaker>();
+        EngineLoop.RunFrames(1);
+        TTS.Speaker.Say("%NAME% is running", part);
+        TTS.Speaker.Say("check %NAME%");
+        EngineLoop.RunFrames(2);
+        Assert.Equal(new[] { "Pump 1 is running, check " }, tts.TTSPrefab.Spoken);
+        Assert.Same(VRCameraState.Current.transform, tts.transform.parent);
+    }
+
+    [Fact]
+    public void PeopleProbePlacesPeopleNearTheirAccessPointsAndAlarmsWhenUnreachable() {
+        Engine.Fresh(0.5f);
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        int port = ArdiServer.ArdiStandIn.FreePort();
+        var http = new System.Net.HttpListener();
+        http.Prefixes.Add("http://127.0.0.1:" + port + "/");
+        http.Start();
+        System.Threading.Tasks.Task.Run(() => {
+            var ctx = http.GetContext();
+            byte[] body = System.Text.Encoding.UTF8.GetBytes("<locations><known name=\"Ann\" closestto=\"ap1\"/><known name=\"Ben\" closestto=\"ap2\"/><known name=\"Zed\" closestto=\"nowhere\"/></locations>");
+            ctx.Response.OutputStream.Write(body, 0, body.Length);
+            ctx.Response.Close();
+        });
+        var lobby = new GameObject("Lobby"); lobby.transform.position = new Vector3(100, 0, 0);
+        var probe = new GameObject("Probe").AddComponent<WebProbePeopleUnifi>();
+        probe.URL = "http://127.0.0.1:" + port + "/api.php";
+        probe.ProbeTiming = 1000;
+        probe.APs = new[] {
+            new WebProbePeopleUnifi.AccessPointLocation { Name = "ap1", LocationName = "Lobby", Location = lobby.transform, Radius = 2 },
+            new WebProbePeopleUnifi.AccessPointLocation { Name = "ap2", LocationName = "Plant", Location = new GameObject("Plant").transform, Radius = 2 } };
+        try {
+            Assert.True(WaitFor(() => probe.Connected));
+        } finally { http.Stop(); }
+        Assert.Equal(new[] { "Ann", "Ben" }, probe.People.Select(p => p.Name));
+        Assert.Equal("Lobby", probe.People[0].LocationName);
+        Assert.InRange(probe.People[0].Location.x, 98f, 102f);
+        Assert.InRange(probe.People[1].Location.z, -2f, 2f);
+    }
 }

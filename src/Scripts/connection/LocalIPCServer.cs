@@ -67,6 +67,7 @@ public class LocalIPCServer : MonoBehaviour
     /// </summary>
     private bool Executing = true;
     public ARDIServer Srv;
+    public int Port = 7443;
     
     /// <summary>
     /// List of custom handlers
@@ -155,6 +156,7 @@ public class LocalIPCServer : MonoBehaviour
             C.StartThread();
             Clients.Add(C);
         }
+        catch (ObjectDisposedException) { } // listener stopped while an accept was pending
         finally
         {
             Awaiting = false;
@@ -167,7 +169,7 @@ public class LocalIPCServer : MonoBehaviour
     /// </summary>
     IEnumerator RunningSocket()
     {
-        ServerSocket = new TcpListener(IPAddress.Loopback, 7443);
+        ServerSocket = new TcpListener(IPAddress.Loopback, Port);
         ServerSocket.Start();
         Debug.Log("IPC Socket Started");
         yield return 0;
