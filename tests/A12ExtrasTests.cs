@@ -334,7 +334,7 @@ public class A12ExtrasTests {
     }
 
     [Fact]
-    public void PeopleProbePlacesPeopleNearTheirAccessPointsAndAlarmsWhenUnreachable() {
+    public void PeopleProbePlacesPeopleNearTheirAccessPoints() {
         Engine.Fresh(0.5f);
         EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
         int port = ArdiServer.ArdiStandIn.FreePort();
