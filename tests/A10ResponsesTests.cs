@@ -505,5 +505,32 @@ public class A10ResponsesTests {
         Assert.False(lid.activeSelf);
         Assert.Equal("Turn On", appear.Name);
     }
+
+    [Fact]
+    public void AnalogueValueScrubsItsClipAndAToggleSwitchesBehaviours() {
+        BusScene();
+        SharedVariable stroke = Variable("Press", "Stroke", "0");
+        stroke.Minimum = 0; stroke.Maximum = 200;
+        var scrub = stroke.gameObject.AddComponent<AnalogAnimateResponse>();
+        scrub.VarName = "Stroke"; scrub.Anim = Clip(stroke.gameObject, "Travel");
+        var effects = stroke.gameObject.AddComponent<ToggleEffects>();
+        var shake = stroke.gameObject.AddComponent<VibrateResponse>();
+        effects.Behaviours = new MonoBehaviour[] { shake };
+        EngineLoop.RunFrames(4);
+
+        stroke.Set("150");
+        AnimationState travel = stroke.GetComponent<Animation>()["Travel"];
+        Assert.True(travel.enabled);
+        Assert.Equal(0.75f, travel.normalizedTime, 3);
+        EngineLoop.RunFrames(3);
+        Assert.False(travel.enabled);  // held for three frames, then stopped
+
+        effects.Interact(null);
+        Assert.True(shake.enabled);
+        Assert.Equal("Turn Off", effects.Name);
+        effects.Interact(null);
+        Assert.False(shake.enabled);
+        Assert.Equal("Turn On", effects.Name);
+    }
 }
 
