@@ -328,17 +328,23 @@ public class A10ResponsesTests {
         angles.gameObject.AddComponent<RotationBindingCombined>().PropertyName = "Angles";
         SharedVariable rpm = Variable("Fan", "RPM", "0");
         rpm.gameObject.AddComponent<RotationSpeedResponse>().VarName = "RPM";
+        SharedVariable ram = Variable("Ram", "Stroke", "0");
+        var stroke = ram.gameObject.AddComponent<KinStroke>();
+        stroke.PropName = "Stroke"; stroke.Scale = 0.01f;
+        stroke.Target = Part("Rod", new Vector3(0, 0, 1), ram.transform);
         EngineLoop.RunFrames(1);
 
         at.Set("1.5|0|2");
         angles.Set("0,90,0");
         rpm.Set("10");  // 60 degrees a second
+        ram.Set("50");
         float before = rpm.transform.eulerAngles.y;
         EngineLoop.RunFrames(5);
 
         Assert.Equal(new Vector3(1.5f, 0, 2), at.transform.localPosition);
         Assert.True(Quaternion.Angle(Quaternion.Euler(0, 90, 0), angles.transform.localRotation) < 0.01f);
         Assert.Equal(30f, Mathf.DeltaAngle(before, rpm.transform.eulerAngles.y), 2);
+        Assert.Equal(new Vector3(-0.5f, 0, 1), stroke.Target.transform.position);
         at.Set("");
         EngineLoop.RunFrames(1);
         Assert.True(at == null);  // an emptied position removes the object
