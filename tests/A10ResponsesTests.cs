@@ -328,17 +328,23 @@ public class A10ResponsesTests {
         angles.gameObject.AddComponent<RotationBindingCombined>().PropertyName = "Angles";
         SharedVariable rpm = Variable("Fan", "RPM", "0");
         rpm.gameObject.AddComponent<RotationSpeedResponse>().VarName = "RPM";
+        SharedVariable ram = Variable("Ram", "Stroke", "0");
+        var stroke = ram.gameObject.AddComponent<KinStroke>();
+        stroke.PropName = "Stroke"; stroke.Scale = 0.01f;
+        stroke.Target = Part("Rod", new Vector3(0, 0, 1), ram.transform);
         EngineLoop.RunFrames(1);
 
         at.Set("1.5|0|2");
         angles.Set("0,90,0");
         rpm.Set("10");  // 60 degrees a second
+        ram.Set("50");
         float before = rpm.transform.eulerAngles.y;
         EngineLoop.RunFrames(5);
 
         Assert.Equal(new Vector3(1.5f, 0, 2), at.transform.localPosition);
         Assert.True(Quaternion.Angle(Quaternion.Euler(0, 90, 0), angles.transform.localRotation) < 0.01f);
         Assert.Equal(30f, Mathf.DeltaAngle(before, rpm.transform.eulerAngles.y), 2);
+        Assert.Equal(new Vector3(-0.5f, 0, 1), stroke.Target.transform.position);
         at.Set("");
         EngineLoop.RunFrames(1);
         Assert.True(at == null);  // an emptied position removes the object
@@ -504,6 +510,33 @@ public class A10ResponsesTests {
         EngineLoop.RunUntil(() => cover.Value == "0", 100);
         Assert.False(lid.activeSelf);
         Assert.Equal("Turn On", appear.Name);
+    }
+
+    [Fact]
+    public void AnalogueValueScrubsItsClipAndAToggleSwitchesBehaviours() {
+        BusScene();
+        SharedVariable stroke = Variable("Press", "Stroke", "0");
+        stroke.Minimum = 0; stroke.Maximum = 200;
+        var scrub = stroke.gameObject.AddComponent<AnalogAnimateResponse>();
+        scrub.VarName = "Stroke"; scrub.Anim = Clip(stroke.gameObject, "Travel");
+        var effects = stroke.gameObject.AddComponent<ToggleEffects>();
+        var shake = stroke.gameObject.AddComponent<VibrateResponse>();
+        effects.Behaviours = new MonoBehaviour[] { shake };
+        EngineLoop.RunFrames(4);
+
+        stroke.Set("150");
+        AnimationState travel = stroke.GetComponent<Animation>()["Travel"];
+        Assert.True(travel.enabled);
+        Assert.Equal(0.75f, travel.normalizedTime, 3);
+        EngineLoop.RunFrames(3);
+        Assert.False(travel.enabled);  // held for three frames, then stopped
+
+        effects.Interact(null);
+        Assert.True(shake.enabled);
+        Assert.Equal("Turn Off", effects.Name);
+        effects.Interact(null);
+        Assert.False(shake.enabled);
+        Assert.Equal("Turn On", effects.Name);
     }
 }
 
