@@ -198,4 +198,53 @@ public class A11PipesTests {
         Assert.True(link == null);
         Assert.True(vis.Sidebar.activeSelf && !vis.RelList.gameObject.activeSelf);
     }
+
+    [Fact]
+    public void ShowIsolationMarksTheIsolationPointsUpstreamAndEscClearsThem() {
+        GameObject core = Core();
+        core.GetComponent<RelationshipDetails>().Relationships = new[] { new RelDetail { ID = 2, Name = "Supplies", Energy = true } };
+        GameObject board = Asset("Board", Vector3.zero), breaker = Asset("Breaker", Vector3.one), cable = Asset("Cable", Vector3.one * 2), motor = Asset("Motor", Vector3.one * 3);
+        RelatedTo.DefineRelationship("Supplies", board, breaker);
+        RelatedTo.DefineRelationship("Supplies", breaker, cable);
+        RelatedTo.DefineRelationship("Supplies", cable, motor);
+        breaker.AddComponent<IsolationPoint>().Relationship = "Supplies";
+        board.AddComponent<IsolationPoint>().Relationship = "Supplies";
+        var show = motor.AddComponent<ShowIsolation>();
+        var lone = Asset("Lamp", Vector3.zero).AddComponent<ShowIsolation>();
+        EngineLoop.RunFrames(1);
+
+        show.Interact(null);
+        lone.Interact(null);
+        EngineLoop.RunFrames(1);
+        Alerter mark = breaker.GetComponent<Alerter>();
+        Assert.Equal("Supplies Isolation Point", mark.Name);
+        Assert.Equal(Alerter.AlertState.Active, mark.State);
+        Assert.Null(board.GetComponent<Alerter>());
+        Assert.Equal("No Isolation Points", lone.GetComponent<Alerter>().Name);
+
+        Escapable.Escape(); Escapable.Escape();
+        EngineLoop.RunFrames(1);
+        Assert.Null(breaker.GetComponent<Alerter>());
+    }
+
+    [Fact]
+    public void FindListsIsolationPointsThenGoToTakesThePlayerBesideOne() {
+        Core();
+        GameObject pump = Asset("Pump", Vector3.zero), valve = Asset("Valve", new Vector3(30, 0, 40));
+        var c = pump.AddComponent<ConnectedTo>(); c.CType = ConnectedTo.ConnectionType.isolationpoint; c.To = valve; c.Name = "V-7";
+        var find = pump.AddComponent<FindObjectViaNav>();
+        EngineLoop.RunFrames(1);
+
+        var who = new Interactor(pump);
+        find.Interact(who);
+        Assert.Equal("V-7", who.Subs.Single().Name);
+        who.Subs.Clear(); who.ActiveSubItem = 0;
+        find.Interact(who);
+        Assert.Equal(new[] { "Find Route", "Walk To", "Go To", "Cancel" }, who.Subs.Select(x => x.Name));
+        who.ActiveSubItem = 2;
+        find.Interact(who);
+        Assert.True(EngineLoop.RunUntil(() => GameObject.Find("Teleporter") == null, 600));
+        Vector3 eye = Camera.main.transform.position;
+        Assert.True(Vector3.Distance(new Vector3(eye.x, 0, eye.z), valve.transform.position) < 3f);
+    }
 }
