@@ -96,6 +96,7 @@ public static class Scenes {
         core.AddComponent<AlertOverlayCamera>();
         ARDIServer server = core.AddComponent<ARDIServer>();
         server.UnlicensedIndicator = Prepare("Unlicensed Indicator");
+        server.ButtonAnimator = Prepare("Server Button").AddComponent<Animator>();
         server.AccessDenied = Prepare("Access Denied").AddComponent<ADeniedUI>();
         DynamicServerSource dss = core.AddComponent<DynamicServerSource>();
         dss.ARDI = server;
@@ -110,6 +111,7 @@ public static class Scenes {
         core.AddComponent<PropertyDisplay>().Overlay = pointers;
         core.AddComponent<ScriptSystemNewUI>();
         core.AddComponent<CameraSystem>().ConnectString = "";
+        core.AddComponent<AdvancedLOD>();
         core.AddComponent<ShaderHistory>();   // static Instance, read by the builder and the display modes
         core.AddComponent<LocalIPCServer>();   // the builder hands it the base of the dynamic objects (static Instance)
 
@@ -124,6 +126,7 @@ public static class Scenes {
         builder.HoloBuildingMaterial = new Material(Shader.Find("Standard"));
         builder.Asset = new Material(Shader.Find("Standard"));
         builder.EnableWhenDone = new GameObject[0];
+        builder.ThreeSixtyBuilder = environment.AddComponent<View360.SceneBuilder360>();
         builder.TimeControl = timeControl;
         builder.LevelControl = Prepare("Level Control");
         LevelUI levels = builder.LevelControl.AddComponent<LevelUI>();
