@@ -267,4 +267,30 @@ public class A8CamerasTests {
         Assert.Equal(-1f, camera.transform.forward.x, 3);
         Assert.InRange(Vector3.Distance(at, camera.transform.position), 0f, 0.001f);
     }
+    [Fact]
+    public void SavedViewIsFlownToByTheOrbitCamera() {
+        GameObject camera = Start();
+        OrbitalCamera orbit = Orbit(camera);
+        camera.AddComponent<VEMouseUI>().enabled = false;   // nothing selected
+        GameObject panel = new GameObject("Perspective");
+        panel.SetActive(false);
+        PerspectiveUI views = panel.AddComponent<PerspectiveUI>();
+        views.CameraPivot = orbit.gameObject;
+        views.LockedHalo = new GameObject("Halo");
+        views.SelectedObject = new GameObject("Selected").AddComponent<Button>();
+        views.LockButton = new GameObject("Lock").AddComponent<Button>();
+        views.LockButton.interactable = false;
+        panel.SetActive(true);
+        EngineLoop.RunFrames(1);
+
+        var view = new PerspectiveUI.CameraDetails { Name = "Pump house", Position = new Vector3(5f, 0f, 8f), Direction = Quaternion.Euler(20f, 45f, 0f), Distance = 12f };
+        views.AddCamera(view);
+        Assert.Same(view, views.GetCameraNamed("Pump house"));
+        views.ActivateCamera(view);
+        EngineLoop.RunFrames(150);
+        Assert.InRange(Vector3.Distance(view.Position, orbit.transform.position), 0f, 0.001f);
+        Assert.Equal(1f, Mathf.Abs(Quaternion.Dot(view.Direction, orbit.transform.rotation)), 3);
+        Assert.Equal(-12f, camera.transform.localPosition.z, 3);
+        Assert.True(orbit.FlightMode);
+    }
 }
