@@ -293,4 +293,24 @@ public class A8CamerasTests {
         Assert.Equal(-12f, camera.transform.localPosition.z, 3);
         Assert.True(orbit.FlightMode);
     }
+    [Fact]
+    public void MapCameraPansWithTheKeysAndZoomsWithTheWheel() {
+        Orbit(Start());
+        GameObject map = new GameObject("Map");
+        map.SetActive(false);
+        map.AddComponent<OrbitalCamera>().enabled = false;   // the map rig's own orbit is off
+        map.AddComponent<MappingCamera>();
+        Camera lens = new GameObject("Map lens").AddComponent<Camera>();
+        lens.transform.SetParent(map.transform, false);
+        lens.orthographicSize = 50f;
+        map.SetActive(true);
+        Input.SetAxis("Horizontal", 1f);
+        EngineLoop.RunFrames(60);
+        Input.SetAxis("Horizontal", 0f);
+        Assert.Equal(4f, map.transform.position.x, 2);   // Mult per second
+        Input.SetAxis("Mouse ScrollWheel", 1f);
+        EngineLoop.RunFrames(1);
+        Input.SetAxis("Mouse ScrollWheel", 0f);
+        Assert.True(lens.orthographicSize < 50f);
+    }
 }
