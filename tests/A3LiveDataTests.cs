@@ -113,4 +113,65 @@ public class A3LiveDataTests {
         Assert.Equal(Historian.InterHistory.RecordingState.after, history.State);
         Assert.Equal(25f, history.Record.Values[0].Value);
     }
+    /// <summary>The Virtual Environment scene with the site's server link on DataCore, as the scene holds it.</summary>
+    static ARDIServer Link(ArdiStandIn server) {
+        Engine.Fresh(0.1f);
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        GameObject core = DataCore.GetCore();
+        core.AddComponent<InteractionSystem>();
+        core.AddComponent<CameraSystem>();
+        var ardi = core.AddComponent<ARDIServer>();
+        ardi.Passive = true;
+        ardi.UnlicensedIndicator = new GameObject("Unlicensed");
+        ardi.UnlicensedIndicator.SetActive(false);
+        EngineLoop.RunFrames(1);
+        return ardi;
+    }
+
+    [Fact]
+    public void ConnectReadsTheSiteAndItsConfigurationAndARefusedLicenceQuitsAfterTheGracePeriod() {
+        var server = Server(0, "site.txt", "name=Plant\nauthrequired=no\nsetting.ve_max_anim_timing=6\n",
+            "properties.csv", "id,name,type,attributes\n3,Temperature,MEASUREMENT,group=Process\n");
+        try {
+            ARDIServer ardi = Link(server);
+            ardi.UnlicensedTime = 5;
+            ardi.Connect("127.0.0.1:" + server.WebPort);
+            Assert.True(Until(() => ardi.UnlicensedIndicator.activeSelf));
+            Assert.Equal(ARDIServer.ConnectionStatus.connected, ardi.Connection);
+            Assert.Equal("Plant", ardi.FriendlyName);
+            Assert.Equal("6", ardi.Settings["ve_max_anim_timing"]);
+            Assert.Contains(ardi.ARDIProperties, p => p.Name == "Temperature" && p.ID == 3);
+            float refused = Time.time;
+            Assert.False(EngineLoop.QuitRequested);
+            Assert.True(EngineLoop.RunUntil(() => EngineLoop.QuitRequested, 200));
+            Assert.InRange(Time.time, refused + 4.5f, refused + 5.5f);
+        }
+        finally { server.Stop(); }
+    }
+
+    [Fact]
+    public void LiveFeedPutsTheServersValuesOnTheBoundVariablesAndFollowsChanges() {
+        var server = Server(0, "values.csv", "asset,property,node,units,min,max\n2,3,measurement,C,0,100\n",
+            "live.csv", "code,value\n2:3:measurement,21.5\n");
+        try {
+            ARDIServer ardi = Link(server);
+            ardi.WebServerURL = "127.0.0.1:" + server.WebPort;
+            ardi.WebPortNumber = server.WebPort;
+            ardi.SubscriptionPortNumber = server.DataPort;
+            DataCore.GetCore().AddComponent<ARDIHistoryPlayback>();
+            var live = DataCore.GetCore().AddComponent<DynamicServerSource>();
+            live.Heartbeat = new GameObject("Heartbeat").AddComponent<UnityEngine.UI.Image>();
+            var g = new GameObject("Boiler");
+            g.AddComponent<Identity>().Name = "Boiler";
+            var temp = g.AddComponent<SharedVariable>();
+            temp.Name = "Temperature"; temp.Value = "0";
+            InteractionSystem.ISys.UpdateList();
+            live.AddData(temp, "2:3:measurement", false);
+            Assert.True(Until(() => temp.Value == "21.5"));
+            Assert.Equal(DynamicServerSource.Status.Processing, live.Stat);
+            server.SetLive("2:3:measurement", "30");
+            Assert.True(Until(() => temp.Value == "30"));
+        }
+        finally { server.Stop(); }
+    }
 }

@@ -1597,7 +1597,7 @@ public class ARDIServer : MonoBehaviour {
 		{
 			if (!UnlicensedIndicator.activeSelf)
 				UnlicensedIndicator.SetActive(true);
-			if (InvalidLicenseTimer > Time.time)
+			if (Time.time > InvalidLicenseTimer)
 			{
 				Application.Quit();
 			}
