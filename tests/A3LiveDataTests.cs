@@ -174,4 +174,35 @@ public class A3LiveDataTests {
         }
         finally { server.Stop(); }
     }
+    [Fact]
+    public void HistorianShowsTheRecordedValueAtTheCursorWhileTheLiveFeedIsPaused() {
+        var server = Server(0, "values.csv", "asset,property,node,units,min,max\n2,3,measurement,C,0,100\n",
+            "live.csv", "code,value\n2:3:measurement,21.5\n",
+            "history.csv", "code,time,value\n2:3:measurement,2026-01-05 08:00:00,15\n2:3:measurement,2026-01-05 08:01:00,25\n");
+        try {
+            ARDIServer ardi = Link(server);
+            ardi.WebServerURL = "127.0.0.1:" + server.WebPort;
+            ardi.WebPortNumber = server.WebPort;
+            ardi.SubscriptionPortNumber = server.DataPort;
+            var history = DataCore.GetCore().AddComponent<ARDIHistoryPlayback>();
+            var panel = new GameObject("Time Control");
+            panel.SetActive(false);
+            history.TimeControl = panel.AddComponent<TimeControlUI>();
+            var live = DataCore.GetCore().AddComponent<DynamicServerSource>();
+            live.Heartbeat = new GameObject("Heartbeat").AddComponent<UnityEngine.UI.Image>();
+            var temp = new GameObject("Boiler").AddComponent<SharedVariable>();
+            temp.Name = "Temperature"; temp.Value = "0";
+            live.AddData(temp, "2:3:measurement", false);
+            Assert.True(Until(() => temp.Value == "21.5"));
+
+            history.EnableHistorian();
+            history.SetCursor(new DateTime(2026, 1, 5, 8, 0, 30, DateTimeKind.Utc));
+            Assert.True(Until(() => history.Status == ARDIHistoryPlayback.HistorianStatus.playback && temp.Value != "21.5"));
+            Assert.InRange(temp.AsFloat, 15f, 25f);
+            server.SetLive("2:3:measurement", "30");
+            EngineLoop.RunFrames(50);
+            Assert.NotEqual("30", temp.Value);
+        }
+        finally { server.Stop(); }
+    }
 }
