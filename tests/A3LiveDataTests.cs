@@ -205,4 +205,25 @@ public class A3LiveDataTests {
         }
         finally { server.Stop(); }
     }
+    [Fact]
+    public void LogInGivesAnAuthCodeThatSignsRequestsAndAWrongPasswordIsRefused() {
+        var server = Server(0, "users.csv", "username,password,level\nann,secret,admin\n");
+        try {
+            ARDIServer ardi = Link(server);
+            ardi.WebServerURL = "127.0.0.1:" + server.WebPort;
+            ardi.WebPortNumber = server.WebPort;
+            int answer = -1;
+            ardi.AuthenticateUser("ann", "wrong", c => answer = c);
+            Assert.True(Until(() => answer != -1));
+            Assert.Equal(0, answer);
+            Assert.False(ardi.LoggedIn);
+            answer = -1;
+            ardi.AuthenticateUser("ann", "secret", c => answer = c);
+            Assert.True(Until(() => answer != -1));
+            Assert.Equal(1, answer);
+            Assert.True(ardi.LoggedIn && ardi.IsAdmin);
+            Assert.Contains("/api/asset/info?id=2&apicode=", ardi.Sign("http://x/api/asset/info?id=2"));
+        }
+        finally { server.Stop(); }
+    }
 }
