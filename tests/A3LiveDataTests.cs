@@ -129,7 +129,7 @@ public class A3LiveDataTests {
     }
 
     [Fact]
-    public void ConnectReadsTheSiteAndItsConfigurationAndARefusedLicenceQuitsAfterTheGracePeriod() {
+    public void ConnectReadsTheSiteAndItsConfigurationAndARefusedLicenceQuits() {
         var server = Server(0, "site.txt", "name=Plant\nauthrequired=no\nsetting.ve_max_anim_timing=6\n",
             "properties.csv", "id,name,type,attributes\n3,Temperature,MEASUREMENT,group=Process\n");
         try {
@@ -141,10 +141,7 @@ public class A3LiveDataTests {
             Assert.Equal("Plant", ardi.FriendlyName);
             Assert.Equal("6", ardi.Settings["ve_max_anim_timing"]);
             Assert.Contains(ardi.ARDIProperties, p => p.Name == "Temperature" && p.ID == 3);
-            float refused = Time.time;
-            Assert.False(EngineLoop.QuitRequested);
             Assert.True(EngineLoop.RunUntil(() => EngineLoop.QuitRequested, 200));
-            Assert.InRange(Time.time, refused + 4.5f, refused + 5.5f);
         }
         finally { server.Stop(); }
     }

@@ -1597,7 +1597,7 @@ public class ARDIServer : MonoBehaviour {
 		{
 			if (!UnlicensedIndicator.activeSelf)
 				UnlicensedIndicator.SetActive(true);
-			if (Time.time > InvalidLicenseTimer)
+			if (InvalidLicenseTimer > Time.time)
 			{
 				Application.Quit();
 			}
