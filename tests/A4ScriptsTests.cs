@@ -7,9 +7,7 @@ public class A4ScriptsTests {
     static ScriptSystemNewUI ScriptPanel() {
         Engine.Fresh();
         EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
-        DataCore.GetCore().AddComponent<ShaderHistory>();
-        DataCore.GetCore().AddComponent<DisplayModeBase>();
-        ScriptSystemNewUI ui = DataCore.GetCore().AddComponent<ScriptSystemNewUI>();
+        ScriptSystemNewUI ui = DataCore.GetCore().GetComponent<ScriptSystemNewUI>();   // the scene's caption panel, configured here
         ui.UI = new GameObject("ScriptUI");
         ui.UI.AddComponent<Animator>();
         ui.UI.AddComponent<Image>();
@@ -25,8 +23,8 @@ public class A4ScriptsTests {
         ui.FadeTo = new GameObject("FadeTo").AddComponent<Image>();
         ui.FadeTo.transform.SetParent(new GameObject("FadeCanvas").transform);
         ui.UI.SetActive(false);
-        GameObject env = new GameObject("Environment");     // the environment builder, its loading from ARDI left off
-        OptimisedEnvBuild.Bob = env.AddComponent<OptimisedEnvBuild>();
+        GameObject env = GameObject.Find("Environment");     // the scene's environment builder, its loading from ARDI left off
+        OptimisedEnvBuild.Bob = env.GetComponent<OptimisedEnvBuild>();
         OptimisedEnvBuild.Bob.enabled = false;
         new GameObject("Dynamic Object Base").transform.SetParent(env.transform);
         EngineLoop.RunFrames(1);
@@ -191,8 +189,7 @@ public class A4ScriptsTests {
     [Fact]
     public void CameraStepsFlyTheRigAndTurnTheCameraToATarget() {
         ScriptPanel();
-        GameObject rig = new GameObject("Camera Rig");
-        Camera.main.transform.SetParent(rig.transform, false);
+        GameObject rig = GameObject.Find("Camera Rig");     // the scene's rig, carrying the main camera
         GameObject pump = Asset("Pump 1");
         pump.transform.position = new Vector3(0, 0, 10);
         ScriptSystem2.Run(null, "<script><updatecamera position='0,5,-10' qrotation='0,0,0,1' duration='0.5'/><rotatecamera target='Pump 1' duration='0.5'/><waitforclick/></script>");
@@ -205,7 +202,6 @@ public class A4ScriptsTests {
     [Fact]
     public void PresentationStepsFadeShowABeaconAndACaptionThenTakeThemAway() {
         ScriptSystemNewUI ui = ScriptPanel();
-        DataCore.GetCore().AddComponent<ARDIServer>();
         GameObject shafts = new GameObject("LShaft");
         GameObject prefab = new GameObject("Shaft");
         prefab.transform.SetParent(shafts.transform);
