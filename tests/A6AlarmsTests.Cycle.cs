@@ -4,54 +4,16 @@ using UnityEngine.UI;
 using Xunit;
 
 // The alarm tests that need AlarmManager, the property bus and the screen pointers, through the Virtual Environment scene
-// with the alarm objects added here as the scene holds them: InteractionSystem, AlarmManager (with its three tone clips),
-// ShaderHistory, PinSet and DisplayModeBase on DataCore; AlarmPointDisplay, PointerOverlayUI (with its overlay canvas and
-// pointer templates, the change pointer carrying a ChangePopup) and VEMouseUI on the main camera, under the rig that camera
-// flights move. The alarm, notice and pins panels are built here as the UI holds them.
+// as the start builds it: InteractionSystem, AlarmManager (with its three tone clips), ShaderHistory, PinSet, DisplayModeBase,
+// ARDIServer and DynamicServerSource on DataCore; AlarmPointDisplay, PointerOverlayUI (with its overlay canvas and pointer
+// templates, the change pointer carrying a ChangePopup) and VEMouseUI on the main camera, under the "Camera Rig" that camera
+// flights move. The tests use those objects; the alarm, notice and pins panels are built here as the UI holds them.
 public partial class A6AlarmsTests {
     static AlarmManager Alarms() {
         Engine.Fresh();
-        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
-        GameObject core = DataCore.GetCore(), camera = Camera.main.gameObject;
-        camera.transform.SetParent(new GameObject("Camera Rig").transform, false);  // the rig that camera flights move
-        core.AddComponent<InteractionSystem>();
-        // The alarm tones are art of the scene: blank one-second clips stand in for them.
-        AlarmManager alarms = core.AddComponent<AlarmManager>();
-        alarms.AlarmClip = AudioClip.Create("Alarm", 44100, 1, 44100, false);
-        alarms.WarnClip = AudioClip.Create("Warn", 44100, 1, 44100, false);
-        alarms.NoticeClip = AudioClip.Create("Notice", 44100, 1, 44100, false);
-        core.AddComponent<ShaderHistory>();
-        core.AddComponent<PinSet>();
-        core.AddComponent<DisplayModeBase>();
-        camera.AddComponent<VEMouseUI>();
-        camera.AddComponent<AlarmPointDisplay>().Icon = new Texture2D(20, 20);
-        RectTransform overlay = new GameObject("Overlay Canvas").AddComponent<RectTransform>();
-        overlay.gameObject.AddComponent<Canvas>();
-        overlay.sizeDelta = new Vector2(Screen.width, Screen.height);
-        PointerOverlayUI pointers = camera.AddComponent<PointerOverlayUI>();
-        pointers.Overlay = overlay;
-        pointers.AlertPointer = Pointer("Alert Pointer", overlay);
-        pointers.ValuePointer = Pointer("Value Pointer", overlay);
-        pointers.RingPointer = Pointer("Ring Pointer", overlay);
-        pointers.ChangePointer = Pointer("Change Pointer", overlay);
-        ChangePopup popup = pointers.ChangePointer.gameObject.AddComponent<ChangePopup>();
-        popup.Title = pointers.ChangePointer.Find("Heading").GetComponent<Text>();
-        popup.Event = Ui("Event", pointers.ChangePointer);
-        Ui("Icon", popup.Event.transform).AddComponent<Image>();
-        Ui("Text", popup.Event.transform).AddComponent<Text>();
-        popup.Event.SetActive(false);
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);  // the scene carries the alarm objects, the rig and the pointers
         EngineLoop.RunFrames(1);
-        return alarms;
-    }
-
-    /// <summary>A pointer template on the overlay: its image, heading and value texts.</summary>
-    static RectTransform Pointer(string name, RectTransform overlay) {
-        GameObject g = Ui(name, overlay);
-        g.SetActive(false);
-        g.AddComponent<Image>();
-        Ui("Heading", g.transform).AddComponent<Text>();
-        Ui("Value", g.transform).AddComponent<Text>();
-        return g.GetComponent<RectTransform>();
+        return DataCore.GetCore().GetComponent<AlarmManager>();
     }
 
     /// <summary>An asset with one shared variable, in the interaction system's list as the scene's loading puts it there.</summary>
@@ -217,7 +179,6 @@ public partial class A6AlarmsTests {
     [Fact]
     public void AlarmPanelListsTheAlarmsAndItsWatchersRaiseNotices() {
         AlarmManager am = Alarms();
-        DataCore.GetCore().AddComponent<ARDIServer>();
         NoticeManager nm = Notices();
         AlarmUI ui = AlarmPanel();
         Camera.main.GetComponent<VEMouseUI>().HideControls();  // no asset selection pop-up built here
@@ -356,17 +317,15 @@ public partial class A6AlarmsTests {
     static void ChangeMonitor(ArdiServer.ArdiStandIn server) {
         Alarms();
         GameObject core = DataCore.GetCore();
-        var ardi = core.AddComponent<ARDIServer>();  // the live feed subscribes to the site's server
+        var ardi = core.GetComponent<ARDIServer>();  // the live feed subscribes to the site's server
         ardi.WebServerURL = "127.0.0.1:" + server.WebPort;
         ardi.WebPortNumber = server.WebPort;
         ardi.SubscriptionPortNumber = server.DataPort;
-        core.AddComponent<ARDIHistoryPlayback>();
         PinnedUI pins = PinsPanel();
         pins.DropMode.value = 1;
         core.SetActive(false);
         var monitor = core.AddComponent<ChangeOverlay>();
-        monitor.LiveSource = core.AddComponent<DynamicServerSource>();
-        monitor.LiveSource.Heartbeat = Ui("Heartbeat", null).AddComponent<Image>();
+        monitor.LiveSource = core.GetComponent<DynamicServerSource>();
         monitor.ToggleButton = Ui("Record", null).AddComponent<Image>();
         monitor.HistoryUI = pins;
         core.SetActive(true);
