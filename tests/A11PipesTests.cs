@@ -168,10 +168,10 @@ public class A11PipesTests {
         GameObject core = Core();
         core.SetActive(false);
         core.GetComponent<RelationshipDetails>().Relationships = new[] { new RelDetail { ID = 1, Name = "Feeds", Colour = Color.blue } };
-        core.AddComponent<RelationshipPathCollection>();
-        var ardi = core.AddComponent<ARDIServer>(); ardi.enabled = false;
+        if (core.GetComponent<RelationshipPathCollection>() == null) core.AddComponent<RelationshipPathCollection>();
+        var ardi = core.GetComponent<ARDIServer>() ?? core.AddComponent<ARDIServer>(); ardi.enabled = false;   // the scene's server, never connected
         ardi.ARDIRelationships.Add(new ARDIServer.Rel { Name = "Feeds", ID = 1 });
-        var vis = core.AddComponent<RelationshipVis>();
+        var vis = core.GetComponent<RelationshipVis>() ?? core.AddComponent<RelationshipVis>();
         vis.Links = new List<GameObject>();
         vis.Sidebar = Asset("Sidebar", Vector3.zero);
         vis.RelList = Asset("RelList", Vector3.zero).AddComponent<RelationshipList>();

@@ -239,6 +239,23 @@ public class A1CoreTests {
         public override void Interact(Interactor I) { Done++; }
     }
 
+    /// <summary>The scene's own LOD manager, display modes and "Environment" builder (the start carries them), set up for the LOD tests.</summary>
+    static GameObject LodCore() {
+        GameObject core = Core();
+        core.SetActive(false);
+        if (core.GetComponent<InteractionSystem>() == null) core.AddComponent<InteractionSystem>();
+        if (core.GetComponent<ShaderHistory>() == null) core.AddComponent<ShaderHistory>();
+        DisplayModeBase dmb = core.GetComponent<DisplayModeBase>() ?? core.AddComponent<DisplayModeBase>();
+        (core.GetComponent<AdvancedLOD>() ?? core.AddComponent<AdvancedLOD>()).DMB = dmb;
+        core.SetActive(true);
+        OptimisedEnvBuild.Bob = GameObject.Find("Environment").GetComponent<OptimisedEnvBuild>();
+        OptimisedEnvBuild.Bob.enabled = false;
+        // The test places the camera itself: the rig's orbit control stays still.
+        OrbitalCamera orbit = Camera.main.transform.parent?.GetComponent<OrbitalCamera>();
+        if (orbit != null) orbit.enabled = false;
+        return core;
+    }
+
     static GameObject BusCore() {
         GameObject core = Core();
         core.SetActive(false);
@@ -389,7 +406,7 @@ public class A1CoreTests {
 
     [Fact]
     public void LodTreeSwapsMeshesByDistance() {
-        BusCore();
+        LodCore();
         EngineLoop.RunFrames(1);
         GameObject pump = GameObject.CreatePrimitive(PrimitiveType.Cube); pump.name = "Pump";
         Mesh hi = pump.GetComponent<MeshFilter>().sharedMesh;
@@ -406,7 +423,7 @@ public class A1CoreTests {
 
     [Fact]
     public void LodHideContentsHidesInnerPartsWhenFar() {
-        BusCore();
+        LodCore();
         EngineLoop.RunFrames(1);
         DataCore.GetCore().GetComponent<AdvancedLOD>().Building = false;
         GameObject box = GameObject.CreatePrimitive(PrimitiveType.Cube);
