@@ -146,18 +146,28 @@ public class A3LiveDataTests {
         finally { server.Stop(); }
     }
 
+    /// <summary>The Virtual Environment scene with its own server link on DataCore pointed at the stand-in's web and
+    /// live-data ports before it starts (so it never connects, and never asks for the licence).</summary>
+    static ARDIServer SceneLink(ArdiStandIn server) {
+        Engine.Fresh(0.1f);
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        GameObject core = DataCore.GetCore();
+        var ardi = core.GetComponent<ARDIServer>();
+        ardi.Passive = true;
+        ardi.WebServerURL = "127.0.0.1:" + server.WebPort;
+        ardi.WebPortNumber = server.WebPort;
+        ardi.SubscriptionPortNumber = server.DataPort;
+        EngineLoop.RunFrames(1);
+        return ardi;
+    }
+
     [Fact]
     public void LiveFeedPutsTheServersValuesOnTheBoundVariablesAndFollowsChanges() {
         var server = Server(0, "values.csv", "asset,property,node,units,min,max\n2,3,measurement,C,0,100\n",
             "live.csv", "code,value\n2:3:measurement,21.5\n");
         try {
-            ARDIServer ardi = Link(server);
-            ardi.WebServerURL = "127.0.0.1:" + server.WebPort;
-            ardi.WebPortNumber = server.WebPort;
-            ardi.SubscriptionPortNumber = server.DataPort;
-            DataCore.GetCore().AddComponent<ARDIHistoryPlayback>();
-            var live = DataCore.GetCore().AddComponent<DynamicServerSource>();
-            live.Heartbeat = new GameObject("Heartbeat").AddComponent<UnityEngine.UI.Image>();
+            ARDIServer ardi = SceneLink(server);
+            var live = DataCore.GetCore().GetComponent<DynamicServerSource>();
             var g = new GameObject("Boiler");
             g.AddComponent<Identity>().Name = "Boiler";
             var temp = g.AddComponent<SharedVariable>();
@@ -177,16 +187,9 @@ public class A3LiveDataTests {
             "live.csv", "code,value\n2:3:measurement,21.5\n",
             "history.csv", "code,time,value\n2:3:measurement,2026-01-05 08:00:00,15\n2:3:measurement,2026-01-05 08:01:00,25\n");
         try {
-            ARDIServer ardi = Link(server);
-            ardi.WebServerURL = "127.0.0.1:" + server.WebPort;
-            ardi.WebPortNumber = server.WebPort;
-            ardi.SubscriptionPortNumber = server.DataPort;
-            var history = DataCore.GetCore().AddComponent<ARDIHistoryPlayback>();
-            var panel = new GameObject("Time Control");
-            panel.SetActive(false);
-            history.TimeControl = panel.AddComponent<TimeControlUI>();
-            var live = DataCore.GetCore().AddComponent<DynamicServerSource>();
-            live.Heartbeat = new GameObject("Heartbeat").AddComponent<UnityEngine.UI.Image>();
+            ARDIServer ardi = SceneLink(server);
+            var history = DataCore.GetCore().GetComponent<ARDIHistoryPlayback>();
+            var live = DataCore.GetCore().GetComponent<DynamicServerSource>();
             var temp = new GameObject("Boiler").AddComponent<SharedVariable>();
             temp.Name = "Temperature"; temp.Value = "0";
             live.AddData(temp, "2:3:measurement", false);
