@@ -84,8 +84,6 @@ namespace UnityEngine {
             return Directory.GetFiles(dir).FirstOrDefault(f => string.Equals(Path.GetFileNameWithoutExtension(f), stem, StringComparison.OrdinalIgnoreCase));
         }
 
-        public static T[] LoadAll<T>(string path) where T : Object { return new T[0]; }
-        public static Object[] LoadAll(string path, Type type) { return new Object[0]; }
         public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Complete(); return op; }
         public static void UnloadAsset(Object assetToUnload) { }
     }
