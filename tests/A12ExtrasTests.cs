@@ -273,22 +273,17 @@ public class A12ExtrasTests {
     public void LocalControlServerAnswersObjectQueriesRunsScriptsAndWebRequests() {
         Engine.Fresh();
         EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
-        var env = new GameObject("Environment");
-        OptimisedEnvBuild.Bob = env.AddComponent<OptimisedEnvBuild>();
+        var env = GameObject.Find("Environment");
+        OptimisedEnvBuild.Bob = env.GetComponent<OptimisedEnvBuild>();
         OptimisedEnvBuild.Bob.enabled = false;
-        DataCore.GetCore().AddComponent<ShaderHistory>();
-        DataCore.GetCore().AddComponent<DisplayModeBase>();
         new GameObject("Dynamic Object Base").transform.SetParent(env.transform);
         GameObject pump = GameObject.CreatePrimitive(PrimitiveType.Cube);
         pump.name = "Pump 1";
         new GameObject("Impeller").transform.SetParent(pump.transform);
-        var host = new GameObject("IPC");
-        host.SetActive(false);
-        var ipc = host.AddComponent<LocalIPCServer>();
+        var ipc = DataCore.GetCore().GetComponent<LocalIPCServer>();
         ipc.Port = ArdiServer.ArdiStandIn.FreePort();
         ipc.BaseObject = GameObject.Find("Dynamic Object Base");
         pump.transform.SetParent(ipc.BaseObject.transform);
-        host.SetActive(true);
         EngineLoop.RunFrames(3);
 
         string Ask(params string[] lines) {
@@ -311,7 +306,7 @@ public class A12ExtrasTests {
         Assert.EndsWith("\r\n\r\nloading", Ask("GET /loadstate HTTP/1.1", "Host: x", ""));
         OptimisedEnvBuild.Bob.IsLoading = false;
         Assert.EndsWith("\r\n\r\nfinished", Ask("GET /loadstate HTTP/1.1", "Host: x", ""));
-        Object.Destroy(host);
+        Object.Destroy(ipc);
         EngineLoop.RunFrames(2);
     }
 
