@@ -70,6 +70,9 @@ public static class Scenes {
         modes.Legends = new DisplayModeLegend[0];
         modes.DefaultVariableMaterial = new Material(Shader.Find("Standard"));
         modes.DefaultDiscreteMaterial = new Material(Shader.Find("Standard"));
+        modes.OtherMaterial = new Material(Shader.Find("Standard"));   // faded look of the objects a mode leaves out (scene art)
+        modes.CutLights = new GameObject[0];   // lights a faded scene turns off: none here
+        modes.Differential = false;   // the live view; a review comparison (DateRangeUI) turns it on
 
         camera.AddComponent<VEMouseUI>();
         camera.AddComponent<AlarmPointDisplay>().Icon = new Texture2D(20, 20);
@@ -82,6 +85,7 @@ public static class Scenes {
         pointers.AlertPointer = Pointer("Alert Pointer", overlay);
         pointers.ValuePointer = Pointer("Value Pointer", overlay);
         pointers.RingPointer = Pointer("Ring Pointer", overlay);
+        new GameObject("Indicator").transform.SetParent(pointers.RingPointer, false);   // RegisterRingData shows/hides the ring's "Indicator" part
         pointers.ChangePointer = Pointer("Change Pointer", overlay);
         ChangePopup popup = pointers.ChangePointer.gameObject.AddComponent<ChangePopup>();
         popup.Title = pointers.ChangePointer.Find("Heading").GetComponent<UnityEngine.UI.Text>();

@@ -58,4 +58,99 @@ public class A5DisplayTests {
         max.Aggregator = Sampler.AggregatorType.Total;
         Assert.Equal(15f, max.GetSingleValue(props.ToArray()));
     }
+    /// <summary>The scene's display modes with one "Temperature" mode, a tank at 20 and a pump at 70 carrying it, and a wall
+    /// carrying none; frames run so the scene has started.</summary>
+    static DisplayModeBase TwoAssets(out SharedVariable tank, out SharedVariable pump, out GameObject wall) {
+        Engine.Fresh();
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        DisplayModeBase dmb = DataCore.GetCore().GetComponent<DisplayModeBase>();
+        dmb.DisplayModes = new[] { new DisplayModeInfo { Name = "Temperature", Title = "Temperature", ReplaceOthers = true,
+            DefaultRange = new Vector2(0, 100), VariableMaterial = new Material(Shader.Find("Standard")) { name = "Temp" } } };
+        tank = Var(Cube("Tank", 0), "Temperature", "20");
+        pump = Var(Cube("Pump", 3), "Temperature", "70");
+        wall = Cube("Wall", 6);
+        EngineLoop.RunFrames(2);
+        return dmb;
+    }
+
+    static GameObject Cube(string name, float x) {
+        GameObject g = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        g.name = name;
+        g.transform.position = new Vector3(x, 0, 0);
+        return g;
+    }
+
+    static float Level(Component c) {
+        var block = new MaterialPropertyBlock();
+        c.GetComponent<Renderer>().GetPropertyBlock(block);
+        return block.GetFloat("_Level");
+    }
+
+    // A5.1: the visionmode step colours the mode's assets along its scale, fades the rest, and the mode UI shows the name
+    // and the range; switching the mode off puts every object back.
+    [Fact]
+    public void VisionModeColoursAssetsFadesOthersAndReverts() {
+        DisplayModeBase dmb = TwoAssets(out SharedVariable tank, out SharedVariable pump, out GameObject wall);
+        Material wallLook = wall.GetComponent<Renderer>().sharedMaterial;
+        GameObject panel = new GameObject("Mode UI");
+        var ui = panel.AddComponent<DisplayModeUI>();
+        ui.ModeName = new GameObject("Name").AddComponent<UnityEngine.UI.Text>();
+        ui.ModeRange = new GameObject("Range").AddComponent<UnityEngine.UI.Text>();
+        ui.DMB = dmb;
+
+        StandaloneScriptPoint.RunScriptStep(new visionmode { Name = "Temperature" });
+        EngineLoop.RunFrames(3);
+        Assert.Equal(0f, Level(tank));
+        Assert.Equal(1f, Level(pump));
+        Assert.StartsWith("Temp", tank.GetComponent<Renderer>().sharedMaterial.name);
+        Assert.Equal(dmb.DefaultOtherAlpha, wall.GetComponent<Renderer>().sharedMaterial.color.a);
+        Assert.Equal("Temperature", ui.ModeName.text);
+        Assert.Equal("20 - 70", ui.ModeRange.text);
+
+        StandaloneScriptPoint.RunScriptStep(new visionmode { Name = "" });
+        EngineLoop.RunFrames(2);
+        Assert.Same(wallLook, wall.GetComponent<Renderer>().sharedMaterial);
+        Assert.Same(wallLook, tank.GetComponent<Renderer>().sharedMaterial);
+    }
+
+    // A5.2: lockrange holds the scale while values change, unlockrange lets it follow them, the scene range mode only widens.
+    [Fact]
+    public void RangeStepsLockUnlockAndWiden() {
+        DisplayModeBase dmb = TwoAssets(out SharedVariable tank, out SharedVariable pump, out _);
+        dmb.ModeName = "Temperature";
+        EngineLoop.RunFrames(2);
+        StandaloneScriptPoint.RunScriptStep(new lockrange { minimum = "0", maximum = "100" });
+        pump.Set("90");
+        EngineLoop.RunFrames(2);
+        Assert.Equal("0 - 100", dmb.Range);
+        Assert.Equal(0.9f, Level(pump), 3);
+
+        StandaloneScriptPoint.RunScriptStep(new unlockrange());
+        EngineLoop.RunFrames(2);
+        Assert.Equal("20 - 90", dmb.Range);
+
+        dmb.SetRangeMode(DisplayModeBase.RangeMode.scene);
+        EngineLoop.RunFrames(1);
+        pump.Set("50");
+        EngineLoop.RunFrames(2);
+        Assert.Equal("20 - 90", dmb.Range);
+    }
+
+    // A5.4: ring markers with their values sit on the highest and lowest assets; the values follow the data.
+    [Fact]
+    public void IndicatorsMarkHighestAndLowest() {
+        DisplayModeBase dmb = TwoAssets(out SharedVariable tank, out SharedVariable pump, out _);
+        PointerOverlayUI pointers = Camera.main.GetComponent<PointerOverlayUI>();
+        dmb.ModeName = "Temperature";
+        EngineLoop.RunFrames(3);
+        Assert.Same(pump.gameObject, pointers.HighValue.G);
+        Assert.Equal("70", pointers.HighValue.ValueText.text);
+        Assert.Same(tank.gameObject, pointers.LowValue.G);
+        Assert.Equal("Lowest: ", pointers.LowValue.Item.Find("Heading").GetComponent<UnityEngine.UI.Text>().text);
+
+        tank.Set("35");
+        EngineLoop.RunFrames(3);
+        Assert.Equal("35", pointers.LowValue.ValueText.text);
+        Assert.Same(tank.gameObject, dmb.GetLowestValue());
+    }
 }

@@ -699,6 +699,7 @@ public partial class DisplayModeBase : MonoBehaviour, EscapableAction {
         }
 
         InTransition = false;
+        LoadingTransition = false;
         ScreenTransition.SetBool("Transitioning", false);
         RefreshIndicators();
     }
