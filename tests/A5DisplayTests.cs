@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -152,5 +153,76 @@ public class A5DisplayTests {
         EngineLoop.RunFrames(3);
         Assert.Equal("35", pointers.LowValue.ValueText.text);
         Assert.Same(tank.gameObject, dmb.GetLowestValue());
+    }
+    /// <summary>A legend panel as the scene holds one: panel / group / entry template (image with a text).</summary>
+    static GameObject LegendTemplate() {
+        var panel = new GameObject("Legend Panel").AddComponent<RectTransform>();
+        var group = new GameObject("Group").AddComponent<RectTransform>();
+        group.SetParent(panel, false);
+        var entry = new GameObject("Entry");
+        entry.AddComponent<RectTransform>().SetParent(group, false);
+        entry.AddComponent<UnityEngine.UI.Image>();
+        new GameObject("Label").AddComponent<UnityEngine.UI.Text>().transform.SetParent(entry.transform, false);
+        return entry;
+    }
+
+    static UnityEngine.UI.Text[] Entries(GameObject template) {
+        return template.transform.parent.GetComponentsInChildren<UnityEngine.UI.Text>().Where(t => t.transform.parent.gameObject != template).ToArray();
+    }
+
+    // A5.3: a legend lists its table's colours by name; a summary entry click makes and selects that mode; a relationship
+    // legend entry selects an existing mode.
+    [Fact]
+    public void LegendsListColoursAndClicksSelectModes() {
+        DisplayModeBase dmb = TwoAssets(out _, out _, out _);
+        var table = new ColourLookupTable();
+        table.Set(0, "Stopped", Color.red);
+        table.Set(1, "Running", Color.green);
+        GameObject template = LegendTemplate();
+        var legend = template.transform.parent.parent.gameObject.AddComponent<DisplayModeLegend>();
+        legend.LegendBase = template;
+        legend.Tables = new[] { table };
+        var entries = Entries(template);
+        Assert.Equal(new[] { "Stopped", "Running" }, entries.Select(t => t.text));
+        Assert.Equal(new Color(1, 0, 0, 0.65f), entries[0].transform.parent.GetComponent<UnityEngine.UI.Image>().color);
+
+        legend.SummaryFields = new[] { "Run Hours" };
+        EngineLoop.Post(() => legend.SummaryMode = true);   // in a frame, as the additional-data load sets it
+        EngineLoop.RunFrames(1);
+        Entries(template).Single().transform.parent.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        Assert.Equal("Run Hours", dmb.ModeName);
+        Assert.Contains(dmb.DisplayModes, m => m.Name == "Run Hours" && m.Special == DisplayModeInfo.SpecialMode.discretefocus);
+
+        GameObject relTemplate = LegendTemplate();
+        var rels = relTemplate.transform.parent.parent.gameObject.AddComponent<RelationshipLegend>();
+        rels.LegendBase = relTemplate;
+        rels.CreateRelationship("Temperature", Color.blue);
+        Assert.True(rels.RelationshipExists("Temperature"));
+        rels.LegendClick("Temperature");
+        Assert.Equal("Temperature", dmb.ModeName);
+        Assert.Equal(2, dmb.DisplayModes.Length);
+    }
+
+    // A5.12: a mode with a colour table tints each asset with its value's colour; a DisplayMode marked for vision modes
+    // only keeps its object hidden in the normal view.
+    [Fact]
+    public void ColourTablesTintPerValueAndModeOnlyObjectsStayHidden() {
+        DisplayModeBase dmb = TwoAssets(out SharedVariable tank, out SharedVariable pump, out GameObject wall);
+        var table = new ColourLookupTable();
+        table.Set(0, "Stopped", Color.red);
+        table.Set(1, "Running", Color.green);
+        dmb.DisplayModes = new[] { new DisplayModeInfo { Name = "Running", ColourLookup = table, DefaultRange = new Vector2(0, 1) } };
+        Var(tank.gameObject, "Running", "0");
+        Var(pump.gameObject, "Running", "1");
+        GameObject marker = Cube("Flow Marker", 9);
+        marker.AddComponent<DisplayMode>().Visible = DisplayMode.Visibility.vmodeonly;
+        dmb.ModeName = "Running";
+        EngineLoop.RunFrames(3);
+        var block = new MaterialPropertyBlock();
+        tank.GetComponent<Renderer>().GetPropertyBlock(block);
+        Assert.Equal(Color.red, block.GetColor("_Color"));
+        pump.GetComponent<Renderer>().GetPropertyBlock(block);
+        Assert.Equal(Color.green, block.GetColor("_Color"));
+        Assert.False(marker.GetComponent<Renderer>().enabled);
     }
 }
