@@ -225,4 +225,24 @@ public class A5DisplayTests {
         Assert.Equal(Color.green, block.GetColor("_Color"));
         Assert.False(marker.GetComponent<Renderer>().enabled);
     }
+    // A5.11: the mode registers the regions its assets sit in; switching a region off (as the region menus do) leaves its
+    // assets out, so the scale spans only the regions still shown.
+    [Fact]
+    public void RegionsAreFoundAndASwitchedOffRegionDropsOutOfTheScale() {
+        DisplayModeBase dmb = TwoAssets(out SharedVariable tank, out SharedVariable pump, out _);
+        Var(Cube("Boiler", -3), "Temperature", "40").transform.SetParent(tank.transform);
+        GameObject north = new GameObject("North"), south = new GameObject("South");
+        north.AddComponent<DisplayRegion>().Name = "North Plant";
+        south.AddComponent<DisplayRegion>().Name = "South Plant";
+        tank.transform.SetParent(north.transform);
+        pump.transform.SetParent(south.transform);
+        dmb.ModeName = "Temperature";
+        EngineLoop.RunFrames(3);
+        Assert.Equal(new[] { "North Plant", "South Plant" }, dmb.Regions.Select(r => r.Region.Name).OrderBy(n => n));
+        Assert.Equal("20 - 70", dmb.Range);
+
+        dmb.Activate(south, false);
+        EngineLoop.RunFrames(2);
+        Assert.Equal("20 - 40", dmb.Range);
+    }
 }
