@@ -73,6 +73,10 @@ public static class Scenes {
         modes.OtherMaterial = new Material(Shader.Find("Standard"));   // faded look of the objects a mode leaves out (scene art)
         modes.CutLights = new GameObject[0];   // lights a faded scene turns off: none here
         modes.Differential = false;   // the live view; a review comparison (DateRangeUI) turns it on
+        modes.OnlyVoxelAssetsOn = ~0;   // bar charts and voxels may stand on assets of every layer
+        GameObject barShape = GameObject.CreatePrimitive(PrimitiveType.Cube);   // the bar (and voxel) mesh is a unit cube (scene art)
+        modes.BargraphMesh = barShape.GetComponent<MeshFilter>().sharedMesh;
+        Object.DestroyImmediate(barShape);
 
         camera.AddComponent<VEMouseUI>();
         camera.AddComponent<AlarmPointDisplay>().Icon = new Texture2D(20, 20);

@@ -245,4 +245,26 @@ public class A5DisplayTests {
         EngineLoop.RunFrames(2);
         Assert.Equal("20 - 40", dmb.Range);
     }
+    // A5.5: the chart option of the visual toolbar stands a bar on each asset of the mode, its height following the value
+    // within the property's range; turning it off removes the bars.
+    [Fact]
+    public void ChartOptionStandsBarsSizedByValue() {
+        DisplayModeBase dmb = TwoAssets(out SharedVariable tank, out SharedVariable pump, out _);
+        tank.Maximum = pump.Maximum = 100;
+        var toolbar = new GameObject("Visual Options").AddComponent<IconToolbar>();
+        toolbar.DMB = dmb;
+        toolbar.ToggleBarChart = toolbar.gameObject.AddComponent<UnityEngine.UI.Image>();
+        dmb.ModeName = "Temperature";
+        EngineLoop.RunFrames(3);
+        IconToolbar.SetOption("chart", true);
+        EngineLoop.RunFrames(3);
+        Transform bar = tank.transform.Find("Voxel0");
+        Assert.Equal(1.6f, bar.localScale.y, 3);
+        Assert.Equal(5.6f, pump.transform.Find("Voxel0").localScale.y, 3);
+        Assert.True(IconToolbar.GetOption("chart"));
+
+        IconToolbar.SetOption("chart", false);
+        EngineLoop.RunFrames(1);
+        Assert.Null(tank.transform.Find("Voxel0"));
+    }
 }
