@@ -267,4 +267,34 @@ public class A5DisplayTests {
         EngineLoop.RunFrames(1);
         Assert.Null(tank.transform.Find("Voxel0"));
     }
+    // A5.8: a gradient behaviour colours its mesh in bands along the axis from its properties' values and reports their
+    // range; a per-vertex map on a PLY mesh becomes the mesh's second UVs with the value range.
+    [Fact]
+    public void ComplexDisplaysColourBandsAndVertexValues() {
+        Engine.Fresh();
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        EngineLoop.RunFrames(1);
+        GameObject slab = GameObject.CreatePrimitive(PrimitiveType.Plane);   // an 11 x 11 vertex grid, x and z from -5 to 5
+        Var(slab, "Inlet", "20");
+        Var(slab, "Outlet", "70");
+        new DynamicGradient { gameObject = slab, Axis = "1,0,0", Properties = "Inlet,Outlet" }.Apply();   // as the builder applies a "gradient" behaviour
+        DisplayGradient bands = slab.GetComponent<DisplayGradient>();
+        Assert.Equal(new Vector2(20, 70), bands.GetRange());
+        Mesh mesh = slab.GetComponent<MeshFilter>().mesh;
+        int inlet = System.Array.FindIndex(mesh.vertices, v => v.x < -4), outlet = System.Array.FindIndex(mesh.vertices, v => v.x > 1 && v.x < 4);
+        Assert.Equal(Color.black, mesh.colors[inlet]);
+        Assert.Equal(Color.white, mesh.colors[outlet]);
+
+        GameObject scan = PLYImport.ImportPLYFile("ply\nformat ascii 1.0\nelement vertex 3\nproperty float x\nproperty float y\nproperty float z\n" +
+            "element face 1\nproperty list uchar int vertex_indices\nend_header\n0 0 0\n1 0 0\n0 1 0\n3 0 1 2\n");
+        scan.GetComponent<DisplayModeVertexMaps>().Maps.Add(new DisplayModeVertexMaps.DisplayModeVertexMap { Property = "Temperature", Values = new[] { 5f, 9f, 7f } });
+        var display = scan.AddComponent<StaticMeshDataDisplay>();
+        display.Property = "Temperature";
+        display.MatToUse = new Material(Shader.Find("Standard")) { name = "Vertex Values" };
+        display.Activate();
+        Assert.Equal(new Vector2(5, 9), display.GetRange());
+        Mesh scanned = scan.GetComponentInChildren<MeshFilter>().mesh;
+        Assert.Equal(new[] { 5f, 7f, 9f }, scanned.uv2.Select(uv => uv.x).OrderBy(x => x));
+        Assert.Same(display.MatToUse, scan.GetComponentInChildren<MeshRenderer>().sharedMaterial);
+    }
 }
