@@ -165,6 +165,7 @@ public static class Scenes {
         events.SetActive(true);
         igloo.SetActive(true);
         environment.SetActive(true);
+        builder.LevelControl.SetActive(true);   // the level list is on screen from the start (LevelUI.Instance, where AOE volumes join a level)
     }
 
     /// <summary>The Igloo camera rig prefabs that IglooCameraCreator instantiates by type: the rig with its stereo

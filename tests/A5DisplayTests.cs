@@ -297,4 +297,45 @@ public class A5DisplayTests {
         Assert.Equal(new[] { 5f, 7f, 9f }, scanned.uv2.Select(uv => uv.x).OrderBy(x => x));
         Assert.Same(display.MatToUse, scan.GetComponentInChildren<MeshRenderer>().sharedMaterial);
     }
+    static AreaOfEffect Effect(string name, Vector3 at, float size, float value) {
+        var e = new GameObject(name).AddComponent<AreaOfEffect>();
+        e.transform.position = at;
+        e.Size = size;
+        e.Value = value;
+        return e;
+    }
+
+    // A5.9: enabling the area-of-effect renderer clusters nearby effects: a lone one becomes a sphere of its size, three
+    // close ones a hull whose vertices carry their values; disabling it removes what it drew.
+    [Fact]
+    public void AreasOfEffectBecomeSpheresAndHulls() {
+        Engine.Fresh(0.25f);
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        EngineLoop.RunFrames(1);
+        Effect("Leak", new Vector3(50, 0, 0), 2, 0.5f);
+        Effect("Gas A", Vector3.zero, 3, 0.2f);
+        Effect("Gas B", new Vector3(2, 0, 0), 3, 0.4f);
+        Effect("Gas C", new Vector3(0, 2, 0), 3, 0.9f);
+        GameObject host = new GameObject("AOE");
+        host.SetActive(false);
+        var engine = host.AddComponent<AOEEngine>();
+        engine.AOEMaterial = new Material(Shader.Find("Standard"));
+        engine.AOEPointMaterial = new Material(Shader.Find("Standard"));
+        host.SetActive(true);
+        EngineLoop.RunFrames(2);
+
+        GameObject sphere = GameObject.Find("AOE Radius Sphere #0") ?? GameObject.Find("AOE Radius Sphere #1");
+        Assert.Equal(new Vector3(50, 0, 0), sphere.transform.position);
+        Assert.Equal(Vector3.one * 2, sphere.transform.localScale);
+        Assert.Equal(0.5f, sphere.GetComponent<Renderer>().material.GetFloat("_Measurement"));
+        GameObject hull = GameObject.Find("AOE Cluster Hull #0") ?? GameObject.Find("AOE Cluster Hull #1");
+        Mesh shape = hull.GetComponent<MeshFilter>().sharedMesh;
+        Assert.True(shape.triangles.Length >= 3 * 4);
+        Assert.Contains(shape.colors, c => System.Math.Abs(c.r - 0.9f) < 1e-4);
+
+        host.SetActive(false);
+        EngineLoop.RunFrames(1);
+        Assert.Null(GameObject.Find(sphere.name));
+        Assert.Null(GameObject.Find(hull.name));
+    }
 }
