@@ -73,6 +73,8 @@ public static class Scenes {
         modes.OtherMaterial = new Material(Shader.Find("Standard"));   // faded look of the objects a mode leaves out (scene art)
         modes.CutLights = new GameObject[0];   // lights a faded scene turns off: none here
         modes.Differential = false;   // the live view; a review comparison (DateRangeUI) turns it on
+        modes.VertexValueMaterial = new Material(Shader.Find("Standard"));   // looks of meshes coloured per vertex by historical data (scene art)
+        modes.TranslucentVertexValueMaterial = new Material(Shader.Find("Standard"));
         modes.OnlyVoxelAssetsOn = ~0;   // bar charts and voxels may stand on assets of every layer
         GameObject barShape = GameObject.CreatePrimitive(PrimitiveType.Cube);   // the bar (and voxel) mesh is a unit cube (scene art)
         modes.BargraphMesh = barShape.GetComponent<MeshFilter>().sharedMesh;

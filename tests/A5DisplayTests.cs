@@ -268,7 +268,7 @@ public class A5DisplayTests {
         Assert.Null(tank.transform.Find("Voxel0"));
     }
     // A5.8: a gradient behaviour colours its mesh in bands along the axis from its properties' values and reports their
-    // range; a per-vertex map on a PLY mesh becomes the mesh's second UVs with the value range.
+    // range (the static mesh display is run by A5.7).
     [Fact]
     public void ComplexDisplaysColourBandsAndVertexValues() {
         Engine.Fresh();
@@ -284,18 +284,6 @@ public class A5DisplayTests {
         int inlet = System.Array.FindIndex(mesh.vertices, v => v.x < -4), outlet = System.Array.FindIndex(mesh.vertices, v => v.x > 1 && v.x < 4);
         Assert.Equal(Color.black, mesh.colors[inlet]);
         Assert.Equal(Color.white, mesh.colors[outlet]);
-
-        GameObject scan = PLYImport.ImportPLYFile("ply\nformat ascii 1.0\nelement vertex 3\nproperty float x\nproperty float y\nproperty float z\n" +
-            "element face 1\nproperty list uchar int vertex_indices\nend_header\n0 0 0\n1 0 0\n0 1 0\n3 0 1 2\n");
-        scan.GetComponent<DisplayModeVertexMaps>().Maps.Add(new DisplayModeVertexMaps.DisplayModeVertexMap { Property = "Temperature", Values = new[] { 5f, 9f, 7f } });
-        var display = scan.AddComponent<StaticMeshDataDisplay>();
-        display.Property = "Temperature";
-        display.MatToUse = new Material(Shader.Find("Standard")) { name = "Vertex Values" };
-        display.Activate();
-        Assert.Equal(new Vector2(5, 9), display.GetRange());
-        Mesh scanned = scan.GetComponentInChildren<MeshFilter>().mesh;
-        Assert.Equal(new[] { 5f, 7f, 9f }, scanned.uv2.Select(uv => uv.x).OrderBy(x => x));
-        Assert.Same(display.MatToUse, scan.GetComponentInChildren<MeshRenderer>().sharedMaterial);
     }
     static AreaOfEffect Effect(string name, Vector3 at, float size, float value) {
         var e = new GameObject(name).AddComponent<AreaOfEffect>();
@@ -337,5 +325,41 @@ public class A5DisplayTests {
         EngineLoop.RunFrames(1);
         Assert.Null(GameObject.Find(sphere.name));
         Assert.Null(GameObject.Find(hull.name));
+    }
+    // A5.7: a mode marked for additional data asks the server for it on switching; the per-vertex values it sends for an
+    // asset colour that asset's PLY mesh through a static mesh display.
+    [Fact]
+    public void AdditionalDataColoursAMeshPerVertex() {
+        string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ardi-" + System.IO.Path.GetRandomFileName());
+        System.IO.Directory.CreateDirectory(folder);
+        System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "vertexvalues.csv"), "property,asset,values\nTemperature,2,5,9,7\n");
+        var server = new ArdiServer.ArdiStandIn(folder, ArdiServer.ArdiStandIn.FreePort());
+        server.Start();
+        try {
+            Engine.Fresh(0.1f);
+            EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+            ARDIServer ardi = DataCore.GetCore().GetComponent<ARDIServer>();   // pointed at the stand-in, never connected
+            ardi.Passive = true;
+            ardi.WebServerURL = "127.0.0.1:" + server.WebPort;
+            ardi.WebPortNumber = server.WebPort;
+            EngineLoop.RunFrames(1);
+            DisplayModeBase dmb = DataCore.GetCore().GetComponent<DisplayModeBase>();
+            dmb.DisplayModes = new[] { new DisplayModeInfo { Name = "Temperature", AdditionalData = true, DefaultRange = new Vector2(0, 10) } };
+            GameObject scan = PLYImport.ImportPLYFile("ply\nformat ascii 1.0\nelement vertex 3\nproperty float x\nproperty float y\nproperty float z\n" +
+                "element face 1\nproperty list uchar int vertex_indices\nend_header\n0 0 0\n1 0 0\n0 1 0\n3 0 1 2\n");
+            scan.GetComponentInChildren<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));   // as the builder dresses a level
+            var id = scan.AddComponent<Identity>();
+            id.ARDIID = 2;
+            id.Name = "Kiln Scan";
+            SearchIndex.Refresh();
+
+            dmb.ModeName = "Temperature";
+            Assert.True(EngineLoop.RunUntil(() => { System.Threading.Thread.Sleep(1); return scan.GetComponent<StaticMeshDataDisplay>() != null; }, 5000));
+            var display = scan.GetComponent<StaticMeshDataDisplay>();
+            Assert.Equal(new Vector2(5, 9), display.GetRange());
+            Assert.Equal(new[] { 5f, 7f, 9f }, scan.GetComponentInChildren<MeshFilter>().mesh.uv2.Select(uv => uv.x).OrderBy(x => x));
+            Assert.Same(dmb.VertexValueMaterial, scan.GetComponentInChildren<MeshRenderer>().sharedMaterial);
+        }
+        finally { server.Stop(); }
     }
 }

@@ -162,6 +162,7 @@ namespace ArdiServer {
                     case "/api/setarlocation.php": return SetLocation(q);
                     case "/api/ve/pipework": return Pipework(q);
                     case "/api/asset/effects": return Effects(q);
+                    case "/api/ve/getadditionaldata": return AdditionalData(q["propname"]);
                     case "/api/saveconnection": return SaveConnection(q);
                     case "/api/measurement": return Measurement(q["code"]);
                     case "/tools/digitaltexture/gettexture": return FileReply(PathOf("digitaltextures/" + q["property"] + "_" + q["value"] + ".png"), "image/png");
@@ -430,6 +431,17 @@ namespace ArdiServer {
         }
 
         // asset/effects: POST stores the effect and its atr_ attributes in effects/{id}.txt; GET lists them as behaviours.
+        // getadditionaldata: the rows of additional.csv (property,asset,propname,value,units) and vertexvalues.csv
+        // (property,asset,values) of the asked mode, whatever the time asked.
+        Response AdditionalData(string mode) {
+            var sb = new StringBuilder("<additionaldata>");
+            foreach (var r in Rows("additional.csv").Where(r => r[0] == mode))
+                sb.Append("<addproperty asset=\"" + r[1] + "\" propname=\"" + X(r[2]) + "\" value=\"" + X(r[3]) + "\" units=\"" + X(r[4]) + "\"/>");
+            foreach (var r in Rows("vertexvalues.csv").Where(r => r[0] == mode))
+                sb.Append("<content format=\"vertexvalues\" asset=\"" + r[1] + "\">" + X(r[2]) + "</content>");
+            return Response.Text(sb + "</additionaldata>");
+        }
+
         Response Effects(Request q) {
             string f = PathOf("effects/" + q["id"] + ".txt");
             if (q.Method == "POST") {
