@@ -103,8 +103,13 @@ public static class Scenes {
         dss.Heartbeat = Prepare("Heartbeat").AddComponent<UnityEngine.UI.Image>();
         TimeControlUI timeControl = Prepare("Time Control").AddComponent<TimeControlUI>();
         timeControl.ProfileButton = Prepare("Profile Button");
-        core.AddComponent<ARDIHistoryPlayback>().TimeControl = timeControl;
-        core.AddComponent<DataChangeRecorder>();
+        ARDIHistoryPlayback history = core.AddComponent<ARDIHistoryPlayback>();
+        history.TimeControl = timeControl;
+        TimePanel(timeControl, history);
+        // The recorder and the data sources know each other: the sources hand it their values, it snapshots them.
+        DataChangeRecorder recorder = core.AddComponent<DataChangeRecorder>();
+        recorder.LiveSource = dss; recorder.HistorySource = history;
+        dss.Recorder = recorder; history.Recorder = recorder;
         core.AddComponent<RelationshipDetails>();
         core.AddComponent<RelationshipVis>();
         core.AddComponent<PropertyFlowManager>();
@@ -157,6 +162,41 @@ public static class Scenes {
         events.SetActive(true);
         igloo.SetActive(true);
         environment.SetActive(true);
+        timeControl.gameObject.SetActive(true);
+    }
+
+    /// <summary>The time-travel panel as the scene holds it: its link to the historian, the texts, buttons and
+    /// overlays that TimeControlUI drives, the calendar (Row1..Row6 of CAL1..CAL7 day texts), the range scroller
+    /// and the pop-up list it offers choices in.</summary>
+    static void TimePanel(TimeControlUI t, ARDIHistoryPlayback history) {
+        t.ARDIPlaybackEngine = history;
+        t.gameObject.AddComponent<Animator>();
+        System.Func<string, GameObject> part = n => { var g = new GameObject(n); g.transform.SetParent(t.transform, false); return g; };
+        System.Func<string, UnityEngine.UI.Text> text = n => part(n).AddComponent<UnityEngine.UI.Text>();
+        System.Func<string, UnityEngine.UI.Button> button = n => part(n).AddComponent<UnityEngine.UI.Button>();
+        t.TimeText = text("Time"); t.StateText = text("State"); t.SubStateText = text("Sub State");
+        t.SpanTextA = text("Span A"); t.SpanTextB = text("Span B"); t.SpeedIndicator = text("Speed");
+        t.ComparisonTimeText = text("Comparison Time"); t.ComparisonTimeSubtitle = text("Comparison Subtitle");
+        t.Hours = text("Hours"); t.Minutes = text("Minutes"); t.Seconds = text("Seconds");
+        t.SpeedUpButton = button("Speed Up"); t.SlowDownButton = button("Slow Down"); t.StopButton = button("Stop");
+        t.PlayButton = part("Play").AddComponent<UnityEngine.UI.Image>();
+        t.SpeedDisplay = part("Speed Display"); t.PlaybackControl = part("Playback Control"); t.RangeControl = part("Range Control");
+        t.Aggregator = part("Aggregator"); text("Aggregation").transform.SetParent(t.Aggregator.transform, false);
+        t.CompareControl = part("Compare Control"); text("Compare").transform.SetParent(t.CompareControl.transform, false);
+        t.BufferOverlay = part("Buffer Overlay"); t.BufferOverlay.AddComponent<Animator>(); t.BufferOverlay.SetActive(false);
+        t.Keypad = part("Keypad"); t.Keypad.SetActive(false);
+        t.TimeEditor = part("Time Editor"); t.TimeEditorPanel = part("Time Editor Panel"); t.TimeEditor.SetActive(false);
+        t.SpanEditor = part("Span Editor"); t.SpanEditor.SetActive(false); t.SpanTotalLength = text("Span Length");
+        t.YearButton = text("Year").gameObject; t.MonthButton = text("Month").gameObject;
+        t.TimeSlider = part("Time Slider").AddComponent<UnityEngine.UI.Slider>();
+        t.CalendarBase = part("Calendar");
+        for (int r = 1; r <= 6; r++) {
+            var row = new GameObject("Row" + r); row.AddComponent<RectTransform>().SetParent(t.CalendarBase.transform, false);
+            for (int c = 1; c <= 7; c++) new GameObject("CAL" + c).AddComponent<UnityEngine.UI.Text>().transform.SetParent(row.transform, false);
+        }
+        t.TimeScroller = part("Time Scroller").AddComponent<TimeshiftUI>();
+        t.TimeScroller.Scroller = part("Scroller").AddComponent<UnityEngine.UI.Slider>();
+        t.PopupUI = t.PopupList = Prepare("Popup List").AddComponent<PopupListMenu>();
     }
 
     /// <summary>The Igloo camera rig prefabs that IglooCameraCreator instantiates by type: the rig with its stereo

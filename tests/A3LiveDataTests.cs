@@ -1,9 +1,11 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using ARDI;
 using ArdiServer;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class A3LiveDataTests {
@@ -223,6 +225,51 @@ public class A3LiveDataTests {
             Assert.Equal(1, answer);
             Assert.True(ardi.LoggedIn && ardi.IsAdmin);
             Assert.Contains("/api/asset/info?id=2&apicode=", ardi.Sign("http://x/api/asset/info?id=2"));
+        }
+        finally { server.Stop(); }
+    }
+
+    const string BoilerValues = "asset,property,node,units,min,max\n2,3,measurement,C,0,100\n";
+    const string BoilerLive = "code,value\n2:3:measurement,21.5\n";
+
+    /// <summary>The boiler's temperature bound to the scene's live feed, once it shows the live value.</summary>
+    static SharedVariable LiveBoiler() {
+        var temp = new GameObject("Boiler").AddComponent<SharedVariable>();
+        temp.Name = "Temperature"; temp.Value = "0";
+        DataCore.GetCore().GetComponent<DynamicServerSource>().AddData(temp, "2:3:measurement", false);
+        Assert.True(Until(() => temp.Value == "21.5"));
+        return temp;
+    }
+
+    [Fact]
+    public void TimePanelTravelsToThePickedDayAndShowsTheRangeAndAComparison() {
+        var server = Server(0, "values.csv", BoilerValues, "live.csv", BoilerLive, "history.csv",
+            "code,time,value\n2:3:measurement,2026-01-04 08:00:00,5\n2:3:measurement,2026-01-05 08:00:00,15\n2:3:measurement,2026-01-05 08:01:00,25\n");
+        try {
+            SceneLink(server);
+            var history = DataCore.GetCore().GetComponent<ARDIHistoryPlayback>();
+            SharedVariable temp = LiveBoiler();
+            TimeControlUI panel = TimeControlUI.Instance;
+            DateTime at = new DateTime(2026, 1, 5, 8, 0, 30, DateTimeKind.Utc).ToLocalTime();
+            panel.CurrentDate = new DateTime(at.Year, at.Month, 20, 0, 0, 0);
+            panel.ShowTimeEditor();
+            panel.CalendarBase.GetComponentsInChildren<Text>().First(t => t.text == at.Day.ToString("00")).GetComponent<Button>().onClick.Invoke();
+            panel.SetTime(at.Hour, at.Minute, at.Second);
+            panel.CommitTime();
+            Assert.True(Until(() => history.Status == ARDIHistoryPlayback.HistorianStatus.playback && temp.Value != "21.5"));
+            Assert.Equal(15f, temp.AsFloat);
+            EngineLoop.RunFrames(1);
+            Assert.Equal(at.ToString("HH:mm:ss"), panel.StateText.text);
+
+            panel.JumpTo(at.AddMinutes(-1), at.AddMinutes(1));
+            Assert.Equal(at.AddMinutes(-1), panel.TimeScroller.MinRange);
+            Assert.Contains(at.ToString("dd/MM/yyyy"), panel.SpanTextB.text);
+            DateTime dayBefore = at.AddDays(-1);
+            panel.CompareTo(dayBefore, dayBefore.AddMinutes(2));
+            Assert.True(Until(() => history.ComparisonStatus == ARDIHistoryPlayback.HistorianStatus.playback));
+            Assert.True(DataCore.GetCore().GetComponent<DisplayModeBase>().Differential);
+            EngineLoop.RunFrames(1);
+            Assert.Equal(dayBefore.ToString("dd/MM/yyyy"), panel.ComparisonTimeSubtitle.text);
         }
         finally { server.Stop(); }
     }
