@@ -273,4 +273,57 @@ public class A3LiveDataTests {
         }
         finally { server.Stop(); }
     }
+
+    [Fact]
+    public void RecordingWritesTheLiveChangesOfTheSessionAsAnAnimationScript() {
+        var server = Server(0, "values.csv", BoilerValues, "live.csv", BoilerLive);
+        string file = null;
+        try {
+            SceneLink(server);
+            SharedVariable temp = LiveBoiler();
+            var recorder = DataCore.GetCore().GetComponent<DataChangeRecorder>();
+            DataChangeRecorder.BeginSession("Shift");
+            recorder.Recording = true;
+            file = recorder.Filename;
+            server.SetLive("2:3:measurement", "30");
+            Assert.True(Until(() => temp.Value == "30"));
+            recorder.Recording = false;
+            Assert.Matches(@"Recordings[\\/]Shift\d+(_\d+){5}_Live\.script$", file);
+            Assert.Equal("<animatedata asset=\"2\" property=\"3\" value=\"30\" duration=\"1\"/>", File.ReadAllText(file).Trim());
+        }
+        finally {
+            server.Stop();
+            if (file != null) File.Delete(file);
+        }
+    }
+
+    [Fact]
+    public void RecordingOpenedFromAMenuLinkReplaysItsValuesOverTime() {
+        var server = Server(0, "values.csv", BoilerValues, "live.csv", BoilerLive);
+        string file = Path.Combine(Path.GetTempPath(), "rec-" + Path.GetRandomFileName() + ".csv");
+        try {
+            SceneLink(server);
+            SharedVariable temp = LiveBoiler();
+            var history = DataCore.GetCore().GetComponent<ARDIHistoryPlayback>();
+            DateTime t0 = new DateTime(2026, 1, 5, 8, 0, 0);
+            File.WriteAllText(file, t0.ToString("s") + ",2:3:measurement,40\n" + t0.AddSeconds(30).ToString("s") + ",2:3:measurement,50\n"
+                + t0.AddSeconds(60).ToString("s") + ",2:3:measurement,60\n");
+            var link = new GameObject("Recording Link").AddComponent<URLButton>();
+            link.URL = "{" + file;
+            link.OpenURL();
+            Assert.True(Until(() => history.Status == ARDIHistoryPlayback.HistorianStatus.playback && temp.Value == "40"));
+            Assert.Equal(t0.AddSeconds(60), TimeControlUI.Instance.TimeScroller.MaxRange);
+
+            history.Mode = ARDIHistoryPlayback.HistorianMode.playback;
+            history.SetPlaybackSpeed(10);
+            EngineLoop.RunFrames(20);
+            Assert.Equal("40", temp.Value);
+            Assert.True(Until(() => temp.Value == "50"));
+            Assert.InRange(history.CurrentViewTime, t0.AddSeconds(30), t0.AddSeconds(32));
+        }
+        finally {
+            server.Stop();
+            File.Delete(file);
+        }
+    }
 }
