@@ -110,6 +110,9 @@ public static class Scenes {
         DataChangeRecorder recorder = core.AddComponent<DataChangeRecorder>();
         recorder.LiveSource = dss; recorder.HistorySource = history;
         dss.Recorder = recorder; history.Recorder = recorder;
+        // The older historian and its date-range panel, which MapUI and each other look for on DataCore; it plays the range back.
+        core.AddComponent<HistoryPlayback>().HType = HistoryPlayback.HistoryType.playback;
+        core.AddComponent<DateRangeUI>();
         core.AddComponent<RelationshipDetails>();
         core.AddComponent<RelationshipVis>();
         core.AddComponent<PropertyFlowManager>();

@@ -326,4 +326,29 @@ public class A3LiveDataTests {
             File.Delete(file);
         }
     }
+
+    [Fact]
+    public void DateRangePanelPlaysTheOlderHistoriansRangeBackWhileTheLiveFeedWaits() {
+        DateTime now = DateTime.UtcNow;
+        Func<DateTime, string, string> row = (t, v) => "2:3:measurement," + t.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "," + v + "\n";
+        var server = Server(0, "values.csv", BoilerValues, "live.csv", BoilerLive,
+            "history.csv", "code,time,value\n" + row(now.AddMinutes(-5), "15") + row(now.AddSeconds(3), "25"));
+        try {
+            SceneLink(server);
+            SharedVariable temp = LiveBoiler();
+            GameObject core = DataCore.GetCore();
+            var range = core.GetComponent<DateRangeUI>();
+            range.ShowRangeControl = true;   // MapUI's "Time Travel"
+            range.PlaybackMode();
+            core.GetComponent<HistoryPlayback>().EnableHistorian();
+            EngineLoop.RunFrames(1);
+            Input.mousePosition = new Vector3(250, Screen.height - 165, 0);   // the panel's GO
+            Input.SetMouseButton(0, true); EngineLoop.RunFrames(1); Input.SetMouseButton(0, false);
+            Assert.True(Until(() => temp.AsFloat >= 15f && temp.AsFloat < 17f));   // from the value in force at the start
+            Assert.False(range.ShowRangeControl);
+            Assert.True(core.GetComponent<DynamicServerSource>().Paused);
+            Assert.True(Until(() => temp.Value == "25"));
+        }
+        finally { server.Stop(); }
+    }
 }

@@ -67,6 +67,7 @@ public class HistoryPlayback : MonoBehaviour, EscapableAction {
 		if(Mode==HistorianMode.offline){
             Warmup();
 			Mode = HistorianMode.waiting;
+			DR.enabled=true;
 		}
 	}
 
