@@ -538,5 +538,63 @@ public class A10ResponsesTests {
         Assert.False(shake.enabled);
         Assert.Equal("Turn On", effects.Name);
     }
-}
 
+    [Fact]
+    public void DisplayOptionsHideEachKindTogetherAndRingsWearTheirStateTexture() {
+        string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ardi-" + System.IO.Path.GetRandomFileName());
+        System.IO.Directory.CreateDirectory(System.IO.Path.Combine(folder, "digitaltextures"));
+        System.IO.File.WriteAllBytes(System.IO.Path.Combine(folder, "digitaltextures", "3_1.png"), new Texture2D(2, 2).EncodeToPNG());
+        var server = new ArdiServer.ArdiStandIn(folder, ArdiServer.ArdiStandIn.FreePort());
+        server.Start();
+        try {
+            Engine.Fresh(0.1f);
+            EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+            GameObject core = DataCore.GetCore();
+            var ardi = core.GetComponent<ARDIServer>();   // the site's server, never connected (no licence asked)
+            ardi.Passive = true;
+            ardi.WebServerURL = "127.0.0.1:" + server.WebPort;
+            ardi.WebPortNumber = server.WebPort;
+            EngineLoop.RunFrames(1);
+            var display = core.GetComponent<PropertyDisplay>();
+            display.Digitals.Add(new PropertyDisplay.Digital { ID = 3, RingMode = 1 });   // as the site's configuration gives a STATUS property
+
+            GameObject pump = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            var running = pump.AddComponent<SharedVariable>();
+            running.Name = "Running"; running.Value = "1";
+            var rings = pump.AddComponent<RingThing>();
+            rings.RingBase = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
+            rings.RingBase.SetActive(false);
+            rings.AddDigital(running, 3, "Stopped", "Running");
+            GameObject marker = new GameObject("Marker"), grid = new GameObject("Grid");
+            PropertyDisplay.RegisterAs(marker, PropertyDisplay.VisionOption.indicators);
+            PropertyDisplay.RegisterAs(grid, PropertyDisplay.VisionOption.decorations);
+            Texture ringTexture = null;
+            Assert.True(EngineLoop.RunUntil(() => {
+                System.Threading.Thread.Sleep(1);
+                GameObject ring = GameObject.Find("Running");
+                ringTexture = ring == null ? null : ring.GetComponent<MeshRenderer>().material.GetTexture("_MainTex");
+                return ringTexture != null;
+            }, 5000));
+            Assert.Equal(2, ringTexture.width);
+
+            var ringsButton = new GameObject("Rings Button").AddComponent<UIToggleVision>();
+            ringsButton.Option = PropertyDisplay.VisionOption.rings;
+            ringsButton.StateObjects = new[] { new GameObject("Off"), new GameObject("On") };
+            ringsButton.Toggle();
+            EngineLoop.RunFrames(1);
+            Assert.Null(GameObject.Find("Running"));
+            Assert.False(ringsButton.StateObjects[1].activeSelf);
+            Assert.Equal(0, display.ToggleVisionOption(PropertyDisplay.VisionOption.indicators));
+            Assert.False(marker.activeSelf);
+            Assert.True(grid.activeSelf);
+            display.DisableVisionOption(PropertyDisplay.VisionOption.decorations);
+            Assert.False(grid.activeSelf);
+            Assert.Equal(2, display.ToggleVisionOption(PropertyDisplay.VisionOption.alarms));
+            Assert.Equal(PointerOverlayUI.AlarmMode.normalonly, display.Overlay.Alarms);
+            display.Init();   // the rings' choice is kept for the site
+            Assert.False(display.RingsOn);
+            Assert.True(display.IndicatorsOn);
+        }
+        finally { server.Stop(); }
+    }
+}
