@@ -357,4 +357,93 @@ public class A12ExtrasTests {
         Assert.InRange(probe.People[0].Location.x, 98f, 102f);
         Assert.InRange(probe.People[1].Location.z, -2f, 2f);
     }
+
+    /// <summary>The info panel that an AR scan fills: tag, name, description, a measurement row (value, name) and the
+    /// isolation plaque, with a collider to tap.</summary>
+    static GameObject MarkerPanel() {
+        var panel = new GameObject("Panel");
+        panel.SetActive(false);
+        panel.AddComponent<BoxCollider>();
+        System.Func<string, Transform, GameObject> text = (n, parent) => {
+            var g = new GameObject(n); g.transform.SetParent(parent, false); g.AddComponent<TextMesh>(); return g; };
+        text("Tag", panel.transform); text("Name", panel.transform);
+        text("Description", panel.transform).AddComponent<MeshRenderer>();
+        var measure = new GameObject("Measure");
+        measure.transform.SetParent(panel.transform, false);
+        text("Value", measure.transform); text("Label", measure.transform);
+        var plaque = new GameObject("IsoStatus");
+        plaque.transform.SetParent(panel.transform, false);
+        text("Isolation", plaque.transform);
+        return panel;
+    }
+
+    static string PanelText(Transform content, string path) { return content.Find(path).GetComponent<TextMesh>().text; }
+
+    [Fact]
+    public void ArMarkerScanShowsTheAssetsPanelAndATapLocksItInView() {
+        string folder = Path.Combine(Path.GetTempPath(), "ardi-" + Path.GetRandomFileName());
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "assets.csv"), "id,name,env,model,position,rotation,scale,parent\n7,Boiler,1,1,0 0 0,0 0 0,1 1 1,\n8,Burner,1,1,0 0 0,0 0 0,1 1 1,7\n");
+        File.WriteAllText(Path.Combine(folder, "artags.csv"), "tag,asset\n42,7\n");
+        File.WriteAllText(Path.Combine(folder, "tags.csv"), "asset,name\n7,B-101\n");
+        File.WriteAllText(Path.Combine(folder, "isolation.csv"), "asset,status\n7,Isolated\n");
+        File.WriteAllText(Path.Combine(folder, "properties.csv"), "id,name,type,attributes\n3,Temperature,MEASUREMENT,\n");
+        File.WriteAllText(Path.Combine(folder, "values.csv"), "asset,property,node,units,min,max\n7,3,measurement,C,0,100\n");
+        File.WriteAllText(Path.Combine(folder, "live.csv"), "code,value\n7:3:measurement,21.5\n");
+        var server = new ArdiServer.ArdiStandIn(folder, ArdiServer.ArdiStandIn.FreePort());
+        server.Start();
+        try {
+            Engine.Fresh(0.1f);
+            EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+            Camera cam = Camera.main;
+            cam.gameObject.AddComponent<InteractionMenu>();   // the AR view's tap menu
+            var rig = new GameObject("AR Tracking");
+            rig.SetActive(false);
+            var tracking = rig.AddComponent<UnifiedMarkerTracking>();
+            tracking.ServerName = "127.0.0.1:" + server.WebPort;
+            tracking.LoadingPrefab = new GameObject("Loading");
+            tracking.ContentPrefab = MarkerPanel();
+            tracking.ImagePrefab = new GameObject("Image");
+            new GameObject("Picture").AddComponent<MeshRenderer>().transform.SetParent(tracking.ImagePrefab.transform);
+            rig.AddComponent<ToucherTwo>();
+            rig.SetActive(true);
+            var marker = new GameObject("Marker");
+            marker.transform.position = cam.transform.position + cam.transform.forward * 10;
+            EngineLoop.RunFrames(1);
+
+            UnifiedMarkerTracking.MarkerActive(marker, 42);
+            Transform content = null;
+            Assert.True(EngineLoop.RunUntil(() => {
+                System.Threading.Thread.Sleep(1);
+                content = marker.GetComponentsInChildren<MarkerDetail>().Select(m => m.transform).FirstOrDefault();
+                return content != null && marker.transform.childCount == 1;
+            }, 5000));
+            Assert.Equal("Boiler", PanelText(content, "Name"));
+            Assert.Equal("B-101", PanelText(content, "Tag"));
+            Assert.Equal("21.5C", PanelText(content, "Measure/Value"));
+            Assert.Equal("Temperature", PanelText(content, "Measure/Label"));
+            Assert.Equal("Isolated", PanelText(content, "IsoStatus/Isolation"));
+            Assert.True(content.GetComponent<MarkerDetail>().SecondariesAvailable);
+
+            Vector3 at = cam.WorldToScreenPoint(marker.transform.position);   // tap the panel, then the menu's first item
+            Input.mousePosition = at;
+            Input.SetMouseButton(0, true); EngineLoop.RunFrames(1);
+            Input.mousePosition = at + new Vector3(5, -5, 0);
+            Input.SetMouseButton(0, false); EngineLoop.RunFrames(1);
+            Transform locked = null;
+            Assert.True(EngineLoop.RunUntil(() => {
+                System.Threading.Thread.Sleep(1);
+                GameObject view = GameObject.Find("False Scan");
+                locked = view == null ? null : view.GetComponentsInChildren<MarkerDetail>().Select(m => m.transform).FirstOrDefault();
+                return locked != null;
+            }, 5000));
+            Assert.Same(cam.transform, locked.parent.parent);
+            Assert.Equal(7, locked.GetComponent<MarkerDetail>().AssetID);
+
+            UnifiedMarkerTracking.MarkerInactive(marker, 42);
+            EngineLoop.RunFrames(1);
+            Assert.Equal(0, marker.transform.childCount);
+        }
+        finally { server.Stop(); }
+    }
 }

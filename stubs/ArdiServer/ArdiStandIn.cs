@@ -151,6 +151,8 @@ namespace ArdiServer {
                     case "/api/ve/getscene":
                     case "/api/getvedetail": return Scene(q);
                     case "/api/asset/info": return AssetInfo(q["id"]);
+                    case "/api/getall":
+                    case "/api/getall.php": return GetAll(q["asset"] ?? Rows("artags.csv").Where(r => r[0] == q["artag"]).Select(r => r[1]).FirstOrDefault());
                     case "/api/getverelationships": return Relationships(q["id"], q["individual"] == "true");
                     case "/api/getenvtags": return Response.Text("<tags>" + string.Concat(Rows("tags.csv").Where(r => InEnv(r[0], q["id"])).Select(r => "<tag asset=\"" + r[0] + "\" name=\"" + X(r[1]) + "\"/>")) + "</tags>");
                     case "/api/getenvalerts": return Alerts(q["id"]);
@@ -334,6 +336,31 @@ namespace ArdiServer {
                 live.TryGetValue(code, out cur);
                 sb.Append("<property id=\"" + v[1] + "\" name=\"" + X(p != null ? p[1] : v[2]) + "\" type=\"" + X(p != null ? p[2] : "TEXT") + "\"><value live=\"" + X(code) + "\">" + X(cur) + "</value></property>");
             }
+            return Response.Text(sb + "</asset>");
+        }
+
+        // getall: the asset's id, name, equipment tag (tags.csv), its bound values as properties (MEASUREMENT: live value with its
+        // code as `external`, units, min, max), isolation status (isolation.csv asset,status) and child assets as secondaries.
+        Response GetAll(string id) {
+            var a = Rows("assets.csv").FirstOrDefault(r => r[0] == id);
+            if (a == null) return Response.NotFound();
+            var live = Live();
+            var props = Rows("properties.csv");
+            var sb = new StringBuilder("<asset><id>" + X(id) + "</id><name>" + X(a[1]) + "</name><description></description>");
+            var tag = Rows("tags.csv").FirstOrDefault(r => r[0] == id);
+            if (tag != null) sb.Append("<EquipmentTag>" + X(tag[1]) + "</EquipmentTag>");
+            sb.Append("<properties>");
+            foreach (var v in Rows("values.csv").Where(v => v[0] == id)) {
+                var p = props.FirstOrDefault(r => r[0] == v[1]);
+                string code = v[0] + ":" + v[1] + ":" + v[2], cur;
+                live.TryGetValue(code, out cur);
+                sb.Append("<property id=\"" + v[1] + "\" name=\"" + X(p != null ? p[1] : v[2]) + "\" type=\"" + X(p != null ? p[2] : "TEXT") + "\"><measurement external=\""
+                    + X(code) + "\">" + X(cur) + "</measurement><units>" + X(v[3]) + "</units><min>" + X(v[4]) + "</min><max>" + X(v[5]) + "</max></property>");
+            }
+            sb.Append("</properties>");
+            var iso = Rows("isolation.csv").FirstOrDefault(r => r[0] == id);
+            if (iso != null) sb.Append("<isolation><status>" + X(iso[1]) + "</status></isolation>");
+            sb.Append("<secondaries>" + string.Concat(Rows("assets.csv").Where(r => r[7] == id).Select(r => "<asset id=\"" + r[0] + "\" name=\"" + X(r[1]) + "\"/>")) + "</secondaries>");
             return Response.Text(sb + "</asset>");
         }
 
