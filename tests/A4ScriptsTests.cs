@@ -307,4 +307,73 @@ public class A4ScriptsTests {
         EngineLoop.RunFrames(70);
         Assert.True(script == null);        // the false if skipped its 9 s pause
     }
+
+    [Fact]
+    public void ATutorialAdvancesOnEachCompletedActionWithItsTranslatedTextHighlightAndVoice() {
+        ScriptSystemNewUI ui = ScriptPanel();
+        DataCore.GetCore().AddComponent<ScriptQueue>();     // the tutorial hands its captions to the script queue
+        Camera.main.transform.parent.GetComponent<OrbitalCamera>().enabled = false;     // the test turns the camera itself
+        Camera.main.transform.rotation = Quaternion.identity;
+        GameObject pump = Asset("Pump 1");
+        pump.transform.position = Camera.main.transform.position + new Vector3(10, 0, 0);
+        string ardi = System.IO.Path.Combine(Application.RootFolder, "ARDI");
+        System.IO.Directory.CreateDirectory(System.IO.Path.Combine(ardi, "en"));
+        System.IO.File.WriteAllLines(System.IO.Path.Combine(ardi, "en", "translation.txt"), new[] { ":Welcome", "Hello", "Press Next to begin.", "", ":Move", "Move", "Press W." });
+        System.IO.File.WriteAllBytes(System.IO.Path.Combine(ardi, "en", "Welcome.wav"), new byte[64]);
+        Translation texts = new GameObject("Translation").AddComponent<Translation>();
+        texts.URLBase = "file://" + ardi;
+        Assert.True(EngineLoop.RunUntil(() => texts.LoadingComplete, 300));
+
+        GameObject host = new GameObject("Tutorial");
+        Scenario tut = host.AddComponent<Scenario>();
+        tut.enabled = false;
+        tut.IndicatorPrefab = new GameObject("Indicator");
+        tut.IndicatorPrefab.AddComponent<Canvas>();
+        tut.HighlightMaterial = new Material(Shader.Find("Standard"));
+        tut.Audio = host.AddComponent<AudioSource>();
+        tut.CaptionTitle = new GameObject("Title").AddComponent<Text>();
+        tut.TranslationManager = texts;
+        tut.KeyCheck = host.AddComponent<KeyPressCheck>();
+        tut.KeyCheck.enabled = false;
+        tut.RotCheck = host.AddComponent<RotateCheck>();
+        tut.RotCheck.enabled = false;
+        tut.Steps.Add(new Scenario.Step { StepName = "Welcome", Style = Scenario.Step.StepType.description, Action = "NextPressed" });
+        tut.Steps.Add(new Scenario.Step { StepName = "Move", Style = Scenario.Step.StepType.KeyPress, Action = "Moved", WaitForKey = new System.Collections.Generic.List<KeyCode> { KeyCode.W } });
+        tut.Steps.Add(new Scenario.Step { StepName = "Look", Style = Scenario.Step.StepType.Rotation, Action = "Looked", value = 30 });
+        tut.Steps.Add(new Scenario.Step { StepName = "Find", Style = Scenario.Step.StepType.interaction, Action = "Spotted", Target = pump });
+        tut.Steps.Add(new Scenario.Step { StepName = "End", Style = Scenario.Step.StepType.EndOfTutorial });
+        BeginTutorial begin = new GameObject("Begin").AddComponent<BeginTutorial>();
+        begin.Tut = tut;
+        begin.Begin();
+        Assert.True(EngineLoop.RunUntil(() => tut.Audio.clip != null && ui.Caption.text != "", 300));
+        Assert.Equal("Welcome.wav", tut.Audio.clip.name);
+        Assert.Equal("Press Next to begin.", ui.Caption.text);
+        Assert.Equal("Hello", tut.CaptionTitle.text);
+
+        TutorialStepsTo(1, () => ui.NextButtonPressed(), tut);
+        Assert.Equal("Move", tut.CaptionTitle.text);
+        EngineLoop.RunFrames(2);
+        Assert.Equal("Press W.", ui.Caption.text);
+        TutorialStepsTo(2, () => Input.SetKey(KeyCode.W, true), tut);
+        Input.SetKey(KeyCode.W, false);
+        EngineLoop.RunFrames(2);
+        TutorialStepsTo(3, () => Camera.main.transform.rotation = Quaternion.Euler(0, -90, 0), tut);
+        EngineLoop.RunFrames(2);
+        Assert.NotNull(pump.GetComponent<InteractionBeacon>());     // the step's target is highlighted
+        pump.AddComponent<CheckRaycast>().ActionComplete = "Spotted";
+        pump.GetComponent<CheckRaycast>().Origin = Camera.main.gameObject;
+        TutorialStepsTo(4, () => Camera.main.transform.rotation = Quaternion.Euler(0, 90, 0), tut);
+        EngineLoop.RunFrames(3);
+        Assert.True(pump.GetComponent<InteractionBeacon>() == null);
+        Assert.False(tut.enabled);
+        Assert.False(ui.UI.activeSelf);
+    }
+
+    /// <summary>Does the action and runs the tutorial until it reaches the step.</summary>
+    static void TutorialStepsTo(int step, System.Action act, Scenario tut) {
+        EngineLoop.RunFrames(2);
+        Assert.NotEqual(step, tut.CurrentStep);
+        act();
+        Assert.True(EngineLoop.RunUntil(() => tut.CurrentStep == step, 30));
+    }
 }
