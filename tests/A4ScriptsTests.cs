@@ -376,4 +376,34 @@ public class A4ScriptsTests {
         act();
         Assert.True(EngineLoop.RunUntil(() => tut.CurrentStep == step, 30));
     }
+
+    [Fact]
+    public void ObjectivesTickInSequenceAsTheirPropertiesReachTheValueAndTheNextTargetLightsUp() {
+        ScriptPanel();
+        GameObject valve = Asset("Valve 1"), pump = Asset("Pump 1");
+        SharedVariable open = valve.AddComponent<SharedVariable>(), run = pump.AddComponent<SharedVariable>();
+        open.Name = "Open"; open.Value = "0";
+        run.Name = "Run"; run.Value = "0";
+        DataCore.GetCore().GetComponent<InteractionSystem>().UpdateList();     // as the builder does once the assets are in
+        Objective list = new GameObject("Objectives").AddComponent<Objective>();
+        list.Heading = "Start up";
+        list.Skin = new GUISkin();
+        list.DefaultShader = Shader.Find("Highlight");
+        list.Objectives = new[] {
+            new ObjectiveElement { Name = "Open the valve", ConditionProperty = "Valve 1.Open", ConditionValue = "1", Target = valve, Sequence = 1 },
+            new ObjectiveElement { Name = "Start the pump", ConditionProperty = "Pump 1.Run", ConditionValue = "1", Target = pump, Sequence = 2 } };
+        EngineLoop.RunFrames(3);
+        Assert.Equal("Highlight", valve.GetComponent<Renderer>().material.shader.name);
+        Assert.Equal("Standard", pump.GetComponent<Renderer>().material.shader.name);
+
+        open.Set("1");
+        EngineLoop.RunFrames(2);
+        Assert.False(list.Objectives[0].State);     // ticked
+        Assert.Equal("Standard", valve.GetComponent<Renderer>().material.shader.name);
+        Assert.Equal("Highlight", pump.GetComponent<Renderer>().material.shader.name);
+        run.Set("1");
+        EngineLoop.RunFrames(2);
+        Assert.Equal("", list.Heading);             // all done: the checklist closes
+        Assert.Equal("Standard", pump.GetComponent<Renderer>().material.shader.name);
+    }
 }
