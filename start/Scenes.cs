@@ -72,6 +72,7 @@ public static class Scenes {
         modes.DefaultDiscreteMaterial = new Material(Shader.Find("Standard"));
 
         camera.AddComponent<VEMouseUI>();
+        camera.AddComponent<ActivityDisplay>();   // the activity tour: ActivityPoint and MenuOverview fetch it off Camera.main
         camera.AddComponent<AlarmPointDisplay>().Icon = new Texture2D(20, 20);
         GameObject canvas = Prepare("Overlay Canvas");
         canvas.AddComponent<Canvas>();

@@ -406,4 +406,31 @@ public class A4ScriptsTests {
         Assert.Equal("", list.Heading);             // all done: the checklist closes
         Assert.Equal("Standard", pump.GetComponent<Renderer>().material.shader.name);
     }
+
+    [Fact]
+    public void AnActivityPointTakesTheCameraToItWhenItsConditionFiresReplayingTheChangeThenBack() {
+        ScriptPanel();
+        InteractionSystem data = DataCore.GetCore().GetComponent<InteractionSystem>();
+        GameObject valve = Asset("Valve 1");
+        valve.transform.position = new Vector3(30, 0, 0);
+        SharedVariable open = valve.AddComponent<SharedVariable>();
+        open.Name = "Open"; open.Value = "0";
+        ActivityPoint point = valve.AddComponent<ActivityPoint>();
+        point.PropName = "Open"; point.Trigger = ActivityPoint.ActionTrigger.EqualToN; point.N = 1;
+        point.Text = "Valve 1 opened"; point.Offset = new Vector3(0, 2, -6);
+        EngineLoop.RunFrames(2);
+        Vector3 home = Camera.main.transform.position;
+
+        open.Set("1");
+        Assert.True(data.Recording);        // the change is replayed from just before it ...
+        Assert.Equal(0f, data.PlaySpeed);   // ... held while the camera flies there
+        EngineLoop.RunFrames(70);
+        Assert.Equal(new Vector3(30, 2, -6), Camera.main.transform.position);
+        Assert.True(Vector3.Angle(Camera.main.transform.forward, valve.transform.position - Camera.main.transform.position) < 0.1f);
+        Assert.Equal(1f, data.PlaySpeed);
+        Assert.Equal("1", open.Value);
+        EngineLoop.RunFrames(200);
+        Assert.Equal(home, Camera.main.transform.position);
+        Assert.False(data.Recording);
+    }
 }

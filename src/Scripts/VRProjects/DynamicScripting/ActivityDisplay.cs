@@ -45,7 +45,7 @@ public class ActivityDisplay : MonoBehaviour {
     private List<ActivityLine> ActivityQueue = new List<ActivityLine>();
     
     void Start () {
-	Sys = GetComponent<InteractionSystem>();
+	Sys = DataCore.GetCore().GetComponent<InteractionSystem>();
     }
     
     
