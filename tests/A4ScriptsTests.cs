@@ -433,4 +433,91 @@ public class A4ScriptsTests {
         Assert.Equal(home, Camera.main.transform.position);
         Assert.False(data.Recording);
     }
+
+    /// <summary>A scrolling list's content holding its inactive row template: Title text and expand Icon, each with the row's button T.</summary>
+    static GameObject RowList<T>(string name, out GameObject template) where T : MonoBehaviour {
+        GameObject content = Part<RectTransform>(name, new GameObject(name + " View")).gameObject;
+        template = Part<Image>("Row", content).gameObject;
+        template.GetComponent<RectTransform>().sizeDelta = new Vector2(200, 20);
+        template.AddComponent<T>();
+        Part<Text>("Title", template);
+        Part<Image>("Icon", template).gameObject.AddComponent<T>();
+        template.SetActive(false);
+        return content;
+    }
+
+    static string[] Titles(GameObject content) {
+        return System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(content.GetComponentsInChildren<Text>(), t => t.text));
+    }
+
+    static GameObject Row(GameObject content, string title) {
+        return System.Array.Find(content.GetComponentsInChildren<Text>(), t => t.text == title).transform.parent.gameObject;
+    }
+
+    [Fact]
+    public void TheAuthoringTreesBuildARunnableStepFromTheChosenCommandObjectAndValue() {
+        ScriptPanel();
+        GameObject plant = GameObject.Find("Dynamic Object Base");
+        InteractionSystem.SetBaseObject(plant);     // as the builder does
+        GameObject pump = Asset("Pump 1");
+        SharedVariable run = pump.AddComponent<SharedVariable>();
+        run.Name = "Run"; run.Value = "0";
+        string folder = System.IO.Path.Combine(Application.RootFolder, "resources");
+        System.IO.Directory.CreateDirectory(System.IO.Path.Combine(folder, "Scripting"));
+        System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "Scripting", "ScriptLanguage.xml"), "<language>" +
+            "<function name='hideobject'><category>Objects</category><name>Hide Object</name><context>object</context><argument name='Target' type='object' context='yes'/></function>" +
+            "<function name='comment'><category>Presentation</category><name>Show Caption</name><argument name='Text' type='text' default=''/></function>" +
+            "<function name='setproperty'><category>Data</category><name>Set Property</name><context>property</context>" +
+            "<argument name='Target' type='propertypath' context='yes'/><argument name='Amount' type='text' default='0'/></function></language>");
+        Resources.Folder = folder;
+        try {
+            GameObject editor = new GameObject("Editor");
+            editor.AddComponent<Animator>();
+            StepParameters form = Part<StepParameters>("Form", editor);
+            form.PathRoot = plant;
+            form.Content = Part<RectTransform>("Fields", form.gameObject).gameObject;
+            GameObject textField = Part<RectTransform>("text", form.Content).gameObject;
+            Part<Text>("Title", textField);
+            Part<InputField>("InputField", textField);
+            textField.SetActive(false);
+            form.Result = Part<InputField>("Result", editor).gameObject;
+            TreeList tree = editor.AddComponent<TreeList>();
+            GameObject commands = RowList<TreeButton>("Commands", out tree.ToInstance);
+            tree.Content = commands;
+            tree.SelectLeavesOnly = true;
+            tree.ParamPage = form;
+            LanguageTree language = editor.AddComponent<LanguageTree>();
+            language.Tree = tree;
+            form.Language = language;
+            ModelList models = editor.AddComponent<ModelList>();
+            GameObject objects = RowList<ModelButton>("Objects", out models.ToInstance);
+            models.Content = objects;
+            models.baseObject = plant;
+            models.Language = language;
+            EngineLoop.RunFrames(2);
+            Assert.Equal(new[] { "Presentation", "Show Caption" }, Titles(commands));
+            Row(commands, "Presentation").GetComponent<TreeButton>().Toggle();
+            Assert.Equal(new[] { "Presentation" }, Titles(commands));
+            Assert.Equal(new[] { "Dynamic Object Base", "Pump 1" }, Titles(objects));
+
+            Row(objects, "Pump 1").GetComponent<ModelButton>().Toggle();
+            EngineLoop.RunFrames(1);
+            Assert.NotNull(pump.GetComponent<InteractionBeacon>());
+            Assert.Equal(new[] { "Objects", "Hide Object", "Data", "<b>Run</b> - Set Property" }, Titles(commands));
+            Row(commands, "Hide Object").GetComponent<TreeButton>().Toggle();
+            Assert.Equal("<hideobject Target=\"Pump 1\"/>", form.Result.GetComponent<InputField>().text);
+            Row(commands, "<b>Run</b> - Set Property").GetComponent<TreeButton>().Toggle();
+            Assert.True(editor.GetComponent<Animator>().GetBool("ShowDetail"));
+            form.Content.GetComponentInChildren<InputField>().text = "1";
+            form.ShowResult();
+            Assert.Equal("<setproperty Target=\"@/Pump 1/Run\" Amount=\"1\"/>", form.Result.GetComponent<InputField>().text);
+            PlayScriptButton play = editor.AddComponent<PlayScriptButton>();
+            play.Fld = form.Result.GetComponent<InputField>();
+            play.RunScript();
+            EngineLoop.RunFrames(2);
+            Assert.Equal("1", run.Value);
+        } finally {
+            Resources.Folder = null;
+        }
+    }
 }
