@@ -352,8 +352,7 @@ public class A4ScriptsTests {
 
         TutorialStepsTo(1, () => ui.NextButtonPressed(), tut);
         Assert.Equal("Move", tut.CaptionTitle.text);
-        EngineLoop.RunFrames(2);
-        Assert.Equal("Press W.", ui.Caption.text);
+        Assert.True(EngineLoop.RunUntil(() => ui.Caption.text == "Press W.", 60));     // the queue runs a batch at most every 0.2 s
         TutorialStepsTo(2, () => Input.SetKey(KeyCode.W, true), tut);
         Input.SetKey(KeyCode.W, false);
         EngineLoop.RunFrames(2);
