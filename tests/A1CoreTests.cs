@@ -480,4 +480,101 @@ public class A1CoreTests {
         EngineLoop.RunFrames(1);
         Assert.Single(box.GetComponent<Renderer>().sharedMaterials);
     }
+
+    static T Widget<T>(string name, GameObject parent) where T : Component {
+        var g = new GameObject(name);
+        g.AddComponent<RectTransform>();
+        if (parent != null) g.transform.SetParent(parent.transform, false);
+        return g.GetComponent<T>() ?? g.AddComponent<T>();
+    }
+
+    /// <summary>The model tweaker with its panels as its scene holds them: the asset-name list, the property rows and the
+    /// behaviour rows with their templates; it fetches nothing, the test hands it the loaded model and metadata.</summary>
+    static ModelTweakClicker Tweaker() {
+        var clicker = new GameObject("Model Tweaker").AddComponent<ModelTweakClicker>();
+        clicker.ServerName = "";
+        clicker.AssetNameDropdown = Widget<UnityEngine.UI.Dropdown>("Asset Name", null);
+        clicker.AssetNameDropdown.itemText = Widget<UnityEngine.UI.Text>("Item", clicker.AssetNameDropdown.gameObject);
+        clicker.AnimationButton = Widget<UnityEngine.UI.Button>("Animation", null);
+        clicker.AssetPanel = new GameObject("Asset Panel");
+        clicker.PropertyList = new GameObject("Property List");
+        clicker.ActionList = new GameObject("Action List");
+        clicker.PropAdjust_Region = Widget<RectTransform>("Property Rows", clicker.PropertyList).gameObject;
+        clicker.PropAdjust_Digital = Widget<UnityEngine.UI.Image>("Digital", clicker.PropAdjust_Region).gameObject;
+        Widget<UnityEngine.UI.Text>("PropertyTitle", clicker.PropAdjust_Digital);
+        clicker.PropAdjust_Digital.SetActive(false);
+        clicker.BPanel_ScriptSelect = Widget<UnityEngine.UI.Dropdown>("Script Select", clicker.ActionList);
+        clicker.BPanel_ScriptSelect.options.Add(new UnityEngine.UI.Dropdown.OptionData("Spin"));
+        clicker.BPanel_Region = Widget<RectTransform>("Behaviour Rows", clicker.ActionList).gameObject;
+        GameObject row = Widget<UnityEngine.UI.LayoutElement>("Connection", clicker.BPanel_Region).gameObject;
+        Widget<UnityEngine.UI.Text>("Heading", row);
+        ScriptOptions rule = row.AddComponent<ScriptOptions>();
+        rule.Clicker = clicker;
+        rule.LinkControl = Widget<UnityEngine.UI.Text>("Linktext", row);
+        Expandable fold = row.AddComponent<Expandable>();
+        fold.Host = clicker.ActionList.AddComponent<ExpansionHost>();
+        fold.ToggleButton = Widget<UnityEngine.UI.Image>("Fold", row).gameObject;
+        fold.ExpandToFit = Widget<RectTransform>("Properties", row);
+        fold.ExpandToFit.gameObject.SetActive(false);
+        row.SetActive(false);
+        clicker.BPanel_Connection = row;
+        GameObject templates = new GameObject("Templates");
+        templates.SetActive(false);
+        clicker.BPanel_Input = Widget<UnityEngine.UI.InputField>("Input", templates).gameObject;
+        clicker.BPanel_Vec3 = Widget<RectTransform>("Vec3", templates).gameObject;
+        foreach (string axis in new[] { "X", "Y", "Z" }) Widget<UnityEngine.UI.InputField>(axis, clicker.BPanel_Vec3);
+        clicker.BPanel_Bool = Widget<UnityEngine.UI.Button>("Bool", templates).gameObject;
+        Widget<UnityEngine.UI.Image>("Tick", clicker.BPanel_Bool);
+        return clicker;
+    }
+
+    static ScriptOptions RuleRow(ModelTweakClicker clicker) {
+        EngineLoop.RunFrames(1);
+        return clicker.BPanel_Region.GetComponentsInChildren<ScriptOptions>().Single();
+    }
+
+    [Fact]
+    public void ARuleRowCyclesWhenItsBehaviourIsEnabled() {
+        Core();
+        GameObject part = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        part.name = "Valve Wheel";
+        part.transform.position = new Vector3(0, 10, 0);
+        ModelTweakClicker.Model3D = part;
+        ModelTweakClicker clicker = Tweaker();
+        var valve = new ModelTweakClicker.Asset { ID = clicker.BaseID, Name = "Valve 1" };
+        valve.Properties.Add(new ModelTweakClicker.Asset.Property { ID = 5, Name = "State", Style = ModelTweakClicker.Asset.Property.StyleOption.digital, Min = "Closed", Max = "Open" });
+        clicker.Assets.Add(valve);
+        var binding = new ModelTweakClicker.PartBinding { ModelPart = part, First = true, BoundTo = valve, InitialPos = part.transform.localPosition, InitialRot = part.transform.localRotation, InitialScale = Vector3.one };
+        clicker.PartBindings.Add(binding);
+        EngineLoop.RunFrames(1);
+        Input.mousePosition = new Vector3(Screen.width / 2, Screen.height / 2, 0);     // a click on the part selects it
+        Input.SetMouseButton(0, true);
+        EngineLoop.RunFrames(1);
+        Input.SetMouseButton(0, false);
+        EngineLoop.RunFrames(1);
+        clicker.SwitchPanel();
+        clicker.BPanel_ScriptSelect.value = clicker.BPanel_ScriptSelect.options.FindIndex(o => o.text == "Spin");
+        clicker.AddNewInstance();
+        ScriptOptions rule = RuleRow(clicker);
+        Assert.Equal("Always", rule.LinkControl.text);
+
+        rule.ToggleActiveStatus();
+        Assert.Equal("Inactive", rule.LinkControl.text);
+        Assert.Equal("0", binding.Behavours[0].Enabled);
+        rule.ToggleActiveStatus();
+        Assert.Equal("Always", rule.LinkControl.text);
+        Assert.Equal("1", binding.Behavours[0].Enabled);
+        Assert.NotNull(part.GetComponent<DynamicSpin.Spinner>());
+
+        clicker.BindProperty(valve.ID, 5);      // the property row's link button: the next click ties the rule to it
+        RuleRow(clicker).ToggleActiveStatus();
+        Assert.Equal("[5]", binding.Behavours[0].Enabled);
+        rule = RuleRow(clicker);
+        Assert.Equal("When Open", rule.LinkControl.text);
+        rule.ToggleActiveStatus();
+        Assert.Equal("When Closed", rule.LinkControl.text);
+        Assert.Equal("[5|0]", binding.Behavours[0].Enabled);
+        rule.ToggleActiveStatus();
+        Assert.Equal("[5]", binding.Behavours[0].Enabled);
+    }
 }

@@ -184,13 +184,13 @@ using UnityEngine.UI;
             {
                 switching.text = "Always";
                 switching.color = new Color(0.1f, 0.8f, 0.1f, 1);
-                tog = "0";
+                tog = "1";
             }
             else
             {
                 switching.text = "Inactive";
                 switching.color = new Color(0.75f, 0.75f, 0.75f, 1);
-                tog = "1";
+                tog = "0";
             }
             Clicker.BindEnable(Behaviour, switching.text, tog, UID);
 		}
