@@ -111,6 +111,7 @@ public static class Scenes {
         core.AddComponent<PropertyFlowManager>();
         core.AddComponent<PropertyDisplay>().Overlay = pointers;
         core.AddComponent<ScriptSystemNewUI>();
+        core.AddComponent<ScriptQueue>();   // scripts queued from other threads, the tutorial and shares run here (static Instance)
         core.AddComponent<CameraSystem>().ConnectString = "";
         core.AddComponent<AdvancedLOD>();
         core.AddComponent<ShaderHistory>();   // static Instance, read by the builder and the display modes

@@ -104,7 +104,6 @@ public class A4ScriptsTests {
     [Fact]
     public void QueuedTextFromAnotherThreadAnInputFieldOrAStandaloneStepRunsOnTheMainThread() {
         ScriptPanel();
-        DataCore.GetCore().AddComponent<ScriptQueue>();
         GameObject pump = Asset("Pump 1"), tank = Asset("Tank 1");
         EngineLoop.RunFrames(1);
         var sender = new System.Threading.Thread(() => { ScriptQueue.AddScript("<hideobject target='Pump 1'/>"); ScriptQueue.AddScript("<hideobject target='Tank 1'/>"); });
@@ -311,7 +310,6 @@ public class A4ScriptsTests {
     [Fact]
     public void ATutorialAdvancesOnEachCompletedActionWithItsTranslatedTextHighlightAndVoice() {
         ScriptSystemNewUI ui = ScriptPanel();
-        DataCore.GetCore().AddComponent<ScriptQueue>();     // the tutorial hands its captions to the script queue
         Camera.main.transform.parent.GetComponent<OrbitalCamera>().enabled = false;     // the test turns the camera itself
         Camera.main.transform.rotation = Quaternion.identity;
         GameObject pump = Asset("Pump 1");
