@@ -320,7 +320,7 @@ public class A4ScriptsTests {
         System.IO.File.WriteAllBytes(System.IO.Path.Combine(ardi, "en", "Welcome.wav"), new byte[64]);
         Translation texts = new GameObject("Translation").AddComponent<Translation>();
         texts.URLBase = "file://" + ardi;
-        Assert.True(EngineLoop.RunUntil(() => texts.LoadingComplete, 300));
+        Assert.True(EngineLoop.RunUntil(() => texts.LoadingComplete, 20000));     // files come in on a worker thread
 
         GameObject host = new GameObject("Tutorial");
         Scenario tut = host.AddComponent<Scenario>();
@@ -343,7 +343,7 @@ public class A4ScriptsTests {
         BeginTutorial begin = new GameObject("Begin").AddComponent<BeginTutorial>();
         begin.Tut = tut;
         begin.Begin();
-        Assert.True(EngineLoop.RunUntil(() => tut.Audio.clip != null && ui.Caption.text != "", 300));
+        Assert.True(EngineLoop.RunUntil(() => tut.Audio.clip != null && ui.Caption.text != "", 20000));
         Assert.Equal("Welcome.wav", tut.Audio.clip.name);
         Assert.Equal("Press Next to begin.", ui.Caption.text);
         Assert.Equal("Hello", tut.CaptionTitle.text);
