@@ -72,6 +72,7 @@ public static class Scenes {
         modes.DefaultDiscreteMaterial = new Material(Shader.Find("Standard"));
 
         camera.AddComponent<VEMouseUI>();
+        camera.AddComponent<ActivityDisplay>();   // the activity tour: ActivityPoint and MenuOverview fetch it off Camera.main
         camera.AddComponent<AlarmPointDisplay>().Icon = new Texture2D(20, 20);
         GameObject canvas = Prepare("Overlay Canvas");
         canvas.AddComponent<Canvas>();
@@ -118,6 +119,7 @@ public static class Scenes {
         core.AddComponent<PropertyFlowManager>();
         core.AddComponent<PropertyDisplay>().Overlay = pointers;
         core.AddComponent<ScriptSystemNewUI>();
+        core.AddComponent<ScriptQueue>();   // scripts queued from other threads, the tutorial and shares run here (static Instance)
         core.AddComponent<CameraSystem>().ConnectString = "";
         core.AddComponent<AdvancedLOD>();
         core.AddComponent<ShaderHistory>();   // static Instance, read by the builder and the display modes
