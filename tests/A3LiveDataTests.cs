@@ -1,9 +1,11 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using ARDI;
 using ArdiServer;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class A3LiveDataTests {
@@ -223,6 +225,129 @@ public class A3LiveDataTests {
             Assert.Equal(1, answer);
             Assert.True(ardi.LoggedIn && ardi.IsAdmin);
             Assert.Contains("/api/asset/info?id=2&apicode=", ardi.Sign("http://x/api/asset/info?id=2"));
+        }
+        finally { server.Stop(); }
+    }
+
+    const string BoilerValues = "asset,property,node,units,min,max\n2,3,measurement,C,0,100\n";
+    const string BoilerLive = "code,value\n2:3:measurement,21.5\n";
+
+    /// <summary>The boiler's temperature bound to the scene's live feed, once it shows the live value.</summary>
+    static SharedVariable LiveBoiler() {
+        var temp = new GameObject("Boiler").AddComponent<SharedVariable>();
+        temp.Name = "Temperature"; temp.Value = "0";
+        DataCore.GetCore().GetComponent<DynamicServerSource>().AddData(temp, "2:3:measurement", false);
+        Assert.True(Until(() => temp.Value == "21.5"));
+        return temp;
+    }
+
+    [Fact]
+    public void TimePanelTravelsToThePickedDayAndShowsTheRangeAndAComparison() {
+        var server = Server(0, "values.csv", BoilerValues, "live.csv", BoilerLive, "history.csv",
+            "code,time,value\n2:3:measurement,2026-01-04 08:00:00,5\n2:3:measurement,2026-01-05 08:00:00,15\n2:3:measurement,2026-01-05 08:01:00,25\n");
+        try {
+            SceneLink(server);
+            var history = DataCore.GetCore().GetComponent<ARDIHistoryPlayback>();
+            SharedVariable temp = LiveBoiler();
+            TimeControlUI panel = TimeControlUI.Instance;
+            DateTime at = new DateTime(2026, 1, 5, 8, 0, 30, DateTimeKind.Utc).ToLocalTime();
+            panel.CurrentDate = new DateTime(at.Year, at.Month, 20, 0, 0, 0);
+            panel.ShowTimeEditor();
+            panel.CalendarBase.GetComponentsInChildren<Text>().First(t => t.text == at.Day.ToString("00")).GetComponent<Button>().onClick.Invoke();
+            panel.SetTime(at.Hour, at.Minute, at.Second);
+            panel.CommitTime();
+            Assert.True(Until(() => history.Status == ARDIHistoryPlayback.HistorianStatus.playback && temp.Value != "21.5"));
+            Assert.Equal(15f, temp.AsFloat);
+            EngineLoop.RunFrames(1);
+            Assert.Equal(at.ToString("HH:mm:ss"), panel.StateText.text);
+
+            panel.JumpTo(at.AddMinutes(-1), at.AddMinutes(1));
+            Assert.Equal(at.AddMinutes(-1), panel.TimeScroller.MinRange);
+            Assert.Contains(at.ToString("dd/MM/yyyy"), panel.SpanTextB.text);
+            DateTime dayBefore = at.AddDays(-1);
+            panel.CompareTo(dayBefore, dayBefore.AddMinutes(2));
+            Assert.True(Until(() => history.ComparisonStatus == ARDIHistoryPlayback.HistorianStatus.playback));
+            Assert.True(DataCore.GetCore().GetComponent<DisplayModeBase>().Differential);
+            EngineLoop.RunFrames(1);
+            Assert.Equal(dayBefore.ToString("dd/MM/yyyy"), panel.ComparisonTimeSubtitle.text);
+        }
+        finally { server.Stop(); }
+    }
+
+    [Fact]
+    public void RecordingWritesTheLiveChangesOfTheSessionAsAnAnimationScript() {
+        var server = Server(0, "values.csv", BoilerValues, "live.csv", BoilerLive);
+        string file = null;
+        try {
+            SceneLink(server);
+            SharedVariable temp = LiveBoiler();
+            var recorder = DataCore.GetCore().GetComponent<DataChangeRecorder>();
+            DataChangeRecorder.BeginSession("Shift");
+            recorder.Recording = true;
+            file = recorder.Filename;
+            server.SetLive("2:3:measurement", "30");
+            Assert.True(Until(() => temp.Value == "30"));
+            recorder.Recording = false;
+            Assert.Matches(@"Recordings[\\/]Shift\d+(_\d+){5}_Live\.script$", file);
+            Assert.Equal("<animatedata asset=\"2\" property=\"3\" value=\"30\" duration=\"1\"/>", File.ReadAllText(file).Trim());
+        }
+        finally {
+            server.Stop();
+            if (file != null) File.Delete(file);
+        }
+    }
+
+    [Fact]
+    public void RecordingOpenedFromAMenuLinkReplaysItsValuesOverTime() {
+        var server = Server(0, "values.csv", BoilerValues, "live.csv", BoilerLive);
+        string file = Path.Combine(Path.GetTempPath(), "rec-" + Path.GetRandomFileName() + ".csv");
+        try {
+            SceneLink(server);
+            SharedVariable temp = LiveBoiler();
+            var history = DataCore.GetCore().GetComponent<ARDIHistoryPlayback>();
+            DateTime t0 = new DateTime(2026, 1, 5, 8, 0, 0);
+            File.WriteAllText(file, t0.ToString("s") + ",2:3:measurement,40\n" + t0.AddSeconds(30).ToString("s") + ",2:3:measurement,50\n"
+                + t0.AddSeconds(60).ToString("s") + ",2:3:measurement,60\n");
+            var link = new GameObject("Recording Link").AddComponent<URLButton>();
+            link.URL = "{" + file;
+            link.OpenURL();
+            Assert.True(Until(() => history.Status == ARDIHistoryPlayback.HistorianStatus.playback && temp.Value == "40"));
+            Assert.Equal(t0.AddSeconds(60), TimeControlUI.Instance.TimeScroller.MaxRange);
+
+            history.Mode = ARDIHistoryPlayback.HistorianMode.playback;
+            history.SetPlaybackSpeed(10);
+            EngineLoop.RunFrames(20);
+            Assert.Equal("40", temp.Value);
+            Assert.True(Until(() => temp.Value == "50"));
+            Assert.InRange(history.CurrentViewTime, t0.AddSeconds(30), t0.AddSeconds(32));
+        }
+        finally {
+            server.Stop();
+            File.Delete(file);
+        }
+    }
+
+    [Fact]
+    public void DateRangePanelPlaysTheOlderHistoriansRangeBackWhileTheLiveFeedWaits() {
+        DateTime now = DateTime.UtcNow;
+        Func<DateTime, string, string> row = (t, v) => "2:3:measurement," + t.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "," + v + "\n";
+        var server = Server(0, "values.csv", BoilerValues, "live.csv", BoilerLive,
+            "history.csv", "code,time,value\n" + row(now.AddMinutes(-5), "15") + row(now.AddSeconds(3), "25"));
+        try {
+            SceneLink(server);
+            SharedVariable temp = LiveBoiler();
+            GameObject core = DataCore.GetCore();
+            var range = core.GetComponent<DateRangeUI>();
+            range.ShowRangeControl = true;   // MapUI's "Time Travel"
+            range.PlaybackMode();
+            core.GetComponent<HistoryPlayback>().EnableHistorian();
+            EngineLoop.RunFrames(1);
+            Input.mousePosition = new Vector3(250, Screen.height - 165, 0);   // the panel's GO
+            Input.SetMouseButton(0, true); EngineLoop.RunFrames(1); Input.SetMouseButton(0, false);
+            Assert.True(Until(() => temp.AsFloat >= 15f && temp.AsFloat < 17f));   // from the value in force at the start
+            Assert.False(range.ShowRangeControl);
+            Assert.True(core.GetComponent<DynamicServerSource>().Paused);
+            Assert.True(Until(() => temp.Value == "25"));
         }
         finally { server.Stop(); }
     }

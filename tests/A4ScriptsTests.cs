@@ -104,7 +104,6 @@ public class A4ScriptsTests {
     [Fact]
     public void QueuedTextFromAnotherThreadAnInputFieldOrAStandaloneStepRunsOnTheMainThread() {
         ScriptPanel();
-        DataCore.GetCore().AddComponent<ScriptQueue>();
         GameObject pump = Asset("Pump 1"), tank = Asset("Tank 1");
         EngineLoop.RunFrames(1);
         var sender = new System.Threading.Thread(() => { ScriptQueue.AddScript("<hideobject target='Pump 1'/>"); ScriptQueue.AddScript("<hideobject target='Tank 1'/>"); });
@@ -306,5 +305,216 @@ public class A4ScriptsTests {
         Assert.False(ui.UI.activeSelf);
         EngineLoop.RunFrames(70);
         Assert.True(script == null);        // the false if skipped its 9 s pause
+    }
+
+    [Fact]
+    public void ATutorialAdvancesOnEachCompletedActionWithItsTranslatedTextHighlightAndVoice() {
+        ScriptSystemNewUI ui = ScriptPanel();
+        Camera.main.transform.parent.GetComponent<OrbitalCamera>().enabled = false;     // the test turns the camera itself
+        Camera.main.transform.rotation = Quaternion.identity;
+        GameObject pump = Asset("Pump 1");
+        pump.transform.position = Camera.main.transform.position + new Vector3(10, 0, 0);
+        string ardi = System.IO.Path.Combine(Application.RootFolder, "ARDI");
+        System.IO.Directory.CreateDirectory(System.IO.Path.Combine(ardi, "en"));
+        System.IO.File.WriteAllLines(System.IO.Path.Combine(ardi, "en", "translation.txt"), new[] { ":Welcome", "Hello", "Press Next to begin.", "", ":Move", "Move", "Press W." });
+        System.IO.File.WriteAllBytes(System.IO.Path.Combine(ardi, "en", "Welcome.wav"), new byte[64]);
+        Translation texts = new GameObject("Translation").AddComponent<Translation>();
+        texts.URLBase = "file://" + ardi;
+        Assert.True(EngineLoop.RunUntil(() => texts.LoadingComplete, 20000));     // files come in on a worker thread
+
+        GameObject host = new GameObject("Tutorial");
+        Scenario tut = host.AddComponent<Scenario>();
+        tut.enabled = false;
+        tut.IndicatorPrefab = new GameObject("Indicator");
+        tut.IndicatorPrefab.AddComponent<Canvas>();
+        tut.HighlightMaterial = new Material(Shader.Find("Standard"));
+        tut.Audio = host.AddComponent<AudioSource>();
+        tut.CaptionTitle = new GameObject("Title").AddComponent<Text>();
+        tut.TranslationManager = texts;
+        tut.KeyCheck = host.AddComponent<KeyPressCheck>();
+        tut.KeyCheck.enabled = false;
+        tut.RotCheck = host.AddComponent<RotateCheck>();
+        tut.RotCheck.enabled = false;
+        tut.Steps.Add(new Scenario.Step { StepName = "Welcome", Style = Scenario.Step.StepType.description, Action = "NextPressed" });
+        tut.Steps.Add(new Scenario.Step { StepName = "Move", Style = Scenario.Step.StepType.KeyPress, Action = "Moved", WaitForKey = new System.Collections.Generic.List<KeyCode> { KeyCode.W } });
+        tut.Steps.Add(new Scenario.Step { StepName = "Look", Style = Scenario.Step.StepType.Rotation, Action = "Looked", value = 30 });
+        tut.Steps.Add(new Scenario.Step { StepName = "Find", Style = Scenario.Step.StepType.interaction, Action = "Spotted", Target = pump });
+        tut.Steps.Add(new Scenario.Step { StepName = "End", Style = Scenario.Step.StepType.EndOfTutorial });
+        BeginTutorial begin = new GameObject("Begin").AddComponent<BeginTutorial>();
+        begin.Tut = tut;
+        begin.Begin();
+        Assert.True(EngineLoop.RunUntil(() => tut.Audio.clip != null && ui.Caption.text != "", 20000));
+        Assert.Equal("Welcome.wav", tut.Audio.clip.name);
+        Assert.Equal("Press Next to begin.", ui.Caption.text);
+        Assert.Equal("Hello", tut.CaptionTitle.text);
+
+        TutorialStepsTo(1, () => ui.NextButtonPressed(), tut);
+        Assert.Equal("Move", tut.CaptionTitle.text);
+        Assert.True(EngineLoop.RunUntil(() => ui.Caption.text == "Press W.", 60));     // the queue runs a batch at most every 0.2 s
+        TutorialStepsTo(2, () => Input.SetKey(KeyCode.W, true), tut);
+        Input.SetKey(KeyCode.W, false);
+        EngineLoop.RunFrames(2);
+        TutorialStepsTo(3, () => Camera.main.transform.rotation = Quaternion.Euler(0, -90, 0), tut);
+        EngineLoop.RunFrames(2);
+        Assert.NotNull(pump.GetComponent<InteractionBeacon>());     // the step's target is highlighted
+        pump.AddComponent<CheckRaycast>().ActionComplete = "Spotted";
+        pump.GetComponent<CheckRaycast>().Origin = Camera.main.gameObject;
+        TutorialStepsTo(4, () => Camera.main.transform.rotation = Quaternion.Euler(0, 90, 0), tut);
+        EngineLoop.RunFrames(3);
+        Assert.True(pump.GetComponent<InteractionBeacon>() == null);
+        Assert.False(tut.enabled);
+        Assert.False(ui.UI.activeSelf);
+    }
+
+    /// <summary>Does the action and runs the tutorial until it reaches the step.</summary>
+    static void TutorialStepsTo(int step, System.Action act, Scenario tut) {
+        EngineLoop.RunFrames(2);
+        Assert.NotEqual(step, tut.CurrentStep);
+        act();
+        Assert.True(EngineLoop.RunUntil(() => tut.CurrentStep == step, 30));
+    }
+
+    [Fact]
+    public void ObjectivesTickInSequenceAsTheirPropertiesReachTheValueAndTheNextTargetLightsUp() {
+        ScriptPanel();
+        GameObject valve = Asset("Valve 1"), pump = Asset("Pump 1");
+        SharedVariable open = valve.AddComponent<SharedVariable>(), run = pump.AddComponent<SharedVariable>();
+        open.Name = "Open"; open.Value = "0";
+        run.Name = "Run"; run.Value = "0";
+        DataCore.GetCore().GetComponent<InteractionSystem>().UpdateList();     // as the builder does once the assets are in
+        Objective list = new GameObject("Objectives").AddComponent<Objective>();
+        list.Heading = "Start up";
+        list.Skin = new GUISkin();
+        list.DefaultShader = Shader.Find("Highlight");
+        list.Objectives = new[] {
+            new ObjectiveElement { Name = "Open the valve", ConditionProperty = "Valve 1.Open", ConditionValue = "1", Target = valve, Sequence = 1 },
+            new ObjectiveElement { Name = "Start the pump", ConditionProperty = "Pump 1.Run", ConditionValue = "1", Target = pump, Sequence = 2 } };
+        EngineLoop.RunFrames(3);
+        Assert.Equal("Highlight", valve.GetComponent<Renderer>().material.shader.name);
+        Assert.Equal("Standard", pump.GetComponent<Renderer>().material.shader.name);
+
+        open.Set("1");
+        EngineLoop.RunFrames(2);
+        Assert.False(list.Objectives[0].State);     // ticked
+        Assert.Equal("Standard", valve.GetComponent<Renderer>().material.shader.name);
+        Assert.Equal("Highlight", pump.GetComponent<Renderer>().material.shader.name);
+        run.Set("1");
+        EngineLoop.RunFrames(2);
+        Assert.Equal("", list.Heading);             // all done: the checklist closes
+        Assert.Equal("Standard", pump.GetComponent<Renderer>().material.shader.name);
+    }
+
+    [Fact]
+    public void AnActivityPointTakesTheCameraToItWhenItsConditionFiresReplayingTheChangeThenBack() {
+        ScriptPanel();
+        InteractionSystem data = DataCore.GetCore().GetComponent<InteractionSystem>();
+        GameObject valve = Asset("Valve 1");
+        valve.transform.position = new Vector3(30, 0, 0);
+        SharedVariable open = valve.AddComponent<SharedVariable>();
+        open.Name = "Open"; open.Value = "0";
+        ActivityPoint point = valve.AddComponent<ActivityPoint>();
+        point.PropName = "Open"; point.Trigger = ActivityPoint.ActionTrigger.EqualToN; point.N = 1;
+        point.Text = "Valve 1 opened"; point.Offset = new Vector3(0, 2, -6);
+        EngineLoop.RunFrames(2);
+        Vector3 home = Camera.main.transform.position;
+
+        open.Set("1");
+        Assert.True(data.Recording);        // the change is replayed from just before it ...
+        Assert.Equal(0f, data.PlaySpeed);   // ... held while the camera flies there
+        EngineLoop.RunFrames(70);
+        Assert.Equal(new Vector3(30, 2, -6), Camera.main.transform.position);
+        Assert.True(Vector3.Angle(Camera.main.transform.forward, valve.transform.position - Camera.main.transform.position) < 0.1f);
+        Assert.Equal(1f, data.PlaySpeed);
+        Assert.Equal("1", open.Value);
+        EngineLoop.RunFrames(200);
+        Assert.Equal(home, Camera.main.transform.position);
+        Assert.False(data.Recording);
+    }
+
+    /// <summary>A scrolling list's content holding its inactive row template: Title text and expand Icon, each with the row's button T.</summary>
+    static GameObject RowList<T>(string name, out GameObject template) where T : MonoBehaviour {
+        GameObject content = Part<RectTransform>(name, new GameObject(name + " View")).gameObject;
+        template = Part<Image>("Row", content).gameObject;
+        template.GetComponent<RectTransform>().sizeDelta = new Vector2(200, 20);
+        template.AddComponent<T>();
+        Part<Text>("Title", template);
+        Part<Image>("Icon", template).gameObject.AddComponent<T>();
+        template.SetActive(false);
+        return content;
+    }
+
+    static string[] Titles(GameObject content) {
+        return System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(content.GetComponentsInChildren<Text>(), t => t.text));
+    }
+
+    static GameObject Row(GameObject content, string title) {
+        return System.Array.Find(content.GetComponentsInChildren<Text>(), t => t.text == title).transform.parent.gameObject;
+    }
+
+    [Fact]
+    public void TheAuthoringTreesBuildARunnableStepFromTheChosenCommandObjectAndValue() {
+        ScriptPanel();
+        GameObject plant = GameObject.Find("Dynamic Object Base");
+        InteractionSystem.SetBaseObject(plant);     // as the builder does
+        GameObject pump = Asset("Pump 1");
+        SharedVariable run = pump.AddComponent<SharedVariable>();
+        run.Name = "Run"; run.Value = "0";
+        string folder = System.IO.Path.Combine(Application.RootFolder, "resources");
+        System.IO.Directory.CreateDirectory(System.IO.Path.Combine(folder, "Scripting"));
+        System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "Scripting", "ScriptLanguage.xml"), "<language>" +
+            "<function name='hideobject'><category>Objects</category><name>Hide Object</name><context>object</context><argument name='Target' type='object' context='yes'/></function>" +
+            "<function name='comment'><category>Presentation</category><name>Show Caption</name><argument name='Text' type='text' default=''/></function>" +
+            "<function name='setproperty'><category>Data</category><name>Set Property</name><context>property</context>" +
+            "<argument name='Target' type='propertypath' context='yes'/><argument name='Amount' type='text' default='0'/></function></language>");
+        Resources.Folder = folder;
+        try {
+            GameObject editor = new GameObject("Editor");
+            editor.AddComponent<Animator>();
+            StepParameters form = Part<StepParameters>("Form", editor);
+            form.PathRoot = plant;
+            form.Content = Part<RectTransform>("Fields", form.gameObject).gameObject;
+            GameObject textField = Part<RectTransform>("text", form.Content).gameObject;
+            Part<Text>("Title", textField);
+            Part<InputField>("InputField", textField);
+            textField.SetActive(false);
+            form.Result = Part<InputField>("Result", editor).gameObject;
+            TreeList tree = editor.AddComponent<TreeList>();
+            GameObject commands = RowList<TreeButton>("Commands", out tree.ToInstance);
+            tree.Content = commands;
+            tree.SelectLeavesOnly = true;
+            tree.ParamPage = form;
+            LanguageTree language = editor.AddComponent<LanguageTree>();
+            language.Tree = tree;
+            form.Language = language;
+            ModelList models = editor.AddComponent<ModelList>();
+            GameObject objects = RowList<ModelButton>("Objects", out models.ToInstance);
+            models.Content = objects;
+            models.baseObject = plant;
+            models.Language = language;
+            EngineLoop.RunFrames(2);
+            Assert.Equal(new[] { "Presentation", "Show Caption" }, Titles(commands));
+            Row(commands, "Presentation").GetComponent<TreeButton>().Toggle();
+            Assert.Equal(new[] { "Presentation" }, Titles(commands));
+            Assert.Equal(new[] { "Dynamic Object Base", "Pump 1" }, Titles(objects));
+
+            Row(objects, "Pump 1").GetComponent<ModelButton>().Toggle();
+            EngineLoop.RunFrames(1);
+            Assert.NotNull(pump.GetComponent<InteractionBeacon>());
+            Assert.Equal(new[] { "Objects", "Hide Object", "Data", "<b>Run</b> - Set Property" }, Titles(commands));
+            Row(commands, "Hide Object").GetComponent<TreeButton>().Toggle();
+            Assert.Equal("<hideobject Target=\"Pump 1\"/>", form.Result.GetComponent<InputField>().text);
+            Row(commands, "<b>Run</b> - Set Property").GetComponent<TreeButton>().Toggle();
+            Assert.True(editor.GetComponent<Animator>().GetBool("ShowDetail"));
+            form.Content.GetComponentInChildren<InputField>().text = "1";
+            form.ShowResult();
+            Assert.Equal("<setproperty Target=\"@/Pump 1/Run\" Amount=\"1\"/>", form.Result.GetComponent<InputField>().text);
+            PlayScriptButton play = editor.AddComponent<PlayScriptButton>();
+            play.Fld = form.Result.GetComponent<InputField>();
+            play.RunScript();
+            EngineLoop.RunFrames(2);
+            Assert.Equal("1", run.Value);
+        } finally {
+            Resources.Folder = null;
+        }
     }
 }
