@@ -362,4 +362,52 @@ public class A5DisplayTests {
         }
         finally { server.Stop(); }
     }
+    // A5.8: a value ribbon on a moving asset fetches the asset's track with a property's values from the server and draws
+    // it as a ribbon mesh, four corners a sample, reporting the values' range.
+    [Fact]
+    public void ValueRibbonDrawsTheServersTrack() {
+        string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ardi-" + System.IO.Path.GetRandomFileName());
+        System.IO.Directory.CreateDirectory(folder);
+        System.Func<int, string> ago = m => System.DateTime.UtcNow.AddMinutes(-m).ToString("yyyy-MM-dd HH:mm:ss");
+        System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "history.csv"), "code,time,value\n" +
+            "4:13:position," + ago(30) + ",0,0,0\n4:13:position," + ago(20) + ",10,0,0\n4:13:position," + ago(10) + ",10,10,0\n" +
+            "4:3:measurement," + ago(31) + ",12\n4:3:measurement," + ago(15) + ",30\n");
+        var server = new ArdiServer.ArdiStandIn(folder, ArdiServer.ArdiStandIn.FreePort());
+        server.Start();
+        try {
+            Engine.Fresh(0.1f);
+            EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+            ARDIServer ardi = DataCore.GetCore().GetComponent<ARDIServer>();   // pointed at the stand-in, never connected
+            ardi.Passive = true;
+            ardi.WebServerURL = "127.0.0.1:" + server.WebPort;
+            ardi.WebPortNumber = server.WebPort;
+            GameObject notices = new GameObject("Notices");   // the notice column the download shows in
+            notices.SetActive(false);
+            var nm = notices.AddComponent<NoticeManager>();
+            nm.Basis = new GameObject("Notice");
+            nm.Basis.AddComponent<UnityEngine.UI.RawImage>();
+            nm.Basis.AddComponent<NoticeItem>();
+            nm.Tooltip = new GameObject("Tooltip");
+            nm.DisplayModeScale = new GameObject("Scale");
+            nm.NameBar = new GameObject("Name Bar");
+            nm.PreloadedTextures.Add(new NoticeManager.Prebuilt { Name = "Downloading", Texture = new Texture2D(4, 4) });
+            notices.SetActive(true);
+            EngineLoop.RunFrames(1);
+
+            GameObject forklift = new GameObject("Forklift");
+            forklift.SetActive(false);
+            var ribbon = forklift.AddComponent<ValueRibbon>();
+            ribbon.AssetID = 4;
+            ribbon.ExtraProperty = 3;   // Temperature along the track
+            ribbon.TrailMaterial = new Material(Shader.Find("Standard"));
+            forklift.SetActive(true);
+            Assert.True(EngineLoop.RunUntil(() => { System.Threading.Thread.Sleep(1); return ribbon.DataPoints.Count == 3; }, 5000));
+            EngineLoop.RunFrames(2);
+            Mesh track = GameObject.Find("Forklift Value Ribbon").GetComponent<MeshFilter>().mesh;
+            Assert.Equal(3 * 4, track.vertexCount);
+            Assert.Equal(2 * 8 * 3, track.triangles.Length);
+            Assert.Equal(new Vector2(12, 30), ribbon.GetRange());
+        }
+        finally { server.Stop(); }
+    }
 }

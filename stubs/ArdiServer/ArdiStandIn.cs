@@ -423,13 +423,17 @@ namespace ArdiServer {
             return Response.Text(sb.ToString(), "text/plain");
         }
 
-        // trackobject: the asset's {id}:13:position history ("x,y,z") as "date TAB x TAB y TAB z" lines.
+        // trackobject: the asset's {id}:13:position history ("x,y,z") as "date TAB x TAB y TAB z" lines, with TAB value
+        // added when an extra property is asked: its {id}:{extra}:measurement sample at or before that time.
         Response Track(Request q) {
             DateTime end = q["end"] != null ? DateTime.ParseExact(q["end"], Stamp, Inv, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal) : DateTime.UtcNow;
             DateTime start = q["start"] != null ? DateTime.ParseExact(q["start"], Stamp, Inv, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal) : end.AddSeconds(-double.Parse(q["span"] ?? "3600", Inv));
             var sb = new StringBuilder();
-            foreach (var x in Samples(q["id"] + ":13:position").Where(x => x.Key >= start && x.Key <= end))
-                sb.Append(x.Key.ToString(Stamp, Inv) + "\t" + x.Value.Replace(",", "\t") + "\n");
+            var extra = Samples(q["id"] + ":" + q["extra"] + ":measurement");
+            foreach (var x in Samples(q["id"] + ":13:position").Where(x => x.Key >= start && x.Key <= end)) {
+                var at = extra.LastOrDefault(e => e.Key <= x.Key);
+                sb.Append(x.Key.ToString(Stamp, Inv) + "\t" + x.Value.Replace(",", "\t") + (at.Value != null ? "\t" + at.Value : "") + "\n");
+            }
             return Response.Text(sb.ToString(), "text/plain");
         }
 
