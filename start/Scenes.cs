@@ -70,6 +70,15 @@ public static class Scenes {
         modes.Legends = new DisplayModeLegend[0];
         modes.DefaultVariableMaterial = new Material(Shader.Find("Standard"));
         modes.DefaultDiscreteMaterial = new Material(Shader.Find("Standard"));
+        modes.OtherMaterial = new Material(Shader.Find("Standard"));   // faded look of the objects a mode leaves out (scene art)
+        modes.CutLights = new GameObject[0];   // lights a faded scene turns off: none here
+        modes.Differential = false;   // the live view; a review comparison (DateRangeUI) turns it on
+        modes.VertexValueMaterial = new Material(Shader.Find("Standard"));   // looks of meshes coloured per vertex by historical data (scene art)
+        modes.TranslucentVertexValueMaterial = new Material(Shader.Find("Standard"));
+        modes.OnlyVoxelAssetsOn = ~0;   // bar charts and voxels may stand on assets of every layer
+        GameObject barShape = GameObject.CreatePrimitive(PrimitiveType.Cube);   // the bar (and voxel) mesh is a unit cube (scene art)
+        modes.BargraphMesh = barShape.GetComponent<MeshFilter>().sharedMesh;
+        Object.DestroyImmediate(barShape);
 
         camera.AddComponent<VEMouseUI>();
         camera.AddComponent<ActivityDisplay>();   // the activity tour: ActivityPoint and MenuOverview fetch it off Camera.main
@@ -83,6 +92,7 @@ public static class Scenes {
         pointers.AlertPointer = Pointer("Alert Pointer", overlay);
         pointers.ValuePointer = Pointer("Value Pointer", overlay);
         pointers.RingPointer = Pointer("Ring Pointer", overlay);
+        new GameObject("Indicator").transform.SetParent(pointers.RingPointer, false);   // RegisterRingData shows/hides the ring's "Indicator" part
         pointers.ChangePointer = Pointer("Change Pointer", overlay);
         ChangePopup popup = pointers.ChangePointer.gameObject.AddComponent<ChangePopup>();
         popup.Title = pointers.ChangePointer.Find("Heading").GetComponent<UnityEngine.UI.Text>();
@@ -168,6 +178,7 @@ public static class Scenes {
         igloo.SetActive(true);
         environment.SetActive(true);
         timeControl.gameObject.SetActive(true);
+        builder.LevelControl.SetActive(true);   // the level list is on screen from the start (LevelUI.Instance, where AOE volumes join a level)
     }
 
     /// <summary>The time-travel panel as the scene holds it: its link to the historian, the texts, buttons and
