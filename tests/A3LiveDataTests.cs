@@ -329,10 +329,8 @@ public class A3LiveDataTests {
 
     [Fact]
     public void DateRangePanelPlaysTheOlderHistoriansRangeBackWhileTheLiveFeedWaits() {
-        DateTime now = DateTime.UtcNow;
         Func<DateTime, string, string> row = (t, v) => "2:3:measurement," + t.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "," + v + "\n";
-        var server = Server(0, "values.csv", BoilerValues, "live.csv", BoilerLive,
-            "history.csv", "code,time,value\n" + row(now.AddMinutes(-5), "15") + row(now.AddSeconds(3), "25"));
+        var server = Server(0, "values.csv", BoilerValues, "live.csv", BoilerLive);
         try {
             SceneLink(server);
             SharedVariable temp = LiveBoiler();
@@ -342,6 +340,8 @@ public class A3LiveDataTests {
             range.PlaybackMode();
             core.GetComponent<HistoryPlayback>().EnableHistorian();
             EngineLoop.RunFrames(1);
+            DateTime now = DateTime.UtcNow;   // the history around the panel's start (its Start took the time), however long the scene took
+            File.WriteAllText(Path.Combine(server.Folder, "history.csv"), "code,time,value\n" + row(now.AddMinutes(-5), "15") + row(now.AddSeconds(3), "25"));
             Input.mousePosition = new Vector3(250, Screen.height - 165, 0);   // the panel's GO
             Input.SetMouseButton(0, true); EngineLoop.RunFrames(1); Input.SetMouseButton(0, false);
             Assert.True(Until(() => temp.AsFloat >= 15f && temp.AsFloat < 17f));   // from the value in force at the start
