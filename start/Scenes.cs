@@ -71,7 +71,8 @@ public static class Scenes {
         modes.DefaultVariableMaterial = new Material(Shader.Find("Standard"));
         modes.DefaultDiscreteMaterial = new Material(Shader.Find("Standard"));
 
-        camera.AddComponent<VEMouseUI>();
+        VEMouseUI mouse = camera.AddComponent<VEMouseUI>();
+        mouse.ColliderLayer = ~0;   // the inspector's "Everything": assets on any layer can be picked
         camera.AddComponent<AlarmPointDisplay>().Icon = new Texture2D(20, 20);
         GameObject canvas = Prepare("Overlay Canvas");
         canvas.AddComponent<Canvas>();
@@ -90,6 +91,7 @@ public static class Scenes {
         new GameObject("Icon").AddComponent<UnityEngine.UI.Image>().transform.SetParent(popup.Event.transform, false);
         new GameObject("Text").AddComponent<UnityEngine.UI.Text>().transform.SetParent(popup.Event.transform, false);
         popup.Event.SetActive(false);
+        mouse.UI_Mouse_Selection = ScenePanels.SelectionPanel(overlay);   // the selected-asset panel that VEMouseUI clones
         canvas.SetActive(true);
         core.AddComponent<InSceneCameras>();   // the registry that RegisterCamera fills (static Instance)
         core.AddComponent<IndicatorVis>();

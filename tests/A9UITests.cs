@@ -1,6 +1,10 @@
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading;
+using ArdiServer;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -148,5 +152,86 @@ public class A9UITests {
         panel.SetActive(false);
         panel.SetActive(true);
         Assert.Equal("Zoom", tips.Texter.text);
+    }
+
+    static string Here([CallerFilePath] string path = "") { return path; }
+
+    /// <summary>The program's start against the stand-in serving a copy of the sample site, run until its assets are
+    /// built with their colliders (Tank 1, Pump 1, Forklift).</summary>
+    static ArdiStandIn StartWithSampleSite() {
+        string site = Path.Combine(Path.GetTempPath(), "ardi-site-" + Path.GetRandomFileName());
+        string sample = Path.Combine(Path.GetDirectoryName(Here()), "..", "stubs", "ArdiServer", "sample");
+        foreach (string f in Directory.GetFiles(sample, "*", SearchOption.AllDirectories)) {
+            string to = Path.Combine(site, f.Substring(sample.Length + 1));
+            Directory.CreateDirectory(Path.GetDirectoryName(to));
+            File.Copy(f, to);
+        }
+        var server = new ArdiStandIn(site, ArdiStandIn.FreePort());
+        server.Start();
+        Program.HandOnServer("127.0.0.1:" + server.WebPort);
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return Asset(2) != null && Asset(3) != null && Asset(4) != null && Asset(2).GetComponent<Collider>() != null; }, 20000));
+        return server;
+    }
+
+    static Identity Asset(int id) {
+        return Object.FindObjectsOfType<Identity>().FirstOrDefault(i => i.ARDIID == id);
+    }
+
+    /// <summary>Logs of the loop while it runs (Application.OpenURL logs the address it opens).</summary>
+    sealed class Log : System.IDisposable {
+        public readonly List<string> Lines = new List<string>();
+        public Log() { Application.logMessageReceived += Add; }
+        void Add(string text, string trace, LogType type) { lock (Lines) Lines.Add(text); }
+        public void Dispose() { Application.logMessageReceived -= Add; }
+    }
+
+    static void ClickAt(Vector3 world) {
+        Input.mousePosition = Camera.main.WorldToScreenPoint(world);
+        Input.SetMouseButton(0, true);
+        EngineLoop.Step();
+        Input.SetMouseButton(0, false);
+        EngineLoop.Step();
+    }
+
+    static Text Named(GameObject root, string name) {
+        return root.GetComponentsInChildren<Text>(true).First(t => t.name == name);
+    }
+
+    static URLButton Link(string url, GameObject origin, bool sso = false) {
+        var b = new GameObject("Link").AddComponent<URLButton>();
+        b.URL = url; b.Origin = origin; b.UseSSO = sso;
+        return b;
+    }
+
+    // A9.1: a click on an asset selects it and opens the selected-asset panel with its name; context links run an
+    // interaction of their asset ('#'), a script ('%'), select their asset ('Origin') or open a signed web address.
+    [Fact]
+    public void ClickingAnAssetSelectsItAndContextLinksAct() {
+        Engine.Fresh(0.1f);
+        ArdiStandIn server = StartWithSampleSite();
+        try {
+            VEMouseUI mouse = Camera.main.GetComponent<VEMouseUI>();
+            Identity tank = Asset(2), pump = Asset(3);
+            ClickAt(tank.GetComponent<Collider>().bounds.center);
+            Assert.Same(tank, mouse.SelectedAsset);
+            GameObject panel = VEMouseUI.GetSelectedUI();
+            Assert.Equal("Tank 1", Named(panel, "AssetName").text);
+            Assert.Same(tank, panel.GetComponent<NewUIMode>().Ident);
+
+            ARDIServer ardi = DataCore.GetCore().GetComponent<ARDIServer>();
+            using (var log = new Log()) {
+                Link("#Show Dashboard", tank.gameObject).OpenURL();
+                Link("%<selectasset target=\"#3\"/>", null).OpenURL();
+                Assert.True(EngineLoop.RunUntil(() => mouse.SelectedAsset == pump, 50));
+                Link("Origin", tank.gameObject).OpenURL();
+                Assert.Same(tank, mouse.SelectedAsset);
+                Link("http://127.0.0.1/detail/2", null, true).OpenURL();
+                Assert.Contains("OpenURL: " + ardi.FullURL + "/dashboard/2", log.Lines);
+                Assert.Contains("OpenURL: " + ardi.Sign("http://127.0.0.1/detail/2"), log.Lines);
+            }
+            Assert.Equal("Tank 1", Named(VEMouseUI.GetSelectedUI(), "AssetName").text);
+        }
+        finally { server.Stop(); }
     }
 }

@@ -149,8 +149,11 @@ namespace UnityEngine {
 
         static void CopyFields(Component src, Component dst, Dictionary<Object, Object> map) {
             if (src is Transform) return;
-            foreach (FieldInfo f in CopyableFields(src.GetType()))
+            foreach (FieldInfo f in CopyableFields(src.GetType())) {
+                // The engine never serializes dictionaries: the copy keeps the one its own field initializer made.
+                if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(Dictionary<,>)) continue;
                 f.SetValue(dst, Remap(f.GetValue(src), map));
+            }
         }
 
         static object Remap(object v, Dictionary<Object, Object> map) {

@@ -1,0 +1,108 @@
+// UI panels of the "Virtual Environment" scene, built in code with the names and parts that their scripts look up
+// (the scene's prefab layout): the selected-asset panel that VEMouseUI clones (NewUIMode) and the popup list menu.
+using UnityEngine;
+using UnityEngine.UI;
+
+public static class ScenePanels {
+    static GameObject Part(string name, Transform parent, float height = 28, bool active = true) {
+        GameObject g = new GameObject(name, typeof(RectTransform));
+        g.transform.SetParent(parent, false);
+        g.GetComponent<RectTransform>().sizeDelta = new Vector2(200, height);
+        g.SetActive(active);
+        return g;
+    }
+
+    static Text Label(string name, Transform parent) {
+        return Part(name, parent).AddComponent<Text>();
+    }
+
+    /// <summary>Popup list menu: a panel with a heading and a scrolled list of StyleButton rows (Name text) that press
+    /// back into the menu.</summary>
+    public static PopupListMenu PopupList(string name, Transform parent) {
+        GameObject root = Part(name, parent, 0, false);
+        PopupListMenu menu = root.AddComponent<PopupListMenu>();
+        menu.Canvas = parent.gameObject;
+        menu.Panel = Part("Panel", root.transform, 200);
+        Label("Heading", menu.Panel.transform);
+        menu.ScrollBar = Part("ScrollBar", menu.Panel.transform, 200);
+        menu.ScrollRect = Part("Scroll", menu.Panel.transform, 200).AddComponent<ScrollRect>();
+        GameObject content = Part("Content", menu.ScrollRect.transform, 200);
+        menu.ScrollRect.content = content.GetComponent<RectTransform>();
+        menu.ListItem = Part("StyleButton", content.transform, 28, false);
+        Label("Name", menu.ListItem.transform);
+        PopupMenuButton press = menu.ListItem.AddComponent<PopupMenuButton>();
+        press.Menu = menu;
+        menu.ListItem.AddComponent<Button>().onClick.AddListener(press.ButtonPressed);
+        return menu;
+    }
+
+    /// <summary>A list of the panel (relationships, actions): background, scrollbar and a scroll region holding the
+    /// row template SinglePoint with its PointName (a button with a URLButton) and PointValue.</summary>
+    static GameObject List(string name, Transform parent) {
+        GameObject list = Part(name, parent, 150);
+        Part("Background", list.transform, 150);
+        Part("Scrollbar", list.transform, 150, false);
+        GameObject scroll = Part("ScrollRegion", list.transform, 150);
+        GameObject point = Part("SinglePoint", scroll.transform, 28, false);
+        GameObject pointName = Label("PointName", point.transform).gameObject;
+        URLButton url = pointName.AddComponent<URLButton>();
+        pointName.AddComponent<Button>().onClick.AddListener(url.OpenURL);
+        Label("PointValue", point.transform);
+        return list;
+    }
+
+    /// <summary>The selected-asset panel (NewUIMode) under the overlay canvas, inactive: VEMouseUI clones it for
+    /// each selection.</summary>
+    public static GameObject SelectionPanel(Transform overlay) {
+        GameObject panel = Part("Selection Panel", overlay, 300, false);
+        NewUIMode ui = panel.AddComponent<NewUIMode>();
+        GameObject nameTag = Part("NameTag", panel.transform, 40);
+        Label("AssetName", nameTag.transform);
+        Label("AssetTag", nameTag.transform);
+        Part("ViewOptions", panel.transform);
+
+        ui.Values = List("Values", panel.transform);
+        UIVerticalManager rows = ui.Values.AddComponent<UIVerticalManager>();
+        rows.ExpandScroller = NewUIMode.FindAssetNamed("ScrollRegion", ui.Values);
+        rows.ExpandBackground = NewUIMode.FindAssetNamed("Background", ui.Values);
+        Part("Alarm", ui.Values.transform, 28, false);
+        ui.RelList = List("Relationships", panel.transform);
+        ui.Actions = List("Actions", panel.transform);
+        ui.UpDownPopup = Part("UpLocation", panel.transform);
+        ui.Options = Part("Options", panel.transform);
+        ui.ListMenu = PopupList("List Menu", panel.transform);
+
+        // Row templates by property type, named as ChangeUIMode looks them up.
+        GameObject templates = Part("Templates", panel.transform, 0, false);
+        ui.Templates = templates.GetComponent<RectTransform>();
+        foreach (string type in new[] { "MEASUREMENT", "STATUS", "ENUM", "LOOKUP", "STATE", "RANGE" }) {
+            GameObject row = Part(type, templates.transform);
+            Label("FieldName", row.transform);
+            Label("Value", row.transform);
+            MoreButton more = Part("MoreButton", row.transform).AddComponent<MoreButton>();
+            more.Popup = ui.ListMenu;
+            more.gameObject.AddComponent<Button>().onClick.AddListener(more.PopupChoices);
+            GameObject lamp = Part("BGImage", row.transform);
+            lamp.AddComponent<Image>();
+            Part("Circle", lamp.transform).AddComponent<Image>();
+        }
+        foreach (string type in new[] { "TEXT", "URL", "ALERT" }) {
+            GameObject row = Part(type, templates.transform);
+            Label("FieldName", row.transform);
+            Label(type == "TEXT" ? "Value" : "Origin", row.transform);
+            URLButton url = Part("URLButton", row.transform).AddComponent<URLButton>();
+            url.gameObject.AddComponent<Button>().onClick.AddListener(url.OpenURL);
+            if (type == "ALERT") row.AddComponent<Animator>();
+        }
+        foreach (string type in new[] { "COLLAPSESECTION", "SECTION", "REFERENCESECTION", "EMPTY" }) {
+            GameObject row = Part(type, templates.transform, 30);
+            Label("Text", row.transform);
+            if (type != "COLLAPSESECTION") continue;
+            CollapsibleSet set = row.AddComponent<CollapsibleSet>();
+            set.ToggleIcon = Part("Icon", row.transform, 10).GetComponent<RectTransform>();
+            set.ToggleIcon.gameObject.AddComponent<Image>();
+            row.AddComponent<Button>().onClick.AddListener(set.Toggle);
+        }
+        return panel;
+    }
+}
