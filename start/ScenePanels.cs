@@ -38,12 +38,12 @@ public static class ScenePanels {
 
     /// <summary>A list of the panel (relationships, actions): background, scrollbar and a scroll region holding the
     /// row template SinglePoint with its PointName (a button with a URLButton) and PointValue.</summary>
-    static GameObject List(string name, Transform parent) {
+    static GameObject List(string name, Transform parent, bool rowShown = true) {
         GameObject list = Part(name, parent, 150);
         Part("Background", list.transform, 150);
         Part("Scrollbar", list.transform, 150, false);
         GameObject scroll = Part("ScrollRegion", list.transform, 150);
-        GameObject point = Part("SinglePoint", scroll.transform, 28, false);
+        GameObject point = Part("SinglePoint", scroll.transform, 28, rowShown);
         GameObject pointName = Label("PointName", point.transform).gameObject;
         URLButton url = pointName.AddComponent<URLButton>();
         pointName.AddComponent<Button>().onClick.AddListener(url.OpenURL);
@@ -61,7 +61,7 @@ public static class ScenePanels {
         Label("AssetTag", nameTag.transform);
         Part("ViewOptions", panel.transform);
 
-        ui.Values = List("Values", panel.transform);
+        ui.Values = List("Values", panel.transform, false);
         UIVerticalManager rows = ui.Values.AddComponent<UIVerticalManager>();
         rows.ExpandScroller = NewUIMode.FindAssetNamed("ScrollRegion", ui.Values);
         rows.ExpandBackground = NewUIMode.FindAssetNamed("Background", ui.Values);

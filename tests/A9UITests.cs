@@ -195,7 +195,7 @@ public class A9UITests {
     }
 
     static Text Named(GameObject root, string name) {
-        return root.GetComponentsInChildren<Text>(true).First(t => t.name == name);
+        return NewUIMode.FindAssetNamed(name, root).GetComponent<Text>();
     }
 
     static URLButton Link(string url, GameObject origin, bool sso = false) {
@@ -231,6 +231,41 @@ public class A9UITests {
                 Assert.Contains("OpenURL: " + ardi.Sign("http://127.0.0.1/detail/2"), log.Lines);
             }
             Assert.Equal("Tank 1", Named(VEMouseUI.GetSelectedUI(), "AssetName").text);
+        }
+        finally { server.Stop(); }
+    }
+
+    // A9.2: the selected-asset panel lists the asset's values with units, its actions and opens its dashboard;
+    // stepping down a relationship selects the related asset; the row's "more" menu offers its choices.
+    [Fact]
+    public void SelectedAssetPanelShowsValuesActionsAndWalksRelationships() {
+        Engine.Fresh(0.1f);
+        ArdiStandIn server = StartWithSampleSite();
+        try {
+            VEMouseUI mouse = Camera.main.GetComponent<VEMouseUI>();
+            Identity tank = Asset(2), pump = Asset(3);
+            var temperature = tank.gameObject.AddComponent<SharedVariable>();
+            temperature.Name = "Temperature"; temperature.Value = "21.5"; temperature.Format = "{0:f1}°C";
+            mouse.Select(tank.gameObject);
+            GameObject panel = VEMouseUI.GetSelectedUI();
+            NewUIMode ui = panel.GetComponent<NewUIMode>();
+            MoreButton more = panel.GetComponentsInChildren<MoreButton>().Single();   // the one value row
+            Assert.Equal("Temperature", Named(more.transform.parent.gameObject, "FieldName").text);
+            Assert.Equal("21.5°C", Named(more.transform.parent.gameObject, "Value").text);
+            more.PopupChoices();
+            Assert.True(more.Popup.gameObject.activeSelf);
+            Assert.Equal(new[] { "Vision Mode", "Cancel" }, more.Popup.Items);   // a display mode of its name; no live address to trend or pin
+
+            ui.ChangeUIMode("Actions");
+            Assert.False(ui.Values.activeSelf);
+            string[] actions = ui.Actions.GetComponentsInChildren<Text>().Where(t => t.name == "PointName").Select(t => t.text).ToArray();
+            Assert.Equal(new[] { "Focus", "Show Dashboard", "Connected Via...", "Upstream Via..." }, actions);
+            using (var log = new Log()) {
+                ui.ChangeUIMode("Dashboard");
+                Assert.Contains("OpenURL: " + DataCore.GetCore().GetComponent<ARDIServer>().FullURL + "/dashboard/2", log.Lines);
+            }
+            ui.UpRelationship();
+            Assert.Same(pump, mouse.SelectedAsset);
         }
         finally { server.Stop(); }
     }
