@@ -157,7 +157,7 @@ public class A9UITests {
     static string Here([CallerFilePath] string path = "") { return path; }
 
     /// <summary>The program's start against the stand-in serving a copy of the sample site, run until its assets are
-    /// built with their colliders (Tank 1, Pump 1, Forklift).</summary>
+    /// built with their colliders and tags (Tank 1, Pump 1, Forklift).</summary>
     static ArdiStandIn StartWithSampleSite() {
         string site = Path.Combine(Path.GetTempPath(), "ardi-site-" + Path.GetRandomFileName());
         string sample = Path.Combine(Path.GetDirectoryName(Here()), "..", "stubs", "ArdiServer", "sample");
@@ -170,7 +170,7 @@ public class A9UITests {
         server.Start();
         Program.HandOnServer("127.0.0.1:" + server.WebPort);
         EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
-        Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return Asset(2) != null && Asset(3) != null && Asset(4) != null && Asset(2).GetComponent<Collider>() != null; }, 20000));
+        Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return Asset(2) != null && Asset(3) != null && Asset(4) != null && Asset(2).GetComponent<Collider>() != null && Asset(2).GetComponent<Tagged>() != null; }, 20000));
         return server;
     }
 
@@ -236,7 +236,7 @@ public class A9UITests {
     }
 
     // A9.2: the selected-asset panel lists the asset's values with units, its actions and opens its dashboard;
-    // stepping down a relationship selects the related asset; the row's "more" menu offers its choices.
+    // stepping along its one relationship selects the related asset; the row's "more" menu offers its choices.
     [Fact]
     public void SelectedAssetPanelShowsValuesActionsAndWalksRelationships() {
         Engine.Fresh(0.1f);
@@ -259,7 +259,7 @@ public class A9UITests {
             ui.ChangeUIMode("Actions");
             Assert.False(ui.Values.activeSelf);
             string[] actions = ui.Actions.GetComponentsInChildren<Text>().Where(t => t.name == "PointName").Select(t => t.text).ToArray();
-            Assert.Equal(new[] { "Focus", "Show Dashboard", "Connected Via...", "Upstream Via..." }, actions);
+            Assert.Equal(new[] { "Focus", "Show Dashboard", "Filter By Type", "Connected Via...", "Upstream Via..." }, actions);
             using (var log = new Log()) {
                 ui.ChangeUIMode("Dashboard");
                 Assert.Contains("OpenURL: " + DataCore.GetCore().GetComponent<ARDIServer>().FullURL + "/dashboard/2", log.Lines);
