@@ -105,4 +105,44 @@ public static class ScenePanels {
         }
         return panel;
     }
+
+    /// <summary>Yes/no confirm popup: a panel with its heading and the two buttons.</summary>
+    public static PopupConfirm Confirm(string name, Transform parent) {
+        GameObject root = Part(name, parent, 0, false);
+        PopupConfirm confirm = root.AddComponent<PopupConfirm>();
+        confirm.Canvas = parent.gameObject;
+        confirm.Panel = Part("Panel", root.transform, 100);
+        Label("Heading", confirm.Panel.transform);
+        Part("Yes", confirm.Panel.transform).AddComponent<Button>().onClick.AddListener(confirm.Commit);
+        Part("No", confirm.Panel.transform).AddComponent<Button>().onClick.AddListener(confirm.Cancel);
+        return confirm;
+    }
+
+    /// <summary>The side panels (ToggleSet) under the overlay, with the search panel ("Search"): its text field, status
+    /// text, the scrolled result list with its row template (a UISearchButton showing Name and FullName) and the
+    /// confirm popup it asks in.</summary>
+    public static ToggleSet SidePanels(Transform overlay, TimeControlUI time, OptimisedEnvBuild builder) {
+        GameObject root = Part("Side Panels", overlay, 0, false);
+        ToggleSet set = root.AddComponent<ToggleSet>();
+        GameObject panel = Part("Search", root.transform, 400, false);
+        panel.AddComponent<Animator>();
+        SearchUI search = panel.AddComponent<SearchUI>();
+        search.TimeControl = time;
+        search.Builder = builder;
+        search.SearchIn = Part("Search Field", panel.transform).AddComponent<InputField>();
+        search.SearchIn.textComponent = Label("Text", search.SearchIn.transform);
+        search.SearchIn.onValueChanged.AddListener(s => search.Updated());
+        search.SearchAction = Label("Search Action", panel.transform);
+        ScrollRect scroll = Part("ScrollRect", panel.transform, 300).AddComponent<ScrollRect>();
+        scroll.content = Part("Content", scroll.transform, 300).GetComponent<RectTransform>();
+        search.ToDuplicate = Part("Result", scroll.content, 40);
+        Label("Name", search.ToDuplicate.transform);
+        Label("FullName", search.ToDuplicate.transform);
+        search.ToDuplicate.AddComponent<Button>();
+        search.ToDuplicate.AddComponent<UISearchButton>();
+        search.POC = Confirm("Confirm", overlay);
+        set.Items.Add(new ToggleSet.ToggleItem { Name = "Search", Screen = search });
+        root.SetActive(true);
+        return set;
+    }
 }

@@ -71,8 +71,7 @@ public static class Scenes {
         modes.DefaultVariableMaterial = new Material(Shader.Find("Standard"));
         modes.DefaultDiscreteMaterial = new Material(Shader.Find("Standard"));
 
-        VEMouseUI mouse = camera.AddComponent<VEMouseUI>();
-        mouse.ColliderLayer = ~0;   // the inspector's "Everything": assets on any layer can be picked
+        camera.AddComponent<VEMouseUI>();
         camera.AddComponent<AlarmPointDisplay>().Icon = new Texture2D(20, 20);
         GameObject canvas = Prepare("Overlay Canvas");
         canvas.AddComponent<Canvas>();
@@ -91,6 +90,8 @@ public static class Scenes {
         new GameObject("Icon").AddComponent<UnityEngine.UI.Image>().transform.SetParent(popup.Event.transform, false);
         new GameObject("Text").AddComponent<UnityEngine.UI.Text>().transform.SetParent(popup.Event.transform, false);
         popup.Event.SetActive(false);
+        VEMouseUI mouse = camera.GetComponent<VEMouseUI>();
+        mouse.ColliderLayer = ~0;   // the inspector's "Everything": assets on any layer can be picked
         mouse.UI_Mouse_Selection = ScenePanels.SelectionPanel(overlay);   // the selected-asset panel that VEMouseUI clones
         canvas.SetActive(true);
         core.AddComponent<InSceneCameras>();   // the registry that RegisterCamera fills (static Instance)
@@ -142,6 +143,7 @@ public static class Scenes {
         GameObject events = Prepare("EventSystem");
         events.AddComponent<UnityEngine.EventSystems.EventSystem>();
         events.AddComponent<UnityEngine.EventSystems.StandaloneInputModule>();
+        ScenePanels.SidePanels(overlay, timeControl, builder);   // the side panels (ToggleSet) with the asset search panel
 
         GameObject igloo = Prepare("Igloo");
         igloo.AddComponent<IglooOSC>();

@@ -158,7 +158,7 @@ public class A9UITests {
 
     /// <summary>The program's start against the stand-in serving a copy of the sample site, run until its assets are
     /// built with their colliders and tags (Tank 1, Pump 1, Forklift).</summary>
-    static ArdiStandIn StartWithSampleSite() {
+    static ArdiStandIn StartWithSampleSite(string moreAssets = "") {
         string site = Path.Combine(Path.GetTempPath(), "ardi-site-" + Path.GetRandomFileName());
         string sample = Path.Combine(Path.GetDirectoryName(Here()), "..", "stubs", "ArdiServer", "sample");
         foreach (string f in Directory.GetFiles(sample, "*", SearchOption.AllDirectories)) {
@@ -166,6 +166,7 @@ public class A9UITests {
             Directory.CreateDirectory(Path.GetDirectoryName(to));
             File.Copy(f, to);
         }
+        File.AppendAllText(Path.Combine(site, "assets.csv"), moreAssets);
         var server = new ArdiStandIn(site, ArdiStandIn.FreePort());
         server.Start();
         Program.HandOnServer("127.0.0.1:" + server.WebPort);
@@ -182,7 +183,7 @@ public class A9UITests {
     sealed class Log : System.IDisposable {
         public readonly List<string> Lines = new List<string>();
         public Log() { Application.logMessageReceived += Add; }
-        void Add(string text, string trace, LogType type) { lock (Lines) Lines.Add(text); }
+        void Add(string text, string trace, LogType type) { lock (Lines) Lines.Add(text + (type == LogType.Exception ? trace : "")); }
         public void Dispose() { Application.logMessageReceived -= Add; }
     }
 
@@ -243,19 +244,19 @@ public class A9UITests {
         ArdiStandIn server = StartWithSampleSite();
         try {
             VEMouseUI mouse = Camera.main.GetComponent<VEMouseUI>();
-            Identity tank = Asset(2), pump = Asset(3);
-            var temperature = tank.gameObject.AddComponent<SharedVariable>();
+            Identity tank = Asset(2), pump = Asset(3), forklift = Asset(4);
+            var temperature = forklift.gameObject.AddComponent<SharedVariable>();   // the sample binds no value to the forklift
             temperature.Name = "Temperature"; temperature.Value = "21.5"; temperature.Format = "{0:f1}°C";
-            mouse.Select(tank.gameObject);
-            GameObject panel = VEMouseUI.GetSelectedUI();
-            NewUIMode ui = panel.GetComponent<NewUIMode>();
-            MoreButton more = panel.GetComponentsInChildren<MoreButton>().Single();   // the one value row
+            mouse.Select(forklift.gameObject);
+            MoreButton more = VEMouseUI.GetSelectedUI().GetComponentsInChildren<MoreButton>().Single();   // the one value row
             Assert.Equal("Temperature", Named(more.transform.parent.gameObject, "FieldName").text);
             Assert.Equal("21.5°C", Named(more.transform.parent.gameObject, "Value").text);
             more.PopupChoices();
             Assert.True(more.Popup.gameObject.activeSelf);
             Assert.Equal(new[] { "Vision Mode", "Cancel" }, more.Popup.Items);   // a display mode of its name; no live address to trend or pin
 
+            mouse.Select(tank.gameObject);
+            NewUIMode ui = VEMouseUI.GetSelectedUI().GetComponent<NewUIMode>();
             ui.ChangeUIMode("Actions");
             Assert.False(ui.Values.activeSelf);
             string[] actions = ui.Actions.GetComponentsInChildren<Text>().Where(t => t.name == "PointName").Select(t => t.text).ToArray();
@@ -266,6 +267,37 @@ public class A9UITests {
             }
             ui.UpRelationship();
             Assert.Same(pump, mouse.SelectedAsset);
+        }
+        finally { server.Stop(); }
+    }
+
+    // A9.7: typing in the search panel asks the server (/api/search) and lists the hits and the matching types;
+    // a hit that is not in the scene offers to open its detail page on the web.
+    [Fact]
+    public void SearchListsHitsAndOffersTheWebPageOfAnAssetNotInTheScene() {
+        Engine.Fresh(0.1f);
+        ArdiStandIn server = StartWithSampleSite("9,Pump 9,5,,,,,\n");   // another site's pump, with no place
+        try {
+            ToggleSet.SetScreen("Search");
+            SearchUI search = ToggleSet.Instance.GetComponentInChildren<SearchUI>();
+            Assert.True(search.IsOpen);
+            search.SearchIn.text = "pump";
+            UISearchButton[] rows = null;
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); rows = search.GetComponentsInChildren<UISearchButton>(); return rows.Any(r => r.ID != null); }, 200));
+            Assert.Equal(new[] { "3", "9", "Pumps", "Pumps" }, rows.Select(r => r.ID).ToArray());   // the type hit, then its search
+            Assert.Equal("Pump 9", Named(rows[1].gameObject, "FullName").text);
+            Assert.Equal("Pumps (Type)", Named(rows[3].gameObject, "FullName").text);
+            Assert.Equal(UISearchButton.HitType.type, rows[3].Style);
+
+            PopupConfirm confirm = search.POC;
+            EngineLoop.Step();   // the rows' buttons are wired as they start
+            rows[1].GetComponent<Button>().onClick.Invoke();
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return confirm.gameObject.activeSelf; }, 200));
+            Assert.Equal("Would you like to set the location via the ARDI web interface?", Named(confirm.gameObject, "Heading").text);
+            using (var log = new Log()) {
+                NewUIMode.FindAssetNamed("Yes", confirm.gameObject).GetComponent<Button>().onClick.Invoke();
+                Assert.Contains("OpenURL: " + DataCore.GetCore().GetComponent<ARDIServer>().FullURL + "/detail/9", log.Lines);
+            }
         }
         finally { server.Stop(); }
     }

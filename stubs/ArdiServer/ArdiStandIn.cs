@@ -157,6 +157,7 @@ namespace ArdiServer {
                     case "/api/gethistorybulk": return History(q, false);
                     case "/api/gethistorybulk.php": return History(q, true);
                     case "/api/trackobject": return Track(q);
+                    case "/api/search": return Search(q["q"] ?? "", q["qid"], q["types"] == "1");
                     case "/api/setlocation":
                     case "/api/setlocation.php":
                     case "/api/setarlocation.php": return SetLocation(q);
@@ -322,6 +323,22 @@ namespace ArdiServer {
                 sb.Append("</asset>");
             }
             return Response.Text(sb + "</scene>");
+        }
+
+        /// <summary>Assets whose name holds the text (fullname: the parent's name before it) and, with types=1, the
+        /// matching tag names as type hits; the client's qid is echoed.</summary>
+        Response Search(string text, string qid, bool types) {
+            var assets = Rows("assets.csv");
+            var sb = new StringBuilder("<results>");
+            if (qid != null) sb.Append("<qid>" + X(qid) + "</qid>");
+            foreach (var a in assets.Where(a => a[1].IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0)) {
+                var parent = assets.FirstOrDefault(p => p[0] == a[7]);
+                sb.Append("<result id=\"" + a[0] + "\" fullname=\"" + X((parent != null ? parent[1] + " " : "") + a[1]) + "\">" + X(a[1]) + "</result>");
+            }
+            if (types)
+                foreach (string tag in Rows("tags.csv").Select(t => t[1]).Distinct().Where(t => t.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0))
+                    sb.Append("<result type=\"type\" id=\"" + X(tag) + "\" fullname=\"" + X(tag) + "\">" + X(tag) + "</result>");
+            return Response.Text(sb + "</results>");
         }
 
         Response AssetInfo(string id) {
