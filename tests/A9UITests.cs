@@ -301,4 +301,38 @@ public class A9UITests {
         }
         finally { server.Stop(); }
     }
+
+    // A9.3: the legacy IMGUI picker shows an asset's popup with its interactions; a click on one runs it and closes
+    // the popup. Its skin (art of the scene that used it) gives the rows fixed heights, so the rows' places are known:
+    // name and description 10 each, gaps 3 + 10 + 10, then buttons 20 high, drawn at the asset's screen point.
+    [Fact]
+    public void LegacyPickerPopupRunsTheChosenInteraction() {
+        Engine.Fresh(0.1f);
+        ArdiStandIn server = StartWithSampleSite();
+        try {
+            var picker = Camera.main.gameObject.AddComponent<IndustrialUI>();   // the legacy picker, on the camera where IndustrialUI.Interact looks
+            picker.Mode = IndustrialUI.UsageMode.click;
+            picker.ColliderLayer = 0;   // clicks pick nothing behind the popup: it is opened through Interact
+            picker.Skin = new GUISkin();
+            picker.Skin.customStyles = new[] {
+                new GUIStyle { name = "PopupTag", fixedHeight = 10 }, new GUIStyle { name = "PopupLabel", fixedHeight = 10 },
+                new GUIStyle { name = "BubbleButton", fixedHeight = 20 }, new GUIStyle { name = "Popup" } };
+            EngineLoop.Step();
+            Identity tank = Asset(2);
+            IndustrialUI.Interact(tank.gameObject);
+            Assert.Same(tank.gameObject, picker.GetSelection());
+            Vector3 at = Camera.main.WorldToScreenPoint(tank.transform.position);
+            float guiY = Screen.height - at.y;   // GUI space: from the top
+            using (var log = new Log()) {
+                // Buttons "Focus", "Show Dashboard", "Cancel / Close": the second one's middle.
+                // Buttons "Focus", "Show Dashboard", "Cancel / Close": the second one's middle.
+                Input.mousePosition = new Vector3(at.x + 10, Screen.height - (guiY + 43 + 20 + 10), 0);
+                EngineLoop.Step();
+                Input.SetMouseButton(0, true); EngineLoop.Step();
+                Input.SetMouseButton(0, false); EngineLoop.Step();
+                Assert.Contains("OpenURL: " + DataCore.GetCore().GetComponent<ARDIServer>().FullURL + "/dashboard/2", log.Lines);
+            }
+        }
+        finally { server.Stop(); }
+    }
 }
