@@ -302,8 +302,7 @@ public class A9UITests {
         finally { server.Stop(); }
     }
 
-    // A9.3: the legacy IMGUI picker shows an asset's popup with its interactions; a click on one runs it and closes
-    // the popup. Its skin (art of the scene that used it) gives the rows fixed heights, so the rows' places are known:
+    // A9.3: the legacy IMGUI picker shows an asset's popup with its interactions; a click on one runs it. Its skin (art of the scene that used it) gives the rows fixed heights, so the rows' places are known:
     // name and description 10 each, gaps 3 + 10 + 10, then buttons 20 high, drawn at the asset's screen point.
     [Fact]
     public void LegacyPickerPopupRunsTheChosenInteraction() {
@@ -324,7 +323,6 @@ public class A9UITests {
             Vector3 at = Camera.main.WorldToScreenPoint(tank.transform.position);
             float guiY = Screen.height - at.y;   // GUI space: from the top
             using (var log = new Log()) {
-                // Buttons "Focus", "Show Dashboard", "Cancel / Close": the second one's middle.
                 // Buttons "Focus", "Show Dashboard", "Cancel / Close": the second one's middle.
                 Input.mousePosition = new Vector3(at.x + 10, Screen.height - (guiY + 43 + 20 + 10), 0);
                 EngineLoop.Step();
