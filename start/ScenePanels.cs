@@ -120,8 +120,8 @@ public static class ScenePanels {
 
     /// <summary>The side panels (ToggleSet) under the overlay, with the search panel ("Search"): its text field, status
     /// text, the scrolled result list with its row template (a UISearchButton showing Name and FullName) and the
-    /// confirm popup it asks in.</summary>
-    public static ToggleSet SidePanels(Transform overlay, TimeControlUI time, OptimisedEnvBuild builder) {
+    /// confirm popup it asks in; and the filter list, with the FilterSystem on DataCore that fills it.</summary>
+    public static ToggleSet SidePanels(Transform overlay, TimeControlUI time, OptimisedEnvBuild builder, GameObject core) {
         GameObject root = Part("Side Panels", overlay, 0, false);
         ToggleSet set = root.AddComponent<ToggleSet>();
         GameObject panel = Part("Search", root.transform, 400, false);
@@ -142,6 +142,22 @@ public static class ScenePanels {
         search.ToDuplicate.AddComponent<UISearchButton>();
         search.POC = Confirm("Confirm", overlay);
         set.Items.Add(new ToggleSet.ToggleItem { Name = "Search", Screen = search });
+
+        // The list of active filters (FilterUI: rows of UIFilterButton with FullName) that FilterSystem on DataCore fills.
+        GameObject filters = Part("Filters", root.transform, 300, false);
+        filters.AddComponent<Animator>();
+        FilterUI filterList = filters.AddComponent<FilterUI>();
+        filterList.Toggler = set;
+        ScrollRect filterScroll = Part("ScrollRect", filters.transform, 300).AddComponent<ScrollRect>();
+        filterScroll.content = Part("Content", filterScroll.transform, 300).GetComponent<RectTransform>();
+        filterList.ToDuplicate = Part("Filter", filterScroll.content, 38);
+        Label("FullName", filterList.ToDuplicate.transform);
+        Label("Based On", filterList.ToDuplicate.transform);
+        filterList.ToDuplicate.AddComponent<Button>();
+        filterList.ToDuplicate.AddComponent<UIFilterButton>();
+        FilterSystem filtering = core.AddComponent<FilterSystem>();
+        filtering.FilterUIControl = filters;
+        filtering.Toggler = set;
         root.SetActive(true);
         return set;
     }

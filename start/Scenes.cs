@@ -143,7 +143,7 @@ public static class Scenes {
         GameObject events = Prepare("EventSystem");
         events.AddComponent<UnityEngine.EventSystems.EventSystem>();
         events.AddComponent<UnityEngine.EventSystems.StandaloneInputModule>();
-        ScenePanels.SidePanels(overlay, timeControl, builder);   // the side panels (ToggleSet) with the asset search panel
+        ScenePanels.SidePanels(overlay, timeControl, builder, core);   // the side panels (ToggleSet): asset search, filters (FilterSystem on DataCore)
 
         GameObject igloo = Prepare("Igloo");
         igloo.AddComponent<IglooOSC>();

@@ -333,4 +333,30 @@ public class A9UITests {
         }
         finally { server.Stop(); }
     }
+
+    // A9.10: a tag filter fades every asset without the tag and lists itself; Esc takes the last filter off again.
+    [Fact]
+    public void TagFilterFadesTheRestListsItselfAndEscRemovesIt() {
+        Engine.Fresh(0.1f);
+        ArdiStandIn server = StartWithSampleSite();
+        try {
+            FilterSystem filters = DataCore.GetCore().GetComponent<FilterSystem>();
+            FaderSystem fader = DataCore.GetCore().GetComponent<FaderSystem>();
+            Identity tank = Asset(2), pump = Asset(3);
+            filters.AddTagFilter("storage", true, false);
+            EngineLoop.RunFrames(20);
+            Assert.Contains(tank.gameObject, fader.Exceptions);
+            Assert.DoesNotContain(pump.gameObject, fader.Exceptions);
+            Assert.Equal(0f, pump.GetComponent<Renderer>().material.color.a);
+            Assert.Equal(1f, tank.GetComponent<Renderer>().material.color.a);
+            FilterUI list = filters.FilterUIControl.GetComponent<FilterUI>();
+            Assert.Equal(new[] { "Tag: storage" }, list.GetComponentsInChildren<UIFilterButton>().Select(b => Named(b.gameObject, "FullName").text).ToArray());
+
+            Escapable.Escape();
+            Assert.Empty(filters.Filters);
+            EngineLoop.RunFrames(20);
+            Assert.Equal(1f, pump.GetComponent<Renderer>().material.color.a);
+        }
+        finally { server.Stop(); }
+    }
 }
