@@ -12,6 +12,15 @@ public static class ScenePanels {
         return g;
     }
 
+    /// <summary>A button whose On Click calls a method of a component (as wired in the inspector: copies of the
+    /// object call their own copy of the component).</summary>
+    static void Click(GameObject button, MonoBehaviour target, string method) {
+        button.AddComponent<Button>();
+        PersistentClick call = button.AddComponent<PersistentClick>();
+        call.Target = target;
+        call.Method = method;
+    }
+
     static Text Label(string name, Transform parent) {
         return Part(name, parent).AddComponent<Text>();
     }
@@ -32,7 +41,7 @@ public static class ScenePanels {
         Label("Name", menu.ListItem.transform);
         PopupMenuButton press = menu.ListItem.AddComponent<PopupMenuButton>();
         press.Menu = menu;
-        menu.ListItem.AddComponent<Button>().onClick.AddListener(press.ButtonPressed);
+        Click(menu.ListItem, press, "ButtonPressed");
         return menu;
     }
 
@@ -46,7 +55,7 @@ public static class ScenePanels {
         GameObject point = Part("SinglePoint", scroll.transform, 28, rowShown);
         GameObject pointName = Label("PointName", point.transform).gameObject;
         URLButton url = pointName.AddComponent<URLButton>();
-        pointName.AddComponent<Button>().onClick.AddListener(url.OpenURL);
+        Click(pointName, url, "OpenURL");
         Label("PointValue", point.transform);
         return list;
     }
@@ -81,7 +90,7 @@ public static class ScenePanels {
             Label("Value", row.transform);
             MoreButton more = Part("MoreButton", row.transform).AddComponent<MoreButton>();
             more.Popup = ui.ListMenu;
-            more.gameObject.AddComponent<Button>().onClick.AddListener(more.PopupChoices);
+            Click(more.gameObject, more, "PopupChoices");
             GameObject lamp = Part("BGImage", row.transform);
             lamp.AddComponent<Image>();
             Part("Circle", lamp.transform).AddComponent<Image>();
@@ -91,7 +100,7 @@ public static class ScenePanels {
             Label("FieldName", row.transform);
             Label(type == "TEXT" ? "Value" : "Origin", row.transform);
             URLButton url = Part("URLButton", row.transform).AddComponent<URLButton>();
-            url.gameObject.AddComponent<Button>().onClick.AddListener(url.OpenURL);
+            Click(url.gameObject, url, "OpenURL");
             if (type == "ALERT") row.AddComponent<Animator>();
         }
         foreach (string type in new[] { "COLLAPSESECTION", "SECTION", "REFERENCESECTION", "EMPTY" }) {
@@ -101,7 +110,7 @@ public static class ScenePanels {
             CollapsibleSet set = row.AddComponent<CollapsibleSet>();
             set.ToggleIcon = Part("Icon", row.transform, 10).GetComponent<RectTransform>();
             set.ToggleIcon.gameObject.AddComponent<Image>();
-            row.AddComponent<Button>().onClick.AddListener(set.Toggle);
+            Click(row, set, "Toggle");
         }
         return panel;
     }
@@ -113,8 +122,8 @@ public static class ScenePanels {
         confirm.Canvas = parent.gameObject;
         confirm.Panel = Part("Panel", root.transform, 100);
         Label("Heading", confirm.Panel.transform);
-        Part("Yes", confirm.Panel.transform).AddComponent<Button>().onClick.AddListener(confirm.Commit);
-        Part("No", confirm.Panel.transform).AddComponent<Button>().onClick.AddListener(confirm.Cancel);
+        Click(Part("Yes", confirm.Panel.transform), confirm, "Commit");
+        Click(Part("No", confirm.Panel.transform), confirm, "Cancel");
         return confirm;
     }
 
@@ -160,5 +169,35 @@ public static class ScenePanels {
         filtering.Toggler = set;
         root.SetActive(true);
         return set;
+    }
+
+    /// <summary>The level panel's list (under its "Level Panel"): the solo and mute button templates that LevelUI copies
+    /// per level, each a LevelUIButton with its image and its text first.</summary>
+    public static void LevelButtons(LevelUI levels) {
+        GameObject list = Part("Levels", levels.transform.Find("Level Panel"), 60);
+        levels.ScrollPanel = list;
+        levels.SoloButton = LevelButton("Solo", list.transform, levels, true);
+        levels.MuteButton = LevelButton("Mute", list.transform, levels, false);
+    }
+
+    static GameObject LevelButton(string name, Transform parent, LevelUI levels, bool solo) {
+        GameObject button = Part(name, parent, 30, false);
+        button.AddComponent<Image>();
+        Label("Text", button.transform);
+        LevelUIButton press = button.AddComponent<LevelUIButton>();
+        press.UI = levels;
+        Click(button, press, solo ? "SoloLevel" : "MuteLevel");
+        return button;
+    }
+}
+
+/// <summary>Stands in for a persistent On Click entry of the scene: the engine keeps such calls on copies of the button,
+/// aimed at the copy's own component, where listeners added in code are not copied.</summary>
+public class PersistentClick : MonoBehaviour {
+    public MonoBehaviour Target;
+    public string Method;
+
+    void Awake() {
+        GetComponent<Button>().onClick.AddListener(() => Target.GetType().GetMethod(Method, System.Type.EmptyTypes).Invoke(Target, null));
     }
 }

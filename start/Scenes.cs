@@ -135,6 +135,7 @@ public static class Scenes {
         LevelUI levels = builder.LevelControl.AddComponent<LevelUI>();
         levels.PanelButton = Prepare("Level Panel Button");
         Prepare("Level Panel").transform.SetParent(builder.LevelControl.transform);
+        ScenePanels.LevelButtons(levels);   // the solo/mute button templates of the level list
         builder.NameBar = Prepare("Name Bar");
         builder.NameBar.AddComponent<UINameBar>();
         builder.NameBar.AddComponent<UIToggleDisplay>();

@@ -359,4 +359,31 @@ public class A9UITests {
         }
         finally { server.Stop(); }
     }
+
+    // A9.9: an asset put on a level of its own joins the site's levels; a script solos it (the others slide out below)
+    // and the level list's mute button of that level docks it too.
+    [Fact]
+    public void LevelsSoloByScriptAndMuteByButton() {
+        Engine.Fresh(0.1f);
+        ArdiStandIn server = StartWithSampleSite();
+        try {
+            LevelUI levels = LevelUI.Instance;
+            Identity forklift = Asset(4);
+            forklift.gameObject.AddComponent<AddAssetToLevel>().AddToLevel("Vehicles", levels.gameObject);
+            LevelUI.LevelDetail survey = levels.LevelDict.Single(l => l.Name == "Survey"), vehicles = levels.LevelDict.Single(l => l.Name == "Vehicles");
+            Vector3 surveyAt = survey.Objects[0].Obj.transform.localPosition;
+
+            ScriptSystem2.Run(DataCore.GetCore(), "<script><showlevel target=\"Vehicles\" selectas=\"solo\"/></script>", "");
+            EngineLoop.RunFrames(15);
+            Assert.Equal(LevelUI.LevelDetail.StateName.movingout, survey.State);   // every other level slid out below
+            Assert.Equal(surveyAt + levels.MovementDir * levels.TotalTravel, survey.Objects[0].Obj.transform.localPosition);
+            Assert.Equal(LevelUI.LevelDetail.StateName.inpos, vehicles.State);
+            Assert.Equal("Vehicles", vehicles.SoloButton.GetComponentInChildren<Text>().text);
+
+            vehicles.MuteButton.GetComponent<Button>().onClick.Invoke();
+            Assert.Equal(LevelUI.LevelDetail.StateName.movingout, vehicles.State);
+            Assert.Equal(">", vehicles.MuteButton.GetComponentInChildren<Text>().text);
+        }
+        finally { server.Stop(); }
+    }
 }
