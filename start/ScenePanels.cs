@@ -78,6 +78,8 @@ public static class ScenePanels {
         ui.RelList = List("Relationships", panel.transform);
         ui.Actions = List("Actions", panel.transform);
         ui.UpDownPopup = Part("UpLocation", panel.transform);
+        Click(ui.UpDownPopup, ui, "UpRelationship");
+        Click(Part("DownLocation", ui.UpDownPopup.transform), ui, "DownRelationship");
         ui.Options = Part("Options", panel.transform);
         ui.ListMenu = PopupList("List Menu", panel.transform);
 

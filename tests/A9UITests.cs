@@ -158,7 +158,7 @@ public class A9UITests {
 
     /// <summary>The program's start against the stand-in serving a copy of the sample site, run until its assets are
     /// built with their colliders and tags (Tank 1, Pump 1, Forklift).</summary>
-    static ArdiStandIn StartWithSampleSite(string moreAssets = "") {
+    static ArdiStandIn StartWithSampleSite(string moreAssets = "", string moreLinks = "") {
         string site = Path.Combine(Path.GetTempPath(), "ardi-site-" + Path.GetRandomFileName());
         string sample = Path.Combine(Path.GetDirectoryName(Here()), "..", "stubs", "ArdiServer", "sample");
         foreach (string f in Directory.GetFiles(sample, "*", SearchOption.AllDirectories)) {
@@ -167,6 +167,7 @@ public class A9UITests {
             File.Copy(f, to);
         }
         File.AppendAllText(Path.Combine(site, "assets.csv"), moreAssets);
+        File.AppendAllText(Path.Combine(site, "links.csv"), moreLinks);
         var server = new ArdiStandIn(site, ArdiStandIn.FreePort());
         server.Start();
         Program.HandOnServer("127.0.0.1:" + server.WebPort);
@@ -383,6 +384,31 @@ public class A9UITests {
             vehicles.MuteButton.GetComponent<Button>().onClick.Invoke();
             Assert.Equal(LevelUI.LevelDetail.StateName.movingout, vehicles.State);
             Assert.Equal(">", vehicles.MuteButton.GetComponentInChildren<Text>().text);
+        }
+        finally { server.Stop(); }
+    }
+
+    // A9.12: stepping along a relationship with two assets on it pops the panel's list menu up (sorted, with Cancel
+    // added); a click on a row hands its index and text to the handler, which selects that asset.
+    [Fact]
+    public void PopupListMenuHandsTheChosenRowToItsHandler() {
+        Engine.Fresh(0.1f);
+        ArdiStandIn server = StartWithSampleSite("", "2,4,1\n");   // the tank also feeds the forklift
+        try {
+            VEMouseUI mouse = Camera.main.GetComponent<VEMouseUI>();
+            mouse.Select(Asset(2).gameObject);
+            NewUIMode ui = VEMouseUI.GetSelectedUI().GetComponent<NewUIMode>();
+            EngineLoop.Post(() => ui.UpDownPopup.GetComponent<Button>().onClick.Invoke());   // a click on the panel's up button
+            EngineLoop.Step();
+            PopupListMenu menu = ui.ListMenu;
+            Assert.True(menu.gameObject.activeSelf);
+            Assert.Equal("Change To", Named(menu.gameObject, "Heading").text);
+            PopupMenuButton[] rows = menu.GetComponentsInChildren<PopupMenuButton>();
+            Assert.Equal(new[] { "Forklift", "Pump 1", "Cancel" }, rows.Select(r => Named(r.gameObject, "Name").text).ToArray());
+            EngineLoop.Post(() => rows[1].GetComponent<Button>().onClick.Invoke());
+            EngineLoop.Step();
+            Assert.False(menu.gameObject.activeSelf);
+            Assert.Same(Asset(3), mouse.SelectedAsset);
         }
         finally { server.Stop(); }
     }
