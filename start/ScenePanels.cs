@@ -131,8 +131,8 @@ public static class ScenePanels {
 
     /// <summary>The side panels (ToggleSet) under the overlay, with the search panel ("Search"): its text field, status
     /// text, the scrolled result list with its row template (a UISearchButton showing Name and FullName) and the
-    /// confirm popup it asks in; and the filter list, with the FilterSystem on DataCore that fills it.</summary>
-    public static ToggleSet SidePanels(Transform overlay, TimeControlUI time, OptimisedEnvBuild builder, GameObject core) {
+    /// confirm popup it asks in; the filter list, with the FilterSystem on DataCore that fills it; the settings page.</summary>
+    public static ToggleSet SidePanels(Transform overlay, TimeControlUI time, OptimisedEnvBuild builder, GameObject core, OrbitalCamera orbit) {
         GameObject root = Part("Side Panels", overlay, 0, false);
         ToggleSet set = root.AddComponent<ToggleSet>();
         GameObject panel = Part("Search", root.transform, 400, false);
@@ -169,8 +169,50 @@ public static class ScenePanels {
         FilterSystem filtering = core.AddComponent<FilterSystem>();
         filtering.FilterUIControl = filters;
         filtering.Toggler = set;
+        Options(root.transform, core, orbit);
         root.SetActive(true);
         return set;
+    }
+
+    /// <summary>The settings page (OptionsPage): its pages, lists, toggles and slider, each calling its handler on change.</summary>
+    static void Options(Transform parent, GameObject core, OrbitalCamera orbit) {
+        GameObject root = Part("Options", parent, 300, false);
+        OptionsPage page = root.AddComponent<OptionsPage>();
+        page.Cam = orbit;
+        page.LODTweaking = core.GetComponent<AdvancedLOD>();
+        page.DisplayControls = Part("Display", root.transform, 200);
+        page.ControlControls = Part("Controls", root.transform, 200, false);
+        page.VoxelControls = Part("Voxels", root.transform, 200, false);
+        System.Func<string, Transform, string[], Dropdown> list = (name, at, options) => {
+            Dropdown d = Part(name, at).AddComponent<Dropdown>();
+            d.AddOptions(new System.Collections.Generic.List<string>(options));
+            return d;
+        };
+        System.Func<string, Transform, Toggle> toggle = (name, at) => Part(name, at).AddComponent<Toggle>();
+        page.ResolutionList = list("Resolution", page.DisplayControls.transform, new string[0]);
+        page.ResolutionList.onValueChanged.AddListener(page.ChangeResolution);
+        page.FullScreenList = list("Full Screen", page.DisplayControls.transform, new[] { "Exclusive", "Borderless", "Windowed" });
+        page.FullScreenList.onValueChanged.AddListener(i => page.ChangeFS());
+        page.Fullscreen = toggle("Fullscreen", page.DisplayControls.transform);
+        page.Fullscreen.onValueChanged.AddListener(page.ChangeMode);
+        page.DetailSlide = Part("Detail", page.DisplayControls.transform).AddComponent<Slider>();
+        page.DetailSlide.onValueChanged.AddListener(page.ChangeDistance);
+        page.NeverDisableAnim = toggle("Always Animate", page.DisplayControls.transform);
+        page.NeverDisableAnim.onValueChanged.AddListener(page.NeverDisable);
+        page.ReloadList = list("Reload", page.DisplayControls.transform, new[] { "Never", "00:30", "01:00", "04:00", "24:00" });
+        page.ReloadList.onValueChanged.AddListener(i => page.SetReloadInterval());
+        page.HWCursor = toggle("Hardware Cursor", page.ControlControls.transform);
+        page.HWCursor.onValueChanged.AddListener(page.ChangeHWCursor);
+        page.InvertY = toggle("Invert Y", page.ControlControls.transform);
+        page.InvertY.onValueChanged.AddListener(page.ChangeYAxis);
+        page.TouchPad = Part("Touch Pad", parent, 100, false);
+        page.TouchOption = toggle("Touch Controls", page.ControlControls.transform);
+        page.TouchOption.onValueChanged.AddListener(b => page.ToggleTouchControls());
+        string[] scales = { "0", "0.1", "0.25", "0.5", "0.75", "1" };
+        page.VoxelMin = list("Voxel Min", page.VoxelControls.transform, scales);
+        page.VoxelMin.onValueChanged.AddListener(page.ChangeVoxelMinimum);
+        page.VoxelMax = list("Voxel Max", page.VoxelControls.transform, scales);
+        page.VoxelMax.onValueChanged.AddListener(page.ChangeVoxelMaximum);
     }
 
     /// <summary>The level panel's list (under its "Level Panel"): the solo and mute button templates that LevelUI copies

@@ -144,7 +144,7 @@ public static class Scenes {
         GameObject events = Prepare("EventSystem");
         events.AddComponent<UnityEngine.EventSystems.EventSystem>();
         events.AddComponent<UnityEngine.EventSystems.StandaloneInputModule>();
-        ScenePanels.SidePanels(overlay, timeControl, builder, core);   // the side panels (ToggleSet): asset search, filters (FilterSystem on DataCore)
+        ScenePanels.SidePanels(overlay, timeControl, builder, core, orbit);   // side panels (ToggleSet): asset search, filters (FilterSystem on DataCore), settings
 
         GameObject igloo = Prepare("Igloo");
         igloo.AddComponent<IglooOSC>();

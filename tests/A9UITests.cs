@@ -412,4 +412,35 @@ public class A9UITests {
         }
         finally { server.Stop(); }
     }
+
+    // A9.17: the settings page shows the current resolution; changed settings apply to the camera, level of detail,
+    // live data and reload timer and are stored in PlayerPrefs.
+    [Fact]
+    public void SettingsApplyAndAreStored() {
+        Engine.Fresh(0.1f);
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        EngineLoop.Step();
+        OptionsPage page = ToggleSet.Instance.GetComponentInChildren<OptionsPage>(true);
+        page.gameObject.SetActive(true);   // the settings page opened
+        EngineLoop.Step();
+        Assert.Equal(Screen.width + "x" + Screen.height + " (16:9)", page.ResolutionList.options[page.ResolutionList.value].text);
+
+        page.HWCursor.isOn = true;
+        page.InvertY.isOn = true;
+        page.DetailSlide.value = 40;
+        page.NeverDisableAnim.isOn = !page.NeverDisableAnim.isOn;
+        page.VoxelMin.value = 2;
+        page.ReloadList.value = page.ReloadList.options.FindIndex(o => o.text == "04:00");
+        OrbitalCamera orbit = Camera.main.transform.parent.GetComponent<OrbitalCamera>();
+        Assert.True(orbit.RemoteEnabled && orbit.InvertYAxis);
+        Assert.Equal(new Vector3(4, 20, 40), DataCore.GetCore().GetComponent<AdvancedLOD>().Thresholds);
+        Assert.Equal("04:00", DataCore.GetCore().GetComponent<SceneReloader>().GetReloadInterval());
+        int smoothing = DataCore.GetCore().GetComponent<DynamicServerSource>().SmoothingThreshold;
+        Assert.Equal(page.NeverDisableAnim.isOn ? 0 : 20, smoothing);
+        Assert.Equal(1, PlayerPrefs.GetInt("UseHardwareCursor"));
+        Assert.Equal(1, PlayerPrefs.GetInt("InvertControllerY"));
+        Assert.Equal(40, PlayerPrefs.GetInt("LODDistance"));
+        Assert.Equal(smoothing, PlayerPrefs.GetInt("SmoothingThreshold"));
+        Assert.Equal(0.25f, PlayerPrefs.GetFloat("VoxelMinScale"));
+    }
 }
