@@ -215,6 +215,35 @@ public static class ScenePanels {
         page.VoxelMax.onValueChanged.AddListener(page.ChangeVoxelMaximum);
     }
 
+    /// <summary>The questionnaire (Questionnaire, which the question script steps fill and start) with its choice popup
+    /// (PopupChoice: heading, image heading and image, scrollbar, and the scrolled StyleButton rows that press back).</summary>
+    public static Questionnaire Quiz(Transform overlay) {
+        GameObject root = Part("Questionnaire", overlay, 0, false);
+        Questionnaire quiz = root.AddComponent<Questionnaire>();
+        quiz.Canvas = overlay.gameObject;
+        quiz.Questions = new System.Collections.Generic.List<Questionnaire.Question>();
+        GameObject popup = Part("Choice", root.transform, 0, false);
+        PopupChoice choice = popup.AddComponent<PopupChoice>();
+        quiz.Popup = choice;
+        choice.Canvas = popup;
+        choice.Panel = Part("Panel", popup.transform, 200);
+        Label("Heading", choice.Panel.transform);
+        Label("Image Heading", choice.Panel.transform);
+        choice.Image = Part("Image", choice.Panel.transform);
+        choice.Image.AddComponent<Image>();
+        choice.ScrollBar = Part("ScrollBar", choice.Panel.transform, 200);
+        choice.ScrollBar.AddComponent<Scrollbar>();
+        ScrollRect scroll = Part("Scroll", choice.Panel.transform, 200).AddComponent<ScrollRect>();
+        scroll.content = Part("Content", scroll.transform, 200).GetComponent<RectTransform>();
+        choice.ListItem = Part("StyleButton", scroll.content, 35, false);
+        Label("Name", choice.ListItem.transform);
+        PopupChoiceButton press = choice.ListItem.AddComponent<PopupChoiceButton>();
+        press.Menu = choice;
+        Click(choice.ListItem, press, "ButtonPressed");
+        root.SetActive(true);
+        return quiz;
+    }
+
     /// <summary>The level panel's list (under its "Level Panel"): the solo and mute button templates that LevelUI copies
     /// per level, each a LevelUIButton with its image and its text first.</summary>
     public static void LevelButtons(LevelUI levels) {

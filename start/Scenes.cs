@@ -144,6 +144,7 @@ public static class Scenes {
         GameObject events = Prepare("EventSystem");
         events.AddComponent<UnityEngine.EventSystems.EventSystem>();
         events.AddComponent<UnityEngine.EventSystems.StandaloneInputModule>();
+        ScenePanels.Quiz(overlay);   // the questionnaire the question script steps fill, with its choice popup
         ScenePanels.SidePanels(overlay, timeControl, builder, core, orbit);   // side panels (ToggleSet): asset search, filters (FilterSystem on DataCore), settings
 
         GameObject igloo = Prepare("Igloo");

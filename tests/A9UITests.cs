@@ -443,4 +443,27 @@ public class A9UITests {
         Assert.Equal(smoothing, PlayerPrefs.GetInt("SmoothingThreshold"));
         Assert.Equal(0.25f, PlayerPrefs.GetFloat("VoxelMinScale"));
     }
+
+    // A9.12: a questionnaire's choice popup lists the answers; the clicked row's index reaches the handler, which scores
+    // it and hands the answer to the script that asked.
+    [Fact]
+    public void ChoicePopupHandsTheChosenAnswerToTheQuestionnaire() {
+        Engine.Fresh(0.1f);
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        EngineLoop.Step();
+        ScriptSystem2 script = null;
+        EngineLoop.Post(() => script = ScriptSystem2.Run(DataCore.GetCore(), "<script><addquestion question='Which valve feeds the tank?' answers='V1,V2,V3' correctanswer='1' index='q1'/><startquestionnaire/></script>", ""));
+        EngineLoop.RunFrames(3);
+        PopupChoice popup = Questionnaire.Instance.Popup;
+        Assert.True(popup.gameObject.activeSelf);
+        Assert.Equal("Which valve feeds the tank?", Named(popup.gameObject, "Heading").text);
+        PopupChoiceButton[] rows = popup.GetComponentsInChildren<PopupChoiceButton>();
+        Assert.Equal(new[] { "V1", "V2", "V3" }, rows.Select(r => Named(r.gameObject, "Name").text).ToArray());
+        EngineLoop.Post(() => rows[1].GetComponent<Button>().onClick.Invoke());
+        EngineLoop.Step();
+        Assert.False(popup.gameObject.activeSelf);
+        Assert.Equal(1, Questionnaire.Instance.CorrectAnswers);
+        Assert.Equal("V2", script.Properties["q1"]);
+        Assert.False(Questionnaire.Running);
+    }
 }

@@ -96,7 +96,7 @@ public class PopupChoice : MonoBehaviour {
 			
 			Button B = This.GetComponent<Button>();
 			
-			PopupMenuButton PMB = This.GetComponent<PopupMenuButton>();
+			PopupChoiceButton PMB = This.GetComponent<PopupChoiceButton>();
 			PMB.ID = ai;
 			PMB.Code = ai.ToString();
 			
