@@ -101,6 +101,9 @@ public static class Scenes {
         new GameObject("Icon").AddComponent<UnityEngine.UI.Image>().transform.SetParent(popup.Event.transform, false);
         new GameObject("Text").AddComponent<UnityEngine.UI.Text>().transform.SetParent(popup.Event.transform, false);
         popup.Event.SetActive(false);
+        VEMouseUI mouse = camera.GetComponent<VEMouseUI>();
+        mouse.ColliderLayer = ~0;   // the inspector's "Everything": assets on any layer can be picked
+        mouse.UI_Mouse_Selection = ScenePanels.SelectionPanel(overlay);   // the selected-asset panel that VEMouseUI clones
         canvas.SetActive(true);
         core.AddComponent<InSceneCameras>();   // the registry that RegisterCamera fills (static Instance)
         core.AddComponent<IndicatorVis>();
@@ -152,6 +155,7 @@ public static class Scenes {
         LevelUI levels = builder.LevelControl.AddComponent<LevelUI>();
         levels.PanelButton = Prepare("Level Panel Button");
         Prepare("Level Panel").transform.SetParent(builder.LevelControl.transform);
+        ScenePanels.LevelButtons(levels);   // the solo/mute button templates of the level list
         builder.NameBar = Prepare("Name Bar");
         builder.NameBar.AddComponent<UINameBar>();
         builder.NameBar.AddComponent<UIToggleDisplay>();
@@ -160,6 +164,8 @@ public static class Scenes {
         GameObject events = Prepare("EventSystem");
         events.AddComponent<UnityEngine.EventSystems.EventSystem>();
         events.AddComponent<UnityEngine.EventSystems.StandaloneInputModule>();
+        ScenePanels.Quiz(overlay);   // the questionnaire the question script steps fill, with its choice popup
+        ScenePanels.SidePanels(overlay, timeControl, builder, core, orbit);   // side panels (ToggleSet): asset search, filters (FilterSystem on DataCore), settings
 
         GameObject igloo = Prepare("Igloo");
         igloo.AddComponent<IglooOSC>();

@@ -1,6 +1,10 @@
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading;
+using ArdiServer;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -148,5 +152,318 @@ public class A9UITests {
         panel.SetActive(false);
         panel.SetActive(true);
         Assert.Equal("Zoom", tips.Texter.text);
+    }
+
+    static string Here([CallerFilePath] string path = "") { return path; }
+
+    /// <summary>The program's start against the stand-in serving a copy of the sample site, run until its assets are
+    /// built with their colliders and tags (Tank 1, Pump 1, Forklift).</summary>
+    static ArdiStandIn StartWithSampleSite(string moreAssets = "", string moreLinks = "") {
+        string site = Path.Combine(Path.GetTempPath(), "ardi-site-" + Path.GetRandomFileName());
+        string sample = Path.Combine(Path.GetDirectoryName(Here()), "..", "stubs", "ArdiServer", "sample");
+        foreach (string f in Directory.GetFiles(sample, "*", SearchOption.AllDirectories)) {
+            string to = Path.Combine(site, f.Substring(sample.Length + 1));
+            Directory.CreateDirectory(Path.GetDirectoryName(to));
+            File.Copy(f, to);
+        }
+        File.AppendAllText(Path.Combine(site, "assets.csv"), moreAssets);
+        File.AppendAllText(Path.Combine(site, "links.csv"), moreLinks);
+        var server = new ArdiStandIn(site, ArdiStandIn.FreePort());
+        server.Start();
+        Program.HandOnServer("127.0.0.1:" + server.WebPort);
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return Asset(2) != null && Asset(3) != null && Asset(4) != null && Asset(2).GetComponent<Collider>() != null && Asset(2).GetComponent<Tagged>() != null; }, 20000));
+        return server;
+    }
+
+    static Identity Asset(int id) {
+        return Object.FindObjectsOfType<Identity>().FirstOrDefault(i => i.ARDIID == id);
+    }
+
+    /// <summary>Logs of the loop while it runs (Application.OpenURL logs the address it opens).</summary>
+    sealed class Log : System.IDisposable {
+        public readonly List<string> Lines = new List<string>();
+        public Log() { Application.logMessageReceived += Add; }
+        void Add(string text, string trace, LogType type) { lock (Lines) Lines.Add(text + (type == LogType.Exception ? trace : "")); }
+        public void Dispose() { Application.logMessageReceived -= Add; }
+    }
+
+    static void ClickAt(Vector3 world) {
+        Input.mousePosition = Camera.main.WorldToScreenPoint(world);
+        Input.SetMouseButton(0, true);
+        EngineLoop.Step();
+        Input.SetMouseButton(0, false);
+        EngineLoop.Step();
+    }
+
+    static Text Named(GameObject root, string name) {
+        return NewUIMode.FindAssetNamed(name, root).GetComponent<Text>();
+    }
+
+    static URLButton Link(string url, GameObject origin, bool sso = false) {
+        var b = new GameObject("Link").AddComponent<URLButton>();
+        b.URL = url; b.Origin = origin; b.UseSSO = sso;
+        return b;
+    }
+
+    // A9.1: a click on an asset selects it and opens the selected-asset panel with its name; context links run an
+    // interaction of their asset ('#'), a script ('%'), select their asset ('Origin') or open a signed web address.
+    [Fact]
+    public void ClickingAnAssetSelectsItAndContextLinksAct() {
+        Engine.Fresh(0.1f);
+        ArdiStandIn server = StartWithSampleSite();
+        try {
+            VEMouseUI mouse = Camera.main.GetComponent<VEMouseUI>();
+            Identity tank = Asset(2), pump = Asset(3);
+            ClickAt(tank.GetComponent<Collider>().bounds.center);
+            Assert.Same(tank, mouse.SelectedAsset);
+            GameObject panel = VEMouseUI.GetSelectedUI();
+            Assert.Equal("Tank 1", Named(panel, "AssetName").text);
+            Assert.Same(tank, panel.GetComponent<NewUIMode>().Ident);
+
+            ARDIServer ardi = DataCore.GetCore().GetComponent<ARDIServer>();
+            using (var log = new Log()) {
+                Link("#Show Dashboard", tank.gameObject).OpenURL();
+                Link("%<selectasset target=\"#3\"/>", null).OpenURL();
+                Assert.True(EngineLoop.RunUntil(() => mouse.SelectedAsset == pump, 50));
+                Link("Origin", tank.gameObject).OpenURL();
+                Assert.Same(tank, mouse.SelectedAsset);
+                Link("http://127.0.0.1/detail/2", null, true).OpenURL();
+                Assert.Contains("OpenURL: " + ardi.FullURL + "/dashboard/2", log.Lines);
+                Assert.Contains("OpenURL: " + ardi.Sign("http://127.0.0.1/detail/2"), log.Lines);
+            }
+            Assert.Equal("Tank 1", Named(VEMouseUI.GetSelectedUI(), "AssetName").text);
+        }
+        finally { server.Stop(); }
+    }
+
+    // A9.2: the selected-asset panel lists the asset's values with units, its actions and opens its dashboard;
+    // stepping along its one relationship selects the related asset; the row's "more" menu offers its choices.
+    [Fact]
+    public void SelectedAssetPanelShowsValuesActionsAndWalksRelationships() {
+        Engine.Fresh(0.1f);
+        ArdiStandIn server = StartWithSampleSite();
+        try {
+            VEMouseUI mouse = Camera.main.GetComponent<VEMouseUI>();
+            Identity tank = Asset(2), pump = Asset(3), forklift = Asset(4);
+            var temperature = forklift.gameObject.AddComponent<SharedVariable>();   // the sample binds no value to the forklift
+            temperature.Name = "Temperature"; temperature.Value = "21.5"; temperature.Format = "{0:f1}°C";
+            mouse.Select(forklift.gameObject);
+            MoreButton more = VEMouseUI.GetSelectedUI().GetComponentsInChildren<MoreButton>().Single();   // the one value row
+            Assert.Equal("Temperature", Named(more.transform.parent.gameObject, "FieldName").text);
+            Assert.Equal("21.5°C", Named(more.transform.parent.gameObject, "Value").text);
+            more.PopupChoices();
+            Assert.True(more.Popup.gameObject.activeSelf);
+            Assert.Equal(new[] { "Vision Mode", "Cancel" }, more.Popup.Items);   // a display mode of its name; no live address to trend or pin
+
+            mouse.Select(tank.gameObject);
+            NewUIMode ui = VEMouseUI.GetSelectedUI().GetComponent<NewUIMode>();
+            ui.ChangeUIMode("Actions");
+            Assert.False(ui.Values.activeSelf);
+            string[] actions = ui.Actions.GetComponentsInChildren<Text>().Where(t => t.name == "PointName").Select(t => t.text).ToArray();
+            Assert.Equal(new[] { "Focus", "Show Dashboard", "Filter By Type", "Connected Via...", "Upstream Via..." }, actions);
+            using (var log = new Log()) {
+                ui.ChangeUIMode("Dashboard");
+                Assert.Contains("OpenURL: " + DataCore.GetCore().GetComponent<ARDIServer>().FullURL + "/dashboard/2", log.Lines);
+            }
+            ui.UpRelationship();
+            Assert.Same(pump, mouse.SelectedAsset);
+        }
+        finally { server.Stop(); }
+    }
+
+    // A9.7: typing in the search panel asks the server (/api/search) and lists the hits and the matching types;
+    // a hit that is not in the scene offers to open its detail page on the web.
+    [Fact]
+    public void SearchListsHitsAndOffersTheWebPageOfAnAssetNotInTheScene() {
+        Engine.Fresh(0.1f);
+        ArdiStandIn server = StartWithSampleSite("9,Pump 9,5,,,,,\n");   // another site's pump, with no place
+        try {
+            ToggleSet.SetScreen("Search");
+            SearchUI search = ToggleSet.Instance.GetComponentInChildren<SearchUI>();
+            Assert.True(search.IsOpen);
+            search.SearchIn.text = "pump";
+            UISearchButton[] rows = null;
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); rows = search.GetComponentsInChildren<UISearchButton>(); return rows.Any(r => r.ID != null); }, 200));
+            Assert.Equal(new[] { "3", "9", "Pumps", "Pumps" }, rows.Select(r => r.ID).ToArray());   // the type hit, then its search
+            Assert.Equal("Pump 9", Named(rows[1].gameObject, "FullName").text);
+            Assert.Equal("Pumps (Type)", Named(rows[3].gameObject, "FullName").text);
+            Assert.Equal(UISearchButton.HitType.type, rows[3].Style);
+
+            PopupConfirm confirm = search.POC;
+            EngineLoop.Step();   // the rows' buttons are wired as they start
+            rows[1].GetComponent<Button>().onClick.Invoke();
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return confirm.gameObject.activeSelf; }, 200));
+            Assert.Equal("Would you like to set the location via the ARDI web interface?", Named(confirm.gameObject, "Heading").text);
+            using (var log = new Log()) {
+                NewUIMode.FindAssetNamed("Yes", confirm.gameObject).GetComponent<Button>().onClick.Invoke();
+                Assert.Contains("OpenURL: " + DataCore.GetCore().GetComponent<ARDIServer>().FullURL + "/detail/9", log.Lines);
+            }
+        }
+        finally { server.Stop(); }
+    }
+
+    // A9.3: the legacy IMGUI picker shows an asset's popup with its interactions; a click on one runs it. Its skin (art of the scene that used it) gives the rows fixed heights, so the rows' places are known:
+    // name and description 10 each, gaps 3 + 10 + 10, then buttons 20 high, drawn at the asset's screen point.
+    [Fact]
+    public void LegacyPickerPopupRunsTheChosenInteraction() {
+        Engine.Fresh(0.1f);
+        ArdiStandIn server = StartWithSampleSite();
+        try {
+            var picker = Camera.main.gameObject.AddComponent<IndustrialUI>();   // the legacy picker, on the camera where IndustrialUI.Interact looks
+            picker.Mode = IndustrialUI.UsageMode.click;
+            picker.ColliderLayer = 0;   // clicks pick nothing behind the popup: it is opened through Interact
+            picker.Skin = new GUISkin();
+            picker.Skin.customStyles = new[] {
+                new GUIStyle { name = "PopupTag", fixedHeight = 10 }, new GUIStyle { name = "PopupLabel", fixedHeight = 10 },
+                new GUIStyle { name = "BubbleButton", fixedHeight = 20 }, new GUIStyle { name = "Popup" } };
+            EngineLoop.Step();
+            Identity tank = Asset(2);
+            IndustrialUI.Interact(tank.gameObject);
+            Assert.Same(tank.gameObject, picker.GetSelection());
+            Vector3 at = Camera.main.WorldToScreenPoint(tank.transform.position);
+            float guiY = Screen.height - at.y;   // GUI space: from the top
+            using (var log = new Log()) {
+                // Buttons "Focus", "Show Dashboard", "Cancel / Close": the second one's middle.
+                Input.mousePosition = new Vector3(at.x + 10, Screen.height - (guiY + 43 + 20 + 10), 0);
+                EngineLoop.Step();
+                Input.SetMouseButton(0, true); EngineLoop.Step();
+                Input.SetMouseButton(0, false); EngineLoop.Step();
+                Assert.Contains("OpenURL: " + DataCore.GetCore().GetComponent<ARDIServer>().FullURL + "/dashboard/2", log.Lines);
+            }
+        }
+        finally { server.Stop(); }
+    }
+
+    // A9.10: a tag filter fades every asset without the tag and lists itself; Esc takes the last filter off again.
+    [Fact]
+    public void TagFilterFadesTheRestListsItselfAndEscRemovesIt() {
+        Engine.Fresh(0.1f);
+        ArdiStandIn server = StartWithSampleSite();
+        try {
+            FilterSystem filters = DataCore.GetCore().GetComponent<FilterSystem>();
+            FaderSystem fader = DataCore.GetCore().GetComponent<FaderSystem>();
+            Identity tank = Asset(2), pump = Asset(3);
+            filters.AddTagFilter("storage", true, false);
+            EngineLoop.RunFrames(20);
+            Assert.Contains(tank.gameObject, fader.Exceptions);
+            Assert.DoesNotContain(pump.gameObject, fader.Exceptions);
+            Assert.Equal(0f, pump.GetComponent<Renderer>().material.color.a);
+            Assert.Equal(1f, tank.GetComponent<Renderer>().material.color.a);
+            FilterUI list = filters.FilterUIControl.GetComponent<FilterUI>();
+            Assert.Equal(new[] { "Tag: storage" }, list.GetComponentsInChildren<UIFilterButton>().Select(b => Named(b.gameObject, "FullName").text).ToArray());
+
+            Escapable.Escape();
+            Assert.Empty(filters.Filters);
+            EngineLoop.RunFrames(20);
+            Assert.Equal(1f, pump.GetComponent<Renderer>().material.color.a);
+        }
+        finally { server.Stop(); }
+    }
+
+    // A9.9: an asset put on a level of its own joins the site's levels; a script solos it (the others slide out below)
+    // and the level list's mute button of that level docks it too.
+    [Fact]
+    public void LevelsSoloByScriptAndMuteByButton() {
+        Engine.Fresh(0.1f);
+        ArdiStandIn server = StartWithSampleSite();
+        try {
+            LevelUI levels = LevelUI.Instance;
+            Identity forklift = Asset(4);
+            forklift.gameObject.AddComponent<AddAssetToLevel>().AddToLevel("Vehicles", levels.gameObject);
+            LevelUI.LevelDetail survey = levels.LevelDict.Single(l => l.Name == "Survey"), vehicles = levels.LevelDict.Single(l => l.Name == "Vehicles");
+            Vector3 surveyAt = survey.Objects[0].Obj.transform.localPosition;
+
+            ScriptSystem2.Run(DataCore.GetCore(), "<script><showlevel target=\"Vehicles\" selectas=\"solo\"/></script>", "");
+            EngineLoop.RunFrames(15);
+            Assert.Equal(LevelUI.LevelDetail.StateName.movingout, survey.State);   // every other level slid out below
+            Assert.Equal(surveyAt + levels.MovementDir * levels.TotalTravel, survey.Objects[0].Obj.transform.localPosition);
+            Assert.Equal(LevelUI.LevelDetail.StateName.inpos, vehicles.State);
+            Assert.Equal("Vehicles", vehicles.SoloButton.GetComponentInChildren<Text>().text);
+
+            vehicles.MuteButton.GetComponent<Button>().onClick.Invoke();
+            Assert.Equal(LevelUI.LevelDetail.StateName.movingout, vehicles.State);
+            Assert.Equal(">", vehicles.MuteButton.GetComponentInChildren<Text>().text);
+        }
+        finally { server.Stop(); }
+    }
+
+    // A9.12: stepping along a relationship with two assets on it pops the panel's list menu up (sorted, with Cancel
+    // added); a click on a row hands its index and text to the handler, which selects that asset.
+    [Fact]
+    public void PopupListMenuHandsTheChosenRowToItsHandler() {
+        Engine.Fresh(0.1f);
+        ArdiStandIn server = StartWithSampleSite("", "2,4,1\n");   // the tank also feeds the forklift
+        try {
+            VEMouseUI mouse = Camera.main.GetComponent<VEMouseUI>();
+            mouse.Select(Asset(2).gameObject);
+            NewUIMode ui = VEMouseUI.GetSelectedUI().GetComponent<NewUIMode>();
+            EngineLoop.Post(() => ui.UpDownPopup.GetComponent<Button>().onClick.Invoke());   // a click on the panel's up button
+            EngineLoop.Step();
+            PopupListMenu menu = ui.ListMenu;
+            Assert.True(menu.gameObject.activeSelf);
+            Assert.Equal("Change To", Named(menu.gameObject, "Heading").text);
+            PopupMenuButton[] rows = menu.GetComponentsInChildren<PopupMenuButton>();
+            Assert.Equal(new[] { "Forklift", "Pump 1", "Cancel" }, rows.Select(r => Named(r.gameObject, "Name").text).ToArray());
+            EngineLoop.Post(() => rows[1].GetComponent<Button>().onClick.Invoke());
+            EngineLoop.Step();
+            Assert.False(menu.gameObject.activeSelf);
+            Assert.Same(Asset(3), mouse.SelectedAsset);
+        }
+        finally { server.Stop(); }
+    }
+
+    // A9.17: the settings page shows the current resolution; changed settings apply to the camera, level of detail,
+    // live data and reload timer and are stored in PlayerPrefs.
+    [Fact]
+    public void SettingsApplyAndAreStored() {
+        Engine.Fresh(0.1f);
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        EngineLoop.Step();
+        OptionsPage page = ToggleSet.Instance.GetComponentInChildren<OptionsPage>(true);
+        page.gameObject.SetActive(true);   // the settings page opened
+        EngineLoop.Step();
+        Assert.Equal(Screen.width + "x" + Screen.height + " (16:9)", page.ResolutionList.options[page.ResolutionList.value].text);
+
+        page.HWCursor.isOn = true;
+        page.InvertY.isOn = true;
+        page.DetailSlide.value = 40;
+        page.NeverDisableAnim.isOn = !page.NeverDisableAnim.isOn;
+        page.VoxelMin.value = 2;
+        page.ReloadList.value = page.ReloadList.options.FindIndex(o => o.text == "04:00");
+        OrbitalCamera orbit = Camera.main.transform.parent.GetComponent<OrbitalCamera>();
+        Assert.True(orbit.RemoteEnabled && orbit.InvertYAxis);
+        Assert.Equal(new Vector3(4, 20, 40), DataCore.GetCore().GetComponent<AdvancedLOD>().Thresholds);
+        Assert.Equal("04:00", DataCore.GetCore().GetComponent<SceneReloader>().GetReloadInterval());
+        int smoothing = DataCore.GetCore().GetComponent<DynamicServerSource>().SmoothingThreshold;
+        Assert.Equal(page.NeverDisableAnim.isOn ? 0 : 20, smoothing);
+        Assert.Equal(1, PlayerPrefs.GetInt("UseHardwareCursor"));
+        Assert.Equal(1, PlayerPrefs.GetInt("InvertControllerY"));
+        Assert.Equal(40, PlayerPrefs.GetInt("LODDistance"));
+        Assert.Equal(smoothing, PlayerPrefs.GetInt("SmoothingThreshold"));
+        Assert.Equal(0.25f, PlayerPrefs.GetFloat("VoxelMinScale"));
+    }
+
+    // A9.12: a questionnaire's choice popup lists the answers; the clicked row's index reaches the handler, which scores
+    // it and hands the answer to the script that asked.
+    [Fact]
+    public void ChoicePopupHandsTheChosenAnswerToTheQuestionnaire() {
+        Engine.Fresh(0.1f);
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        EngineLoop.Step();
+        ScriptSystem2 script = null;
+        EngineLoop.Post(() => script = ScriptSystem2.Run(DataCore.GetCore(), "<script><addquestion question='Which valve feeds the tank?' answers='V1,V2,V3' correctanswer='1' index='q1'/><startquestionnaire/></script>", ""));
+        EngineLoop.RunFrames(3);
+        PopupChoice popup = Questionnaire.Instance.Popup;
+        Assert.True(popup.gameObject.activeSelf);
+        Assert.Equal("Which valve feeds the tank?", Named(popup.gameObject, "Heading").text);
+        PopupChoiceButton[] rows = popup.GetComponentsInChildren<PopupChoiceButton>();
+        Assert.Equal(new[] { "V1", "V2", "V3" }, rows.Select(r => Named(r.gameObject, "Name").text).ToArray());
+        EngineLoop.Post(() => rows[1].GetComponent<Button>().onClick.Invoke());
+        EngineLoop.Step();
+        Assert.False(popup.gameObject.activeSelf);
+        Assert.Equal(1, Questionnaire.Instance.CorrectAnswers);
+        Assert.Equal("V2", script.Properties["q1"]);
+        Assert.False(Questionnaire.Running);
     }
 }
