@@ -104,6 +104,12 @@ namespace ArdiServer {
 
         string SiteValue(string key, string fallback) { string v; return Site().TryGetValue(key, out v) ? v : fallback; }
 
+        /// <summary>The sub-sites of site.txt "site" (names joined by commas) as {url, name}: url = name in lower case, spaces as '_'.</summary>
+        List<string[]> Sites() {
+            return SiteValue("site", "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(n => new[] { n.Trim().ToLower().Replace(' ', '_'), n.Trim() }).ToList();
+        }
+
         Dictionary<string, string> Live() {
             var d = new Dictionary<string, string>();
             foreach (var r in Rows("live.csv")) d[r[0]] = r[1];
@@ -134,6 +140,9 @@ namespace ArdiServer {
 
         Response Handle(Request q) {
             lock (gate) {
+                // A sub-site of site.txt "site" is served at /s/{url}/... from the same data folder.
+                foreach (string url in Sites().Select(x => x[0]))
+                    if (q.Path.StartsWith("/s/" + url + "/")) q.Path = q.Path.Substring(url.Length + 3);
                 switch (q.Path) {
                     case "/api/connect": return Connect();
                     case "/api/auth": return Auth(q);
@@ -163,11 +172,17 @@ namespace ArdiServer {
                     case "/api/ve/pipework": return Pipework(q);
                     case "/api/asset/effects": return Effects(q);
                     case "/api/saveconnection": return SaveConnection(q);
+                    case "/api/asset/copybehaviours": return CopyBehaviours(q["from"], q["to"]);
+                    case "/api/getmaps": return Maps(q["id"]);
                     case "/api/measurement": return Measurement(q["code"]);
                     case "/tools/digitaltexture/gettexture": return FileReply(PathOf("digitaltextures/" + q["property"] + "_" + q["value"] + ".png"), "image/png");
                     case "/subscribe": return Subscribe(q["codes"] ?? "");
                     case "/update": return Update(q["id"]);
                     case "/unsubscribe": subscriptions.Remove(q["id"] ?? ""); return Response.Text("<unsubscribed/>");
+                }
+                if (q.Path.StartsWith("/media/layouts/")) {
+                    string[] p = q.Path.Split('/');
+                    return FileReply(PathOf("layouts/" + p[3] + "/" + p[4]), "image/png");
                 }
                 if (q.Path.StartsWith("/media/models/skins/")) {
                     string[] p = q.Path.Split('/');
@@ -193,7 +208,7 @@ namespace ArdiServer {
             var site = Site();
             var sb = new StringBuilder("<ardi><name>" + X(SiteValue("name", "ARDI")) + "</name>");
             sb.Append("<authrequired>" + X(SiteValue("authrequired", "no")) + "</authrequired>");
-            if (site.ContainsKey("site")) sb.Append("<sites><site url=\"" + X(site["site"].ToLower().Replace(' ', '_')) + "\">" + X(site["site"]) + "</site></sites>");
+            if (site.ContainsKey("site")) sb.Append("<sites>" + string.Concat(Sites().Select(x => "<site url=\"" + X(x[0]) + "\">" + X(x[1]) + "</site>")) + "</sites>");
             sb.Append("<service name=\"web\" port=\"" + WebPort + "\"/><service name=\"data\" port=\"" + DataPort + "\"/>");
             if (CollabPort != 0) sb.Append("<service name=\"collab\" host=\"127.0.0.1\" port=\"" + CollabPort + "\"/>");
             foreach (var kv in site.Where(k => k.Key.StartsWith("setting.")))
@@ -457,6 +472,48 @@ namespace ArdiServer {
             if (!rows.Any(r => r[0] == q["fromid"] && r[1] == q["toid"] && r[2] == rel)) rows.Add(new[] { q["fromid"], q["toid"], rel });
             WriteRows("links.csv", rows);
             return Response.Text("<result>connection saved</result>", "text/plain");
+        }
+
+        // asset/copybehaviours: the behaviours.csv rows of asset "from" copied to asset "to" (replacing the ones it had).
+        Response CopyBehaviours(string from, string to) {
+            if (Asset(from) == null || Asset(to) == null) return Response.NotFound();
+            var rows = Rows("behaviours.csv");
+            rows.RemoveAll(r => r[0] == to);
+            rows.AddRange(rows.Where(r => r[0] == from).Select(r => new[] { to, r[1], r[2] }).ToList());
+            if (!File.Exists(PathOf("behaviours.csv"))) File.WriteAllText(PathOf("behaviours.csv"), "asset,name,attributes\n");
+            WriteRows("behaviours.csv", rows);
+            return Response.Text("<result>behaviours copied</result>");
+        }
+
+        // getmaps: the floor maps of the asset's environment (its levels.csv rows; images layouts/{env}/{level}.png), the
+        // environment's bounds from its extents, and every asset in it with its plan position (x, y of assets.csv) and the
+        // number (1 = first) of the level it stands on: the highest level whose z is not above the asset's z. The map the
+        // asset itself is on is "current". The client fetches map images from the host *without* port plus src, so src
+        // carries the web port in front (":{port}/media/layouts/...") to reach this server off port 80.
+        Response Maps(string id) {
+            var a = Asset(id);
+            string env = a != null ? a[2] : id;
+            var e = Rows("environments.csv").FirstOrDefault(r => r[0] == env);
+            if (e == null) return Response.NotFound();
+            string[] ext = e[2].Split(' ');
+            var levels = Rows("levels.csv").Where(l => l[0] == env).ToList();
+            Func<string[], int> levelOf = asset => {
+                float z = float.Parse(asset[4].Split(' ')[2], Inv);
+                int best = -1;
+                for (int i = 0; i < levels.Count; i++)
+                    if (float.Parse(levels[i][4], Inv) <= z && (best < 0 || float.Parse(levels[i][4], Inv) > float.Parse(levels[best][4], Inv))) best = i;
+                return best + 1;
+            };
+            int current = a != null ? levelOf(a) : 0;
+            string port = WebPort == 80 ? "" : ":" + WebPort;
+            var sb = new StringBuilder("<maps><bounds minx=\"0\" miny=\"0\" width=\"" + ext[0] + "\" height=\"" + ext[1] + "\"/>");
+            for (int i = 0; i < levels.Count; i++)
+                sb.Append("<map name=\"" + X(levels[i][2]) + "\" src=\"" + port + "/media/layouts/" + env + "/" + levels[i][1] + ".png\"" + (i + 1 == current ? " current=\"true\"" : "") + "/>");
+            foreach (var r in Rows("assets.csv").Where(r => r[2] == env)) {
+                string[] p = r[4].Split(' ');
+                sb.Append("<asset name=\"" + X(r[1]) + "\" id=\"" + r[0] + "\" x=\"" + p[0] + "\" y=\"" + p[1] + "\" onlevel=\"" + levelOf(r) + "\"/>");
+            }
+            return Response.Text(sb + "</maps>");
         }
 
         // The web-polled value (WebPollUpdate): a live code's value with its units and range from values.csv.

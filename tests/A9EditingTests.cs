@@ -1,0 +1,95 @@
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using ArdiServer;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class A9EditingTests {
+    static string Here([CallerFilePath] string path = "") { return path; }
+
+    /// <summary>A copy of the stand-in's sample site in a new folder, served on a free port.</summary>
+    static ArdiStandIn Site() {
+        string site = Path.Combine(Path.GetTempPath(), "ardi-site-" + Path.GetRandomFileName());
+        string sample = Path.Combine(Path.GetDirectoryName(Here()), "..", "stubs", "ArdiServer", "sample");
+        foreach (string f in Directory.GetFiles(sample, "*", SearchOption.AllDirectories)) {
+            string to = Path.Combine(site, f.Substring(sample.Length + 1));
+            Directory.CreateDirectory(Path.GetDirectoryName(to));
+            File.Copy(f, to);
+        }
+        var server = new ArdiStandIn(site, ArdiStandIn.FreePort());
+        server.Start();
+        return server;
+    }
+
+    /// <summary>The program's scene, handed the stand-in's address as the start does; waits until the sample's assets are built.</summary>
+    static ARDIServer StartScene(ArdiStandIn server) {
+        Program.HandOnServer("127.0.0.1:" + server.WebPort);
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return Object.FindObjectsOfType<Identity>().Select(i => i.ARDIID).Distinct().Count() >= 3; }, 20000));
+        return DataCore.GetCore().GetComponent<ARDIServer>();
+    }
+
+    static GameObject Asset(int id) { return Object.FindObjectsOfType<Identity>().First(i => i.ARDIID == id).gameObject; }
+
+    static T Ui<T>(string name, Transform parent = null) where T : Component {
+        var go = new GameObject(name, typeof(RectTransform));
+        if (parent != null) go.transform.SetParent(parent, false);
+        return go.GetComponent<T>() ?? go.AddComponent<T>();
+    }
+
+    static void Png(string path, int w, int h) {
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
+        File.WriteAllBytes(path, new Texture2D(w, h).EncodeToPNG());
+    }
+
+    // A9.15: the map button of an asset opens the floor map viewer, which asks the server for the maps of the asset's
+    // environment, shows the floor the asset is on with a marker per asset, and steps to the next floor.
+    [Fact]
+    public void MapButtonShowsTheFloorOfTheAssetWithMarkersAndStepsDownAFloor() {
+        Engine.Fresh();
+        ArdiStandIn server = Site();
+        try {
+            Png(Path.Combine(server.Folder, "layouts", "1", "1.png"), 40, 30);
+            Png(Path.Combine(server.Folder, "layouts", "1", "2.png"), 20, 20);
+            StartScene(server);
+
+            var viewer = new GameObject("Map Viewer", typeof(RectTransform));
+            viewer.SetActive(false);
+            viewer.AddComponent<Animator>();
+            MapLoader loader = viewer.AddComponent<MapLoader>();
+            loader.LoadingPanel = Ui<RectTransform>("Loading", viewer.transform).gameObject;
+            Ui<Text>("Message", loader.LoadingPanel.transform);
+            loader.MapPanel = Ui<Image>("Map", viewer.transform);
+            loader.Pointer = Ui<Image>("Marker", loader.MapPanel.transform).gameObject;
+            loader.Pointer.SetActive(false);
+            loader.UpButton = Ui<Button>("Up", viewer.transform);
+            loader.DownButton = Ui<Button>("Down", viewer.transform);
+            loader.LevelName = Ui<Text>("Level", viewer.transform);
+            var button = new GameObject("Map Button").AddComponent<MapSceneButton>();
+            button.ARDIID = 3;
+            button.ML = loader;
+
+            button.ShowMap();
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return loader.Assets.Count == 3 && loader.Assets.All(a => a.Ob != null); }, 2000));
+            Assert.Equal("Ground", loader.LevelName.text);
+            Assert.False(loader.LoadingPanel.activeSelf);
+            Rect map = loader.MapPanel.GetComponent<RectTransform>().rect;
+            Assert.Equal(40f / 30f, map.width / map.height, 3);   // fitted to the floor image
+            MapLoader.MapAsset pump = loader.Assets.Single(a => a.Name == "Pump 1");
+            Vector2 at = pump.Ob.GetComponent<RectTransform>().anchoredPosition;
+            Assert.Equal(16f / 40f * map.width, at.x, 2);         // Pump 1 stands at 16,10 of the 40 x 30 site
+            Assert.Equal(-10f / 30f * map.height, at.y, 2);
+            Assert.False(loader.UpButton.interactable);
+            Assert.True(loader.DownButton.interactable);
+
+            loader.MapDown();
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return loader.LevelName.text == "Survey"; }, 2000));
+            Assert.False(loader.DownButton.interactable);
+            Assert.True(loader.UpButton.interactable);
+        }
+        finally { server.Stop(); }
+    }
+}
