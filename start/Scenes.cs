@@ -1,6 +1,7 @@
 // The scenes that the code loads by name, built in code as the scene holds them: the "DataCore" object carrying the
 // managers that the code fetches through DataCore.GetCore().GetComponent<...>(), and the main camera.
 using UnityEngine;
+using UnityEngine.UI;
 
 public static class Scenes {
     public const string VirtualEnvironment = "Virtual Environment";
@@ -137,6 +138,8 @@ public static class Scenes {
         builder.NameBar.AddComponent<UIToggleDisplay>();
         new GameObject("Site Name").AddComponent<UnityEngine.UI.Text>().transform.SetParent(builder.NameBar.transform);
 
+        BuildEditor(camera, core, orbit, overlay, builder, server);
+
         GameObject events = Prepare("EventSystem");
         events.AddComponent<UnityEngine.EventSystems.EventSystem>();
         events.AddComponent<UnityEngine.EventSystems.StandaloneInputModule>();
@@ -157,6 +160,85 @@ public static class Scenes {
         events.SetActive(true);
         igloo.SetActive(true);
         environment.SetActive(true);
+    }
+
+    static T UiPart<T>(string name, Transform parent, bool active = true) where T : Component {
+        var g = new GameObject(name, typeof(RectTransform));
+        g.transform.SetParent(parent, false);
+        g.SetActive(active);
+        T part = g.GetComponent<T>() ?? g.AddComponent<T>();
+        if (part is InputField field) field.textComponent = UiPart<Text>("Text", g.transform);   // the label the field types into
+        return part;
+    }
+
+    /// <summary>The layout editor on the camera (where Administration looks for it) with its panels, and the login popup
+    /// that Administration and the server open: the parts of the scene the editor's and the popup's fields point at.</summary>
+    static void BuildEditor(GameObject camera, GameObject core, OrbitalCamera orbit, RectTransform overlay, OptimisedEnvBuild builder, ARDIServer server) {
+        GameObject login = UiPart<RectTransform>("Login Popup", overlay, false).gameObject;
+        PopupLogin popup = login.AddComponent<PopupLogin>();
+        popup.Canvas = overlay.gameObject;
+        popup.Panel = UiPart<Image>("Panel", login.transform).gameObject;
+        UiPart<Text>("Heading", popup.Panel.transform);
+        UiPart<Text>("Password", popup.Panel.transform);
+        popup.EntryField = UiPart<InputField>("Username", popup.Panel.transform);
+        UiPart<Text>("Placeholder", popup.EntryField.transform);
+        popup.EntryField2 = UiPart<InputField>("Password Field", popup.Panel.transform);
+        popup.EntryField2.onValueChanged.AddListener(_ => popup.MaskPassword());
+        popup.WebDisplay = UiPart<Text>("Web Sign In", popup.Panel.transform, false);
+        UiPart<Button>("Cancel", popup.Panel.transform);
+        server.LoginUI = popup;
+        Administration admin = core.AddComponent<Administration>();
+        admin.PopupText = popup;
+        admin.SpawnPoint = server.ButtonAnimator.gameObject;
+
+        EditorMode editor = camera.AddComponent<EditorMode>();
+        editor.UserInterface = camera.GetComponent<VEMouseUI>();
+        editor.OrbitalCam = editor.OC = orbit;
+        editor.Builder = builder;
+        editor.EditInterface = UiPart<RectTransform>("Edit Interface", overlay, false).gameObject;
+        Transform tools = editor.EditInterface.transform;
+        editor.MoveButton = UiPart<Button>("Move", tools).gameObject;
+        editor.ScaleButton = UiPart<Button>("Scale", tools).gameObject;
+        editor.RotButton = UiPart<Button>("Rotate", tools).gameObject;
+        editor.LinkButton = UiPart<Button>("Link", tools).gameObject;
+        editor.CopyButton = UiPart<Button>("Copy", tools).gameObject;
+        editor.RelocButton = UiPart<Button>("Relocate", tools).gameObject;
+        editor.PipeButton = UiPart<Button>("Pipes", tools).gameObject;
+        editor.EditorPanelTranslate = UiPart<RectTransform>("Translate Panel", tools, false).gameObject;
+        editor.TranslatePanelX = UiPart<InputField>("X", editor.EditorPanelTranslate.transform);
+        editor.TranslatePanelY = UiPart<InputField>("Y", editor.EditorPanelTranslate.transform);
+        editor.TranslatePanelZ = UiPart<InputField>("Z", editor.EditorPanelTranslate.transform);
+        editor.EditorPanelScale = UiPart<RectTransform>("Scale Panel", tools, false).gameObject;
+        editor.ScalePanelX = UiPart<InputField>("X", editor.EditorPanelScale.transform);
+        editor.ScalePanelY = UiPart<InputField>("Y", editor.EditorPanelScale.transform);
+        editor.ScalePanelZ = UiPart<InputField>("Z", editor.EditorPanelScale.transform);
+        editor.ScalePanelLock = UiPart<Image>("Lock", editor.EditorPanelScale.transform);
+        editor.EditorPanelRotate = UiPart<RectTransform>("Rotate Panel", tools, false).gameObject;
+        editor.RotatePanelX = UiPart<InputField>("X", editor.EditorPanelRotate.transform);
+        editor.RotatePanelY = UiPart<InputField>("Y", editor.EditorPanelRotate.transform);
+        editor.RotatePanelZ = UiPart<InputField>("Z", editor.EditorPanelRotate.transform);
+        editor.GridScale = UiPart<InputField>("Grid Scale", tools);
+        editor.PipeScale = UiPart<InputField>("Pipe Scale", tools);
+        editor.UIRelative = UiPart<RectTransform>("Popup Anchor", tools);
+        // The key hints the editor queues: one highlight per key group it names.
+        GameObject hints = UiPart<RectTransform>("Controls", overlay, false).gameObject;
+        Instructionator tips = hints.AddComponent<Instructionator>();
+        tips.Texter = UiPart<Text>("Text", hints.transform);
+        foreach (string key in new[] { "46", "82", "PM", "4682" }) UiPart<Image>(key, hints.transform);
+        editor.ControlDisplay = hints;
+        // The grid the selection moves on: a plane as its first child.
+        editor.AssetAdjuster = new GameObject("Asset Adjuster");
+        editor.AssetAdjuster.SetActive(false);
+        GameObject plane = GameObject.CreatePrimitive(PrimitiveType.Plane);
+        plane.name = "Grid";
+        plane.transform.SetParent(editor.AssetAdjuster.transform, false);
+        editor.AssetAdjuster.AddComponent<ConnectorGrid>().Panel = plane;
+        editor.Line = new GameObject("Editor Line").AddComponent<LineRenderer>();
+        editor.Line2 = new GameObject("Editor Line 2").AddComponent<LineRenderer>();
+        editor.SnapIndicator = new GameObject("Snap Indicator");
+        editor.SnapIndicator.SetActive(false);
+        editor.Pipes = camera.AddComponent<PipeSystem.PipeEditor>();
+        editor.Pipes.enabled = false;
     }
 
     /// <summary>The Igloo camera rig prefabs that IglooCameraCreator instantiates by type: the rig with its stereo

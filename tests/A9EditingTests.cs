@@ -92,4 +92,64 @@ public class A9EditingTests {
         }
         finally { server.Stop(); }
     }
+
+    static void Press(KeyCode key, string typed = "") {
+        Input.SetKey(key, true);
+        Input.inputString = typed;
+        EngineLoop.RunFrames(1);
+        Input.SetKey(key, false);
+        Input.inputString = "";
+        EngineLoop.RunFrames(1);
+    }
+
+    static void Type(string text) {
+        Input.inputString = text;
+        EngineLoop.RunFrames(1);
+        Input.inputString = "";
+    }
+
+    /// <summary>Keypad "/" on the selected asset: the editor asks a user without edit rights to log in first.</summary>
+    static PopupLogin AskToEdit(ARDIServer ardi) {
+        Press(KeyCode.KeypadDivide);
+        PopupLogin popup = ardi.LoginUI;
+        Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return popup.Panel.activeSelf; }, 2000));   // after GET /api/auth: password sign-in
+        return popup;
+    }
+
+    // A9.5: editing asks for a login; the popup's user name and (masked) password go to the server, which checks them
+    // against its users: a wrong password leaves the user without edit rights, a builder's opens the editor on the selection.
+    [Fact]
+    public void EditingAsksForALoginAndOnlyABuildersPasswordOpensTheEditor() {
+        Engine.Fresh();
+        ArdiStandIn server = Site();
+        try {
+            ARDIServer ardi = StartScene(server);
+            EditorMode editor = Camera.main.GetComponent<EditorMode>();
+            Camera.main.GetComponent<VEMouseUI>().Select(Asset(3), "Values", false);   // the info panel is A9.2's
+
+            PopupLogin popup = AskToEdit(ardi);
+            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(popup.EntryField.gameObject);   // a click into the user name
+            Type("builder");
+            Press(KeyCode.Tab);
+            Type("wrong");
+            Assert.Equal("*****", popup.EntryField2.text);
+            Press(KeyCode.Return);
+            Assert.False(popup.gameObject.activeSelf);
+            EngineLoop.RunFrames(100);
+            Assert.False(ardi.IsEditor);
+            Assert.Equal(EditorMode.EditingMode.None, editor.CurrentMode);
+            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(null);   // a click back into the scene
+
+            popup = AskToEdit(ardi);
+            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(popup.EntryField.gameObject);
+            Type("builder");
+            Press(KeyCode.Tab);
+            Type("build");
+            Press(KeyCode.Return);
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return editor.CurrentMode == EditorMode.EditingMode.Translate; }, 2000));
+            Assert.True(ardi.IsEditor && !ardi.IsAdmin);
+            Assert.True(editor.EditInterface.activeSelf);
+        }
+        finally { server.Stop(); }
+    }
 }

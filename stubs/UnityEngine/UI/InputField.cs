@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: InputField. It holds its text, mirrors it on its Text component, fires onValueChanged / onEndEdit / onSubmit,
-// and while focused (clicked or selected) takes Input.inputString each frame: '\b' deletes, Return ends a single-line edit, Escape cancels.
+// and while focused (clicked, selected or activated, which selects it) takes Input.inputString each frame: '\b' deletes, Return ends a single-line edit, Escape cancels.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -136,6 +136,9 @@ namespace UnityEngine.UI {
         public void ActivateInputField() {
             if (m_TextComponent == null || !IsActive() || !IsInteractable()) return;
             if (!focused) { focused = true; wasCanceledFlag = false; caret = m_Text.Length; anchor = 0; }
+            // a focused field is the selected object, the one that gets the typing (the one selected before loses focus)
+            if (EventSystem.current != null && EventSystem.current.currentSelectedGameObject != gameObject && !EventSystem.current.alreadySelecting)
+                EventSystem.current.SetSelectedGameObject(gameObject);
         }
         public void DeactivateInputField() { DeactivateInputField(false); }
         public void DeactivateInputField(bool clearSelection) {
