@@ -152,4 +152,51 @@ public class A9EditingTests {
         }
         finally { server.Stop(); }
     }
+
+    static Vector3 SavedPosition(ArdiStandIn server, int id) {
+        string row = File.ReadAllLines(Path.Combine(server.Folder, "assets.csv")).First(l => l.StartsWith(id + ","));
+        float[] p = row.Split(',')[4].Split(' ').Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+        return new Vector3(p[0], p[1], p[2]);
+    }
+
+    // A9.4: the Edit button puts the selected asset in move mode; the keypad slides it along the grid, Revert puts it
+    // back, and keypad Enter saves its location to the server (which stores it in the site's asset table).
+    [Fact]
+    public void EditorMovesTheSelectionWithTheKeypadRevertsAndSavesTheLocationToTheServer() {
+        Engine.Fresh();
+        ArdiStandIn server = Site();
+        try {
+            StartScene(server);
+            EditorMode editor = Camera.main.GetComponent<EditorMode>();
+            Transform pump = Asset(3).transform;
+            while (pump.parent != null && pump.parent.parent != null) pump = pump.parent;   // the asset's base object, which the editor moves
+            Camera.main.GetComponent<VEMouseUI>().Select(Asset(3), "Values", false);
+            editor.SwitchToEditMode();
+            Assert.Equal(EditorMode.EditingMode.Translate, editor.CurrentMode);
+            Assert.True(editor.EditorPanelTranslate.activeSelf);
+            EngineLoop.RunFrames(2);   // the grid turns to face the camera
+            Vector3 start = pump.position;
+
+            Input.SetKey(KeyCode.Keypad6, true);
+            EngineLoop.RunFrames(30);
+            Input.SetKey(KeyCode.Keypad6, false);
+            Assert.Equal(0.5f, Vector3.Distance(start, pump.position), 2);   // 1 unit a second for half a second
+            editor.Revert();
+            Assert.Equal(start, pump.position);
+
+            Input.SetKey(KeyCode.Keypad8, true);
+            EngineLoop.RunFrames(60);
+            Input.SetKey(KeyCode.Keypad8, false);
+            Vector3 moved = pump.position;
+            Assert.Equal(1f, Vector3.Distance(start, moved), 2);
+            Assert.Equal(EnvironmentConstraints.UnityToARDI(moved).x.ToString(), editor.TranslatePanelX.text);   // the panel shows ARDI coordinates
+            Press(KeyCode.KeypadEnter);
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return SavedPosition(server, 3) != new Vector3(16, 10, 0); }, 2000));
+            Vector3 saved = SavedPosition(server, 3), expected = EnvironmentConstraints.UnityToARDI(moved);
+            Assert.Equal(expected.x, saved.x, 3);
+            Assert.Equal(expected.y, saved.y, 3);
+            Assert.Equal(expected.z, saved.z, 3);
+        }
+        finally { server.Stop(); }
+    }
 }
