@@ -6,8 +6,81 @@ using UnityEngine.UI;
 public static class Scenes {
     public const string VirtualEnvironment = "Virtual Environment";
 
+    /// <summary>The navigator's first page: pick a server, a site and an environment (no scene of the code loads it by name).</summary>
+    public const string ServerChoice = "Server Choice";
+
     public static void Register() {
         EngineLoop.RegisterScene(VirtualEnvironment, BuildVirtualEnvironment);
+        EngineLoop.RegisterScene(ServerChoice, BuildServerChoice);
+    }
+
+    /// <summary>A list page: a scrolled list holding a row template (a button with a label) that the page clones per item.</summary>
+    static GameObject ListRow<T>(Transform page, out GameObject list) where T : Component {
+        list = UiPart<RectTransform>("List", UiPart<ScrollRect>("Scroll", page).transform).gameObject;
+        Button row = UiPart<Button>("Row", list.transform);
+        row.gameObject.AddComponent<T>();
+        UiPart<Text>("Label", row.transform);
+        return row.gameObject;
+    }
+
+    /// <summary>The list of known servers (each with a delete button), which the server link names the servers in.</summary>
+    static ServerBrowser ServerList(RectTransform pages, ARDIServer server) {
+        ServerBrowser servers = UiPart<ServerBrowser>("Server List", pages);
+        servers.ServerButton = ListRow<UIServerButton>(servers.transform, out servers.ServerList);
+        servers.DeleteButton = UiPart<Button>("Delete", servers.ServerList.transform).gameObject;
+        servers.DeleteButton.AddComponent<UIServerButton>();
+        servers.AddButton = UiPart<Button>("Add", servers.transform).gameObject;
+        servers.SubScreens = new System.Collections.Generic.List<GameObject>();
+        server.Browser = servers;
+        return servers;
+    }
+
+    /// <summary>The navigator's pages as its scene holds them: the server list with its add page, the connection status,
+    /// the site list and the environment list, around the server link on DataCore. Choosing an environment loads
+    /// "Virtual Environment" with the choice handed on through InterScene.</summary>
+    public static void BuildServerChoice() {
+        GameObject camera = Prepare("Main Camera", "MainCamera");
+        camera.AddComponent<Camera>();
+        GameObject core = Prepare("DataCore");
+        core.AddComponent<DataCore>();
+        core.AddComponent<ControlSystem>();
+        core.AddComponent<CameraSystem>().ConnectString = "";
+        ARDIServer server = core.AddComponent<ARDIServer>();
+        server.UnlicensedIndicator = Prepare("Unlicensed Indicator");
+        server.ButtonAnimator = Prepare("Server Button").AddComponent<Animator>();
+        server.AccessDenied = Prepare("Access Denied").AddComponent<ADeniedUI>();
+
+        GameObject canvas = Prepare("Navigator Canvas");
+        canvas.AddComponent<Canvas>();
+        RectTransform pages = canvas.AddComponent<RectTransform>();
+        ServerBrowser servers = ServerList(pages, server);
+        ServerCreator creator = UiPart<ServerCreator>("Add Server", pages, false);
+        creator.URL = UiPart<Text>("Address", creator.transform);
+        creator.Username = UiPart<Text>("User", creator.transform);
+        creator.Password = UiPart<InputField>("Password", creator.transform);
+        servers.AddServerUI = creator.gameObject;
+        SiteBrowser sites = UiPart<SiteBrowser>("Site List", pages, false);
+        sites.ServerButton = ListRow<UISiteButton>(sites.transform, out sites.ServerList);
+        AssetBrowser environments = UiPart<AssetBrowser>("Environment List", pages, false);
+        environments.AssetButton = ListRow<UIAssetButton>(environments.transform, out environments.AssetList);
+        environments.ServerBrowse = servers;
+        ConnectionDetails status = UiPart<ConnectionDetails>("Connection", pages);
+        status.Status = UiPart<Text>("Status", status.transform);
+        status.BlockoutObject = UiPart<Image>("Blockout", status.transform, false).gameObject;
+        status.PercPanel = UiPart<RectTransform>("Progress", status.transform);
+        status.ServerList = servers;
+        status.SiteList = sites;
+        status.ServerButton = UiPart<UITransition>("Servers Button", pages);
+        sites.StatusUI = environments.StatusUI = servers.StatusUI = creator.ServerSearch = status;
+        environments.gameObject.SetActive(true);   // it watches the link from the start and opens when a choice is needed
+
+        GameObject events = Prepare("EventSystem");
+        events.AddComponent<UnityEngine.EventSystems.EventSystem>();
+        events.AddComponent<UnityEngine.EventSystems.StandaloneInputModule>();
+        camera.SetActive(true);
+        core.SetActive(true);
+        canvas.SetActive(true);
+        events.SetActive(true);
     }
 
     /// <summary>Creates an inactive object, so that its components' fields are set before Awake, as a scene loads them.</summary>
@@ -137,6 +210,13 @@ public static class Scenes {
         builder.NameBar.AddComponent<UINameBar>();
         builder.NameBar.AddComponent<UIToggleDisplay>();
         new GameObject("Site Name").AddComponent<UnityEngine.UI.Text>().transform.SetParent(builder.NameBar.transform);
+        // The builder waits for the environment list: AssetBrowser picks the site's one environment, or the one named
+        // in the server address (#id), sets it as the builder's AroundAsset and enables it; with several it lists them.
+        builder.enabled = false;
+        AssetBrowser environments = UiPart<AssetBrowser>("Environment List", overlay);
+        environments.AssetButton = ListRow<UIAssetButton>(environments.transform, out environments.AssetList);
+        environments.OptimisedBuilder = builder;
+        environments.ServerBrowse = ServerList(overlay, server);   // the server names the chosen environment in the list
 
         BuildEditor(camera, core, orbit, overlay, builder, server);
 

@@ -199,4 +199,47 @@ public class A9EditingTests {
         }
         finally { server.Stop(); }
     }
+
+    static string[] Rows(GameObject list) {
+        return list.GetComponentsInChildren<Button>().Where(b => b.transform.childCount > 0).Select(b => b.GetComponentInChildren<Text>().text).ToArray();
+    }
+
+    // A9.6: in the navigator the user adds a server by address; a server with several sites asks for one, a site with
+    // several environments asks for one, and the choice opens "Virtual Environment" on that site and environment. The
+    // server is listed by its name for next time.
+    [Fact]
+    public void NavigatorConnectsToTheAddedServerThenTheChosenSiteAndEnvironment() {
+        Engine.Fresh();
+        ArdiStandIn server = Site();
+        try {
+            File.AppendAllText(Path.Combine(server.Folder, "site.txt"), "site=North Plant,South Plant\n");
+            File.AppendAllText(Path.Combine(server.Folder, "environments.csv"), "5,Warehouse,20 20 5,up\n");
+            File.AppendAllText(Path.Combine(server.Folder, "assets.csv"), "6,Rack 1,5,1,2 2 0,0 0 0,1 1 1,\n");
+            EngineLoop.LoadSceneNow(Scenes.ServerChoice);
+            EngineLoop.RunFrames(2);
+            ServerBrowser servers = Object.FindObjectOfType<ServerBrowser>();
+            Assert.Empty(Rows(servers.ServerList));
+
+            servers.AddServer();
+            ServerCreator add = Object.FindObjectOfType<ServerCreator>();
+            add.URL.text = "127.0.0.1:" + server.WebPort;
+            add.Connect();
+            SiteBrowser sites = null;
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); sites = Object.FindObjectOfType<SiteBrowser>(); return sites != null && Rows(sites.ServerList).Length == 2; }, 2000));
+            Assert.Equal(new[] { "North Plant", "South Plant" }, Rows(sites.ServerList));
+
+            sites.ServerList.GetComponentsInChildren<UISiteButton>().Single(b => b.GetComponentInChildren<Text>().text == "South Plant").Connect();
+            AssetBrowser environments = null;
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); environments = Object.FindObjectOfType<AssetBrowser>(); return environments != null && Rows(environments.AssetList).Length == 2; }, 2000));
+            Assert.Equal(new[] { "Sample Plant", "Warehouse" }, Rows(environments.AssetList));
+            Assert.Equal(new[] { "Sample Plant ( 127.0.0.1:" + server.WebPort + " )" }, Rows(servers.ServerList));
+
+            environments.AssetList.GetComponentsInChildren<UIAssetButton>().Single(b => b.Name == "Warehouse").Open();
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return Object.FindObjectsOfType<Identity>().Any(i => i.ARDIID == 6); }, 20000));
+            Assert.Equal("127.0.0.1:" + server.WebPort + "/s/south_plant", DataCore.GetCore().GetComponent<ARDIServer>().WebServerURL);
+            Assert.DoesNotContain(Object.FindObjectsOfType<Identity>(), i => i.ARDIID == 3);   // Pump 1 is in the other environment
+            Assert.Equal("127.0.0.1:" + server.WebPort + "/s/south_plant#5|Warehouse @ Sample Plant", PlayerPrefs.GetString("AddressList1"));
+        }
+        finally { server.Stop(); }
+    }
 }
