@@ -242,4 +242,71 @@ public class A9EditingTests {
         }
         finally { server.Stop(); }
     }
+
+    /// <summary>A tree row template as the panels clone it: a button with a "Title" label and an "Icon" expander.</summary>
+    static GameObject RowTemplate<TButton>(Transform content) where TButton : Component {
+        Image row = Ui<Image>("Row", content);
+        row.GetComponent<RectTransform>().sizeDelta = new Vector2(200, 20);
+        row.gameObject.AddComponent<TButton>();
+        Ui<Text>("Title", row.transform);
+        Ui<Image>("Icon", row.transform).gameObject.AddComponent<TButton>();
+        row.gameObject.SetActive(false);
+        return row.gameObject;
+    }
+
+    static string[] Shown(GameObject content) {
+        return content.GetComponentsInChildren<Text>().Where(t => t.name == "Title" && t.transform.parent.gameObject.activeSelf).Select(t => t.text).ToArray();
+    }
+
+    // A9.16: the behaviour panel lists the chosen asset and its parts; clicking the asset highlights it and fetches its
+    // properties from the server into the binding tree, whose "Properties" branch opens to list them.
+    [Fact]
+    public void BehaviourPanelListsTheAssetsPartsAndClickingItFillsTheBindingTreeFromTheServer() {
+        Engine.Fresh();
+        ArdiStandIn server = Site();
+        try {
+            StartScene(server);
+            GameObject pump = Asset(3);
+            var panel = new GameObject("Behaviour Panel", typeof(RectTransform));
+            panel.SetActive(false);
+            AssetBindingDetails details = panel.AddComponent<AssetBindingDetails>();
+            BehaviourTreeList bindings = panel.AddComponent<BehaviourTreeList>();
+            bindings.Content = Ui<RectTransform>("Binding Rows", panel.transform).gameObject;
+            bindings.ToInstance = RowTemplate<TreeButton>(bindings.Content.transform);
+            bindings.ToInstance.transform.Find("Icon").GetComponent<TreeButton>().Action = TreeButton.ActionType.expandcontract;
+            bindings.ABD = details;
+            details.ListToUpdate = bindings;
+            BehaviourModelList parts = panel.AddComponent<BehaviourModelList>();
+            parts.Content = Ui<RectTransform>("Part Rows", panel.transform).gameObject;
+            parts.ToInstance = RowTemplate<BehaviourModelButton>(parts.Content.transform);
+            parts.ABD = details;
+            bindings.ModelLst = parts;
+            // The script command page (hidden here) that follows the chosen object.
+            var commands = new GameObject("Script Commands", typeof(RectTransform));
+            commands.SetActive(false);
+            parts.Language = commands.AddComponent<LanguageTree>();
+            parts.Language.Tree = commands.AddComponent<TreeList>();
+            parts.Language.Tree.Content = Ui<RectTransform>("Command Rows", commands.transform).gameObject;
+            parts.Language.Tree.ToInstance = RowTemplate<TreeButton>(parts.Language.Tree.Content.transform);
+            parts.baseObject = pump;
+            panel.SetActive(true);
+            EngineLoop.RunFrames(1);
+            string[] rows = Shown(parts.Content);
+            Assert.Equal("Pump 1", rows[0]);
+            Assert.Equal(pump.transform.childCount + 1, rows.Length);
+
+            BehaviourModelButton pumpRow = parts.Content.GetComponentsInChildren<BehaviourModelButton>().First(b => b.G == pump && b.transform.parent == parts.Content.transform);
+            pumpRow.Toggle();
+            Assert.NotEmpty(pump.GetComponentsInChildren<InteractionBeacon>());
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return details.Properties != null && details.Properties.Count > 0; }, 2000));
+            Assert.Equal("3", details.AssetID);
+            Assert.Equal(new[] { "Assets", "Properties" }, Shown(bindings.Content));
+            TreeButton properties = bindings.Content.GetComponentsInChildren<TreeButton>().First(b => b.name == "Icon" && b.transform.parent.GetComponentInChildren<Text>().text == "Properties");
+            properties.Toggle();
+            Assert.Equal(new[] { "Assets", "Properties", "Running", "Temperature" }, Shown(bindings.Content));
+            properties.Toggle();
+            Assert.Equal(new[] { "Assets", "Properties" }, Shown(bindings.Content));
+        }
+        finally { server.Stop(); }
+    }
 }
