@@ -12,6 +12,59 @@ public static class Scenes {
     public static void Register() {
         EngineLoop.RegisterScene(VirtualEnvironment, BuildVirtualEnvironment);
         EngineLoop.RegisterScene(ServerChoice, BuildServerChoice);
+        EngineLoop.RegisterScene(ModelTweaker, BuildModelTweaker);
+    }
+
+    /// <summary>The model binding editor (ModelTweakClicker), opened on InterScene's server and FocusAsset.</summary>
+    public const string ModelTweaker = "Model Tweaker";
+
+    /// <summary>A property row template of the tweaker's adjustment list: titles, the value control, and the bind buttons.</summary>
+    static GameObject AdjustRow(string name, Transform region) {
+        Image row = UiPart<Image>(name, region, false);
+        row.GetComponent<RectTransform>().sizeDelta = new Vector2(300, 40);
+        UiPart<Text>("AssetTitle", row.transform);
+        UiPart<Text>("PropertyTitle", row.transform);
+        UiPart<Button>("DisplayButton", row.transform);
+        UiPart<Button>("AddButton", row.transform);
+        return row.gameObject;
+    }
+
+    /// <summary>The tweaker's scene: the clicker on DataCore (its test variables are DataCore's, which its bindings read)
+    /// with the interaction system, the camera, and the property adjustment list with its row templates.</summary>
+    public static void BuildModelTweaker() {
+        GameObject camera = Prepare("Main Camera", "MainCamera");
+        camera.AddComponent<Camera>();
+        camera.transform.position = new Vector3(0, 0, -20);
+        GameObject core = Prepare("DataCore");
+        core.AddComponent<DataCore>();
+        core.AddComponent<ControlSystem>();
+        core.AddComponent<InteractionSystem>();
+        ModelTweakClicker clicker = core.AddComponent<ModelTweakClicker>();
+        clicker.AssetMaterial = new Material(Shader.Find("Standard"));
+        clicker.HolographicMaterial = new Material(Shader.Find("Standard"));
+        GameObject canvas = Prepare("Tweaker Canvas");
+        canvas.AddComponent<Canvas>();
+        RectTransform panel = canvas.AddComponent<RectTransform>();
+        clicker.AssetNameDropdown = UiPart<Dropdown>("Asset Name", panel);
+        clicker.AssetNameDropdown.itemText = UiPart<Text>("Label", clicker.AssetNameDropdown.transform);
+        clicker.PropAdjust_Region = UiPart<RectTransform>("Adjustments", panel).gameObject;
+        clicker.PropAdjust_Analogue = AdjustRow("Analogue", clicker.PropAdjust_Region.transform);
+        UiPart<Slider>("Value", clicker.PropAdjust_Analogue.transform);
+        clicker.PropAdjust_Digital = AdjustRow("Digital", clicker.PropAdjust_Region.transform);
+        UiPart<Text>("ZeroText", clicker.PropAdjust_Digital.transform);
+        UiPart<Text>("OneText", clicker.PropAdjust_Digital.transform);
+        UiPart<Button>("Zero", clicker.PropAdjust_Digital.transform);
+        UiPart<Button>("One", clicker.PropAdjust_Digital.transform);
+        clicker.PropAdjust_Enum = AdjustRow("Enum", clicker.PropAdjust_Region.transform);
+        UiPart<Dropdown>("Value", clicker.PropAdjust_Enum.transform);
+
+        GameObject events = Prepare("EventSystem");
+        events.AddComponent<UnityEngine.EventSystems.EventSystem>();
+        events.AddComponent<UnityEngine.EventSystems.StandaloneInputModule>();
+        camera.SetActive(true);
+        canvas.SetActive(true);
+        core.SetActive(true);
+        events.SetActive(true);
     }
 
     /// <summary>A list page: a scrolled list holding a row template (a button with a label) that the page clones per item.</summary>

@@ -309,4 +309,41 @@ public class A9EditingTests {
         }
         finally { server.Stop(); }
     }
+
+    // A9.14: the model tweaker opens on the asset handed on from the environment: it fetches the asset's model details,
+    // loads its model from the server, binds the model to the asset's properties and applies its behaviours; a changed
+    // behaviour is saved back (the server's asset then has it), and the tweaker returns to the environment.
+    [Fact]
+    public void ModelTweakerLoadsTheAssetsModelBindingsAndBehavioursAndSavesAChange() {
+        Engine.Fresh();
+        ArdiStandIn server = Site();
+        try {
+            InterScene handOver = InterScene.Get();
+            handOver.ServerURL = "127.0.0.1:" + server.WebPort;
+            handOver.FocusAsset = 3;
+            EngineLoop.LoadSceneNow(Scenes.ModelTweaker);
+            ModelTweakClicker tweaker = DataCore.GetCore().GetComponent<ModelTweakClicker>();
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return tweaker.PartBindings.Count > 0; }, 2000));
+            Assert.Equal(3, tweaker.BaseID);
+            Assert.Equal(new[] { "Pump 1" }, tweaker.Assets.Select(a => a.Name).ToArray());
+            Assert.Equal(new[] { "Running", "Temperature" }, tweaker.Assets[0].Properties.Select(p => p.Name).OrderBy(n => n).ToArray());
+            ModelTweakClicker.PartBinding model = tweaker.PartBindings.Single(p => p.First);
+            Assert.Same(tweaker.Assets[0], model.BoundTo);
+            Assert.Equal(2, model.Properties.Count);   // the test variables of both properties
+            ModelTweakClicker.ScriptedBehaviour spin = model.Behavours.Single();
+            Assert.Equal("DynamicSpin", spin.XML);
+            Assert.Equal("30", spin.Properties.Single(p => p.Node == "speed").Value);
+            Assert.Contains(DataCore.GetCore().GetComponents<SharedVariable>(), v => v.Name == "Pump 1.Running");
+
+            spin.Properties.Single(p => p.Node == "speed").Value = "45";
+            tweaker.Save();
+            string saved = "", file = Path.Combine(server.Folder, "modeldetails", "3.xml");
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); saved = File.Exists(file) ? File.ReadAllText(file) : ""; return saved.EndsWith("</behaviours>"); }, 2000));
+            Assert.Contains("boundasset=\"3\"", saved);
+            Assert.Contains("<DynamicSpin speed=\"45\" axis=\"0,0,1\"", saved);
+            Assert.Contains("3,Spin,speed=45;axis=0,0,1", File.ReadAllText(Path.Combine(server.Folder, "behaviours.csv")));
+            Assert.True(EngineLoop.RunUntil(() => DataCore.GetCore() != null && DataCore.GetCore().GetComponent<ARDIServer>() != null, 100));
+        }
+        finally { server.Stop(); }
+    }
 }

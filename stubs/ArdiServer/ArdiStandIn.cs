@@ -174,6 +174,7 @@ namespace ArdiServer {
                     case "/api/saveconnection": return SaveConnection(q);
                     case "/api/asset/copybehaviours": return CopyBehaviours(q["from"], q["to"]);
                     case "/api/getmaps": return Maps(q["id"]);
+                    case "/api/vemodeldetails": return q.Method == "POST" ? SaveModelDetails(q["id"], q["content"]) : ModelDetails(q["id"]);
                     case "/api/measurement": return Measurement(q["code"]);
                     case "/tools/digitaltexture/gettexture": return FileReply(PathOf("digitaltextures/" + q["property"] + "_" + q["value"] + ".png"), "image/png");
                     case "/subscribe": return Subscribe(q["codes"] ?? "");
@@ -514,6 +515,55 @@ namespace ArdiServer {
                 sb.Append("<asset name=\"" + X(r[1]) + "\" id=\"" + r[0] + "\" x=\"" + p[0] + "\" y=\"" + p[1] + "\" onlevel=\"" + levelOf(r) + "\"/>");
             }
             return Response.Text(sb + "</maps>");
+        }
+
+        // vemodeldetails (the model tweaker): the asset's model (geometry fetched from this server), the properties of the
+        // asset and of the assets placed on it (parent column), the part bindings saved last time and its behaviours
+        // (behaviours.csv rows, element names as full type names: "Dynamic" + name).
+        Response ModelDetails(string id) {
+            var a = Asset(id);
+            if (a == null) return Response.NotFound();
+            var props = Rows("properties.csv");
+            var sb = new StringBuilder("<vemodel><model><geometry>" + (a[3] != "" ? "/api/getobjmodel?id=" + a[3] : "-1") + "</geometry><skin>#default</skin></model><metadata>");
+            foreach (var asset in Rows("assets.csv").Where(r => r[0] == id || r[7] == id)) {
+                sb.Append("<asset id=\"" + asset[0] + "\" name=\"" + X(asset[1]) + "\">");
+                foreach (var v in Rows("values.csv").Where(v => v[0] == asset[0])) {
+                    var p = props.FirstOrDefault(r => r[0] == v[1]);
+                    if (p == null) continue;
+                    sb.Append("<property id=\"" + p[0] + "\" name=\"" + X(p[1]) + "\" type=\"" + X(p[2]) + "\" min=\"" + v[4] + "\" max=\"" + v[5] + "\"/>");
+                }
+                sb.Append("</asset>");
+            }
+            sb.Append("</metadata>");
+            string saved = PathOf("modeldetails/" + id + ".xml");
+            if (File.Exists(saved)) {
+                var doc = new System.Xml.XmlDocument();
+                doc.LoadXml("<saved>" + File.ReadAllText(saved) + "</saved>");
+                var binding = doc.GetElementsByTagName("binding");
+                if (binding.Count > 0) sb.Append(binding[0].OuterXml);
+            }
+            sb.Append("<behaviours>");
+            foreach (var b in Rows("behaviours.csv").Where(b => b[0] == id))
+                sb.Append("<Dynamic" + b[1] + string.Concat(b[2].Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(kv => " " + kv.Split('=')[0] + "=\"" + X(kv.Substring(kv.IndexOf('=') + 1)) + "\"")) + "/>");
+            return Response.Text(sb + "</behaviours></vemodel>");
+        }
+
+        // POST vemodeldetails: the bindings are kept in modeldetails/{id}.xml; the behaviours of the whole model (no
+        // "appliesto") become the asset's rows of behaviours.csv, so the environment shows them.
+        Response SaveModelDetails(string id, string content) {
+            if (Asset(id) == null || content == null) return Response.NotFound();
+            var doc = new System.Xml.XmlDocument();
+            doc.LoadXml("<saved>" + content + "</saved>");
+            var rows = Rows("behaviours.csv");
+            rows.RemoveAll(r => r[0] == id);
+            foreach (System.Xml.XmlNode b in doc.GetElementsByTagName("behaviours").Cast<System.Xml.XmlNode>().SelectMany(n => n.ChildNodes.Cast<System.Xml.XmlNode>()))
+                if (b is System.Xml.XmlElement e && !e.HasAttribute("appliesto"))
+                    rows.Add(new[] { id, e.Name.StartsWith("Dynamic") ? e.Name.Substring(7) : e.Name, string.Join(";", e.Attributes.Cast<System.Xml.XmlAttribute>().Select(x => x.Name + "=" + x.Value)) });
+            if (!File.Exists(PathOf("behaviours.csv"))) File.WriteAllText(PathOf("behaviours.csv"), "asset,name,attributes\n");
+            WriteRows("behaviours.csv", rows);
+            Directory.CreateDirectory(PathOf("modeldetails"));
+            File.WriteAllText(PathOf("modeldetails/" + id + ".xml"), content);
+            return Response.Text("<result>model details of " + X(id) + " saved</result>");
         }
 
         // The web-polled value (WebPollUpdate): a live code's value with its units and range from values.csv.
