@@ -346,4 +346,34 @@ public class A9EditingTests {
         }
         finally { server.Stop(); }
     }
+
+    // A9.5, web sign-in: a server that signs in on its web page sends the user there; the popup shows the web notice
+    // and polls the server with its sign-in code until the page has accepted the user, whose rights then apply.
+    [Fact]
+    public void WebSignInOpensTheServersPageAndPollsUntilTheUserHasSignedIn() {
+        Engine.Fresh();
+        ArdiStandIn server = Site();
+        string page = null;
+        Application.LogCallback opened = (m, st, t) => { if (m.StartsWith("OpenURL: ")) page = m.Substring(9); };
+        Application.logMessageReceived += opened;
+        try {
+            File.AppendAllText(Path.Combine(server.Folder, "site.txt"), "authmethod=web\n");
+            ARDIServer ardi = StartScene(server);
+            Camera.main.GetComponent<VEMouseUI>().Select(Asset(3), "Values", false);
+            PopupLogin popup = AskToEdit(ardi);
+            Assert.NotNull(page);
+            Assert.True(popup.WebDisplay.gameObject.activeSelf);
+            Assert.False(popup.EntryField.gameObject.activeSelf);
+            EngineLoop.RunFrames(300);   // polled twice: not signed in yet
+            Assert.True(popup.gameObject.activeSelf);
+            Assert.False(ardi.IsEditor);
+
+            using (var browser = new System.Net.WebClient())
+                browser.DownloadString(page + "&username=admin&password=admin123");
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return ardi.IsAdmin; }, 300));
+            Assert.False(popup.gameObject.activeSelf);
+            Assert.NotEqual("", ardi.AuthCode);
+        }
+        finally { Application.logMessageReceived -= opened; server.Stop(); }
+    }
 }

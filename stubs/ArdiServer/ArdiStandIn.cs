@@ -146,6 +146,7 @@ namespace ArdiServer {
                 switch (q.Path) {
                     case "/api/connect": return Connect();
                     case "/api/auth": return Auth(q);
+                    case "/sso": return SignInPage(q);
                     case "/api/licensecheck": return Response.Text("<licensecheck><module>" + X(q["module"]) + "</module><license>false</license></licensecheck>");
                     case "/api/getuserpersistent": return Persistent(q);
                     case "/api/setcameras": return SetCameras(q);
@@ -217,10 +218,39 @@ namespace ArdiServer {
             return Response.Text(sb + "</ardi>");
         }
 
+        // Web sign-in (site.txt authmethod=web): GET /api/auth hands out a sign-in code and the page to sign in on
+        // (/sso?code=); that page checks the user (its form sends username and password) and marks the code signed in;
+        // the client's POST of the code then gets the user's auth code, "waiting" before that, a message if unknown.
+        readonly Dictionary<string, string[]> signIns = new Dictionary<string, string[]>();
+
         Response Auth(Request q) {
-            if (q.Method == "GET") return Response.Text("<auth><method>password</method></auth>");
+            if (q.Method == "GET") {
+                if (SiteValue("authmethod", "password") != "web") return Response.Text("<auth><method>password</method></auth>");
+                string signIn = Guid.NewGuid().ToString("N");
+                signIns[signIn] = null;
+                return Response.Text("<auth><redirect>http://127.0.0.1:" + WebPort + "/sso?code=" + signIn + "</redirect><code>" + signIn + "</code></auth>");
+            }
+            if (q["code"] != null) {
+                string[] signedIn;
+                if (!signIns.TryGetValue(q["code"], out signedIn)) return Response.Text("<auth><message>unknown sign-in code</message></auth>");
+                if (signedIn == null) return Response.Text("<auth><status>waiting</status></auth>");
+                signIns.Remove(q["code"]);
+                return Issue(signedIn);
+            }
             var user = Rows("users.csv").FirstOrDefault(r => r[0] == q["username"] && r[1] == q["password"]);
             if (user == null) return Response.Text("<auth><error>Invalid username or password</error></auth>");
+            return Issue(user);
+        }
+
+        Response SignInPage(Request q) {
+            if (q["code"] == null || !signIns.ContainsKey(q["code"])) return Response.NotFound();
+            var user = Rows("users.csv").FirstOrDefault(r => r[0] == q["username"] && r[1] == q["password"]);
+            if (user == null) return new Response { Status = 403, ContentType = "text/html", Body = Encoding.UTF8.GetBytes("<html><body>Invalid username or password</body></html>") };
+            signIns[q["code"]] = user;
+            return Response.Text("<html><body>Signed in as " + X(user[0]) + " - you may return to the application</body></html>", "text/html");
+        }
+
+        Response Issue(string[] user) {
             string code = Guid.NewGuid().ToString("N");
             authCodes[code] = user[0];
             return Response.Text("<auth><authcode>" + code + "</authcode><level>" + X(user[2]) + "</level></auth>");
