@@ -125,6 +125,17 @@ public static class Scenes {
         status.SiteList = sites;
         status.ServerButton = UiPart<UITransition>("Servers Button", pages);
         sites.StatusUI = environments.StatusUI = servers.StatusUI = creator.ServerSearch = status;
+        // The version corner: this build, and a "new version" link when the server offers a newer one.
+        ServerStatus version = UiPart<ServerStatus>("Version", pages);
+        UiPart<RectTransform>("Panel", version.transform);
+        version.VersionText = UiPart<Text>("Version Text", version.transform);
+        version.ClientName = "Navigator";
+        version.Version = "1.1";
+        version.BuildNo = 110;
+        version.NewVersion = UiPart<Button>("New Version", version.transform, false).gameObject;
+        version.NewVersion.AddComponent<URLButton>();
+        version.ServerList = servers;
+        version.ConDetails = status;
         environments.gameObject.SetActive(true);   // it watches the link from the start and opens when a choice is needed
 
         GameObject events = Prepare("EventSystem");

@@ -233,6 +233,9 @@ public class A9EditingTests {
             Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); environments = Object.FindObjectOfType<AssetBrowser>(); return environments != null && Rows(environments.AssetList).Length == 2; }, 2000));
             Assert.Equal(new[] { "Sample Plant", "Warehouse" }, Rows(environments.AssetList));
             Assert.Equal(new[] { "Sample Plant ( 127.0.0.1:" + server.WebPort + " )" }, Rows(servers.ServerList));
+            ServerStatus version = Object.FindObjectOfType<ServerStatus>();   // build 110: the server offers 120
+            Assert.True(version.NewVersion.activeSelf);
+            Assert.Matches("^/downloads/navigator-win(32|64)-120.zip$", version.NewVersion.GetComponent<URLButton>().URL);
 
             environments.AssetList.GetComponentsInChildren<UIAssetButton>().Single(b => b.Name == "Warehouse").Open();
             Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return Object.FindObjectsOfType<Identity>().Any(i => i.ARDIID == 6); }, 20000));

@@ -147,6 +147,7 @@ namespace ArdiServer {
                     case "/api/connect": return Connect();
                     case "/api/auth": return Auth(q);
                     case "/sso": return SignInPage(q);
+                    case "/clients": return Response.Text("<clients>" + string.Concat(Rows("clients.csv").Where(r => r[0] == q["client"] && r[1] == q["platform"]).Select(r => "<client build=\"" + r[2] + "\">" + X(r[3]) + "</client>")) + "</clients>");
                     case "/api/licensecheck": return Response.Text("<licensecheck><module>" + X(q["module"]) + "</module><license>false</license></licensecheck>");
                     case "/api/getuserpersistent": return Persistent(q);
                     case "/api/setcameras": return SetCameras(q);
