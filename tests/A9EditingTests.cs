@@ -153,9 +153,12 @@ public class A9EditingTests {
         finally { server.Stop(); }
     }
 
-    static Vector3 SavedPosition(ArdiStandIn server, int id) {
-        string row = File.ReadAllLines(Path.Combine(server.Folder, "assets.csv")).First(l => l.StartsWith(id + ","));
-        float[] p = row.Split(',')[4].Split(' ').Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+    /// <summary>The asset's position in the server's asset table, or null while the table is being rewritten.</summary>
+    static Vector3? SavedPosition(ArdiStandIn server, int id) {
+        string row = File.ReadAllLines(Path.Combine(server.Folder, "assets.csv")).FirstOrDefault(l => l.StartsWith(id + ","));
+        string[] cols = row?.Split(',');
+        if (cols == null || cols.Length < 8) return null;
+        float[] p = cols[4].Split(' ').Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
         return new Vector3(p[0], p[1], p[2]);
     }
 
@@ -191,8 +194,9 @@ public class A9EditingTests {
             Assert.Equal(1f, Vector3.Distance(start, moved), 2);
             Assert.Equal(EnvironmentConstraints.UnityToARDI(moved).x.ToString(), editor.TranslatePanelX.text);   // the panel shows ARDI coordinates
             Press(KeyCode.KeypadEnter);
-            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return SavedPosition(server, 3) != new Vector3(16, 10, 0); }, 2000));
-            Vector3 saved = SavedPosition(server, 3), expected = EnvironmentConstraints.UnityToARDI(moved);
+            Vector3? got = null;
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); got = SavedPosition(server, 3); return got != null && got != new Vector3(16, 10, 0); }, 2000));
+            Vector3 saved = got.Value, expected = EnvironmentConstraints.UnityToARDI(moved);
             Assert.Equal(expected.x, saved.x, 3);
             Assert.Equal(expected.y, saved.y, 3);
             Assert.Equal(expected.z, saved.z, 3);
