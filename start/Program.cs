@@ -1,6 +1,6 @@
 // The program's start: what the engine does when it opens the first scene. It registers the scenes that the code
 // loads by name, hands the server address on through InterScene as the launcher does, loads "Virtual Environment"
-// and runs the loop until Application.Quit (or --frames N for a try).
+// (or the scene named by --scene) and runs the loop until Application.Quit (or --frames N for a try).
 using System;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -8,22 +8,23 @@ using UnityEngine.SceneManagement;
 public static class Program {
     public static int Main(string[] args) {
         int frames = -1;
-        string server = null;
+        string server = null, scene = Scenes.VirtualEnvironment;
         for (int i = 0; i < args.Length; i++) {
             switch (args[i]) {
                 case "--frames": frames = int.Parse(args[++i]); break;
                 case "--server": server = args[++i]; break;
                 case "--data": Application.RootFolder = args[++i]; break;
+                case "--scene": scene = args[++i]; break;   // e.g. "Server Choice" (the navigator) or "Model Tweaker"
                 // read by the code itself from the process's command line
                 case "-hwcursor": case "--kiosk": case "-igloo3DEnabled": case "-iglooSpoutReset":
                 case "-setVsync0": case "-setVsync1": case "-setVsync2": break;
                 case "-iglooCameraType": i++; break;
-                default: Console.Error.WriteLine("usage: ARDIVirtualEnvironment [--server host:port] [--frames N] [--data folder] [-hwcursor] [--kiosk] [-iglooCameraType T] [-igloo3DEnabled] [-iglooSpoutReset] [-setVsyncN]"); return 2;
+                default: Console.Error.WriteLine("usage: ARDIVirtualEnvironment [--server host:port] [--scene name] [--frames N] [--data folder] [-hwcursor] [--kiosk] [-iglooCameraType T] [-igloo3DEnabled] [-iglooSpoutReset] [-setVsyncN]"); return 2;
             }
         }
         Scenes.Register();
         if (server != null) HandOnServer(server);
-        SceneManager.LoadScene(Scenes.VirtualEnvironment);
+        SceneManager.LoadScene(scene);
         EngineLoop.RealTime = true;
         if (frames >= 0) EngineLoop.RunFrames(frames);
         else EngineLoop.Run();

@@ -1,5 +1,7 @@
 // The scenes that the code loads by name, built in code as the scene holds them: the "DataCore" object carrying the
-// managers that the code fetches through DataCore.GetCore().GetComponent<...>(), and the main camera.
+// managers that the code fetches through DataCore.GetCore().GetComponent<...>(), and the main camera. Also the two
+// scenes a launcher opens instead (Program --scene): the navigator (server, site and environment choice) and the
+// model tweaker.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -9,14 +11,14 @@ public static class Scenes {
     /// <summary>The navigator's first page: pick a server, a site and an environment (no scene of the code loads it by name).</summary>
     public const string ServerChoice = "Server Choice";
 
+    /// <summary>The model binding editor (ModelTweakClicker), opened on InterScene's server and FocusAsset.</summary>
+    public const string ModelTweaker = "Model Tweaker";
+
     public static void Register() {
         EngineLoop.RegisterScene(VirtualEnvironment, BuildVirtualEnvironment);
         EngineLoop.RegisterScene(ServerChoice, BuildServerChoice);
         EngineLoop.RegisterScene(ModelTweaker, BuildModelTweaker);
     }
-
-    /// <summary>The model binding editor (ModelTweakClicker), opened on InterScene's server and FocusAsset.</summary>
-    public const string ModelTweaker = "Model Tweaker";
 
     /// <summary>A property row template of the tweaker's adjustment list: titles, the value control, and the bind buttons.</summary>
     static GameObject AdjustRow(string name, Transform region) {

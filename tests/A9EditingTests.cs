@@ -219,8 +219,8 @@ public class A9EditingTests {
             File.AppendAllText(Path.Combine(server.Folder, "site.txt"), "site=North Plant,South Plant\n");
             File.AppendAllText(Path.Combine(server.Folder, "environments.csv"), "5,Warehouse,20 20 5,up\n");
             File.AppendAllText(Path.Combine(server.Folder, "assets.csv"), "6,Rack 1,5,1,2 2 0,0 0 0,1 1 1,\n");
-            EngineLoop.LoadSceneNow(Scenes.ServerChoice);
-            EngineLoop.RunFrames(2);
+            Assert.Equal(0, Program.Main(new[] { "--scene", Scenes.ServerChoice, "--frames", "2" }));
+            EngineLoop.RealTime = false;
             ServerBrowser servers = Object.FindObjectOfType<ServerBrowser>();
             Assert.Empty(Rows(servers.ServerList));
 
