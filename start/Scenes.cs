@@ -1,12 +1,152 @@
 // The scenes that the code loads by name, built in code as the scene holds them: the "DataCore" object carrying the
-// managers that the code fetches through DataCore.GetCore().GetComponent<...>(), and the main camera.
+// managers that the code fetches through DataCore.GetCore().GetComponent<...>(), and the main camera. Also the two
+// scenes a launcher opens instead (Program --scene): the navigator (server, site and environment choice) and the
+// model tweaker.
 using UnityEngine;
+using UnityEngine.UI;
 
 public static class Scenes {
     public const string VirtualEnvironment = "Virtual Environment";
 
+    /// <summary>The navigator's first page: pick a server, a site and an environment (no scene of the code loads it by name).</summary>
+    public const string ServerChoice = "Server Choice";
+
+    /// <summary>The model binding editor (ModelTweakClicker), opened on InterScene's server and FocusAsset.</summary>
+    public const string ModelTweaker = "Model Tweaker";
+
     public static void Register() {
         EngineLoop.RegisterScene(VirtualEnvironment, BuildVirtualEnvironment);
+        EngineLoop.RegisterScene(ServerChoice, BuildServerChoice);
+        EngineLoop.RegisterScene(ModelTweaker, BuildModelTweaker);
+    }
+
+    /// <summary>A property row template of the tweaker's adjustment list: titles, the value control, and the bind buttons.</summary>
+    static GameObject AdjustRow(string name, Transform region) {
+        Image row = UiPart<Image>(name, region, false);
+        row.GetComponent<RectTransform>().sizeDelta = new Vector2(300, 40);
+        UiPart<Text>("AssetTitle", row.transform);
+        UiPart<Text>("PropertyTitle", row.transform);
+        UiPart<Button>("DisplayButton", row.transform);
+        UiPart<Button>("AddButton", row.transform);
+        return row.gameObject;
+    }
+
+    /// <summary>The tweaker's scene: the clicker on DataCore (its test variables are DataCore's, which its bindings read)
+    /// with the interaction system, the camera, and the property adjustment list with its row templates.</summary>
+    public static void BuildModelTweaker() {
+        GameObject camera = Prepare("Main Camera", "MainCamera");
+        camera.AddComponent<Camera>();
+        camera.transform.position = new Vector3(0, 0, -20);
+        GameObject core = Prepare("DataCore");
+        core.AddComponent<DataCore>();
+        core.AddComponent<ControlSystem>();
+        core.AddComponent<InteractionSystem>();
+        ModelTweakClicker clicker = core.AddComponent<ModelTweakClicker>();
+        clicker.AssetMaterial = new Material(Shader.Find("Standard"));
+        clicker.HolographicMaterial = new Material(Shader.Find("Standard"));
+        GameObject canvas = Prepare("Tweaker Canvas");
+        canvas.AddComponent<Canvas>();
+        RectTransform panel = canvas.AddComponent<RectTransform>();
+        clicker.AssetNameDropdown = UiPart<Dropdown>("Asset Name", panel);
+        clicker.AssetNameDropdown.itemText = UiPart<Text>("Label", clicker.AssetNameDropdown.transform);
+        clicker.PropAdjust_Region = UiPart<RectTransform>("Adjustments", panel).gameObject;
+        clicker.PropAdjust_Analogue = AdjustRow("Analogue", clicker.PropAdjust_Region.transform);
+        UiPart<Slider>("Value", clicker.PropAdjust_Analogue.transform);
+        clicker.PropAdjust_Digital = AdjustRow("Digital", clicker.PropAdjust_Region.transform);
+        UiPart<Text>("ZeroText", clicker.PropAdjust_Digital.transform);
+        UiPart<Text>("OneText", clicker.PropAdjust_Digital.transform);
+        UiPart<Button>("Zero", clicker.PropAdjust_Digital.transform);
+        UiPart<Button>("One", clicker.PropAdjust_Digital.transform);
+        clicker.PropAdjust_Enum = AdjustRow("Enum", clicker.PropAdjust_Region.transform);
+        UiPart<Dropdown>("Value", clicker.PropAdjust_Enum.transform);
+
+        GameObject events = Prepare("EventSystem");
+        events.AddComponent<UnityEngine.EventSystems.EventSystem>();
+        events.AddComponent<UnityEngine.EventSystems.StandaloneInputModule>();
+        camera.SetActive(true);
+        canvas.SetActive(true);
+        core.SetActive(true);
+        events.SetActive(true);
+    }
+
+    /// <summary>A list page: a scrolled list holding a row template (a button with a label) that the page clones per item.</summary>
+    static GameObject ListRow<T>(Transform page, out GameObject list) where T : Component {
+        list = UiPart<RectTransform>("List", UiPart<ScrollRect>("Scroll", page).transform).gameObject;
+        Button row = UiPart<Button>("Row", list.transform);
+        row.gameObject.AddComponent<T>();
+        UiPart<Text>("Label", row.transform);
+        return row.gameObject;
+    }
+
+    /// <summary>The list of known servers (each with a delete button), which the server link names the servers in.</summary>
+    static ServerBrowser ServerList(RectTransform pages, ARDIServer server) {
+        ServerBrowser servers = UiPart<ServerBrowser>("Server List", pages);
+        servers.ServerButton = ListRow<UIServerButton>(servers.transform, out servers.ServerList);
+        servers.DeleteButton = UiPart<Button>("Delete", servers.ServerList.transform).gameObject;
+        servers.DeleteButton.AddComponent<UIServerButton>();
+        servers.AddButton = UiPart<Button>("Add", servers.transform).gameObject;
+        servers.SubScreens = new System.Collections.Generic.List<GameObject>();
+        server.Browser = servers;
+        return servers;
+    }
+
+    /// <summary>The navigator's pages as its scene holds them: the server list with its add page, the connection status,
+    /// the site list and the environment list, around the server link on DataCore. Choosing an environment loads
+    /// "Virtual Environment" with the choice handed on through InterScene.</summary>
+    public static void BuildServerChoice() {
+        GameObject camera = Prepare("Main Camera", "MainCamera");
+        camera.AddComponent<Camera>();
+        GameObject core = Prepare("DataCore");
+        core.AddComponent<DataCore>();
+        core.AddComponent<ControlSystem>();
+        core.AddComponent<CameraSystem>().ConnectString = "";
+        ARDIServer server = core.AddComponent<ARDIServer>();
+        server.UnlicensedIndicator = Prepare("Unlicensed Indicator");
+        server.ButtonAnimator = Prepare("Server Button").AddComponent<Animator>();
+        server.AccessDenied = Prepare("Access Denied").AddComponent<ADeniedUI>();
+
+        GameObject canvas = Prepare("Navigator Canvas");
+        canvas.AddComponent<Canvas>();
+        RectTransform pages = canvas.AddComponent<RectTransform>();
+        ServerBrowser servers = ServerList(pages, server);
+        ServerCreator creator = UiPart<ServerCreator>("Add Server", pages, false);
+        creator.URL = UiPart<Text>("Address", creator.transform);
+        creator.Username = UiPart<Text>("User", creator.transform);
+        creator.Password = UiPart<InputField>("Password", creator.transform);
+        servers.AddServerUI = creator.gameObject;
+        SiteBrowser sites = UiPart<SiteBrowser>("Site List", pages, false);
+        sites.ServerButton = ListRow<UISiteButton>(sites.transform, out sites.ServerList);
+        AssetBrowser environments = UiPart<AssetBrowser>("Environment List", pages, false);
+        environments.AssetButton = ListRow<UIAssetButton>(environments.transform, out environments.AssetList);
+        environments.ServerBrowse = servers;
+        ConnectionDetails status = UiPart<ConnectionDetails>("Connection", pages);
+        status.Status = UiPart<Text>("Status", status.transform);
+        status.BlockoutObject = UiPart<Image>("Blockout", status.transform, false).gameObject;
+        status.PercPanel = UiPart<RectTransform>("Progress", status.transform);
+        status.ServerList = servers;
+        status.SiteList = sites;
+        status.ServerButton = UiPart<UITransition>("Servers Button", pages);
+        sites.StatusUI = environments.StatusUI = servers.StatusUI = creator.ServerSearch = status;
+        // The version corner: this build, and a "new version" link when the server offers a newer one.
+        ServerStatus version = UiPart<ServerStatus>("Version", pages);
+        UiPart<RectTransform>("Panel", version.transform);
+        version.VersionText = UiPart<Text>("Version Text", version.transform);
+        version.ClientName = "Navigator";
+        version.Version = "1.1";
+        version.BuildNo = 110;
+        version.NewVersion = UiPart<Button>("New Version", version.transform, false).gameObject;
+        version.NewVersion.AddComponent<URLButton>();
+        version.ServerList = servers;
+        version.ConDetails = status;
+        environments.gameObject.SetActive(true);   // it watches the link from the start and opens when a choice is needed
+
+        GameObject events = Prepare("EventSystem");
+        events.AddComponent<UnityEngine.EventSystems.EventSystem>();
+        events.AddComponent<UnityEngine.EventSystems.StandaloneInputModule>();
+        camera.SetActive(true);
+        core.SetActive(true);
+        canvas.SetActive(true);
+        events.SetActive(true);
     }
 
     /// <summary>Creates an inactive object, so that its components' fields are set before Awake, as a scene loads them.</summary>
@@ -160,6 +300,15 @@ public static class Scenes {
         builder.NameBar.AddComponent<UINameBar>();
         builder.NameBar.AddComponent<UIToggleDisplay>();
         new GameObject("Site Name").AddComponent<UnityEngine.UI.Text>().transform.SetParent(builder.NameBar.transform);
+        // The builder waits for the environment list: AssetBrowser picks the site's one environment, or the one named
+        // in the server address (#id), sets it as the builder's AroundAsset and enables it; with several it lists them.
+        builder.enabled = false;
+        AssetBrowser environments = UiPart<AssetBrowser>("Environment List", overlay);
+        environments.AssetButton = ListRow<UIAssetButton>(environments.transform, out environments.AssetList);
+        environments.OptimisedBuilder = builder;
+        environments.ServerBrowse = ServerList(overlay, server);   // the server names the chosen environment in the list
+
+        BuildEditor(camera, core, orbit, overlay, builder, server);
 
         GameObject events = Prepare("EventSystem");
         events.AddComponent<UnityEngine.EventSystems.EventSystem>();
@@ -219,6 +368,85 @@ public static class Scenes {
         t.TimeScroller = part("Time Scroller").AddComponent<TimeshiftUI>();
         t.TimeScroller.Scroller = part("Scroller").AddComponent<UnityEngine.UI.Slider>();
         t.PopupUI = t.PopupList = Prepare("Popup List").AddComponent<PopupListMenu>();
+    }
+
+    static T UiPart<T>(string name, Transform parent, bool active = true) where T : Component {
+        var g = new GameObject(name, typeof(RectTransform));
+        g.transform.SetParent(parent, false);
+        g.SetActive(active);
+        T part = g.GetComponent<T>() ?? g.AddComponent<T>();
+        if (part is InputField field) field.textComponent = UiPart<Text>("Text", g.transform);   // the label the field types into
+        return part;
+    }
+
+    /// <summary>The layout editor on the camera (where Administration looks for it) with its panels, and the login popup
+    /// that Administration and the server open: the parts of the scene the editor's and the popup's fields point at.</summary>
+    static void BuildEditor(GameObject camera, GameObject core, OrbitalCamera orbit, RectTransform overlay, OptimisedEnvBuild builder, ARDIServer server) {
+        GameObject login = UiPart<RectTransform>("Login Popup", overlay, false).gameObject;
+        PopupLogin popup = login.AddComponent<PopupLogin>();
+        popup.Canvas = overlay.gameObject;
+        popup.Panel = UiPart<Image>("Panel", login.transform).gameObject;
+        UiPart<Text>("Heading", popup.Panel.transform);
+        UiPart<Text>("Password", popup.Panel.transform);
+        popup.EntryField = UiPart<InputField>("Username", popup.Panel.transform);
+        UiPart<Text>("Placeholder", popup.EntryField.transform);
+        popup.EntryField2 = UiPart<InputField>("Password Field", popup.Panel.transform);
+        popup.EntryField2.onValueChanged.AddListener(_ => popup.MaskPassword());
+        popup.WebDisplay = UiPart<Text>("Web Sign In", popup.Panel.transform, false);
+        UiPart<Button>("Cancel", popup.Panel.transform);
+        server.LoginUI = popup;
+        Administration admin = core.AddComponent<Administration>();
+        admin.PopupText = popup;
+        admin.SpawnPoint = server.ButtonAnimator.gameObject;
+
+        EditorMode editor = camera.AddComponent<EditorMode>();
+        editor.UserInterface = camera.GetComponent<VEMouseUI>();
+        editor.OrbitalCam = editor.OC = orbit;
+        editor.Builder = builder;
+        editor.EditInterface = UiPart<RectTransform>("Edit Interface", overlay, false).gameObject;
+        Transform tools = editor.EditInterface.transform;
+        editor.MoveButton = UiPart<Button>("Move", tools).gameObject;
+        editor.ScaleButton = UiPart<Button>("Scale", tools).gameObject;
+        editor.RotButton = UiPart<Button>("Rotate", tools).gameObject;
+        editor.LinkButton = UiPart<Button>("Link", tools).gameObject;
+        editor.CopyButton = UiPart<Button>("Copy", tools).gameObject;
+        editor.RelocButton = UiPart<Button>("Relocate", tools).gameObject;
+        editor.PipeButton = UiPart<Button>("Pipes", tools).gameObject;
+        editor.EditorPanelTranslate = UiPart<RectTransform>("Translate Panel", tools, false).gameObject;
+        editor.TranslatePanelX = UiPart<InputField>("X", editor.EditorPanelTranslate.transform);
+        editor.TranslatePanelY = UiPart<InputField>("Y", editor.EditorPanelTranslate.transform);
+        editor.TranslatePanelZ = UiPart<InputField>("Z", editor.EditorPanelTranslate.transform);
+        editor.EditorPanelScale = UiPart<RectTransform>("Scale Panel", tools, false).gameObject;
+        editor.ScalePanelX = UiPart<InputField>("X", editor.EditorPanelScale.transform);
+        editor.ScalePanelY = UiPart<InputField>("Y", editor.EditorPanelScale.transform);
+        editor.ScalePanelZ = UiPart<InputField>("Z", editor.EditorPanelScale.transform);
+        editor.ScalePanelLock = UiPart<Image>("Lock", editor.EditorPanelScale.transform);
+        editor.EditorPanelRotate = UiPart<RectTransform>("Rotate Panel", tools, false).gameObject;
+        editor.RotatePanelX = UiPart<InputField>("X", editor.EditorPanelRotate.transform);
+        editor.RotatePanelY = UiPart<InputField>("Y", editor.EditorPanelRotate.transform);
+        editor.RotatePanelZ = UiPart<InputField>("Z", editor.EditorPanelRotate.transform);
+        editor.GridScale = UiPart<InputField>("Grid Scale", tools);
+        editor.PipeScale = UiPart<InputField>("Pipe Scale", tools);
+        editor.UIRelative = UiPart<RectTransform>("Popup Anchor", tools);
+        // The key hints the editor queues: one highlight per key group it names.
+        GameObject hints = UiPart<RectTransform>("Controls", overlay, false).gameObject;
+        Instructionator tips = hints.AddComponent<Instructionator>();
+        tips.Texter = UiPart<Text>("Text", hints.transform);
+        foreach (string key in new[] { "46", "82", "PM", "4682" }) UiPart<Image>(key, hints.transform);
+        editor.ControlDisplay = hints;
+        // The grid the selection moves on: a plane as its first child.
+        editor.AssetAdjuster = new GameObject("Asset Adjuster");
+        editor.AssetAdjuster.SetActive(false);
+        GameObject plane = GameObject.CreatePrimitive(PrimitiveType.Plane);
+        plane.name = "Grid";
+        plane.transform.SetParent(editor.AssetAdjuster.transform, false);
+        editor.AssetAdjuster.AddComponent<ConnectorGrid>().Panel = plane;
+        editor.Line = new GameObject("Editor Line").AddComponent<LineRenderer>();
+        editor.Line2 = new GameObject("Editor Line 2").AddComponent<LineRenderer>();
+        editor.SnapIndicator = new GameObject("Snap Indicator");
+        editor.SnapIndicator.SetActive(false);
+        editor.Pipes = camera.AddComponent<PipeSystem.PipeEditor>();
+        editor.Pipes.enabled = false;
     }
 
     /// <summary>The Igloo camera rig prefabs that IglooCameraCreator instantiates by type: the rig with its stereo
