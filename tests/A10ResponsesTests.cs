@@ -68,13 +68,30 @@ public class A10ResponsesTests {
         GameObject crank = Part("Crank", new Vector3(4, 0, -10));
         joint.RotatingPoint = Part("CrankPin", new Vector3(4, 0, -7), crank.transform).transform;
         joint.Link = Part("Link", new Vector3(4, 0, -7));
+        GameObject frame = Part("Frame", new Vector3(0, -5, 0));
+        GameObject anchor = Part("Anchor", new Vector3(0, -5, 3));
+        var ram = Part("Ram", new Vector3(0, -5, 0), frame.transform).AddComponent<CylinderStretch>();
+        ram.ConnectedTo = ram.RodEnd = anchor.transform; ram.Invert = true;
+        ram.Rod = Part("Piston", new Vector3(0, -5, 1), ram.transform).transform;
+        var tube = Part("Tube", new Vector3(0, 8, 0));
+        var flatSensor = Part("Sensor0", new Vector3(0, 8, 0), tube.transform).AddComponent<AbsoluteAngle>();
+        var tiltSensor = Part("Sensor10", new Vector3(0, 8, 1), tube.transform).AddComponent<AbsoluteAngle>();
+        tiltSensor.Pitch = 10;
         EngineLoop.RunFrames(2);
         Quaternion levelFlat = level.transform.rotation;
+        Quaternion tilted = tiltSensor.transform.rotation;
 
         boom.transform.rotation = Quaternion.Euler(-20, 0, 0);
         end.transform.position = new Vector3(0, 3, 6);
         crank.transform.position = new Vector3(3, 0, -9);
+        anchor.transform.position = new Vector3(3, -5, 3);
+        tube.transform.rotation = Quaternion.Euler(-25, 0, 0);
         EngineLoop.RunFrames(3);
+
+        Assert.True(Vector3.Angle(ram.transform.forward, anchor.transform.position - ram.transform.position) < 0.1f);
+        Assert.Equal((Mathf.Sqrt(18) - 1f) / 2f, ram.Rod.localScale.y, 3);   // stretched by the travel beyond the barrel
+        Assert.True(Quaternion.Angle(tilted, tiltSensor.transform.rotation) < 0.1f);   // absolute: the tube's tilt doesn't turn it
+        Assert.Equal(10f, Quaternion.Angle(flatSensor.transform.rotation, tiltSensor.transform.rotation), 2);
 
         Assert.Equal(-0.5f, hold.transform.up.y, 3);
         Assert.True(Quaternion.Angle(levelFlat, level.transform.rotation) < 0.1f);
@@ -122,12 +139,14 @@ public class A10ResponsesTests {
         yaw.PivotOn = PivotTrack.PivotAxisName.PivotOnY;
         var spin = Part("Sign", Vector3.zero).AddComponent<FaceCamera>();
         spin.Face = FaceCamera.FacingMode.spinonx;
+        var label = Part("Label", Vector3.zero).AddComponent<SimpleFaceCamera>();
         EngineLoop.RunFrames(1);
 
         cam.transform.position = new Vector3(10, 10, 0);
         EngineLoop.RunFrames(1);
 
         Assert.True(Vector3.Angle(full.transform.forward, cam.transform.position) < 0.1f);
+        Assert.True(Vector3.Angle(label.transform.forward, cam.transform.position) < 0.1f);
         Assert.True(Vector3.Angle(yaw.transform.forward, Vector3.right) < 0.1f);
         Assert.Equal(0f, yaw.transform.forward.y, 4);
         cam.transform.position = new Vector3(10, 0, 0);
@@ -136,18 +155,32 @@ public class A10ResponsesTests {
     }
 
     [Fact]
-    public void FollowerKeepsItsOffsetAndTurnsWithItsTarget() {
-        Engine.Fresh();
-        GameObject leader = Part("Shearer", Vector3.zero);
-        var follow = Part("Cable", Vector3.zero).AddComponent<FollowPosition>();
-        follow.ToFollow = leader.transform; follow.Offset = new Vector3(0, 1, -2);
-        follow.Rotation = true; follow.ROffset = new Vector3(0, 90, 0);
+    public void FollowerKeepsItsOffsetAndACrawlerAdvancesWithItsProperty() {
+        BusScene();
+        GameObject leader = Variable("Shearer", "Chainage", "0").gameObject;
+        leader.GetComponent<Identity>().ARDIID = 7;
+        GameObject cable = Variable("Cable", "Slack", "0").gameObject;
+        // The environment's behaviours as OEB applies them from the asset's XML.
+        new FollowAsset { gameObject = cable, Asset = "7", Offset = "0,1,-2", ROffset = "0,90,0", MatchRotation = "1" }.Apply();
+        SharedVariable ram = Variable("Roof Support #3", "Ram", "500");
+        ram.Maximum = 1000;
+        ram.transform.position = new Vector3(5, 0, 0);
+        new CrawlWithProperty { gameObject = ram.gameObject, PropertyName = "Ram" }.Apply();
         leader.transform.position = new Vector3(5, 0, 5);
         leader.transform.rotation = Quaternion.Euler(0, 30, 0);
         EngineLoop.RunFrames(1);
 
-        Assert.Equal(new Vector3(5, 1, 3), follow.transform.position);
-        Assert.Equal(120f, follow.transform.eulerAngles.y, 2);
+        Assert.Equal(new Vector3(5, 1, 3), cable.transform.position);
+        Assert.Equal(120f, cable.transform.eulerAngles.y, 2);
+        Assert.NotNull(leader.GetComponent<IgnorePosition>());
+        EngineLoop.RunFrames(1);
+        ram.Set("400");   // the ram draws in: the support steps forward by the travel
+        EngineLoop.RunFrames(1);
+        ram.Set("450");   // pushing out again leaves it where it is
+        EngineLoop.RunFrames(1);
+        ram.Set("300");
+        EngineLoop.RunFrames(1);
+        Assert.Equal(new Vector3(5, 0, 25), ram.transform.position);
     }
 
     [Fact]
@@ -167,6 +200,9 @@ public class A10ResponsesTests {
         Assert.Equal(before + 3f, flow.GetComponent<MeshRenderer>().sharedMaterial.GetTextureOffset("_MainTex").x, 3);
         Assert.Equal((Time.time / 4f) % 1f, holo.GetComponent<MeshRenderer>().material.GetFloat("_Movement"), 4);
         Assert.Equal(Time.time, spin.GetComponent<MeshRenderer>().material.GetTextureOffset("_NoiseTex").x, 4);
+        Object.Destroy(move);   // the flow stops back at its base offset
+        EngineLoop.RunFrames(1);
+        Assert.Equal(Vector2.zero, flow.GetComponent<MeshRenderer>().sharedMaterial.GetTextureOffset("_MainTex"));
     }
 
     [Fact]
@@ -195,6 +231,24 @@ public class A10ResponsesTests {
         EngineLoop.RunFrames(40);
         Assert.Equal(90f, arm.transform.localEulerAngles.y, 1);
         Assert.Equal(0f, lam.Speed);
+
+        // A take in an ASCII FBX: the part's channel is keyed over one second of the take's reference time.
+        GameObject model = FBXCreator.CreateFromText(string.Join("\n", new[] {
+            "; FBX 6.1.0 project file", "FBXHeaderExtension:  {", "\tFBXVersion: 6100", "}", "Objects:  {",
+            "\tModel: \"Model::Base\", \"Mesh\" {", "\t\tVertices: 0,0,0,1,0,0,1,1,0", "\t\tPolygonVertexIndex: 0,1,-3", "\t\tProperties60:  {",
+            "\t\t\tProperty: \"Lcl Scaling\", \"Lcl Scaling\", \"A+\",1,1,1", "\t\t}", "\t}",
+            "\tModel: \"Model::Slide\", \"Mesh\" {", "\t\tVertices: 0,0,0,1,0,0,1,1,0", "\t\tPolygonVertexIndex: 0,1,-3", "\t\tProperties60:  {",
+            "\t\t\tProperty: \"Lcl Translation\", \"Lcl Translation\", \"A+\",0,0,0", "\t\t\tProperty: \"Lcl Rotation\", \"Lcl Rotation\", \"A+\",0,0,0",
+            "\t\t\tProperty: \"Lcl Scaling\", \"Lcl Scaling\", \"A+\",1,1,1", "\t\t}", "\t}", "}",
+            "Connections:  {", "\tConnect: \"OO\", \"Model::Slide\", \"Model::Base\"", "}",
+            "Takes:  {", "\tCurrent: \"Take 001\"", "\tTake: \"Take 001\" {", "\t\tReferenceTime: 0,46186158000",
+            "\t\tModel: \"Model::Slide\" {", "\t\t\tChannel: \"Transform\" {", "\t\t\t\tChannel: \"T\" {", "\t\t\t\t\tChannel: \"X\" {",
+            "\t\t\t\t\t\tDefault: 0", "\t\t\t\t\t\tKeyCount: 2", "\t\t\t\t\t\tKey: 0,0,L,46186158000,4,L",
+            "\t\t\t\t\t}", "\t\t\t\t}", "\t\t\t}", "\t\t}", "\t}", "}" }));
+        Laminator take = model.GetComponent<Laminator>();
+        take.Speed = 1;
+        EngineLoop.RunFrames(10);
+        Assert.Equal(2f, model.transform.Find("Slide").localPosition.x, 2);
     }
 
     [Fact]
@@ -219,6 +273,10 @@ public class A10ResponsesTests {
         Assert.Equal(0.5f, stretched.bounds.max.x, 3);
         Assert.Equal(new Vector3(0, 0, 8), pipe.transform.Find("Front").position);
         Assert.Equal(0f, pipe.transform.Find("Front").GetComponent<MeshFilter>().sharedMesh.bounds.max.z, 3);
+        stretch.StretchPoints[stretch.StretchPoints.Count - 1] = new Vector3(0, 0, 11);   // the run lengthens
+        stretch.Reapply();
+        Assert.Equal(11f, pipe.GetComponent<MeshFilter>().sharedMesh.bounds.max.z, 3);
+        Assert.Equal(new Vector3(0, 0, 11), pipe.transform.Find("Front").position);
         Mesh trail = Object.FindObjectsOfType<MeshFilter>().Select(f => f.sharedMesh).First(m => m != null && m.name == "Mover Trail");
         Assert.Equal(-0.5f, trail.bounds.min.z, 3);
         Assert.Equal(4.5f, trail.bounds.max.z, 3);
@@ -294,14 +352,13 @@ public class A10ResponsesTests {
         Assert.False(text.TM.gameObject.activeSelf);
     }
 
-    // The responses below join the property bus as the scene does: the Virtual Environment with InteractionSystem on DataCore,
+    // The responses below join the property bus as the scene does: the Virtual Environment with its InteractionSystem on DataCore,
     // each asset under the environment's Dynamic Object Base, an Identity with one SharedVariable in the interaction system's list.
     static void BusScene() {
         Engine.Fresh(0.1f);
         EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
-        DataCore.GetCore().AddComponent<InteractionSystem>();
-        GameObject env = new GameObject("Environment");     // the environment builder, its loading from ARDI left off
-        OptimisedEnvBuild.Bob = env.AddComponent<OptimisedEnvBuild>();
+        GameObject env = GameObject.Find("Environment");     // the scene's environment builder, its loading from ARDI left off
+        OptimisedEnvBuild.Bob = env.GetComponent<OptimisedEnvBuild>();
         OptimisedEnvBuild.Bob.enabled = false;
         new GameObject("Dynamic Object Base").transform.SetParent(env.transform);
         EngineLoop.RunFrames(1);
@@ -332,12 +389,31 @@ public class A10ResponsesTests {
         var stroke = ram.gameObject.AddComponent<KinStroke>();
         stroke.PropName = "Stroke"; stroke.Scale = 0.01f;
         stroke.Target = Part("Rod", new Vector3(0, 0, 1), ram.transform);
+        SharedVariable gps = Variable("Truck", "GPS", "0,0,0");
+        gps.gameObject.AddComponent<PositionBindingCombined>().PropertyName = "GPS";
+        SharedVariable heading = Variable("Dozer", "Heading", "0");
+        var turn = heading.gameObject.AddComponent<RotationBinding>();
+        turn.YAxisProperty = "Heading"; turn.InvertY = true;
+        SharedVariable x = Variable("Shuttle", "X", "0");
+        var single = x.gameObject.AddComponent<SinglePositionResponse>();
+        single.PosX = "X"; single.ScaleY = "X"; single.Local = true; single.xoffset = 1;
+        SharedVariable travel = Variable("Skip", "Travel", "0");
+        travel.Minimum = 0; travel.Maximum = 100;
+        var path = travel.gameObject.AddComponent<DynamicPath>();
+        path.PropertyName = "Travel";
+        path.Points.Add(new DynamicPath.Point { Percentage = 0, Position = Vector3.zero });
+        path.Points.Add(new DynamicPath.Point { Percentage = 0.5f, Position = new Vector3(0, 10, 0) });
+        path.Points.Add(new DynamicPath.Point { Percentage = 1, Position = new Vector3(10, 10, 0) });
         EngineLoop.RunFrames(1);
 
         at.Set("1.5|0|2");
         angles.Set("0,90,0");
         rpm.Set("10");  // 60 degrees a second
         ram.Set("50");
+        gps.Set("4,5,6");   // easting, northing, height
+        heading.Set("30");
+        x.Set("3");
+        travel.Set("75");
         float before = rpm.transform.eulerAngles.y;
         EngineLoop.RunFrames(5);
 
@@ -345,6 +421,13 @@ public class A10ResponsesTests {
         Assert.True(Quaternion.Angle(Quaternion.Euler(0, 90, 0), angles.transform.localRotation) < 0.01f);
         Assert.Equal(30f, Mathf.DeltaAngle(before, rpm.transform.eulerAngles.y), 2);
         Assert.Equal(new Vector3(-0.5f, 0, 1), stroke.Target.transform.position);
+        Assert.Equal(new Vector3(4, 6, 5), gps.transform.position);
+        Assert.Equal(-30f, Mathf.DeltaAngle(0, heading.transform.localEulerAngles.y), 2);
+        Assert.Equal(2f, x.transform.localPosition.x, 4);
+        Assert.Equal(3f, x.transform.localScale.y, 4);
+        Assert.Equal(new Vector3(5, 10, 0), travel.transform.position);
+        heading.Set("n/a");   // can't be parsed: the heading stays
+        Assert.Equal(-30f, Mathf.DeltaAngle(0, heading.transform.localEulerAngles.y), 2);
         at.Set("");
         EngineLoop.RunFrames(1);
         Assert.True(at == null);  // an emptied position removes the object
@@ -365,20 +448,58 @@ public class A10ResponsesTests {
         level.Minimum = 20; level.Maximum = 80;
         var inRange = level.gameObject.AddComponent<BehaviourEnabledInRangeResponse>();
         inRange.Property = "Level"; inRange.ToEnable = level.gameObject.AddComponent<VibrateResponse>();
+        SharedVariable pressure = Variable("Boiler", "Pressure", "0");
+        var over = pressure.gameObject.AddComponent<BehaviourEnabledResponse>();
+        over.Property = "Pressure"; over.Compare = BehaviourEnabledResponse.ComparisonType.greater; over.EnableValues.Add("10");
+        over.ToEnable = pressure.gameObject.AddComponent<VibrateResponse>();
+        SharedVariable valve = Variable("Valve", "State", "closed");
+        var stages = valve.gameObject.AddComponent<StateColorAnimation>();
+        stages.VarName = "State"; stages.VarValue = "closed"; stages.MaterialProperty = "_Color"; stages.Anim = Clip(valve.gameObject, "Open");
+        stages.States = new[] { new StateColorStages { Value = "open", Color = Color.green }, new StateColorStages { Value = "closed", Color = Color.red } };
         EngineLoop.RunFrames(2);
         Assert.True(inRange.ToEnable.enabled);
+        Assert.False(over.ToEnable.enabled);
+        Assert.Equal(Color.red, valve.GetComponent<Renderer>().material.GetColor("_Color"));
 
-        mode.Set("flash"); run.Set("1"); level.Set("95");
+        mode.Set("flash"); run.Set("1"); level.Set("95"); pressure.Set("12.7"); valve.Set("open");
         EngineLoop.RunFrames(2);
         Assert.True(lamp.activeSelf);
         Assert.Equal(new Color(0, 1, 0, 1), run.GetComponent<Renderer>().material.GetColor("_Tint"));
         Assert.False(inRange.ToEnable.enabled);
+        Assert.True(over.ToEnable.enabled);
+        Assert.Equal(Color.green, valve.GetComponent<Renderer>().material.GetColor("_Color"));
+        Assert.True(valve.GetComponent<Animation>()["Open"].enabled);   // the wind-up plays
 
         mode.Set("off"); run.Set("0"); level.Set("30");
         EngineLoop.RunFrames(2);
         Assert.False(lamp.activeSelf);
         Assert.Equal(new Color(1, 0, 0, 1), run.GetComponent<Renderer>().material.GetColor("_Tint"));
         Assert.True(inRange.ToEnable.enabled);
+
+        // A tint flashes between its two colours at its rate; a translucent response swaps the shader while enabled.
+        GameObject conveyor = Variable("Conveyor", "Speed", "0").gameObject;
+        conveyor.SetActive(false);   // set up before it wakes, as the scene holds it
+        var tint = conveyor.AddComponent<TintResponse>();
+        tint.FlashRate = 2; tint.ColourA = Color.yellow; tint.ColourB = Color.blue;
+        conveyor.SetActive(true);
+        GameObject silo = Variable("Silo", "Fill", "0").gameObject;
+        string shader = silo.GetComponent<Renderer>().material.shader.name;
+        var glass = silo.AddComponent<TranslucentResponse>();
+        EngineLoop.RunFrames(1);
+        Color first = Tint(conveyor);
+        EngineLoop.RunFrames(6);
+        Assert.Equal(Color.yellow, first);
+        Assert.Equal(Color.blue, Tint(conveyor));
+        Assert.Equal(Resources.Load<Material>("Materials/TranslucentAsset").shader.name, silo.GetComponent<Renderer>().material.shader.name);
+        Assert.Equal(new Color(1, 1, 1, 0.2f), silo.GetComponent<Renderer>().material.GetColor("_Tint"));
+        glass.enabled = false;
+        Assert.Equal(shader, silo.GetComponent<Renderer>().material.shader.name);
+    }
+
+    static Color Tint(GameObject g) {
+        var block = new MaterialPropertyBlock();
+        g.GetComponent<Renderer>().GetPropertyBlock(block);
+        return block.GetColor("_Color");
     }
 
     [Fact]
@@ -398,9 +519,12 @@ public class A10ResponsesTests {
         VariableSmoother.Smooth("Conveyor.Speed", 10, 5);  // two seconds
         EngineLoop.RunFrames(10);
         float half = speed.AsFloat;
-        EngineLoop.RunFrames(15);
+        EngineLoop.RunFrames(9);
+        float nearly = speed.AsFloat;
+        EngineLoop.RunFrames(1);
 
-        Assert.InRange(half, 3f, 7f);
+        Assert.Equal(5f, half, 2);
+        Assert.InRange(nearly, 9.9f, 9.99f);
         Assert.Equal("10", speed.Value);
         Assert.Equal("no", latch.Value);
         start.Set("1");
@@ -411,6 +535,50 @@ public class A10ResponsesTests {
         stop.Set("1");
         EngineLoop.RunFrames(1);
         Assert.Equal("no", latch.Value);
+    }
+
+    [Fact]
+    public void TextsAndIndicatorsShowTheFormattedValue() {
+        BusScene();
+        SharedVariable temp = Variable("Kiln", "Temp", "0");
+        temp.Format = "{0:0.0} C"; temp.Minimum = 0; temp.Maximum = 400;
+        GameObject kiln = temp.gameObject;
+        var alarm = kiln.AddComponent<SharedVariable>();
+        alarm.Name = "Alarm"; alarm.Value = "0";
+        var mode = kiln.AddComponent<SharedVariable>();
+        mode.Name = "Mode"; mode.Value = "0";
+        InteractionSystem.ISys.UpdateList();
+        GameObject panel = Part("Panel", Vector3.zero, kiln.transform);
+        var caption = panel.AddComponent<TextResponse>();
+        caption.PropertyName = "Temp"; caption.Target = Part("Caption", Vector3.zero).AddComponent<UnityEngine.UI.Text>();
+        var reading = panel.AddComponent<Indicator>();
+        reading.Property = "Temp"; reading.Value = Part("Reading", Vector3.zero).AddComponent<TextMesh>();
+        var gauge = panel.AddComponent<VariableIndicator>();
+        gauge.Name = "Temp"; gauge.ForceFormat = "{0} deg"; gauge.Value = Part("Gauge", Vector3.zero).AddComponent<TextMesh>();
+        gauge.Bar = Part("Bar", Vector3.zero); gauge.Bar.transform.localScale = new Vector3(1, 2, 1);
+        var dial = panel.AddComponent<VariableIndicatorSpin>();
+        dial.Name = "Temp"; dial.Bar = Part("Dial", Vector3.zero);
+        var lamp = panel.AddComponent<VariableSwitchIndicator>();
+        lamp.Name = "Alarm"; lamp.Target = GameObject.CreatePrimitive(PrimitiveType.Quad);
+        var changing = panel.AddComponent<ChangingIndicator>();
+        changing.Property = "Mode"; changing.Value = Part("Changing", Vector3.zero).AddComponent<TextMesh>();
+        changing.Changes = new[] { new ChangingIndicator.ChangingReason { Value = "0", Variable = "\"Off\"" },
+                                   new ChangingIndicator.ChangingReason { Value = "1", Variable = "Temp" } };
+        EngineLoop.RunFrames(1);
+        Assert.Equal(new Vector2(0, 0.5f), lamp.Target.GetComponent<Renderer>().material.GetTextureOffset("_MainTex"));
+        Assert.Equal("Off", changing.Value.text);
+
+        temp.Set("250"); alarm.Set("1"); mode.Set("1");
+        float before = dial.Bar.transform.localEulerAngles.z;
+        EngineLoop.RunFrames(2);
+
+        Assert.Equal("250", caption.Target.text);
+        Assert.Equal("250.0 C", reading.Value.text);
+        Assert.Equal("250 deg", gauge.Value.text);
+        Assert.Equal(1.25f, gauge.Bar.transform.localScale.y, 4);
+        Assert.Equal(45f, Mathf.DeltaAngle(before, dial.Bar.transform.localEulerAngles.z), 2);   // 360 a second at full scale
+        Assert.Equal(new Vector2(0, 0), lamp.Target.GetComponent<Renderer>().material.GetTextureOffset("_MainTex"));
+        Assert.Equal("250.0 C", changing.Value.text);
     }
 
     /// <summary>A one-second legacy clip on an Animation of g.</summary>
@@ -431,21 +599,43 @@ public class A10ResponsesTests {
         Animator animator = pump.gameObject.AddComponent<Animator>();
         var flags = pump.gameObject.AddComponent<BooleanAnimationResponse>();
         flags.PropertyName = "Running"; flags.BooleanName = "On";
+        SharedVariable lift = Variable("Lift", "Height", "0");
+        lift.Minimum = 0; lift.Maximum = 200;
+        var scrub = lift.gameObject.AddComponent<MechanimAnalogAnimateResponse>();
+        scrub.VarName = "Height"; scrub.StateName = "Raise"; scrub.ToOperate = lift.gameObject.AddComponent<Animator>();
+        SharedVariable compressor = Variable("Compressor", "On", "0");
+        var sound = compressor.gameObject.AddComponent<AudioActiveWhen>();
+        sound.PropertyName = "On"; sound.OnValue = "1";
+        sound.StartupSound = AudioClip.Create("Start", 44100, 1, 44100, false);   // one second
+        sound.RunningSound = AudioClip.Create("Run", 44100, 1, 44100, false);
+        sound.ShutdownSound = AudioClip.Create("Stop", 22050, 1, 44100, false);
         EngineLoop.RunFrames(1);
+        Assert.False(sound.SoundSource.enabled);
 
-        door.Set("1"); pump.Set("2.5");
+        door.Set("1"); pump.Set("2.5"); lift.Set("50"); compressor.Set("1");
+        AnimatorStateInfo raise = scrub.ToOperate.GetCurrentAnimatorStateInfo(0);
+        Assert.True(raise.IsName("Raise"));
+        Assert.Equal(0.25f, raise.normalizedTime, 3);
+        Assert.Same(sound.StartupSound, sound.SoundSource.clip);
+        Assert.True(sound.SoundSource.isPlaying);
         EngineLoop.RunFrames(1);
         AnimationState swing = door.GetComponent<Animation>()["Swing"];
         Assert.True(swing.enabled);
         Assert.Equal(1f, swing.speed);
         Assert.True(animator.GetBool("On"));
         Assert.False(animator.GetBool("Unknown"));
+        EngineLoop.RunFrames(12);
+        Assert.Same(sound.RunningSound, sound.SoundSource.clip);   // the start-up sound gave way to the running loop
+        Assert.True(sound.SoundSource.loop && sound.SoundSource.isPlaying);
 
-        door.Set("0"); pump.Set("0");
+        door.Set("0"); pump.Set("0"); compressor.Set("0");
         EngineLoop.RunFrames(1);
         Assert.Equal(-2f, swing.speed);
         Assert.True(swing.enabled);
         Assert.False(animator.GetBool("On"));
+        Assert.Same(sound.ShutdownSound, sound.SoundSource.clip);
+        EngineLoop.RunFrames(7);
+        Assert.False(sound.SoundSource.enabled);   // silent once the shut-down sound ends
     }
 
     [Fact]
@@ -466,16 +656,29 @@ public class A10ResponsesTests {
         var accepted = state.gameObject.AddComponent<BooleanBindingResponse>();
         accepted.IncomingProperty = "State"; accepted.Comp = shake; accepted.ComponentProperty = "amount";
         accepted.AcceptedValues = new[] { 2, 3 };
+        SharedVariable gear = Variable("Gearbox", "Gear", "0");
+        var fan = gear.gameObject.AddComponent<VibrateResponse>();
+        var gears = gear.gameObject.AddComponent<BindingEnumResponse>();
+        gears.IncomingProperty = "Gear"; gears.Comp = fan; gears.ComponentProperty = "speed";
+        gears.Bindings = new[] { new BindingEnumResponse.BindInfo(0, 0, 0), new BindingEnumResponse.BindInfo(1, 2, 5), new BindingEnumResponse.BindInfo(3, 9, 20) };
+        var misnamed = gear.gameObject.AddComponent<BindingResponse>();
+        misnamed.IncomingProperty = "Gear"; misnamed.Comp = fan; misnamed.ComponentProperty = "Speed"; misnamed.Mode = BindingResponse.BindingMode.copy;
         EngineLoop.RunFrames(2);
         Assert.Equal(0f, shake.amount);
+        Assert.Equal(0f, fan.speed);
 
-        level.Set("150"); state.Set("3");
+        level.Set("150"); state.Set("3"); gear.Set("4");
         EngineLoop.RunFrames(1);
         Assert.Equal(2.5f, lamp.intensity, 4);
         Assert.Equal("150", readout.text);
         Assert.Equal(1f, shake.amount);
-        state.Set("4");
+        Assert.Equal(20f, fan.speed);
+        Assert.False(misnamed.enabled);   // no member of that name: the binding switches itself off
+        state.Set("4"); gear.Set("2");
         Assert.Equal(0f, shake.amount);
+        Assert.Equal(5f, fan.speed);
+        gear.Set("fast");   // can't be parsed: the field keeps its value
+        Assert.Equal(5f, fan.speed);
     }
 
     [Fact]
@@ -510,6 +713,20 @@ public class A10ResponsesTests {
         EngineLoop.RunUntil(() => cover.Value == "0", 100);
         Assert.False(lid.activeSelf);
         Assert.Equal("Turn On", appear.Name);
+
+        // Animate-and-set sets its value once its clip has played; a screen fade sets it when the screen is black.
+        SharedVariable gate = Variable("Gate", "Position", "shut");
+        var swing = gate.gameObject.AddComponent<AnimateAndSet>();
+        swing.VariableName = "Position"; swing.VariableValue = "open"; swing.Anim = Clip(gate.gameObject, "Swing");
+        SharedVariable shift = Variable("Site", "Shift", "day");
+        var fade = shift.gameObject.AddComponent<ScreenFade>();
+        fade.VariableName = "Shift"; fade.VariableValue = "night"; fade.Black = new Texture2D(2, 2);
+        EngineLoop.RunFrames(1);
+        swing.Interact(null); fade.Interact(null);
+        EngineLoop.RunFrames(8);
+        Assert.Equal("shut", gate.Value);
+        Assert.Equal("day", shift.Value);
+        Assert.True(EngineLoop.RunUntil(() => gate.Value == "open" && shift.Value == "night", 30));
     }
 
     [Fact]

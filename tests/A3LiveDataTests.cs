@@ -115,6 +115,44 @@ public class A3LiveDataTests {
         Assert.Equal(Historian.InterHistory.RecordingState.after, history.State);
         Assert.Equal(25f, history.Record.Values[0].Value);
     }
+    // A3.10: the MVX playback on DataCore (beside the DisplayModeBase it switches to differential): R plays the batch's data file
+    // into the mapped properties, a right click on the timeline adds a second cursor and the properties show A minus B.
+    [Fact]
+    public void MvxPlaybackAnimatesTheMappedValuesAndShowsTheDifferenceToASecondCursor() {
+        string folder = Path.Combine(Path.GetTempPath(), "mvx-" + Path.GetRandomFileName()) + Path.DirectorySeparatorChar;
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(folder + "Furnace.bxml", "<view><name>Furnace</name><file>Run7.txt</file><granularity>2</granularity>" +
+            "<mapping from=\"TT101\" to=\"Furnace.Temp\"/></view>");
+        File.WriteAllText(folder + "Run7.txt", "Time\tTT101\n2026-01-05 08:00:00\t20\n2026-01-05 08:00:02\t22\n2026-01-05 08:00:04\t25\n2026-01-05 08:00:06\t30\n");
+        Engine.Fresh(1f);
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        GameObject core = DataCore.GetCore();
+        var furnace = new GameObject("Furnace");   // an asset of the environment
+        furnace.transform.SetParent(new GameObject("Dynamic Object Base").transform);
+        furnace.transform.parent.SetParent(GameObject.Find("Environment").transform);
+        furnace.AddComponent<Identity>().Name = "Furnace";
+        var temp = furnace.AddComponent<SharedVariable>();
+        temp.Name = "Temp"; temp.Value = "0";
+        core.GetComponent<InteractionSystem>().UpdateList();
+        var playback = core.AddComponent<PlaybackUI>();   // its batch and data folder as the scene would set them
+        playback.BatchFile = folder + "Furnace.bxml"; playback.BaseDirectory = folder;
+        EngineLoop.RunFrames(1);
+
+        Input.SetKey(KeyCode.R, true); EngineLoop.RunFrames(1); Input.SetKey(KeyCode.R, false);
+        Assert.Equal(PlaybackUI.HistoryRunMode.normal, playback.HistoryMode);
+        Assert.Equal("22", temp.Value);   // two seconds in
+        EngineLoop.RunFrames(1);
+        Assert.Equal("22", temp.Value);
+        Input.mousePosition = new Vector3(10, Screen.height - 15, 0);   // the start of the timeline
+        Input.SetMouseButton(1, true); EngineLoop.RunFrames(1); Input.SetMouseButton(1, false);
+        Assert.Equal(PlaybackUI.HistoryRunMode.differential, playback.HistoryMode);
+        EngineLoop.RunFrames(1);
+        Assert.Equal("5", temp.Value);   // 25 at five seconds against 20 at one
+        playback.Escaped();
+        Assert.Equal(PlaybackUI.HistoryRunMode.normal, playback.HistoryMode);
+        Assert.False(core.GetComponent<DisplayModeBase>().Differential);
+    }
+
     /// <summary>The Virtual Environment scene with the site's server link on DataCore, as the scene holds it.</summary>
     static ARDIServer Link(ArdiStandIn server) {
         Engine.Fresh(0.1f);
