@@ -476,7 +476,13 @@ public class A10ResponsesTests {
         Assert.Equal(new Color(1, 0, 0, 1), run.GetComponent<Renderer>().material.GetColor("_Tint"));
         Assert.True(inRange.ToEnable.enabled);
 
-        // A tint flashes between its two colours at its rate; a translucent response swaps the shader while enabled.
+        // A tint flashes between its two colours at its rate; a colour map tints by the vision mode's scale;
+        // a translucent response swaps the shader while enabled.
+        var heat = new DisplayModeInfo { Name = "Heat", DefaultRange = new Vector2(0, 100), ScaleImage = new Texture2D(4, 2) };
+        heat.ScaleImage.SetPixel(2, 1, Color.magenta);
+        DataCore.GetCore().GetComponent<DisplayModeBase>().DisplayModes = new[] { heat };   // as the site's configuration gives them
+        SharedVariable kiln = Variable("Kiln", "Heat", "0");
+        kiln.gameObject.AddComponent<ColourMapResponse>().Property = "Heat";
         GameObject conveyor = Variable("Conveyor", "Speed", "0").gameObject;
         conveyor.SetActive(false);   // set up before it wakes, as the scene holds it
         var tint = conveyor.AddComponent<TintResponse>();
@@ -486,10 +492,12 @@ public class A10ResponsesTests {
         string shader = silo.GetComponent<Renderer>().material.shader.name;
         var glass = silo.AddComponent<TranslucentResponse>();
         EngineLoop.RunFrames(1);
+        kiln.Set("60");
         Color first = Tint(conveyor);
         EngineLoop.RunFrames(6);
         Assert.Equal(Color.yellow, first);
         Assert.Equal(Color.blue, Tint(conveyor));
+        Assert.Equal(Color.magenta, Tint(kiln.gameObject));
         Assert.Equal(Resources.Load<Material>("Materials/TranslucentAsset").shader.name, silo.GetComponent<Renderer>().material.shader.name);
         Assert.Equal(new Color(1, 1, 1, 0.2f), silo.GetComponent<Renderer>().material.GetColor("_Tint"));
         glass.enabled = false;
@@ -730,12 +738,33 @@ public class A10ResponsesTests {
     }
 
     [Fact]
-    public void AnalogueValueScrubsItsClipAndAToggleSwitchesBehaviours() {
+    public void AnalogueValuesScrubTheirClipsStatesFollowTheInputsAndAToggleSwitchesBehaviours() {
         BusScene();
         SharedVariable stroke = Variable("Press", "Stroke", "0");
         stroke.Minimum = 0; stroke.Maximum = 200;
         var scrub = stroke.gameObject.AddComponent<AnalogAnimateResponse>();
         scrub.VarName = "Stroke"; scrub.Anim = Clip(stroke.gameObject, "Travel");
+        SharedVariable cut = Variable("Shearer", "Cut", "0");
+        cut.Minimum = 0; cut.Maximum = 100;
+        var heading = cut.gameObject.AddComponent<SharedVariable>();
+        heading.Name = "Direction"; heading.Value = "-1";
+        InteractionSystem.ISys.UpdateList();
+        var split = cut.gameObject.AddComponent<ConditionalAnimationSplitter>();
+        split.AnimateProperty = "Cut"; split.ConditionProperty = "Direction"; split.PlayTwoWhenOver = 0;
+        split.AnimOne = Clip(cut.gameObject, "Left");
+        split.AnimTwo = new AnimationClip { name = "Right", legacy = true };
+        split.AnimTwo.SetCurve("", typeof(Transform), "localPosition.x", AnimationCurve.Linear(0, 0, 1, 1));
+        cut.GetComponent<Animation>().AddClip(split.AnimTwo, "Right");
+        SharedVariable state = Variable("Pump", "State", "");
+        foreach (string name in new[] { "Run", "Fault" }) {
+            var input = state.gameObject.AddComponent<SharedVariable>();
+            input.Name = name; input.Value = "0";
+        }
+        InteractionSystem.ISys.UpdateList();
+        var states = state.gameObject.AddComponent<MultiInputStateResponse>();
+        states.WriteProperty = "Pump.State";
+        states.Properties = new[] { new MultiInputStateResponse.MultiInputProperty { Property = "Run", TargetValue = "1", State = "Running" },
+                                    new MultiInputStateResponse.MultiInputProperty { Property = "Fault", TargetValue = "1", State = "Faulted" } };
         var effects = stroke.gameObject.AddComponent<ToggleEffects>();
         var shake = stroke.gameObject.AddComponent<VibrateResponse>();
         effects.Behaviours = new MonoBehaviour[] { shake };
@@ -747,6 +776,23 @@ public class A10ResponsesTests {
         Assert.Equal(0.75f, travel.normalizedTime, 3);
         EngineLoop.RunFrames(3);
         Assert.False(travel.enabled);  // held for three frames, then stopped
+
+        // The splitter scrubs one of two clips, chosen by the condition; the first matching input names the state.
+        Assert.Equal("Offline", state.Value);
+        cut.Set("40"); heading.Set("1");
+        AnimationState right = cut.GetComponent<Animation>()["Right"];
+        Assert.True(right.enabled);
+        Assert.Equal(0.4f, right.normalizedTime, 3);
+        Assert.Equal(0f, right.speed);
+        heading.Set("-1");
+        Assert.False(right.enabled);
+        Assert.Equal(0.4f, cut.GetComponent<Animation>()["Left"].normalizedTime, 3);
+        InteractionSystem.SetValue("Pump.Run", "1");
+        Assert.Equal("Running", state.Value);
+        InteractionSystem.SetValue("Pump.Fault", "1");
+        Assert.Equal("Faulted", state.Value);
+        InteractionSystem.SetValue("Pump.Run", "0"); InteractionSystem.SetValue("Pump.Fault", "0");
+        Assert.Equal("Offline", state.Value);
 
         effects.Interact(null);
         Assert.True(shake.enabled);
