@@ -572,6 +572,25 @@ public class A10ResponsesTests {
         changing.Property = "Mode"; changing.Value = Part("Changing", Vector3.zero).AddComponent<TextMesh>();
         changing.Changes = new[] { new ChangingIndicator.ChangingReason { Value = "0", Variable = "\"Off\"" },
                                    new ChangingIndicator.ChangingReason { Value = "1", Variable = "Temp" } };
+        GameObject board = new GameObject("Billboard");
+        board.SetActive(false);   // set up before it wakes, as the asset's prefab holds it
+        board.transform.SetParent(kiln.transform, false);
+        var fader = board.AddComponent<FaderBillboard>();
+        fader.PropertyName = "Temp"; fader.FollowCam = true;
+        fader.Value = Part("Text", Vector3.zero, board.transform).AddComponent<TextMesh>();
+        fader.LabelValue = Part("Label", Vector3.zero, board.transform).AddComponent<TextMesh>();
+        foreach (TextMesh t in new[] { fader.Value, fader.LabelValue })   // each with its font's material
+            (t.GetComponent<MeshRenderer>() ?? t.gameObject.AddComponent<MeshRenderer>()).sharedMaterial = new Material(Shader.Find("GUI/Text Shader"));
+        fader.BG = GameObject.CreatePrimitive(PrimitiveType.Quad).GetComponent<MeshRenderer>();
+        fader.BGImage = Part("Back", Vector3.zero, board.transform).AddComponent<UnityEngine.UI.Image>();
+        board.SetActive(true);
+        var tag = Part("Tag", Vector3.zero).AddComponent<EffectHandler>();
+        tag.TrackTarget = kiln; tag.LocalOffset = new Vector3(0, 2, 0); tag.VisibilityRange = 50;
+        tag.Background = GameObject.CreatePrimitive(PrimitiveType.Quad);
+        tag.Background.transform.SetParent(tag.transform, false);
+        tag.Initialize();
+        Camera cam = Camera.main;
+        kiln.transform.position = cam.transform.position + cam.transform.forward * 6;
         EngineLoop.RunFrames(1);
         Assert.Equal(new Vector2(0, 0.5f), lamp.Target.GetComponent<Renderer>().material.GetTextureOffset("_MainTex"));
         Assert.Equal("Off", changing.Value.text);
@@ -587,6 +606,19 @@ public class A10ResponsesTests {
         Assert.Equal(45f, Mathf.DeltaAngle(before, dial.Bar.transform.localEulerAngles.z), 2);   // 360 a second at full scale
         Assert.Equal(new Vector2(0, 0), lamp.Target.GetComponent<Renderer>().material.GetTextureOffset("_MainTex"));
         Assert.Equal("250.0 C", changing.Value.text);
+        Assert.Equal("250.0 C", fader.Value.text);
+        float near = 1 - (cam.transform.position - board.transform.position).magnitude / 30;   // fades out over 30 m
+        Assert.Equal(near, fader.Value.GetComponent<MeshRenderer>().material.GetColor("_Color").a, 3);
+        Assert.Equal(kiln.transform.position + new Vector3(0, 2, 0), tag.transform.position);
+        Assert.True(tag.Background.activeSelf);
+
+        kiln.GetComponent<MeshRenderer>().enabled = false;   // the asset hidden: its tag hides with it
+        EngineLoop.RunFrames(1);
+        Assert.False(tag.Background.GetComponent<Renderer>().enabled);
+        kiln.transform.position = cam.transform.position + cam.transform.forward * 80;
+        EngineLoop.RunFrames(2);   // the tag checks its range before it follows
+        Assert.False(fader.Value.gameObject.activeSelf);   // too far: faded out
+        Assert.False(tag.Background.activeSelf);           // beyond its visibility range
     }
 
     /// <summary>A one-second legacy clip on an Animation of g.</summary>
