@@ -166,6 +166,21 @@ public class A10ResponsesTests {
         ram.Maximum = 1000;
         ram.transform.position = new Vector3(5, 0, 0);
         new CrawlWithProperty { gameObject = ram.gameObject, PropertyName = "Ram" }.Apply();
+        // A path along the supports' "Sequence" chain, relationship and property named by their ids in the site's configuration.
+        var ardi = DataCore.GetCore().GetComponent<ARDIServer>();
+        ardi.ARDIRelationships.Add(new ARDIServer.Rel { Name = "Sequence", ID = 4 });
+        ardi.ARDIProperties.Add(new ARDIServer.Prop { Name = "Travel", ID = 12 });
+        GameObject last = null;
+        for (int i = 3; i >= 1; i--) {
+            GameObject support = Variable("Support " + i, "Leg", "0").gameObject;
+            support.GetComponent<Identity>().ARDIID = 20 + i;
+            support.transform.position = new Vector3(10 * i, 0, -10);
+            if (last != null) { var link = support.AddComponent<RelatedTo>(); link.Relationship = "Sequence"; link.Target = last; }
+            last = support;
+        }
+        SharedVariable travel = Variable("Shuttle", "Travel", "0");
+        travel.Maximum = 100;
+        new FollowARelationship { gameObject = travel.gameObject, StartingAsset = 21, Relationship = "4", BasedOnProperty = "[12]", Offset = "0,1,0" }.Apply();
         leader.transform.position = new Vector3(5, 0, 5);
         leader.transform.rotation = Quaternion.Euler(0, 30, 0);
         EngineLoop.RunFrames(1);
@@ -181,6 +196,8 @@ public class A10ResponsesTests {
         ram.Set("300");
         EngineLoop.RunFrames(1);
         Assert.Equal(new Vector3(5, 0, 25), ram.transform.position);
+        travel.Set("75");   // three quarters along the chain of three
+        Assert.Equal(new Vector3(25, 1, -10), travel.transform.position);
     }
 
     [Fact]
