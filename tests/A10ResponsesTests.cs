@@ -77,6 +77,10 @@ public class A10ResponsesTests {
         var flatSensor = Part("Sensor0", new Vector3(0, 8, 0), tube.transform).AddComponent<AbsoluteAngle>();
         var tiltSensor = Part("Sensor10", new Vector3(0, 8, 1), tube.transform).AddComponent<AbsoluteAngle>();
         tiltSensor.Pitch = 10;
+        var elbow = Part("Elbow", new Vector3(0, 0, 20)).AddComponent<KinAngleSolver>();
+        elbow.HingePointLocal = Part("ElbowPin", new Vector3(0, -2, 20), elbow.transform).transform;
+        elbow.HingePointRemote = Part("RamEye", new Vector3(0, 4, 23)).transform;
+        elbow.HingedObject = Part("Stick", new Vector3(0, 0, 24), elbow.transform).AddComponent<HoldAbsoluteAngle>().transform;
         EngineLoop.RunFrames(2);
         Quaternion levelFlat = level.transform.rotation;
         Quaternion tilted = tiltSensor.transform.rotation;
@@ -86,12 +90,18 @@ public class A10ResponsesTests {
         crank.transform.position = new Vector3(3, 0, -9);
         anchor.transform.position = new Vector3(3, -5, 3);
         tube.transform.rotation = Quaternion.Euler(-25, 0, 0);
+        elbow.HingePointRemote.position = new Vector3(0, 8, 26);   // the ram extends past the link: the arm lines up with it
         EngineLoop.RunFrames(3);
 
         Assert.True(Vector3.Angle(ram.transform.forward, anchor.transform.position - ram.transform.position) < 0.1f);
         Assert.Equal((Mathf.Sqrt(18) - 1f) / 2f, ram.Rod.localScale.y, 3);   // stretched by the travel beyond the barrel
         Assert.True(Quaternion.Angle(tilted, tiltSensor.transform.rotation) < 0.1f);   // absolute: the tube's tilt doesn't turn it
         Assert.Equal(10f, Quaternion.Angle(flatSensor.transform.rotation, tiltSensor.transform.rotation), 2);
+        Vector3 pin = elbow.HingePointLocal.position - elbow.transform.position, reach = elbow.HingePointRemote.position - elbow.transform.position;
+        Assert.Equal(2f, pin.magnitude, 3);
+        Assert.True(Vector3.Angle(pin, reach) < 0.1f);
+        Assert.Equal(8f, (elbow.HingePointRemote.position - elbow.HingePointLocal.position).magnitude, 3);
+        Assert.Equal(-Mathf.Asin(0.6f) * Mathf.Rad2Deg - 90f, elbow.HingedObject.GetComponent<HoldAbsoluteAngle>().Amount, 2);   // the stick held at the link's angle
 
         Assert.Equal(-0.5f, hold.transform.up.y, 3);
         Assert.True(Quaternion.Angle(levelFlat, level.transform.rotation) < 0.1f);
