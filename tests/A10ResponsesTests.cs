@@ -453,6 +453,15 @@ public class A10ResponsesTests {
         Assert.Equal(2f, x.transform.localPosition.x, 4);
         Assert.Equal(3f, x.transform.localScale.y, 4);
         Assert.Equal(new Vector3(5, 10, 0), travel.transform.position);
+        // The historian hands the path its recorded values: it draws them as a trace along the waypoints.
+        var samples = new HistoryPlayback.HistoryPoint { Values = new System.Collections.Generic.List<HistoryPlayback.HistoryPoint.HistoryValue>() };
+        foreach (float v in new[] { 0f, 50f, 100f }) samples.Values.Add(new HistoryPlayback.HistoryPoint.HistoryValue(new System.DateTime(2026, 1, 5, 8, (int)v / 50, 0), v));
+        var package = new NTHistoryPackage();
+        package.Channels.Add(new NTHistoryPackage.Channel { Prop = travel, Samples = samples });
+        path.NonTrivialRender(package, false);
+        var trace = travel.transform.Find("Tracker").GetComponent<MovementTraceFromHistory>();
+        Assert.Equal(new[] { Vector3.zero, new Vector3(0, 10, 0), new Vector3(10, 10, 0) }, trace.Points.Select(p => p.Position));
+        Assert.True(trace.GetComponent<Tracing3D>().Running);
         heading.Set("n/a");   // can't be parsed: the heading stays
         Assert.Equal(-30f, Mathf.DeltaAngle(0, heading.transform.localEulerAngles.y), 2);
         at.Set("");

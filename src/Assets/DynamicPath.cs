@@ -255,9 +255,9 @@ public class DynamicPath : MonoBehaviour, ISharedPropertyUser, INonTrivialHistor
 
     private Vector3 GetPosition(float P)
     {
-        for (int X = 0; X < Points.Count; X++)
+        for (int X = Points.Count - 2; X >= 0; X--)
         {
-            if (Points[X].Percentage < P)
+            if (Points[X].Percentage <= P)
             {
                 float TimeRatio = (P - Points[X].Percentage) / (Points[X + 1].Percentage - Points[X].Percentage);
                 Vector3 LA = Points[X].Position;
