@@ -679,6 +679,8 @@ public class A10ResponsesTests {
         lift.Minimum = 0; lift.Maximum = 200;
         var scrub = lift.gameObject.AddComponent<MechanimAnalogAnimateResponse>();
         scrub.VarName = "Height"; scrub.StateName = "Raise"; scrub.ToOperate = lift.gameObject.AddComponent<Animator>();
+        var reach = Part("Arm", Vector3.zero).AddComponent<MechanimAnimate>();   // scrubbed by its percentage field
+        reach.StateName = "Reach"; reach.Reverse = true; reach.ToOperate = reach.gameObject.AddComponent<Animator>();
         SharedVariable compressor = Variable("Compressor", "On", "0");
         var sound = compressor.gameObject.AddComponent<AudioActiveWhen>();
         sound.PropertyName = "On"; sound.OnValue = "1";
@@ -694,7 +696,9 @@ public class A10ResponsesTests {
         Assert.Equal(0.25f, raise.normalizedTime, 3);
         Assert.Same(sound.StartupSound, sound.SoundSource.clip);
         Assert.True(sound.SoundSource.isPlaying);
+        reach.Percentage = 40;
         EngineLoop.RunFrames(1);
+        Assert.Equal(0.6f, reach.ToOperate.GetCurrentAnimatorStateInfo(0).normalizedTime, 3);
         AnimationState swing = door.GetComponent<Animation>()["Swing"];
         Assert.True(swing.enabled);
         Assert.Equal(1f, swing.speed);
