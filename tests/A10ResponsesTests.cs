@@ -620,6 +620,19 @@ public class A10ResponsesTests {
         fader.BG = GameObject.CreatePrimitive(PrimitiveType.Quad).GetComponent<MeshRenderer>();
         fader.BGImage = Part("Back", Vector3.zero, board.transform).AddComponent<UnityEngine.UI.Image>();
         board.SetActive(true);
+        Texture2D cold = new Texture2D(2, 2), hot = new Texture2D(2, 2);
+        var icons = new IconLookupTable();
+        icons.Set(0, "Cold", cold);
+        icons.Set(250, "Hot", hot);
+        DataCore.GetCore().GetComponent<DisplayModeBase>().DisplayModes = new[] { new DisplayModeInfo { Name = "Temp", IconLookup = icons } };
+        GameObject badge = new GameObject("Badge");
+        badge.SetActive(false);
+        badge.transform.SetParent(kiln.transform, false);
+        var icon = badge.AddComponent<FaderBillboardImage>();
+        icon.PropertyName = "Temp";
+        icon.BG = GameObject.CreatePrimitive(PrimitiveType.Quad).GetComponent<MeshRenderer>();
+        icon.Img = GameObject.CreatePrimitive(PrimitiveType.Quad).GetComponent<MeshRenderer>();
+        badge.SetActive(true);
         var tag = Part("Tag", Vector3.zero).AddComponent<EffectHandler>();
         tag.TrackTarget = kiln; tag.LocalOffset = new Vector3(0, 2, 0); tag.VisibilityRange = 50;
         tag.Background = GameObject.CreatePrimitive(PrimitiveType.Quad);
@@ -627,7 +640,9 @@ public class A10ResponsesTests {
         tag.Initialize();
         Camera cam = Camera.main;
         kiln.transform.position = cam.transform.position + cam.transform.forward * 6;
+        badge.transform.rotation = Quaternion.LookRotation(-cam.transform.forward);   // facing the viewer
         EngineLoop.RunFrames(1);
+        Assert.Same(cold, icon.Img.sharedMaterial.GetTexture("_MainTex"));
         Assert.Equal(new Vector2(0, 0.5f), lamp.Target.GetComponent<Renderer>().material.GetTextureOffset("_MainTex"));
         Assert.Equal("Off", changing.Value.text);
 
@@ -647,6 +662,11 @@ public class A10ResponsesTests {
         Assert.Equal(near, fader.Value.GetComponent<MeshRenderer>().material.GetColor("_Color").a, 3);
         Assert.Equal(kiln.transform.position + new Vector3(0, 2, 0), tag.transform.position);
         Assert.True(tag.Background.activeSelf);
+        Assert.Same(hot, icon.Img.sharedMaterial.GetTexture("_MainTex"));   // the vision mode's icon for the value
+        Assert.True(icon.Img.enabled);
+        badge.transform.rotation = Quaternion.LookRotation(cam.transform.right);   // seen edge-on it fades away
+        EngineLoop.RunFrames(1);
+        Assert.False(icon.Img.enabled);
 
         kiln.GetComponent<MeshRenderer>().enabled = false;   // the asset hidden: its tag hides with it
         EngineLoop.RunFrames(1);
