@@ -151,6 +151,13 @@ public class A3LiveDataTests {
         playback.Escaped();
         Assert.Equal(PlaybackUI.HistoryRunMode.normal, playback.HistoryMode);
         Assert.False(core.GetComponent<DisplayModeBase>().Differential);
+        Input.SetKey(KeyCode.P, true); EngineLoop.RunFrames(1); Input.SetKey(KeyCode.P, false);   // pause
+        EngineLoop.RunFrames(3);
+        Assert.Equal("25", temp.Value);
+        Input.SetKey(KeyCode.P, true); EngineLoop.RunFrames(1); Input.SetKey(KeyCode.P, false);   // and on again
+        Assert.Equal("30", temp.Value);
+        EngineLoop.RunFrames(3);
+        Assert.Equal(0f, playback.PlaySpeed);   // it stops at the end of the recording
     }
 
     /// <summary>The Virtual Environment scene with the site's server link on DataCore, as the scene holds it.</summary>
