@@ -82,6 +82,18 @@ public static class Scenes {
 
         camera.AddComponent<VEMouseUI>();
         camera.AddComponent<ActivityDisplay>();   // the activity tour: ActivityPoint and MenuOverview fetch it off Camera.main
+        // The camera views panel: the orbit camera (PerspUI), FocusOn (ControlledBy on the camera), scriptperspective and
+        // movecamera lock the view to an asset and unlock it through it.
+        GameObject perspective = Prepare("Perspective");
+        PerspectiveUI views = perspective.AddComponent<PerspectiveUI>();
+        views.CameraPivot = rig;
+        views.LockedHalo = Prepare("Locked Halo");
+        views.LockedHalo.AddComponent<Animator>();
+        views.SelectedObject = Prepare("Selected Object").AddComponent<UnityEngine.UI.Button>();
+        views.LockButton = Prepare("Lock Button").AddComponent<UnityEngine.UI.Button>();
+        new GameObject("Text").AddComponent<UnityEngine.UI.Text>().transform.SetParent(views.LockButton.transform);
+        orbit.PerspUI = views;
+        camera.AddComponent<ControlledBy>().Obj = perspective;
         camera.AddComponent<AlarmPointDisplay>().Icon = new Texture2D(20, 20);
         GameObject canvas = Prepare("Overlay Canvas");
         canvas.AddComponent<Canvas>();
@@ -174,6 +186,7 @@ public static class Scenes {
         core.SetActive(true);
         camera.SetActive(true);
         rig.SetActive(true);
+        perspective.SetActive(true);
         events.SetActive(true);
         igloo.SetActive(true);
         environment.SetActive(true);

@@ -313,4 +313,71 @@ public class A8CamerasTests {
         Input.SetAxis("Mouse ScrollWheel", 0f);
         Assert.True(lens.orthographicSize < 50f);
     }
+
+    static GameObject Asset(string name, int id, Vector3 at) {
+        GameObject g = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        g.name = name;
+        g.transform.position = at;
+        Identity who = g.AddComponent<Identity>();
+        who.Name = name;
+        who.ARDIID = id;
+        return g;
+    }
+
+    [Fact]
+    public void FocusFliesTheOrbitRigToFrameTheAssetAndLocksTheViewToIt() {
+        GameObject camera = Start();
+        GameObject pump = Asset("Pump", 7, new Vector3(10f, 1f, 5f));
+        pump.transform.localScale = new Vector3(2f, 2f, 2f);
+        FocusOn focus = pump.AddComponent<FocusOn>();
+        EngineLoop.RunFrames(1);
+        focus.Interact(null);
+        Transform rig = camera.transform.parent;
+        EngineLoop.RunFrames(60);
+        Assert.InRange(Vector3.Distance(rig.position, pump.transform.position), 0.5f, 10f);   // on its way
+        EngineLoop.RunFrames(70);
+        Assert.InRange(Vector3.Distance(rig.position, pump.transform.position), 0f, 0.001f);
+        Assert.InRange(-camera.transform.localPosition.z, 3f, 8f);   // the 2 m box at 1.75 times the distance that fills the view
+        Assert.Equal(1f, Vector3.Dot(camera.transform.forward, (pump.transform.position - camera.transform.position).normalized), 3);
+        Assert.Same(pump, PerspectiveUI.Instance.GetLockedObject());
+
+        pump.transform.position += new Vector3(0f, 0f, 4f);   // the view follows the locked asset
+        EngineLoop.RunFrames(1);
+        Assert.InRange(Vector3.Distance(rig.position, pump.transform.position), 0f, 0.001f);
+    }
+
+    [Fact]
+    public void InSceneCameraListMovesTheViewToTheChosenVideoPanel() {
+        GameObject camera = Start();
+        GameObject site = new GameObject("Dynamic Object Base"), gate = new GameObject("Gatehouse");
+        gate.transform.SetParent(site.transform);
+        GameObject panel = GameObject.CreatePrimitive(PrimitiveType.Quad);
+        panel.name = "Gate Camera";
+        panel.transform.SetParent(gate.transform);
+        panel.transform.position = new Vector3(12f, 2f, 30f);
+        FaderBillboardVideo video = panel.AddComponent<FaderBillboardVideo>();
+        video.enabled = false;   // a panel placed by DynamicVideoPanel; its sweet spot in front of it
+        video.SweetSpot = new Vector3(12f, 2f, 26f);
+        InSceneCameras.RegisterCamera(panel, InSceneCameras.Type.CameraVideo);
+
+        GameObject page = new GameObject("Camera Page"), list = new GameObject("Camera List");
+        list.AddComponent<RectTransform>().SetParent(page.transform, false);
+        GameObject template = new GameObject("Button");
+        template.AddComponent<RectTransform>().SetParent(list.transform, false);
+        template.AddComponent<Button>();
+        new GameObject("Label").AddComponent<Text>().transform.SetParent(template.transform, false);
+        InSceneCameraUI ui = list.AddComponent<InSceneCameraUI>();
+        ui.ButtonToClone = template;
+        EngineLoop.RunFrames(1);
+        Button[] buttons = list.GetComponentsInChildren<Button>();
+        Assert.Equal(new[] { "Gate Camera", "Cancel" }, buttons.Select(b => b.GetComponentInChildren<Text>().text));
+
+        buttons[0].onClick.Invoke();
+        Assert.False(page.activeSelf);
+        Assert.True(video.IgnoreSnapping);
+        Transform rig = camera.transform.parent;
+        Assert.True(EngineLoop.RunUntil(() => Vector3.Distance(rig.position, video.SweetSpot) < 0.001f, 200));
+        Assert.Equal(Vector3.zero, camera.transform.localPosition);
+        Assert.Equal(1f, Vector3.Dot(camera.transform.forward, (panel.transform.position - camera.transform.position).normalized), 3);
+    }
 }

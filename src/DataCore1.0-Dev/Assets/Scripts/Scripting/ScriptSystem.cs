@@ -543,7 +543,7 @@ public class ScriptSystem2 : MonoBehaviour
     {
         foreach(ScriptStep SS in WaitingOn)
         {
-            if(SS.State == ScriptStep.StepStyle.pending)
+            if(SS.State == ScriptStep.StepStyle.running)
             {
                 return true;
             }
