@@ -169,6 +169,34 @@ public static class Scenes {
         builder.NameBar.AddComponent<UIToggleDisplay>();
         new GameObject("Site Name").AddComponent<UnityEngine.UI.Text>().transform.SetParent(builder.NameBar.transform);
 
+        // The display-mode chooser: its mode list is cloned from VMButton into the button's scroll view.
+        GameObject visionPanel = Prepare("Vision Mode UI");
+        VisionModeUI vision = visionPanel.AddComponent<VisionModeUI>();
+        vision.DMB = modes;
+        vision.Builder = builder;
+        vision.Search = Prepare("Search").AddComponent<UnityEngine.UI.InputField>();
+        vision.NormalToggle = Prepare("Normal Toggle").AddComponent<UnityEngine.UI.Image>();
+        vision.StyleSegment = Prepare("Style Segment");
+        GameObject modeView = Prepare("Mode View");
+        modeView.AddComponent<UnityEngine.UI.ScrollRect>();
+        GameObject modeContent = new GameObject("Mode List");
+        modeContent.AddComponent<RectTransform>().SetParent(modeView.transform, false);
+        vision.VMButton = Prepare("VM Button");
+        vision.VMButton.AddComponent<RectTransform>().SetParent(modeContent.transform, false);
+        vision.VMButton.AddComponent<UIVMButton>().VMUI = vision;
+        // The icon toolbar (static Instance) switches the data-change monitor on DataCore, which is off until asked.
+        ChangeOverlay changes = core.AddComponent<ChangeOverlay>();
+        changes.enabled = false;
+        changes.LiveSource = dss;
+        changes.ToggleButton = Prepare("Change Toggle").AddComponent<UnityEngine.UI.Image>();
+        GameObject toolbar = Prepare("Icon Toolbar");
+        IconToolbar icons = toolbar.AddComponent<IconToolbar>();
+        icons.DMB = modes;
+        icons.Perspective = views;
+        icons.Pointers = pointers;
+        icons.Changes = changes;
+        icons.ToggleChanceNotice = changes.ToggleButton;
+
         GameObject events = Prepare("EventSystem");
         events.AddComponent<UnityEngine.EventSystems.EventSystem>();
         events.AddComponent<UnityEngine.EventSystems.StandaloneInputModule>();
@@ -187,11 +215,18 @@ public static class Scenes {
         camera.SetActive(true);
         rig.SetActive(true);
         perspective.SetActive(true);
+        toolbar.SetActive(true);
         events.SetActive(true);
         igloo.SetActive(true);
         environment.SetActive(true);
         timeControl.gameObject.SetActive(true);
         builder.LevelControl.SetActive(true);   // the level list is on screen from the start (LevelUI.Instance, where AOE volumes join a level)
+
+        // Idle attract mode on DataCore (--kiosk and the attract button start it at once). Added once the camera rig
+        // is live, so that its Start, which reads VRCameraState.Current, comes after VRCameraState's Start.
+        OrbitalAttract attract = core.AddComponent<OrbitalAttract>();
+        attract.VMUI = vision;
+        attract.Builder = builder;
     }
 
     /// <summary>The time-travel panel as the scene holds it: its link to the historian, the texts, buttons and

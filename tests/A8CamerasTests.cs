@@ -380,4 +380,37 @@ public class A8CamerasTests {
         Assert.Equal(Vector3.zero, camera.transform.localPosition);
         Assert.Equal(1f, Vector3.Dot(camera.transform.forward, (panel.transform.position - camera.transform.position).normalized), 3);
     }
+
+    [Fact]
+    public void KioskAttractModeOrbitsThenShowsTheNextDisplayModeOnTheAssetsHoldingItUntilTheUserMoves() {
+        GameObject camera = Start();
+        GameObject core = DataCore.GetCore();
+        DisplayModeBase modes = core.GetComponent<DisplayModeBase>();
+        modes.DisplayModes = new[] { new DisplayModeInfo { Name = "Flow" }, new DisplayModeInfo { Name = "Temperature" } };
+        GameObject pump = Asset("Pump", 7, new Vector3(10f, 1f, 5f));
+        pump.AddComponent<SharedVariable>().Name = "Temperature";
+        Asset("Tank", 8, new Vector3(-10f, 1f, 5f)).AddComponent<SharedVariable>().Name = "Flow";
+        EngineLoop.RunFrames(1);
+
+        OrbitalAttract attract = core.GetComponent<OrbitalAttract>();
+        attract.StartImmediately();   // as --kiosk does once the site is built
+        Assert.True(attract.Active);
+        Transform rig = camera.transform.parent;
+        Quaternion facing = rig.rotation;
+        EngineLoop.RunFrames(300);
+        Assert.Equal(5f, Quaternion.Angle(facing, rig.rotation), 1);   // RotateSpeed degrees a second
+        Assert.Equal("", modes.ModeName);
+
+        EngineLoop.RunFrames(600);   // MaxViewTime on: the next display mode, and the one asset showing it framed
+        Assert.Equal("Temperature", modes.ModeName);
+        Assert.Equal(new[] { pump }, core.GetComponent<FaderSystem>().Exceptions);
+        Assert.InRange(Vector3.Distance(rig.position, pump.transform.position), 0f, 0.001f);
+
+        Input.SetKey(KeyCode.RightArrow, true);   // the arrow key and the axis it drives
+        Input.SetAxis("Horizontal", 1f);
+        EngineLoop.RunFrames(1);
+        Input.SetAxis("Horizontal", 0f);
+        Input.SetKey(KeyCode.RightArrow, false);
+        Assert.False(attract.Active);
+    }
 }
