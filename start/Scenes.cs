@@ -94,6 +94,23 @@ public static class Scenes {
         new GameObject("Text").AddComponent<UnityEngine.UI.Text>().transform.SetParent(views.LockButton.transform);
         orbit.PerspUI = views;
         camera.AddComponent<ControlledBy>().Obj = perspective;
+        // Picture-in-picture sub-cameras (static Instance) on the main camera: each gets the camera's sky and a clone
+        // of the sort-buttons canvas (up, down, attach to a nearby object).
+        camera.AddComponent<Skybox>();
+        RoamingCameras roaming = camera.AddComponent<RoamingCameras>();
+        roaming.FirstCam = rig;
+        roaming.UpDownCanvas = Prepare("Sub Camera Buttons");
+        roaming.UpDownCanvas.AddComponent<Canvas>();
+        roaming.UpDownCanvas.AddComponent<SimpleFaceCamera>();
+        SortButtons sorter = roaming.UpDownCanvas.AddComponent<SortButtons>();
+        sorter.Roaming = roaming;
+        GameObject sortPanel = new GameObject("Panel");
+        sortPanel.AddComponent<RectTransform>().SetParent(roaming.UpDownCanvas.transform, false);
+        sorter.UpButton = SortButton("Up", sortPanel);
+        sorter.DownButton = SortButton("Down", sortPanel);
+        sorter.BindButton = SortButton("Follow", sortPanel);
+        sorter.FollowText = sorter.BindButton.transform.Find("Text").GetComponent<UnityEngine.UI.Text>();
+        views.Roaming = roaming;
         camera.AddComponent<AlarmPointDisplay>().Icon = new Texture2D(20, 20);
         GameObject canvas = Prepare("Overlay Canvas");
         canvas.AddComponent<Canvas>();
@@ -261,6 +278,14 @@ public static class Scenes {
         t.TimeScroller = part("Time Scroller").AddComponent<TimeshiftUI>();
         t.TimeScroller.Scroller = part("Scroller").AddComponent<UnityEngine.UI.Slider>();
         t.PopupUI = t.PopupList = Prepare("Popup List").AddComponent<PopupListMenu>();
+    }
+
+    static GameObject SortButton(string name, GameObject panel) {
+        GameObject g = new GameObject(name);
+        g.AddComponent<RectTransform>().SetParent(panel.transform, false);
+        g.AddComponent<UnityEngine.UI.Button>();
+        new GameObject("Text").AddComponent<UnityEngine.UI.Text>().transform.SetParent(g.transform, false);
+        return g;
     }
 
     /// <summary>The Igloo camera rig prefabs that IglooCameraCreator instantiates by type: the rig with its stereo

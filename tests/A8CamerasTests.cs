@@ -271,17 +271,8 @@ public class A8CamerasTests {
     public void SavedViewIsFlownToByTheOrbitCamera() {
         GameObject camera = Start();
         OrbitalCamera orbit = Orbit(camera);
-        camera.AddComponent<VEMouseUI>().enabled = false;   // nothing selected
-        GameObject panel = new GameObject("Perspective");
-        panel.SetActive(false);
-        PerspectiveUI views = panel.AddComponent<PerspectiveUI>();
+        PerspectiveUI views = PerspectiveUI.Instance;   // the scene's views panel, turning this rig
         views.CameraPivot = orbit.gameObject;
-        views.LockedHalo = new GameObject("Halo");
-        views.SelectedObject = new GameObject("Selected").AddComponent<Button>();
-        views.LockButton = new GameObject("Lock").AddComponent<Button>();
-        views.LockButton.interactable = false;
-        panel.SetActive(true);
-        EngineLoop.RunFrames(1);
 
         var view = new PerspectiveUI.CameraDetails { Name = "Pump house", Position = new Vector3(5f, 0f, 8f), Direction = Quaternion.Euler(20f, 45f, 0f), Distance = 12f };
         views.AddCamera(view);
@@ -412,5 +403,37 @@ public class A8CamerasTests {
         Input.SetAxis("Horizontal", 0f);
         Input.SetKey(KeyCode.RightArrow, false);
         Assert.False(attract.Active);
+    }
+
+    [Fact]
+    public void SubCamerasAreAddedByScriptTiledSortedAttachedAndRemoved() {
+        GameObject camera = Start();
+        GameObject site = new GameObject("Dynamic Object Base");
+        GameObject pump = Asset("Pump", 7, new Vector3(6f, 0f, 2f));
+        pump.transform.SetParent(site.transform);
+        EngineLoop.RunFrames(1);
+        ScriptSystem2.Run(null, "<script><addsubcamera name=\"Gate View\" position=\"5,2,0\" rotation=\"0,90,0\"/></script>");
+        GameObject second = RoamingCameras.AddSubCamera();   // at the main view's pose
+        EngineLoop.RunFrames(2);
+
+        RoamingCameras roaming = RoamingCameras.Instance;
+        Assert.Same(camera.GetComponent<RoamingCameras>(), roaming);
+        Assert.Equal(new[] { "Gate View", second.name }, roaming.cameras.Select(c => c.Cam.name));
+        Assert.Equal(new Vector3(5f, 2f, 0f), roaming.cameras[0].Cam.transform.position);
+        Assert.Equal(camera.transform.position, second.transform.position);
+        Rect tile = second.GetComponent<Camera>().pixelRect;   // the main view and two sub-cameras share a 2 x 2 grid
+        Assert.Equal(new Vector2(Screen.width / 2f, Screen.height / 2f), tile.size);
+
+        SortButtons buttons = roaming.cameras[1].SortCanvas.GetComponent<SortButtons>();
+        buttons.SortUp();
+        Assert.Same(second, roaming.cameras[0].Cam);
+        buttons.SelectObject(0, "Pump");
+        Assert.Same(pump.transform, second.transform.parent);
+        Assert.Equal("Following: Pump", buttons.FollowText.text);
+
+        RoamingCameras.RemoveSubCamera();
+        EngineLoop.RunFrames(1);
+        Assert.Same(second, roaming.cameras.Single().Cam);
+        Assert.True(GameObject.Find("Gate View") == null);
     }
 }
