@@ -154,7 +154,10 @@ public static class Scenes {
         core.AddComponent<HistoryPlayback>().HType = HistoryPlayback.HistoryType.playback;
         core.AddComponent<DateRangeUI>();
         core.AddComponent<RelationshipDetails>();
-        core.AddComponent<RelationshipVis>();
+        RelationshipVis relationships = core.AddComponent<RelationshipVis>();
+        relationships.Links = new System.Collections.Generic.List<GameObject>();   // an empty serialized list, as the scene holds it
+        relationships.LineMaterial = new Material(Shader.Find("Standard"));   // the link materials are scene art
+        relationships.PointMaterial = new Material(Shader.Find("Standard"));
         core.AddComponent<PropertyFlowManager>();
         core.AddComponent<PropertyDisplay>().Overlay = pointers;
         core.AddComponent<ScriptSystemNewUI>();

@@ -247,4 +247,57 @@ public class A11PipesTests {
         Vector3 eye = Camera.main.transform.position;
         Assert.True(Vector3.Distance(new Vector3(eye.x, 0, eye.z), valve.transform.position) < 3f);
     }
+
+    static GameObject Block(string name, int id) {
+        GameObject g = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        g.name = name;
+        Identity who = g.AddComponent<Identity>();
+        who.Name = name;
+        who.ARDIID = id;
+        return g;
+    }
+
+    [Fact]
+    public void RelationshipWalkerLaysOutTheChainTurnsToAnotherRelationshipAndRefocuses() {
+        GameObject core = Core();
+        core.GetComponent<RelationshipDetails>().Relationships = new[] { new RelDetail { ID = 1, Name = "Feeds" }, new RelDetail { ID = 2, Name = "Powers" } };
+        core.AddComponent<RelationshipPathCollection>();   // as the walker's builder adds it
+        GameObject pump = Block("Pump", 1), tank = Block("Tank", 2), valve = Block("Valve", 3), board = Block("Board", 4);
+        RelatedTo.DefineRelationship("Feeds", pump, tank);
+        RelatedTo.DefineRelationship("Feeds", tank, valve);
+        RelatedTo.DefineRelationship("Powers", board, pump);
+        GameObject holder = new GameObject("Walker Build");
+        holder.SetActive(false);   // holds what the walker's builder created
+        DynamicEnvBuild built = holder.AddComponent<DynamicEnvBuild>();
+        foreach (GameObject g in new[] { pump, tank, valve, board }) built.Created.Add(new DynamicEnvBuild.ObjectIndex(g.GetComponent<Identity>().ARDIID, g));
+        GameObject wheel = new GameObject("Centerpiece"), pointer = new GameObject("Pointer");
+        new GameObject("Circle").transform.SetParent(wheel.transform);
+        pointer.transform.SetParent(wheel.transform);
+        new GameObject("Name").AddComponent<TextMesh>().transform.SetParent(pointer.transform);
+        new GameObject("Target").transform.SetParent(pointer.transform);
+        wheel.AddComponent<AngleAlpha>();
+        DynamicLayoutManager walker = core.AddComponent<DynamicLayoutManager>();
+        walker.Objects = built;
+        walker.Centerpiece = wheel;
+        EngineLoop.RunFrames(1);
+
+        walker.FocusOn(1, "Feeds");   // as the builder does once loaded
+        Assert.Equal(new[] { 0f, -6f, -12f }, new[] { pump, tank, valve }.Select(g => g.transform.position.x));
+        Assert.False(board.GetComponent<Renderer>().enabled);
+        Assert.NotEmpty(core.GetComponent<RelationshipVis>().Links);
+        Transform powers = wheel.transform.Find("Powers");
+        Assert.Equal(90f, powers.localEulerAngles.y, 2);
+        Assert.Null(wheel.transform.Find("Feeds"));   // the wheel offers only the other relationships
+
+        powers.Find("Name").GetComponent<ChangeRelInteraction>().Interact(null);
+        Assert.Equal(6f, board.transform.position.x, 3);
+        Assert.True(board.activeSelf && board.GetComponent<Renderer>().enabled);
+        Assert.False(tank.activeSelf || valve.activeSelf);
+
+        board.AddComponent<FocusOnDynamic>().Interact(null);
+        Assert.Equal(board.transform.position, wheel.transform.position);
+        Assert.Equal(0f, pump.transform.position.x, 3);
+        Transform rig = Camera.main.transform.parent;
+        Assert.True(EngineLoop.RunUntil(() => Vector3.Distance(rig.position, board.transform.position) < 0.001f, 200));
+    }
 }

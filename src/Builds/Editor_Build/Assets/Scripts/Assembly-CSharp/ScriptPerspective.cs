@@ -352,7 +352,7 @@ public class scriptperspective : ScriptStep
                 }
             }
 
-            TargetGameObject = VEAssetHierarchy.Find(target);
+            if (TargetGameObject == null) TargetGameObject = VEAssetHierarchy.Find(target);
 
             if (TargetGameObject != null)
             {
