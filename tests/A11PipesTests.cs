@@ -1,4 +1,7 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using ArdiServer;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -299,5 +302,66 @@ public class A11PipesTests {
         Assert.Equal(0f, pump.transform.position.x, 3);
         Transform rig = Camera.main.transform.parent;
         Assert.True(EngineLoop.RunUntil(() => Vector3.Distance(rig.position, board.transform.position) < 0.001f, 200));
+    }
+
+    static PipeSystem.PipeSystem_SuperpipeElement PipePoint(string name, Vector3 at, int index, PipeSystem.PipeSystem_SuperpipeElement parent) {
+        GameObject g = Asset(name, at);
+        var e = g.AddComponent<PipeSystem.PipeSystem_SuperpipeElement>();
+        e.ControlPointIndex = index;
+        e.Radius = 0.25f;
+        e.Children = new List<GameObject>();
+        if (parent != null) { parent.Children.Add(g); e.Pipe = parent.Pipe; }
+        return e;
+    }
+
+    [Fact]
+    public void PipeEditorPutsAHandleOnEachControlPointAndTheMovedPipeIsSavedToTheServer() {
+        string site = Path.Combine(Path.GetTempPath(), "ardi-" + Path.GetRandomFileName());
+        Directory.CreateDirectory(site);
+        var server = new ArdiStandIn(site, ArdiStandIn.FreePort());
+        server.Start();
+        try {
+            GameObject core = Core();
+            var ardi = core.GetComponent<ARDIServer>();   // the scene's link, pointed at the stand-in, never connected
+            ardi.Passive = true;
+            ardi.WebServerURL = "127.0.0.1:" + server.WebPort;
+            ardi.WebPortNumber = server.WebPort;
+            ardi.ARDIRelationships.Add(new ARDIServer.Rel { Name = "Feeds", ID = 5 });
+            GameObject pump = Asset("Pump", new Vector3(2, 0, 0));
+            Identity id = pump.AddComponent<Identity>();
+            id.ARDIID = 7;
+            var start = PipePoint("Pipe Start", new Vector3(2, 1, 0), 0, null);
+            var pipe = start.gameObject.AddComponent<PipeSystem.PipeSystem_Superpipe>();
+            pipe.Relationship = "Feeds";
+            pipe.SuperBaseElement = start;
+            start.Pipe = pipe;
+            start.ConnectedAssetID = id;
+            var bend = PipePoint("Bend", new Vector3(2, 1, 4), 1, start);
+            PipePoint("Pipe End", new Vector3(6, 1, 4), 2, bend);
+
+            GameObject editing = new GameObject("Editor");
+            editing.SetActive(false);
+            EditorMode editor = editing.AddComponent<EditorMode>();
+            editor.enabled = false;   // the layout editor's own UI stays out; its pipe mode hands the pipe on
+            editor.Pipes = editing.AddComponent<PipeSystem.PipeEditor>();
+            editor.Pipes.Pipe = pipe;
+            editor.Pipes.CPMaterial = new Material(Shader.Find("Standard"));
+            editor.Pipes.PrimaryCPMaterial = new Material(Shader.Find("Standard"));
+            editing.SetActive(true);
+
+            var handles = editor.Pipes.ControlPointLinks;
+            Assert.Equal(new[] { "Pipe Start", "Bend", "Pipe End" }, handles.Values.Select(e => e.name));
+            Assert.All(handles, h => Assert.Equal(h.Value.transform.position, h.Key.transform.position));
+            Assert.All(handles.Keys, h => Assert.Equal(Vector3.one, h.transform.localScale));   // four times the radius
+            Assert.Same(editor.Pipes.PrimaryCPMaterial, handles.Keys.First().GetComponent<Renderer>().sharedMaterial);
+            Assert.Same(editor.Pipes.CPMaterial, handles.Keys.Last().GetComponent<Renderer>().sharedMaterial);
+
+            handles.Keys.ElementAt(1).transform.position = new Vector3(2, 3, 4);   // the bend's handle dragged up
+            editor.SavePipe();
+            string saved = Path.Combine(site, "pipes", "7_5.txt");
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return File.Exists(saved); }, 5000));
+            Assert.Equal(new[] { "a,7,0,1,0,0.5,-1,0", "c,0,1,2,3,4,0.25", "c,1,2,6,1,4,0.25" }, File.ReadAllLines(saved));
+        }
+        finally { server.Stop(); }
     }
 }
