@@ -364,4 +364,78 @@ public class A11PipesTests {
         }
         finally { server.Stop(); }
     }
+
+    static T Part<T>(string name, Transform parent = null) where T : Component {
+        GameObject g = new GameObject(name);
+        if (parent != null) g.transform.SetParent(parent, false);
+        return g.AddComponent<T>();
+    }
+
+    [Fact]
+    public void KeyCOffersTheSelectedAssetsConnectionPointsAndThePathEditorDrawsTheLinkWithSnapping() {
+        GameObject core = Core();
+        GameObject pump = Block("Pump", 1), tank = Block("Tank", 2);
+        tank.transform.position = new Vector3(6, 0, 4);
+        var outlet = pump.AddComponent<ConnectionPoint>();
+        outlet.Name = "Outlet";
+        outlet.Detail = new ConnectionPoint.PointInfo(new Vector3(0.5f, 0, 0), Vector3.right, new Vector3(0.2f, 0.2f, 0.2f));
+        EngineLoop.RunFrames(1);
+
+        GameObject editing = new GameObject("Connection Editor");
+        editing.SetActive(false);
+        ConnectionEditor connect = editing.AddComponent<ConnectionEditor>();
+        connect.OtherUIs = new GameObject("Other UIs");
+        connect.ConnectionUI = new GameObject("Connection UI");
+        connect.UIHelpText = Part<UnityEngine.UI.Text>("Help", connect.ConnectionUI.transform);
+        RectTransform list = Part<RectTransform>("List", connect.ConnectionUI.transform);
+        connect.UIRelationshipButton = Part<RectTransform>("Row", list).gameObject;
+        foreach (string cell in new[] { "AssetName", "RelatedBy" }) Part<UnityEngine.UI.Text>(cell, connect.UIRelationshipButton.transform).gameObject.AddComponent<UnityEngine.UI.Button>();
+        connect.UIRelationshipButton.SetActive(false);
+        connect.ConnectionPointPrefab = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+        connect.ConnectionPointPrefab.SetActive(false);
+        editing.SetActive(true);
+        VEMouseUI.Instance.Select(pump, "Values", false);
+        Input.SetKey(KeyCode.C, true);
+        EngineLoop.RunFrames(2);
+        Input.SetKey(KeyCode.C, false);
+        Assert.True(connect.ConnectionUI.activeSelf);
+        Assert.Contains(list.GetComponentsInChildren<UnityEngine.UI.Text>(), t => t.text == "Outlet");
+        connect.RelSelected(0);
+        Assert.Equal(new Vector3(0.5f, 0, 0), connect.PointInfo.Position);
+        EngineLoop.RunFrames(130);   // the view has flown to the pump
+
+        GameObject editorRig = new GameObject("Path Editor Rig");
+        PathEditorControl path = Part<PathEditorControl>("Path Editor");
+        path.gameObject.SetActive(false);
+        path.EditorCamera = Part<Camera>("Editor Camera", editorRig.transform);
+        path.EditorCamera.orthographic = true;
+        path.EditorCamera2 = Part<Camera>("Editor Camera 2", editorRig.transform);
+        path.GridPlane = new GameObject("Grid");
+        path.LEA = Part<LinkEditorAdjustable>("Path");
+        path.PointIndicator = connect.ConnectionPointPrefab;
+        path.UIMouseText = Part<UnityEngine.UI.Text>("Mouse Text");
+        path.UICanvas = Part<RectTransform>("Canvas");
+        path.UILeft = Part<UnityEngine.UI.Image>("Left"); path.UITop = Part<UnityEngine.UI.Image>("Top"); path.UIRight = Part<UnityEngine.UI.Image>("Right");
+        path.UIFront = Part<UnityEngine.UI.Image>("Front"); path.UIBottom = Part<UnityEngine.UI.Image>("Bottom");
+        path.UIDirName = Part<UnityEngine.UI.Text>("Direction");
+        path.Laser = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        path.DisableWhenActive = new GameObject[0];
+        path.ConEditor = connect;
+        path.Connect(pump, connect.PointInfo.Position, connect.PointInfo.Normal, tank, new Vector3(6, 0, 3.5f), Vector3.back, 0.2f);
+        EngineLoop.RunFrames(70);   // the editor camera turns to look down on both assets
+
+        System.Action<Vector3> click = at => {
+            Input.mousePosition = path.EditorCamera.WorldToScreenPoint(at);
+            EngineLoop.RunFrames(1);
+            Input.SetMouseButton(0, true); EngineLoop.RunFrames(1); Input.SetMouseButton(0, false); EngineLoop.RunFrames(1);
+        };
+        click(new Vector3(6.05f, 0, 1f));   // out along the outlet, snapped in line with the inlet
+        Assert.InRange(Vector3.Distance(new Vector3(6, 0, 0), path.LEA.WorldPoints.Last().transform.position), 0f, 0.001f);
+        click(new Vector3(6.3f, 0, 3.45f));   // near the inlet: snaps onto it and finishes
+        Transform link = pump.transform.Find("Link To Tank");
+        Vector3[] drawn = { new Vector3(0.5f, 0, 0), new Vector3(6, 0, 0), new Vector3(6, 0, 3.5f) };
+        Assert.Equal(3, link.GetComponent<CosmeticLinks>().Points.Count);
+        Assert.All(link.GetComponent<CosmeticLinks>().Points.Zip(drawn, Vector3.Distance), d => Assert.InRange(d, 0f, 0.001f));
+        Assert.False(connect.ConnectionUI.activeSelf);
+    }
 }
