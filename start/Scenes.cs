@@ -222,6 +222,35 @@ public static class Scenes {
 
         camera.AddComponent<VEMouseUI>();
         camera.AddComponent<ActivityDisplay>();   // the activity tour: ActivityPoint and MenuOverview fetch it off Camera.main
+        // The camera views panel: the orbit camera (PerspUI), FocusOn (ControlledBy on the camera), scriptperspective and
+        // movecamera lock the view to an asset and unlock it through it.
+        GameObject perspective = Prepare("Perspective");
+        PerspectiveUI views = perspective.AddComponent<PerspectiveUI>();
+        views.CameraPivot = rig;
+        views.LockedHalo = Prepare("Locked Halo");
+        views.LockedHalo.AddComponent<Animator>();
+        views.SelectedObject = Prepare("Selected Object").AddComponent<UnityEngine.UI.Button>();
+        views.LockButton = Prepare("Lock Button").AddComponent<UnityEngine.UI.Button>();
+        new GameObject("Text").AddComponent<UnityEngine.UI.Text>().transform.SetParent(views.LockButton.transform);
+        orbit.PerspUI = views;
+        camera.AddComponent<ControlledBy>().Obj = perspective;
+        // Picture-in-picture sub-cameras (static Instance) on the main camera: each gets the camera's sky and a clone
+        // of the sort-buttons canvas (up, down, attach to a nearby object).
+        camera.AddComponent<Skybox>();
+        RoamingCameras roaming = camera.AddComponent<RoamingCameras>();
+        roaming.FirstCam = rig;
+        roaming.UpDownCanvas = Prepare("Sub Camera Buttons");
+        roaming.UpDownCanvas.AddComponent<Canvas>();
+        roaming.UpDownCanvas.AddComponent<SimpleFaceCamera>();
+        SortButtons sorter = roaming.UpDownCanvas.AddComponent<SortButtons>();
+        sorter.Roaming = roaming;
+        GameObject sortPanel = new GameObject("Panel");
+        sortPanel.AddComponent<RectTransform>().SetParent(roaming.UpDownCanvas.transform, false);
+        sorter.UpButton = SortButton("Up", sortPanel);
+        sorter.DownButton = SortButton("Down", sortPanel);
+        sorter.BindButton = SortButton("Follow", sortPanel);
+        sorter.FollowText = sorter.BindButton.transform.Find("Text").GetComponent<UnityEngine.UI.Text>();
+        views.Roaming = roaming;
         camera.AddComponent<AlarmPointDisplay>().Icon = new Texture2D(20, 20);
         GameObject canvas = Prepare("Overlay Canvas");
         canvas.AddComponent<Canvas>();
@@ -268,7 +297,10 @@ public static class Scenes {
         core.AddComponent<HistoryPlayback>().HType = HistoryPlayback.HistoryType.playback;
         core.AddComponent<DateRangeUI>();
         core.AddComponent<RelationshipDetails>();
-        core.AddComponent<RelationshipVis>();
+        RelationshipVis relationships = core.AddComponent<RelationshipVis>();
+        relationships.Links = new System.Collections.Generic.List<GameObject>();   // an empty serialized list, as the scene holds it
+        relationships.LineMaterial = new Material(Shader.Find("Standard"));   // the link materials are scene art
+        relationships.PointMaterial = new Material(Shader.Find("Standard"));
         core.AddComponent<PropertyFlowManager>();
         core.AddComponent<PropertyDisplay>().Overlay = pointers;
         core.AddComponent<ScriptSystemNewUI>();
@@ -310,6 +342,34 @@ public static class Scenes {
 
         BuildEditor(camera, core, orbit, overlay, builder, server);
 
+        // The display-mode chooser: its mode list is cloned from VMButton into the button's scroll view.
+        GameObject visionPanel = Prepare("Vision Mode UI");
+        VisionModeUI vision = visionPanel.AddComponent<VisionModeUI>();
+        vision.DMB = modes;
+        vision.Builder = builder;
+        vision.Search = Prepare("Search").AddComponent<UnityEngine.UI.InputField>();
+        vision.NormalToggle = Prepare("Normal Toggle").AddComponent<UnityEngine.UI.Image>();
+        vision.StyleSegment = Prepare("Style Segment");
+        GameObject modeView = Prepare("Mode View");
+        modeView.AddComponent<UnityEngine.UI.ScrollRect>();
+        GameObject modeContent = new GameObject("Mode List");
+        modeContent.AddComponent<RectTransform>().SetParent(modeView.transform, false);
+        vision.VMButton = Prepare("VM Button");
+        vision.VMButton.AddComponent<RectTransform>().SetParent(modeContent.transform, false);
+        vision.VMButton.AddComponent<UIVMButton>().VMUI = vision;
+        // The icon toolbar (static Instance) switches the data-change monitor on DataCore, which is off until asked.
+        ChangeOverlay changes = core.AddComponent<ChangeOverlay>();
+        changes.enabled = false;
+        changes.LiveSource = dss;
+        changes.ToggleButton = Prepare("Change Toggle").AddComponent<UnityEngine.UI.Image>();
+        GameObject toolbar = Prepare("Icon Toolbar");
+        IconToolbar icons = toolbar.AddComponent<IconToolbar>();
+        icons.DMB = modes;
+        icons.Perspective = views;
+        icons.Pointers = pointers;
+        icons.Changes = changes;
+        icons.ToggleChanceNotice = changes.ToggleButton;
+
         GameObject events = Prepare("EventSystem");
         events.AddComponent<UnityEngine.EventSystems.EventSystem>();
         events.AddComponent<UnityEngine.EventSystems.StandaloneInputModule>();
@@ -329,11 +389,19 @@ public static class Scenes {
         core.SetActive(true);
         camera.SetActive(true);
         rig.SetActive(true);
+        perspective.SetActive(true);
+        toolbar.SetActive(true);
         events.SetActive(true);
         igloo.SetActive(true);
         environment.SetActive(true);
         timeControl.gameObject.SetActive(true);
         builder.LevelControl.SetActive(true);   // the level list is on screen from the start (LevelUI.Instance, where AOE volumes join a level)
+
+        // Idle attract mode on DataCore (--kiosk and the attract button start it at once). Added once the camera rig
+        // is live, so that its Start, which reads VRCameraState.Current, comes after VRCameraState's Start.
+        OrbitalAttract attract = core.AddComponent<OrbitalAttract>();
+        attract.VMUI = vision;
+        attract.Builder = builder;
     }
 
     /// <summary>The time-travel panel as the scene holds it: its link to the historian, the texts, buttons and
@@ -447,6 +515,14 @@ public static class Scenes {
         editor.SnapIndicator.SetActive(false);
         editor.Pipes = camera.AddComponent<PipeSystem.PipeEditor>();
         editor.Pipes.enabled = false;
+    }
+
+    static GameObject SortButton(string name, GameObject panel) {
+        GameObject g = new GameObject(name);
+        g.AddComponent<RectTransform>().SetParent(panel.transform, false);
+        g.AddComponent<UnityEngine.UI.Button>();
+        new GameObject("Text").AddComponent<UnityEngine.UI.Text>().transform.SetParent(g.transform, false);
+        return g;
     }
 
     /// <summary>The Igloo camera rig prefabs that IglooCameraCreator instantiates by type: the rig with its stereo

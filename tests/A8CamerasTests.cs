@@ -271,17 +271,8 @@ public class A8CamerasTests {
     public void SavedViewIsFlownToByTheOrbitCamera() {
         GameObject camera = Start();
         OrbitalCamera orbit = Orbit(camera);
-        camera.AddComponent<VEMouseUI>().enabled = false;   // nothing selected
-        GameObject panel = new GameObject("Perspective");
-        panel.SetActive(false);
-        PerspectiveUI views = panel.AddComponent<PerspectiveUI>();
+        PerspectiveUI views = PerspectiveUI.Instance;   // the scene's views panel, turning this rig
         views.CameraPivot = orbit.gameObject;
-        views.LockedHalo = new GameObject("Halo");
-        views.SelectedObject = new GameObject("Selected").AddComponent<Button>();
-        views.LockButton = new GameObject("Lock").AddComponent<Button>();
-        views.LockButton.interactable = false;
-        panel.SetActive(true);
-        EngineLoop.RunFrames(1);
 
         var view = new PerspectiveUI.CameraDetails { Name = "Pump house", Position = new Vector3(5f, 0f, 8f), Direction = Quaternion.Euler(20f, 45f, 0f), Distance = 12f };
         views.AddCamera(view);
@@ -312,5 +303,137 @@ public class A8CamerasTests {
         EngineLoop.RunFrames(1);
         Input.SetAxis("Mouse ScrollWheel", 0f);
         Assert.True(lens.orthographicSize < 50f);
+    }
+
+    static GameObject Asset(string name, int id, Vector3 at) {
+        GameObject g = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        g.name = name;
+        g.transform.position = at;
+        Identity who = g.AddComponent<Identity>();
+        who.Name = name;
+        who.ARDIID = id;
+        return g;
+    }
+
+    [Fact]
+    public void FocusFliesTheOrbitRigToFrameTheAssetAndLocksTheViewToIt() {
+        GameObject camera = Start();
+        GameObject pump = Asset("Pump", 7, new Vector3(10f, 1f, 5f));
+        pump.transform.localScale = new Vector3(2f, 2f, 2f);
+        FocusOn focus = pump.AddComponent<FocusOn>();
+        EngineLoop.RunFrames(1);
+        focus.Interact(null);
+        Transform rig = camera.transform.parent;
+        EngineLoop.RunFrames(60);
+        Assert.InRange(Vector3.Distance(rig.position, pump.transform.position), 0.5f, 10f);   // on its way
+        EngineLoop.RunFrames(70);
+        Assert.InRange(Vector3.Distance(rig.position, pump.transform.position), 0f, 0.001f);
+        Assert.InRange(-camera.transform.localPosition.z, 3f, 8f);   // the 2 m box at 1.75 times the distance that fills the view
+        Assert.Equal(1f, Vector3.Dot(camera.transform.forward, (pump.transform.position - camera.transform.position).normalized), 3);
+        Assert.Same(pump, PerspectiveUI.Instance.GetLockedObject());
+
+        pump.transform.position += new Vector3(0f, 0f, 4f);   // the view follows the locked asset
+        EngineLoop.RunFrames(1);
+        Assert.InRange(Vector3.Distance(rig.position, pump.transform.position), 0f, 0.001f);
+    }
+
+    [Fact]
+    public void InSceneCameraListMovesTheViewToTheChosenVideoPanel() {
+        GameObject camera = Start();
+        GameObject site = new GameObject("Dynamic Object Base"), gate = new GameObject("Gatehouse");
+        gate.transform.SetParent(site.transform);
+        GameObject panel = GameObject.CreatePrimitive(PrimitiveType.Quad);
+        panel.name = "Gate Camera";
+        panel.transform.SetParent(gate.transform);
+        panel.transform.position = new Vector3(12f, 2f, 30f);
+        FaderBillboardVideo video = panel.AddComponent<FaderBillboardVideo>();
+        video.enabled = false;   // a panel placed by DynamicVideoPanel; its sweet spot in front of it
+        video.SweetSpot = new Vector3(12f, 2f, 26f);
+        InSceneCameras.RegisterCamera(panel, InSceneCameras.Type.CameraVideo);
+
+        GameObject page = new GameObject("Camera Page"), list = new GameObject("Camera List");
+        list.AddComponent<RectTransform>().SetParent(page.transform, false);
+        GameObject template = new GameObject("Button");
+        template.AddComponent<RectTransform>().SetParent(list.transform, false);
+        template.AddComponent<Button>();
+        new GameObject("Label").AddComponent<Text>().transform.SetParent(template.transform, false);
+        InSceneCameraUI ui = list.AddComponent<InSceneCameraUI>();
+        ui.ButtonToClone = template;
+        EngineLoop.RunFrames(1);
+        Button[] buttons = list.GetComponentsInChildren<Button>();
+        Assert.Equal(new[] { "Gate Camera", "Cancel" }, buttons.Select(b => b.GetComponentInChildren<Text>().text));
+
+        buttons[0].onClick.Invoke();
+        Assert.False(page.activeSelf);
+        Assert.True(video.IgnoreSnapping);
+        Transform rig = camera.transform.parent;
+        Assert.True(EngineLoop.RunUntil(() => Vector3.Distance(rig.position, video.SweetSpot) < 0.001f, 200));
+        Assert.Equal(Vector3.zero, camera.transform.localPosition);
+        Assert.Equal(1f, Vector3.Dot(camera.transform.forward, (panel.transform.position - camera.transform.position).normalized), 3);
+    }
+
+    [Fact]
+    public void KioskAttractModeOrbitsThenShowsTheNextDisplayModeOnTheAssetsHoldingItUntilTheUserMoves() {
+        GameObject camera = Start();
+        GameObject core = DataCore.GetCore();
+        DisplayModeBase modes = core.GetComponent<DisplayModeBase>();
+        modes.DisplayModes = new[] { new DisplayModeInfo { Name = "Flow" }, new DisplayModeInfo { Name = "Temperature" } };
+        GameObject pump = Asset("Pump", 7, new Vector3(10f, 1f, 5f));
+        pump.AddComponent<SharedVariable>().Name = "Temperature";
+        Asset("Tank", 8, new Vector3(-10f, 1f, 5f)).AddComponent<SharedVariable>().Name = "Flow";
+        EngineLoop.RunFrames(1);
+
+        OrbitalAttract attract = core.GetComponent<OrbitalAttract>();
+        attract.StartImmediately();   // as --kiosk does once the site is built
+        Assert.True(attract.Active);
+        Transform rig = camera.transform.parent;
+        Quaternion facing = rig.rotation;
+        EngineLoop.RunFrames(300);
+        Assert.Equal(5f, Quaternion.Angle(facing, rig.rotation), 1);   // RotateSpeed degrees a second
+        Assert.Equal("", modes.ModeName);
+
+        EngineLoop.RunFrames(600);   // MaxViewTime on: the next display mode, and the one asset showing it framed
+        Assert.Equal("Temperature", modes.ModeName);
+        Assert.Equal(new[] { pump }, core.GetComponent<FaderSystem>().Exceptions);
+        Assert.InRange(Vector3.Distance(rig.position, pump.transform.position), 0f, 0.001f);
+
+        Input.SetKey(KeyCode.RightArrow, true);   // the arrow key and the axis it drives
+        Input.SetAxis("Horizontal", 1f);
+        EngineLoop.RunFrames(1);
+        Input.SetAxis("Horizontal", 0f);
+        Input.SetKey(KeyCode.RightArrow, false);
+        Assert.False(attract.Active);
+    }
+
+    [Fact]
+    public void SubCamerasAreAddedByScriptTiledSortedAttachedAndRemoved() {
+        GameObject camera = Start();
+        GameObject site = new GameObject("Dynamic Object Base");
+        GameObject pump = Asset("Pump", 7, new Vector3(6f, 0f, 2f));
+        pump.transform.SetParent(site.transform);
+        EngineLoop.RunFrames(1);
+        ScriptSystem2.Run(null, "<script><addsubcamera name=\"Gate View\" position=\"5,2,0\" rotation=\"0,90,0\"/></script>");
+        GameObject second = RoamingCameras.AddSubCamera();   // at the main view's pose
+        EngineLoop.RunFrames(2);
+
+        RoamingCameras roaming = RoamingCameras.Instance;
+        Assert.Same(camera.GetComponent<RoamingCameras>(), roaming);
+        Assert.Equal(new[] { "Gate View", second.name }, roaming.cameras.Select(c => c.Cam.name));
+        Assert.Equal(new Vector3(5f, 2f, 0f), roaming.cameras[0].Cam.transform.position);
+        Assert.Equal(camera.transform.position, second.transform.position);
+        Rect tile = second.GetComponent<Camera>().pixelRect;   // the main view and two sub-cameras share a 2 x 2 grid
+        Assert.Equal(new Vector2(Screen.width / 2f, Screen.height / 2f), tile.size);
+
+        SortButtons buttons = roaming.cameras[1].SortCanvas.GetComponent<SortButtons>();
+        buttons.SortUp();
+        Assert.Same(second, roaming.cameras[0].Cam);
+        buttons.SelectObject(0, "Pump");
+        Assert.Same(pump.transform, second.transform.parent);
+        Assert.Equal("Following: Pump", buttons.FollowText.text);
+
+        RoamingCameras.RemoveSubCamera();
+        EngineLoop.RunFrames(1);
+        Assert.Same(second, roaming.cameras.Single().Cam);
+        Assert.True(GameObject.Find("Gate View") == null);
     }
 }
