@@ -7,7 +7,7 @@ using ColabClient;
 using UnityEngine;
 using Xunit;
 
-public class A7CollaborationTests {
+public partial class A7CollaborationTests {
     /// <summary>Log lines of the run (from any thread), for the clients that only log what they got.</summary>
     sealed class LogCapture : IDisposable {
         readonly List<string> lines = new List<string>();

@@ -128,7 +128,10 @@ namespace CollabRelay {
                         Send(o, UDPTunnel, new Proto().Bytes(1, Proto.Byt(m, 1) ?? new byte[0]));
                     break;
                 case Ping:
-                    Send(c, Ping, new Proto());
+                    // As a Mumble server answers: the client's timestamp back (if it sent one) and the server's own
+                    // good/late/lost/resync counts, so a reply is never an empty body.
+                    Proto pong = m.ContainsKey(1) ? new Proto().Varint(1, Proto.Num(m, 1, 0)) : new Proto();
+                    Send(c, Ping, pong.Varint(2, 0).Varint(3, 0).Varint(4, 0).Varint(5, 0));
                     break;
             }
         }

@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using ArdiServer;
+using CollabRelay;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// CollabConnection's tests: the collaboration panel as the UI holds it (group list, chat window, share menu, tabs,
+// the share handlers on the panel), in the Virtual Environment scene, finding the collaboration link through the
+// ARDI stand-in's /api/connect and talking to the Mumble-framed relay (stubs/CollabRelay).
+public partial class A7CollaborationTests {
+    static GameObject Ui(string name, Transform parent) {
+        var g = new GameObject(name);
+        g.AddComponent<RectTransform>().SetParent(parent, false);
+        return g;
+    }
+
+    /// <summary>A list with a "Content" child holding the row templates (inactive, as the panel keeps them).</summary>
+    static GameObject Row(string name, Transform content, params string[] texts) {
+        var row = Ui(name, content);
+        foreach (string t in texts) Ui(t, row.transform).AddComponent<Text>();
+        row.SetActive(false);
+        return row;
+    }
+
+    /// <summary>The collaboration panel of one user, with the share handlers given, pointed at the ARDI stand-in.</summary>
+    static CollabConnection Panel(string user, ArdiStandIn web, params Type[] shares) {
+        var panel = Ui("Collaboration " + user, null);
+        panel.SetActive(false);
+        var cc = panel.AddComponent<CollabConnection>();
+        foreach (Type t in shares) panel.AddComponent(t);
+        cc.Username = user;
+        cc.ARDIServer = "127.0.0.1:" + web.WebPort;
+        cc.ChannelList = Ui("Groups", panel.transform);
+        Transform groups = Ui("Content", cc.ChannelList.transform).transform;
+        cc.GroupPrefab = Row("Group", groups, "Name");
+        Ui("JoinIcon", cc.GroupPrefab.transform).AddComponent<UICollabJoinGroup>();
+        cc.ContactPrefab = Row("Contact", groups, "Name");
+        var contact = cc.ContactPrefab.AddComponent<CollabContactUI>();
+        contact.Collab = cc;
+        contact.MessageIcon = Ui("Message", cc.ContactPrefab.transform);
+        contact.ShareIcon = Ui("Share", cc.ContactPrefab.transform);
+        cc.ShareList = Ui("Shares", panel.transform);
+        cc.SharePrefab = Row("Share", Ui("Content", cc.ShareList.transform).transform, "Name");
+        cc.SharePrefab.AddComponent<UIShareAction>();
+        cc.CollabButton = Ui("Collab Button", panel.transform).AddComponent<Button>();
+        cc.MessageButton = Ui("Message Button", panel.transform).AddComponent<Button>();
+        cc.ConnectAnim = panel.AddComponent<Animator>();
+        cc.IconSet = cc.ConnectAnim;
+        cc.GroupTab = Ui("Group Tab", panel.transform);
+        cc.MessageTab = Ui("Message Tab", panel.transform);
+        cc.ChatSession = cc.MessageTab.AddComponent<TextChatSession>();
+        Transform lines = Ui("Content", cc.MessageTab.transform).transform;
+        cc.ChatSession.MessagePrefab = Row("Message", lines, "Text");
+        cc.ChatSession.SharePrefab = Row("Share Line", lines, "Text");
+        cc.ChatSession.SharePrefab.AddComponent<MessageShareData>();
+        cc.MessageTab.SetActive(false);
+        cc.VoiceTab = Ui("Voice Tab", panel.transform);
+        cc.VoiceChatSpecial = Ui("Voice Note", cc.VoiceTab.transform).AddComponent<Text>();
+        cc.VoiceTab.SetActive(false);
+        cc.ShareTab = Ui("Share Tab", panel.transform);
+        cc.ShareTab.SetActive(false);
+        cc.ShareNoticeTab = Ui("Share Notice", panel.transform);
+        cc.ShareNoticeTab.SetActive(false);
+        cc.RoomControls = Ui("Room Controls", panel.transform);
+        cc.RoomNameField = cc.RoomControls.AddComponent<InputField>();
+        cc.RoomControls.SetActive(false);
+        cc.BroadcastButtons = new[] { Ui("Stop Broadcast", panel.transform) };
+        cc.ReceiveButtons = new[] { Ui("CurrentlyRecieving", panel.transform) };
+        cc.ReceiveButtons[0].AddComponent<Text>();
+        cc.UsernameIndicators = new List<Text>();
+        panel.SetActive(true);
+        return cc;
+    }
+
+    /// <summary>The ARDI stand-in announcing the relay as service "collab", with one user setting stored.</summary>
+    static ArdiStandIn Web(MumbleRelay relay) {
+        string folder = Path.Combine(Application.RootFolder, "ardi");
+        Directory.CreateDirectory(Path.Combine(folder, "usersettings"));
+        File.WriteAllLines(Path.Combine(folder, "usersettings", "ann.txt"), new[] { "Theme=dark" });
+        var web = new ArdiStandIn(folder, ArdiStandIn.FreePort()) { CollabPort = relay.Port };
+        web.Start();
+        return web;
+    }
+
+    static List<string> Rows(GameObject list) {
+        Transform content = list.transform.GetChild(0);
+        return Enumerable.Range(0, content.childCount).Select(i => content.GetChild(i).gameObject)
+            .Where(g => g.activeSelf).Select(g => g.GetComponentInChildren<Text>().text).ToList();
+    }
+
+    static void Close(params CollabConnection[] panels) {
+        foreach (CollabConnection c in panels) UnityEngine.Object.Destroy(c.gameObject);
+        EngineLoop.RunFrames(1);
+    }
+
+    [Fact]
+    public void CollabPanelFindsTheLinkConnectsListsTheGroupAndLoadsTheUserSettings() {
+        Engine.Fresh();
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        using (var relay = new MumbleRelay(IPAddress.Loopback, 0, 0)) {
+            ArdiStandIn web = Web(relay);
+            try {
+                CollabConnection ann = Panel("ann", web);
+                Assert.True(Wait(() => CollabConnection.GetConfigurationItem("Theme") == "dark"));
+                Assert.True(ann.ThreadAlive);
+                Assert.Equal(1, CollabConnection.GetSessionID());
+                Assert.Equal(new[] { "General", "ann" }, Rows(ann.ChannelList));
+                Close(ann);
+            } finally { web.Stop(); }
+        }
+    }
+}
