@@ -84,13 +84,15 @@ public partial class A7CollaborationTests {
         File.WriteAllLines(Path.Combine(folder, "usersettings", "ann.txt"), new[] { "Theme=dark" });
         var web = new ArdiStandIn(folder, ArdiStandIn.FreePort()) { CollabPort = relay.Port };
         web.Start();
+        // a panel enabled after the first takes the address from the scene's ARDIServer
+        DataCore.GetCore().GetComponent<ARDIServer>().WebServerURL = "127.0.0.1:" + web.WebPort;
         return web;
     }
 
     static List<string> Rows(GameObject list) {
         Transform content = list.transform.GetChild(0);
         return Enumerable.Range(0, content.childCount).Select(i => content.GetChild(i).gameObject)
-            .Where(g => g.activeSelf).Select(g => g.GetComponentInChildren<Text>().text).ToList();
+            .Where(g => g.activeSelf).Select(g => g.GetComponentInChildren<Text>(true).text).ToList();
     }
 
     static void Close(params CollabConnection[] panels) {
@@ -113,5 +115,80 @@ public partial class A7CollaborationTests {
                 Close(ann);
             } finally { web.Stop(); }
         }
+    }
+
+    /// <summary>A row of a panel's group list or chat window, by its text.</summary>
+    static GameObject Line(GameObject list, string text) {
+        Transform content = list.transform.GetChild(0);
+        return Enumerable.Range(0, content.childCount).Select(i => content.GetChild(i).gameObject)
+            .First(g => g.activeSelf && g.GetComponentInChildren<Text>(true).text == text);
+    }
+
+    static void Pair(Action<CollabConnection, CollabConnection> test, params Type[] shares) {
+        Engine.Fresh();
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        using (var relay = new MumbleRelay(IPAddress.Loopback, 0, 0)) {
+            ArdiStandIn web = Web(relay);
+            try {
+                CollabConnection ann = Panel("ann", web, shares), bob = Panel("bob", web, shares);
+                Assert.True(Wait(() => Rows(ann.ChannelList).Count == 3 && Rows(bob.ChannelList).Count == 3));
+                try { test(ann, bob); } finally { Close(ann, bob); }
+            } finally { web.Stop(); }
+        }
+    }
+
+    [Fact]
+    public void AGroupIsMadeAndJoinedAndChatGoesToTheGroupOrToOneUser() {
+        Pair((ann, bob) => {
+            CollabConnection.Instance = bob;  // bob's program: his "New group" button
+            bob.gameObject.AddComponent<GroupHandler>().HandleGroupChange("Team");
+            Wait(() => Rows(ann.ChannelList).SequenceEqual(new[] { "Team", "bob", "General", "ann" }));
+            Assert.Equal(new[] { "Team", "bob", "General", "ann" }, Rows(ann.ChannelList));
+            Line(ann.ChannelList, "Team").transform.Find("JoinIcon").GetComponent<UICollabJoinGroup>().OnClick();
+            Assert.True(Wait(() => Rows(bob.ChannelList).SequenceEqual(new[] { "Team", "ann", "bob", "General" })));
+            Assert.Equal("Team", ann.ChannelName());
+
+            ann.SendTextMessageToGroup("hello team");
+            Line(bob.ChannelList, "ann").GetComponent<CollabContactUI>().MessageUser();
+            Assert.True(bob.MessageTab.activeSelf);
+            bob.SendTextMessageToGroup("psst");
+            Assert.True(Wait(() => Rows(bob.MessageTab).Count == 1 && Rows(ann.MessageTab).Count == 1));
+            Assert.Equal("ann: hello team", Rows(bob.MessageTab)[0]);
+            Assert.Equal("bob (private): psst", Rows(ann.MessageTab)[0]);
+        });
+    }
+
+    [Fact]
+    public void AShareSentToOneUserIsListedInTheirChatAcceptedToActOrRightClickedAway() {
+        Pair((ann, bob) => {
+            CollabConnection.Instance = ann;  // ann's program
+            Assert.Equal(new[] { "Ask To Join Group" }, Rows(ann.ShareList));
+            ann.gameObject.AddComponent<GroupHandler>().HandleGroupChange("Team");
+            Assert.True(Wait(() => ann.ChannelName() == "Team"));
+            Line(ann.ChannelList, "bob").GetComponent<CollabContactUI>().ShareWithUser();
+            Assert.True(ann.ShareTab.activeSelf);
+            Line(ann.ShareList, "Ask To Join Group").GetComponent<UIShareAction>().OnClick();
+            ann.ShareWith(CollabConnection.GetServerUserIDFromName("bob"));
+            Line(ann.ShareList, "Ask To Join Group").GetComponent<UIShareAction>().OnClick();
+
+            CollabConnection.Instance = bob;  // bob's program
+            const string asked = "ann would like you to join the Team group";
+            Assert.True(Wait(() => Rows(bob.MessageTab).Count == 2));
+            Assert.Equal(new[] { asked, asked }, Rows(bob.MessageTab));
+            bob.Texts();  // the chat window opens
+            Line(bob.MessageTab, asked).GetComponent<MessageShareData>().AcceptShare();
+            Assert.False(bob.MessageTab.activeSelf);
+            Assert.True(Wait(() => Rows(bob.ChannelList).SequenceEqual(new[] { "Team", "ann", "bob", "General" })));
+            Assert.Single(Rows(bob.MessageTab));
+
+            bob.Texts();  // closed on accepting: opened again
+            Line(bob.MessageTab, asked).GetComponent<MessageShareData>().OnMouseEnterUI();
+            Input.SetMouseButton(1, true);
+            EngineLoop.RunFrames(1);
+            Input.SetMouseButton(1, false);
+            EngineLoop.RunFrames(1);
+            Assert.Empty(Rows(bob.MessageTab));
+            Assert.Equal("Team", bob.ChannelName());
+        }, typeof(ShareJoinGroup));
     }
 }

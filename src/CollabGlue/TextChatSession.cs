@@ -40,7 +40,7 @@ public class TextChatSession : MonoBehaviour
         GameObject G = Instantiate(Prefab);
         G.SetActive(true);
         G.transform.SetParent(Prefab.transform.parent, false);
-        G.GetComponentInChildren<Text>().text = Line;
+        G.GetComponentInChildren<Text>(true).text = Line;
         ChatObjects.Add(G);
         if (Refresh)
         {
