@@ -357,4 +357,42 @@ public partial class A6AlarmsTests {
         monitor.enabled = false;
         Assert.DoesNotContain(monitor, monitor.LiveSource.Monitoring);
     }
+
+    [Fact]
+    public void PinnedValuesShowLiveAreSavedToTheUsersSettingsAndReloadOnTheNextConnection() {
+        Alarms();
+        using (var relay = new CollabRelay.MumbleRelay(System.Net.IPAddress.Loopback, 0, 0)) {
+            ArdiServer.ArdiStandIn web = A7CollaborationTests.Web(relay);
+            try {
+                CollabConnection link = A7CollaborationTests.Panel("ann", web);
+                Assert.True(A7CollaborationTests.Wait(() => CollabConnection.GetConfigurationItem("Theme") == "dark"));
+                PinnedUI pins = PinsPanel();
+                SharedVariable flow = Asset("Meter", "Flow", "12", Vector3.zero);
+                flow.Format = "{0} l/s";
+                DataCore.GetCore().GetComponent<DynamicServerSource>().AddData(flow, "12:1:measurement");
+                var pin = Ui("Pin", null).AddComponent<PinButton>();
+                pin.Var = flow;
+                EngineLoop.RunFrames(1);
+
+                pin.PinToggle();
+                Text value = pins.MeasurementButton.transform.parent.GetChild(3).Find("Value").GetComponent<Text>();
+                Assert.Equal("12 l/s", value.text);
+                flow.Set("15");
+                EngineLoop.RunFrames(1);
+                Assert.Equal("15 l/s", value.text);
+                string saved = System.IO.Path.Combine(web.Folder, "usersettings", "ann.txt");
+                Assert.True(A7CollaborationTests.Wait(() => System.IO.File.ReadAllText(saved).Contains("PinList=")));
+
+                // the next start: a new pins panel, loading the pins when the user's settings come with the new link
+                A7CollaborationTests.Close(link);
+                UnityEngine.Object.Destroy(pins.gameObject);
+                PinnedUI reloaded = PinsPanel();
+                CollabConnection again = A7CollaborationTests.Panel("ann", web);
+                again.OnUserConfigLoaded.AddListener(reloaded.LoadConfigurationPins);
+                Assert.True(A7CollaborationTests.Wait(() => reloaded.GetList().Count == 1));
+                Assert.Same(flow, reloaded.GetList()[0].Var);
+                A7CollaborationTests.Close(again);
+            } finally { web.Stop(); }
+        }
+    }
 }

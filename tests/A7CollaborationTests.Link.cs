@@ -28,7 +28,7 @@ public partial class A7CollaborationTests {
     }
 
     /// <summary>The collaboration panel of one user, with the share handlers given, pointed at the ARDI stand-in.</summary>
-    static CollabConnection Panel(string user, ArdiStandIn web, params Type[] shares) {
+    internal static CollabConnection Panel(string user, ArdiStandIn web, params Type[] shares) {
         var panel = Ui("Collaboration " + user, null);
         panel.SetActive(false);
         var cc = panel.AddComponent<CollabConnection>();
@@ -78,7 +78,7 @@ public partial class A7CollaborationTests {
     }
 
     /// <summary>The ARDI stand-in announcing the relay as service "collab", with one user setting stored.</summary>
-    static ArdiStandIn Web(MumbleRelay relay) {
+    internal static ArdiStandIn Web(MumbleRelay relay) {
         string folder = Path.Combine(Application.RootFolder, "ardi");
         Directory.CreateDirectory(Path.Combine(folder, "usersettings"));
         File.WriteAllLines(Path.Combine(folder, "usersettings", "ann.txt"), new[] { "Theme=dark" });
@@ -95,7 +95,7 @@ public partial class A7CollaborationTests {
             .Where(g => g.activeSelf).Select(g => g.GetComponentInChildren<Text>(true).text).ToList();
     }
 
-    static void Close(params CollabConnection[] panels) {
+    internal static void Close(params CollabConnection[] panels) {
         foreach (CollabConnection c in panels) UnityEngine.Object.Destroy(c.gameObject);
         EngineLoop.RunFrames(1);
     }

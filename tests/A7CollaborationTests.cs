@@ -17,7 +17,7 @@ public partial class A7CollaborationTests {
         public void Dispose() { Application.logMessageReceivedThreaded -= Add; }
     }
 
-    static bool Wait(Func<bool> done) {
+    internal static bool Wait(Func<bool> done) {
         EngineLoop.RealTime = true;
         return EngineLoop.RunUntil(done, 600);
     }
