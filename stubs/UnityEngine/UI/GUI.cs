@@ -166,13 +166,17 @@ namespace UnityEngine {
         internal static void ResetState() {
             currentSkin = null; guiMatrix = Matrix4x4.identity; color = backgroundColor = contentColor = Color.white;
             enabled = true; changed = false; depth = 0; tooltip = "";
+            DrawnLabels.Clear();
         }
 
+        /// <summary>The stand-in's screen: the text labels of this frame's OnGUI pass (rect as given, text), for the host to read.</summary>
+        public static readonly List<KeyValuePair<Rect, string>> DrawnLabels = new List<KeyValuePair<Rect, string>>();
+
         // ---- drawing only ----
-        public static void Label(Rect position, string text) { }
+        public static void Label(Rect position, string text) { DrawnLabels.Add(new KeyValuePair<Rect, string>(position, text)); }
         public static void Label(Rect position, Texture image) { }
         public static void Label(Rect position, GUIContent content) { }
-        public static void Label(Rect position, string text, GUIStyle style) { }
+        public static void Label(Rect position, string text, GUIStyle style) { Label(position, text); }
         public static void Label(Rect position, Texture image, GUIStyle style) { }
         public static void Label(Rect position, GUIContent content, GUIStyle style) { }
         public static void Box(Rect position, string text) { }
