@@ -141,4 +141,68 @@ public partial class A7CollaborationTests {
             EngineLoop.RunFrames(1);
         }
     }
+
+    /// <summary>A left click in the middle of an IMGUI rect (GUI space: top-left origin).</summary>
+    static void Click(Rect r) {
+        Input.mousePosition = new Vector3(r.center.x, Screen.height - r.center.y, 0);
+        Input.SetMouseButton(0, true);
+        EngineLoop.RunFrames(1);
+        Input.SetMouseButton(0, false);
+        EngineLoop.RunFrames(1);
+    }
+
+    static void Type(string text) {
+        Input.inputString = text;
+        EngineLoop.RunFrames(1);
+    }
+
+    [Fact]
+    public void ArccPanelLogsInMakesAndJoinsARoomAndAnswersShareRequests() {
+        Engine.Fresh();
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        using (var relay = new ArccRelay(IPAddress.Loopback, 5225)) {
+            GameObject core = DataCore.GetCore();
+            core.AddComponent<ARCRemoteControl>();  // its share modules (JOINROOM among them)
+            ARCCCollaboration ann = Arcc(core, "");
+            Camera.main.gameObject.AddComponent<ARCCServerUI>();  // where ARCCServerUI.Share looks for it
+            ARCCCollaboration bob = Arcc(new GameObject("Bob"), "bob");
+            Assert.True(Wait(() => ann.Connected && ann.Users.Count == 1));
+            float w = Screen.width, h = Screen.height;
+
+            Click(new Rect(w - 40, h - 45, 35, 35));  // the ARCC button opens the panel, which asks for a user name
+            Type("ann");
+            Click(new Rect(20, h - 28, w - 40, 20));  // "Login As This User"
+            Assert.True(Wait(() => bob.Users.Any(u => u.Name == "ann")));
+            Assert.Equal("ann", PlayerPrefs.GetString("ARCCUsername"));
+
+            Click(new Rect(w / 2 + 10, h - 75, w / 2 - 20, 20));  // "Add Room"
+            Click(new Rect(20, h - 60, w - 40, 30));
+            Type("Control");
+            Click(new Rect(20, h - 28, w - 40, 20));  // "Add Room With This Name"
+            Assert.True(Wait(() => ann.Rooms.Contains("Control")));
+            Click(new Rect(w / 2 + 10, h - 100, w / 2 - 20, 20));  // the room's row
+            Assert.True(Wait(() => ann.RoomName == "Control"));
+            EngineLoop.RunFrames(1);
+            Assert.Contains("In Room: Control", GUI.DrawnLabels.Select(l => l.Value));
+
+            bob.RoomCreate("Lobby");
+            bob.SendText("SHARE|ann|JOINROOM|Lobby");
+            Assert.True(Wait(() => ann.ShareRequests.Count == 1));
+            EngineLoop.RunFrames(1);
+            Assert.Contains("bob Would Like To Share Their Join Their Room", GUI.DrawnLabels.Select(l => l.Value));
+            Rect accept = new Rect(w / 2 - 190, 150, 116, 25);
+            Click(new Rect(accept.x + 126, accept.y, 116, 25));  // "Reject"
+            Assert.Empty(ann.ShareRequests);
+            bob.SendText("SHARE|ann|JOINROOM|Lobby");
+            Assert.True(Wait(() => ann.ShareRequests.Count == 1));
+            Click(new Rect(accept.x + 252, accept.y, 116, 25));  // "Always": joins now, and takes bob's next shares unasked
+            Assert.True(Wait(() => ann.RoomName == "Lobby"));
+            bob.SendText("SHARE|ann|JOINROOM|Control");
+            Assert.True(Wait(() => ann.RoomName == "Control"));
+            Assert.Empty(ann.ShareRequests);
+            UnityEngine.Object.Destroy(bob.gameObject);
+            UnityEngine.Object.Destroy(ann);
+            EngineLoop.RunFrames(1);
+        }
+    }
 }
