@@ -191,4 +191,58 @@ public partial class A7CollaborationTests {
             Assert.Equal("Team", bob.ChannelName());
         }, typeof(ShareJoinGroup));
     }
+
+    [Fact]
+    public void ABroadcastOfferedAsAShareIsConfirmedFollowedAndCancelled() {
+        Pair((ann, bob) => {
+            // the camera views panel, which the orbit rig hands the camera back to when it flies
+            OrbitalCamera orbit = Camera.main.transform.parent.GetComponent<OrbitalCamera>();
+            GameObject views = Ui("Perspective", null);
+            views.SetActive(false);
+            orbit.PerspUI = views.AddComponent<PerspectiveUI>();
+            orbit.PerspUI.CameraPivot = orbit.gameObject;
+            orbit.PerspUI.LockedHalo = Ui("Halo", views.transform);
+            orbit.PerspUI.LockedHalo.AddComponent<Animator>();
+            orbit.PerspUI.LockButton = Ui("Lock", views.transform).AddComponent<Button>();
+            Ui("Text", orbit.PerspUI.LockButton.transform).AddComponent<Text>();
+            orbit.PerspUI.SelectedObject = Ui("Selected", views.transform).AddComponent<Button>();
+            views.SetActive(true);
+            BroadcastHandler camera = new GameObject("Broadcast").AddComponent<BroadcastHandler>();
+            EngineLoop.RunFrames(1);
+
+            CollabConnection.Instance = ann;  // ann offers to broadcast to bob
+            Line(ann.ChannelList, "bob").GetComponent<CollabContactUI>().ShareWithUser();
+            Line(ann.ShareList, "Broadcast to Anyone").GetComponent<UIShareAction>().OnClick();
+            CollabConnection.Instance = bob;
+            Assert.True(Wait(() => Rows(bob.MessageTab).Count == 1));
+            bob.Texts();
+            Line(bob.MessageTab, "ann is requesting to broadcast to you").GetComponent<MessageShareData>().AcceptShare();
+            Assert.Equal(CollabConnection.GetServerUserIDFromName("ann"), bob.BroadcasterID);
+            CollabConnection.Instance = ann;  // her program gets bob's confirmation
+            Assert.True(Wait(() => ann.IsBroadcasting));
+            EngineLoop.RunFrames(1);
+            Assert.True(ann.BroadcastButtons[0].activeSelf);
+            Assert.Equal("You are currently receiving a broadcast from ann", bob.ReceiveButtons[0].GetComponent<Text>().text);
+
+            // ann's view is sent (every half second), then she stops; bob's view (the same rig here) follows it smoothly
+            Transform rig = Camera.main.transform.parent;
+            Vector3 home = rig.position, shown = home + new Vector3(5, 0, 0);
+            rig.position = shown;
+            for (int i = 0; i < 60; i++) {
+                float before = camera.BroadcastDelay;
+                EngineLoop.RunFrames(1);
+                if (camera.BroadcastDelay > before) break;
+            }
+            new GameObject("Stop").AddComponent<StopBroadcasting>().CancelBroadcast();
+            Assert.False(ann.IsBroadcasting);
+            rig.position = home;
+            CollabConnection.Instance = bob;
+            Assert.True(Wait(() => camera.Moving));
+            EngineLoop.RunFrames(10);
+            Assert.InRange(rig.position.x, home.x + 0.1f, shown.x - 0.1f);
+            Assert.True(Wait(() => !camera.Moving));
+            Assert.Equal(shown, rig.position);
+            Assert.Equal(-1, bob.BroadcasterID);
+        }, typeof(ShareRequestBroadcast), typeof(ShareUpdateCamera), typeof(ShareCancelBroadcast));
+    }
 }
