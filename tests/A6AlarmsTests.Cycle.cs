@@ -365,7 +365,7 @@ public partial class A6AlarmsTests {
             ArdiServer.ArdiStandIn web = A7CollaborationTests.Web(relay);
             try {
                 CollabConnection link = A7CollaborationTests.Panel("ann", web);
-                Assert.True(A7CollaborationTests.Wait(() => CollabConnection.GetConfigurationItem("Theme") == "dark"));
+                Assert.True(A7CollaborationTests.Wait(() => CollabConnection.GetConfigurationItem("Theme") == "dark"), "connected");
                 PinnedUI pins = PinsPanel();
                 SharedVariable flow = Asset("Meter", "Flow", "12", Vector3.zero);
                 flow.Format = "{0} l/s";
@@ -381,7 +381,7 @@ public partial class A6AlarmsTests {
                 EngineLoop.RunFrames(1);
                 Assert.Equal("15 l/s", value.text);
                 string saved = System.IO.Path.Combine(web.Folder, "usersettings", "ann.txt");
-                Assert.True(A7CollaborationTests.Wait(() => System.IO.File.ReadAllText(saved).Contains("PinList=")));
+                Assert.True(A7CollaborationTests.Wait(() => System.IO.File.ReadAllText(saved).Contains("PinList=")), "saved");
 
                 // the next start: a new pins panel, loading the pins when the user's settings come with the new link
                 A7CollaborationTests.Close(link);
@@ -389,7 +389,7 @@ public partial class A6AlarmsTests {
                 PinnedUI reloaded = PinsPanel();
                 CollabConnection again = A7CollaborationTests.Panel("ann", web);
                 again.OnUserConfigLoaded.AddListener(reloaded.LoadConfigurationPins);
-                Assert.True(A7CollaborationTests.Wait(() => reloaded.GetList().Count == 1));
+                Assert.True(A7CollaborationTests.Wait(() => reloaded.GetList().Count == 1), "reloaded");
                 Assert.Same(flow, reloaded.GetList()[0].Var);
                 A7CollaborationTests.Close(again);
             } finally { web.Stop(); }

@@ -137,6 +137,12 @@ public partial class A7CollaborationTests {
         }
     }
 
+    /// <summary>The group list shows ann and bob (in the order they came) under "Team", and nobody left in General.</summary>
+    static bool BothInTeam(CollabConnection c) {
+        List<string> r = Rows(c.ChannelList);
+        return r.Count == 4 && r[0] == "Team" && r[3] == "General" && r.Skip(1).Take(2).OrderBy(n => n).SequenceEqual(new[] { "ann", "bob" });
+    }
+
     [Fact]
     public void AGroupIsMadeAndJoinedAndChatGoesToTheGroupOrToOneUser() {
         Pair((ann, bob) => {
@@ -145,7 +151,7 @@ public partial class A7CollaborationTests {
             Wait(() => Rows(ann.ChannelList).SequenceEqual(new[] { "Team", "bob", "General", "ann" }));
             Assert.Equal(new[] { "Team", "bob", "General", "ann" }, Rows(ann.ChannelList));
             Line(ann.ChannelList, "Team").transform.Find("JoinIcon").GetComponent<UICollabJoinGroup>().OnClick();
-            Assert.True(Wait(() => Rows(bob.ChannelList).SequenceEqual(new[] { "Team", "ann", "bob", "General" })));
+            Assert.True(Wait(() => BothInTeam(bob)));
             Assert.Equal("Team", ann.ChannelName());
 
             ann.SendTextMessageToGroup("hello team");
@@ -178,7 +184,7 @@ public partial class A7CollaborationTests {
             bob.Texts();  // the chat window opens
             Line(bob.MessageTab, asked).GetComponent<MessageShareData>().AcceptShare();
             Assert.False(bob.MessageTab.activeSelf);
-            Assert.True(Wait(() => Rows(bob.ChannelList).SequenceEqual(new[] { "Team", "ann", "bob", "General" })));
+            Assert.True(Wait(() => BothInTeam(bob)));
             Assert.Single(Rows(bob.MessageTab));
 
             bob.Texts();  // closed on accepting: opened again

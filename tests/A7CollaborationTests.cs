@@ -114,6 +114,7 @@ public partial class A7CollaborationTests {
             GameObject core = DataCore.GetCore();
             ARCRemoteControl remote = core.AddComponent<ARCRemoteControl>();
             ARCCCollaboration ann = Arcc(core, "ann");
+            Assert.True(Wait(() => ann.Users.Count == 1));  // ann first in the relay's user list
             ARCCCollaboration bob = Arcc(new GameObject("Bob"), "bob");
             Assert.True(Wait(() => ann.Connected && bob.Connected && ann.Users.Count == 2 && bob.Users.Count == 2));
             Assert.Equal(new[] { "ann", "bob" }, bob.Users.Select(u => u.Name));
