@@ -251,4 +251,44 @@ public partial class A7CollaborationTests {
             Assert.Equal(-1, bob.BroadcasterID);
         }, typeof(ShareRequestBroadcast), typeof(ShareUpdateCamera), typeof(ShareCancelBroadcast));
     }
+
+    /// <summary>One control-link frame as a Mumble client writes it: type, length (big-endian), then a protobuf body
+    /// of one length-delimited field 1 (Authenticate's username, UDPTunnel's packet).</summary>
+    static void Send(System.Net.Sockets.NetworkStream link, int type, byte[] field1) {
+        var body = new List<byte> { 0x0A };
+        for (uint n = (uint)field1.Length; ; n >>= 7) { if (n < 0x80) { body.Add((byte)n); break; } body.Add((byte)(n & 0x7F | 0x80)); }
+        body.AddRange(field1);
+        var frame = new List<byte> { (byte)(type >> 8), (byte)type, (byte)(body.Count >> 24), (byte)(body.Count >> 16), (byte)(body.Count >> 8), (byte)body.Count };
+        frame.AddRange(body);
+        link.Write(frame.ToArray(), 0, frame.Count);
+    }
+
+    [Fact]
+    public void AnotherUsersVoiceOverTheLinkIsDecodedAndPlayed() {
+        Engine.Fresh();
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        using (var relay = new MumbleRelay(IPAddress.Loopback, 0, 0))
+        using (var carl = new System.Net.Sockets.TcpClient()) {
+            ArdiStandIn web = Web(relay);
+            try {
+                CollabConnection ann = Panel("ann", web);
+                Assert.True(Wait(() => Rows(ann.ChannelList).Count == 2));
+                carl.Connect(IPAddress.Loopback, relay.Port);  // another user's client, in the same group
+                Send(carl.GetStream(), 2, System.Text.Encoding.UTF8.GetBytes("carl"));
+                Assert.True(Wait(() => Rows(ann.ChannelList).Contains("carl")));
+
+                // a Speex packet (type bits 64, sequence 1) of one wide-band frame; the codec stand-in carries raw samples
+                var packet = new List<byte> { 64, 1 };
+                for (int i = 0; i < 320; i++) packet.AddRange(BitConverter.GetBytes((short)16384));
+                Send(carl.GetStream(), 1, packet.ToArray());
+                AudioSource voice = null;
+                Assert.True(Wait(() => (voice = Camera.main.GetComponents<AudioSource>().FirstOrDefault(a => a.clip != null && a.clip.name == "Incoming Audio")) != null));
+                Assert.True(voice.isPlaying);
+                var heard = new float[320];
+                voice.clip.GetData(heard, 0);
+                Assert.All(heard, v => Assert.Equal(0.5f, v, 3));
+                Close(ann);
+            } finally { web.Stop(); }
+        }
+    }
 }
