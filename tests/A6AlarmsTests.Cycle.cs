@@ -357,4 +357,57 @@ public partial class A6AlarmsTests {
         monitor.enabled = false;
         Assert.DoesNotContain(monitor, monitor.LiveSource.Monitoring);
     }
+
+    [Fact]
+    public void PinnedValuesShowLiveAreSavedToTheUsersSettingsAndReloadOnTheNextConnection() {
+        Alarms();
+        using (var relay = new CollabRelay.MumbleRelay(System.Net.IPAddress.Loopback, 0, 0)) {
+            ArdiServer.ArdiStandIn web = A7CollaborationTests.Web(relay);
+            try {
+                CollabConnection link = A7CollaborationTests.Panel("ann", web);
+                Assert.True(A7CollaborationTests.Wait(() => CollabConnection.GetConfigurationItem("Theme") == "dark"), "connected");
+                PinnedUI pins = PinsPanel();
+                SharedVariable flow = Asset("Meter", "Flow", "12", Vector3.zero);
+                flow.Format = "{0} l/s";
+                DataCore.GetCore().GetComponent<DynamicServerSource>().AddData(flow, "12:1:measurement");
+                var pin = Ui("Pin", null).AddComponent<PinButton>();
+                pin.Var = flow;
+                EngineLoop.RunFrames(1);
+
+                pin.PinToggle();
+                Text value = pins.MeasurementButton.transform.parent.GetChild(3).Find("Value").GetComponent<Text>();
+                Assert.Equal("12 l/s", value.text);
+                flow.Set("15");
+                EngineLoop.RunFrames(1);
+                Assert.Equal("15 l/s", value.text);
+                string saved = System.IO.Path.Combine(web.Folder, "usersettings", "ann.txt");
+                Assert.True(A7CollaborationTests.Wait(() => System.IO.File.ReadAllText(saved).Contains("PinList=")), "saved");
+
+                // the next start: a new pins panel, loading the pins when the user's settings come with the new link
+                A7CollaborationTests.Close(link);
+                UnityEngine.Object.Destroy(pins.gameObject);
+                PinnedUI reloaded = PinsPanel();
+                CollabConnection again = A7CollaborationTests.Panel("ann", web);
+                again.OnUserConfigLoaded.AddListener(reloaded.LoadConfigurationPins);
+                Assert.True(A7CollaborationTests.Wait(() => reloaded.GetList().Count == 1), "reloaded");
+                Assert.Same(flow, reloaded.GetList()[0].Var);
+                A7CollaborationTests.Close(again);
+            } finally { web.Stop(); }
+        }
+    }
+
+    [Fact]
+    public void NameAndOkAreDrawnOverEachListedObjectOnScreen() {
+        Alarms();
+        GameObject pump = GameObject.CreatePrimitive(PrimitiveType.Cube), tank = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        pump.name = "Pump"; tank.name = "Tank";
+        tank.transform.position = Camera.main.transform.position + Camera.main.transform.forward * 10 + Camera.main.transform.right * 1000;  // off the screen
+        new GameObject("Overlay").AddComponent<OverlayAlarmDetail>().Objects = new[] { pump, tank };
+        EngineLoop.RunFrames(1);
+
+        Assert.Equal(new[] { "Pump", "OK" }, GUI.DrawnLabels.Select(l => l.Value));
+        Vector3 at = Camera.main.WorldToScreenPoint(pump.transform.position);
+        Assert.Equal(new Vector2(at.x, Screen.height - at.y), GUI.DrawnLabels[1].Key.position);
+        Assert.Equal(-15f, GUI.DrawnLabels[0].Key.y - GUI.DrawnLabels[1].Key.y, 3);
+    }
 }

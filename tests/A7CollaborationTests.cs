@@ -7,7 +7,7 @@ using ColabClient;
 using UnityEngine;
 using Xunit;
 
-public class A7CollaborationTests {
+public partial class A7CollaborationTests {
     /// <summary>Log lines of the run (from any thread), for the clients that only log what they got.</summary>
     sealed class LogCapture : IDisposable {
         readonly List<string> lines = new List<string>();
@@ -17,7 +17,7 @@ public class A7CollaborationTests {
         public void Dispose() { Application.logMessageReceivedThreaded -= Add; }
     }
 
-    static bool Wait(Func<bool> done) {
+    internal static bool Wait(Func<bool> done) {
         EngineLoop.RealTime = true;
         return EngineLoop.RunUntil(done, 600);
     }
@@ -114,6 +114,7 @@ public class A7CollaborationTests {
             GameObject core = DataCore.GetCore();
             ARCRemoteControl remote = core.AddComponent<ARCRemoteControl>();
             ARCCCollaboration ann = Arcc(core, "ann");
+            Assert.True(Wait(() => ann.Users.Count == 1));  // ann first in the relay's user list
             ARCCCollaboration bob = Arcc(new GameObject("Bob"), "bob");
             Assert.True(Wait(() => ann.Connected && bob.Connected && ann.Users.Count == 2 && bob.Users.Count == 2));
             Assert.Equal(new[] { "ann", "bob" }, bob.Users.Select(u => u.Name));
@@ -137,6 +138,70 @@ public class A7CollaborationTests {
             Assert.Equal(new[] { "!|JOINROOM|Control", "!|LOCATION|1,2,3" }, bob.ShareRequests.Skip(1).Select(r => r.From + "|" + r.Action + "|" + r.Params));
             UnityEngine.Object.Destroy(bob.gameObject);
             Assert.True(Wait(() => remote.Mode == ARCRemoteControl.ControlMode.None));
+            UnityEngine.Object.Destroy(ann);
+            EngineLoop.RunFrames(1);
+        }
+    }
+
+    /// <summary>A left click in the middle of an IMGUI rect (GUI space: top-left origin).</summary>
+    static void Click(Rect r) {
+        Input.mousePosition = new Vector3(r.center.x, Screen.height - r.center.y, 0);
+        Input.SetMouseButton(0, true);
+        EngineLoop.RunFrames(1);
+        Input.SetMouseButton(0, false);
+        EngineLoop.RunFrames(1);
+    }
+
+    static void Type(string text) {
+        Input.inputString = text;
+        EngineLoop.RunFrames(1);
+    }
+
+    [Fact]
+    public void ArccPanelLogsInMakesAndJoinsARoomAndAnswersShareRequests() {
+        Engine.Fresh();
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        using (var relay = new ArccRelay(IPAddress.Loopback, 5225)) {
+            GameObject core = DataCore.GetCore();
+            core.AddComponent<ARCRemoteControl>();  // its share modules (JOINROOM among them)
+            ARCCCollaboration ann = Arcc(core, "");
+            Camera.main.gameObject.AddComponent<ARCCServerUI>();  // where ARCCServerUI.Share looks for it
+            ARCCCollaboration bob = Arcc(new GameObject("Bob"), "bob");
+            Assert.True(Wait(() => ann.Connected && ann.Users.Count == 1));
+            float w = Screen.width, h = Screen.height;
+
+            Click(new Rect(w - 40, h - 45, 35, 35));  // the ARCC button opens the panel, which asks for a user name
+            Type("ann");
+            Click(new Rect(20, h - 28, w - 40, 20));  // "Login As This User"
+            Assert.True(Wait(() => bob.Users.Any(u => u.Name == "ann")));
+            Assert.Equal("ann", PlayerPrefs.GetString("ARCCUsername"));
+
+            Click(new Rect(w / 2 + 10, h - 75, w / 2 - 20, 20));  // "Add Room"
+            Click(new Rect(20, h - 60, w - 40, 30));
+            Type("Control");
+            Click(new Rect(20, h - 28, w - 40, 20));  // "Add Room With This Name"
+            Assert.True(Wait(() => ann.Rooms.Contains("Control")));
+            Click(new Rect(w / 2 + 10, h - 100, w / 2 - 20, 20));  // the room's row
+            Assert.True(Wait(() => ann.RoomName == "Control"));
+            EngineLoop.RunFrames(1);
+            Assert.Contains("In Room: Control", GUI.DrawnLabels.Select(l => l.Value));
+
+            bob.RoomCreate("Lobby");
+            bob.SendText("SHARE|ann|JOINROOM|Lobby");
+            Assert.True(Wait(() => ann.ShareRequests.Count == 1));
+            EngineLoop.RunFrames(1);
+            Assert.Contains("bob Would Like To Share Their Join Their Room", GUI.DrawnLabels.Select(l => l.Value));
+            Rect accept = new Rect(w / 2 - 190, 150, 116, 25);
+            Click(new Rect(accept.x + 126, accept.y, 116, 25));  // "Reject"
+            Assert.Empty(ann.ShareRequests);
+            bob.SendText("SHARE|ann|JOINROOM|Lobby");
+            Assert.True(Wait(() => ann.ShareRequests.Count == 1));
+            Click(new Rect(accept.x + 252, accept.y, 116, 25));  // "Always": joins now, and takes bob's next shares unasked
+            Assert.True(Wait(() => ann.RoomName == "Lobby"));
+            bob.SendText("SHARE|ann|JOINROOM|Control");
+            Assert.True(Wait(() => ann.RoomName == "Control"));
+            Assert.Empty(ann.ShareRequests);
+            UnityEngine.Object.Destroy(bob.gameObject);
             UnityEngine.Object.Destroy(ann);
             EngineLoop.RunFrames(1);
         }
