@@ -40,21 +40,6 @@ public class A4ScriptsTests {
     }
 
     /// <summary>The choice popup: headings, image, panel, and a scrolling list with its button template.</summary>
-    static PopupChoice ChoicePopup() {
-        PopupChoice popup = new GameObject("Popup").AddComponent<PopupChoice>();
-        Part<Text>("Heading", popup.gameObject);
-        Part<Text>("Image Heading", popup.gameObject);
-        popup.Image = Part<Image>("Image", popup.gameObject).gameObject;
-        popup.Canvas = Part<RectTransform>("Canvas", popup.gameObject).gameObject;
-        popup.Panel = Part<RectTransform>("Panel", popup.Canvas).gameObject;
-        ScrollRect list = Part<ScrollRect>("List", popup.Panel);
-        popup.ListItem = Part<Button>("StyleButton", list.gameObject).gameObject;
-        popup.ListItem.AddComponent<PopupMenuButton>();
-        Part<Text>("Name", popup.ListItem);
-        popup.ScrollBar = Part<Scrollbar>("ScrollBar", popup.Panel).gameObject;
-        return popup;
-    }
-
     static GameObject Asset(string name) {
         GameObject g = GameObject.CreatePrimitive(PrimitiveType.Cube);
         g.name = name;
@@ -145,10 +130,7 @@ public class A4ScriptsTests {
     [Fact]
     public void AQuizAsksEachQuestionScoresAndKeepsTheAnswersInTheScript() {
         ScriptPanel();
-        Questionnaire quiz = new GameObject("Questionnaire").AddComponent<Questionnaire>();
-        quiz.Questions = new System.Collections.Generic.List<Questionnaire.Question>();
-        quiz.Popup = ChoicePopup();
-        quiz.Canvas = Part<RectTransform>("Canvas", new GameObject("UI")).gameObject;
+        Questionnaire quiz = Questionnaire.Instance;   // the scene's, with its choice popup
         EngineLoop.RunFrames(1);
         ScriptSystem2 script = ScriptSystem2.Run(null, "<script><clearquestions/><addquestion question='Pump?' answers='on,off' correctanswer='1' index='q1'/>" +
             "<addquestion question='Valve?' answers='open,shut' correctanswer='0' index='q2'/><startquestionnaire showscore='true'/><comment text='done'/></script>");
