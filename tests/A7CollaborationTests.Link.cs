@@ -201,18 +201,6 @@ public partial class A7CollaborationTests {
     [Fact]
     public void ABroadcastOfferedAsAShareIsConfirmedFollowedAndCancelled() {
         Pair((ann, bob) => {
-            // the camera views panel, which the orbit rig hands the camera back to when it flies
-            OrbitalCamera orbit = Camera.main.transform.parent.GetComponent<OrbitalCamera>();
-            GameObject views = Ui("Perspective", null);
-            views.SetActive(false);
-            orbit.PerspUI = views.AddComponent<PerspectiveUI>();
-            orbit.PerspUI.CameraPivot = orbit.gameObject;
-            orbit.PerspUI.LockedHalo = Ui("Halo", views.transform);
-            orbit.PerspUI.LockedHalo.AddComponent<Animator>();
-            orbit.PerspUI.LockButton = Ui("Lock", views.transform).AddComponent<Button>();
-            Ui("Text", orbit.PerspUI.LockButton.transform).AddComponent<Text>();
-            orbit.PerspUI.SelectedObject = Ui("Selected", views.transform).AddComponent<Button>();
-            views.SetActive(true);
             BroadcastHandler camera = new GameObject("Broadcast").AddComponent<BroadcastHandler>();
             EngineLoop.RunFrames(1);
 
