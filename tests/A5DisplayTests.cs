@@ -251,8 +251,7 @@ public class A5DisplayTests {
     public void ChartOptionStandsBarsSizedByValue() {
         DisplayModeBase dmb = TwoAssets(out SharedVariable tank, out SharedVariable pump, out _);
         tank.Maximum = pump.Maximum = 100;
-        var toolbar = new GameObject("Visual Options").AddComponent<IconToolbar>();
-        toolbar.DMB = dmb;
+        IconToolbar toolbar = Object.FindObjectOfType<IconToolbar>();   // the scene's visual options
         toolbar.ToggleBarChart = toolbar.gameObject.AddComponent<UnityEngine.UI.Image>();
         dmb.ModeName = "Temperature";
         EngineLoop.RunFrames(3);

@@ -323,12 +323,10 @@ public partial class A6AlarmsTests {
         ardi.SubscriptionPortNumber = server.DataPort;
         PinnedUI pins = PinsPanel();
         pins.DropMode.value = 1;
-        core.SetActive(false);
-        var monitor = core.AddComponent<ChangeOverlay>();
-        monitor.LiveSource = core.GetComponent<DynamicServerSource>();
+        var monitor = core.GetComponent<ChangeOverlay>();   // the scene's change monitor, switched on
         monitor.ToggleButton = Ui("Record", null).AddComponent<Image>();
         monitor.HistoryUI = pins;
-        core.SetActive(true);
+        monitor.enabled = true;
         SharedVariable running = Asset("Pump", "Running", "0", new Vector3(0, 0, 20));
         running.Animatable = false;
         SharedVariable flow = Asset("Meter", "Flow", "10", new Vector3(5, 0, 20));
