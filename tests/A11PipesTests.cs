@@ -339,15 +339,11 @@ public class A11PipesTests {
             var bend = PipePoint("Bend", new Vector3(2, 1, 4), 1, start);
             PipePoint("Pipe End", new Vector3(6, 1, 4), 2, bend);
 
-            GameObject editing = new GameObject("Editor");
-            editing.SetActive(false);
-            EditorMode editor = editing.AddComponent<EditorMode>();
-            editor.enabled = false;   // the layout editor's own UI stays out; its pipe mode hands the pipe on
-            editor.Pipes = editing.AddComponent<PipeSystem.PipeEditor>();
+            EditorMode editor = Camera.main.GetComponent<EditorMode>();   // the scene's layout editor: its pipe mode hands the pipe on
             editor.Pipes.Pipe = pipe;
             editor.Pipes.CPMaterial = new Material(Shader.Find("Standard"));
             editor.Pipes.PrimaryCPMaterial = new Material(Shader.Find("Standard"));
-            editing.SetActive(true);
+            editor.Pipes.enabled = true;
 
             var handles = editor.Pipes.ControlPointLinks;
             Assert.Equal(new[] { "Pipe Start", "Bend", "Pipe End" }, handles.Values.Select(e => e.name));
