@@ -515,6 +515,22 @@ public static class Scenes {
         editor.SnapIndicator.SetActive(false);
         editor.Pipes = camera.AddComponent<PipeSystem.PipeEditor>();
         editor.Pipes.enabled = false;
+        // The connection editor beside it (GetComponent / ConnectEditor), off until the Connect mode or a pipe connection
+        // switches it on: its panel lists relationships or connection points in rows cloned from a template.
+        ConnectionEditor connector = editor.ConnectEditor = camera.AddComponent<ConnectionEditor>();
+        connector.enabled = false;
+        connector.OtherUIs = UiPart<RectTransform>("Other Editor UIs", overlay).gameObject;
+        connector.ConnectionUI = UiPart<RectTransform>("Connection Panel", overlay, false).gameObject;
+        connector.UIHelpText = UiPart<Text>("Help", connector.ConnectionUI.transform);
+        Transform rows = UiPart<RectTransform>("Rows", connector.ConnectionUI.transform);
+        connector.UIRelationshipButton = UiPart<RectTransform>("Row", rows, false).gameObject;
+        foreach (string cell in new[] { "AssetName", "RelatedBy" }) {
+            UiPart<Text>(cell, connector.UIRelationshipButton.transform).gameObject.AddComponent<Button>();
+            connector.UIRelationshipButton.transform.Find(cell).gameObject.AddComponent<UnityEngine.EventSystems.EventTrigger>();
+        }
+        UiPart<Image>("LeftColour", connector.UIRelationshipButton.transform);
+        connector.ConnectionPointPrefab = GameObject.CreatePrimitive(PrimitiveType.Sphere);   // the marker on each connection point (scene art)
+        connector.ConnectionPointPrefab.SetActive(false);
     }
 
     static GameObject SortButton(string name, GameObject panel) {

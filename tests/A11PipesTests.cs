@@ -355,7 +355,7 @@ public class A11PipesTests {
             handles.Keys.ElementAt(1).transform.position = new Vector3(2, 3, 4);   // the bend's handle dragged up
             editor.SavePipe();
             string saved = Path.Combine(site, "pipes", "7_5.txt");
-            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return File.Exists(saved); }, 5000));
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return File.Exists(saved) && new FileInfo(saved).Length > 40; }, 5000));
             Assert.Equal(new[] { "a,7,0,1,0,0.5,-1,0", "c,0,1,2,3,4,0.25", "c,1,2,6,1,4,0.25" }, File.ReadAllLines(saved));
         }
         finally { server.Stop(); }
@@ -377,32 +377,24 @@ public class A11PipesTests {
         outlet.Detail = new ConnectionPoint.PointInfo(new Vector3(0.5f, 0, 0), Vector3.right, new Vector3(0.2f, 0.2f, 0.2f));
         EngineLoop.RunFrames(1);
 
-        GameObject editing = new GameObject("Connection Editor");
-        editing.SetActive(false);
-        ConnectionEditor connect = editing.AddComponent<ConnectionEditor>();
-        connect.OtherUIs = new GameObject("Other UIs");
-        connect.ConnectionUI = new GameObject("Connection UI");
-        connect.UIHelpText = Part<UnityEngine.UI.Text>("Help", connect.ConnectionUI.transform);
-        RectTransform list = Part<RectTransform>("List", connect.ConnectionUI.transform);
-        connect.UIRelationshipButton = Part<RectTransform>("Row", list).gameObject;
-        foreach (string cell in new[] { "AssetName", "RelatedBy" }) Part<UnityEngine.UI.Text>(cell, connect.UIRelationshipButton.transform).gameObject.AddComponent<UnityEngine.UI.Button>();
-        connect.UIRelationshipButton.SetActive(false);
-        connect.ConnectionPointPrefab = GameObject.CreatePrimitive(PrimitiveType.Sphere);
-        connect.ConnectionPointPrefab.SetActive(false);
-        editing.SetActive(true);
+        EditorMode editor = Camera.main.GetComponent<EditorMode>();   // the scene's layout editor and its connection editor
+        ConnectionEditor connect = editor.ConnectEditor;
         VEMouseUI.Instance.Select(pump, "Values", false);
+        editor.SetMode(EditorMode.EditingMode.Connect);   // its Link button
+        Assert.True(connect.enabled);
         Input.SetKey(KeyCode.C, true);
         EngineLoop.RunFrames(2);
         Input.SetKey(KeyCode.C, false);
         Assert.True(connect.ConnectionUI.activeSelf);
-        Assert.Contains(list.GetComponentsInChildren<UnityEngine.UI.Text>(), t => t.text == "Outlet");
+        Assert.Contains(connect.ConnectionUI.GetComponentsInChildren<UnityEngine.UI.Text>(), t => t.text == "Outlet");
         connect.RelSelected(0);
         Assert.Equal(new Vector3(0.5f, 0, 0), connect.PointInfo.Position);
         EngineLoop.RunFrames(130);   // the view has flown to the pump
 
         GameObject editorRig = new GameObject("Path Editor Rig");
-        PathEditorControl path = Part<PathEditorControl>("Path Editor");
-        path.gameObject.SetActive(false);
+        GameObject pathEditor = new GameObject("Path Editor");
+        pathEditor.SetActive(false);
+        PathEditorControl path = pathEditor.AddComponent<PathEditorControl>();
         path.EditorCamera = Part<Camera>("Editor Camera", editorRig.transform);
         path.EditorCamera.orthographic = true;
         path.EditorCamera2 = Part<Camera>("Editor Camera 2", editorRig.transform);
@@ -433,5 +425,6 @@ public class A11PipesTests {
         Assert.Equal(3, link.GetComponent<CosmeticLinks>().Points.Count);
         Assert.All(link.GetComponent<CosmeticLinks>().Points.Zip(drawn, Vector3.Distance), d => Assert.InRange(d, 0f, 0.001f));
         Assert.False(connect.ConnectionUI.activeSelf);
+        Assert.Equal(EditorMode.EditingMode.Translate, editor.CurrentMode);   // back to moving the pump
     }
 }
