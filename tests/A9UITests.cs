@@ -172,6 +172,7 @@ public class A9UITests {
         server.Start();
         Program.HandOnServer("127.0.0.1:" + server.WebPort);
         EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        DataCore.GetCore().GetComponent<OrbitalAttract>().ToggleIdleTrigger(true);   // no attract mode moving the view however long the site takes
         Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return Asset(2) != null && Asset(3) != null && Asset(4) != null && Asset(2).GetComponent<Collider>() != null && Asset(2).GetComponent<Tagged>() != null; }, 20000));
         return server;
     }
