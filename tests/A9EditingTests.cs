@@ -250,6 +250,38 @@ public class A9EditingTests {
         finally { server.Stop(); }
     }
 
+    // A9.4, sizing: in scale mode Shift + keypad "+" grows the selection by the same amount on each axis; the saved scale
+    // is relative to the asset's original scale (the builder's, here 1 x 1 x 1.25 for the table's 1 1 1).
+    [Fact]
+    public void EditorScaleModeGrowsTheSelectionAndSavesTheScaleRelativeToTheServers() {
+        Engine.Fresh();
+        ArdiStandIn server = Site();
+        try {
+            StartScene(server);
+            EditorMode editor = Camera.main.GetComponent<EditorMode>();
+            Camera.main.GetComponent<VEMouseUI>().Select(Asset(3), "Values", false);
+            editor.SwitchToEditMode();
+            editor.SetMode(EditorMode.EditingMode.Scale);
+            Assert.True(editor.EditorPanelScale.activeSelf && !editor.EditorPanelTranslate.activeSelf);
+            EngineLoop.RunFrames(2);
+            Input.SetKey(KeyCode.LeftShift, true);
+            Input.SetKey(KeyCode.KeypadPlus, true);
+            EngineLoop.RunFrames(60);   // 0.1 a second with Shift, for a second
+            Input.SetKey(KeyCode.KeypadPlus, false);
+            Input.SetKey(KeyCode.LeftShift, false);
+            Assert.Equal("1.1", editor.ScalePanelX.text);
+            Press(KeyCode.KeypadEnter);
+            string[] row = null;
+            Assert.True(EngineLoop.RunUntil(() => {
+                Thread.Sleep(1);
+                row = File.ReadAllLines(Path.Combine(server.Folder, "assets.csv")).FirstOrDefault(l => l.StartsWith("3,"))?.Split(',');
+                return row != null && row.Length == 8 && row[6] != "1 1 1";
+            }, 2000));
+            Assert.Equal(new[] { 1.1f, 1.1f, 1.08f }, row[6].Split(' ').Select(v => (float)System.Math.Round(float.Parse(v, System.Globalization.CultureInfo.InvariantCulture), 3)).ToArray());
+        }
+        finally { server.Stop(); }
+    }
+
     /// <summary>A tree row template as the panels clone it: a button with a "Title" label and an "Icon" expander.</summary>
     static GameObject RowTemplate<TButton>(Transform content) where TButton : Component {
         Image row = Ui<Image>("Row", content);
