@@ -1,9 +1,11 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using ARDI;
 using ArdiServer;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class A3LiveDataTests {
@@ -113,6 +115,51 @@ public class A3LiveDataTests {
         Assert.Equal(Historian.InterHistory.RecordingState.after, history.State);
         Assert.Equal(25f, history.Record.Values[0].Value);
     }
+    // A3.10: the MVX playback on DataCore (beside the DisplayModeBase it switches to differential): R plays the batch's data file
+    // into the mapped properties, a right click on the timeline adds a second cursor and the properties show A minus B.
+    [Fact]
+    public void MvxPlaybackAnimatesTheMappedValuesAndShowsTheDifferenceToASecondCursor() {
+        string folder = Path.Combine(Path.GetTempPath(), "mvx-" + Path.GetRandomFileName()) + Path.DirectorySeparatorChar;
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(folder + "Furnace.bxml", "<view><name>Furnace</name><file>Run7.txt</file><granularity>2</granularity>" +
+            "<mapping from=\"TT101\" to=\"Furnace.Temp\"/></view>");
+        File.WriteAllText(folder + "Run7.txt", "Time\tTT101\n2026-01-05 08:00:00\t20\n2026-01-05 08:00:02\t22\n2026-01-05 08:00:04\t25\n2026-01-05 08:00:06\t30\n");
+        Engine.Fresh(1f);
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        GameObject core = DataCore.GetCore();
+        var furnace = new GameObject("Furnace");   // an asset of the environment
+        furnace.transform.SetParent(new GameObject("Dynamic Object Base").transform);
+        furnace.transform.parent.SetParent(GameObject.Find("Environment").transform);
+        furnace.AddComponent<Identity>().Name = "Furnace";
+        var temp = furnace.AddComponent<SharedVariable>();
+        temp.Name = "Temp"; temp.Value = "0";
+        core.GetComponent<InteractionSystem>().UpdateList();
+        var playback = core.AddComponent<PlaybackUI>();   // its batch and data folder as the scene would set them
+        playback.BatchFile = folder + "Furnace.bxml"; playback.BaseDirectory = folder;
+        EngineLoop.RunFrames(1);
+
+        Input.SetKey(KeyCode.R, true); EngineLoop.RunFrames(1); Input.SetKey(KeyCode.R, false);
+        Assert.Equal(PlaybackUI.HistoryRunMode.normal, playback.HistoryMode);
+        Assert.Equal("22", temp.Value);   // two seconds in
+        EngineLoop.RunFrames(1);
+        Assert.Equal("22", temp.Value);
+        Input.mousePosition = new Vector3(10, Screen.height - 15, 0);   // the start of the timeline
+        Input.SetMouseButton(1, true); EngineLoop.RunFrames(1); Input.SetMouseButton(1, false);
+        Assert.Equal(PlaybackUI.HistoryRunMode.differential, playback.HistoryMode);
+        EngineLoop.RunFrames(1);
+        Assert.Equal("5", temp.Value);   // 25 at five seconds against 20 at one
+        playback.Escaped();
+        Assert.Equal(PlaybackUI.HistoryRunMode.normal, playback.HistoryMode);
+        Assert.False(core.GetComponent<DisplayModeBase>().Differential);
+        Input.SetKey(KeyCode.P, true); EngineLoop.RunFrames(1); Input.SetKey(KeyCode.P, false);   // pause
+        EngineLoop.RunFrames(3);
+        Assert.Equal("25", temp.Value);
+        Input.SetKey(KeyCode.P, true); EngineLoop.RunFrames(1); Input.SetKey(KeyCode.P, false);   // and on again
+        Assert.Equal("30", temp.Value);
+        EngineLoop.RunFrames(3);
+        Assert.Equal(0f, playback.PlaySpeed);   // it stops at the end of the recording
+    }
+
     /// <summary>The Virtual Environment scene with the site's server link on DataCore, as the scene holds it.</summary>
     static ARDIServer Link(ArdiStandIn server) {
         Engine.Fresh(0.1f);
@@ -223,6 +270,129 @@ public class A3LiveDataTests {
             Assert.Equal(1, answer);
             Assert.True(ardi.LoggedIn && ardi.IsAdmin);
             Assert.Contains("/api/asset/info?id=2&apicode=", ardi.Sign("http://x/api/asset/info?id=2"));
+        }
+        finally { server.Stop(); }
+    }
+
+    const string BoilerValues = "asset,property,node,units,min,max\n2,3,measurement,C,0,100\n";
+    const string BoilerLive = "code,value\n2:3:measurement,21.5\n";
+
+    /// <summary>The boiler's temperature bound to the scene's live feed, once it shows the live value.</summary>
+    static SharedVariable LiveBoiler() {
+        var temp = new GameObject("Boiler").AddComponent<SharedVariable>();
+        temp.Name = "Temperature"; temp.Value = "0";
+        DataCore.GetCore().GetComponent<DynamicServerSource>().AddData(temp, "2:3:measurement", false);
+        Assert.True(Until(() => temp.Value == "21.5"));
+        return temp;
+    }
+
+    [Fact]
+    public void TimePanelTravelsToThePickedDayAndShowsTheRangeAndAComparison() {
+        var server = Server(0, "values.csv", BoilerValues, "live.csv", BoilerLive, "history.csv",
+            "code,time,value\n2:3:measurement,2026-01-04 08:00:00,5\n2:3:measurement,2026-01-05 08:00:00,15\n2:3:measurement,2026-01-05 08:01:00,25\n");
+        try {
+            SceneLink(server);
+            var history = DataCore.GetCore().GetComponent<ARDIHistoryPlayback>();
+            SharedVariable temp = LiveBoiler();
+            TimeControlUI panel = TimeControlUI.Instance;
+            DateTime at = new DateTime(2026, 1, 5, 8, 0, 30, DateTimeKind.Utc).ToLocalTime();
+            panel.CurrentDate = new DateTime(at.Year, at.Month, 20, 0, 0, 0);
+            panel.ShowTimeEditor();
+            panel.CalendarBase.GetComponentsInChildren<Text>().First(t => t.text == at.Day.ToString("00")).GetComponent<Button>().onClick.Invoke();
+            panel.SetTime(at.Hour, at.Minute, at.Second);
+            panel.CommitTime();
+            Assert.True(Until(() => history.Status == ARDIHistoryPlayback.HistorianStatus.playback && temp.Value != "21.5"));
+            Assert.Equal(15f, temp.AsFloat);
+            EngineLoop.RunFrames(1);
+            Assert.Equal(at.ToString("HH:mm:ss"), panel.StateText.text);
+
+            panel.JumpTo(at.AddMinutes(-1), at.AddMinutes(1));
+            Assert.Equal(at.AddMinutes(-1), panel.TimeScroller.MinRange);
+            Assert.Contains(at.ToString("dd/MM/yyyy"), panel.SpanTextB.text);
+            DateTime dayBefore = at.AddDays(-1);
+            panel.CompareTo(dayBefore, dayBefore.AddMinutes(2));
+            Assert.True(Until(() => history.ComparisonStatus == ARDIHistoryPlayback.HistorianStatus.playback));
+            Assert.True(DataCore.GetCore().GetComponent<DisplayModeBase>().Differential);
+            EngineLoop.RunFrames(1);
+            Assert.Equal(dayBefore.ToString("dd/MM/yyyy"), panel.ComparisonTimeSubtitle.text);
+        }
+        finally { server.Stop(); }
+    }
+
+    [Fact]
+    public void RecordingWritesTheLiveChangesOfTheSessionAsAnAnimationScript() {
+        var server = Server(0, "values.csv", BoilerValues, "live.csv", BoilerLive);
+        string file = null;
+        try {
+            SceneLink(server);
+            SharedVariable temp = LiveBoiler();
+            var recorder = DataCore.GetCore().GetComponent<DataChangeRecorder>();
+            DataChangeRecorder.BeginSession("Shift");
+            recorder.Recording = true;
+            file = recorder.Filename;
+            server.SetLive("2:3:measurement", "30");
+            Assert.True(Until(() => temp.Value == "30"));
+            recorder.Recording = false;
+            Assert.Matches(@"Recordings[\\/]Shift\d+(_\d+){5}_Live\.script$", file);
+            Assert.Equal("<animatedata asset=\"2\" property=\"3\" value=\"30\" duration=\"1\"/>", File.ReadAllText(file).Trim());
+        }
+        finally {
+            server.Stop();
+            if (file != null) File.Delete(file);
+        }
+    }
+
+    [Fact]
+    public void RecordingOpenedFromAMenuLinkReplaysItsValuesOverTime() {
+        var server = Server(0, "values.csv", BoilerValues, "live.csv", BoilerLive);
+        string file = Path.Combine(Path.GetTempPath(), "rec-" + Path.GetRandomFileName() + ".csv");
+        try {
+            SceneLink(server);
+            SharedVariable temp = LiveBoiler();
+            var history = DataCore.GetCore().GetComponent<ARDIHistoryPlayback>();
+            DateTime t0 = new DateTime(2026, 1, 5, 8, 0, 0);
+            File.WriteAllText(file, t0.ToString("s") + ",2:3:measurement,40\n" + t0.AddSeconds(30).ToString("s") + ",2:3:measurement,50\n"
+                + t0.AddSeconds(60).ToString("s") + ",2:3:measurement,60\n");
+            var link = new GameObject("Recording Link").AddComponent<URLButton>();
+            link.URL = "{" + file;
+            link.OpenURL();
+            Assert.True(Until(() => history.Status == ARDIHistoryPlayback.HistorianStatus.playback && temp.Value == "40"));
+            Assert.Equal(t0.AddSeconds(60), TimeControlUI.Instance.TimeScroller.MaxRange);
+
+            history.Mode = ARDIHistoryPlayback.HistorianMode.playback;
+            history.SetPlaybackSpeed(10);
+            EngineLoop.RunFrames(20);
+            Assert.Equal("40", temp.Value);
+            Assert.True(Until(() => temp.Value == "50"));
+            Assert.InRange(history.CurrentViewTime, t0.AddSeconds(30), t0.AddSeconds(32));
+        }
+        finally {
+            server.Stop();
+            File.Delete(file);
+        }
+    }
+
+    [Fact]
+    public void DateRangePanelPlaysTheOlderHistoriansRangeBackWhileTheLiveFeedWaits() {
+        Func<DateTime, string, string> row = (t, v) => "2:3:measurement," + t.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "," + v + "\n";
+        var server = Server(0, "values.csv", BoilerValues, "live.csv", BoilerLive);
+        try {
+            SceneLink(server);
+            SharedVariable temp = LiveBoiler();
+            GameObject core = DataCore.GetCore();
+            var range = core.GetComponent<DateRangeUI>();
+            range.ShowRangeControl = true;   // MapUI's "Time Travel"
+            range.PlaybackMode();
+            core.GetComponent<HistoryPlayback>().EnableHistorian();
+            EngineLoop.RunFrames(1);
+            DateTime now = DateTime.UtcNow;   // the history around the panel's start (its Start took the time), however long the scene took
+            File.WriteAllText(Path.Combine(server.Folder, "history.csv"), "code,time,value\n" + row(now.AddMinutes(-5), "15") + row(now.AddSeconds(3), "25"));
+            Input.mousePosition = new Vector3(250, Screen.height - 165, 0);   // the panel's GO
+            Input.SetMouseButton(0, true); EngineLoop.RunFrames(1); Input.SetMouseButton(0, false);
+            Assert.True(Until(() => temp.AsFloat >= 15f && temp.AsFloat < 17f));   // from the value in force at the start
+            Assert.False(range.ShowRangeControl);
+            Assert.True(core.GetComponent<DynamicServerSource>().Paused);
+            Assert.True(Until(() => temp.Value == "25"));
         }
         finally { server.Stop(); }
     }

@@ -162,17 +162,21 @@ namespace ArdiServer {
                     case "/api/ve/getscene":
                     case "/api/getvedetail": return Scene(q);
                     case "/api/asset/info": return AssetInfo(q["id"]);
+                    case "/api/getall":
+                    case "/api/getall.php": return GetAll(q["asset"] ?? Rows("artags.csv").Where(r => r[0] == q["artag"]).Select(r => r[1]).FirstOrDefault());
                     case "/api/getverelationships": return Relationships(q["id"], q["individual"] == "true");
                     case "/api/getenvtags": return Response.Text("<tags>" + string.Concat(Rows("tags.csv").Where(r => InEnv(r[0], q["id"])).Select(r => "<tag asset=\"" + r[0] + "\" name=\"" + X(r[1]) + "\"/>")) + "</tags>");
                     case "/api/getenvalerts": return Alerts(q["id"]);
                     case "/api/gethistorybulk": return History(q, false);
                     case "/api/gethistorybulk.php": return History(q, true);
                     case "/api/trackobject": return Track(q);
+                    case "/api/search": return Search(q["q"] ?? "", q["qid"], q["types"] == "1");
                     case "/api/setlocation":
                     case "/api/setlocation.php":
                     case "/api/setarlocation.php": return SetLocation(q);
                     case "/api/ve/pipework": return Pipework(q);
                     case "/api/asset/effects": return Effects(q);
+                    case "/api/ve/getadditionaldata": return AdditionalData(q["propname"]);
                     case "/api/saveconnection": return SaveConnection(q);
                     case "/api/asset/copybehaviours": return CopyBehaviours(q["from"], q["to"]);
                     case "/api/getmaps": return Maps(q["id"]);
@@ -371,6 +375,22 @@ namespace ArdiServer {
             return Response.Text(sb + "</scene>");
         }
 
+        /// <summary>Assets whose name holds the text (fullname: the parent's name before it) and, with types=1, the
+        /// matching tag names as type hits; the client's qid is echoed.</summary>
+        Response Search(string text, string qid, bool types) {
+            var assets = Rows("assets.csv");
+            var sb = new StringBuilder("<results>");
+            if (qid != null) sb.Append("<qid>" + X(qid) + "</qid>");
+            foreach (var a in assets.Where(a => a[1].IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0)) {
+                var parent = assets.FirstOrDefault(p => p[0] == a[7]);
+                sb.Append("<result id=\"" + a[0] + "\" fullname=\"" + X((parent != null ? parent[1] + " " : "") + a[1]) + "\">" + X(a[1]) + "</result>");
+            }
+            if (types)
+                foreach (string tag in Rows("tags.csv").Select(t => t[1]).Distinct().Where(t => t.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0))
+                    sb.Append("<result type=\"type\" id=\"" + X(tag) + "\" fullname=\"" + X(tag) + "\">" + X(tag) + "</result>");
+            return Response.Text(sb + "</results>");
+        }
+
         Response AssetInfo(string id) {
             var live = Live();
             var props = Rows("properties.csv");
@@ -381,6 +401,31 @@ namespace ArdiServer {
                 live.TryGetValue(code, out cur);
                 sb.Append("<property id=\"" + v[1] + "\" name=\"" + X(p != null ? p[1] : v[2]) + "\" type=\"" + X(p != null ? p[2] : "TEXT") + "\"><value live=\"" + X(code) + "\">" + X(cur) + "</value></property>");
             }
+            return Response.Text(sb + "</asset>");
+        }
+
+        // getall: the asset's id, name, equipment tag (tags.csv), its bound values as properties (MEASUREMENT: live value with its
+        // code as `external`, units, min, max), isolation status (isolation.csv asset,status) and child assets as secondaries.
+        Response GetAll(string id) {
+            var a = Rows("assets.csv").FirstOrDefault(r => r[0] == id);
+            if (a == null) return Response.NotFound();
+            var live = Live();
+            var props = Rows("properties.csv");
+            var sb = new StringBuilder("<asset><id>" + X(id) + "</id><name>" + X(a[1]) + "</name><description></description>");
+            var tag = Rows("tags.csv").FirstOrDefault(r => r[0] == id);
+            if (tag != null) sb.Append("<EquipmentTag>" + X(tag[1]) + "</EquipmentTag>");
+            sb.Append("<properties>");
+            foreach (var v in Rows("values.csv").Where(v => v[0] == id)) {
+                var p = props.FirstOrDefault(r => r[0] == v[1]);
+                string code = v[0] + ":" + v[1] + ":" + v[2], cur;
+                live.TryGetValue(code, out cur);
+                sb.Append("<property id=\"" + v[1] + "\" name=\"" + X(p != null ? p[1] : v[2]) + "\" type=\"" + X(p != null ? p[2] : "TEXT") + "\"><measurement external=\""
+                    + X(code) + "\">" + X(cur) + "</measurement><units>" + X(v[3]) + "</units><min>" + X(v[4]) + "</min><max>" + X(v[5]) + "</max></property>");
+            }
+            sb.Append("</properties>");
+            var iso = Rows("isolation.csv").FirstOrDefault(r => r[0] == id);
+            if (iso != null) sb.Append("<isolation><status>" + X(iso[1]) + "</status></isolation>");
+            sb.Append("<secondaries>" + string.Concat(Rows("assets.csv").Where(r => r[7] == id).Select(r => "<asset id=\"" + r[0] + "\" name=\"" + X(r[1]) + "\"/>")) + "</secondaries>");
             return Response.Text(sb + "</asset>");
         }
 
@@ -442,13 +487,17 @@ namespace ArdiServer {
             return Response.Text(sb.ToString(), "text/plain");
         }
 
-        // trackobject: the asset's {id}:13:position history ("x,y,z") as "date TAB x TAB y TAB z" lines.
+        // trackobject: the asset's {id}:13:position history ("x,y,z") as "date TAB x TAB y TAB z" lines, with TAB value
+        // added when an extra property is asked: its {id}:{extra}:measurement sample at or before that time.
         Response Track(Request q) {
             DateTime end = q["end"] != null ? DateTime.ParseExact(q["end"], Stamp, Inv, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal) : DateTime.UtcNow;
             DateTime start = q["start"] != null ? DateTime.ParseExact(q["start"], Stamp, Inv, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal) : end.AddSeconds(-double.Parse(q["span"] ?? "3600", Inv));
             var sb = new StringBuilder();
-            foreach (var x in Samples(q["id"] + ":13:position").Where(x => x.Key >= start && x.Key <= end))
-                sb.Append(x.Key.ToString(Stamp, Inv) + "\t" + x.Value.Replace(",", "\t") + "\n");
+            var extra = Samples(q["id"] + ":" + q["extra"] + ":measurement");
+            foreach (var x in Samples(q["id"] + ":13:position").Where(x => x.Key >= start && x.Key <= end)) {
+                var at = extra.LastOrDefault(e => e.Key <= x.Key);
+                sb.Append(x.Key.ToString(Stamp, Inv) + "\t" + x.Value.Replace(",", "\t") + (at.Value != null ? "\t" + at.Value : "") + "\n");
+            }
             return Response.Text(sb.ToString(), "text/plain");
         }
 
@@ -477,6 +526,17 @@ namespace ArdiServer {
         }
 
         // asset/effects: POST stores the effect and its atr_ attributes in effects/{id}.txt; GET lists them as behaviours.
+        // getadditionaldata: the rows of additional.csv (property,asset,propname,value,units) and vertexvalues.csv
+        // (property,asset,values) of the asked mode, whatever the time asked.
+        Response AdditionalData(string mode) {
+            var sb = new StringBuilder("<additionaldata>");
+            foreach (var r in Rows("additional.csv").Where(r => r[0] == mode))
+                sb.Append("<addproperty asset=\"" + r[1] + "\" propname=\"" + X(r[2]) + "\" value=\"" + X(r[3]) + "\" units=\"" + X(r[4]) + "\"/>");
+            foreach (var r in Rows("vertexvalues.csv").Where(r => r[0] == mode))
+                sb.Append("<content format=\"vertexvalues\" asset=\"" + r[1] + "\">" + X(r[2]) + "</content>");
+            return Response.Text(sb + "</additionaldata>");
+        }
+
         Response Effects(Request q) {
             string f = PathOf("effects/" + q["id"] + ".txt");
             if (q.Method == "POST") {

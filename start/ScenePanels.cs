@@ -1,0 +1,276 @@
+// UI panels of the "Virtual Environment" scene, built in code with the names and parts that their scripts look up
+// (the scene's prefab layout): the selected-asset panel that VEMouseUI clones (NewUIMode) and the popup list menu.
+using UnityEngine;
+using UnityEngine.UI;
+
+public static class ScenePanels {
+    static GameObject Part(string name, Transform parent, float height = 28, bool active = true) {
+        GameObject g = new GameObject(name, typeof(RectTransform));
+        g.transform.SetParent(parent, false);
+        g.GetComponent<RectTransform>().sizeDelta = new Vector2(200, height);
+        g.SetActive(active);
+        return g;
+    }
+
+    /// <summary>A button whose On Click calls a method of a component (as wired in the inspector: copies of the
+    /// object call their own copy of the component).</summary>
+    static void Click(GameObject button, MonoBehaviour target, string method) {
+        button.AddComponent<Button>();
+        PersistentClick call = button.AddComponent<PersistentClick>();
+        call.Target = target;
+        call.Method = method;
+    }
+
+    static Text Label(string name, Transform parent) {
+        return Part(name, parent).AddComponent<Text>();
+    }
+
+    /// <summary>Popup list menu: a panel with a heading and a scrolled list of StyleButton rows (Name text) that press
+    /// back into the menu.</summary>
+    public static PopupListMenu PopupList(string name, Transform parent) {
+        GameObject root = Part(name, parent, 0, false);
+        PopupListMenu menu = root.AddComponent<PopupListMenu>();
+        menu.Canvas = parent.gameObject;
+        menu.Panel = Part("Panel", root.transform, 200);
+        Label("Heading", menu.Panel.transform);
+        menu.ScrollBar = Part("ScrollBar", menu.Panel.transform, 200);
+        menu.ScrollRect = Part("Scroll", menu.Panel.transform, 200).AddComponent<ScrollRect>();
+        GameObject content = Part("Content", menu.ScrollRect.transform, 200);
+        menu.ScrollRect.content = content.GetComponent<RectTransform>();
+        menu.ListItem = Part("StyleButton", content.transform, 28, false);
+        Label("Name", menu.ListItem.transform);
+        PopupMenuButton press = menu.ListItem.AddComponent<PopupMenuButton>();
+        press.Menu = menu;
+        Click(menu.ListItem, press, "ButtonPressed");
+        return menu;
+    }
+
+    /// <summary>A list of the panel (relationships, actions): background, scrollbar and a scroll region holding the
+    /// row template SinglePoint with its PointName (a button with a URLButton) and PointValue.</summary>
+    static GameObject List(string name, Transform parent, bool rowShown = true) {
+        GameObject list = Part(name, parent, 150);
+        Part("Background", list.transform, 150);
+        Part("Scrollbar", list.transform, 150, false);
+        GameObject scroll = Part("ScrollRegion", list.transform, 150);
+        GameObject point = Part("SinglePoint", scroll.transform, 28, rowShown);
+        GameObject pointName = Label("PointName", point.transform).gameObject;
+        URLButton url = pointName.AddComponent<URLButton>();
+        Click(pointName, url, "OpenURL");
+        Label("PointValue", point.transform);
+        return list;
+    }
+
+    /// <summary>The selected-asset panel (NewUIMode) under the overlay canvas, inactive: VEMouseUI clones it for
+    /// each selection.</summary>
+    public static GameObject SelectionPanel(Transform overlay) {
+        GameObject panel = Part("Selection Panel", overlay, 300, false);
+        NewUIMode ui = panel.AddComponent<NewUIMode>();
+        GameObject nameTag = Part("NameTag", panel.transform, 40);
+        Label("AssetName", nameTag.transform);
+        Label("AssetTag", nameTag.transform);
+        Part("ViewOptions", panel.transform);
+
+        ui.Values = List("Values", panel.transform, false);
+        UIVerticalManager rows = ui.Values.AddComponent<UIVerticalManager>();
+        rows.ExpandScroller = NewUIMode.FindAssetNamed("ScrollRegion", ui.Values);
+        rows.ExpandBackground = NewUIMode.FindAssetNamed("Background", ui.Values);
+        Part("Alarm", ui.Values.transform, 28, false);
+        ui.RelList = List("Relationships", panel.transform);
+        ui.Actions = List("Actions", panel.transform);
+        ui.UpDownPopup = Part("UpLocation", panel.transform);
+        Click(ui.UpDownPopup, ui, "UpRelationship");
+        Click(Part("DownLocation", ui.UpDownPopup.transform), ui, "DownRelationship");
+        ui.Options = Part("Options", panel.transform);
+        ui.ListMenu = PopupList("List Menu", panel.transform);
+
+        // Row templates by property type, named as ChangeUIMode looks them up.
+        GameObject templates = Part("Templates", panel.transform, 0, false);
+        ui.Templates = templates.GetComponent<RectTransform>();
+        foreach (string type in new[] { "MEASUREMENT", "STATUS", "ENUM", "LOOKUP", "STATE", "RANGE" }) {
+            GameObject row = Part(type, templates.transform);
+            Label("FieldName", row.transform);
+            Label("Value", row.transform);
+            MoreButton more = Part("MoreButton", row.transform).AddComponent<MoreButton>();
+            more.Popup = ui.ListMenu;
+            Click(more.gameObject, more, "PopupChoices");
+            GameObject lamp = Part("BGImage", row.transform);
+            lamp.AddComponent<Image>();
+            Part("Circle", lamp.transform).AddComponent<Image>();
+        }
+        foreach (string type in new[] { "TEXT", "URL", "ALERT" }) {
+            GameObject row = Part(type, templates.transform);
+            Label("FieldName", row.transform);
+            Label(type == "TEXT" ? "Value" : "Origin", row.transform);
+            URLButton url = Part("URLButton", row.transform).AddComponent<URLButton>();
+            Click(url.gameObject, url, "OpenURL");
+            if (type == "ALERT") row.AddComponent<Animator>();
+        }
+        foreach (string type in new[] { "COLLAPSESECTION", "SECTION", "REFERENCESECTION", "EMPTY" }) {
+            GameObject row = Part(type, templates.transform, 30);
+            Label("Text", row.transform);
+            if (type != "COLLAPSESECTION") continue;
+            CollapsibleSet set = row.AddComponent<CollapsibleSet>();
+            set.ToggleIcon = Part("Icon", row.transform, 10).GetComponent<RectTransform>();
+            set.ToggleIcon.gameObject.AddComponent<Image>();
+            Click(row, set, "Toggle");
+        }
+        return panel;
+    }
+
+    /// <summary>Yes/no confirm popup: a panel with its heading and the two buttons.</summary>
+    public static PopupConfirm Confirm(string name, Transform parent) {
+        GameObject root = Part(name, parent, 0, false);
+        PopupConfirm confirm = root.AddComponent<PopupConfirm>();
+        confirm.Canvas = parent.gameObject;
+        confirm.Panel = Part("Panel", root.transform, 100);
+        Label("Heading", confirm.Panel.transform);
+        Click(Part("Yes", confirm.Panel.transform), confirm, "Commit");
+        Click(Part("No", confirm.Panel.transform), confirm, "Cancel");
+        return confirm;
+    }
+
+    /// <summary>The side panels (ToggleSet) under the overlay, with the search panel ("Search"): its text field, status
+    /// text, the scrolled result list with its row template (a UISearchButton showing Name and FullName) and the
+    /// confirm popup it asks in; the filter list, with the FilterSystem on DataCore that fills it; the settings page.</summary>
+    public static ToggleSet SidePanels(Transform overlay, TimeControlUI time, OptimisedEnvBuild builder, GameObject core, OrbitalCamera orbit) {
+        GameObject root = Part("Side Panels", overlay, 0, false);
+        ToggleSet set = root.AddComponent<ToggleSet>();
+        GameObject panel = Part("Search", root.transform, 400, false);
+        panel.AddComponent<Animator>();
+        SearchUI search = panel.AddComponent<SearchUI>();
+        search.TimeControl = time;
+        search.Builder = builder;
+        search.SearchIn = Part("Search Field", panel.transform).AddComponent<InputField>();
+        search.SearchIn.textComponent = Label("Text", search.SearchIn.transform);
+        search.SearchIn.onValueChanged.AddListener(s => search.Updated());
+        search.SearchAction = Label("Search Action", panel.transform);
+        ScrollRect scroll = Part("ScrollRect", panel.transform, 300).AddComponent<ScrollRect>();
+        scroll.content = Part("Content", scroll.transform, 300).GetComponent<RectTransform>();
+        search.ToDuplicate = Part("Result", scroll.content, 40);
+        Label("Name", search.ToDuplicate.transform);
+        Label("FullName", search.ToDuplicate.transform);
+        search.ToDuplicate.AddComponent<Button>();
+        search.ToDuplicate.AddComponent<UISearchButton>();
+        search.POC = Confirm("Confirm", overlay);
+        set.Items.Add(new ToggleSet.ToggleItem { Name = "Search", Screen = search });
+
+        // The list of active filters (FilterUI: rows of UIFilterButton with FullName) that FilterSystem on DataCore fills.
+        GameObject filters = Part("Filters", root.transform, 300, false);
+        filters.AddComponent<Animator>();
+        FilterUI filterList = filters.AddComponent<FilterUI>();
+        filterList.Toggler = set;
+        ScrollRect filterScroll = Part("ScrollRect", filters.transform, 300).AddComponent<ScrollRect>();
+        filterScroll.content = Part("Content", filterScroll.transform, 300).GetComponent<RectTransform>();
+        filterList.ToDuplicate = Part("Filter", filterScroll.content, 38);
+        Label("FullName", filterList.ToDuplicate.transform);
+        Label("Based On", filterList.ToDuplicate.transform);
+        filterList.ToDuplicate.AddComponent<Button>();
+        filterList.ToDuplicate.AddComponent<UIFilterButton>();
+        FilterSystem filtering = core.AddComponent<FilterSystem>();
+        filtering.FilterUIControl = filters;
+        filtering.Toggler = set;
+        Options(root.transform, core, orbit);
+        root.SetActive(true);
+        return set;
+    }
+
+    /// <summary>The settings page (OptionsPage): its pages, lists, toggles and slider, each calling its handler on change.</summary>
+    static void Options(Transform parent, GameObject core, OrbitalCamera orbit) {
+        GameObject root = Part("Options", parent, 300, false);
+        OptionsPage page = root.AddComponent<OptionsPage>();
+        page.Cam = orbit;
+        page.LODTweaking = core.GetComponent<AdvancedLOD>();
+        page.DisplayControls = Part("Display", root.transform, 200);
+        page.ControlControls = Part("Controls", root.transform, 200, false);
+        page.VoxelControls = Part("Voxels", root.transform, 200, false);
+        System.Func<string, Transform, string[], Dropdown> list = (name, at, options) => {
+            Dropdown d = Part(name, at).AddComponent<Dropdown>();
+            d.AddOptions(new System.Collections.Generic.List<string>(options));
+            return d;
+        };
+        System.Func<string, Transform, Toggle> toggle = (name, at) => Part(name, at).AddComponent<Toggle>();
+        page.ResolutionList = list("Resolution", page.DisplayControls.transform, new string[0]);
+        page.ResolutionList.onValueChanged.AddListener(page.ChangeResolution);
+        page.FullScreenList = list("Full Screen", page.DisplayControls.transform, new[] { "Exclusive", "Borderless", "Windowed" });
+        page.FullScreenList.onValueChanged.AddListener(i => page.ChangeFS());
+        page.Fullscreen = toggle("Fullscreen", page.DisplayControls.transform);
+        page.Fullscreen.onValueChanged.AddListener(page.ChangeMode);
+        page.DetailSlide = Part("Detail", page.DisplayControls.transform).AddComponent<Slider>();
+        page.DetailSlide.onValueChanged.AddListener(page.ChangeDistance);
+        page.NeverDisableAnim = toggle("Always Animate", page.DisplayControls.transform);
+        page.NeverDisableAnim.onValueChanged.AddListener(page.NeverDisable);
+        page.ReloadList = list("Reload", page.DisplayControls.transform, new[] { "Never", "00:30", "01:00", "04:00", "24:00" });
+        page.ReloadList.onValueChanged.AddListener(i => page.SetReloadInterval());
+        page.HWCursor = toggle("Hardware Cursor", page.ControlControls.transform);
+        page.HWCursor.onValueChanged.AddListener(page.ChangeHWCursor);
+        page.InvertY = toggle("Invert Y", page.ControlControls.transform);
+        page.InvertY.onValueChanged.AddListener(page.ChangeYAxis);
+        page.TouchPad = Part("Touch Pad", parent, 100, false);
+        page.TouchOption = toggle("Touch Controls", page.ControlControls.transform);
+        page.TouchOption.onValueChanged.AddListener(b => page.ToggleTouchControls());
+        string[] scales = { "0", "0.1", "0.25", "0.5", "0.75", "1" };
+        page.VoxelMin = list("Voxel Min", page.VoxelControls.transform, scales);
+        page.VoxelMin.onValueChanged.AddListener(page.ChangeVoxelMinimum);
+        page.VoxelMax = list("Voxel Max", page.VoxelControls.transform, scales);
+        page.VoxelMax.onValueChanged.AddListener(page.ChangeVoxelMaximum);
+    }
+
+    /// <summary>The questionnaire (Questionnaire, which the question script steps fill and start) with its choice popup
+    /// (PopupChoice: heading, image heading and image, scrollbar, and the scrolled StyleButton rows that press back).</summary>
+    public static Questionnaire Quiz(Transform overlay) {
+        GameObject root = Part("Questionnaire", overlay, 0, false);
+        Questionnaire quiz = root.AddComponent<Questionnaire>();
+        quiz.Canvas = overlay.gameObject;
+        quiz.Questions = new System.Collections.Generic.List<Questionnaire.Question>();
+        GameObject popup = Part("Choice", root.transform, 0, false);
+        PopupChoice choice = popup.AddComponent<PopupChoice>();
+        quiz.Popup = choice;
+        choice.Canvas = popup;
+        choice.Panel = Part("Panel", popup.transform, 200);
+        Label("Heading", choice.Panel.transform);
+        Label("Image Heading", choice.Panel.transform);
+        choice.Image = Part("Image", choice.Panel.transform);
+        choice.Image.AddComponent<Image>();
+        choice.ScrollBar = Part("ScrollBar", choice.Panel.transform, 200);
+        choice.ScrollBar.AddComponent<Scrollbar>();
+        ScrollRect scroll = Part("Scroll", choice.Panel.transform, 200).AddComponent<ScrollRect>();
+        scroll.content = Part("Content", scroll.transform, 200).GetComponent<RectTransform>();
+        choice.ListItem = Part("StyleButton", scroll.content, 35, false);
+        Label("Name", choice.ListItem.transform);
+        PopupChoiceButton press = choice.ListItem.AddComponent<PopupChoiceButton>();
+        press.Menu = choice;
+        Click(choice.ListItem, press, "ButtonPressed");
+        root.SetActive(true);
+        return quiz;
+    }
+
+    /// <summary>The level panel's list (under its "Level Panel"): the solo and mute button templates that LevelUI copies
+    /// per level, each a LevelUIButton with its image and its text first.</summary>
+    public static void LevelButtons(LevelUI levels) {
+        GameObject list = Part("Levels", levels.transform.Find("Level Panel"), 60);
+        levels.ScrollPanel = list;
+        levels.SoloButton = LevelButton("Solo", list.transform, levels, true);
+        levels.MuteButton = LevelButton("Mute", list.transform, levels, false);
+    }
+
+    static GameObject LevelButton(string name, Transform parent, LevelUI levels, bool solo) {
+        GameObject button = Part(name, parent, 30, false);
+        button.AddComponent<Image>();
+        Label("Text", button.transform);
+        LevelUIButton press = button.AddComponent<LevelUIButton>();
+        press.UI = levels;
+        Click(button, press, solo ? "SoloLevel" : "MuteLevel");
+        return button;
+    }
+}
+
+/// <summary>Stands in for a persistent On Click entry of the scene: the engine keeps such calls on copies of the button,
+/// aimed at the copy's own component, where listeners added in code are not copied.</summary>
+public class PersistentClick : MonoBehaviour {
+    public MonoBehaviour Target;
+    public string Method;
+
+    void Awake() {
+        GetComponent<Button>().onClick.AddListener(() => Target.GetType().GetMethod(Method, System.Type.EmptyTypes).Invoke(Target, null));
+    }
+}
