@@ -57,14 +57,20 @@ namespace ArdiServer {
             if (discovery != null) discovery.Close();
         }
 
-        /// <summary>A free loopback port whose number does not begin with 80 or 443 (see shared/protocols.md 0.1).</summary>
+        /// <summary>A free loopback port whose number does not begin with 80 or 443 (see shared/protocols.md 0.1), with the
+        /// next port (the default data port) free too.</summary>
         public static int FreePort() {
             while (true) {
                 var l = new TcpListener(IPAddress.Loopback, 0);
                 l.Start();
                 int p = ((IPEndPoint)l.LocalEndpoint).Port;
+                bool nextFree = p < 65535;
+                if (nextFree) {
+                    var next = new TcpListener(IPAddress.Loopback, p + 1);
+                    try { next.Start(); next.Stop(); } catch (SocketException) { nextFree = false; }
+                }
                 l.Stop();
-                if (!p.ToString().StartsWith("80") && !p.ToString().StartsWith("443") && !(p + 1).ToString().StartsWith("80")) return p;
+                if (nextFree && !p.ToString().StartsWith("80") && !p.ToString().StartsWith("443") && !(p + 1).ToString().StartsWith("80")) return p;
             }
         }
 
