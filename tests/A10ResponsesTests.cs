@@ -538,6 +538,24 @@ public class A10ResponsesTests {
         Assert.Equal(new Color(1, 1, 1, 0.2f), silo.GetComponent<Renderer>().material.GetColor("_Tint"));
         glass.enabled = false;
         Assert.Equal(shader, silo.GetComponent<Renderer>().material.shader.name);
+
+        // A side-list panel is prioritised while its value is non-zero: hiding it then leaves it on screen.
+        var list = new GameObject("Side List").AddComponent<UIVerticalManager>();
+        list.ExpandScroller = new GameObject("Scroller").AddComponent<RectTransform>().gameObject;
+        list.ExpandBackground = new GameObject("Backing").AddComponent<RectTransform>().gameObject;
+        SharedVariable alert = Variable("Press", "Alert", "0");
+        var panel = new GameObject("Alert Panel").AddComponent<RectTransform>();
+        panel.SetParent(list.transform, false);
+        list.AddElement(panel);
+        panel.gameObject.AddComponent<UIVerticalPriorityResponse>().Manager = list;
+        panel.GetComponent<UIVerticalPriorityResponse>().PropertyName = "Press.Alert";
+        EngineLoop.RunFrames(1);
+        alert.Set("1");
+        list.Hide(panel);
+        Assert.True(panel.gameObject.activeSelf);
+        alert.Set("0");
+        list.Hide(panel);
+        Assert.False(panel.gameObject.activeSelf);
     }
 
     static Color Tint(GameObject g) {
