@@ -800,7 +800,7 @@ public class A10ResponsesTests {
     }
 
     [Fact]
-    public void SwitchAndAppearPlayTheirClipThenToggleTheVariableAndLabel() {
+    public void InteractionsPlayTheirClipOrFadeThenSetTheVariableAndLabel() {
         BusScene();
         SharedVariable power = Variable("Breaker", "Power", "0");
         var sw = power.gameObject.AddComponent<Switch>();
@@ -840,11 +840,24 @@ public class A10ResponsesTests {
         var fade = shift.gameObject.AddComponent<ScreenFade>();
         fade.VariableName = "Shift"; fade.VariableValue = "night"; fade.Black = new Texture2D(2, 2);
         EngineLoop.RunFrames(1);
+        var guard = gate.gameObject.AddComponent<Interlock>();   // a response built on ComplexResponse
+        guard.Conditions = new[] { new InteractionLink { Variable = "Position", Value = "open" } };
+        EngineLoop.RunFrames(1);
+        Assert.False(guard.Ready);
         swing.Interact(null); fade.Interact(null);
         EngineLoop.RunFrames(8);
         Assert.Equal("shut", gate.Value);
         Assert.Equal("day", shift.Value);
         Assert.True(EngineLoop.RunUntil(() => gate.Value == "open" && shift.Value == "night", 30));
+        Assert.True(guard.Ready);   // told when its conditions came to hold
+        Assert.False(guard.isReady());   // never offered as a menu action itself
+        gate.Set("shut");
+        Assert.False(guard.Ready);
+    }
+
+    class Interlock : ComplexResponse {
+        public bool Ready;
+        public override void StatusChanged(bool f) { Ready = f; }
     }
 
     [Fact]
