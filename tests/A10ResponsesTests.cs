@@ -765,6 +765,8 @@ public class A10ResponsesTests {
         var range = level.gameObject.AddComponent<BindingResponse>();
         range.IncomingProperty = "Level"; range.Comp = lamp; range.ComponentProperty = "intensity";
         range.Mode = BindingResponse.BindingMode.range; range.Alpha = 1; range.Beta = 3;
+        var reach = level.gameObject.AddComponent<BindingResponse>();   // direct: (value + alpha) x beta
+        reach.IncomingProperty = "Level"; reach.Comp = lamp; reach.ComponentProperty = "range"; reach.Alpha = 10; reach.Beta = 0.5f;
         TextMesh readout = new GameObject("Readout").AddComponent<TextMesh>();
         var copy = level.gameObject.AddComponent<BindingResponse>();
         copy.IncomingProperty = "Level"; copy.Comp = readout; copy.ComponentProperty = "text";
@@ -788,6 +790,7 @@ public class A10ResponsesTests {
         level.Set("150"); state.Set("3"); gear.Set("4");
         EngineLoop.RunFrames(1);
         Assert.Equal(2.5f, lamp.intensity, 4);
+        Assert.Equal(80f, lamp.range, 4);
         Assert.Equal("150", readout.text);
         Assert.Equal(1f, shake.amount);
         Assert.Equal(20f, fan.speed);
