@@ -525,7 +525,7 @@ public class A10ResponsesTests {
         tint.FlashRate = 2; tint.ColourA = Color.yellow; tint.ColourB = Color.blue;
         conveyor.SetActive(true);
         GameObject silo = Variable("Silo", "Fill", "0").gameObject;
-        string shader = silo.GetComponent<Renderer>().material.shader.name;
+        silo.GetComponent<Renderer>().material.shader = Shader.Find("ARDI/Asset");   // the environment's asset shader
         var glass = silo.AddComponent<TranslucentResponse>();
         EngineLoop.RunFrames(1);
         kiln.Set("60");
@@ -534,10 +534,11 @@ public class A10ResponsesTests {
         Assert.Equal(Color.yellow, first);
         Assert.Equal(Color.blue, Tint(conveyor));
         Assert.Equal(Color.magenta, Tint(kiln.gameObject));
-        Assert.Equal(Resources.Load<Material>("Materials/TranslucentAsset").shader.name, silo.GetComponent<Renderer>().material.shader.name);
+        Assert.Same(Resources.Load<Material>("Materials/TranslucentAsset").shader, silo.GetComponent<Renderer>().material.shader);
+        Assert.Equal("ARDI/Asset", silo.GetComponent<OriginalMaterial>().OriginalShader.name);
         Assert.Equal(new Color(1, 1, 1, 0.2f), silo.GetComponent<Renderer>().material.GetColor("_Tint"));
         glass.enabled = false;
-        Assert.Equal(shader, silo.GetComponent<Renderer>().material.shader.name);
+        Assert.Equal("ARDI/Asset", silo.GetComponent<Renderer>().material.shader.name);
 
         // A side-list panel is prioritised while its value is non-zero: hiding it then leaves it on screen.
         var list = new GameObject("Side List").AddComponent<UIVerticalManager>();
