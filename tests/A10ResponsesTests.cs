@@ -525,7 +525,7 @@ public class A10ResponsesTests {
         tint.FlashRate = 2; tint.ColourA = Color.yellow; tint.ColourB = Color.blue;
         conveyor.SetActive(true);
         GameObject silo = Variable("Silo", "Fill", "0").gameObject;
-        string shader = silo.GetComponent<Renderer>().material.shader.name;
+        silo.GetComponent<Renderer>().material.shader = Shader.Find("ARDI/Asset");   // the environment's asset shader
         var glass = silo.AddComponent<TranslucentResponse>();
         EngineLoop.RunFrames(1);
         kiln.Set("60");
@@ -534,10 +534,29 @@ public class A10ResponsesTests {
         Assert.Equal(Color.yellow, first);
         Assert.Equal(Color.blue, Tint(conveyor));
         Assert.Equal(Color.magenta, Tint(kiln.gameObject));
-        Assert.Equal(Resources.Load<Material>("Materials/TranslucentAsset").shader.name, silo.GetComponent<Renderer>().material.shader.name);
+        Assert.Same(Resources.Load<Material>("Materials/TranslucentAsset").shader, silo.GetComponent<Renderer>().material.shader);
+        Assert.Equal("ARDI/Asset", silo.GetComponent<OriginalMaterial>().OriginalShader.name);
         Assert.Equal(new Color(1, 1, 1, 0.2f), silo.GetComponent<Renderer>().material.GetColor("_Tint"));
         glass.enabled = false;
-        Assert.Equal(shader, silo.GetComponent<Renderer>().material.shader.name);
+        Assert.Equal("ARDI/Asset", silo.GetComponent<Renderer>().material.shader.name);
+
+        // A side-list panel is prioritised while its value is non-zero: hiding it then leaves it on screen.
+        var list = new GameObject("Side List").AddComponent<UIVerticalManager>();
+        list.ExpandScroller = new GameObject("Scroller").AddComponent<RectTransform>().gameObject;
+        list.ExpandBackground = new GameObject("Backing").AddComponent<RectTransform>().gameObject;
+        SharedVariable alert = Variable("Press", "Alert", "0");
+        var panel = new GameObject("Alert Panel").AddComponent<RectTransform>();
+        panel.SetParent(list.transform, false);
+        list.AddElement(panel);
+        panel.gameObject.AddComponent<UIVerticalPriorityResponse>().Manager = list;
+        panel.GetComponent<UIVerticalPriorityResponse>().PropertyName = "Press.Alert";
+        EngineLoop.RunFrames(1);
+        alert.Set("1");
+        list.Hide(panel);
+        Assert.True(panel.gameObject.activeSelf);
+        alert.Set("0");
+        list.Hide(panel);
+        Assert.False(panel.gameObject.activeSelf);
     }
 
     static Color Tint(GameObject g) {
@@ -747,6 +766,8 @@ public class A10ResponsesTests {
         var range = level.gameObject.AddComponent<BindingResponse>();
         range.IncomingProperty = "Level"; range.Comp = lamp; range.ComponentProperty = "intensity";
         range.Mode = BindingResponse.BindingMode.range; range.Alpha = 1; range.Beta = 3;
+        var reach = level.gameObject.AddComponent<BindingResponse>();   // direct: (value + alpha) x beta
+        reach.IncomingProperty = "Level"; reach.Comp = lamp; reach.ComponentProperty = "range"; reach.Alpha = 10; reach.Beta = 0.5f;
         TextMesh readout = new GameObject("Readout").AddComponent<TextMesh>();
         var copy = level.gameObject.AddComponent<BindingResponse>();
         copy.IncomingProperty = "Level"; copy.Comp = readout; copy.ComponentProperty = "text";
@@ -770,6 +791,7 @@ public class A10ResponsesTests {
         level.Set("150"); state.Set("3"); gear.Set("4");
         EngineLoop.RunFrames(1);
         Assert.Equal(2.5f, lamp.intensity, 4);
+        Assert.Equal(80f, lamp.range, 4);
         Assert.Equal("150", readout.text);
         Assert.Equal(1f, shake.amount);
         Assert.Equal(20f, fan.speed);
@@ -782,7 +804,7 @@ public class A10ResponsesTests {
     }
 
     [Fact]
-    public void SwitchAndAppearPlayTheirClipThenToggleTheVariableAndLabel() {
+    public void InteractionsPlayTheirClipOrFadeThenSetTheVariableAndLabel() {
         BusScene();
         SharedVariable power = Variable("Breaker", "Power", "0");
         var sw = power.gameObject.AddComponent<Switch>();
@@ -822,11 +844,24 @@ public class A10ResponsesTests {
         var fade = shift.gameObject.AddComponent<ScreenFade>();
         fade.VariableName = "Shift"; fade.VariableValue = "night"; fade.Black = new Texture2D(2, 2);
         EngineLoop.RunFrames(1);
+        var guard = gate.gameObject.AddComponent<Interlock>();   // a response built on ComplexResponse
+        guard.Conditions = new[] { new InteractionLink { Variable = "Position", Value = "open" } };
+        EngineLoop.RunFrames(1);
+        Assert.False(guard.Ready);
         swing.Interact(null); fade.Interact(null);
         EngineLoop.RunFrames(8);
         Assert.Equal("shut", gate.Value);
         Assert.Equal("day", shift.Value);
         Assert.True(EngineLoop.RunUntil(() => gate.Value == "open" && shift.Value == "night", 30));
+        Assert.True(guard.Ready);   // told when its conditions came to hold
+        Assert.False(guard.isReady());   // never offered as a menu action itself
+        gate.Set("shut");
+        Assert.False(guard.Ready);
+    }
+
+    class Interlock : ComplexResponse {
+        public bool Ready;
+        public override void StatusChanged(bool f) { Ready = f; }
     }
 
     [Fact]
