@@ -262,6 +262,23 @@ public static class ScenePanels {
         Click(button, press, solo ? "SoloLevel" : "MuteLevel");
         return button;
     }
+
+    /// <summary>The script caption panel (ScriptSystemNewUI on DataCore, where the steps find it): the caption panel with
+    /// its little and big texts, Next and Cancel, the media panel with its player, and the fade-to image on its own canvas.</summary>
+    public static void ScriptCaptions(ScriptSystemNewUI ui, Transform overlay) {
+        ui.UI = Part("ScriptUI", overlay, 0, false);   // the name Scenario finds it by
+        ui.UI.AddComponent<Animator>();
+        ui.UI.AddComponent<Image>();
+        ui.Caption = Label("Caption", ui.UI.transform);
+        ui.BigCaption = Label("Big Caption", ui.UI.transform);
+        ui.Next = Part("Next", ui.UI.transform);
+        ui.Next.AddComponent<Image>();
+        ui.Cancel = Part("Cancel", ui.UI.transform);
+        ui.ScriptImagePanel = Part("Script Image Panel", overlay, 0);
+        ui.ScriptImagePanel.AddComponent<Animator>();
+        Part("Player", ui.ScriptImagePanel.transform).AddComponent<UniversalMediaPlayer>();
+        ui.FadeTo = Part("Fade To", new GameObject("Fade Canvas", typeof(RectTransform)).transform).AddComponent<Image>();
+    }
 }
 
 /// <summary>Stands in for a persistent On Click entry of the scene: the engine keeps such calls on copies of the button,

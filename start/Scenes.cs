@@ -303,7 +303,7 @@ public static class Scenes {
         relationships.PointMaterial = new Material(Shader.Find("Standard"));
         core.AddComponent<PropertyFlowManager>();
         core.AddComponent<PropertyDisplay>().Overlay = pointers;
-        core.AddComponent<ScriptSystemNewUI>();
+        ScenePanels.ScriptCaptions(core.AddComponent<ScriptSystemNewUI>(), overlay);
         core.AddComponent<ScriptQueue>();   // scripts queued from other threads, the tutorial and shares run here (static Instance)
         core.AddComponent<CameraSystem>().ConnectString = "";
         core.AddComponent<AdvancedLOD>();

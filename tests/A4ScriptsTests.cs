@@ -7,22 +7,7 @@ public class A4ScriptsTests {
     static ScriptSystemNewUI ScriptPanel() {
         Engine.Fresh();
         EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
-        ScriptSystemNewUI ui = DataCore.GetCore().GetComponent<ScriptSystemNewUI>();   // the scene's caption panel, configured here
-        ui.UI = new GameObject("ScriptUI");
-        ui.UI.AddComponent<Animator>();
-        ui.UI.AddComponent<Image>();
-        ui.Caption = new GameObject("Caption").AddComponent<Text>();
-        ui.BigCaption = new GameObject("BigCaption").AddComponent<Text>();
-        ui.Next = new GameObject("Next");
-        ui.Next.AddComponent<Image>();
-        ui.Cancel = new GameObject("Cancel");
-        ui.Cancel.AddComponent<RectTransform>();
-        ui.ScriptImagePanel = new GameObject("ScriptImagePanel");
-        ui.ScriptImagePanel.AddComponent<Animator>();
-        new GameObject("Player").AddComponent<UniversalMediaPlayer>().transform.SetParent(ui.ScriptImagePanel.transform);
-        ui.FadeTo = new GameObject("FadeTo").AddComponent<Image>();
-        ui.FadeTo.transform.SetParent(new GameObject("FadeCanvas").transform);
-        ui.UI.SetActive(false);
+        ScriptSystemNewUI ui = DataCore.GetCore().GetComponent<ScriptSystemNewUI>();   // the scene's caption panel
         GameObject env = GameObject.Find("Environment");     // the scene's environment builder, its loading from ARDI left off
         OptimisedEnvBuild.Bob = env.GetComponent<OptimisedEnvBuild>();
         OptimisedEnvBuild.Bob.enabled = false;
