@@ -170,8 +170,39 @@ public static class ScenePanels {
         filtering.FilterUIControl = filters;
         filtering.Toggler = set;
         Options(root.transform, core, orbit);
+        PlayList(builder.UIPlayList, set, time, builder);
         root.SetActive(true);
         return set;
+    }
+
+    /// <summary>The play list panel (the builder's PlayUI) among the side panels ("Play List"): mode buttons, search
+    /// field, the scrolled rows (media row: FullName and Icon; time/event row: FullName and Timespan, both UIPlayButtons)
+    /// and the list menu it offers event actions in.</summary>
+    static void PlayList(PlayUI play, ToggleSet set, TimeControlUI time, OptimisedEnvBuild builder) {
+        GameObject panel = play.gameObject;
+        panel.AddComponent<RectTransform>();
+        panel.transform.SetParent(set.transform, false);
+        panel.AddComponent<Animator>();
+        play.TimeControl = time;
+        play.Builder = builder;
+        play.MediaButton = Part("Media", panel.transform);
+        play.TimeButton = Part("Times", panel.transform);
+        play.EventButton = Part("Events", panel.transform);
+        foreach (GameObject b in new[] { play.MediaButton, play.TimeButton, play.EventButton }) b.AddComponent<Image>();
+        play.SearchIn = Part("Search Field", panel.transform).AddComponent<InputField>();
+        play.SearchIn.textComponent = Label("Text", play.SearchIn.transform);
+        play.SearchIn.onValueChanged.AddListener(t => play.Updated());
+        ScrollRect scroll = Part("ScrollRect", panel.transform, 300).AddComponent<ScrollRect>();
+        scroll.content = Part("Content", scroll.transform, 300).GetComponent<RectTransform>();
+        play.VMButton = Part("Media Row", scroll.content, 35, false);
+        Label("FullName", play.VMButton.transform);
+        Part("Icon", play.VMButton.transform).AddComponent<Image>();
+        play.TimeFrameButton = Part("Time Row", scroll.content, 55, false);
+        Label("FullName", play.TimeFrameButton.transform);
+        Label("Timespan", play.TimeFrameButton.transform);
+        foreach (GameObject row in new[] { play.VMButton, play.TimeFrameButton }) { row.AddComponent<Button>(); row.AddComponent<UIPlayButton>(); }
+        play.PopupUI = PopupList("Event Menu", set.transform);
+        set.Items.Add(new ToggleSet.ToggleItem { Name = "Play List", Screen = play });
     }
 
     /// <summary>The settings page (OptionsPage): its pages, lists, toggles and slider, each calling its handler on change.</summary>

@@ -466,4 +466,40 @@ public class A9UITests {
         Assert.Equal("V2", script.Properties["q1"]);
         Assert.False(Questionnaire.Running);
     }
+
+    // A9.11: the play list panel lists the playlist and the server's recent events; a web link plays by opening it, an
+    // event offers to change or compare to its time, and a search asks the server for matching events.
+    [Fact]
+    public void PlayListPlaysItemsAndListsAndSearchesEvents() {
+        Engine.Fresh(0.1f);
+        ArdiStandIn server = StartWithSampleSite();
+        try {
+            PlayUI play = ToggleSet.Instance.GetComponentInChildren<PlayUI>(true);
+            play.Playlist.Add(new PlayUI.PlayListItem { Name = "Pump manual", File = "http://127.0.0.1/manual.pdf", ItemType = PlayUI.PlayListItem.PlayListItemType.WebLink });
+            ToggleSet.SetScreen("Play List");
+            EngineLoop.RunFrames(2);   // the rows start, wiring their buttons
+            UIPlayButton[] rows = play.GetComponentsInChildren<UIPlayButton>();
+            Assert.Equal(new[] { "Pump manual" }, rows.Select(r => Named(r.gameObject, "FullName").text).ToArray());
+            using (var log = new Log()) {
+                rows[0].GetComponent<Button>().onClick.Invoke();
+                Assert.Contains("OpenURL: http://127.0.0.1/manual.pdf", log.Lines);
+            }
+
+            play.ChangeMode("Event");
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return play.GetComponentsInChildren<UIPlayButton>().Length == 2; }, 200));
+            EngineLoop.RunFrames(2);
+            rows = play.GetComponentsInChildren<UIPlayButton>();
+            Assert.Equal(new[] { "Pump trip", "Shift change" }, rows.Select(r => Named(r.gameObject, "FullName").text).ToArray());
+            Assert.Equal(new System.DateTime(2026, 1, 5, 10, 0, 0, System.DateTimeKind.Utc).ToLocalTime().ToString("dd MMM HH:mm:ss"), Named(rows[0].gameObject, "Timespan").text);
+            EngineLoop.Post(() => rows[0].GetComponent<Button>().onClick.Invoke());
+            EngineLoop.Step();
+            Assert.True(play.PopupUI.gameObject.activeSelf);
+            Assert.Equal(new[] { "Change To...", "Compare To...", "Cancel" }, play.PopupUI.Items);
+
+            play.SearchIn.text = "shift";
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); rows = play.GetComponentsInChildren<UIPlayButton>(); return rows.Length == 1; }, 200));
+            Assert.Equal("Shift change", Named(rows[0].gameObject, "FullName").text);
+        }
+        finally { server.Stop(); }
+    }
 }

@@ -174,6 +174,12 @@ namespace ArdiServer {
                     string[] p = q.Path.Split('/');
                     return FileReply(PathOf("skins/" + p[4] + "/" + p[5]), "image/png");
                 }
+                // Recent events, or those whose name holds q (the client asks /api/event/search&q=..., read as a query).
+                if (q.Path == "/api/event/recent" || q.Path == "/api/event/search") {
+                    string text = q["q"] ?? "";
+                    return Response.Text("<events>" + string.Concat(Rows("events.csv").Where(e => e[0].IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0)
+                        .Select(e => "<event name=\"" + X(e[0]) + "\" start=\"" + X(e[1]) + "\" end=\"" + X(e[2]) + "\"/>")) + "</events>");
+                }
                 return Response.NotFound();
             }
         }
