@@ -275,6 +275,37 @@ public static class ScenePanels {
         return quiz;
     }
 
+    /// <summary>The visual options toolbar (IconToolbar): its toggle strip of voxel, bar chart, change monitor,
+    /// picture-in-picture and alarm buttons with the help text, and the change monitor (ChangeOverlay, off) it switches.</summary>
+    public static IconToolbar Toolbar(Transform overlay, DisplayModeBase modes, PointerOverlayUI pointers, DynamicServerSource live) {
+        GameObject root = Part("Visual Options", overlay, 40, false);
+        IconToolbar toolbar = root.AddComponent<IconToolbar>();
+        toolbar.DMB = modes;
+        toolbar.Pointers = pointers;
+        GameObject strip = Part("Options Strip", overlay, 50, false);
+        System.Func<string, string, Image> icon = (name, method) => {
+            GameObject b = Part(name, strip.transform);
+            Click(b, toolbar, method);
+            return b.AddComponent<Image>();
+        };
+        toolbar.ToggleVoxel = icon("Voxel", "Voxel");
+        toolbar.ToggleBarChart = icon("Bar Chart", "Indicators");
+        toolbar.ToggleChanceNotice = icon("Change Monitor", "ChangeMonitor");
+        toolbar.TogglePictureInPicture = icon("Picture In Picture", "PictureInPicture");
+        toolbar.ToggleAlarms = icon("Alarms", "Alarms");
+        toolbar.HelpText = Label("Help", strip.transform);
+        GameObject monitor = Part("Change Monitor", overlay, 0, false);
+        ChangeOverlay changes = monitor.AddComponent<ChangeOverlay>();
+        changes.enabled = false;
+        changes.LiveSource = live;
+        changes.ToggleButton = toolbar.ToggleChanceNotice;
+        toolbar.Changes = changes;
+        monitor.SetActive(true);
+        Click(root, toolbar, "Toggle");
+        root.SetActive(true);
+        return toolbar;
+    }
+
     /// <summary>The level panel's list (under its "Level Panel"): the solo and mute button templates that LevelUI copies
     /// per level, each a LevelUIButton with its image and its text first.</summary>
     public static void LevelButtons(LevelUI levels) {

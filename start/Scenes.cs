@@ -146,6 +146,7 @@ public static class Scenes {
         events.AddComponent<UnityEngine.EventSystems.StandaloneInputModule>();
         ScenePanels.Quiz(overlay);   // the questionnaire the question script steps fill, with its choice popup
         ScenePanels.SidePanels(overlay, timeControl, builder, core, orbit);   // side panels (ToggleSet): asset search, filters (FilterSystem on DataCore), settings
+        ScenePanels.Toolbar(overlay, modes, pointers, dss);   // the visual options toolbar (IconToolbar) and its change monitor
 
         GameObject igloo = Prepare("Igloo");
         igloo.AddComponent<IglooOSC>();

@@ -49,7 +49,7 @@ public class A4ScriptsTests {
         popup.Panel = Part<RectTransform>("Panel", popup.Canvas).gameObject;
         ScrollRect list = Part<ScrollRect>("List", popup.Panel);
         popup.ListItem = Part<Button>("StyleButton", list.gameObject).gameObject;
-        popup.ListItem.AddComponent<PopupMenuButton>();
+        popup.ListItem.AddComponent<PopupChoiceButton>();
         Part<Text>("Name", popup.ListItem);
         popup.ScrollBar = Part<Scrollbar>("ScrollBar", popup.Panel).gameObject;
         return popup;

@@ -502,4 +502,27 @@ public class A9UITests {
         }
         finally { server.Stop(); }
     }
+
+    // A9.8: the visual options toolbar: a script sets an option through it; its toggle shows the strip, whose buttons
+    // toggle the alarm pointers and the change monitor.
+    [Fact]
+    public void VisualOptionsToolbarSetsAndTogglesOptions() {
+        Engine.Fresh(0.1f);
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        EngineLoop.Step();
+        IconToolbar toolbar = IconToolbar.Instance;
+        ScriptSystem2.Run(DataCore.GetCore(), "<script><setoption option='voxel' mode='true'/></script>", "");
+        EngineLoop.Step();
+        Assert.True(toolbar.DMB.Voxelise && IconToolbar.GetOption("voxel"));
+        Assert.Equal(Color.green, toolbar.ToggleVoxel.color);
+
+        toolbar.GetComponent<Button>().onClick.Invoke();   // the toolbar's toggle shows its strip of option buttons
+        Assert.True(toolbar.ToggleVoxel.transform.parent.gameObject.activeSelf);
+        bool alarms = IconToolbar.GetOption("alarm");
+        toolbar.ToggleAlarms.GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(!alarms, IconToolbar.GetOption("alarm"));
+        toolbar.ToggleChanceNotice.GetComponent<Button>().onClick.Invoke();
+        Assert.True(IconToolbar.GetOption("change"));
+        Assert.Equal(Color.green, toolbar.ToggleChanceNotice.color);
+    }
 }
