@@ -1,12 +1,152 @@
 // The scenes that the code loads by name, built in code as the scene holds them: the "DataCore" object carrying the
-// managers that the code fetches through DataCore.GetCore().GetComponent<...>(), and the main camera.
+// managers that the code fetches through DataCore.GetCore().GetComponent<...>(), and the main camera. Also the two
+// scenes a launcher opens instead (Program --scene): the navigator (server, site and environment choice) and the
+// model tweaker.
 using UnityEngine;
+using UnityEngine.UI;
 
 public static class Scenes {
     public const string VirtualEnvironment = "Virtual Environment";
 
+    /// <summary>The navigator's first page: pick a server, a site and an environment (no scene of the code loads it by name).</summary>
+    public const string ServerChoice = "Server Choice";
+
+    /// <summary>The model binding editor (ModelTweakClicker), opened on InterScene's server and FocusAsset.</summary>
+    public const string ModelTweaker = "Model Tweaker";
+
     public static void Register() {
         EngineLoop.RegisterScene(VirtualEnvironment, BuildVirtualEnvironment);
+        EngineLoop.RegisterScene(ServerChoice, BuildServerChoice);
+        EngineLoop.RegisterScene(ModelTweaker, BuildModelTweaker);
+    }
+
+    /// <summary>A property row template of the tweaker's adjustment list: titles, the value control, and the bind buttons.</summary>
+    static GameObject AdjustRow(string name, Transform region) {
+        Image row = UiPart<Image>(name, region, false);
+        row.GetComponent<RectTransform>().sizeDelta = new Vector2(300, 40);
+        UiPart<Text>("AssetTitle", row.transform);
+        UiPart<Text>("PropertyTitle", row.transform);
+        UiPart<Button>("DisplayButton", row.transform);
+        UiPart<Button>("AddButton", row.transform);
+        return row.gameObject;
+    }
+
+    /// <summary>The tweaker's scene: the clicker on DataCore (its test variables are DataCore's, which its bindings read)
+    /// with the interaction system, the camera, and the property adjustment list with its row templates.</summary>
+    public static void BuildModelTweaker() {
+        GameObject camera = Prepare("Main Camera", "MainCamera");
+        camera.AddComponent<Camera>();
+        camera.transform.position = new Vector3(0, 0, -20);
+        GameObject core = Prepare("DataCore");
+        core.AddComponent<DataCore>();
+        core.AddComponent<ControlSystem>();
+        core.AddComponent<InteractionSystem>();
+        ModelTweakClicker clicker = core.AddComponent<ModelTweakClicker>();
+        clicker.AssetMaterial = new Material(Shader.Find("Standard"));
+        clicker.HolographicMaterial = new Material(Shader.Find("Standard"));
+        GameObject canvas = Prepare("Tweaker Canvas");
+        canvas.AddComponent<Canvas>();
+        RectTransform panel = canvas.AddComponent<RectTransform>();
+        clicker.AssetNameDropdown = UiPart<Dropdown>("Asset Name", panel);
+        clicker.AssetNameDropdown.itemText = UiPart<Text>("Label", clicker.AssetNameDropdown.transform);
+        clicker.PropAdjust_Region = UiPart<RectTransform>("Adjustments", panel).gameObject;
+        clicker.PropAdjust_Analogue = AdjustRow("Analogue", clicker.PropAdjust_Region.transform);
+        UiPart<Slider>("Value", clicker.PropAdjust_Analogue.transform);
+        clicker.PropAdjust_Digital = AdjustRow("Digital", clicker.PropAdjust_Region.transform);
+        UiPart<Text>("ZeroText", clicker.PropAdjust_Digital.transform);
+        UiPart<Text>("OneText", clicker.PropAdjust_Digital.transform);
+        UiPart<Button>("Zero", clicker.PropAdjust_Digital.transform);
+        UiPart<Button>("One", clicker.PropAdjust_Digital.transform);
+        clicker.PropAdjust_Enum = AdjustRow("Enum", clicker.PropAdjust_Region.transform);
+        UiPart<Dropdown>("Value", clicker.PropAdjust_Enum.transform);
+
+        GameObject events = Prepare("EventSystem");
+        events.AddComponent<UnityEngine.EventSystems.EventSystem>();
+        events.AddComponent<UnityEngine.EventSystems.StandaloneInputModule>();
+        camera.SetActive(true);
+        canvas.SetActive(true);
+        core.SetActive(true);
+        events.SetActive(true);
+    }
+
+    /// <summary>A list page: a scrolled list holding a row template (a button with a label) that the page clones per item.</summary>
+    static GameObject ListRow<T>(Transform page, out GameObject list) where T : Component {
+        list = UiPart<RectTransform>("List", UiPart<ScrollRect>("Scroll", page).transform).gameObject;
+        Button row = UiPart<Button>("Row", list.transform);
+        row.gameObject.AddComponent<T>();
+        UiPart<Text>("Label", row.transform);
+        return row.gameObject;
+    }
+
+    /// <summary>The list of known servers (each with a delete button), which the server link names the servers in.</summary>
+    static ServerBrowser ServerList(RectTransform pages, ARDIServer server) {
+        ServerBrowser servers = UiPart<ServerBrowser>("Server List", pages);
+        servers.ServerButton = ListRow<UIServerButton>(servers.transform, out servers.ServerList);
+        servers.DeleteButton = UiPart<Button>("Delete", servers.ServerList.transform).gameObject;
+        servers.DeleteButton.AddComponent<UIServerButton>();
+        servers.AddButton = UiPart<Button>("Add", servers.transform).gameObject;
+        servers.SubScreens = new System.Collections.Generic.List<GameObject>();
+        server.Browser = servers;
+        return servers;
+    }
+
+    /// <summary>The navigator's pages as its scene holds them: the server list with its add page, the connection status,
+    /// the site list and the environment list, around the server link on DataCore. Choosing an environment loads
+    /// "Virtual Environment" with the choice handed on through InterScene.</summary>
+    public static void BuildServerChoice() {
+        GameObject camera = Prepare("Main Camera", "MainCamera");
+        camera.AddComponent<Camera>();
+        GameObject core = Prepare("DataCore");
+        core.AddComponent<DataCore>();
+        core.AddComponent<ControlSystem>();
+        core.AddComponent<CameraSystem>().ConnectString = "";
+        ARDIServer server = core.AddComponent<ARDIServer>();
+        server.UnlicensedIndicator = Prepare("Unlicensed Indicator");
+        server.ButtonAnimator = Prepare("Server Button").AddComponent<Animator>();
+        server.AccessDenied = Prepare("Access Denied").AddComponent<ADeniedUI>();
+
+        GameObject canvas = Prepare("Navigator Canvas");
+        canvas.AddComponent<Canvas>();
+        RectTransform pages = canvas.AddComponent<RectTransform>();
+        ServerBrowser servers = ServerList(pages, server);
+        ServerCreator creator = UiPart<ServerCreator>("Add Server", pages, false);
+        creator.URL = UiPart<Text>("Address", creator.transform);
+        creator.Username = UiPart<Text>("User", creator.transform);
+        creator.Password = UiPart<InputField>("Password", creator.transform);
+        servers.AddServerUI = creator.gameObject;
+        SiteBrowser sites = UiPart<SiteBrowser>("Site List", pages, false);
+        sites.ServerButton = ListRow<UISiteButton>(sites.transform, out sites.ServerList);
+        AssetBrowser environments = UiPart<AssetBrowser>("Environment List", pages, false);
+        environments.AssetButton = ListRow<UIAssetButton>(environments.transform, out environments.AssetList);
+        environments.ServerBrowse = servers;
+        ConnectionDetails status = UiPart<ConnectionDetails>("Connection", pages);
+        status.Status = UiPart<Text>("Status", status.transform);
+        status.BlockoutObject = UiPart<Image>("Blockout", status.transform, false).gameObject;
+        status.PercPanel = UiPart<RectTransform>("Progress", status.transform);
+        status.ServerList = servers;
+        status.SiteList = sites;
+        status.ServerButton = UiPart<UITransition>("Servers Button", pages);
+        sites.StatusUI = environments.StatusUI = servers.StatusUI = creator.ServerSearch = status;
+        // The version corner: this build, and a "new version" link when the server offers a newer one.
+        ServerStatus version = UiPart<ServerStatus>("Version", pages);
+        UiPart<RectTransform>("Panel", version.transform);
+        version.VersionText = UiPart<Text>("Version Text", version.transform);
+        version.ClientName = "Navigator";
+        version.Version = "1.1";
+        version.BuildNo = 110;
+        version.NewVersion = UiPart<Button>("New Version", version.transform, false).gameObject;
+        version.NewVersion.AddComponent<URLButton>();
+        version.ServerList = servers;
+        version.ConDetails = status;
+        environments.gameObject.SetActive(true);   // it watches the link from the start and opens when a choice is needed
+
+        GameObject events = Prepare("EventSystem");
+        events.AddComponent<UnityEngine.EventSystems.EventSystem>();
+        events.AddComponent<UnityEngine.EventSystems.StandaloneInputModule>();
+        camera.SetActive(true);
+        core.SetActive(true);
+        canvas.SetActive(true);
+        events.SetActive(true);
     }
 
     /// <summary>Creates an inactive object, so that its components' fields are set before Awake, as a scene loads them.</summary>
@@ -70,8 +210,47 @@ public static class Scenes {
         modes.Legends = new DisplayModeLegend[0];
         modes.DefaultVariableMaterial = new Material(Shader.Find("Standard"));
         modes.DefaultDiscreteMaterial = new Material(Shader.Find("Standard"));
+        modes.OtherMaterial = new Material(Shader.Find("Standard"));   // faded look of the objects a mode leaves out (scene art)
+        modes.CutLights = new GameObject[0];   // lights a faded scene turns off: none here
+        modes.Differential = false;   // the live view; a review comparison (DateRangeUI) turns it on
+        modes.VertexValueMaterial = new Material(Shader.Find("Standard"));   // looks of meshes coloured per vertex by historical data (scene art)
+        modes.TranslucentVertexValueMaterial = new Material(Shader.Find("Standard"));
+        modes.OnlyVoxelAssetsOn = ~0;   // bar charts and voxels may stand on assets of every layer
+        GameObject barShape = GameObject.CreatePrimitive(PrimitiveType.Cube);   // the bar (and voxel) mesh is a unit cube (scene art)
+        modes.BargraphMesh = barShape.GetComponent<MeshFilter>().sharedMesh;
+        Object.DestroyImmediate(barShape);
 
         camera.AddComponent<VEMouseUI>();
+        camera.AddComponent<ActivityDisplay>();   // the activity tour: ActivityPoint and MenuOverview fetch it off Camera.main
+        // The camera views panel: the orbit camera (PerspUI), FocusOn (ControlledBy on the camera), scriptperspective and
+        // movecamera lock the view to an asset and unlock it through it.
+        GameObject perspective = Prepare("Perspective");
+        PerspectiveUI views = perspective.AddComponent<PerspectiveUI>();
+        views.CameraPivot = rig;
+        views.LockedHalo = Prepare("Locked Halo");
+        views.LockedHalo.AddComponent<Animator>();
+        views.SelectedObject = Prepare("Selected Object").AddComponent<UnityEngine.UI.Button>();
+        views.LockButton = Prepare("Lock Button").AddComponent<UnityEngine.UI.Button>();
+        new GameObject("Text").AddComponent<UnityEngine.UI.Text>().transform.SetParent(views.LockButton.transform);
+        orbit.PerspUI = views;
+        camera.AddComponent<ControlledBy>().Obj = perspective;
+        // Picture-in-picture sub-cameras (static Instance) on the main camera: each gets the camera's sky and a clone
+        // of the sort-buttons canvas (up, down, attach to a nearby object).
+        camera.AddComponent<Skybox>();
+        RoamingCameras roaming = camera.AddComponent<RoamingCameras>();
+        roaming.FirstCam = rig;
+        roaming.UpDownCanvas = Prepare("Sub Camera Buttons");
+        roaming.UpDownCanvas.AddComponent<Canvas>();
+        roaming.UpDownCanvas.AddComponent<SimpleFaceCamera>();
+        SortButtons sorter = roaming.UpDownCanvas.AddComponent<SortButtons>();
+        sorter.Roaming = roaming;
+        GameObject sortPanel = new GameObject("Panel");
+        sortPanel.AddComponent<RectTransform>().SetParent(roaming.UpDownCanvas.transform, false);
+        sorter.UpButton = SortButton("Up", sortPanel);
+        sorter.DownButton = SortButton("Down", sortPanel);
+        sorter.BindButton = SortButton("Follow", sortPanel);
+        sorter.FollowText = sorter.BindButton.transform.Find("Text").GetComponent<UnityEngine.UI.Text>();
+        views.Roaming = roaming;
         camera.AddComponent<AlarmPointDisplay>().Icon = new Texture2D(20, 20);
         GameObject canvas = Prepare("Overlay Canvas");
         canvas.AddComponent<Canvas>();
@@ -82,6 +261,7 @@ public static class Scenes {
         pointers.AlertPointer = Pointer("Alert Pointer", overlay);
         pointers.ValuePointer = Pointer("Value Pointer", overlay);
         pointers.RingPointer = Pointer("Ring Pointer", overlay);
+        new GameObject("Indicator").transform.SetParent(pointers.RingPointer, false);   // RegisterRingData shows/hides the ring's "Indicator" part
         pointers.ChangePointer = Pointer("Change Pointer", overlay);
         ChangePopup popup = pointers.ChangePointer.gameObject.AddComponent<ChangePopup>();
         popup.Title = pointers.ChangePointer.Find("Heading").GetComponent<UnityEngine.UI.Text>();
@@ -106,13 +286,25 @@ public static class Scenes {
         dss.Heartbeat = Prepare("Heartbeat").AddComponent<UnityEngine.UI.Image>();
         TimeControlUI timeControl = Prepare("Time Control").AddComponent<TimeControlUI>();
         timeControl.ProfileButton = Prepare("Profile Button");
-        core.AddComponent<ARDIHistoryPlayback>().TimeControl = timeControl;
-        core.AddComponent<DataChangeRecorder>();
+        ARDIHistoryPlayback history = core.AddComponent<ARDIHistoryPlayback>();
+        history.TimeControl = timeControl;
+        TimePanel(timeControl, history);
+        // The recorder and the data sources know each other: the sources hand it their values, it snapshots them.
+        DataChangeRecorder recorder = core.AddComponent<DataChangeRecorder>();
+        recorder.LiveSource = dss; recorder.HistorySource = history;
+        dss.Recorder = recorder; history.Recorder = recorder;
+        // The older historian and its date-range panel, which MapUI and each other look for on DataCore; it plays the range back.
+        core.AddComponent<HistoryPlayback>().HType = HistoryPlayback.HistoryType.playback;
+        core.AddComponent<DateRangeUI>();
         core.AddComponent<RelationshipDetails>();
-        core.AddComponent<RelationshipVis>();
+        RelationshipVis relationships = core.AddComponent<RelationshipVis>();
+        relationships.Links = new System.Collections.Generic.List<GameObject>();   // an empty serialized list, as the scene holds it
+        relationships.LineMaterial = new Material(Shader.Find("Standard"));   // the link materials are scene art
+        relationships.PointMaterial = new Material(Shader.Find("Standard"));
         core.AddComponent<PropertyFlowManager>();
         core.AddComponent<PropertyDisplay>().Overlay = pointers;
         core.AddComponent<ScriptSystemNewUI>();
+        core.AddComponent<ScriptQueue>();   // scripts queued from other threads, the tutorial and shares run here (static Instance)
         core.AddComponent<CameraSystem>().ConnectString = "";
         core.AddComponent<AdvancedLOD>();
         core.AddComponent<ShaderHistory>();   // static Instance, read by the builder and the display modes
@@ -140,6 +332,43 @@ public static class Scenes {
         builder.NameBar.AddComponent<UINameBar>();
         builder.NameBar.AddComponent<UIToggleDisplay>();
         new GameObject("Site Name").AddComponent<UnityEngine.UI.Text>().transform.SetParent(builder.NameBar.transform);
+        // The builder waits for the environment list: AssetBrowser picks the site's one environment, or the one named
+        // in the server address (#id), sets it as the builder's AroundAsset and enables it; with several it lists them.
+        builder.enabled = false;
+        AssetBrowser environments = UiPart<AssetBrowser>("Environment List", overlay);
+        environments.AssetButton = ListRow<UIAssetButton>(environments.transform, out environments.AssetList);
+        environments.OptimisedBuilder = builder;
+        environments.ServerBrowse = ServerList(overlay, server);   // the server names the chosen environment in the list
+
+        BuildEditor(camera, core, orbit, overlay, builder, server);
+
+        // The display-mode chooser: its mode list is cloned from VMButton into the button's scroll view.
+        GameObject visionPanel = Prepare("Vision Mode UI");
+        VisionModeUI vision = visionPanel.AddComponent<VisionModeUI>();
+        vision.DMB = modes;
+        vision.Builder = builder;
+        vision.Search = Prepare("Search").AddComponent<UnityEngine.UI.InputField>();
+        vision.NormalToggle = Prepare("Normal Toggle").AddComponent<UnityEngine.UI.Image>();
+        vision.StyleSegment = Prepare("Style Segment");
+        GameObject modeView = Prepare("Mode View");
+        modeView.AddComponent<UnityEngine.UI.ScrollRect>();
+        GameObject modeContent = new GameObject("Mode List");
+        modeContent.AddComponent<RectTransform>().SetParent(modeView.transform, false);
+        vision.VMButton = Prepare("VM Button");
+        vision.VMButton.AddComponent<RectTransform>().SetParent(modeContent.transform, false);
+        vision.VMButton.AddComponent<UIVMButton>().VMUI = vision;
+        // The icon toolbar (static Instance) switches the data-change monitor on DataCore, which is off until asked.
+        ChangeOverlay changes = core.AddComponent<ChangeOverlay>();
+        changes.enabled = false;
+        changes.LiveSource = dss;
+        changes.ToggleButton = Prepare("Change Toggle").AddComponent<UnityEngine.UI.Image>();
+        GameObject toolbar = Prepare("Icon Toolbar");
+        IconToolbar icons = toolbar.AddComponent<IconToolbar>();
+        icons.DMB = modes;
+        icons.Perspective = views;
+        icons.Pointers = pointers;
+        icons.Changes = changes;
+        icons.ToggleChanceNotice = changes.ToggleButton;
 
         GameObject events = Prepare("EventSystem");
         events.AddComponent<UnityEngine.EventSystems.EventSystem>();
@@ -161,9 +390,140 @@ public static class Scenes {
         core.SetActive(true);
         camera.SetActive(true);
         rig.SetActive(true);
+        perspective.SetActive(true);
+        toolbar.SetActive(true);
         events.SetActive(true);
         igloo.SetActive(true);
         environment.SetActive(true);
+        timeControl.gameObject.SetActive(true);
+        builder.LevelControl.SetActive(true);   // the level list is on screen from the start (LevelUI.Instance, where AOE volumes join a level)
+
+        // Idle attract mode on DataCore (--kiosk and the attract button start it at once). Added once the camera rig
+        // is live, so that its Start, which reads VRCameraState.Current, comes after VRCameraState's Start.
+        OrbitalAttract attract = core.AddComponent<OrbitalAttract>();
+        attract.VMUI = vision;
+        attract.Builder = builder;
+    }
+
+    /// <summary>The time-travel panel as the scene holds it: its link to the historian, the texts, buttons and
+    /// overlays that TimeControlUI drives, the calendar (Row1..Row6 of CAL1..CAL7 day texts), the range scroller
+    /// and the pop-up list it offers choices in.</summary>
+    static void TimePanel(TimeControlUI t, ARDIHistoryPlayback history) {
+        t.ARDIPlaybackEngine = history;
+        t.gameObject.AddComponent<Animator>();
+        System.Func<string, GameObject> part = n => { var g = new GameObject(n); g.transform.SetParent(t.transform, false); return g; };
+        System.Func<string, UnityEngine.UI.Text> text = n => part(n).AddComponent<UnityEngine.UI.Text>();
+        System.Func<string, UnityEngine.UI.Button> button = n => part(n).AddComponent<UnityEngine.UI.Button>();
+        t.TimeText = text("Time"); t.StateText = text("State"); t.SubStateText = text("Sub State");
+        t.SpanTextA = text("Span A"); t.SpanTextB = text("Span B"); t.SpeedIndicator = text("Speed");
+        t.ComparisonTimeText = text("Comparison Time"); t.ComparisonTimeSubtitle = text("Comparison Subtitle");
+        t.Hours = text("Hours"); t.Minutes = text("Minutes"); t.Seconds = text("Seconds");
+        t.SpeedUpButton = button("Speed Up"); t.SlowDownButton = button("Slow Down"); t.StopButton = button("Stop");
+        t.PlayButton = part("Play").AddComponent<UnityEngine.UI.Image>();
+        t.SpeedDisplay = part("Speed Display"); t.PlaybackControl = part("Playback Control"); t.RangeControl = part("Range Control");
+        t.Aggregator = part("Aggregator"); text("Aggregation").transform.SetParent(t.Aggregator.transform, false);
+        t.CompareControl = part("Compare Control"); text("Compare").transform.SetParent(t.CompareControl.transform, false);
+        t.BufferOverlay = part("Buffer Overlay"); t.BufferOverlay.AddComponent<Animator>(); t.BufferOverlay.SetActive(false);
+        t.Keypad = part("Keypad"); t.Keypad.SetActive(false);
+        t.TimeEditor = part("Time Editor"); t.TimeEditorPanel = part("Time Editor Panel"); t.TimeEditor.SetActive(false);
+        t.SpanEditor = part("Span Editor"); t.SpanEditor.SetActive(false); t.SpanTotalLength = text("Span Length");
+        t.YearButton = text("Year").gameObject; t.MonthButton = text("Month").gameObject;
+        t.TimeSlider = part("Time Slider").AddComponent<UnityEngine.UI.Slider>();
+        t.CalendarBase = part("Calendar");
+        for (int r = 1; r <= 6; r++) {
+            var row = new GameObject("Row" + r); row.AddComponent<RectTransform>().SetParent(t.CalendarBase.transform, false);
+            for (int c = 1; c <= 7; c++) new GameObject("CAL" + c).AddComponent<UnityEngine.UI.Text>().transform.SetParent(row.transform, false);
+        }
+        t.TimeScroller = part("Time Scroller").AddComponent<TimeshiftUI>();
+        t.TimeScroller.Scroller = part("Scroller").AddComponent<UnityEngine.UI.Slider>();
+        t.PopupUI = t.PopupList = Prepare("Popup List").AddComponent<PopupListMenu>();
+    }
+
+    static T UiPart<T>(string name, Transform parent, bool active = true) where T : Component {
+        var g = new GameObject(name, typeof(RectTransform));
+        g.transform.SetParent(parent, false);
+        g.SetActive(active);
+        T part = g.GetComponent<T>() ?? g.AddComponent<T>();
+        if (part is InputField field) field.textComponent = UiPart<Text>("Text", g.transform);   // the label the field types into
+        return part;
+    }
+
+    /// <summary>The layout editor on the camera (where Administration looks for it) with its panels, and the login popup
+    /// that Administration and the server open: the parts of the scene the editor's and the popup's fields point at.</summary>
+    static void BuildEditor(GameObject camera, GameObject core, OrbitalCamera orbit, RectTransform overlay, OptimisedEnvBuild builder, ARDIServer server) {
+        GameObject login = UiPart<RectTransform>("Login Popup", overlay, false).gameObject;
+        PopupLogin popup = login.AddComponent<PopupLogin>();
+        popup.Canvas = overlay.gameObject;
+        popup.Panel = UiPart<Image>("Panel", login.transform).gameObject;
+        UiPart<Text>("Heading", popup.Panel.transform);
+        UiPart<Text>("Password", popup.Panel.transform);
+        popup.EntryField = UiPart<InputField>("Username", popup.Panel.transform);
+        UiPart<Text>("Placeholder", popup.EntryField.transform);
+        popup.EntryField2 = UiPart<InputField>("Password Field", popup.Panel.transform);
+        popup.EntryField2.onValueChanged.AddListener(_ => popup.MaskPassword());
+        popup.WebDisplay = UiPart<Text>("Web Sign In", popup.Panel.transform, false);
+        UiPart<Button>("Cancel", popup.Panel.transform);
+        server.LoginUI = popup;
+        Administration admin = core.AddComponent<Administration>();
+        admin.PopupText = popup;
+        admin.SpawnPoint = server.ButtonAnimator.gameObject;
+
+        EditorMode editor = camera.AddComponent<EditorMode>();
+        editor.UserInterface = camera.GetComponent<VEMouseUI>();
+        editor.OrbitalCam = editor.OC = orbit;
+        editor.Builder = builder;
+        editor.EditInterface = UiPart<RectTransform>("Edit Interface", overlay, false).gameObject;
+        Transform tools = editor.EditInterface.transform;
+        editor.MoveButton = UiPart<Button>("Move", tools).gameObject;
+        editor.ScaleButton = UiPart<Button>("Scale", tools).gameObject;
+        editor.RotButton = UiPart<Button>("Rotate", tools).gameObject;
+        editor.LinkButton = UiPart<Button>("Link", tools).gameObject;
+        editor.CopyButton = UiPart<Button>("Copy", tools).gameObject;
+        editor.RelocButton = UiPart<Button>("Relocate", tools).gameObject;
+        editor.PipeButton = UiPart<Button>("Pipes", tools).gameObject;
+        editor.EditorPanelTranslate = UiPart<RectTransform>("Translate Panel", tools, false).gameObject;
+        editor.TranslatePanelX = UiPart<InputField>("X", editor.EditorPanelTranslate.transform);
+        editor.TranslatePanelY = UiPart<InputField>("Y", editor.EditorPanelTranslate.transform);
+        editor.TranslatePanelZ = UiPart<InputField>("Z", editor.EditorPanelTranslate.transform);
+        editor.EditorPanelScale = UiPart<RectTransform>("Scale Panel", tools, false).gameObject;
+        editor.ScalePanelX = UiPart<InputField>("X", editor.EditorPanelScale.transform);
+        editor.ScalePanelY = UiPart<InputField>("Y", editor.EditorPanelScale.transform);
+        editor.ScalePanelZ = UiPart<InputField>("Z", editor.EditorPanelScale.transform);
+        editor.ScalePanelLock = UiPart<Image>("Lock", editor.EditorPanelScale.transform);
+        editor.EditorPanelRotate = UiPart<RectTransform>("Rotate Panel", tools, false).gameObject;
+        editor.RotatePanelX = UiPart<InputField>("X", editor.EditorPanelRotate.transform);
+        editor.RotatePanelY = UiPart<InputField>("Y", editor.EditorPanelRotate.transform);
+        editor.RotatePanelZ = UiPart<InputField>("Z", editor.EditorPanelRotate.transform);
+        editor.GridScale = UiPart<InputField>("Grid Scale", tools);
+        editor.PipeScale = UiPart<InputField>("Pipe Scale", tools);
+        editor.UIRelative = UiPart<RectTransform>("Popup Anchor", tools);
+        // The key hints the editor queues: one highlight per key group it names.
+        GameObject hints = UiPart<RectTransform>("Controls", overlay, false).gameObject;
+        Instructionator tips = hints.AddComponent<Instructionator>();
+        tips.Texter = UiPart<Text>("Text", hints.transform);
+        foreach (string key in new[] { "46", "82", "PM", "4682" }) UiPart<Image>(key, hints.transform);
+        editor.ControlDisplay = hints;
+        // The grid the selection moves on: a plane as its first child.
+        editor.AssetAdjuster = new GameObject("Asset Adjuster");
+        editor.AssetAdjuster.SetActive(false);
+        GameObject plane = GameObject.CreatePrimitive(PrimitiveType.Plane);
+        plane.name = "Grid";
+        plane.transform.SetParent(editor.AssetAdjuster.transform, false);
+        editor.AssetAdjuster.AddComponent<ConnectorGrid>().Panel = plane;
+        editor.Line = new GameObject("Editor Line").AddComponent<LineRenderer>();
+        editor.Line2 = new GameObject("Editor Line 2").AddComponent<LineRenderer>();
+        editor.SnapIndicator = new GameObject("Snap Indicator");
+        editor.SnapIndicator.SetActive(false);
+        editor.Pipes = camera.AddComponent<PipeSystem.PipeEditor>();
+        editor.Pipes.enabled = false;
+    }
+
+    static GameObject SortButton(string name, GameObject panel) {
+        GameObject g = new GameObject(name);
+        g.AddComponent<RectTransform>().SetParent(panel.transform, false);
+        g.AddComponent<UnityEngine.UI.Button>();
+        new GameObject("Text").AddComponent<UnityEngine.UI.Text>().transform.SetParent(g.transform, false);
+        return g;
     }
 
     /// <summary>The Igloo camera rig prefabs that IglooCameraCreator instantiates by type: the rig with its stereo

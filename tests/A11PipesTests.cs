@@ -1,4 +1,7 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using ArdiServer;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -246,5 +249,193 @@ public class A11PipesTests {
         Assert.True(EngineLoop.RunUntil(() => GameObject.Find("Teleporter") == null, 600));
         Vector3 eye = Camera.main.transform.position;
         Assert.True(Vector3.Distance(new Vector3(eye.x, 0, eye.z), valve.transform.position) < 3f);
+    }
+
+    static GameObject Block(string name, int id) {
+        GameObject g = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        g.name = name;
+        Identity who = g.AddComponent<Identity>();
+        who.Name = name;
+        who.ARDIID = id;
+        return g;
+    }
+
+    [Fact]
+    public void RelationshipWalkerLaysOutTheChainTurnsToAnotherRelationshipAndRefocuses() {
+        GameObject core = Core();
+        core.GetComponent<RelationshipDetails>().Relationships = new[] { new RelDetail { ID = 1, Name = "Feeds" }, new RelDetail { ID = 2, Name = "Powers" } };
+        core.AddComponent<RelationshipPathCollection>();   // as the walker's builder adds it
+        GameObject pump = Block("Pump", 1), tank = Block("Tank", 2), valve = Block("Valve", 3), board = Block("Board", 4);
+        RelatedTo.DefineRelationship("Feeds", pump, tank);
+        RelatedTo.DefineRelationship("Feeds", tank, valve);
+        RelatedTo.DefineRelationship("Powers", board, pump);
+        GameObject holder = new GameObject("Walker Build");
+        holder.SetActive(false);   // holds what the walker's builder created
+        DynamicEnvBuild built = holder.AddComponent<DynamicEnvBuild>();
+        foreach (GameObject g in new[] { pump, tank, valve, board }) built.Created.Add(new DynamicEnvBuild.ObjectIndex(g.GetComponent<Identity>().ARDIID, g));
+        GameObject wheel = new GameObject("Centerpiece"), pointer = new GameObject("Pointer");
+        new GameObject("Circle").transform.SetParent(wheel.transform);
+        pointer.transform.SetParent(wheel.transform);
+        new GameObject("Name").AddComponent<TextMesh>().transform.SetParent(pointer.transform);
+        new GameObject("Target").transform.SetParent(pointer.transform);
+        wheel.AddComponent<AngleAlpha>();
+        DynamicLayoutManager walker = core.AddComponent<DynamicLayoutManager>();
+        walker.Objects = built;
+        walker.Centerpiece = wheel;
+        EngineLoop.RunFrames(1);
+
+        walker.FocusOn(1, "Feeds");   // as the builder does once loaded
+        Assert.Equal(new[] { 0f, -6f, -12f }, new[] { pump, tank, valve }.Select(g => g.transform.position.x));
+        Assert.False(board.GetComponent<Renderer>().enabled);
+        Assert.NotEmpty(core.GetComponent<RelationshipVis>().Links);
+        Transform powers = wheel.transform.Find("Powers");
+        Assert.Equal(90f, powers.localEulerAngles.y, 2);
+        Assert.Null(wheel.transform.Find("Feeds"));   // the wheel offers only the other relationships
+
+        powers.Find("Name").GetComponent<ChangeRelInteraction>().Interact(null);
+        Assert.Equal(6f, board.transform.position.x, 3);
+        Assert.True(board.activeSelf && board.GetComponent<Renderer>().enabled);
+        Assert.False(tank.activeSelf || valve.activeSelf);
+
+        board.AddComponent<FocusOnDynamic>().Interact(null);
+        Assert.Equal(board.transform.position, wheel.transform.position);
+        Assert.Equal(0f, pump.transform.position.x, 3);
+        Transform rig = Camera.main.transform.parent;
+        Assert.True(EngineLoop.RunUntil(() => Vector3.Distance(rig.position, board.transform.position) < 0.001f, 200));
+    }
+
+    static PipeSystem.PipeSystem_SuperpipeElement PipePoint(string name, Vector3 at, int index, PipeSystem.PipeSystem_SuperpipeElement parent) {
+        GameObject g = Asset(name, at);
+        var e = g.AddComponent<PipeSystem.PipeSystem_SuperpipeElement>();
+        e.ControlPointIndex = index;
+        e.Radius = 0.25f;
+        e.Children = new List<GameObject>();
+        if (parent != null) { parent.Children.Add(g); e.Pipe = parent.Pipe; }
+        return e;
+    }
+
+    [Fact]
+    public void PipeEditorPutsAHandleOnEachControlPointAndTheMovedPipeIsSavedToTheServer() {
+        string site = Path.Combine(Path.GetTempPath(), "ardi-" + Path.GetRandomFileName());
+        Directory.CreateDirectory(site);
+        var server = new ArdiStandIn(site, ArdiStandIn.FreePort());
+        server.Start();
+        try {
+            GameObject core = Core();
+            var ardi = core.GetComponent<ARDIServer>();   // the scene's link, pointed at the stand-in, never connected
+            ardi.Passive = true;
+            ardi.WebServerURL = "127.0.0.1:" + server.WebPort;
+            ardi.WebPortNumber = server.WebPort;
+            ardi.ARDIRelationships.Add(new ARDIServer.Rel { Name = "Feeds", ID = 5 });
+            GameObject pump = Asset("Pump", new Vector3(2, 0, 0));
+            Identity id = pump.AddComponent<Identity>();
+            id.ARDIID = 7;
+            var start = PipePoint("Pipe Start", new Vector3(2, 1, 0), 0, null);
+            var pipe = start.gameObject.AddComponent<PipeSystem.PipeSystem_Superpipe>();
+            pipe.Relationship = "Feeds";
+            pipe.SuperBaseElement = start;
+            start.Pipe = pipe;
+            start.ConnectedAssetID = id;
+            var bend = PipePoint("Bend", new Vector3(2, 1, 4), 1, start);
+            PipePoint("Pipe End", new Vector3(6, 1, 4), 2, bend);
+
+            GameObject editing = new GameObject("Editor");
+            editing.SetActive(false);
+            EditorMode editor = editing.AddComponent<EditorMode>();
+            editor.enabled = false;   // the layout editor's own UI stays out; its pipe mode hands the pipe on
+            editor.Pipes = editing.AddComponent<PipeSystem.PipeEditor>();
+            editor.Pipes.Pipe = pipe;
+            editor.Pipes.CPMaterial = new Material(Shader.Find("Standard"));
+            editor.Pipes.PrimaryCPMaterial = new Material(Shader.Find("Standard"));
+            editing.SetActive(true);
+
+            var handles = editor.Pipes.ControlPointLinks;
+            Assert.Equal(new[] { "Pipe Start", "Bend", "Pipe End" }, handles.Values.Select(e => e.name));
+            Assert.All(handles, h => Assert.Equal(h.Value.transform.position, h.Key.transform.position));
+            Assert.All(handles.Keys, h => Assert.Equal(Vector3.one, h.transform.localScale));   // four times the radius
+            Assert.Same(editor.Pipes.PrimaryCPMaterial, handles.Keys.First().GetComponent<Renderer>().sharedMaterial);
+            Assert.Same(editor.Pipes.CPMaterial, handles.Keys.Last().GetComponent<Renderer>().sharedMaterial);
+
+            handles.Keys.ElementAt(1).transform.position = new Vector3(2, 3, 4);   // the bend's handle dragged up
+            editor.SavePipe();
+            string saved = Path.Combine(site, "pipes", "7_5.txt");
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return File.Exists(saved); }, 5000));
+            Assert.Equal(new[] { "a,7,0,1,0,0.5,-1,0", "c,0,1,2,3,4,0.25", "c,1,2,6,1,4,0.25" }, File.ReadAllLines(saved));
+        }
+        finally { server.Stop(); }
+    }
+
+    static T Part<T>(string name, Transform parent = null) where T : Component {
+        GameObject g = new GameObject(name);
+        if (parent != null) g.transform.SetParent(parent, false);
+        return g.AddComponent<T>();
+    }
+
+    [Fact]
+    public void KeyCOffersTheSelectedAssetsConnectionPointsAndThePathEditorDrawsTheLinkWithSnapping() {
+        GameObject core = Core();
+        GameObject pump = Block("Pump", 1), tank = Block("Tank", 2);
+        tank.transform.position = new Vector3(6, 0, 4);
+        var outlet = pump.AddComponent<ConnectionPoint>();
+        outlet.Name = "Outlet";
+        outlet.Detail = new ConnectionPoint.PointInfo(new Vector3(0.5f, 0, 0), Vector3.right, new Vector3(0.2f, 0.2f, 0.2f));
+        EngineLoop.RunFrames(1);
+
+        GameObject editing = new GameObject("Connection Editor");
+        editing.SetActive(false);
+        ConnectionEditor connect = editing.AddComponent<ConnectionEditor>();
+        connect.OtherUIs = new GameObject("Other UIs");
+        connect.ConnectionUI = new GameObject("Connection UI");
+        connect.UIHelpText = Part<UnityEngine.UI.Text>("Help", connect.ConnectionUI.transform);
+        RectTransform list = Part<RectTransform>("List", connect.ConnectionUI.transform);
+        connect.UIRelationshipButton = Part<RectTransform>("Row", list).gameObject;
+        foreach (string cell in new[] { "AssetName", "RelatedBy" }) Part<UnityEngine.UI.Text>(cell, connect.UIRelationshipButton.transform).gameObject.AddComponent<UnityEngine.UI.Button>();
+        connect.UIRelationshipButton.SetActive(false);
+        connect.ConnectionPointPrefab = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+        connect.ConnectionPointPrefab.SetActive(false);
+        editing.SetActive(true);
+        VEMouseUI.Instance.Select(pump, "Values", false);
+        Input.SetKey(KeyCode.C, true);
+        EngineLoop.RunFrames(2);
+        Input.SetKey(KeyCode.C, false);
+        Assert.True(connect.ConnectionUI.activeSelf);
+        Assert.Contains(list.GetComponentsInChildren<UnityEngine.UI.Text>(), t => t.text == "Outlet");
+        connect.RelSelected(0);
+        Assert.Equal(new Vector3(0.5f, 0, 0), connect.PointInfo.Position);
+        EngineLoop.RunFrames(130);   // the view has flown to the pump
+
+        GameObject editorRig = new GameObject("Path Editor Rig");
+        PathEditorControl path = Part<PathEditorControl>("Path Editor");
+        path.gameObject.SetActive(false);
+        path.EditorCamera = Part<Camera>("Editor Camera", editorRig.transform);
+        path.EditorCamera.orthographic = true;
+        path.EditorCamera2 = Part<Camera>("Editor Camera 2", editorRig.transform);
+        path.GridPlane = new GameObject("Grid");
+        path.LEA = Part<LinkEditorAdjustable>("Path");
+        path.PointIndicator = connect.ConnectionPointPrefab;
+        path.UIMouseText = Part<UnityEngine.UI.Text>("Mouse Text");
+        path.UICanvas = Part<RectTransform>("Canvas");
+        path.UILeft = Part<UnityEngine.UI.Image>("Left"); path.UITop = Part<UnityEngine.UI.Image>("Top"); path.UIRight = Part<UnityEngine.UI.Image>("Right");
+        path.UIFront = Part<UnityEngine.UI.Image>("Front"); path.UIBottom = Part<UnityEngine.UI.Image>("Bottom");
+        path.UIDirName = Part<UnityEngine.UI.Text>("Direction");
+        path.Laser = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        path.DisableWhenActive = new GameObject[0];
+        path.ConEditor = connect;
+        path.Connect(pump, connect.PointInfo.Position, connect.PointInfo.Normal, tank, new Vector3(6, 0, 3.5f), Vector3.back, 0.2f);
+        EngineLoop.RunFrames(70);   // the editor camera turns to look down on both assets
+
+        System.Action<Vector3> click = at => {
+            Input.mousePosition = path.EditorCamera.WorldToScreenPoint(at);
+            EngineLoop.RunFrames(1);
+            Input.SetMouseButton(0, true); EngineLoop.RunFrames(1); Input.SetMouseButton(0, false); EngineLoop.RunFrames(1);
+        };
+        click(new Vector3(6.05f, 0, 1f));   // out along the outlet, snapped in line with the inlet
+        Assert.InRange(Vector3.Distance(new Vector3(6, 0, 0), path.LEA.WorldPoints.Last().transform.position), 0f, 0.001f);
+        click(new Vector3(6.3f, 0, 3.45f));   // near the inlet: snaps onto it and finishes
+        Transform link = pump.transform.Find("Link To Tank");
+        Vector3[] drawn = { new Vector3(0.5f, 0, 0), new Vector3(6, 0, 0), new Vector3(6, 0, 3.5f) };
+        Assert.Equal(3, link.GetComponent<CosmeticLinks>().Points.Count);
+        Assert.All(link.GetComponent<CosmeticLinks>().Points.Zip(drawn, Vector3.Distance), d => Assert.InRange(d, 0f, 0.001f));
+        Assert.False(connect.ConnectionUI.activeSelf);
     }
 }

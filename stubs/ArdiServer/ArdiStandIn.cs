@@ -104,6 +104,12 @@ namespace ArdiServer {
 
         string SiteValue(string key, string fallback) { string v; return Site().TryGetValue(key, out v) ? v : fallback; }
 
+        /// <summary>The sub-sites of site.txt "site" (names joined by commas) as {url, name}: url = name in lower case, spaces as '_'.</summary>
+        List<string[]> Sites() {
+            return SiteValue("site", "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(n => new[] { n.Trim().ToLower().Replace(' ', '_'), n.Trim() }).ToList();
+        }
+
         Dictionary<string, string> Live() {
             var d = new Dictionary<string, string>();
             foreach (var r in Rows("live.csv")) d[r[0]] = r[1];
@@ -134,9 +140,14 @@ namespace ArdiServer {
 
         Response Handle(Request q) {
             lock (gate) {
+                // A sub-site of site.txt "site" is served at /s/{url}/... from the same data folder.
+                foreach (string url in Sites().Select(x => x[0]))
+                    if (q.Path.StartsWith("/s/" + url + "/")) q.Path = q.Path.Substring(url.Length + 3);
                 switch (q.Path) {
                     case "/api/connect": return Connect();
                     case "/api/auth": return Auth(q);
+                    case "/sso": return SignInPage(q);
+                    case "/clients": return Response.Text("<clients>" + string.Concat(Rows("clients.csv").Where(r => r[0] == q["client"] && r[1] == q["platform"]).Select(r => "<client build=\"" + r[2] + "\">" + X(r[3]) + "</client>")) + "</clients>");
                     case "/api/licensecheck": return Response.Text("<licensecheck><module>" + X(q["module"]) + "</module><license>false</license></licensecheck>");
                     case "/api/getuserpersistent": return Persistent(q);
                     case "/api/setcameras": return SetCameras(q);
@@ -151,6 +162,8 @@ namespace ArdiServer {
                     case "/api/ve/getscene":
                     case "/api/getvedetail": return Scene(q);
                     case "/api/asset/info": return AssetInfo(q["id"]);
+                    case "/api/getall":
+                    case "/api/getall.php": return GetAll(q["asset"] ?? Rows("artags.csv").Where(r => r[0] == q["artag"]).Select(r => r[1]).FirstOrDefault());
                     case "/api/getverelationships": return Relationships(q["id"], q["individual"] == "true");
                     case "/api/getenvtags": return Response.Text("<tags>" + string.Concat(Rows("tags.csv").Where(r => InEnv(r[0], q["id"])).Select(r => "<tag asset=\"" + r[0] + "\" name=\"" + X(r[1]) + "\"/>")) + "</tags>");
                     case "/api/getenvalerts": return Alerts(q["id"]);
@@ -163,12 +176,20 @@ namespace ArdiServer {
                     case "/api/setarlocation.php": return SetLocation(q);
                     case "/api/ve/pipework": return Pipework(q);
                     case "/api/asset/effects": return Effects(q);
+                    case "/api/ve/getadditionaldata": return AdditionalData(q["propname"]);
                     case "/api/saveconnection": return SaveConnection(q);
+                    case "/api/asset/copybehaviours": return CopyBehaviours(q["from"], q["to"]);
+                    case "/api/getmaps": return Maps(q["id"]);
+                    case "/api/vemodeldetails": return q.Method == "POST" ? SaveModelDetails(q["id"], q["content"]) : ModelDetails(q["id"]);
                     case "/api/measurement": return Measurement(q["code"]);
                     case "/tools/digitaltexture/gettexture": return FileReply(PathOf("digitaltextures/" + q["property"] + "_" + q["value"] + ".png"), "image/png");
                     case "/subscribe": return Subscribe(q["codes"] ?? "");
                     case "/update": return Update(q["id"]);
                     case "/unsubscribe": subscriptions.Remove(q["id"] ?? ""); return Response.Text("<unsubscribed/>");
+                }
+                if (q.Path.StartsWith("/media/layouts/")) {
+                    string[] p = q.Path.Split('/');
+                    return FileReply(PathOf("layouts/" + p[3] + "/" + p[4]), "image/png");
                 }
                 if (q.Path.StartsWith("/media/models/skins/")) {
                     string[] p = q.Path.Split('/');
@@ -200,7 +221,7 @@ namespace ArdiServer {
             var site = Site();
             var sb = new StringBuilder("<ardi><name>" + X(SiteValue("name", "ARDI")) + "</name>");
             sb.Append("<authrequired>" + X(SiteValue("authrequired", "no")) + "</authrequired>");
-            if (site.ContainsKey("site")) sb.Append("<sites><site url=\"" + X(site["site"].ToLower().Replace(' ', '_')) + "\">" + X(site["site"]) + "</site></sites>");
+            if (site.ContainsKey("site")) sb.Append("<sites>" + string.Concat(Sites().Select(x => "<site url=\"" + X(x[0]) + "\">" + X(x[1]) + "</site>")) + "</sites>");
             sb.Append("<service name=\"web\" port=\"" + WebPort + "\"/><service name=\"data\" port=\"" + DataPort + "\"/>");
             if (CollabPort != 0) sb.Append("<service name=\"collab\" host=\"127.0.0.1\" port=\"" + CollabPort + "\"/>");
             foreach (var kv in site.Where(k => k.Key.StartsWith("setting.")))
@@ -208,10 +229,39 @@ namespace ArdiServer {
             return Response.Text(sb + "</ardi>");
         }
 
+        // Web sign-in (site.txt authmethod=web): GET /api/auth hands out a sign-in code and the page to sign in on
+        // (/sso?code=); that page checks the user (its form sends username and password) and marks the code signed in;
+        // the client's POST of the code then gets the user's auth code, "waiting" before that, a message if unknown.
+        readonly Dictionary<string, string[]> signIns = new Dictionary<string, string[]>();
+
         Response Auth(Request q) {
-            if (q.Method == "GET") return Response.Text("<auth><method>password</method></auth>");
+            if (q.Method == "GET") {
+                if (SiteValue("authmethod", "password") != "web") return Response.Text("<auth><method>password</method></auth>");
+                string signIn = Guid.NewGuid().ToString("N");
+                signIns[signIn] = null;
+                return Response.Text("<auth><redirect>http://127.0.0.1:" + WebPort + "/sso?code=" + signIn + "</redirect><code>" + signIn + "</code></auth>");
+            }
+            if (q["code"] != null) {
+                string[] signedIn;
+                if (!signIns.TryGetValue(q["code"], out signedIn)) return Response.Text("<auth><message>unknown sign-in code</message></auth>");
+                if (signedIn == null) return Response.Text("<auth><status>waiting</status></auth>");
+                signIns.Remove(q["code"]);
+                return Issue(signedIn);
+            }
             var user = Rows("users.csv").FirstOrDefault(r => r[0] == q["username"] && r[1] == q["password"]);
             if (user == null) return Response.Text("<auth><error>Invalid username or password</error></auth>");
+            return Issue(user);
+        }
+
+        Response SignInPage(Request q) {
+            if (q["code"] == null || !signIns.ContainsKey(q["code"])) return Response.NotFound();
+            var user = Rows("users.csv").FirstOrDefault(r => r[0] == q["username"] && r[1] == q["password"]);
+            if (user == null) return new Response { Status = 403, ContentType = "text/html", Body = Encoding.UTF8.GetBytes("<html><body>Invalid username or password</body></html>") };
+            signIns[q["code"]] = user;
+            return Response.Text("<html><body>Signed in as " + X(user[0]) + " - you may return to the application</body></html>", "text/html");
+        }
+
+        Response Issue(string[] user) {
             string code = Guid.NewGuid().ToString("N");
             authCodes[code] = user[0];
             return Response.Text("<auth><authcode>" + code + "</authcode><level>" + X(user[2]) + "</level></auth>");
@@ -360,6 +410,31 @@ namespace ArdiServer {
             return Response.Text(sb + "</asset>");
         }
 
+        // getall: the asset's id, name, equipment tag (tags.csv), its bound values as properties (MEASUREMENT: live value with its
+        // code as `external`, units, min, max), isolation status (isolation.csv asset,status) and child assets as secondaries.
+        Response GetAll(string id) {
+            var a = Rows("assets.csv").FirstOrDefault(r => r[0] == id);
+            if (a == null) return Response.NotFound();
+            var live = Live();
+            var props = Rows("properties.csv");
+            var sb = new StringBuilder("<asset><id>" + X(id) + "</id><name>" + X(a[1]) + "</name><description></description>");
+            var tag = Rows("tags.csv").FirstOrDefault(r => r[0] == id);
+            if (tag != null) sb.Append("<EquipmentTag>" + X(tag[1]) + "</EquipmentTag>");
+            sb.Append("<properties>");
+            foreach (var v in Rows("values.csv").Where(v => v[0] == id)) {
+                var p = props.FirstOrDefault(r => r[0] == v[1]);
+                string code = v[0] + ":" + v[1] + ":" + v[2], cur;
+                live.TryGetValue(code, out cur);
+                sb.Append("<property id=\"" + v[1] + "\" name=\"" + X(p != null ? p[1] : v[2]) + "\" type=\"" + X(p != null ? p[2] : "TEXT") + "\"><measurement external=\""
+                    + X(code) + "\">" + X(cur) + "</measurement><units>" + X(v[3]) + "</units><min>" + X(v[4]) + "</min><max>" + X(v[5]) + "</max></property>");
+            }
+            sb.Append("</properties>");
+            var iso = Rows("isolation.csv").FirstOrDefault(r => r[0] == id);
+            if (iso != null) sb.Append("<isolation><status>" + X(iso[1]) + "</status></isolation>");
+            sb.Append("<secondaries>" + string.Concat(Rows("assets.csv").Where(r => r[7] == id).Select(r => "<asset id=\"" + r[0] + "\" name=\"" + X(r[1]) + "\"/>")) + "</secondaries>");
+            return Response.Text(sb + "</asset>");
+        }
+
         // links.csv: from,to,rel. For an environment: every asset in it; with individual=true: that asset only.
         Response Relationships(string id, bool individual) {
             var ids = individual ? new List<string> { id } : Rows("assets.csv").Where(a => a[2] == id).Select(a => a[0]).ToList();
@@ -418,13 +493,17 @@ namespace ArdiServer {
             return Response.Text(sb.ToString(), "text/plain");
         }
 
-        // trackobject: the asset's {id}:13:position history ("x,y,z") as "date TAB x TAB y TAB z" lines.
+        // trackobject: the asset's {id}:13:position history ("x,y,z") as "date TAB x TAB y TAB z" lines, with TAB value
+        // added when an extra property is asked: its {id}:{extra}:measurement sample at or before that time.
         Response Track(Request q) {
             DateTime end = q["end"] != null ? DateTime.ParseExact(q["end"], Stamp, Inv, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal) : DateTime.UtcNow;
             DateTime start = q["start"] != null ? DateTime.ParseExact(q["start"], Stamp, Inv, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal) : end.AddSeconds(-double.Parse(q["span"] ?? "3600", Inv));
             var sb = new StringBuilder();
-            foreach (var x in Samples(q["id"] + ":13:position").Where(x => x.Key >= start && x.Key <= end))
-                sb.Append(x.Key.ToString(Stamp, Inv) + "\t" + x.Value.Replace(",", "\t") + "\n");
+            var extra = Samples(q["id"] + ":" + q["extra"] + ":measurement");
+            foreach (var x in Samples(q["id"] + ":13:position").Where(x => x.Key >= start && x.Key <= end)) {
+                var at = extra.LastOrDefault(e => e.Key <= x.Key);
+                sb.Append(x.Key.ToString(Stamp, Inv) + "\t" + x.Value.Replace(",", "\t") + (at.Value != null ? "\t" + at.Value : "") + "\n");
+            }
             return Response.Text(sb.ToString(), "text/plain");
         }
 
@@ -453,6 +532,17 @@ namespace ArdiServer {
         }
 
         // asset/effects: POST stores the effect and its atr_ attributes in effects/{id}.txt; GET lists them as behaviours.
+        // getadditionaldata: the rows of additional.csv (property,asset,propname,value,units) and vertexvalues.csv
+        // (property,asset,values) of the asked mode, whatever the time asked.
+        Response AdditionalData(string mode) {
+            var sb = new StringBuilder("<additionaldata>");
+            foreach (var r in Rows("additional.csv").Where(r => r[0] == mode))
+                sb.Append("<addproperty asset=\"" + r[1] + "\" propname=\"" + X(r[2]) + "\" value=\"" + X(r[3]) + "\" units=\"" + X(r[4]) + "\"/>");
+            foreach (var r in Rows("vertexvalues.csv").Where(r => r[0] == mode))
+                sb.Append("<content format=\"vertexvalues\" asset=\"" + r[1] + "\">" + X(r[2]) + "</content>");
+            return Response.Text(sb + "</additionaldata>");
+        }
+
         Response Effects(Request q) {
             string f = PathOf("effects/" + q["id"] + ".txt");
             if (q.Method == "POST") {
@@ -480,6 +570,97 @@ namespace ArdiServer {
             if (!rows.Any(r => r[0] == q["fromid"] && r[1] == q["toid"] && r[2] == rel)) rows.Add(new[] { q["fromid"], q["toid"], rel });
             WriteRows("links.csv", rows);
             return Response.Text("<result>connection saved</result>", "text/plain");
+        }
+
+        // asset/copybehaviours: the behaviours.csv rows of asset "from" copied to asset "to" (replacing the ones it had).
+        Response CopyBehaviours(string from, string to) {
+            if (Asset(from) == null || Asset(to) == null) return Response.NotFound();
+            var rows = Rows("behaviours.csv");
+            rows.RemoveAll(r => r[0] == to);
+            rows.AddRange(rows.Where(r => r[0] == from).Select(r => new[] { to, r[1], r[2] }).ToList());
+            if (!File.Exists(PathOf("behaviours.csv"))) File.WriteAllText(PathOf("behaviours.csv"), "asset,name,attributes\n");
+            WriteRows("behaviours.csv", rows);
+            return Response.Text("<result>behaviours copied</result>");
+        }
+
+        // getmaps: the floor maps of the asset's environment (its levels.csv rows; images layouts/{env}/{level}.png), the
+        // environment's bounds from its extents, and every asset in it with its plan position (x, y of assets.csv) and the
+        // number (1 = first) of the level it stands on: the highest level whose z is not above the asset's z. The map the
+        // asset itself is on is "current". The client fetches map images from the host *without* port plus src, so src
+        // carries the web port in front (":{port}/media/layouts/...") to reach this server off port 80.
+        Response Maps(string id) {
+            var a = Asset(id);
+            string env = a != null ? a[2] : id;
+            var e = Rows("environments.csv").FirstOrDefault(r => r[0] == env);
+            if (e == null) return Response.NotFound();
+            string[] ext = e[2].Split(' ');
+            var levels = Rows("levels.csv").Where(l => l[0] == env).ToList();
+            Func<string[], int> levelOf = asset => {
+                float z = float.Parse(asset[4].Split(' ')[2], Inv);
+                int best = -1;
+                for (int i = 0; i < levels.Count; i++)
+                    if (float.Parse(levels[i][4], Inv) <= z && (best < 0 || float.Parse(levels[i][4], Inv) > float.Parse(levels[best][4], Inv))) best = i;
+                return best + 1;
+            };
+            int current = a != null ? levelOf(a) : 0;
+            string port = WebPort == 80 ? "" : ":" + WebPort;
+            var sb = new StringBuilder("<maps><bounds minx=\"0\" miny=\"0\" width=\"" + ext[0] + "\" height=\"" + ext[1] + "\"/>");
+            for (int i = 0; i < levels.Count; i++)
+                sb.Append("<map name=\"" + X(levels[i][2]) + "\" src=\"" + port + "/media/layouts/" + env + "/" + levels[i][1] + ".png\"" + (i + 1 == current ? " current=\"true\"" : "") + "/>");
+            foreach (var r in Rows("assets.csv").Where(r => r[2] == env)) {
+                string[] p = r[4].Split(' ');
+                sb.Append("<asset name=\"" + X(r[1]) + "\" id=\"" + r[0] + "\" x=\"" + p[0] + "\" y=\"" + p[1] + "\" onlevel=\"" + levelOf(r) + "\"/>");
+            }
+            return Response.Text(sb + "</maps>");
+        }
+
+        // vemodeldetails (the model tweaker): the asset's model (geometry fetched from this server), the properties of the
+        // asset and of the assets placed on it (parent column), the part bindings saved last time and its behaviours
+        // (behaviours.csv rows, element names as full type names: "Dynamic" + name).
+        Response ModelDetails(string id) {
+            var a = Asset(id);
+            if (a == null) return Response.NotFound();
+            var props = Rows("properties.csv");
+            var sb = new StringBuilder("<vemodel><model><geometry>" + (a[3] != "" ? "/api/getobjmodel?id=" + a[3] : "-1") + "</geometry><skin>#default</skin></model><metadata>");
+            foreach (var asset in Rows("assets.csv").Where(r => r[0] == id || r[7] == id)) {
+                sb.Append("<asset id=\"" + asset[0] + "\" name=\"" + X(asset[1]) + "\">");
+                foreach (var v in Rows("values.csv").Where(v => v[0] == asset[0])) {
+                    var p = props.FirstOrDefault(r => r[0] == v[1]);
+                    if (p == null) continue;
+                    sb.Append("<property id=\"" + p[0] + "\" name=\"" + X(p[1]) + "\" type=\"" + X(p[2]) + "\" min=\"" + v[4] + "\" max=\"" + v[5] + "\"/>");
+                }
+                sb.Append("</asset>");
+            }
+            sb.Append("</metadata>");
+            string saved = PathOf("modeldetails/" + id + ".xml");
+            if (File.Exists(saved)) {
+                var doc = new System.Xml.XmlDocument();
+                doc.LoadXml("<saved>" + File.ReadAllText(saved) + "</saved>");
+                var binding = doc.GetElementsByTagName("binding");
+                if (binding.Count > 0) sb.Append(binding[0].OuterXml);
+            }
+            sb.Append("<behaviours>");
+            foreach (var b in Rows("behaviours.csv").Where(b => b[0] == id))
+                sb.Append("<Dynamic" + b[1] + string.Concat(b[2].Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(kv => " " + kv.Split('=')[0] + "=\"" + X(kv.Substring(kv.IndexOf('=') + 1)) + "\"")) + "/>");
+            return Response.Text(sb + "</behaviours></vemodel>");
+        }
+
+        // POST vemodeldetails: the bindings are kept in modeldetails/{id}.xml; the behaviours of the whole model (no
+        // "appliesto") become the asset's rows of behaviours.csv, so the environment shows them.
+        Response SaveModelDetails(string id, string content) {
+            if (Asset(id) == null || content == null) return Response.NotFound();
+            var doc = new System.Xml.XmlDocument();
+            doc.LoadXml("<saved>" + content + "</saved>");
+            var rows = Rows("behaviours.csv");
+            rows.RemoveAll(r => r[0] == id);
+            foreach (System.Xml.XmlNode b in doc.GetElementsByTagName("behaviours").Cast<System.Xml.XmlNode>().SelectMany(n => n.ChildNodes.Cast<System.Xml.XmlNode>()))
+                if (b is System.Xml.XmlElement e && !e.HasAttribute("appliesto"))
+                    rows.Add(new[] { id, e.Name.StartsWith("Dynamic") ? e.Name.Substring(7) : e.Name, string.Join(";", e.Attributes.Cast<System.Xml.XmlAttribute>().Select(x => x.Name + "=" + x.Value)) });
+            if (!File.Exists(PathOf("behaviours.csv"))) File.WriteAllText(PathOf("behaviours.csv"), "asset,name,attributes\n");
+            WriteRows("behaviours.csv", rows);
+            Directory.CreateDirectory(PathOf("modeldetails"));
+            File.WriteAllText(PathOf("modeldetails/" + id + ".xml"), content);
+            return Response.Text("<result>model details of " + X(id) + " saved</result>");
         }
 
         // The web-polled value (WebPollUpdate): a live code's value with its units and range from values.csv.

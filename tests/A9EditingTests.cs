@@ -1,0 +1,386 @@
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using ArdiServer;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class A9EditingTests {
+    static string Here([CallerFilePath] string path = "") { return path; }
+
+    /// <summary>A copy of the stand-in's sample site in a new folder, served on a free port.</summary>
+    static ArdiStandIn Site() {
+        string site = Path.Combine(Path.GetTempPath(), "ardi-site-" + Path.GetRandomFileName());
+        string sample = Path.Combine(Path.GetDirectoryName(Here()), "..", "stubs", "ArdiServer", "sample");
+        foreach (string f in Directory.GetFiles(sample, "*", SearchOption.AllDirectories)) {
+            string to = Path.Combine(site, f.Substring(sample.Length + 1));
+            Directory.CreateDirectory(Path.GetDirectoryName(to));
+            File.Copy(f, to);
+        }
+        var server = new ArdiStandIn(site, ArdiStandIn.FreePort());
+        server.Start();
+        return server;
+    }
+
+    /// <summary>The program's scene, handed the stand-in's address as the start does; waits until the sample's assets are built.</summary>
+    static ARDIServer StartScene(ArdiStandIn server) {
+        Program.HandOnServer("127.0.0.1:" + server.WebPort);
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return Object.FindObjectsOfType<Identity>().Select(i => i.ARDIID).Distinct().Count() >= 3; }, 20000));
+        return DataCore.GetCore().GetComponent<ARDIServer>();
+    }
+
+    static GameObject Asset(int id) { return Object.FindObjectsOfType<Identity>().First(i => i.ARDIID == id).gameObject; }
+
+    static T Ui<T>(string name, Transform parent = null) where T : Component {
+        var go = new GameObject(name, typeof(RectTransform));
+        if (parent != null) go.transform.SetParent(parent, false);
+        return go.GetComponent<T>() ?? go.AddComponent<T>();
+    }
+
+    static void Png(string path, int w, int h) {
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
+        File.WriteAllBytes(path, new Texture2D(w, h).EncodeToPNG());
+    }
+
+    // A9.15: the map button of an asset opens the floor map viewer, which asks the server for the maps of the asset's
+    // environment, shows the floor the asset is on with a marker per asset, and steps to the next floor.
+    [Fact]
+    public void MapButtonShowsTheFloorOfTheAssetWithMarkersAndStepsDownAFloor() {
+        Engine.Fresh();
+        ArdiStandIn server = Site();
+        try {
+            Png(Path.Combine(server.Folder, "layouts", "1", "1.png"), 40, 30);
+            Png(Path.Combine(server.Folder, "layouts", "1", "2.png"), 20, 20);
+            StartScene(server);
+
+            var viewer = new GameObject("Map Viewer", typeof(RectTransform));
+            viewer.SetActive(false);
+            viewer.AddComponent<Animator>();
+            MapLoader loader = viewer.AddComponent<MapLoader>();
+            loader.LoadingPanel = Ui<RectTransform>("Loading", viewer.transform).gameObject;
+            Ui<Text>("Message", loader.LoadingPanel.transform);
+            loader.MapPanel = Ui<Image>("Map", viewer.transform);
+            loader.Pointer = Ui<Image>("Marker", loader.MapPanel.transform).gameObject;
+            loader.Pointer.SetActive(false);
+            loader.UpButton = Ui<Button>("Up", viewer.transform);
+            loader.DownButton = Ui<Button>("Down", viewer.transform);
+            loader.LevelName = Ui<Text>("Level", viewer.transform);
+            var button = new GameObject("Map Button").AddComponent<MapSceneButton>();
+            button.ARDIID = 3;
+            button.ML = loader;
+
+            button.ShowMap();
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return loader.Assets.Count == 3 && loader.Assets.All(a => a.Ob != null); }, 2000));
+            Assert.Equal("Ground", loader.LevelName.text);
+            Assert.False(loader.LoadingPanel.activeSelf);
+            Rect map = loader.MapPanel.GetComponent<RectTransform>().rect;
+            Assert.Equal(40f / 30f, map.width / map.height, 3);   // fitted to the floor image
+            MapLoader.MapAsset pump = loader.Assets.Single(a => a.Name == "Pump 1");
+            Vector2 at = pump.Ob.GetComponent<RectTransform>().anchoredPosition;
+            Assert.Equal(16f / 40f * map.width, at.x, 2);         // Pump 1 stands at 16,10 of the 40 x 30 site
+            Assert.Equal(-10f / 30f * map.height, at.y, 2);
+            Assert.False(loader.UpButton.interactable);
+            Assert.True(loader.DownButton.interactable);
+
+            loader.MapDown();
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return loader.LevelName.text == "Survey"; }, 2000));
+            Assert.False(loader.DownButton.interactable);
+            Assert.True(loader.UpButton.interactable);
+        }
+        finally { server.Stop(); }
+    }
+
+    static void Press(KeyCode key, string typed = "") {
+        Input.SetKey(key, true);
+        Input.inputString = typed;
+        EngineLoop.RunFrames(1);
+        Input.SetKey(key, false);
+        Input.inputString = "";
+        EngineLoop.RunFrames(1);
+    }
+
+    static void Type(string text) {
+        Input.inputString = text;
+        EngineLoop.RunFrames(1);
+        Input.inputString = "";
+    }
+
+    /// <summary>Keypad "/" on the selected asset: the editor asks a user without edit rights to log in first.</summary>
+    static PopupLogin AskToEdit(ARDIServer ardi) {
+        Press(KeyCode.KeypadDivide);
+        PopupLogin popup = ardi.LoginUI;
+        Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return popup.Panel.activeSelf; }, 2000));   // after GET /api/auth: password sign-in
+        return popup;
+    }
+
+    // A9.5: editing asks for a login; the popup's user name and (masked) password go to the server, which checks them
+    // against its users: a wrong password leaves the user without edit rights, a builder's opens the editor on the selection.
+    [Fact]
+    public void EditingAsksForALoginAndOnlyABuildersPasswordOpensTheEditor() {
+        Engine.Fresh();
+        ArdiStandIn server = Site();
+        try {
+            ARDIServer ardi = StartScene(server);
+            EditorMode editor = Camera.main.GetComponent<EditorMode>();
+            Camera.main.GetComponent<VEMouseUI>().Select(Asset(3), "Values", false);   // the info panel is A9.2's
+
+            PopupLogin popup = AskToEdit(ardi);
+            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(popup.EntryField.gameObject);   // a click into the user name
+            Type("builder");
+            Press(KeyCode.Tab);
+            Type("wrong");
+            Assert.Equal("*****", popup.EntryField2.text);
+            Press(KeyCode.Return);
+            Assert.False(popup.gameObject.activeSelf);
+            EngineLoop.RunFrames(100);
+            Assert.False(ardi.IsEditor);
+            Assert.Equal(EditorMode.EditingMode.None, editor.CurrentMode);
+            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(null);   // a click back into the scene
+
+            popup = AskToEdit(ardi);
+            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(popup.EntryField.gameObject);
+            Type("builder");
+            Press(KeyCode.Tab);
+            Type("build");
+            Press(KeyCode.Return);
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return editor.CurrentMode == EditorMode.EditingMode.Translate; }, 2000));
+            Assert.True(ardi.IsEditor && !ardi.IsAdmin);
+            Assert.True(editor.EditInterface.activeSelf);
+        }
+        finally { server.Stop(); }
+    }
+
+    /// <summary>The asset's position in the server's asset table, or null while the table is being rewritten.</summary>
+    static Vector3? SavedPosition(ArdiStandIn server, int id) {
+        string row = File.ReadAllLines(Path.Combine(server.Folder, "assets.csv")).FirstOrDefault(l => l.StartsWith(id + ","));
+        string[] cols = row?.Split(',');
+        if (cols == null || cols.Length < 8) return null;
+        float[] p = cols[4].Split(' ').Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+        return new Vector3(p[0], p[1], p[2]);
+    }
+
+    // A9.4: the Edit button puts the selected asset in move mode; the keypad slides it along the grid, Revert puts it
+    // back, and keypad Enter saves its location to the server (which stores it in the site's asset table).
+    [Fact]
+    public void EditorMovesTheSelectionWithTheKeypadRevertsAndSavesTheLocationToTheServer() {
+        Engine.Fresh();
+        ArdiStandIn server = Site();
+        try {
+            StartScene(server);
+            EditorMode editor = Camera.main.GetComponent<EditorMode>();
+            Transform pump = Asset(3).transform;
+            while (pump.parent != null && pump.parent.parent != null) pump = pump.parent;   // the asset's base object, which the editor moves
+            Camera.main.GetComponent<VEMouseUI>().Select(Asset(3), "Values", false);
+            editor.SwitchToEditMode();
+            Assert.Equal(EditorMode.EditingMode.Translate, editor.CurrentMode);
+            Assert.True(editor.EditorPanelTranslate.activeSelf);
+            EngineLoop.RunFrames(2);   // the grid turns to face the camera
+            Vector3 start = pump.position;
+
+            Input.SetKey(KeyCode.Keypad6, true);
+            EngineLoop.RunFrames(30);
+            Input.SetKey(KeyCode.Keypad6, false);
+            Assert.Equal(0.5f, Vector3.Distance(start, pump.position), 2);   // 1 unit a second for half a second
+            editor.Revert();
+            Assert.Equal(start, pump.position);
+
+            Input.SetKey(KeyCode.Keypad8, true);
+            EngineLoop.RunFrames(60);
+            Input.SetKey(KeyCode.Keypad8, false);
+            Vector3 moved = pump.position;
+            Assert.Equal(1f, Vector3.Distance(start, moved), 2);
+            Assert.Equal(EnvironmentConstraints.UnityToARDI(moved).x.ToString(), editor.TranslatePanelX.text);   // the panel shows ARDI coordinates
+            Press(KeyCode.KeypadEnter);
+            Vector3? got = null;
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); got = SavedPosition(server, 3); return got != null && got != new Vector3(16, 10, 0); }, 2000));
+            Vector3 saved = got.Value, expected = EnvironmentConstraints.UnityToARDI(moved);
+            Assert.Equal(expected.x, saved.x, 3);
+            Assert.Equal(expected.y, saved.y, 3);
+            Assert.Equal(expected.z, saved.z, 3);
+        }
+        finally { server.Stop(); }
+    }
+
+    static string[] Rows(GameObject list) {
+        return list.GetComponentsInChildren<Button>().Where(b => b.transform.childCount > 0).Select(b => b.GetComponentInChildren<Text>().text).ToArray();
+    }
+
+    // A9.6: in the navigator the user adds a server by address; a server with several sites asks for one, a site with
+    // several environments asks for one, and the choice opens "Virtual Environment" on that site and environment. The
+    // server is listed by its name for next time.
+    [Fact]
+    public void NavigatorConnectsToTheAddedServerThenTheChosenSiteAndEnvironment() {
+        Engine.Fresh();
+        ArdiStandIn server = Site();
+        try {
+            File.AppendAllText(Path.Combine(server.Folder, "site.txt"), "site=North Plant,South Plant\n");
+            File.AppendAllText(Path.Combine(server.Folder, "environments.csv"), "5,Warehouse,20 20 5,up\n");
+            File.AppendAllText(Path.Combine(server.Folder, "assets.csv"), "6,Rack 1,5,1,2 2 0,0 0 0,1 1 1,\n");
+            Assert.Equal(0, Program.Main(new[] { "--scene", Scenes.ServerChoice, "--frames", "2" }));
+            EngineLoop.RealTime = false;
+            ServerBrowser servers = Object.FindObjectOfType<ServerBrowser>();
+            Assert.Empty(Rows(servers.ServerList));
+
+            servers.AddServer();
+            ServerCreator add = Object.FindObjectOfType<ServerCreator>();
+            add.URL.text = "127.0.0.1:" + server.WebPort;
+            add.Connect();
+            SiteBrowser sites = null;
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); sites = Object.FindObjectOfType<SiteBrowser>(); return sites != null && Rows(sites.ServerList).Length == 2; }, 2000));
+            Assert.Equal(new[] { "North Plant", "South Plant" }, Rows(sites.ServerList));
+
+            sites.ServerList.GetComponentsInChildren<UISiteButton>().Single(b => b.GetComponentInChildren<Text>().text == "South Plant").Connect();
+            AssetBrowser environments = null;
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); environments = Object.FindObjectOfType<AssetBrowser>(); return environments != null && Rows(environments.AssetList).Length == 2; }, 2000));
+            Assert.Equal(new[] { "Sample Plant", "Warehouse" }, Rows(environments.AssetList));
+            Assert.Equal(new[] { "Sample Plant ( 127.0.0.1:" + server.WebPort + " )" }, Rows(servers.ServerList));
+            ServerStatus version = Object.FindObjectOfType<ServerStatus>();   // build 110: the server offers 120
+            Assert.True(version.NewVersion.activeSelf);
+            Assert.Matches("^/downloads/navigator-win(32|64)-120.zip$", version.NewVersion.GetComponent<URLButton>().URL);
+
+            environments.AssetList.GetComponentsInChildren<UIAssetButton>().Single(b => b.Name == "Warehouse").Open();
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return Object.FindObjectsOfType<Identity>().Any(i => i.ARDIID == 6); }, 20000));
+            Assert.Equal("127.0.0.1:" + server.WebPort + "/s/south_plant", DataCore.GetCore().GetComponent<ARDIServer>().WebServerURL);
+            Assert.DoesNotContain(Object.FindObjectsOfType<Identity>(), i => i.ARDIID == 3);   // Pump 1 is in the other environment
+            Assert.Equal("127.0.0.1:" + server.WebPort + "/s/south_plant#5|Warehouse @ Sample Plant", PlayerPrefs.GetString("AddressList1"));
+        }
+        finally { server.Stop(); }
+    }
+
+    /// <summary>A tree row template as the panels clone it: a button with a "Title" label and an "Icon" expander.</summary>
+    static GameObject RowTemplate<TButton>(Transform content) where TButton : Component {
+        Image row = Ui<Image>("Row", content);
+        row.GetComponent<RectTransform>().sizeDelta = new Vector2(200, 20);
+        row.gameObject.AddComponent<TButton>();
+        Ui<Text>("Title", row.transform);
+        Ui<Image>("Icon", row.transform).gameObject.AddComponent<TButton>();
+        row.gameObject.SetActive(false);
+        return row.gameObject;
+    }
+
+    static string[] Shown(GameObject content) {
+        return content.GetComponentsInChildren<Text>().Where(t => t.name == "Title" && t.transform.parent.gameObject.activeSelf).Select(t => t.text).ToArray();
+    }
+
+    // A9.16: the behaviour panel lists the chosen asset and its parts; clicking the asset highlights it and fetches its
+    // properties from the server into the binding tree, whose "Properties" branch opens to list them.
+    [Fact]
+    public void BehaviourPanelListsTheAssetsPartsAndClickingItFillsTheBindingTreeFromTheServer() {
+        Engine.Fresh();
+        ArdiStandIn server = Site();
+        try {
+            StartScene(server);
+            GameObject pump = Asset(3);
+            var panel = new GameObject("Behaviour Panel", typeof(RectTransform));
+            panel.SetActive(false);
+            AssetBindingDetails details = panel.AddComponent<AssetBindingDetails>();
+            BehaviourTreeList bindings = panel.AddComponent<BehaviourTreeList>();
+            bindings.Content = Ui<RectTransform>("Binding Rows", panel.transform).gameObject;
+            bindings.ToInstance = RowTemplate<TreeButton>(bindings.Content.transform);
+            bindings.ToInstance.transform.Find("Icon").GetComponent<TreeButton>().Action = TreeButton.ActionType.expandcontract;
+            bindings.ABD = details;
+            details.ListToUpdate = bindings;
+            BehaviourModelList parts = panel.AddComponent<BehaviourModelList>();
+            parts.Content = Ui<RectTransform>("Part Rows", panel.transform).gameObject;
+            parts.ToInstance = RowTemplate<BehaviourModelButton>(parts.Content.transform);
+            parts.ABD = details;
+            bindings.ModelLst = parts;
+            // The script command page (hidden here) that follows the chosen object.
+            var commands = new GameObject("Script Commands", typeof(RectTransform));
+            commands.SetActive(false);
+            parts.Language = commands.AddComponent<LanguageTree>();
+            parts.Language.Tree = commands.AddComponent<TreeList>();
+            parts.Language.Tree.Content = Ui<RectTransform>("Command Rows", commands.transform).gameObject;
+            parts.Language.Tree.ToInstance = RowTemplate<TreeButton>(parts.Language.Tree.Content.transform);
+            parts.baseObject = pump;
+            panel.SetActive(true);
+            EngineLoop.RunFrames(1);
+            string[] rows = Shown(parts.Content);
+            Assert.Equal("Pump 1", rows[0]);
+            Assert.Equal(pump.transform.childCount + 1, rows.Length);
+
+            BehaviourModelButton pumpRow = parts.Content.GetComponentsInChildren<BehaviourModelButton>().First(b => b.G == pump && b.transform.parent == parts.Content.transform);
+            pumpRow.Toggle();
+            Assert.NotEmpty(pump.GetComponentsInChildren<InteractionBeacon>());
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return details.Properties != null && details.Properties.Count > 0; }, 2000));
+            Assert.Equal("3", details.AssetID);
+            Assert.Equal(new[] { "Assets", "Properties" }, Shown(bindings.Content));
+            TreeButton properties = bindings.Content.GetComponentsInChildren<TreeButton>().First(b => b.name == "Icon" && b.transform.parent.GetComponentInChildren<Text>().text == "Properties");
+            properties.Toggle();
+            Assert.Equal(new[] { "Assets", "Properties", "Running", "Temperature" }, Shown(bindings.Content));
+            properties.Toggle();
+            Assert.Equal(new[] { "Assets", "Properties" }, Shown(bindings.Content));
+        }
+        finally { server.Stop(); }
+    }
+
+    // A9.14: the model tweaker opens on the asset handed on from the environment: it fetches the asset's model details,
+    // loads its model from the server, binds the model to the asset's properties and applies its behaviours; a changed
+    // behaviour is saved back (the server's asset then has it), and the tweaker returns to the environment.
+    [Fact]
+    public void ModelTweakerLoadsTheAssetsModelBindingsAndBehavioursAndSavesAChange() {
+        Engine.Fresh();
+        ArdiStandIn server = Site();
+        try {
+            InterScene handOver = InterScene.Get();
+            handOver.ServerURL = "127.0.0.1:" + server.WebPort;
+            handOver.FocusAsset = 3;
+            EngineLoop.LoadSceneNow(Scenes.ModelTweaker);
+            ModelTweakClicker tweaker = DataCore.GetCore().GetComponent<ModelTweakClicker>();
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return tweaker.PartBindings.Count > 0; }, 2000));
+            Assert.Equal(3, tweaker.BaseID);
+            Assert.Equal(new[] { "Pump 1" }, tweaker.Assets.Select(a => a.Name).ToArray());
+            Assert.Equal(new[] { "Running", "Temperature" }, tweaker.Assets[0].Properties.Select(p => p.Name).OrderBy(n => n).ToArray());
+            ModelTweakClicker.PartBinding model = tweaker.PartBindings.Single(p => p.First);
+            Assert.Same(tweaker.Assets[0], model.BoundTo);
+            Assert.Equal(2, model.Properties.Count);   // the test variables of both properties
+            ModelTweakClicker.ScriptedBehaviour spin = model.Behavours.Single();
+            Assert.Equal("DynamicSpin", spin.XML);
+            Assert.Equal("30", spin.Properties.Single(p => p.Node == "speed").Value);
+            Assert.Contains(DataCore.GetCore().GetComponents<SharedVariable>(), v => v.Name == "Pump 1.Running");
+
+            spin.Properties.Single(p => p.Node == "speed").Value = "45";
+            tweaker.Save();
+            string saved = "", file = Path.Combine(server.Folder, "modeldetails", "3.xml");
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); saved = File.Exists(file) ? File.ReadAllText(file) : ""; return saved.EndsWith("</behaviours>"); }, 2000));
+            Assert.Contains("boundasset=\"3\"", saved);
+            Assert.Contains("<DynamicSpin speed=\"45\" axis=\"0,0,1\"", saved);
+            Assert.Contains("3,Spin,speed=45;axis=0,0,1", File.ReadAllText(Path.Combine(server.Folder, "behaviours.csv")));
+            Assert.True(EngineLoop.RunUntil(() => DataCore.GetCore() != null && DataCore.GetCore().GetComponent<ARDIServer>() != null, 100));
+        }
+        finally { server.Stop(); }
+    }
+
+    // A9.5, web sign-in: a server that signs in on its web page sends the user there; the popup shows the web notice
+    // and polls the server with its sign-in code until the page has accepted the user, whose rights then apply.
+    [Fact]
+    public void WebSignInOpensTheServersPageAndPollsUntilTheUserHasSignedIn() {
+        Engine.Fresh();
+        ArdiStandIn server = Site();
+        string page = null;
+        Application.LogCallback opened = (m, st, t) => { if (m.StartsWith("OpenURL: ")) page = m.Substring(9); };
+        Application.logMessageReceived += opened;
+        try {
+            File.AppendAllText(Path.Combine(server.Folder, "site.txt"), "authmethod=web\n");
+            ARDIServer ardi = StartScene(server);
+            Camera.main.GetComponent<VEMouseUI>().Select(Asset(3), "Values", false);
+            PopupLogin popup = AskToEdit(ardi);
+            Assert.NotNull(page);
+            Assert.True(popup.WebDisplay.gameObject.activeSelf);
+            Assert.False(popup.EntryField.gameObject.activeSelf);
+            EngineLoop.RunFrames(300);   // polled twice: not signed in yet
+            Assert.True(popup.gameObject.activeSelf);
+            Assert.False(ardi.IsEditor);
+
+            using (var browser = new System.Net.WebClient())
+                browser.DownloadString(page + "&username=admin&password=admin123");
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return ardi.IsAdmin; }, 300));
+            Assert.False(popup.gameObject.activeSelf);
+            Assert.NotEqual("", ardi.AuthCode);
+        }
+        finally { Application.logMessageReceived -= opened; server.Stop(); }
+    }
+}
