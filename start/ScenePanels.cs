@@ -275,13 +275,9 @@ public static class ScenePanels {
         return quiz;
     }
 
-    /// <summary>The visual options toolbar (IconToolbar): its toggle strip of voxel, bar chart, change monitor,
-    /// picture-in-picture and alarm buttons with the help text, and the change monitor (ChangeOverlay, off) it switches.</summary>
-    public static IconToolbar Toolbar(Transform overlay, DisplayModeBase modes, PointerOverlayUI pointers, DynamicServerSource live) {
-        GameObject root = Part("Visual Options", overlay, 40, false);
-        IconToolbar toolbar = root.AddComponent<IconToolbar>();
-        toolbar.DMB = modes;
-        toolbar.Pointers = pointers;
+    /// <summary>The icon toolbar's strip of option buttons (voxel, bar chart, picture-in-picture, alarms) with its help
+    /// text, hidden until the toolbar's toggle shows it.</summary>
+    public static void ToolbarStrip(IconToolbar toolbar, Transform overlay) {
         GameObject strip = Part("Options Strip", overlay, 50, false);
         System.Func<string, string, Image> icon = (name, method) => {
             GameObject b = Part(name, strip.transform);
@@ -290,20 +286,11 @@ public static class ScenePanels {
         };
         toolbar.ToggleVoxel = icon("Voxel", "Voxel");
         toolbar.ToggleBarChart = icon("Bar Chart", "Indicators");
-        toolbar.ToggleChanceNotice = icon("Change Monitor", "ChangeMonitor");
         toolbar.TogglePictureInPicture = icon("Picture In Picture", "PictureInPicture");
         toolbar.ToggleAlarms = icon("Alarms", "Alarms");
         toolbar.HelpText = Label("Help", strip.transform);
-        GameObject monitor = Part("Change Monitor", overlay, 0, false);
-        ChangeOverlay changes = monitor.AddComponent<ChangeOverlay>();
-        changes.enabled = false;
-        changes.LiveSource = live;
-        changes.ToggleButton = toolbar.ToggleChanceNotice;
-        toolbar.Changes = changes;
-        monitor.SetActive(true);
-        Click(root, toolbar, "Toggle");
-        root.SetActive(true);
-        return toolbar;
+        toolbar.gameObject.AddComponent<RectTransform>();
+        Click(toolbar.gameObject, toolbar, "Toggle");
     }
 
     /// <summary>The level panel's list (under its "Level Panel"): the solo and mute button templates that LevelUI copies

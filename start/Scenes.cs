@@ -369,13 +369,13 @@ public static class Scenes {
         icons.Pointers = pointers;
         icons.Changes = changes;
         icons.ToggleChanceNotice = changes.ToggleButton;
+        ScenePanels.ToolbarStrip(icons, overlay);   // its strip of option buttons, shown by its toggle
 
         GameObject events = Prepare("EventSystem");
         events.AddComponent<UnityEngine.EventSystems.EventSystem>();
         events.AddComponent<UnityEngine.EventSystems.StandaloneInputModule>();
         ScenePanels.Quiz(overlay);   // the questionnaire the question script steps fill, with its choice popup
         ScenePanels.SidePanels(overlay, timeControl, builder, core, orbit);   // side panels (ToggleSet): asset search, filters (FilterSystem on DataCore), settings
-        ScenePanels.Toolbar(overlay, modes, pointers, dss);   // the visual options toolbar (IconToolbar) and its change monitor
 
         GameObject igloo = Prepare("Igloo");
         igloo.AddComponent<IglooOSC>();

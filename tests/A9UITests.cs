@@ -504,7 +504,7 @@ public class A9UITests {
     }
 
     // A9.8: the visual options toolbar: a script sets an option through it; its toggle shows the strip, whose buttons
-    // toggle the alarm pointers and the change monitor.
+    // toggle the alarm pointers and the value indicators.
     [Fact]
     public void VisualOptionsToolbarSetsAndTogglesOptions() {
         Engine.Fresh(0.1f);
@@ -521,8 +521,8 @@ public class A9UITests {
         bool alarms = IconToolbar.GetOption("alarm");
         toolbar.ToggleAlarms.GetComponent<Button>().onClick.Invoke();
         Assert.Equal(!alarms, IconToolbar.GetOption("alarm"));
-        toolbar.ToggleChanceNotice.GetComponent<Button>().onClick.Invoke();
-        Assert.True(IconToolbar.GetOption("change"));
-        Assert.Equal(Color.green, toolbar.ToggleChanceNotice.color);
+        DisplayModeBase.ValueMode bars = toolbar.DMB.MinMaxMode;
+        toolbar.ToggleBarChart.GetComponent<Button>().onClick.Invoke();
+        Assert.NotEqual(bars, toolbar.DMB.MinMaxMode);
     }
 }
