@@ -206,7 +206,8 @@ public class A9UITests {
         return b;
     }
 
-    // A9.1: a click on an asset selects it and opens the selected-asset panel with its name; context links run an
+    // A9.1: a click on an asset selects it and opens the selected-asset panel with its name, a double click focuses
+    // the view on it (locks the camera to it); context links run an
     // interaction of their asset ('#'), a script ('%'), select their asset ('Origin') or open a signed web address.
     [Fact]
     public void ClickingAnAssetSelectsItAndContextLinksAct() {
@@ -220,6 +221,8 @@ public class A9UITests {
             GameObject panel = VEMouseUI.GetSelectedUI();
             Assert.Equal("Tank 1", Named(panel, "AssetName").text);
             Assert.Same(tank, panel.GetComponent<NewUIMode>().Ident);
+            ClickAt(tank.GetComponent<Collider>().bounds.center);   // again at once: a double click runs its first interaction (Focus)
+            Assert.Equal("Following Asset", Camera.main.GetComponent<ControlledBy>().Obj.GetComponent<PerspectiveUI>().LockButton.GetComponentInChildren<Text>(true).text);
 
             ARDIServer ardi = DataCore.GetCore().GetComponent<ARDIServer>();
             using (var log = new Log()) {
