@@ -275,8 +275,8 @@ public class A9UITests {
         finally { server.Stop(); }
     }
 
-    // A9.7: typing in the search panel asks the server (/api/search) and lists the hits and the matching types;
-    // a hit that is not in the scene offers to open its detail page on the web.
+    // A9.7: typing in the search panel asks the server (/api/search) and lists the hits and the matching types; a hit
+    // in the scene is selected, one that is not offers to open its detail page on the web.
     [Fact]
     public void SearchListsHitsAndOffersTheWebPageOfAnAssetNotInTheScene() {
         Engine.Fresh(0.1f);
@@ -295,6 +295,9 @@ public class A9UITests {
 
             PopupConfirm confirm = search.POC;
             EngineLoop.Step();   // the rows' buttons are wired as they start
+            rows[0].GetComponent<Button>().onClick.Invoke();   // a hit in the scene: selected and framed
+            Assert.Same(Asset(3), Camera.main.GetComponent<VEMouseUI>().SelectedAsset);
+            Assert.True(search.IsOpen);
             rows[1].GetComponent<Button>().onClick.Invoke();
             Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return confirm.gameObject.activeSelf; }, 200));
             Assert.Equal("Would you like to set the location via the ARDI web interface?", Named(confirm.gameObject, "Heading").text);
