@@ -380,8 +380,9 @@ public class A9UITests {
             LevelUI.LevelDetail survey = levels.LevelDict.Single(l => l.Name == "Survey"), vehicles = levels.LevelDict.Single(l => l.Name == "Vehicles");
             Vector3 surveyAt = survey.Objects[0].Obj.transform.localPosition;
 
-            ScriptSystem2.Run(DataCore.GetCore(), "<script><showlevel target=\"Vehicles\" selectas=\"solo\"/></script>", "");
+            ScriptSystem2 script = ScriptSystem2.Run(DataCore.GetCore(), "<script><showlevel target=\"Vehicles\" selectas=\"solo\"/></script>", "");
             EngineLoop.RunFrames(15);
+            Assert.True(script == null);   // the script ran to its end
             Assert.Equal(LevelUI.LevelDetail.StateName.movingout, survey.State);   // every other level slid out below
             Assert.Equal(surveyAt + levels.MovementDir * levels.TotalTravel, survey.Objects[0].Obj.transform.localPosition);
             Assert.Equal(LevelUI.LevelDetail.StateName.inpos, vehicles.State);
@@ -471,6 +472,7 @@ public class A9UITests {
         Assert.Equal(1, Questionnaire.Instance.CorrectAnswers);
         Assert.Equal("V2", script.Properties["q1"]);
         Assert.False(Questionnaire.Running);
+        Assert.True(EngineLoop.RunUntil(() => script == null, 50));   // the questionnaire step ends and the script with it
     }
 
     // A9.11: the play list panel lists the playlist and the server's recent events; a web link plays by opening it, an
@@ -517,8 +519,8 @@ public class A9UITests {
         EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
         EngineLoop.Step();
         IconToolbar toolbar = IconToolbar.Instance;
-        ScriptSystem2.Run(DataCore.GetCore(), "<script><setoption option='voxel' mode='true'/></script>", "");
-        EngineLoop.Step();
+        ScriptSystem2 script = ScriptSystem2.Run(DataCore.GetCore(), "<script><setoption option='voxel' mode='true'/></script>", "");
+        Assert.True(EngineLoop.RunUntil(() => script == null, 50));
         Assert.True(toolbar.DMB.Voxelise && IconToolbar.GetOption("voxel"));
         Assert.Equal(Color.green, toolbar.ToggleVoxel.color);
 
