@@ -369,6 +369,7 @@ public static class Scenes {
         icons.Pointers = pointers;
         icons.Changes = changes;
         icons.ToggleChanceNotice = changes.ToggleButton;
+        ScenePanels.ToolbarStrip(icons, overlay);   // its strip of option buttons, shown by its toggle
 
         GameObject events = Prepare("EventSystem");
         events.AddComponent<UnityEngine.EventSystems.EventSystem>();

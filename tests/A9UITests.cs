@@ -207,7 +207,8 @@ public class A9UITests {
         return b;
     }
 
-    // A9.1: a click on an asset selects it and opens the selected-asset panel with its name; context links run an
+    // A9.1: a click on an asset selects it and opens the selected-asset panel with its name, a double click focuses
+    // the view on it (locks the camera to it); context links run an
     // interaction of their asset ('#'), a script ('%'), select their asset ('Origin') or open a signed web address.
     [Fact]
     public void ClickingAnAssetSelectsItAndContextLinksAct() {
@@ -221,6 +222,8 @@ public class A9UITests {
             GameObject panel = VEMouseUI.GetSelectedUI();
             Assert.Equal("Tank 1", Named(panel, "AssetName").text);
             Assert.Same(tank, panel.GetComponent<NewUIMode>().Ident);
+            ClickAt(tank.GetComponent<Collider>().bounds.center);   // again at once: a double click runs its first interaction (Focus)
+            Assert.Equal("Following Asset", Camera.main.GetComponent<ControlledBy>().Obj.GetComponent<PerspectiveUI>().LockButton.GetComponentInChildren<Text>(true).text);
 
             ARDIServer ardi = DataCore.GetCore().GetComponent<ARDIServer>();
             using (var log = new Log()) {
@@ -273,8 +276,8 @@ public class A9UITests {
         finally { server.Stop(); }
     }
 
-    // A9.7: typing in the search panel asks the server (/api/search) and lists the hits and the matching types;
-    // a hit that is not in the scene offers to open its detail page on the web.
+    // A9.7: typing in the search panel asks the server (/api/search) and lists the hits and the matching types; a hit
+    // in the scene is selected, one that is not offers to open its detail page on the web.
     [Fact]
     public void SearchListsHitsAndOffersTheWebPageOfAnAssetNotInTheScene() {
         Engine.Fresh(0.1f);
@@ -293,6 +296,9 @@ public class A9UITests {
 
             PopupConfirm confirm = search.POC;
             EngineLoop.Step();   // the rows' buttons are wired as they start
+            rows[0].GetComponent<Button>().onClick.Invoke();   // a hit in the scene: selected and framed
+            Assert.Same(Asset(3), Camera.main.GetComponent<VEMouseUI>().SelectedAsset);
+            Assert.True(search.IsOpen);
             rows[1].GetComponent<Button>().onClick.Invoke();
             Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return confirm.gameObject.activeSelf; }, 200));
             Assert.Equal("Would you like to set the location via the ARDI web interface?", Named(confirm.gameObject, "Heading").text);
@@ -375,8 +381,9 @@ public class A9UITests {
             LevelUI.LevelDetail survey = levels.LevelDict.Single(l => l.Name == "Survey"), vehicles = levels.LevelDict.Single(l => l.Name == "Vehicles");
             Vector3 surveyAt = survey.Objects[0].Obj.transform.localPosition;
 
-            ScriptSystem2.Run(DataCore.GetCore(), "<script><showlevel target=\"Vehicles\" selectas=\"solo\"/></script>", "");
+            ScriptSystem2 script = ScriptSystem2.Run(DataCore.GetCore(), "<script><showlevel target=\"Vehicles\" selectas=\"solo\"/></script>", "");
             EngineLoop.RunFrames(15);
+            Assert.True(script == null);   // the script ran to its end
             Assert.Equal(LevelUI.LevelDetail.StateName.movingout, survey.State);   // every other level slid out below
             Assert.Equal(surveyAt + levels.MovementDir * levels.TotalTravel, survey.Objects[0].Obj.transform.localPosition);
             Assert.Equal(LevelUI.LevelDetail.StateName.inpos, vehicles.State);
@@ -466,5 +473,65 @@ public class A9UITests {
         Assert.Equal(1, Questionnaire.Instance.CorrectAnswers);
         Assert.Equal("V2", script.Properties["q1"]);
         Assert.False(Questionnaire.Running);
+        Assert.True(EngineLoop.RunUntil(() => script == null, 50));   // the questionnaire step ends and the script with it
+    }
+
+    // A9.11: the play list panel lists the playlist and the server's recent events; a web link plays by opening it, an
+    // event offers to change or compare to its time, and a search asks the server for matching events.
+    [Fact]
+    public void PlayListPlaysItemsAndListsAndSearchesEvents() {
+        Engine.Fresh(0.1f);
+        ArdiStandIn server = StartWithSampleSite();
+        try {
+            PlayUI play = ToggleSet.Instance.GetComponentInChildren<PlayUI>(true);
+            play.Playlist.Add(new PlayUI.PlayListItem { Name = "Pump manual", File = "http://127.0.0.1/manual.pdf", ItemType = PlayUI.PlayListItem.PlayListItemType.WebLink });
+            ToggleSet.SetScreen("Play List");
+            EngineLoop.RunFrames(2);   // the rows start, wiring their buttons
+            UIPlayButton[] rows = play.GetComponentsInChildren<UIPlayButton>();
+            Assert.Equal(new[] { "Pump manual" }, rows.Select(r => Named(r.gameObject, "FullName").text).ToArray());
+            using (var log = new Log()) {
+                rows[0].GetComponent<Button>().onClick.Invoke();
+                Assert.Contains("OpenURL: http://127.0.0.1/manual.pdf", log.Lines);
+            }
+
+            play.ChangeMode("Event");
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return play.GetComponentsInChildren<UIPlayButton>().Length == 2; }, 200));
+            EngineLoop.RunFrames(2);
+            rows = play.GetComponentsInChildren<UIPlayButton>();
+            Assert.Equal(new[] { "Pump trip", "Shift change" }, rows.Select(r => Named(r.gameObject, "FullName").text).ToArray());
+            Assert.Equal(new System.DateTime(2026, 1, 5, 10, 0, 0, System.DateTimeKind.Utc).ToLocalTime().ToString("dd MMM HH:mm:ss"), Named(rows[0].gameObject, "Timespan").text);
+            EngineLoop.Post(() => rows[0].GetComponent<Button>().onClick.Invoke());
+            EngineLoop.Step();
+            Assert.True(play.PopupUI.gameObject.activeSelf);
+            Assert.Equal(new[] { "Change To...", "Compare To...", "Cancel" }, play.PopupUI.Items);
+
+            play.SearchIn.text = "shift";
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); rows = play.GetComponentsInChildren<UIPlayButton>(); return rows.Length == 1; }, 200));
+            Assert.Equal("Shift change", Named(rows[0].gameObject, "FullName").text);
+        }
+        finally { server.Stop(); }
+    }
+
+    // A9.8: the visual options toolbar: a script sets an option through it; its toggle shows the strip, whose buttons
+    // toggle the alarm pointers and the value indicators.
+    [Fact]
+    public void VisualOptionsToolbarSetsAndTogglesOptions() {
+        Engine.Fresh(0.1f);
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        EngineLoop.Step();
+        IconToolbar toolbar = IconToolbar.Instance;
+        ScriptSystem2 script = ScriptSystem2.Run(DataCore.GetCore(), "<script><setoption option='voxel' mode='true'/></script>", "");
+        Assert.True(EngineLoop.RunUntil(() => script == null, 50));
+        Assert.True(toolbar.DMB.Voxelise && IconToolbar.GetOption("voxel"));
+        Assert.Equal(Color.green, toolbar.ToggleVoxel.color);
+
+        toolbar.GetComponent<Button>().onClick.Invoke();   // the toolbar's toggle shows its strip of option buttons
+        Assert.True(toolbar.ToggleVoxel.transform.parent.gameObject.activeSelf);
+        bool alarms = IconToolbar.GetOption("alarm");
+        toolbar.ToggleAlarms.GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(!alarms, IconToolbar.GetOption("alarm"));
+        DisplayModeBase.ValueMode bars = toolbar.DMB.MinMaxMode;
+        toolbar.ToggleBarChart.GetComponent<Button>().onClick.Invoke();
+        Assert.NotEqual(bars, toolbar.DMB.MinMaxMode);
     }
 }
