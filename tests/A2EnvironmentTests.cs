@@ -1,6 +1,9 @@
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Text;
+using System.Threading;
+using ArdiServer;
 using UnityEngine;
 using Xunit;
 
@@ -129,5 +132,129 @@ public class A2EnvironmentTests {
         Assert.Equal("Box", MF.gameObject.name);
         Assert.Equal(4, MF.sharedMesh.vertexCount);
         Assert.Equal(2, MF.sharedMesh.triangles.Length / 3);
+    }
+
+    // ---------- builds against the ARDI stand-in ----------
+
+    /// <summary>A copy of the sample site (stubs/ArdiServer/sample), edited by the test, served by the stand-in.</summary>
+    static ArdiStandIn Serve(System.Action<string> edit = null) {
+        string site = Path.Combine(Path.GetTempPath(), "ardi-site-" + Path.GetRandomFileName());
+        string sample = Path.Combine(Path.GetDirectoryName(Here()), "..", "stubs", "ArdiServer", "sample");
+        foreach (string f in Directory.GetFiles(sample, "*", SearchOption.AllDirectories)) {
+            string to = Path.Combine(site, f.Substring(sample.Length + 1));
+            Directory.CreateDirectory(Path.GetDirectoryName(to));
+            File.Copy(f, to);
+        }
+        edit?.Invoke(site);
+        var server = new ArdiStandIn(site, ArdiStandIn.FreePort());
+        server.Start();
+        return server;
+    }
+    static string Here([CallerFilePath] string path = "") { return path; }
+
+    /// <summary>As the launcher does: the server goes into InterScene and "Virtual Environment" loads; runs until the builder is done.</summary>
+    static OptimisedEnvBuild Build(ArdiStandIn server) {
+        Program.HandOnServer("127.0.0.1:" + server.WebPort);
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        OptimisedEnvBuild builder = GameObject.Find("Environment").GetComponent<OptimisedEnvBuild>();
+        Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return builder.LoadingComplete && builder.AllLoadingComplete; }, 3000));
+        return builder;
+    }
+
+    static GameObject Asset(int id) {
+        return Object.FindObjectsOfType<Identity>().First(i => i.ARDIID == id && i.GetComponent<SharedVariable>() != null || i.ARDIID == id && i.GetComponentInChildren<MeshFilter>() != null).gameObject;
+    }
+
+    // A2.1: from the program's start the builder fetches the site and fills "Dynamic Object Base" with its assets:
+    // Identity, the models (the Forklift from ASCII FBX, not a stand-in cube), colliders and the relationship links.
+    [Fact]
+    public void TheSiteIsBuiltUnderTheDynamicObjectBase() {
+        Engine.Fresh();
+        ArdiStandIn server = Serve();
+        try {
+            Build(server);
+            Transform objectBase = GameObject.Find("Dynamic Object Base").transform;
+            var ids = objectBase.GetComponentsInChildren<Identity>().Select(i => i.ARDIID).Distinct().OrderBy(i => i).ToArray();
+            Assert.Equal(new[] { 2, 3, 4 }, ids);
+            GameObject forklift = Asset(4);
+            Assert.Equal("Forklift", forklift.name);
+            Assert.Equal(6, forklift.GetComponentsInChildren<MeshFilter>().Sum(f => f.sharedMesh.vertexCount));
+            Assert.NotNull(forklift.GetComponentInChildren<Collider>());
+            RelatedTo link = Asset(2).GetComponent<RelatedTo>();
+            Assert.Equal("Pipe", link.Relationship);
+            Assert.Same(Asset(3), link.Target);
+        }
+        finally { server.Stop(); }
+    }
+
+    // A2.2: the system configuration becomes display modes and property displays: an analogue per MEASUREMENT, a digital per STATUS.
+    [Fact]
+    public void TheConfigurationGivesDisplayModesAndPropertyDisplays() {
+        Engine.Fresh();
+        ArdiStandIn server = Serve();
+        try {
+            Build(server);
+            Assert.Contains("Temperature", DataCore.GetCore().GetComponent<DisplayModeBase>().DisplayModes.Select(d => d.Name));
+            Assert.Contains("Running", DataCore.GetCore().GetComponent<DisplayModeBase>().DisplayModes.Select(d => d.Name));
+            PropertyDisplay display = DataCore.GetCore().GetComponent<PropertyDisplay>();
+            Assert.Equal("Temperature", display.Analogues.Single(a => a.ID == 3).Name);
+            Assert.Contains(display.Digitals, d => d.ID == 4);
+        }
+        finally { server.Stop(); }
+    }
+
+    // A2.3: the environment's levels (an SVG floor plan and a PLY survey) become LevelUI levels with meshes; the bounds set EnvironmentConstraints.
+    [Fact]
+    public void TheEnvironmentLevelsAreLoaded() {
+        Engine.Fresh();
+        ArdiStandIn server = Serve();
+        try {
+            Build(server);
+            var levels = LevelUI.Instance.LevelDict;
+            Assert.Equal(new[] { "Ground", "Survey" }, levels.Select(l => l.Name).OrderBy(n => n));
+            Assert.Equal(LevelUI.LevelDetail.LayerType.vector, levels.Single(l => l.Name == "Ground").Style);
+            foreach (var level in levels) Assert.True(level.Objects.Single().Obj.GetComponentsInChildren<MeshFilter>().Sum(f => f.sharedMesh.vertexCount) > 0);
+            Assert.Equal(40f, EnvironmentConstraints.Width);
+            Assert.Equal(30f, EnvironmentConstraints.Height);
+        }
+        finally { server.Stop(); }
+    }
+
+    // A2.4: a model is fetched once and cloned for another asset sharing it, and cached; the next load sends the cache's md5,
+    // gets 304 Not Modified and builds the model from the cache.
+    [Fact]
+    public void ModelsAreClonedForSharedIdsAndReusedFromTheCache() {
+        Engine.Fresh();
+        ArdiStandIn server = Serve(site => File.AppendAllText(Path.Combine(site, "assets.csv"), "5,Tank 2,1,1,20 10 0,0 0 0,1 1 1,\n"));
+        try {
+            Build(server);
+            Assert.Equal(8, Asset(5).GetComponentsInChildren<MeshFilter>().Sum(f => f.sharedMesh.vertexCount));   // the tank's 8-vertex OBJ
+            string cached = Path.Combine(Application.persistentDataPath, "127.0.0.1_" + server.WebPort, "getobjectmodel", "1.obj");
+            Assert.Equal(File.ReadAllText(Path.Combine(server.Folder, "models", "1.obj")), File.ReadAllText(cached));
+
+            Build(server);
+            Assert.Equal(8, Asset(2).GetComponentsInChildren<MeshFilter>().Sum(f => f.sharedMesh.vertexCount));
+        }
+        finally { server.Stop(); }
+    }
+
+    // A2.5: the scene's <value> elements become SharedVariables with their format and range, bound to their live codes.
+    [Fact]
+    public void AssetValuesBecomeSharedVariablesBoundToLiveCodes() {
+        Engine.Fresh();
+        ArdiStandIn server = Serve();
+        try {
+            Build(server);
+            SharedVariable running = Asset(3).GetComponents<SharedVariable>().Single(v => v.Name == "Running");
+            Assert.Equal("|0=Stopped|1=Running", running.Format);
+            Assert.Equal("1", running.Value);
+            SharedVariable temperature = Asset(2).GetComponents<SharedVariable>().Single(v => v.Name == "Temperature");
+            Assert.Equal("{0:f2}°C", temperature.Format);
+            Assert.Equal(100f, temperature.Maximum);
+            var sources = DataCore.GetCore().GetComponent<DynamicServerSource>().DataList;
+            Assert.Same(temperature, sources.Single(d => d.Source == "2:3:measurement").Prop.Single());
+            Assert.Same(running, sources.Single(d => d.Source == "3:4:state").Prop.Single());
+        }
+        finally { server.Stop(); }
     }
 }

@@ -128,6 +128,11 @@ namespace ArdiServer {
         static string X(string s) { return SecurityElement.Escape(s ?? ""); }
         static string Commas(string spaced) { return string.Join(",", spaced.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)); }
         string PropType(string id) { var p = Rows("properties.csv").FirstOrDefault(r => r[0] == id); return p == null ? "TEXT" : p[2]; }
+        string PropAttr(string id, string key) {
+            var p = Rows("properties.csv").FirstOrDefault(r => r[0] == id);
+            string kv = p == null ? null : p[3].Split(';').FirstOrDefault(a => a.StartsWith(key + "="));
+            return kv == null ? "" : kv.Substring(key.Length + 1);
+        }
         string User(Request q) { string u; return q["apicode"] != null && authCodes.TryGetValue(q["apicode"], out u) ? u : "guest"; }
 
         // ---------- HTTP ----------
@@ -147,7 +152,7 @@ namespace ArdiServer {
                     case "/api/getassethome": return AssetHome(q["id"]);
                     case "/api/getenvdetail": return EnvDetail(q["id"]);
                     case "/api/getenvmodel": return ModelReply("models/env" + q["id"] + (q["level"] != null ? "_" + q["level"] : ""));
-                    case "/api/getobjmodel": return ModelReply("models/" + q["id"]);
+                    case "/api/getobjmodel": return NotModified(q["md5"], "models/" + q["id"]) ?? ModelReply("models/" + q["id"]);
                     case "/api/ve/getscene":
                     case "/api/getvedetail": return Scene(q);
                     case "/api/asset/info": return AssetInfo(q["id"]);
@@ -177,11 +182,24 @@ namespace ArdiServer {
             }
         }
 
-        // A model file by its base name: OBJ, PLY and SVG as text, FBX (ASCII or binary) as bytes.
+        // A model file by its base name: OBJ and PLY as text, SVG as image/svg+xml (the SVG level loader takes nothing
+        // else), FBX as text when ASCII and as bytes when binary (starting "Kaydara"), as the client's loaders dispatch.
         Response ModelReply(string name) {
-            foreach (string ext in new[] { "obj", "ply", "svg" })
+            foreach (string ext in new[] { "obj", "ply" })
                 if (File.Exists(PathOf(name + "." + ext))) return FileReply(PathOf(name + "." + ext), "text/plain");
-            return FileReply(PathOf(name + ".fbx"), "application/octet-stream");
+            if (File.Exists(PathOf(name + ".svg"))) return FileReply(PathOf(name + ".svg"), "image/svg+xml");
+            string fbx = PathOf(name + ".fbx");
+            bool binary = File.Exists(fbx) && File.ReadAllBytes(fbx).Take(7).SequenceEqual(Encoding.ASCII.GetBytes("Kaydara"));
+            return FileReply(fbx, binary ? "application/octet-stream" : "text/plain");
+        }
+
+        // md5 = hash of the client's cached copy (hex): 304 when it matches the model file that would be sent.
+        Response NotModified(string md5, string name) {
+            string f = new[] { "obj", "ply", "svg", "fbx" }.Select(e => PathOf(name + "." + e)).FirstOrDefault(File.Exists);
+            if (md5 == null || f == null) return null;
+            using (var h = System.Security.Cryptography.MD5.Create())
+                if (!string.Equals(BitConverter.ToString(h.ComputeHash(File.ReadAllBytes(f))).Replace("-", ""), md5, StringComparison.OrdinalIgnoreCase)) return null;
+            return new Response { Status = 304, ContentType = "text/plain" };
         }
 
         static Response FileReply(string path, string type) {
@@ -308,8 +326,13 @@ namespace ArdiServer {
                     string code = v[0] + ":" + v[1] + ":" + v[2], cur;
                     live.TryGetValue(code, out cur);
                     string type = PropType(v[1]);
-                    string attr = type == "MEASUREMENT" ? "measurement" : type == "STATUS" ? "status" : type == "TEXT" ? "text" : "value";
-                    sb.Append("<value id=\"" + v[1] + "\" proptype=\"" + X(type) + "\" " + attr + "=\"@" + X(code) + ":" + X(cur ?? "") + "\" units=\"" + X(v[3]) + "\" min=\"" + v[4] + "\" max=\"" + v[5] + "\"/>");
+                    string attr = type == "MEASUREMENT" ? "measurement" : type == "STATUS" ? "state" : type == "TEXT" ? "text" : "value";
+                    sb.Append("<value id=\"" + v[1] + "\" proptype=\"" + X(type) + "\" " + attr + "=\"@" + X(code) + ":" + X(cur ?? "") + "\" units=\"" + X(v[3]) + "\" min=\"" + v[4] + "\" max=\"" + v[5] + "\"");
+                    // STATUS: the labels of states 0 and 1 (the property's zero/one), which the client formats as |0=off|1=on
+                    if (type == "STATUS") sb.Append(" off=\"" + X(PropAttr(v[1], "zero")) + "\" on=\"" + X(PropAttr(v[1], "one")) + "\"");
+                    // MEASUREMENT: decimal places (the property's places, else 2), which the client's format needs
+                    if (type == "MEASUREMENT") sb.Append(" places=\"" + X(PropAttr(v[1], "places") == "" ? "2" : PropAttr(v[1], "places")) + "\"");
+                    sb.Append("/>");
                 }
                 // behaviours.csv: asset,name,attributes (k=v;k=v)
                 var behaviours = Rows("behaviours.csv").Where(b => b[0] == a[0]).ToList();
