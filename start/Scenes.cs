@@ -128,7 +128,7 @@ public static class Scenes {
         builder.EnableWhenDone = new GameObject[0];
         builder.ThreeSixtyBuilder = environment.AddComponent<View360.SceneBuilder360>();
         builder.TimeControl = timeControl;
-        builder.Mode = OptimisedEnvBuild.BuildMode.GENERATE;   // the mode in which the builder binds asset values to live codes (src/Project_00.cs)
+        builder.Mode = OptimisedEnvBuild.BuildMode.Primary;   // the builder's main mode: binds asset values to live codes, loads alerts and starts the live data
         builder.LevelControl = Prepare("Level Control");
         LevelUI levels = builder.LevelControl.AddComponent<LevelUI>();
         levels.PanelButton = Prepare("Level Panel Button");

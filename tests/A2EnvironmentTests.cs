@@ -257,4 +257,69 @@ public class A2EnvironmentTests {
         }
         finally { server.Stop(); }
     }
+
+    // A2.6: the scene's <behaviours> become Dynamic* behaviours by reflection, their attributes copied to its fields: the
+    // sample's Spin turns the pump, a Gradient (added here) puts a DisplayGradient over the tank's listed property.
+    [Fact]
+    public void XmlBehavioursAddTheirComponents() {
+        Engine.Fresh();
+        ArdiStandIn server = Serve(site => File.AppendAllText(Path.Combine(site, "behaviours.csv"), "2,Gradient,axis=0,0,1;properties=Temperature\n"));
+        try {
+            Build(server);
+            DynamicSpin.Spinner spin = Asset(3).GetComponent<DynamicSpin.Spinner>();
+            Assert.Equal(30f, spin.RevsPerMinute);
+            Assert.Equal(Vector3.forward, spin.Axis);
+            DisplayGradient gradient = Asset(2).GetComponent<DisplayGradient>();
+            Assert.Equal(new[] { "Temperature" }, gradient.Properties);
+            Assert.Equal(Vector3.forward, gradient.Axis);
+        }
+        finally { server.Stop(); }
+    }
+
+    // A2.7: an "achange" message on the live link rebuilds that one asset from the server (here moved) without reloading the scene.
+    [Fact]
+    public void AnAssetChangeMessageRebuildsThatAssetInPlace() {
+        Engine.Fresh();
+        ArdiStandIn server = Serve();
+        try {
+            OptimisedEnvBuild builder = Build(server);
+            GameObject before = Asset(2);
+            DynamicServerSource dss = DataCore.GetCore().GetComponent<DynamicServerSource>();
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return dss.Subscribed; }, 600));
+            string assets = Path.Combine(server.Folder, "assets.csv");
+            File.WriteAllText(assets, File.ReadAllText(assets).Replace("2,Tank 1,1,1,10 10 0", "2,Tank 1,1,1,12 10 0"));
+            server.PushMessage("achange", "2");
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return before == null && Object.FindObjectsOfType<Identity>().Any(i => i.ARDIID == 2); }, 1200));
+            GameObject after = Asset(2);
+            Assert.Equal(new Vector3(12, 0, 10), after.transform.position);
+            Assert.Equal(new[] { 2, 3, 4 }, Object.FindObjectsOfType<Identity>().Select(i => i.ARDIID).Distinct().OrderBy(i => i));
+            Assert.Same(builder, GameObject.Find("Environment").GetComponent<OptimisedEnvBuild>());
+        }
+        finally { server.Stop(); }
+    }
+
+    // A2.8: reloading around an asset hands it and the server on through InterScene and loads "Virtual Environment" again,
+    // whose server connects to it with the asset ("#3") and whose new builder builds the site again.
+    [Fact]
+    public void ReloadAroundAnAssetLoadsTheSceneAgainWithIt() {
+        Engine.Fresh();
+        ArdiStandIn server = Serve();
+        try {
+            OptimisedEnvBuild first = Build(server);
+            first.ReloadAround("3", "Pump 1");
+            InterScene handOn = InterScene.Get();
+            Assert.Equal(3, handOn.FocusAsset);
+            Assert.Equal(3, handOn.AssetNumber);
+            Assert.Equal("127.0.0.1:" + server.WebPort, handOn.ServerURL);
+            OptimisedEnvBuild second = null;
+            Assert.True(EngineLoop.RunUntil(() => {
+                Thread.Sleep(1);
+                second = GameObject.Find("Environment")?.GetComponent<OptimisedEnvBuild>();
+                return second != null && second != first && second.LoadingComplete && second.AllLoadingComplete;
+            }, 3000));
+            Assert.Equal("127.0.0.1:" + server.WebPort + "#3", DataCore.GetCore().GetComponent<ARDIServer>().FullServerName);
+            Assert.Equal(new[] { 2, 3, 4 }, Object.FindObjectsOfType<Identity>().Select(i => i.ARDIID).Distinct().OrderBy(i => i));
+        }
+        finally { server.Stop(); }
+    }
 }

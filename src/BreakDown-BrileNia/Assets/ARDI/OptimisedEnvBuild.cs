@@ -48,7 +48,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
         Interactive,
         Editing,
         GENERATE,
-        Primary
+        Primary = GENERATE   // one mode under two names: the decompiled part (Project_00) reads GENERATE, ParliamentVis Primary
     }
 
     public BuildMode Mode = BuildMode.Full;
