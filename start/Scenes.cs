@@ -38,6 +38,10 @@ public static class Scenes {
         orbit.FlightReticle = Prepare("Flight Reticle").AddComponent<UnityEngine.UI.Image>();
         orbit.FocusUI = Prepare("Focus UI");
         camera.transform.SetParent(rig.transform);
+        // The rig stands in a "Player" object, beside the site grid that ShowGrid (an XML behaviour) looks for there.
+        GameObject player = Prepare("Player");
+        rig.transform.SetParent(player.transform);
+        Prepare("Grid").AddComponent<GridCreator>().transform.SetParent(player.transform);
 
         // VRCameraState picks the rig: with no headset both VR rigs stay off and the main camera renders.
         VRCameraState vr = camera.AddComponent<VRCameraState>();
@@ -60,6 +64,7 @@ public static class Scenes {
         alarms.WarnClip = AudioClip.Create("Warn", 44100, 1, 44100, false);
         alarms.NoticeClip = AudioClip.Create("Notice", 44100, 1, 44100, false);
         core.AddComponent<PinSet>();
+        core.AddComponent<TextureHub>();   // the icon/texture download queue, fetched from DataCore (LoadSysConfig, display modes)
         // DisplayModeBase: most code fetches it from DataCore; a few menus (MenuSubsystem, SideSlideMenu, MenuView,
         // NewUIMode, ShowConnected) read it off Camera.main, which is the same object only where DataCore is the camera.
         DisplayModeBase modes = core.AddComponent<DisplayModeBase>();
@@ -129,7 +134,9 @@ public static class Scenes {
         builder.ThreeSixtyBuilder = environment.AddComponent<View360.SceneBuilder360>();
         builder.TimeControl = timeControl;
         builder.Mode = OptimisedEnvBuild.BuildMode.Primary;   // the builder's main mode: binds asset values to live codes, loads alerts and starts the live data
-        builder.LevelControl = Prepare("Level Control");
+        builder.LevelControl = Prepare("Levels");   // ShowGrid adds its level through "Feature Controls/Levels"
+        GameObject featureControls = Prepare("Feature Controls");
+        builder.LevelControl.transform.SetParent(featureControls.transform);
         LevelUI levels = builder.LevelControl.AddComponent<LevelUI>();
         levels.PanelButton = Prepare("Level Panel Button");
         Prepare("Level Panel").transform.SetParent(builder.LevelControl.transform);
@@ -155,6 +162,8 @@ public static class Scenes {
         core.SetActive(true);
         camera.SetActive(true);
         rig.SetActive(true);
+        player.SetActive(true);
+        featureControls.SetActive(true);
         events.SetActive(true);
         igloo.SetActive(true);
         environment.SetActive(true);

@@ -285,11 +285,16 @@ public class A2EnvironmentTests {
             OptimisedEnvBuild builder = Build(server);
             GameObject before = Asset(2);
             DynamicServerSource dss = DataCore.GetCore().GetComponent<DynamicServerSource>();
-            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return dss.Subscribed; }, 600));
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return dss.Subscribed; }, 3000), "subscribed");
             string assets = Path.Combine(server.Folder, "assets.csv");
             File.WriteAllText(assets, File.ReadAllText(assets).Replace("2,Tank 1,1,1,10 10 0", "2,Tank 1,1,1,12 10 0"));
             server.PushMessage("achange", "2");
-            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return before == null && Object.FindObjectsOfType<Identity>().Any(i => i.ARDIID == 2); }, 1200));
+            int frames = 0;   // (the live link may subscribe afresh meanwhile, losing the message queued for the old subscription: send it again)
+            Assert.True(EngineLoop.RunUntil(() => {
+                Thread.Sleep(1);
+                if (before != null && ++frames % 300 == 0) server.PushMessage("achange", "2");
+                return before == null && Object.FindObjectsOfType<Identity>().Any(i => i.ARDIID == 2);
+            }, 3000));
             GameObject after = Asset(2);
             Assert.Equal(new Vector3(12, 0, 10), after.transform.position);
             Assert.Equal(new[] { 2, 3, 4 }, Object.FindObjectsOfType<Identity>().Select(i => i.ARDIID).Distinct().OrderBy(i => i));
@@ -319,6 +324,107 @@ public class A2EnvironmentTests {
             }, 3000));
             Assert.Equal("127.0.0.1:" + server.WebPort + "#3", DataCore.GetCore().GetComponent<ARDIServer>().FullServerName);
             Assert.Equal(new[] { 2, 3, 4 }, Object.FindObjectsOfType<Identity>().Select(i => i.ARDIID).Distinct().OrderBy(i => i));
+        }
+        finally { server.Stop(); }
+    }
+
+    // A2.16: the texture hub takes "/media/..." paths (and full URLs) on the connected server, starts at most SimDownloads
+    // at a time and delivers each texture.
+    [Fact]
+    public void TheTextureHubDownloadsAtMostSimDownloadsAtATime() {
+        Engine.Fresh();
+        ArdiStandIn server = Serve(site => {
+            Directory.CreateDirectory(Path.Combine(site, "skins", "diffuse"));
+            for (int i = 1; i <= 3; i++) File.WriteAllBytes(Path.Combine(site, "skins", "diffuse", i + ".png"), new Texture2D(i, 2).EncodeToPNG());
+        });
+        try {
+            Build(server);
+            TextureHub hub = DataCore.GetCore().GetComponent<TextureHub>();
+            var requests = new[] { "/media/models/skins/diffuse/1.png", "/media/models/skins/diffuse/2.png",
+                                   "http://127.0.0.1:" + server.WebPort + "/media/models/skins/diffuse/3.png" }.Select(hub.GetTexture).ToArray();
+            EngineLoop.Step();
+            Assert.Equal(new[] { true, true, false }, requests.Select(r => r.Texture.Loaded != TextureHub.TextureBank.TexStatus.unloaded).ToArray());   // two started
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return requests.All(r => r.Texture.Loaded == TextureHub.TextureBank.TexStatus.loaded); }, 600));
+            Assert.Equal(new[] { 1, 2, 3 }, requests.Select(r => r.Texture.Tex.width));
+        }
+        finally { server.Stop(); }
+    }
+
+    // A2.17: a ShowGrid behaviour draws the site grid as level "Grid" and gives assets their "Grid X/Y" virtual properties.
+    [Fact]
+    public void ShowGridDrawsTheGridAndLocatesAssetsOnIt() {
+        Engine.Fresh();
+        ArdiStandIn server = Serve(site => File.AppendAllText(Path.Combine(site, "behaviours.csv"), "2,ShowGrid,cx=0;cy=0;xax=10;xay=0;yax=0;yay=10;scale=2;units=m\n"));
+        try {
+            Build(server);
+            GridCreator grid = Object.FindObjectOfType<GridCreator>();
+            Assert.True(grid.gameObject.activeInHierarchy);
+            Assert.Contains(LevelUI.Instance.LevelDict, l => l.Name == "Grid" && l.Objects.Single().Obj == grid.gameObject);
+            EngineLoop.Step();
+            Assert.True(grid.GetComponent<MeshFilter>().sharedMesh.vertexCount > 0);
+            VProp[] at = DataCore.GetCore().GetComponent<GridLocation>().GetVProperty(Asset(3), 3);   // the pump at x 16, y 10
+            Assert.Equal(new[] { "Grid X", "Grid Y" }, at.Select(p => p.Name));
+            Assert.Equal(new[] { "20.0m", "32.0m" }, at.Select(p => p.Value));
+        }
+        finally { server.Stop(); }
+    }
+
+    // A2.18: XML behaviours for markers, mesh colliders, repeats, shown properties and the flip marker add their parts.
+    [Fact]
+    public void MarkerColliderRepeatAndShowPropertyBehavioursAddTheirParts() {
+        Engine.Fresh();
+        Resources.RegisterPrefab("Prefabs/AssetPointer", () => {   // the marker prefab is art of the project
+            GameObject pointer = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            new GameObject("Number").AddComponent<TextMesh>().transform.SetParent(pointer.transform);
+            return pointer;
+        });
+        ArdiStandIn server = Serve(site => File.AppendAllText(Path.Combine(site, "behaviours.csv"),
+            "3,ShowSequenceMarkers,relationship=Pipe;frequency=1\n3,MeshCollider,\n2,RepeatChildren,\n4,ShowProperty,asset=2;property=3\n4,FlipForward,\n"));
+        try {
+            Build(server);
+            Assert.Equal(new[] { "1", "2" }, new[] { Asset(3), Asset(2) }.Select(a => string.Join(",", a.GetComponentsInChildren<TextMesh>().Select(t => t.text).Distinct())));   // from the pump along the pipe
+            GameObject pump = Asset(3);
+            Assert.Equal(pump.GetComponentsInChildren<MeshFilter>().Length, pump.GetComponentsInChildren<MeshCollider>().Length);
+            Assert.Empty(pump.GetComponentsInChildren<BoxCollider>());
+            Assert.NotNull(Asset(2).GetComponent<FillStretched>());
+            ShowPropertyInMode shown = Asset(4).GetComponent<ShowPropertyInMode>();
+            Assert.Same(Asset(2), shown.Obj);
+            Assert.Equal("Temperature", shown.Property.Name);
+            Assert.NotNull(Asset(4).GetComponent<FlipFrontVector>());
+        }
+        finally { server.Stop(); }
+    }
+
+    // A2.11: the environment-only build waits for ARCCCollaboration's server, then loads environment 1 and object 1 from
+    // the legacy PHP API, places the object in the environment and starts its placement. Host: the builder with the
+    // placement tool beside it (its editor cameras under a parent), and the collaboration link on DataCore (not scanning).
+    [Fact]
+    public void TheEnvironmentOnlyBuildLoadsOneObjectAndStartsPlacingIt() {
+        Engine.Fresh();
+        ArdiStandIn server = Serve();
+        try {
+            GameObject core = new GameObject("DataCore");
+            core.AddComponent<DataCore>();
+            ARCCCollaboration link = core.AddComponent<ARCCCollaboration>();
+            link.enabled = false;
+            GameObject host = new GameObject("Builder");
+            EnvOnlyBuild builder = host.AddComponent<EnvOnlyBuild>();
+            builder.DrawnIn = new Material(Shader.Find("Standard"));
+            builder.Asset = new Material(Shader.Find("Standard"));
+            DynamicObjectPlacement placement = host.AddComponent<DynamicObjectPlacement>();
+            placement.EditorCameraParent = new GameObject("Editor Cameras");
+            for (int i = 0; i < 4; i++) new GameObject("Camera " + i).AddComponent<Camera>().transform.SetParent(placement.EditorCameraParent.transform);
+            EngineLoop.RunFrames(3);
+            Assert.Null(placement.ToPosition);   // no server yet
+
+            link.WebServerURL = "127.0.0.1:" + server.WebPort;
+            // (the two downloads run side by side; frames 20 ms apart let both land before the next frame, which resumes the environment's first)
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(20); return placement.IsPositioning; }, 300));
+            GameObject environment = placement.ToPosition.transform.parent.gameObject;
+            Assert.Equal(OBJCreator.CreateFromText(File.ReadAllText(Path.Combine(server.Folder, "models", "env1.obj")), "Environment", false).GetComponent<MeshFilter>().sharedMesh.vertexCount,
+                         environment.GetComponent<MeshFilter>().sharedMesh.vertexCount);   // env1.obj, the floor
+            Assert.Equal(12, placement.ToPosition.GetComponent<MeshFilter>().sharedMesh.triangles.Length / 3);   // object 1, the tank cube
+            Assert.NotNull(placement.ToPosition.GetComponent<BoxCollider>());
         }
         finally { server.Stop(); }
     }

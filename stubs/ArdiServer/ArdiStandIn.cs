@@ -153,6 +153,9 @@ namespace ArdiServer {
                     case "/api/getenvdetail": return EnvDetail(q["id"]);
                     case "/api/getenvmodel": return ModelReply("models/env" + q["id"] + (q["level"] != null ? "_" + q["level"] : ""));
                     case "/api/getobjmodel": return NotModified(q["md5"], "models/" + q["id"]) ?? ModelReply("models/" + q["id"]);
+                    // the legacy PHP forms (shared/protocols.md 1.7) of the same answers
+                    case "/api/getenvmodel.php": return ModelReply("models/env" + q["id"]);
+                    case "/api/getobjmodel.php": return ModelReply("models/" + q["id"]);
                     case "/api/ve/getscene":
                     case "/api/getvedetail": return Scene(q);
                     case "/api/asset/info": return AssetInfo(q["id"]);
