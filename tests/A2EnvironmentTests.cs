@@ -428,4 +428,36 @@ public class A2EnvironmentTests {
         }
         finally { server.Stop(); }
     }
+
+    // A2.9: the training builder, standing in the scene in place of the optimised one (the same server hand-on and the
+    // same DataCore managers), started once the server has connected, builds the site's assets with their models.
+    [Fact]
+    public void TheTrainingBuilderBuildsTheSite() {
+        Engine.Fresh();
+        ArdiStandIn server = Serve();
+        try {
+            Program.HandOnServer("127.0.0.1:" + server.WebPort);
+            EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+            GameObject environment = GameObject.Find("Environment");
+            OptimisedEnvBuild optimised = environment.GetComponent<OptimisedEnvBuild>();
+            environment.SetActive(false);
+            ARDIServer ardi = DataCore.GetCore().GetComponent<ARDIServer>();
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return ardi.Connected; }, 3000));
+            GameObject host = new GameObject("Training Environment");
+            host.SetActive(false);
+            TrainingEnvBuild builder = host.AddComponent<TrainingEnvBuild>();
+            builder.DrawnIn = builder.Asset = builder.HoloBuildingMaterial = new Material(Shader.Find("Standard"));
+            builder.UIPlayList = optimised.UIPlayList;
+            builder.LevelControl = optimised.LevelControl;
+            builder.NameBar = optimised.NameBar;
+            builder.VEText = optimised.VEText;
+            builder.EnableWhenDone = new GameObject[0];
+            host.SetActive(true);
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return Object.FindObjectsOfType<Identity>().Select(i => i.ARDIID).Distinct().Count() >= 3; }, 3000));
+            Assert.Same(builder, Object.FindObjectOfType<TrainingEnvBuild>());   // built in this scene, by this builder
+            Assert.Equal(6, Asset(4).GetComponentsInChildren<MeshFilter>().Sum(f => f.sharedMesh.vertexCount));   // the Forklift's ASCII FBX
+            Assert.Equal(new[] { 2, 3, 4 }, Object.FindObjectsOfType<Identity>().Select(i => i.ARDIID).Distinct().OrderBy(i => i));
+        }
+        finally { server.Stop(); }
+    }
 }
