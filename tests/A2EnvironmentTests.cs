@@ -1,6 +1,9 @@
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Text;
+using System.Threading;
+using ArdiServer;
 using UnityEngine;
 using Xunit;
 
@@ -129,5 +132,332 @@ public class A2EnvironmentTests {
         Assert.Equal("Box", MF.gameObject.name);
         Assert.Equal(4, MF.sharedMesh.vertexCount);
         Assert.Equal(2, MF.sharedMesh.triangles.Length / 3);
+    }
+
+    // ---------- builds against the ARDI stand-in ----------
+
+    /// <summary>A copy of the sample site (stubs/ArdiServer/sample), edited by the test, served by the stand-in.</summary>
+    static ArdiStandIn Serve(System.Action<string> edit = null) {
+        string site = Path.Combine(Path.GetTempPath(), "ardi-site-" + Path.GetRandomFileName());
+        string sample = Path.Combine(Path.GetDirectoryName(Here()), "..", "stubs", "ArdiServer", "sample");
+        foreach (string f in Directory.GetFiles(sample, "*", SearchOption.AllDirectories)) {
+            string to = Path.Combine(site, f.Substring(sample.Length + 1));
+            Directory.CreateDirectory(Path.GetDirectoryName(to));
+            File.Copy(f, to);
+        }
+        edit?.Invoke(site);
+        var server = new ArdiStandIn(site, ArdiStandIn.FreePort());
+        server.Start();
+        return server;
+    }
+    static string Here([CallerFilePath] string path = "") { return path; }
+
+    /// <summary>As the launcher does: the server goes into InterScene and "Virtual Environment" loads; runs until the builder is done.</summary>
+    static OptimisedEnvBuild Build(ArdiStandIn server) {
+        Program.HandOnServer("127.0.0.1:" + server.WebPort);
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        OptimisedEnvBuild builder = GameObject.Find("Environment").GetComponent<OptimisedEnvBuild>();
+        Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return builder.LoadingComplete && builder.AllLoadingComplete; }, 3000));
+        return builder;
+    }
+
+    static GameObject Asset(int id) {
+        return Object.FindObjectsOfType<Identity>().First(i => i.ARDIID == id && i.GetComponent<SharedVariable>() != null || i.ARDIID == id && i.GetComponentInChildren<MeshFilter>() != null).gameObject;
+    }
+
+    // A2.1: from the program's start the builder fetches the site and fills "Dynamic Object Base" with its assets:
+    // Identity, the models (the Forklift from ASCII FBX, not a stand-in cube), colliders and the relationship links.
+    [Fact]
+    public void TheSiteIsBuiltUnderTheDynamicObjectBase() {
+        Engine.Fresh();
+        ArdiStandIn server = Serve();
+        try {
+            Build(server);
+            Transform objectBase = GameObject.Find("Dynamic Object Base").transform;
+            var ids = objectBase.GetComponentsInChildren<Identity>().Select(i => i.ARDIID).Distinct().OrderBy(i => i).ToArray();
+            Assert.Equal(new[] { 2, 3, 4 }, ids);
+            GameObject forklift = Asset(4);
+            Assert.Equal("Forklift", forklift.name);
+            Assert.Equal(6, forklift.GetComponentsInChildren<MeshFilter>().Sum(f => f.sharedMesh.vertexCount));
+            Assert.NotNull(forklift.GetComponentInChildren<Collider>());
+            RelatedTo link = Asset(2).GetComponent<RelatedTo>();
+            Assert.Equal("Pipe", link.Relationship);
+            Assert.Same(Asset(3), link.Target);
+        }
+        finally { server.Stop(); }
+    }
+
+    // A2.2: the system configuration becomes display modes and property displays: an analogue per MEASUREMENT, a digital per STATUS.
+    [Fact]
+    public void TheConfigurationGivesDisplayModesAndPropertyDisplays() {
+        Engine.Fresh();
+        ArdiStandIn server = Serve();
+        try {
+            Build(server);
+            Assert.Contains("Temperature", DataCore.GetCore().GetComponent<DisplayModeBase>().DisplayModes.Select(d => d.Name));
+            Assert.Contains("Running", DataCore.GetCore().GetComponent<DisplayModeBase>().DisplayModes.Select(d => d.Name));
+            PropertyDisplay display = DataCore.GetCore().GetComponent<PropertyDisplay>();
+            Assert.Equal("Temperature", display.Analogues.Single(a => a.ID == 3).Name);
+            Assert.Contains(display.Digitals, d => d.ID == 4);
+        }
+        finally { server.Stop(); }
+    }
+
+    // A2.3: the environment's levels (an SVG floor plan and a PLY survey) become LevelUI levels with meshes; the bounds set EnvironmentConstraints.
+    [Fact]
+    public void TheEnvironmentLevelsAreLoaded() {
+        Engine.Fresh();
+        ArdiStandIn server = Serve();
+        try {
+            Build(server);
+            var levels = LevelUI.Instance.LevelDict;
+            Assert.Equal(new[] { "Ground", "Survey" }, levels.Select(l => l.Name).OrderBy(n => n));
+            Assert.Equal(LevelUI.LevelDetail.LayerType.vector, levels.Single(l => l.Name == "Ground").Style);
+            foreach (var level in levels) Assert.True(level.Objects.Single().Obj.GetComponentsInChildren<MeshFilter>().Sum(f => f.sharedMesh.vertexCount) > 0);
+            Assert.Equal(40f, EnvironmentConstraints.Width);
+            Assert.Equal(30f, EnvironmentConstraints.Height);
+        }
+        finally { server.Stop(); }
+    }
+
+    // A2.4: a model is fetched once and cloned for another asset sharing it, and cached; the next load sends the cache's md5,
+    // gets 304 Not Modified and builds the model from the cache.
+    [Fact]
+    public void ModelsAreClonedForSharedIdsAndReusedFromTheCache() {
+        Engine.Fresh();
+        ArdiStandIn server = Serve(site => File.AppendAllText(Path.Combine(site, "assets.csv"), "5,Tank 2,1,1,20 10 0,0 0 0,1 1 1,\n"));
+        try {
+            Build(server);
+            Assert.Equal(8, Asset(5).GetComponentsInChildren<MeshFilter>().Sum(f => f.sharedMesh.vertexCount));   // the tank's 8-vertex OBJ
+            string cached = Path.Combine(Application.persistentDataPath, "127.0.0.1_" + server.WebPort, "getobjectmodel", "1.obj");
+            Assert.Equal(File.ReadAllText(Path.Combine(server.Folder, "models", "1.obj")), File.ReadAllText(cached));
+
+            Build(server);
+            Assert.Equal(8, Asset(2).GetComponentsInChildren<MeshFilter>().Sum(f => f.sharedMesh.vertexCount));
+        }
+        finally { server.Stop(); }
+    }
+
+    // A2.5: the scene's <value> elements become SharedVariables with their format and range, bound to their live codes.
+    [Fact]
+    public void AssetValuesBecomeSharedVariablesBoundToLiveCodes() {
+        Engine.Fresh();
+        ArdiStandIn server = Serve();
+        try {
+            Build(server);
+            SharedVariable running = Asset(3).GetComponents<SharedVariable>().Single(v => v.Name == "Running");
+            Assert.Equal("|0=Stopped|1=Running", running.Format);
+            Assert.Equal("1", running.Value);
+            SharedVariable temperature = Asset(2).GetComponents<SharedVariable>().Single(v => v.Name == "Temperature");
+            Assert.Equal("{0:f2}°C", temperature.Format);
+            Assert.Equal(100f, temperature.Maximum);
+            var sources = DataCore.GetCore().GetComponent<DynamicServerSource>().DataList;
+            Assert.Same(temperature, sources.Single(d => d.Source == "2:3:measurement").Prop.Single());
+            Assert.Same(running, sources.Single(d => d.Source == "3:4:state").Prop.Single());
+        }
+        finally { server.Stop(); }
+    }
+
+    // A2.6: the scene's <behaviours> become Dynamic* behaviours by reflection, their attributes copied to its fields: the
+    // sample's Spin turns the pump, a Gradient (added here) puts a DisplayGradient over the tank's listed property.
+    [Fact]
+    public void XmlBehavioursAddTheirComponents() {
+        Engine.Fresh();
+        ArdiStandIn server = Serve(site => File.AppendAllText(Path.Combine(site, "behaviours.csv"), "2,Gradient,axis=0,0,1;properties=Temperature\n"));
+        try {
+            Build(server);
+            DynamicSpin.Spinner spin = Asset(3).GetComponent<DynamicSpin.Spinner>();
+            Assert.Equal(30f, spin.RevsPerMinute);
+            Assert.Equal(Vector3.forward, spin.Axis);
+            DisplayGradient gradient = Asset(2).GetComponent<DisplayGradient>();
+            Assert.Equal(new[] { "Temperature" }, gradient.Properties);
+            Assert.Equal(Vector3.forward, gradient.Axis);
+        }
+        finally { server.Stop(); }
+    }
+
+    // A2.7: an "achange" message on the live link rebuilds that one asset from the server (here moved) without reloading the scene.
+    [Fact]
+    public void AnAssetChangeMessageRebuildsThatAssetInPlace() {
+        Engine.Fresh();
+        ArdiStandIn server = Serve();
+        try {
+            OptimisedEnvBuild builder = Build(server);
+            GameObject before = Asset(2);
+            DynamicServerSource dss = DataCore.GetCore().GetComponent<DynamicServerSource>();
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return dss.Subscribed; }, 3000), "subscribed");
+            string assets = Path.Combine(server.Folder, "assets.csv");
+            File.WriteAllText(assets, File.ReadAllText(assets).Replace("2,Tank 1,1,1,10 10 0", "2,Tank 1,1,1,12 10 0"));
+            server.PushMessage("achange", "2");
+            int frames = 0;   // (the live link may subscribe afresh meanwhile, losing the message queued for the old subscription: send it again)
+            Assert.True(EngineLoop.RunUntil(() => {
+                Thread.Sleep(1);
+                if (before != null && ++frames % 300 == 0) server.PushMessage("achange", "2");
+                return before == null && Object.FindObjectsOfType<Identity>().Any(i => i.ARDIID == 2);
+            }, 3000));
+            GameObject after = Asset(2);
+            Assert.Equal(new Vector3(12, 0, 10), after.transform.position);
+            Assert.Equal(new[] { 2, 3, 4 }, Object.FindObjectsOfType<Identity>().Select(i => i.ARDIID).Distinct().OrderBy(i => i));
+            Assert.Same(builder, GameObject.Find("Environment").GetComponent<OptimisedEnvBuild>());
+        }
+        finally { server.Stop(); }
+    }
+
+    // A2.8: reloading around an asset hands it and the server on through InterScene and loads "Virtual Environment" again,
+    // whose server connects to it with the asset ("#3") and whose new builder builds the site again.
+    [Fact]
+    public void ReloadAroundAnAssetLoadsTheSceneAgainWithIt() {
+        Engine.Fresh();
+        ArdiStandIn server = Serve();
+        try {
+            OptimisedEnvBuild first = Build(server);
+            first.ReloadAround("3", "Pump 1");
+            InterScene handOn = InterScene.Get();
+            Assert.Equal(3, handOn.FocusAsset);
+            Assert.Equal(3, handOn.AssetNumber);
+            Assert.Equal("127.0.0.1:" + server.WebPort, handOn.ServerURL);
+            OptimisedEnvBuild second = null;
+            Assert.True(EngineLoop.RunUntil(() => {
+                Thread.Sleep(1);
+                second = GameObject.Find("Environment")?.GetComponent<OptimisedEnvBuild>();
+                return second != null && second != first && second.LoadingComplete && second.AllLoadingComplete;
+            }, 3000));
+            Assert.Equal("127.0.0.1:" + server.WebPort + "#3", DataCore.GetCore().GetComponent<ARDIServer>().FullServerName);
+            Assert.Equal(new[] { 2, 3, 4 }, Object.FindObjectsOfType<Identity>().Select(i => i.ARDIID).Distinct().OrderBy(i => i));
+        }
+        finally { server.Stop(); }
+    }
+
+    // A2.16: the texture hub takes "/media/..." paths (and full URLs) on the connected server, starts at most SimDownloads
+    // at a time and delivers each texture.
+    [Fact]
+    public void TheTextureHubDownloadsAtMostSimDownloadsAtATime() {
+        Engine.Fresh();
+        ArdiStandIn server = Serve(site => {
+            Directory.CreateDirectory(Path.Combine(site, "skins", "diffuse"));
+            for (int i = 1; i <= 3; i++) File.WriteAllBytes(Path.Combine(site, "skins", "diffuse", i + ".png"), new Texture2D(i, 2).EncodeToPNG());
+        });
+        try {
+            Build(server);
+            TextureHub hub = DataCore.GetCore().GetComponent<TextureHub>();
+            var requests = new[] { "/media/models/skins/diffuse/1.png", "/media/models/skins/diffuse/2.png",
+                                   "http://127.0.0.1:" + server.WebPort + "/media/models/skins/diffuse/3.png" }.Select(hub.GetTexture).ToArray();
+            EngineLoop.Step();
+            Assert.Equal(new[] { true, true, false }, requests.Select(r => r.Texture.Loaded != TextureHub.TextureBank.TexStatus.unloaded).ToArray());   // two started
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return requests.All(r => r.Texture.Loaded == TextureHub.TextureBank.TexStatus.loaded); }, 600));
+            Assert.Equal(new[] { 1, 2, 3 }, requests.Select(r => r.Texture.Tex.width));
+        }
+        finally { server.Stop(); }
+    }
+
+    // A2.17: a ShowGrid behaviour draws the site grid as level "Grid" and gives assets their "Grid X/Y" virtual properties.
+    [Fact]
+    public void ShowGridDrawsTheGridAndLocatesAssetsOnIt() {
+        Engine.Fresh();
+        ArdiStandIn server = Serve(site => File.AppendAllText(Path.Combine(site, "behaviours.csv"), "2,ShowGrid,cx=0;cy=0;xax=10;xay=0;yax=0;yay=10;scale=2;units=m\n"));
+        try {
+            Build(server);
+            GridCreator grid = Object.FindObjectOfType<GridCreator>();
+            Assert.True(grid.gameObject.activeInHierarchy);
+            Assert.Contains(LevelUI.Instance.LevelDict, l => l.Name == "Grid" && l.Objects.Single().Obj == grid.gameObject);
+            EngineLoop.Step();
+            Assert.True(grid.GetComponent<MeshFilter>().sharedMesh.vertexCount > 0);
+            VProp[] at = DataCore.GetCore().GetComponent<GridLocation>().GetVProperty(Asset(3), 3);   // the pump at x 16, y 10
+            Assert.Equal(new[] { "Grid X", "Grid Y" }, at.Select(p => p.Name));
+            Assert.Equal(new[] { "20.0m", "32.0m" }, at.Select(p => p.Value));
+        }
+        finally { server.Stop(); }
+    }
+
+    // A2.18: XML behaviours for markers, mesh colliders, repeats, shown properties and the flip marker add their parts.
+    [Fact]
+    public void MarkerColliderRepeatAndShowPropertyBehavioursAddTheirParts() {
+        Engine.Fresh();
+        Resources.RegisterPrefab("Prefabs/AssetPointer", () => {   // the marker prefab is art of the project
+            GameObject pointer = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            new GameObject("Number").AddComponent<TextMesh>().transform.SetParent(pointer.transform);
+            return pointer;
+        });
+        ArdiStandIn server = Serve(site => File.AppendAllText(Path.Combine(site, "behaviours.csv"),
+            "3,ShowSequenceMarkers,relationship=Pipe;frequency=1\n3,MeshCollider,\n2,RepeatChildren,\n4,ShowProperty,asset=2;property=3\n4,FlipForward,\n"));
+        try {
+            Build(server);
+            Assert.Equal(new[] { "1", "2" }, new[] { Asset(3), Asset(2) }.Select(a => string.Join(",", a.GetComponentsInChildren<TextMesh>().Select(t => t.text).Distinct())));   // from the pump along the pipe
+            GameObject pump = Asset(3);
+            Assert.Equal(pump.GetComponentsInChildren<MeshFilter>().Length, pump.GetComponentsInChildren<MeshCollider>().Length);
+            Assert.Empty(pump.GetComponentsInChildren<BoxCollider>());
+            Assert.NotNull(Asset(2).GetComponent<FillStretched>());
+            ShowPropertyInMode shown = Asset(4).GetComponent<ShowPropertyInMode>();
+            Assert.Same(Asset(2), shown.Obj);
+            Assert.Equal("Temperature", shown.Property.Name);
+            Assert.NotNull(Asset(4).GetComponent<FlipFrontVector>());
+        }
+        finally { server.Stop(); }
+    }
+
+    // A2.11: the environment-only build waits for ARCCCollaboration's server, then loads environment 1 and object 1 from
+    // the legacy PHP API, places the object in the environment and starts its placement. Host: the builder with the
+    // placement tool beside it (its editor cameras under a parent), and the collaboration link on DataCore (not scanning).
+    [Fact]
+    public void TheEnvironmentOnlyBuildLoadsOneObjectAndStartsPlacingIt() {
+        Engine.Fresh();
+        ArdiStandIn server = Serve();
+        try {
+            GameObject core = new GameObject("DataCore");
+            core.AddComponent<DataCore>();
+            ARCCCollaboration link = core.AddComponent<ARCCCollaboration>();
+            link.enabled = false;
+            GameObject host = new GameObject("Builder");
+            EnvOnlyBuild builder = host.AddComponent<EnvOnlyBuild>();
+            builder.DrawnIn = new Material(Shader.Find("Standard"));
+            builder.Asset = new Material(Shader.Find("Standard"));
+            DynamicObjectPlacement placement = host.AddComponent<DynamicObjectPlacement>();
+            placement.EditorCameraParent = new GameObject("Editor Cameras");
+            for (int i = 0; i < 4; i++) new GameObject("Camera " + i).AddComponent<Camera>().transform.SetParent(placement.EditorCameraParent.transform);
+            EngineLoop.RunFrames(3);
+            Assert.Null(placement.ToPosition);   // no server yet
+
+            link.WebServerURL = "127.0.0.1:" + server.WebPort;
+            // (the two downloads run side by side; frames 20 ms apart let both land before the next frame, which resumes the environment's first)
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(20); return placement.IsPositioning; }, 300));
+            GameObject environment = placement.ToPosition.transform.parent.gameObject;
+            Assert.Equal(OBJCreator.CreateFromText(File.ReadAllText(Path.Combine(server.Folder, "models", "env1.obj")), "Environment", false).GetComponent<MeshFilter>().sharedMesh.vertexCount,
+                         environment.GetComponent<MeshFilter>().sharedMesh.vertexCount);   // env1.obj, the floor
+            Assert.Equal(12, placement.ToPosition.GetComponent<MeshFilter>().sharedMesh.triangles.Length / 3);   // object 1, the tank cube
+            Assert.NotNull(placement.ToPosition.GetComponent<BoxCollider>());
+        }
+        finally { server.Stop(); }
+    }
+
+    // A2.9: the training builder, standing in the scene in place of the optimised one (the same server hand-on and the
+    // same DataCore managers), started once the server has connected, builds the site's assets with their models.
+    [Fact]
+    public void TheTrainingBuilderBuildsTheSite() {
+        Engine.Fresh();
+        ArdiStandIn server = Serve();
+        try {
+            Program.HandOnServer("127.0.0.1:" + server.WebPort);
+            EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+            GameObject environment = GameObject.Find("Environment");
+            OptimisedEnvBuild optimised = environment.GetComponent<OptimisedEnvBuild>();
+            environment.SetActive(false);
+            ARDIServer ardi = DataCore.GetCore().GetComponent<ARDIServer>();
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return ardi.Connected; }, 3000));
+            GameObject host = new GameObject("Training Environment");
+            host.SetActive(false);
+            TrainingEnvBuild builder = host.AddComponent<TrainingEnvBuild>();
+            builder.DrawnIn = builder.Asset = builder.HoloBuildingMaterial = new Material(Shader.Find("Standard"));
+            builder.UIPlayList = optimised.UIPlayList;
+            builder.LevelControl = optimised.LevelControl;
+            builder.NameBar = optimised.NameBar;
+            builder.VEText = optimised.VEText;
+            builder.EnableWhenDone = new GameObject[0];
+            host.SetActive(true);
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return Object.FindObjectsOfType<Identity>().Select(i => i.ARDIID).Distinct().Count() >= 3; }, 3000));
+            Assert.Same(builder, Object.FindObjectOfType<TrainingEnvBuild>());   // built in this scene, by this builder
+            Assert.Equal(6, Asset(4).GetComponentsInChildren<MeshFilter>().Sum(f => f.sharedMesh.vertexCount));   // the Forklift's ASCII FBX
+            Assert.Equal(new[] { 2, 3, 4 }, Object.FindObjectsOfType<Identity>().Select(i => i.ARDIID).Distinct().OrderBy(i => i));
+        }
+        finally { server.Stop(); }
     }
 }
