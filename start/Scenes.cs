@@ -325,6 +325,8 @@ public static class Scenes {
         builder.DrawnIn = new Material(Shader.Find("Standard"));   // the environment's materials are scene art
         builder.HoloBuildingMaterial = new Material(Shader.Find("Standard"));
         builder.Asset = new Material(Shader.Find("Standard"));
+        foreach (var field in typeof(OptimisedEnvBuild).GetFields())   // the scene's other material art (levels, SVG plans, maps, styles): plain
+            if (field.FieldType == typeof(Material) && field.GetValue(builder) == null) field.SetValue(builder, new Material(Shader.Find("Standard")));
         builder.EnableWhenDone = new GameObject[0];
         builder.ThreeSixtyBuilder = environment.AddComponent<View360.SceneBuilder360>();
         builder.TimeControl = timeControl;
