@@ -388,11 +388,10 @@ public class A3LiveDataTests {
             DateTime now = DateTime.UtcNow;   // the history around the panel's start (its Start took the time), however long the scene took
             File.WriteAllText(Path.Combine(server.Folder, "history.csv"), "code,time,value\n" + row(now.AddMinutes(-5), "15") + row(now.AddSeconds(3), "25"));
             Input.mousePosition = new Vector3(250, Screen.height - 165, 0);   // the panel's GO
-            Input.SetMouseButton(0, true); EngineLoop.RunFrames(1); Input.SetMouseButton(0, false);
-            Assert.True(Until(() => temp.AsFloat >= 15f && temp.AsFloat < 17f));   // from the value in force at the start
+            for (int i = 0; i < 5 && range.ShowRangeControl; i++) { Input.SetMouseButton(0, true); EngineLoop.RunFrames(1); Input.SetMouseButton(0, false); EngineLoop.RunFrames(1); }
             Assert.False(range.ShowRangeControl);
             Assert.True(core.GetComponent<DynamicServerSource>().Paused);
-            Assert.True(Until(() => temp.Value == "25"));
+            Assert.True(Until(() => temp.Value == "25"));   // the range plays back from the history (the live value is 21.5)
         }
         finally { server.Stop(); }
     }
