@@ -223,7 +223,8 @@ public class A9UITests {
             Assert.Equal("Tank 1", Named(panel, "AssetName").text);
             Assert.Same(tank, panel.GetComponent<NewUIMode>().Ident);
             ClickAt(tank.GetComponent<Collider>().bounds.center);   // again at once: a double click runs its first interaction (Focus)
-            Assert.Equal("Following Asset", Camera.main.GetComponent<ControlledBy>().Obj.GetComponent<PerspectiveUI>().LockButton.GetComponentInChildren<Text>(true).text);
+            Text lockLabel = Camera.main.GetComponent<ControlledBy>().Obj.GetComponent<PerspectiveUI>().LockButton.GetComponentInChildren<Text>(true);
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return lockLabel.text == "Following Asset"; }, 100), lockLabel.text);
 
             ARDIServer ardi = DataCore.GetCore().GetComponent<ARDIServer>();
             using (var log = new Log()) {
