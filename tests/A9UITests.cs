@@ -495,8 +495,10 @@ public class A9UITests {
             UIPlayButton[] rows = play.GetComponentsInChildren<UIPlayButton>();
             Assert.Equal(new[] { "Pump manual" }, rows.Select(r => Named(r.gameObject, "FullName").text).ToArray());
             using (var log = new Log()) {
-                rows[0].GetComponent<Button>().onClick.Invoke();
-                Assert.Contains("OpenURL: http://127.0.0.1/manual.pdf", log.Lines);
+                Assert.True(EngineLoop.RunUntil(() => {   // pressed once the row's Start has wired it
+                    rows[0].GetComponent<Button>().onClick.Invoke();
+                    lock (log.Lines) return log.Lines.Contains("OpenURL: http://127.0.0.1/manual.pdf");
+                }, 5));
             }
 
             play.ChangeMode("Event");
