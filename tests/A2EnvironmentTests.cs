@@ -136,22 +136,6 @@ public class A2EnvironmentTests {
 
     // ---------- builds against the ARDI stand-in ----------
 
-    /// <summary>A copy of the sample site (stubs/ArdiServer/sample), edited by the test, served by the stand-in.</summary>
-    static ArdiStandIn Serve(System.Action<string> edit = null) {
-        string site = Path.Combine(Path.GetTempPath(), "ardi-site-" + Path.GetRandomFileName());
-        string sample = Path.Combine(Path.GetDirectoryName(Here()), "..", "stubs", "ArdiServer", "sample");
-        foreach (string f in Directory.GetFiles(sample, "*", SearchOption.AllDirectories)) {
-            string to = Path.Combine(site, f.Substring(sample.Length + 1));
-            Directory.CreateDirectory(Path.GetDirectoryName(to));
-            File.Copy(f, to);
-        }
-        edit?.Invoke(site);
-        var server = new ArdiStandIn(site, ArdiStandIn.FreePort());
-        server.Start();
-        return server;
-    }
-    static string Here([CallerFilePath] string path = "") { return path; }
-
     /// <summary>As the launcher does: the server goes into InterScene and "Virtual Environment" loads; runs until the builder is done.</summary>
     static OptimisedEnvBuild Build(ArdiStandIn server) {
         Program.HandOnServer("127.0.0.1:" + server.WebPort);
@@ -170,7 +154,7 @@ public class A2EnvironmentTests {
     [Fact]
     public void TheSiteIsBuiltUnderTheDynamicObjectBase() {
         Engine.Fresh();
-        ArdiStandIn server = Serve();
+        ArdiStandIn server = Engine.SampleSite();
         try {
             Build(server);
             Transform objectBase = GameObject.Find("Dynamic Object Base").transform;
@@ -191,7 +175,7 @@ public class A2EnvironmentTests {
     [Fact]
     public void TheConfigurationGivesDisplayModesAndPropertyDisplays() {
         Engine.Fresh();
-        ArdiStandIn server = Serve();
+        ArdiStandIn server = Engine.SampleSite();
         try {
             Build(server);
             Assert.Contains("Temperature", DataCore.GetCore().GetComponent<DisplayModeBase>().DisplayModes.Select(d => d.Name));
@@ -207,7 +191,7 @@ public class A2EnvironmentTests {
     [Fact]
     public void TheEnvironmentLevelsAreLoaded() {
         Engine.Fresh();
-        ArdiStandIn server = Serve();
+        ArdiStandIn server = Engine.SampleSite();
         try {
             Build(server);
             var levels = LevelUI.Instance.LevelDict;
@@ -225,7 +209,7 @@ public class A2EnvironmentTests {
     [Fact]
     public void ModelsAreClonedForSharedIdsAndReusedFromTheCache() {
         Engine.Fresh();
-        ArdiStandIn server = Serve(site => File.AppendAllText(Path.Combine(site, "assets.csv"), "5,Tank 2,1,1,20 10 0,0 0 0,1 1 1,\n"));
+        ArdiStandIn server = Engine.SampleSite(site => File.AppendAllText(Path.Combine(site, "assets.csv"), "5,Tank 2,1,1,20 10 0,0 0 0,1 1 1,\n"));
         try {
             Build(server);
             Assert.Equal(8, Asset(5).GetComponentsInChildren<MeshFilter>().Sum(f => f.sharedMesh.vertexCount));   // the tank's 8-vertex OBJ
@@ -242,7 +226,7 @@ public class A2EnvironmentTests {
     [Fact]
     public void AssetValuesBecomeSharedVariablesBoundToLiveCodes() {
         Engine.Fresh();
-        ArdiStandIn server = Serve();
+        ArdiStandIn server = Engine.SampleSite();
         try {
             Build(server);
             SharedVariable running = Asset(3).GetComponents<SharedVariable>().Single(v => v.Name == "Running");
@@ -263,7 +247,7 @@ public class A2EnvironmentTests {
     [Fact]
     public void XmlBehavioursAddTheirComponents() {
         Engine.Fresh();
-        ArdiStandIn server = Serve(site => File.AppendAllText(Path.Combine(site, "behaviours.csv"), "2,Gradient,axis=0,0,1;properties=Temperature\n"));
+        ArdiStandIn server = Engine.SampleSite(site => File.AppendAllText(Path.Combine(site, "behaviours.csv"), "2,Gradient,axis=0,0,1;properties=Temperature\n"));
         try {
             Build(server);
             DynamicSpin.Spinner spin = Asset(3).GetComponent<DynamicSpin.Spinner>();
@@ -280,7 +264,7 @@ public class A2EnvironmentTests {
     [Fact]
     public void AnAssetChangeMessageRebuildsThatAssetInPlace() {
         Engine.Fresh();
-        ArdiStandIn server = Serve();
+        ArdiStandIn server = Engine.SampleSite();
         try {
             OptimisedEnvBuild builder = Build(server);
             GameObject before = Asset(2);
@@ -308,7 +292,7 @@ public class A2EnvironmentTests {
     [Fact]
     public void ReloadAroundAnAssetLoadsTheSceneAgainWithIt() {
         Engine.Fresh();
-        ArdiStandIn server = Serve();
+        ArdiStandIn server = Engine.SampleSite();
         try {
             OptimisedEnvBuild first = Build(server);
             first.ReloadAround("3", "Pump 1");
@@ -333,7 +317,7 @@ public class A2EnvironmentTests {
     [Fact]
     public void TheTextureHubDownloadsAtMostSimDownloadsAtATime() {
         Engine.Fresh();
-        ArdiStandIn server = Serve(site => {
+        ArdiStandIn server = Engine.SampleSite(site => {
             Directory.CreateDirectory(Path.Combine(site, "skins", "diffuse"));
             for (int i = 1; i <= 3; i++) File.WriteAllBytes(Path.Combine(site, "skins", "diffuse", i + ".png"), new Texture2D(i, 2).EncodeToPNG());
         });
@@ -354,7 +338,7 @@ public class A2EnvironmentTests {
     [Fact]
     public void ShowGridDrawsTheGridAndLocatesAssetsOnIt() {
         Engine.Fresh();
-        ArdiStandIn server = Serve(site => File.AppendAllText(Path.Combine(site, "behaviours.csv"), "2,ShowGrid,cx=0;cy=0;xax=10;xay=0;yax=0;yay=10;scale=2;units=m\n"));
+        ArdiStandIn server = Engine.SampleSite(site => File.AppendAllText(Path.Combine(site, "behaviours.csv"), "2,ShowGrid,cx=0;cy=0;xax=10;xay=0;yax=0;yay=10;scale=2;units=m\n"));
         try {
             Build(server);
             GridCreator grid = Object.FindObjectOfType<GridCreator>();
@@ -378,7 +362,7 @@ public class A2EnvironmentTests {
             new GameObject("Number").AddComponent<TextMesh>().transform.SetParent(pointer.transform);
             return pointer;
         });
-        ArdiStandIn server = Serve(site => File.AppendAllText(Path.Combine(site, "behaviours.csv"),
+        ArdiStandIn server = Engine.SampleSite(site => File.AppendAllText(Path.Combine(site, "behaviours.csv"),
             "3,ShowSequenceMarkers,relationship=Pipe;frequency=1\n3,MeshCollider,\n2,RepeatChildren,\n4,ShowProperty,asset=2;property=3\n4,FlipForward,\n"));
         try {
             Build(server);
@@ -401,7 +385,7 @@ public class A2EnvironmentTests {
     [Fact]
     public void TheEnvironmentOnlyBuildLoadsOneObjectAndStartsPlacingIt() {
         Engine.Fresh();
-        ArdiStandIn server = Serve();
+        ArdiStandIn server = Engine.SampleSite();
         try {
             GameObject core = new GameObject("DataCore");
             core.AddComponent<DataCore>();
@@ -434,7 +418,7 @@ public class A2EnvironmentTests {
     [Fact]
     public void TheTrainingBuilderBuildsTheSite() {
         Engine.Fresh();
-        ArdiStandIn server = Serve();
+        ArdiStandIn server = Engine.SampleSite();
         try {
             Program.HandOnServer("127.0.0.1:" + server.WebPort);
             EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);

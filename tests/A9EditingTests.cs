@@ -8,22 +8,6 @@ using UnityEngine.UI;
 using Xunit;
 
 public class A9EditingTests {
-    static string Here([CallerFilePath] string path = "") { return path; }
-
-    /// <summary>A copy of the stand-in's sample site in a new folder, served on a free port.</summary>
-    static ArdiStandIn Site() {
-        string site = Path.Combine(Path.GetTempPath(), "ardi-site-" + Path.GetRandomFileName());
-        string sample = Path.Combine(Path.GetDirectoryName(Here()), "..", "stubs", "ArdiServer", "sample");
-        foreach (string f in Directory.GetFiles(sample, "*", SearchOption.AllDirectories)) {
-            string to = Path.Combine(site, f.Substring(sample.Length + 1));
-            Directory.CreateDirectory(Path.GetDirectoryName(to));
-            File.Copy(f, to);
-        }
-        var server = new ArdiStandIn(site, ArdiStandIn.FreePort());
-        server.Start();
-        return server;
-    }
-
     /// <summary>The program's scene, handed the stand-in's address as the start does; waits until the sample's assets are built.</summary>
     static ARDIServer StartScene(ArdiStandIn server) {
         Program.HandOnServer("127.0.0.1:" + server.WebPort);
@@ -50,7 +34,7 @@ public class A9EditingTests {
     [Fact]
     public void MapButtonShowsTheFloorOfTheAssetWithMarkersAndStepsDownAFloor() {
         Engine.Fresh();
-        ArdiStandIn server = Site();
+        ArdiStandIn server = Engine.SampleSite();
         try {
             Png(Path.Combine(server.Folder, "layouts", "1", "1.png"), 40, 30);
             Png(Path.Combine(server.Folder, "layouts", "1", "2.png"), 20, 20);
@@ -121,7 +105,7 @@ public class A9EditingTests {
     [Fact]
     public void EditingAsksForALoginAndOnlyABuildersPasswordOpensTheEditor() {
         Engine.Fresh();
-        ArdiStandIn server = Site();
+        ArdiStandIn server = Engine.SampleSite();
         try {
             ARDIServer ardi = StartScene(server);
             EditorMode editor = Camera.main.GetComponent<EditorMode>();
@@ -167,7 +151,7 @@ public class A9EditingTests {
     [Fact]
     public void EditorMovesTheSelectionWithTheKeypadRevertsAndSavesTheLocationToTheServer() {
         Engine.Fresh();
-        ArdiStandIn server = Site();
+        ArdiStandIn server = Engine.SampleSite();
         try {
             StartScene(server);
             EditorMode editor = Camera.main.GetComponent<EditorMode>();
@@ -214,7 +198,7 @@ public class A9EditingTests {
     [Fact]
     public void NavigatorConnectsToTheAddedServerThenTheChosenSiteAndEnvironment() {
         Engine.Fresh();
-        ArdiStandIn server = Site();
+        ArdiStandIn server = Engine.SampleSite();
         try {
             File.AppendAllText(Path.Combine(server.Folder, "site.txt"), "site=North Plant,South Plant\n");
             File.AppendAllText(Path.Combine(server.Folder, "environments.csv"), "5,Warehouse,20 20 5,up\n");
@@ -255,7 +239,7 @@ public class A9EditingTests {
     [Fact]
     public void EditorScaleModeGrowsTheSelectionAndSavesTheScaleRelativeToTheServers() {
         Engine.Fresh();
-        ArdiStandIn server = Site();
+        ArdiStandIn server = Engine.SampleSite();
         try {
             StartScene(server);
             EditorMode editor = Camera.main.GetComponent<EditorMode>();
@@ -302,7 +286,7 @@ public class A9EditingTests {
     [Fact]
     public void BehaviourPanelListsTheAssetsPartsAndClickingItFillsTheBindingTreeFromTheServer() {
         Engine.Fresh();
-        ArdiStandIn server = Site();
+        ArdiStandIn server = Engine.SampleSite();
         try {
             StartScene(server);
             GameObject pump = Asset(3);
@@ -355,7 +339,7 @@ public class A9EditingTests {
     [Fact]
     public void ModelTweakerLoadsTheAssetsModelBindingsAndBehavioursAndSavesAChange() {
         Engine.Fresh();
-        ArdiStandIn server = Site();
+        ArdiStandIn server = Engine.SampleSite();
         try {
             InterScene handOver = InterScene.Get();
             handOver.ServerURL = "127.0.0.1:" + server.WebPort;
@@ -391,7 +375,7 @@ public class A9EditingTests {
     [Fact]
     public void WebSignInOpensTheServersPageAndPollsUntilTheUserHasSignedIn() {
         Engine.Fresh();
-        ArdiStandIn server = Site();
+        ArdiStandIn server = Engine.SampleSite();
         string page = null;
         Application.LogCallback opened = (m, st, t) => { if (m.StartsWith("OpenURL: ")) page = m.Substring(9); };
         Application.logMessageReceived += opened;

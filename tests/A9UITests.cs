@@ -154,22 +154,13 @@ public class A9UITests {
         Assert.Equal("Zoom", tips.Texter.text);
     }
 
-    static string Here([CallerFilePath] string path = "") { return path; }
-
     /// <summary>The program's start against the stand-in serving a copy of the sample site, run until its assets are
     /// built with their colliders and tags (Tank 1, Pump 1, Forklift).</summary>
     static ArdiStandIn StartWithSampleSite(string moreAssets = "", string moreLinks = "") {
-        string site = Path.Combine(Path.GetTempPath(), "ardi-site-" + Path.GetRandomFileName());
-        string sample = Path.Combine(Path.GetDirectoryName(Here()), "..", "stubs", "ArdiServer", "sample");
-        foreach (string f in Directory.GetFiles(sample, "*", SearchOption.AllDirectories)) {
-            string to = Path.Combine(site, f.Substring(sample.Length + 1));
-            Directory.CreateDirectory(Path.GetDirectoryName(to));
-            File.Copy(f, to);
-        }
-        File.AppendAllText(Path.Combine(site, "assets.csv"), moreAssets);
-        File.AppendAllText(Path.Combine(site, "links.csv"), moreLinks);
-        var server = new ArdiStandIn(site, ArdiStandIn.FreePort());
-        server.Start();
+        ArdiStandIn server = Engine.SampleSite(site => {
+            File.AppendAllText(Path.Combine(site, "assets.csv"), moreAssets);
+            File.AppendAllText(Path.Combine(site, "links.csv"), moreLinks);
+        });
         Program.HandOnServer("127.0.0.1:" + server.WebPort);
         EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
         DataCore.GetCore().GetComponent<OrbitalAttract>().ToggleIdleTrigger(true);   // no attract mode moving the view however long the site takes

@@ -1,5 +1,7 @@
 // Shared set-up: the engine stand-in is one static world, so tests run one at a time, each from a fresh loop.
 using System.IO;
+using System.Runtime.CompilerServices;
+using ArdiServer;
 using UnityEngine;
 using Xunit;
 
@@ -14,4 +16,22 @@ static class Engine {
         Application.RootFolder = Path.Combine(Path.GetTempPath(), "ve-tests-" + Path.GetRandomFileName());
         Scenes.Register();
     }
+
+    /// <summary>A copy of the stand-in's sample site (stubs/ArdiServer/sample) in a new folder, edited by the test,
+    /// served on a free port.</summary>
+    public static ArdiStandIn SampleSite(System.Action<string> edit = null) {
+        string site = Path.Combine(Path.GetTempPath(), "ardi-site-" + Path.GetRandomFileName());
+        string sample = Path.Combine(Path.GetDirectoryName(Here()), "..", "stubs", "ArdiServer", "sample");
+        foreach (string f in Directory.GetFiles(sample, "*", SearchOption.AllDirectories)) {
+            string to = Path.Combine(site, f.Substring(sample.Length + 1));
+            Directory.CreateDirectory(Path.GetDirectoryName(to));
+            File.Copy(f, to);
+        }
+        edit?.Invoke(site);
+        var server = new ArdiStandIn(site, ArdiStandIn.FreePort());
+        server.Start();
+        return server;
+    }
+
+    static string Here([CallerFilePath] string path = "") { return path; }
 }

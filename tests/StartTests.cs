@@ -46,15 +46,7 @@ public class StartTests {
     [Fact]
     public void StartWithTheSampleSiteConnectsAndBuildsItsAssets() {
         Engine.Fresh();
-        string site = Path.Combine(Path.GetTempPath(), "ardi-site-" + Path.GetRandomFileName());
-        string sample = Path.Combine(Path.GetDirectoryName(Here()), "..", "stubs", "ArdiServer", "sample");
-        foreach (string f in Directory.GetFiles(sample, "*", SearchOption.AllDirectories)) {
-            string to = Path.Combine(site, f.Substring(sample.Length + 1));
-            Directory.CreateDirectory(Path.GetDirectoryName(to));
-            File.Copy(f, to);
-        }
-        var server = new ArdiStandIn(site, ArdiStandIn.FreePort());
-        server.Start();
+        ArdiStandIn server = Engine.SampleSite();
         try {
             Program.HandOnServer("127.0.0.1:" + server.WebPort);
             EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
@@ -69,6 +61,4 @@ public class StartTests {
         }
         finally { server.Stop(); }
     }
-
-    static string Here([CallerFilePath] string path = "") { return path; }
 }

@@ -11,7 +11,7 @@ using System.Text;
 using System.Threading;
 
 namespace CollabRelay {
-    public class ArccRelay : IDisposable {
+    public class ArccRelay : TcpRelay, IDisposable {
         public const string ServerName = "CollabRelay";
         class Client {
             public int ID;
@@ -22,31 +22,17 @@ namespace CollabRelay {
             public Client SubscribedTo;
         }
 
-        readonly TcpListener listener;
         readonly List<Client> clients = new List<Client>();
         readonly List<string> rooms = new List<string>();
         readonly object gate = new object();
         int nextId = 1;
-        volatile bool stopped;
 
-        public int Port { get { return ((IPEndPoint)listener.LocalEndpoint).Port; } }
 
-        public ArccRelay(IPAddress address, int port) {
-            listener = new TcpListener(address, port);
-            listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-            listener.Start();
-            new Thread(AcceptLoop) { IsBackground = true, Name = "ARCC relay" }.Start();
+        public ArccRelay(IPAddress address, int port) : base(address, port) {
+            Listen("ARCC relay");
         }
 
-        void AcceptLoop() {
-            while (!stopped) {
-                TcpClient tcp;
-                try { tcp = listener.AcceptTcpClient(); } catch { return; }
-                new Thread(() => Serve(tcp)) { IsBackground = true }.Start();
-            }
-        }
-
-        void Serve(TcpClient tcp) {
+        protected override void Serve(TcpClient tcp) {
             Client c = new Client { Tcp = tcp };
             NetworkStream s = tcp.GetStream();
             c.Out = new StreamWriter(s, new UTF8Encoding(false)) { NewLine = "\n" };
@@ -147,8 +133,7 @@ namespace CollabRelay {
         }
 
         public void Dispose() {
-            stopped = true;
-            listener.Stop();
+            StopListening();
             lock (gate) foreach (Client c in clients) c.Tcp.Close();
         }
     }

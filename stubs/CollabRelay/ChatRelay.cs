@@ -14,7 +14,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 
 namespace CollabRelay {
-    public class ChatRelay : IDisposable {
+    public class ChatRelay : TcpRelay, IDisposable {
         class Client {
             public int ID = -1;
             public string Name = "";
@@ -23,31 +23,17 @@ namespace CollabRelay {
             public Stream Stream;
         }
 
-        readonly TcpListener listener;
         readonly List<Client> clients = new List<Client>();
         readonly SortedDictionary<int, string> channels = new SortedDictionary<int, string>();
         readonly object gate = new object();
         int nextId = 1, nextChannel = 1;
-        volatile bool stopped;
 
-        public int Port { get { return ((IPEndPoint)listener.LocalEndpoint).Port; } }
 
-        public ChatRelay(IPAddress address, int port) {
-            listener = new TcpListener(address, port);
-            listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-            listener.Start();
-            new Thread(AcceptLoop) { IsBackground = true, Name = "chat relay" }.Start();
+        public ChatRelay(IPAddress address, int port) : base(address, port) {
+            Listen("chat relay");
         }
 
-        void AcceptLoop() {
-            while (!stopped) {
-                TcpClient tcp;
-                try { tcp = listener.AcceptTcpClient(); } catch { return; }
-                new Thread(() => Serve(tcp)) { IsBackground = true }.Start();
-            }
-        }
-
-        void Serve(TcpClient tcp) {
+        protected override void Serve(TcpClient tcp) {
             Client c = new Client { Tcp = tcp, Stream = tcp.GetStream() };
             try {
                 if (!Handshake(c.Stream)) { tcp.Close(); return; }
@@ -182,8 +168,7 @@ namespace CollabRelay {
         }
 
         public void Dispose() {
-            stopped = true;
-            listener.Stop();
+            StopListening();
             lock (gate) foreach (Client c in clients) c.Tcp.Close();
         }
     }

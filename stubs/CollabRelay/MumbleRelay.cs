@@ -13,7 +13,7 @@ using System.Text;
 using System.Threading;
 
 namespace CollabRelay {
-    public class MumbleRelay : IDisposable {
+    public class MumbleRelay : TcpRelay, IDisposable {
         const int Version = 0, UDPTunnel = 1, Authenticate = 2, Ping = 3, ServerSync = 5, ChannelRemove = 6, ChannelState = 7,
             UserRemove = 8, UserState = 9, TextMessage = 11, CryptSetup = 15;
 
@@ -32,36 +32,22 @@ namespace CollabRelay {
             public bool Temporary;
         }
 
-        readonly TcpListener listener;
         readonly UdpClient voice;
         readonly List<Client> clients = new List<Client>();
         readonly List<Chan> channels = new List<Chan> { new Chan { ID = 0, Name = "Root" } };
         readonly Dictionary<int, IPEndPoint> voiceEndpoints = new Dictionary<int, IPEndPoint>();
         readonly object gate = new object();
         uint nextSession = 1, nextChannel = 1;
-        volatile bool stopped;
 
-        public int Port { get { return ((IPEndPoint)listener.LocalEndpoint).Port; } }
         public int VoicePort { get { return ((IPEndPoint)voice.Client.LocalEndPoint).Port; } }
 
-        public MumbleRelay(IPAddress address, int port, int voicePort) {
-            listener = new TcpListener(address, port);
-            listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-            listener.Start();
+        public MumbleRelay(IPAddress address, int port, int voicePort) : base(address, port) {
             voice = new UdpClient(new IPEndPoint(address, voicePort));
-            new Thread(AcceptLoop) { IsBackground = true, Name = "mumble relay" }.Start();
+            Listen("mumble relay");
             new Thread(VoiceLoop) { IsBackground = true, Name = "voice relay" }.Start();
         }
 
-        void AcceptLoop() {
-            while (!stopped) {
-                TcpClient tcp;
-                try { tcp = listener.AcceptTcpClient(); } catch { return; }
-                new Thread(() => Serve(tcp)) { IsBackground = true }.Start();
-            }
-        }
-
-        void Serve(TcpClient tcp) {
+        protected override void Serve(TcpClient tcp) {
             Client c = new Client { Tcp = tcp, Stream = tcp.GetStream() };
             lock (gate) Send(c, Version, new Proto().Varint(1, 0x010200).String(2, "CollabRelay"));
             try {
@@ -188,8 +174,7 @@ namespace CollabRelay {
         }
 
         public void Dispose() {
-            stopped = true;
-            listener.Stop();
+            StopListening();
             voice.Close();
             lock (gate) foreach (Client c in clients) c.Tcp.Close();
         }
