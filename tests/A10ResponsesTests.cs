@@ -937,14 +937,8 @@ public class A10ResponsesTests {
         var server = new ArdiServer.ArdiStandIn(folder, ArdiServer.ArdiStandIn.FreePort());
         server.Start();
         try {
-            Engine.Fresh(0.1f);
-            EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+            var ardi = Engine.SceneLink(server);   // the site's server, never connected (no licence asked)
             GameObject core = DataCore.GetCore();
-            var ardi = core.GetComponent<ARDIServer>();   // the site's server, never connected (no licence asked)
-            ardi.Passive = true;
-            ardi.WebServerURL = "127.0.0.1:" + server.WebPort;
-            ardi.WebPortNumber = server.WebPort;
-            EngineLoop.RunFrames(1);
             var display = core.GetComponent<PropertyDisplay>();
             display.Digitals.Add(new PropertyDisplay.Digital { ID = 3, RingMode = 1 });   // as the site's configuration gives a STATUS property
 

@@ -160,27 +160,12 @@ public class A3LiveDataTests {
         Assert.Equal(0f, playback.PlaySpeed);   // it stops at the end of the recording
     }
 
-    /// <summary>The Virtual Environment scene with the site's server link on DataCore, as the scene holds it.</summary>
-    static ARDIServer Link(ArdiStandIn server) {
-        Engine.Fresh(0.1f);
-        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
-        GameObject core = DataCore.GetCore();
-        core.AddComponent<InteractionSystem>();
-        core.AddComponent<CameraSystem>();
-        var ardi = core.AddComponent<ARDIServer>();
-        ardi.Passive = true;
-        ardi.UnlicensedIndicator = new GameObject("Unlicensed");
-        ardi.UnlicensedIndicator.SetActive(false);
-        EngineLoop.RunFrames(1);
-        return ardi;
-    }
-
     [Fact]
     public void ConnectReadsTheSiteAndItsConfigurationAndARefusedLicenceQuits() {
         var server = Server(0, "site.txt", "name=Plant\nauthrequired=no\nsetting.ve_max_anim_timing=6\n",
             "properties.csv", "id,name,type,attributes\n3,Temperature,MEASUREMENT,group=Process\n");
         try {
-            ARDIServer ardi = Link(server);
+            ARDIServer ardi = Engine.SceneLink(server);
             ardi.UnlicensedTime = 5;
             ardi.Connect("127.0.0.1:" + server.WebPort);
             Assert.True(Until(() => ardi.UnlicensedIndicator.activeSelf));
@@ -193,27 +178,12 @@ public class A3LiveDataTests {
         finally { server.Stop(); }
     }
 
-    /// <summary>The Virtual Environment scene with its own server link on DataCore pointed at the stand-in's web and
-    /// live-data ports before it starts (so it never connects, and never asks for the licence).</summary>
-    static ARDIServer SceneLink(ArdiStandIn server) {
-        Engine.Fresh(0.1f);
-        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
-        GameObject core = DataCore.GetCore();
-        var ardi = core.GetComponent<ARDIServer>();
-        ardi.Passive = true;
-        ardi.WebServerURL = "127.0.0.1:" + server.WebPort;
-        ardi.WebPortNumber = server.WebPort;
-        ardi.SubscriptionPortNumber = server.DataPort;
-        EngineLoop.RunFrames(1);
-        return ardi;
-    }
-
     [Fact]
     public void LiveFeedPutsTheServersValuesOnTheBoundVariablesAndFollowsChanges() {
         var server = Server(0, "values.csv", "asset,property,node,units,min,max\n2,3,measurement,C,0,100\n",
             "live.csv", "code,value\n2:3:measurement,21.5\n");
         try {
-            ARDIServer ardi = SceneLink(server);
+            ARDIServer ardi = Engine.SceneLink(server);
             var live = DataCore.GetCore().GetComponent<DynamicServerSource>();
             var g = new GameObject("Boiler");
             g.AddComponent<Identity>().Name = "Boiler";
@@ -234,7 +204,7 @@ public class A3LiveDataTests {
             "live.csv", "code,value\n2:3:measurement,21.5\n",
             "history.csv", "code,time,value\n2:3:measurement,2026-01-05 08:00:00,15\n2:3:measurement,2026-01-05 08:01:00,25\n");
         try {
-            ARDIServer ardi = SceneLink(server);
+            ARDIServer ardi = Engine.SceneLink(server);
             var history = DataCore.GetCore().GetComponent<ARDIHistoryPlayback>();
             var live = DataCore.GetCore().GetComponent<DynamicServerSource>();
             var temp = new GameObject("Boiler").AddComponent<SharedVariable>();
@@ -256,9 +226,7 @@ public class A3LiveDataTests {
     public void LogInGivesAnAuthCodeThatSignsRequestsAndAWrongPasswordIsRefused() {
         var server = Server(0, "users.csv", "username,password,level\nann,secret,admin\n");
         try {
-            ARDIServer ardi = Link(server);
-            ardi.WebServerURL = "127.0.0.1:" + server.WebPort;
-            ardi.WebPortNumber = server.WebPort;
+            ARDIServer ardi = Engine.SceneLink(server);
             int answer = -1;
             ardi.AuthenticateUser("ann", "wrong", c => answer = c);
             Assert.True(Until(() => answer != -1));
@@ -291,7 +259,7 @@ public class A3LiveDataTests {
         var server = Server(0, "values.csv", BoilerValues, "live.csv", BoilerLive, "history.csv",
             "code,time,value\n2:3:measurement,2026-01-04 08:00:00,5\n2:3:measurement,2026-01-05 08:00:00,15\n2:3:measurement,2026-01-05 08:01:00,25\n");
         try {
-            SceneLink(server);
+            Engine.SceneLink(server);
             var history = DataCore.GetCore().GetComponent<ARDIHistoryPlayback>();
             SharedVariable temp = LiveBoiler();
             TimeControlUI panel = TimeControlUI.Instance;
@@ -324,7 +292,7 @@ public class A3LiveDataTests {
         var server = Server(0, "values.csv", BoilerValues, "live.csv", BoilerLive);
         string file = null;
         try {
-            SceneLink(server);
+            Engine.SceneLink(server);
             SharedVariable temp = LiveBoiler();
             var recorder = DataCore.GetCore().GetComponent<DataChangeRecorder>();
             DataChangeRecorder.BeginSession("Shift");
@@ -347,7 +315,7 @@ public class A3LiveDataTests {
         var server = Server(0, "values.csv", BoilerValues, "live.csv", BoilerLive);
         string file = Path.Combine(Path.GetTempPath(), "rec-" + Path.GetRandomFileName() + ".csv");
         try {
-            SceneLink(server);
+            Engine.SceneLink(server);
             SharedVariable temp = LiveBoiler();
             var history = DataCore.GetCore().GetComponent<ARDIHistoryPlayback>();
             DateTime t0 = new DateTime(2026, 1, 5, 8, 0, 0);
@@ -377,7 +345,7 @@ public class A3LiveDataTests {
         Func<DateTime, string, string> row = (t, v) => "2:3:measurement," + t.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "," + v + "\n";
         var server = Server(0, "values.csv", BoilerValues, "live.csv", BoilerLive);
         try {
-            SceneLink(server);
+            Engine.SceneLink(server);
             SharedVariable temp = LiveBoiler();
             GameObject core = DataCore.GetCore();
             var range = core.GetComponent<DateRangeUI>();
