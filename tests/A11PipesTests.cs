@@ -103,11 +103,6 @@ public class A11PipesTests {
         Engine.Fresh();
         EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
         GameObject core = DataCore.GetCore();
-        core.SetActive(false);
-        if (core.GetComponent<InteractionSystem>() == null) core.AddComponent<InteractionSystem>();
-        if (core.GetComponent<ShaderHistory>() == null) core.AddComponent<ShaderHistory>();
-        if (core.GetComponent<RelationshipDetails>() == null) core.AddComponent<RelationshipDetails>();
-        core.SetActive(true);
         return core;
     }
 
@@ -125,7 +120,7 @@ public class A11PipesTests {
         SharedVariable flow = Var(pump, "Flow", "5"), level = Var(pump, "Level", "1"), reading = Var(gauge, "Reading", "0");
         EngineLoop.RunFrames(1);
         core.GetComponent<InteractionSystem>().UpdateList();
-        var pfm = core.AddComponent<PropertyFlowManager>();
+        var pfm = core.GetComponent<PropertyFlowManager>();
         pfm.Apply();
         pfm.Flow(level, reading);
         SharedVariable copy = tank.GetComponents<SharedVariable>().Single(v => v.Name == "Flow");
@@ -172,9 +167,9 @@ public class A11PipesTests {
         core.SetActive(false);
         core.GetComponent<RelationshipDetails>().Relationships = new[] { new RelDetail { ID = 1, Name = "Feeds", Colour = Color.blue } };
         if (core.GetComponent<RelationshipPathCollection>() == null) core.AddComponent<RelationshipPathCollection>();
-        var ardi = core.GetComponent<ARDIServer>() ?? core.AddComponent<ARDIServer>(); ardi.enabled = false;   // the scene's server, never connected
+        var ardi = core.GetComponent<ARDIServer>(); ardi.enabled = false;   // the scene's server, never connected
         ardi.ARDIRelationships.Add(new ARDIServer.Rel { Name = "Feeds", ID = 1 });
-        var vis = core.GetComponent<RelationshipVis>() ?? core.AddComponent<RelationshipVis>();
+        var vis = core.GetComponent<RelationshipVis>();
         vis.Links = new List<GameObject>();
         vis.Sidebar = Asset("Sidebar", Vector3.zero);
         vis.RelList = Asset("RelList", Vector3.zero).AddComponent<RelationshipList>();

@@ -242,12 +242,7 @@ public class A1CoreTests {
     /// <summary>The scene's own LOD manager, display modes and "Environment" builder (the start carries them), set up for the LOD tests.</summary>
     static GameObject LodCore() {
         GameObject core = Core();
-        core.SetActive(false);
-        if (core.GetComponent<InteractionSystem>() == null) core.AddComponent<InteractionSystem>();
-        if (core.GetComponent<ShaderHistory>() == null) core.AddComponent<ShaderHistory>();
-        DisplayModeBase dmb = core.GetComponent<DisplayModeBase>() ?? core.AddComponent<DisplayModeBase>();
-        (core.GetComponent<AdvancedLOD>() ?? core.AddComponent<AdvancedLOD>()).DMB = dmb;
-        core.SetActive(true);
+        core.GetComponent<AdvancedLOD>().DMB = core.GetComponent<DisplayModeBase>();
         OptimisedEnvBuild.Bob = GameObject.Find("Environment").GetComponent<OptimisedEnvBuild>();
         OptimisedEnvBuild.Bob.enabled = false;
         // The test places the camera itself: the rig's orbit control stays still.
@@ -258,12 +253,8 @@ public class A1CoreTests {
 
     static GameObject BusCore() {
         GameObject core = Core();
-        core.SetActive(false);
-        core.AddComponent<InteractionSystem>();
-        core.AddComponent<ShaderHistory>();
-        core.AddComponent<AdvancedLOD>().DMB = core.AddComponent<DisplayModeBase>();
-        core.SetActive(true);
-        OptimisedEnvBuild.Bob = new GameObject("Environment").AddComponent<OptimisedEnvBuild>();
+        core.GetComponent<AdvancedLOD>().DMB = core.GetComponent<DisplayModeBase>();
+        OptimisedEnvBuild.Bob = GameObject.Find("Environment").GetComponent<OptimisedEnvBuild>();
         OptimisedEnvBuild.Bob.enabled = false;
         return core;
     }

@@ -152,7 +152,7 @@ public partial class A6AlarmsTests {
         Ui("Text", nm.Tooltip.transform).AddComponent<UnityEngine.UI.Text>();
         nm.DisplayModeScale = Ui("Scale", panel.transform);
         nm.NameBar = Ui("Name Bar", panel.transform);
-        nm.Hub = DataCore.GetCore().AddComponent<TextureHub>();
+        nm.Hub = DataCore.GetCore().GetComponent<TextureHub>();
         panel.SetActive(true);
         EngineLoop.RunFrames(1);
         return nm;
