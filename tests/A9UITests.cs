@@ -532,4 +532,107 @@ public class A9UITests {
         toolbar.ToggleBarChart.GetComponent<Button>().onClick.Invoke();
         Assert.NotEqual(bars, toolbar.DMB.MinMaxMode);
     }
+    /// <summary>A click of the IMGUI stand-in at a point of GUI space (from the top left): down one frame, up the next.</summary>
+    static void GuiClick(float x, float y) {
+        Input.mousePosition = new Vector3(x, Screen.height - y, 0);
+        Input.SetMouseButton(0, true); EngineLoop.Step();
+        Input.SetMouseButton(0, false); EngineLoop.Step();
+    }
+
+    /// <summary>A region of the plant (DisplayRegion) holding one cube that carries a temperature.</summary>
+    static GameObject Region(string name, float x) {
+        var region = new GameObject(name);
+        region.AddComponent<DisplayRegion>().Name = name;
+        GameObject cube = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        cube.transform.SetParent(region.transform);
+        cube.transform.position = new Vector3(x, 0, 0);
+        var t = cube.AddComponent<SharedVariable>(); t.Name = "Temperature"; t.Value = "40";
+        return region;
+    }
+
+    // A9.8: the walk camera's side menu slides in from its tab; its modules' buttons toggle the valve-alert tour and the
+    // indicators, switch to the thermal view, hide a plant system (listed once the view has found its regions) and set
+    // touch control. Buttons sit at the menu's fixed places: modules 35 apart, their open contents rows 30 apart.
+    [Fact]
+    public void SideMenuTogglesToursIndicatorsViewsSystemsAndControl() {
+        Engine.Fresh(0.1f);
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        DisplayModeBase dmb = DataCore.GetCore().GetComponent<DisplayModeBase>();
+        dmb.DisplayModes = new[] { new DisplayModeInfo { Name = "Temperature", DefaultRange = new Vector2(0, 100), VariableMaterial = new Material(Shader.Find("Standard")) } };
+        GameObject north = Region("North", 0), south = Region("South", 4);
+        GameObject camera = Camera.main.gameObject;
+        CameraAndMovement walk = camera.AddComponent<CameraAndMovement>();   // the side menu's home: the walk camera
+        camera.AddComponent<CharacterMotor>();
+        walk.Convertible = true;
+        var menu = new GameObject("Side Menu").AddComponent<SideSlideMenu>();
+        menu.Skin = new GUISkin();
+        menu.Tab = new Texture2D(40, 40);
+        EngineLoop.Step();
+        ActivityDisplay tour = camera.GetComponent<ActivityDisplay>();
+        bool touring = tour.enabled;
+
+        GuiClick(Screen.width - 20, 20);   // the tab
+        EngineLoop.RunFrames(10);
+        float x = Screen.width - menu.Width + 100;
+        GuiClick(x, 87);    // Overview: Valve Alerts
+        Assert.Equal(!touring, tour.enabled);
+        Assert.Equal(touring ? 0 : 1, DataCore.GetCore().GetComponent<InteractionSystem>().Preload);
+        GuiClick(x, 162);   // View: Show Indicators
+        Assert.True(IndicatorVis.IsVisible());
+        GuiClick(x, 222);   // View: Thermal View
+        EngineLoop.RunFrames(2);
+        Assert.Equal("Temperature", dmb.ModeName);
+        Assert.Equal(2, dmb.Regions.Count);
+        GuiClick(x, 384);   // Systems, now listed
+        EngineLoop.RunFrames(6);
+        GameObject first = dmb.Regions[0].Region.gameObject;
+        GuiClick(x, 417);   // its first system
+        Assert.False(first.activeSelf);
+        Assert.True((first == north ? south : north).activeSelf);
+        GuiClick(x, 417);   // and back
+        Assert.True(first.activeSelf);
+        GuiClick(x, 587);   // Control: Touch Control
+        Assert.Equal(CameraAndMovement.ControlMethod.Touchscreen2, walk.Mode);
+    }
+    // A9.8: the top bar on DataCore: its modes button pulls down the display modes (a click applies one) with the plant
+    // systems beside them (a click hides one); its play list button lists the play list (a web link opens); its alarm
+    // button lists the alarms, and a click on one selects the alarm's asset. The bar sits 10 in, its buttons at its right
+    // end; a pull-down opens in a second, rows 28 (modes, systems), 35 (play list) and 30 (alarms) apart from 10.
+    [Fact]
+    public void TopBarPullsDownModesSystemsPlayListAndAlarms() {
+        Engine.Fresh(0.1f);
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        DisplayModeBase dmb = DataCore.GetCore().GetComponent<DisplayModeBase>();
+        dmb.DisplayModes = new[] { new DisplayModeInfo { Name = "Temperature", DefaultRange = new Vector2(0, 100), VariableMaterial = new Material(Shader.Find("Standard")) } };
+        Region("North", 0); Region("South", 4);
+        DisplayUI bar = DataCore.GetCore().GetComponent<DisplayUI>();
+        bar.Playlist = new[] { new DisplayUI.PlayListItem { Name = "Pump manual", File = "http://127.0.0.1/manual.pdf", ItemType = DisplayUI.PlayListItem.PlayListItemType.WebLink } };
+        GameObject pump = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        pump.AddComponent<Identity>().Name = "Pump";
+        var picker = Camera.main.gameObject.AddComponent<IndustrialUI>();   // the legacy picker, on the camera where the bar selects
+        EngineLoop.Step();
+        AlarmManager.Alarm(new AlarmDetail { Name = "High Temperature", Origin = pump, State = AlarmDetail.AlarmState.Alarm });
+        float right = 10 + Screen.width - 40;   // the bar's right end
+
+        GuiClick(right - 68, 12);   // modes
+        EngineLoop.RunFrames(12);
+        GuiClick(100, 50);          // Temperature, below None
+        EngineLoop.RunFrames(2);
+        Assert.Equal("Temperature", dmb.ModeName);
+        Assert.Equal(2, dmb.Regions.Count);
+        GameObject first = dmb.Regions[0].Region.gameObject;
+        GuiClick(Screen.width / 2 + 100, 22);   // the first system, right of the modes
+        Assert.False(first.activeSelf);
+
+        GuiClick(right - 43, 2 * 28 + 20 + 12);   // play list, on the bar below the modes
+        EngineLoop.RunFrames(22);
+        using (var log = new Log()) {
+            GuiClick(100, 22);
+            Assert.Contains("OpenURL: http://127.0.0.1/manual.pdf", log.Lines);
+        }
+        GuiClick(right - 18, 35 + 20 + 12);   // alarms
+        EngineLoop.RunFrames(22);
+        GuiClick(200, 22);
+        Assert.Same(pump, picker.GetSelection());
+    }
 }

@@ -18,6 +18,7 @@ public class MenuSubsystem : MenuModule
                 if (GUI.Button(new Rect(0, y, width, 25), Base.Regions[i].Region.Name, GUI.skin.GetStyle("ActiveButton")))
                 {
                     Base.Activate(Base.Regions[i].Region.gameObject, false);
+                    Base.Regions[i].Region.enabled = false;
                 }
             }
             else
@@ -25,6 +26,7 @@ public class MenuSubsystem : MenuModule
                 if (GUI.Button(new Rect(0, y, width, 25), Base.Regions[i].Region.Name))
 				{
                     Base.Activate(Base.Regions[i].Region.gameObject, true);
+                    Base.Regions[i].Region.enabled = true;
 				}
             }
 
@@ -38,7 +40,7 @@ public class MenuSubsystem : MenuModule
 	{
 		if (Base == null)
 		{
-			Base = Camera.main.GetComponent<DisplayModeBase>();
+			Base = DataCore.GetCore().GetComponent<DisplayModeBase>();
 		}
 		return 30 * Base.Regions.Count;
 	}
@@ -47,7 +49,7 @@ public class MenuSubsystem : MenuModule
 	{
 		if (Base == null)
 		{
-			Base = Camera.main.GetComponent<DisplayModeBase>();
+			Base = DataCore.GetCore().GetComponent<DisplayModeBase>();
 		}
 		if (Base != null && Base.Regions.Count > 1)
 			return true;
