@@ -635,4 +635,58 @@ public class A9UITests {
         GuiClick(200, 22);
         Assert.Same(pump, picker.GetSelection());
     }
+    // A9.8: the map bar on the camera shows the floor under the player, lists the places of interest (a click moves the
+    // view there) and searches names and tags (a tag found fades all else); the augmented bar beside it plays a script of
+    // its play list. The map bar's buttons sit 32 apart, 128 left of its right end (250 wide; 200 with places, 206 with
+    // maps, listed below it); its pull-downs open in a second.
+    [Fact]
+    public void MapBarShowsFloorsPlacesAndSearchesAndTheBarBesideItPlaysScripts() {
+        Engine.Fresh(0.1f);
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        DataCore.GetCore().GetComponent<DisplayUI>().enabled = false;   // the augmented bar takes the top bar's place here
+        GameObject place = new GameObject("Control Room");
+        place.AddComponent<PointOfInterest>();
+        GameObject tank = GameObject.CreatePrimitive(PrimitiveType.Cube), pump = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        tank.AddComponent<Identity>().Name = "Tank 1";
+        tank.AddComponent<Tagged>().Add("storage");
+        pump.AddComponent<Identity>().Name = "Pump 1";
+        SearchIndex.Refresh();
+        string script = Path.Combine(Application.RootFolder, "voxels.xml");
+        Directory.CreateDirectory(Application.RootFolder);
+        File.WriteAllText(script, "<script><setoption option='voxel' mode='true'/></script>");
+        GameObject camera = Camera.main.gameObject;
+        camera.SetActive(false);   // both bars set up as the scene holds them, before they start
+        MapUI map = camera.AddComponent<MapUI>();
+        map.Maps = new[] { new ActiveMap { Width = 100, Layers = new[] { new ActiveMap.Layer { LayerDepth = -10 }, new ActiveMap.Layer { LayerDepth = -1 }, new ActiveMap.Layer { LayerDepth = 5 } } } };
+        map.POI = new[] { new PointsOfInterest { Name = "Control Room", Location = new[] { place.transform } } };
+        map.Additional = new AdditionalFunction[0];
+        AugmentedUI beside = camera.AddComponent<AugmentedUI>();
+        beside.Playlist = new[] { new AugmentedUI.PlayListItem { Name = "Voxels", File = script, ItemType = AugmentedUI.PlayListItem.PlayListItemType.Script } };
+        camera.SetActive(true);
+        EngineLoop.Step();
+
+        GuiClick(250 - 128 + 12, 12);   // maps
+        EngineLoop.RunFrames(12);
+        Assert.Equal(1, map.Maps[0].ActiveLayer);   // the floor below the player's height (0)
+        GuiClick(206 - 96 + 12, 200 + 12);   // places, on the bar below the map
+        EngineLoop.RunFrames(22);
+        GuiClick(100, 22);
+        Assert.Same(place.transform, camera.transform.parent.parent);
+        GuiClick(200 - 64 + 12, 40 + 12);   // search, on the bar below the one place
+        EngineLoop.RunFrames(22);
+        GuiClick(100, 42);   // into the field
+        Input.inputString = "stor";
+        EngineLoop.Step();
+        GuiClick(100, 72);   // the one hit, the tag
+        EngineLoop.RunFrames(2);
+        FaderSystem fader = DataCore.GetCore().GetComponent<FaderSystem>();
+        Assert.Contains(tank, fader.Exceptions);
+        Assert.DoesNotContain(pump, fader.Exceptions);
+
+        float x = map.Width + 10;   // the augmented bar starts right of the map bar
+        GuiClick(Screen.width - 30 - 43, 12);   // its play list
+        EngineLoop.RunFrames(12);
+        GuiClick(x + 100, 22);
+        Assert.True(EngineLoop.RunUntil(() => IconToolbar.GetOption("voxel"), 50));
+    }
 }
