@@ -283,6 +283,10 @@ public static class Scenes {
         VEMouseUI mouse = camera.GetComponent<VEMouseUI>();
         mouse.ColliderLayer = ~0;   // the inspector's "Everything": assets on any layer can be picked
         mouse.UI_Mouse_Selection = ScenePanels.SelectionPanel(overlay);   // the selected-asset panel that VEMouseUI clones
+        // The HUD registry (static Instance) where the video panels find their "ReminderPanel": the snap-to-view prompt and its button.
+        GameObject reminder = UiPart<Image>("Reminder Panel", overlay, false).gameObject;
+        UiPart<Button>("Snap", reminder.transform);
+        canvas.AddComponent<HUDManager>().Items = new System.Collections.Generic.List<HUDManager.HUDItem> { new HUDManager.HUDItem { Name = "ReminderPanel", Item = reminder } };
         canvas.SetActive(true);
         core.AddComponent<InSceneCameras>();   // the registry that RegisterCamera fills (static Instance)
         core.AddComponent<IndicatorVis>();

@@ -689,4 +689,33 @@ public class A9UITests {
         GuiClick(x + 100, 22);
         Assert.True(EngineLoop.RunUntil(() => IconToolbar.GetOption("voxel"), 50));
     }
+    // A9.8: a video panel finds its snap-to-view prompt in the HUD registry by name; the prompt shows once the view
+    // comes near the panel's sweet spot, and its button snaps the view there.
+    [Fact]
+    public void VideoPanelFindsItsPromptInTheHudAndItsButtonSnapsTheView() {
+        Engine.Fresh(0.1f);
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        EngineLoop.Step();
+        GameObject panel = GameObject.CreatePrimitive(PrimitiveType.Quad);   // a video panel as DynamicVideoPanel's prefab holds it
+        panel.SetActive(false);
+        panel.transform.position = new Vector3(0, 2, 10);
+        FaderBillboardVideo video = panel.AddComponent<FaderBillboardVideo>();
+        video.BG = GameObject.CreatePrimitive(PrimitiveType.Quad).GetComponent<MeshRenderer>();
+        video.Value = GameObject.CreatePrimitive(PrimitiveType.Quad).GetComponent<MeshRenderer>();
+        video.Icon = new GameObject("Icon");
+        video.IR = video.Icon.AddComponent<SpriteRenderer>();
+        video.StandardVid = new Material(Shader.Find("Standard"));
+        panel.SetActive(true);
+        EngineLoop.Step();
+        GameObject prompt = HUDManager.GetHUDItem("ReminderPanel");
+        Assert.Same(prompt, video.NotificationText);
+        Assert.False(prompt.activeSelf);
+
+        Camera.main.transform.position = video.SweetSpot + new Vector3(0.5f, 0, 0);
+        EngineLoop.Step();
+        Assert.True(prompt.activeSelf);
+        prompt.GetComponentInChildren<Button>().onClick.Invoke();
+        Assert.False(prompt.activeSelf);
+        Assert.Equal(video.SweetSpot, Camera.main.transform.position);
+    }
 }
