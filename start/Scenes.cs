@@ -205,10 +205,7 @@ public static class Scenes {
         alarms.NoticeClip = AudioClip.Create("Notice", 44100, 1, 44100, false);
         alarms.Images = new AlarmManager.AlarmImage[0];   // the icons per alarm tag (art): none, as an empty list of the scene
         core.AddComponent<PinSet>();
-        // The top bar (alarm ticker, play list, display modes), where the builder looks for it to hand on the site's start
-        // script and list the site's scripts; and the guidance to what it (and the map) chooses, both found on DataCore.
-        core.AddComponent<DisplayUI>().Playlist = new DisplayUI.PlayListItem[0];
-        core.AddComponent<PlayerGuidance>();
+        core.AddComponent<PlayerGuidance>();   // guides the player to what the top bars (DisplayUI, AugmentedUI) and the map choose
         core.AddComponent<TextureHub>();   // the icon/texture download queue, fetched from DataCore (LoadSysConfig, display modes)
         // DisplayModeBase: most code fetches it from DataCore; a few menus (MenuSubsystem, SideSlideMenu, MenuView,
         // NewUIMode, ShowConnected) read it off Camera.main, which is the same object only where DataCore is the camera.

@@ -594,7 +594,7 @@ public class A9UITests {
         GuiClick(x, 587);   // Control: Touch Control
         Assert.Equal(CameraAndMovement.ControlMethod.Touchscreen2, walk.Mode);
     }
-    // A9.8: the top bar on DataCore: its modes button pulls down the display modes (a click applies one) with the plant
+    // A9.8: the top bar: its modes button pulls down the display modes (a click applies one) with the plant
     // systems beside them (a click hides one); its play list button lists the play list (a web link opens); its alarm
     // button lists the alarms, and a click on one selects the alarm's asset. The bar sits 10 in, its buttons at its right
     // end; a pull-down opens in a second, rows 28 (modes, systems), 35 (play list) and 30 (alarms) apart from 10.
@@ -605,7 +605,7 @@ public class A9UITests {
         DisplayModeBase dmb = DataCore.GetCore().GetComponent<DisplayModeBase>();
         dmb.DisplayModes = new[] { new DisplayModeInfo { Name = "Temperature", DefaultRange = new Vector2(0, 100), VariableMaterial = new Material(Shader.Find("Standard")) } };
         Region("North", 0); Region("South", 4);
-        DisplayUI bar = DataCore.GetCore().GetComponent<DisplayUI>();
+        DisplayUI bar = DataCore.GetCore().AddComponent<DisplayUI>();   // the top bar, on DataCore where the builder looks for it
         bar.Playlist = new[] { new DisplayUI.PlayListItem { Name = "Pump manual", File = "http://127.0.0.1/manual.pdf", ItemType = DisplayUI.PlayListItem.PlayListItemType.WebLink } };
         GameObject pump = GameObject.CreatePrimitive(PrimitiveType.Cube);
         pump.AddComponent<Identity>().Name = "Pump";
@@ -643,7 +643,6 @@ public class A9UITests {
     public void MapBarShowsFloorsPlacesAndSearchesAndTheBarBesideItPlaysScripts() {
         Engine.Fresh(0.1f);
         EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
-        DataCore.GetCore().GetComponent<DisplayUI>().enabled = false;   // the augmented bar takes the top bar's place here
         GameObject place = new GameObject("Control Room");
         place.AddComponent<PointOfInterest>();
         GameObject tank = GameObject.CreatePrimitive(PrimitiveType.Cube), pump = GameObject.CreatePrimitive(PrimitiveType.Cube);
@@ -717,5 +716,50 @@ public class A9UITests {
         prompt.GetComponentInChildren<Button>().onClick.Invoke();
         Assert.False(prompt.activeSelf);
         Assert.Equal(video.SweetSpot, Camera.main.transform.position);
+    }
+    // A9.19: helpers as the UI joins them: the legacy popup wraps an asset's long description at word ends to a quarter of
+    // the screen (TextSplitter); a documents interaction lists its documents, then opens the chosen one (Documentation,
+    // through the pickers' Interactor); Tab moves a form's focus to the field below (TabToNextField).
+    [Fact]
+    public void HelpersWrapPopupTextListDocumentsAndTabToTheNextField() {
+        Engine.Fresh(0.1f);
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        GameObject pump = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        pump.transform.position = Camera.main.transform.position + Camera.main.transform.forward * 10;
+        Identity id = pump.AddComponent<Identity>();
+        id.Name = "Pump 1";
+        id.Description = string.Join(" ", Enumerable.Repeat("Feeds the cooling loop of the north tank farm.", 4));
+        var docs = pump.AddComponent<Documentation>();
+        docs.Name = "Documents";
+        docs.Documents = new[] { new DocumentationDoc { Name = "Manual", URL = "http://127.0.0.1/manual.pdf" }, new DocumentationDoc { Name = "Drawing", URL = "http://127.0.0.1/drawing.pdf" } };
+        Camera.main.gameObject.AddComponent<IndustrialUI>().Mode = IndustrialUI.UsageMode.click;   // the legacy picker, on the camera where IndustrialUI.Interact looks
+        EngineLoop.Step();
+        IndustrialUI.Interact(pump);
+        EngineLoop.Step();
+        string wrapped = GUI.DrawnLabels.Select(l => l.Value).Single(t => t.StartsWith("Feeds"));
+        Assert.Equal(id.Description, wrapped.Replace("\n", " "));
+        string[] lines = wrapped.Split('\n');
+        Assert.True(lines.Length > 1);
+        Assert.All(lines, l => Assert.InRange(new GUIStyle().CalcSize(new GUIContent(l)).x, 0, Screen.width / 4f));
+
+        var interactor = new Interactor(pump);
+        interactor.Interact("Documents");
+        Assert.Equal(new[] { "Manual", "Drawing" }, interactor.Subs.Select(s => s.Name));
+        using (var log = new Log()) {
+            interactor.ActiveSubItem = 1;
+            interactor.Interact("Documents");
+            Assert.Contains("OpenURL: http://127.0.0.1/drawing.pdf", log.Lines);
+        }
+
+        var form = new GameObject("Form", typeof(RectTransform));
+        InputField user = Child<InputField>(form, "User"), password = Child<InputField>(form, "Password");
+        password.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, -150);   // below the user field (100 high)
+        form.AddComponent<TabToNextField>();
+        EngineLoop.Step();
+        EventSystem.current.SetSelectedGameObject(user.gameObject);
+        Input.SetKey(KeyCode.Tab, true);
+        EngineLoop.Step();
+        Input.SetKey(KeyCode.Tab, false);
+        Assert.Same(password.gameObject, EventSystem.current.currentSelectedGameObject);
     }
 }
