@@ -284,6 +284,11 @@ public static class Scenes {
         GameObject reminder = UiPart<Image>("Reminder Panel", overlay, false).gameObject;
         UiPart<Button>("Snap", reminder.transform);
         canvas.AddComponent<HUDManager>().Items = new System.Collections.Generic.List<HUDManager.HUDItem> { new HUDManager.HUDItem { Name = "ReminderPanel", Item = reminder } };
+        // The script image panels (addimage/removeimage; static Instance), cloned from a hidden draggable panel with its close button.
+        DynamicPanelHandler imagePanels = canvas.AddComponent<DynamicPanelHandler>();
+        imagePanels.PanelBase = UiPart<Image>("Image Panel", overlay, false).gameObject;
+        imagePanels.PanelBase.AddComponent<DynamicPanel>().CloseButton = UiPart<Button>("Close", imagePanels.PanelBase.transform).gameObject;
+        imagePanels.Panels = new System.Collections.Generic.List<GameObject>();
         canvas.SetActive(true);
         core.AddComponent<InSceneCameras>();   // the registry that RegisterCamera fills (static Instance)
         core.AddComponent<IndicatorVis>();

@@ -650,9 +650,9 @@ public class A9UITests {
         tank.AddComponent<Tagged>().Add("storage");
         pump.AddComponent<Identity>().Name = "Pump 1";
         SearchIndex.Refresh();
-        string script = Path.Combine(Application.RootFolder, "voxels.xml");
+        string script = Path.Combine(Application.RootFolder, "monitor.xml");
         Directory.CreateDirectory(Application.RootFolder);
-        File.WriteAllText(script, "<script><setoption option='voxel' mode='true'/></script>");
+        File.WriteAllText(script, "<script><setoption option='change' mode='true'/></script>");
         GameObject camera = Camera.main.gameObject;
         camera.SetActive(false);   // both bars set up as the scene holds them, before they start
         MapUI map = camera.AddComponent<MapUI>();
@@ -660,7 +660,7 @@ public class A9UITests {
         map.POI = new[] { new PointsOfInterest { Name = "Control Room", Location = new[] { place.transform } } };
         map.Additional = new AdditionalFunction[0];
         AugmentedUI beside = camera.AddComponent<AugmentedUI>();
-        beside.Playlist = new[] { new AugmentedUI.PlayListItem { Name = "Voxels", File = script, ItemType = AugmentedUI.PlayListItem.PlayListItemType.Script } };
+        beside.Playlist = new[] { new AugmentedUI.PlayListItem { Name = "Watch changes", File = script, ItemType = AugmentedUI.PlayListItem.PlayListItemType.Script } };
         camera.SetActive(true);
         EngineLoop.Step();
 
@@ -683,10 +683,11 @@ public class A9UITests {
         Assert.DoesNotContain(pump, fader.Exceptions);
 
         float x = map.Width + 10;   // the augmented bar starts right of the map bar
+        Assert.False(IconToolbar.GetOption("change"));   // the data-change monitor: off until the script turns it on
         GuiClick(Screen.width - 30 - 43, 12);   // its play list
         EngineLoop.RunFrames(12);
         GuiClick(x + 100, 22);
-        Assert.True(EngineLoop.RunUntil(() => IconToolbar.GetOption("voxel"), 50));
+        Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return IconToolbar.GetOption("change"); }, 200));
     }
     // A9.8: a video panel finds its snap-to-view prompt in the HUD registry by name; the prompt shows once the view
     // comes near the panel's sweet spot, and its button snaps the view there.
@@ -761,5 +762,34 @@ public class A9UITests {
         EngineLoop.Step();
         Input.SetKey(KeyCode.Tab, false);
         Assert.Same(password.gameObject, EventSystem.current.currentSelectedGameObject);
+    }
+    // A9.19: a script's image panel: addimage shows the image in a panel cloned from the scene's draggable panel, sized as
+    // asked; dragging puts the panel at the mouse; removeimage takes it away again.
+    [Fact]
+    public void ScriptImagePanelShowsFollowsTheDragAndGoes() {
+        Engine.Fresh(0.1f);
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        EngineLoop.Step();
+        string folder = Path.Combine(Application.RootFolder, "plans");
+        Directory.CreateDirectory(folder);
+        File.WriteAllBytes(Path.Combine(folder, "plan.png"), new Texture2D(8, 4).EncodeToPNG());
+        File.WriteAllText(Path.Combine(folder, "show.xml"), "<script><addimage name='Plan' image='plan.png' width='200' height='100'/></script>");
+        ScriptSystem2.RunFile(DataCore.GetCore(), Path.Combine(folder, "show.xml"));
+        Image image = null;
+        Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); image = DynamicPanelHandler.FindPanelByName("Plan")?.GetComponentsInChildren<Image>().FirstOrDefault(i => i.sprite != null); return image != null; }, 200));
+        GameObject panel = DynamicPanelHandler.FindPanelByName("Plan");
+        Assert.Equal(8, image.sprite.texture.width);
+        Assert.Equal(new Vector2(200, 100), panel.GetComponent<RectTransform>().sizeDelta);
+
+        DynamicPanel drag = panel.GetComponent<DynamicPanel>();
+        drag.OnClickUI();   // as its pointer-down and drag events call it
+        Input.mousePosition = new Vector3(500, 300, 0);
+        drag.OnDragUI();
+        Assert.Equal(new Vector2(500, 300), panel.GetComponent<RectTransform>().anchoredPosition);
+
+        ScriptSystem2.Run(DataCore.GetCore(), "<script><removeimage name='Plan'/></script>", "");
+        EngineLoop.RunFrames(2);
+        Assert.True(panel == null);
+        Assert.Null(DynamicPanelHandler.FindPanelByName("Plan"));
     }
 }

@@ -88,6 +88,9 @@ namespace UnityEngine {
 
         void ReadFile(Uri uri) {
             string path = Uri.UnescapeDataString(uri.LocalPath);
+            // "file:///" before an absolute path ("file:////tmp/x", as ScriptSystem2.RunFile joins them) names a local file, as the
+            // engine reads it, not a network share.
+            if (path.StartsWith(@"\\") && Path.DirectorySeparatorChar == '/') path = path.Replace('\\', '/');
             if (!File.Exists(path)) { Error = "Cannot connect to destination host (file not found: " + path + ")"; NetworkError = true; return; }
             byte[] all = File.ReadAllBytes(path);
             Interlocked.Exchange(ref expected, all.Length);
