@@ -532,6 +532,7 @@ public class A9UITests {
         toolbar.ToggleBarChart.GetComponent<Button>().onClick.Invoke();
         Assert.NotEqual(bars, toolbar.DMB.MinMaxMode);
     }
+
     /// <summary>A click of the IMGUI stand-in at a point of GUI space (from the top left): down one frame, up the next.</summary>
     static void GuiClick(float x, float y) {
         Input.mousePosition = new Vector3(x, Screen.height - y, 0);
@@ -551,8 +552,9 @@ public class A9UITests {
     }
 
     // A9.8: the walk camera's side menu slides in from its tab; its modules' buttons toggle the valve-alert tour and the
-    // indicators, switch to the thermal view, hide a plant system (listed once the view has found its regions) and set
-    // touch control. Buttons sit at the menu's fixed places: modules 35 apart, their open contents rows 30 apart.
+    // indicators, switch to the thermal view, hide and show a plant system (listed once the view has found its regions),
+    // set touch control, and search an asset and take the player to it. Buttons sit at the menu's fixed places: modules
+    // 35 apart, their open contents rows 30 apart; the hits and the find menu beside the search module.
     [Fact]
     public void SideMenuTogglesToursIndicatorsViewsSystemsAndControl() {
         Engine.Fresh(0.1f);
@@ -560,6 +562,10 @@ public class A9UITests {
         DisplayModeBase dmb = DataCore.GetCore().GetComponent<DisplayModeBase>();
         dmb.DisplayModes = new[] { new DisplayModeInfo { Name = "Temperature", DefaultRange = new Vector2(0, 100), VariableMaterial = new Material(Shader.Find("Standard")) } };
         GameObject north = Region("North", 0), south = Region("South", 4);
+        GameObject pump = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        pump.transform.position = new Vector3(20, 0, 5);
+        pump.AddComponent<Identity>().Name = "Pump 1";
+        SearchIndex.Refresh();
         GameObject camera = Camera.main.gameObject;
         CameraAndMovement walk = camera.AddComponent<CameraAndMovement>();   // the side menu's home: the walk camera
         camera.AddComponent<CharacterMotor>();
@@ -593,7 +599,19 @@ public class A9UITests {
         Assert.True(first.activeSelf);
         GuiClick(x, 587);   // Control: Touch Control
         Assert.Equal(CameraAndMovement.ControlMethod.Touchscreen2, walk.Mode);
+
+        GuiClick(x, 487);   // Search
+        EngineLoop.RunFrames(6);
+        GuiClick(x, 522);   // into its field
+        Input.inputString = "pump";
+        EngineLoop.Step();
+        float list = Screen.width - menu.Width - 120;   // the hits and the find menu, left of the menu
+        GuiClick(list, 530);   // the one hit
+        GuiClick(x, 557);      // Find
+        GuiClick(list, 622);   // Go To
+        Assert.True(EngineLoop.RunUntil(() => Vector3.Dot(camera.transform.forward, (pump.transform.position - camera.transform.position).normalized) > 0.999f, 20));
     }
+
     // A9.8: the top bar: its modes button pulls down the display modes (a click applies one) with the plant
     // systems beside them (a click hides one); its play list button lists the play list (a web link opens); its alarm
     // button lists the alarms, and a click on one selects the alarm's asset. The bar sits 10 in, its buttons at its right
@@ -635,6 +653,7 @@ public class A9UITests {
         GuiClick(200, 22);
         Assert.Same(pump, picker.GetSelection());
     }
+
     // A9.8: the map bar on the camera shows the floor under the player, lists the places of interest (a click moves the
     // view there) and searches names and tags (a tag found fades all else); the augmented bar beside it plays a script of
     // its play list. The map bar's buttons sit 32 apart, 128 left of its right end (250 wide; 200 with places, 206 with
@@ -689,6 +708,7 @@ public class A9UITests {
         GuiClick(x + 100, 22);
         Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return IconToolbar.GetOption("change"); }, 200));
     }
+
     // A9.8: a video panel finds its snap-to-view prompt in the HUD registry by name; the prompt shows once the view
     // comes near the panel's sweet spot, and its button snaps the view there.
     [Fact]
@@ -718,6 +738,7 @@ public class A9UITests {
         Assert.False(prompt.activeSelf);
         Assert.Equal(video.SweetSpot, Camera.main.transform.position);
     }
+
     // A9.19: helpers as the UI joins them: the legacy popup wraps an asset's long description at word ends to a quarter of
     // the screen (TextSplitter); a documents interaction lists its documents, then opens the chosen one (Documentation,
     // through the pickers' Interactor); Tab moves a form's focus to the field below (TabToNextField).
@@ -763,6 +784,7 @@ public class A9UITests {
         Input.SetKey(KeyCode.Tab, false);
         Assert.Same(password.gameObject, EventSystem.current.currentSelectedGameObject);
     }
+
     // A9.19: a script's image panel: addimage shows the image in a panel cloned from the scene's draggable panel, sized as
     // asked; dragging puts the panel at the mouse; removeimage takes it away again.
     [Fact]
