@@ -420,13 +420,7 @@ public class A2EnvironmentTests {
         Engine.Fresh();
         ArdiStandIn server = Engine.SampleSite();
         try {
-            Program.HandOnServer("127.0.0.1:" + server.WebPort);
-            EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
-            GameObject environment = GameObject.Find("Environment");
-            OptimisedEnvBuild optimised = environment.GetComponent<OptimisedEnvBuild>();
-            environment.SetActive(false);
-            ARDIServer ardi = DataCore.GetCore().GetComponent<ARDIServer>();
-            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return ardi.Connected; }, 3000));
+            OptimisedEnvBuild optimised = ConnectedWithoutTheOptimisedBuilder(server);
             GameObject host = new GameObject("Training Environment");
             host.SetActive(false);
             TrainingEnvBuild builder = host.AddComponent<TrainingEnvBuild>();
@@ -441,6 +435,88 @@ public class A2EnvironmentTests {
             Assert.Same(builder, Object.FindObjectOfType<TrainingEnvBuild>());   // built in this scene, by this builder
             Assert.Equal(6, Asset(4).GetComponentsInChildren<MeshFilter>().Sum(f => f.sharedMesh.vertexCount));   // the Forklift's ASCII FBX
             Assert.Equal(new[] { 2, 3, 4 }, Object.FindObjectsOfType<Identity>().Select(i => i.ARDIID).Distinct().OrderBy(i => i));
+        }
+        finally { server.Stop(); }
+    }
+
+    // The scene, linked to the stand-in by the program's server hand-on and connected, with its optimised builder (on
+    // "Environment", off until the environment list hands it the site) left off, so that another builder stands in its place.
+    static OptimisedEnvBuild ConnectedWithoutTheOptimisedBuilder(ArdiStandIn server) {
+        Program.HandOnServer("127.0.0.1:" + server.WebPort);
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        Object.FindObjectOfType<AssetBrowser>().OptimisedBuilder = null;
+        ARDIServer ardi = DataCore.GetCore().GetComponent<ARDIServer>();
+        Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return ardi.Connected; }, 3000));
+        return GameObject.Find("Environment").GetComponent<OptimisedEnvBuild>();
+    }
+
+    // The legacy builders take OBJ models only, so the Forklift gets an OBJ (a copy of the tank's); the full builder asks
+    // environment 3's model (hard-coded), here a copy of environment 1's floor. A data-only asset (no model) comes first.
+    static ArdiStandIn LegacySite() {
+        return Engine.SampleSite(site => {
+            File.Copy(Path.Combine(site, "models", "1.obj"), Path.Combine(site, "models", "4.obj"));
+            File.Copy(Path.Combine(site, "models", "env1.obj"), Path.Combine(site, "models", "env3.obj"));
+            string[] assets = File.ReadAllLines(Path.Combine(site, "assets.csv"));
+            File.WriteAllLines(Path.Combine(site, "assets.csv"), assets.Take(1).Concat(new[] { "5,Gauge Board,1,,1 1 0,0 0 0,1 1 1," }).Concat(assets.Skip(1)));
+        });
+    }
+
+    // Runs the frames until done, telling whether the builder's progress bar ("Downloading Objects ( n / total )") was shown.
+    static bool ProgressShownUntil(System.Func<bool> done) {
+        bool shown = false;
+        Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); shown |= GUI.DrawnLabels.Any(l => l.Value.StartsWith("Downloading Objects")); return done(); }, 3000));
+        return shown;
+    }
+
+    // A2.10: the legacy full builder, in place of the optimised one, builds the OBJ floor and places the environment's assets
+    // on it from getall.php: model, position and scale, values, the pipe between tank and pump, the tank's alert.
+    [Fact]
+    public void TheLegacyFullBuilderBuildsTheSiteFromThePhpApi() {
+        Engine.Fresh();
+        ArdiStandIn server = LegacySite();
+        try {
+            FullEnvBuild builder = ConnectedWithoutTheOptimisedBuilder(server).gameObject.AddComponent<FullEnvBuild>();
+            builder.DrawnIn = builder.Asset = new Material(Shader.Find("Standard"));
+            Assert.True(ProgressShownUntil(() => !builder.IsLoading));
+            GameObject tank = Asset(2), pump = Asset(3), floor = tank.transform.parent.gameObject;
+            Assert.Equal(2, floor.GetComponent<MeshCollider>().sharedMesh.triangles.Length / 3);   // env3.obj, the floor
+            Assert.Equal(new[] { 2, 3, 4 }, floor.GetComponentsInChildren<Identity>().Select(i => i.ARDIID).OrderBy(i => i));   // each placeholder cube replaced by its model
+            Assert.Equal(12, Triangles(tank));
+            Assert.Equal(new Vector3(10, 10, 0), tank.transform.localPosition);
+            Assert.Equal(new Vector3(2, 2, 3), tank.transform.localScale);
+            SharedVariable running = pump.GetComponents<SharedVariable>().Single(v => v.Name == "Running");
+            Assert.Equal(new[] { "1", "|0=Stopped|1=Running" }, new[] { running.Value, running.Format });
+            Assert.Same(pump, tank.GetComponent<RelatedTo>().Target);
+            Assert.Equal("High Temperature", tank.GetComponent<DigitalAlarmResponse>().AlarmName);
+        }
+        finally { server.Stop(); }
+    }
+
+    // A2.10: the legacy dynamic builder (the relationship walker's, with the walker's layout manager on DataCore) builds the
+    // environment's assets from getdedetail.php with their OBJ models and live values, then their links, alerts and tags.
+    [Fact]
+    public void TheLegacyDynamicBuilderBuildsTheSiteFromThePhpApi() {
+        Engine.Fresh();
+        ArdiStandIn server = LegacySite();
+        try {
+            DynamicEnvBuild builder = ConnectedWithoutTheOptimisedBuilder(server).gameObject.AddComponent<DynamicEnvBuild>();
+            builder.Asset = new Material(Shader.Find("Standard"));
+            DynamicLayoutManager walker = DataCore.GetCore().AddComponent<DynamicLayoutManager>();
+            walker.Objects = builder;
+            walker.Centerpiece = new GameObject("Centerpiece");   // the walker's wheel: its pointer holds the name and target
+            GameObject pointer = new GameObject("Pointer");
+            pointer.transform.SetParent(walker.Centerpiece.transform);
+            new GameObject("Target").transform.SetParent(pointer.transform);
+            Assert.True(ProgressShownUntil(() => !builder.IsLoading && Object.FindObjectOfType<Tagged>() != null && Object.FindObjectOfType<DigitalAlarmResponse>() != null));
+            GameObject tank = Asset(2), pump = Asset(3);
+            Assert.Equal(new[] { 2, 3, 4, 5 }, builder.Created.Select(o => o.ID).OrderBy(i => i));   // the data-only one a marker
+            Assert.True(builder.Created.All(o => o.G.activeSelf && o.G.transform.parent.name == "Dynamic Object Base"));
+            Assert.Equal(12, Triangles(Asset(4)));   // its OBJ model
+            SharedVariable temperature = pump.GetComponents<SharedVariable>().Single(v => v.Name == "Temperature");
+            Assert.Equal(new[] { "35.2", "{0:f2}°C" }, new[] { temperature.Value, temperature.Format });
+            Assert.Same(pump, tank.GetComponent<RelatedTo>().Target);
+            Assert.Equal("High Temperature", tank.GetComponent<DigitalAlarmResponse>().AlarmName);
+            Assert.Contains("Storage", tank.GetComponent<Tagged>().Tags);
         }
         finally { server.Stop(); }
     }

@@ -164,7 +164,8 @@ namespace ArdiServer {
                     case "/api/setcameras": return SetCameras(q);
                     case "/share/getusersettings": return UserSettings(q);
                     case "/share/setusersettings": return SetUserSettings(q);
-                    case "/api/getconfiguration": return Configuration();
+                    case "/api/getconfiguration":
+                    case "/api/getconfiguration.php": return Configuration();
                     case "/api/getenvironments": return Response.Text("<environments>" + string.Concat(Rows("environments.csv").Select(r => "<asset id=\"" + r[0] + "\" name=\"" + X(r[1]) + "\"/>")) + "</environments>");
                     case "/api/getassethome": return AssetHome(q["id"]);
                     case "/api/getenvdetail": return EnvDetail(q["id"]);
@@ -173,14 +174,20 @@ namespace ArdiServer {
                     // the legacy PHP forms (shared/protocols.md 1.7) of the same answers
                     case "/api/getenvmodel.php": return ModelReply("models/env" + q["id"]);
                     case "/api/getobjmodel.php": return ModelReply("models/" + q["id"]);
+                    case "/api/getenvdetail.php": return LegacyAssets(q["id"], false);
+                    case "/api/getdedetail.php": return LegacyAssets(q["id"], true);
+                    case "/api/getdetails.php": return Response.Text("<details>" + string.Concat(Rows("assets.csv").Where(a => a[2] == q["id"]).Select(a => "<asset id=\"" + a[0] + "\"/>")) + "</details>");
                     case "/api/ve/getscene":
                     case "/api/getvedetail": return Scene(q);
                     case "/api/asset/info": return AssetInfo(q["id"]);
                     case "/api/getall":
                     case "/api/getall.php": return GetAll(q["asset"] ?? Rows("artags.csv").Where(r => r[0] == q["artag"]).Select(r => r[1]).FirstOrDefault());
                     case "/api/getverelationships": return Relationships(q["id"], q["individual"] == "true");
-                    case "/api/getenvtags": return Response.Text("<tags>" + string.Concat(Rows("tags.csv").Where(r => InEnv(r[0], q["id"])).Select(r => "<tag asset=\"" + r[0] + "\" name=\"" + X(r[1]) + "\"/>")) + "</tags>");
-                    case "/api/getenvalerts": return Alerts(q["id"]);
+                    case "/api/getderelationships.php": return Relationships(q["id"], false);
+                    case "/api/getenvtags":
+                    case "/api/getenvtags.php": return Response.Text("<tags>" + string.Concat(Rows("tags.csv").Where(r => InEnv(r[0], q["id"])).Select(r => "<tag asset=\"" + r[0] + "\" name=\"" + X(r[1]) + "\"/>")) + "</tags>");
+                    case "/api/getenvalerts":
+                    case "/api/getenvalerts.php": return Alerts(q["id"]);
                     case "/api/gethistorybulk": return History(q, false);
                     case "/api/gethistorybulk.php": return History(q, true);
                     case "/api/trackobject": return Track(q);
@@ -442,8 +449,9 @@ namespace ArdiServer {
             return Response.Text(sb + "</asset>");
         }
 
-        // getall: the asset's id, name, equipment tag (tags.csv), its bound values as properties (MEASUREMENT: live value with its
-        // code as `external`, units, min, max), isolation status (isolation.csv asset,status) and child assets as secondaries.
+        // getall: the asset's id, name, equipment tag (tags.csv), its LOCATION and MODEL, its bound values as properties
+        // (MEASUREMENT: live value with its code as `external`, units, min, max; STATUS: state, off/on labels), its links and
+        // alerts, isolation status (isolation.csv asset,status) and child assets as secondaries.
         Response GetAll(string id) {
             var a = Rows("assets.csv").FirstOrDefault(r => r[0] == id);
             if (a == null) return Response.NotFound();
@@ -453,18 +461,57 @@ namespace ArdiServer {
             var tag = Rows("tags.csv").FirstOrDefault(r => r[0] == id);
             if (tag != null) sb.Append("<EquipmentTag>" + X(tag[1]) + "</EquipmentTag>");
             sb.Append("<properties>");
+            // where it stands ("x,y,z|sx,sy,sz|qx,qy,qz,qw": position and scale as placed, the rotation as a quaternion) and its model
+            sb.Append("<property type=\"LOCATION\">" + Commas(a[4]) + "|" + Commas(a[6]) + "|" + EulerToQuaternion(a[5]) + "</property>");
+            if (a[3] != "") sb.Append("<property type=\"MODEL\"><modelid>" + X(a[3]) + "</modelid></property>");
             foreach (var v in Rows("values.csv").Where(v => v[0] == id)) {
                 var p = props.FirstOrDefault(r => r[0] == v[1]);
                 string code = v[0] + ":" + v[1] + ":" + v[2], cur;
                 live.TryGetValue(code, out cur);
-                sb.Append("<property id=\"" + v[1] + "\" name=\"" + X(p != null ? p[1] : v[2]) + "\" type=\"" + X(p != null ? p[2] : "TEXT") + "\"><measurement external=\""
-                    + X(code) + "\">" + X(cur) + "</measurement><units>" + X(v[3]) + "</units><min>" + X(v[4]) + "</min><max>" + X(v[5]) + "</max></property>");
+                string type = p != null ? p[2] : "TEXT";
+                sb.Append("<property id=\"" + v[1] + "\" name=\"" + X(p != null ? p[1] : v[2]) + "\" type=\"" + X(type) + "\">");
+                if (type == "STATUS") sb.Append("<state external=\"" + X(code) + "\">" + X(cur) + "</state><off>" + X(PropAttr(v[1], "zero")) + "</off><on>" + X(PropAttr(v[1], "one")) + "</on></property>");
+                else sb.Append("<measurement external=\"" + X(code) + "\">" + X(cur) + "</measurement><units>" + X(v[3]) + "</units><min>" + X(v[4]) + "</min><max>" + X(v[5]) + "</max></property>");
             }
             sb.Append("</properties>");
+            // its links (links.csv; direction 1 = incoming, target = the asset at the other end, id = relationship type) and alerts
+            sb.Append("<relationships>" + string.Concat(Rows("links.csv").Where(l => l[0] == id || l[1] == id).Select(l => "<relationship direction=\""
+                + (l[1] == id ? "1" : "0") + "\" target=\"" + (l[1] == id ? l[0] : l[1]) + "\" id=\"" + l[2] + "\"/>")) + "</relationships>");
+            sb.Append("<alerts>" + string.Concat(Rows("alerts.csv").Where(r => r[0] == id).Select(r => "<alert id=\"" + r[1] + "\" name=\"" + X(r[2])
+                + "\" status=\"" + X(live.ContainsKey(r[0] + ":-1:" + r[1]) ? live[r[0] + ":-1:" + r[1]] : r[3]) + "\"/>")) + "</alerts>");
             var iso = Rows("isolation.csv").FirstOrDefault(r => r[0] == id);
             if (iso != null) sb.Append("<isolation><status>" + X(iso[1]) + "</status></isolation>");
             sb.Append("<secondaries>" + string.Concat(Rows("assets.csv").Where(r => r[7] == id).Select(r => "<asset id=\"" + r[0] + "\" name=\"" + X(r[1]) + "\"/>")) + "</secondaries>");
             return Response.Text(sb + "</asset>");
+        }
+
+        // Euler angles "x y z" (degrees, applied z, x, then y) as the quaternion "x,y,z,w".
+        static string EulerToQuaternion(string euler) {
+            double[] e = euler.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(v => double.Parse(v, Inv) * Math.PI / 360).ToArray();
+            double cx = Math.Cos(e[0]), sx = Math.Sin(e[0]), cy = Math.Cos(e[1]), sy = Math.Sin(e[1]), cz = Math.Cos(e[2]), sz = Math.Sin(e[2]);
+            return string.Join(",", new[] { cy * sx * cz + sy * cx * sz, sy * cx * cz - cy * sx * sz, cy * cx * sz - sy * sx * cz, cy * cx * cz + sy * sx * sz }.Select(v => ((float)v).ToString(Inv)));
+        }
+
+        // The legacy environment lists: getenvdetail.php gives each asset of the environment with its position ("x,y,z") and
+        // model (none for a data-only asset); getdedetail.php (dynamic, val=yes) gives id, name, model, parent, colour and skin (no such columns here: ""
+        // and 0) and its bound values, a live one as measurement "@{node}:{asset}:{property}:{current value}" (the client
+        // binds {asset}:{value id}:{node} and shows the fourth part), with min, max, places and units.
+        Response LegacyAssets(string env, bool dynamic) {
+            var live = Live();
+            var sb = new StringBuilder("<environment>");
+            foreach (var a in Rows("assets.csv").Where(r => r[2] == env)) {
+                sb.Append("<asset id=\"" + a[0] + "\" name=\"" + X(a[1]) + "\"" + (a[3] != "" ? " model=\"" + a[3] + "\"" : ""));
+                if (!dynamic) { sb.Append(" position=\"" + Commas(a[4]) + "\"/>"); continue; }
+                sb.Append((a[7] != "" ? " relativeto=\"" + a[7] + "\"" : "") + " colour=\"\" skin=\"0\">");
+                foreach (var v in Rows("values.csv").Where(v => v[0] == a[0])) {
+                    string cur;
+                    live.TryGetValue(v[0] + ":" + v[1] + ":" + v[2], out cur);
+                    sb.Append("<value id=\"" + v[1] + "\" measurement=\"@" + X(v[2] + ":" + v[0] + ":" + v[1] + ":" + cur) + "\" min=\"" + v[4] + "\" max=\"" + v[5]
+                        + "\" places=\"" + X(PropAttr(v[1], "places") == "" ? "2" : PropAttr(v[1], "places")) + "\" units=\"" + X(v[3]) + "\"/>");
+                }
+                sb.Append("</asset>");
+            }
+            return Response.Text(sb + "</environment>");
         }
 
         // links.csv: from,to,rel. For an environment: every asset in it; with individual=true: that asset only.

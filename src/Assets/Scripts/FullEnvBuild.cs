@@ -998,7 +998,10 @@ public class FullEnvBuild : MonoBehaviour
                 GetObjectModel(Int32.Parse(Model));
             }
             else
+            {
                 ObjectsPresent.RemoveAt(0);
+                Loading = false;
+            }
         }
         catch (Exception E)
         {
