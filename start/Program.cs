@@ -14,7 +14,7 @@ public static class Program {
                 case "--frames": frames = int.Parse(args[++i]); break;
                 case "--server": server = args[++i]; break;
                 case "--data": Application.RootFolder = args[++i]; break;
-                case "--scene": scene = args[++i]; break;   // e.g. "Server Choice" (the navigator) or "Model Tweaker"
+                case "--scene": scene = args[++i]; break;   // e.g. "Server Choice" (the navigator), "Model Tweaker" or "Model Preview"
                 // read by the code itself from the process's command line
                 case "-hwcursor": case "--kiosk": case "-igloo3DEnabled": case "-iglooSpoutReset":
                 case "-setVsync0": case "-setVsync1": case "-setVsync2": break;

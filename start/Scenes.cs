@@ -1,7 +1,7 @@
 // The scenes that the code loads by name, built in code as the scene holds them: the "DataCore" object carrying the
-// managers that the code fetches through DataCore.GetCore().GetComponent<...>(), and the main camera. Also the two
-// scenes a launcher opens instead (Program --scene): the navigator (server, site and environment choice) and the
-// model tweaker.
+// managers that the code fetches through DataCore.GetCore().GetComponent<...>(), and the main camera. Also the
+// scenes a launcher opens instead (Program --scene): the navigator (server, site and environment choice), the
+// model tweaker and the model viewer.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -14,10 +14,14 @@ public static class Scenes {
     /// <summary>The model binding editor (ModelTweakClicker), opened on InterScene's server and FocusAsset.</summary>
     public const string ModelTweaker = "Model Tweaker";
 
+    /// <summary>The stand-alone model viewer (ModelPreviewTD): browse a model or texture file, recolour, animate, screenshot.</summary>
+    public const string ModelPreview = "Model Preview";
+
     public static void Register() {
         EngineLoop.RegisterScene(VirtualEnvironment, BuildVirtualEnvironment);
         EngineLoop.RegisterScene(ServerChoice, BuildServerChoice);
         EngineLoop.RegisterScene(ModelTweaker, BuildModelTweaker);
+        EngineLoop.RegisterScene(ModelPreview, BuildModelPreview);
     }
 
     /// <summary>A property row template of the tweaker's adjustment list: titles, the value control, and the bind buttons.</summary>
@@ -67,6 +71,30 @@ public static class Scenes {
         canvas.SetActive(true);
         core.SetActive(true);
         events.SetActive(true);
+    }
+
+    /// <summary>The viewer's scene: the camera, the viewer the model is shown under, its colour wheel, and the user
+    /// interface (hidden for a screenshot) with the animation slider (0-100) wired to the viewer's AnimationPosChanged.</summary>
+    public static void BuildModelPreview() {
+        GameObject camera = Prepare("Main Camera", "MainCamera");
+        camera.AddComponent<Camera>();
+        camera.transform.position = new Vector3(0, 0, -20);
+        camera.AddComponent<AdvancedLOD>();   // the textures loaded onto the model are handed on to its LOD copies (static Instance)
+        GameObject viewer = Prepare("Model Viewer");
+        ModelPreviewTD preview = viewer.AddComponent<ModelPreviewTD>();
+        preview.AssetMaterial = new Material(Shader.Find("Standard"));
+        preview.AssetMaterialBump = new Material(Shader.Find("Bumped Diffuse"));
+        GameObject canvas = Prepare("Viewer Canvas");
+        canvas.AddComponent<Canvas>();
+        RectTransform panel = canvas.AddComponent<RectTransform>();
+        preview.CP = UiPart<ColorPicker>("Color Picker", panel);
+        preview.UserInterface = UiPart<RectTransform>("User Interface", panel).gameObject;
+        preview.AnimSlider = UiPart<Slider>("Animation", preview.UserInterface.transform, false);
+        preview.AnimSlider.maxValue = 100;
+        preview.AnimSlider.onValueChanged.AddListener(preview.AnimationPosChanged);
+        camera.SetActive(true);
+        canvas.SetActive(true);
+        viewer.SetActive(true);
     }
 
     /// <summary>A list page: a scrolled list holding a row template (a button with a label) that the page clones per item.</summary>

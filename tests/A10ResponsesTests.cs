@@ -260,18 +260,7 @@ public class A10ResponsesTests {
         Assert.Equal(0f, lam.Speed);
 
         // A take in an ASCII FBX: the part's channel is keyed over one second of the take's reference time.
-        GameObject model = FBXCreator.CreateFromText(string.Join("\n", new[] {
-            "; FBX 6.1.0 project file", "FBXHeaderExtension:  {", "\tFBXVersion: 6100", "}", "Objects:  {",
-            "\tModel: \"Model::Base\", \"Mesh\" {", "\t\tVertices: 0,0,0,1,0,0,1,1,0", "\t\tPolygonVertexIndex: 0,1,-3", "\t\tProperties60:  {",
-            "\t\t\tProperty: \"Lcl Scaling\", \"Lcl Scaling\", \"A+\",1,1,1", "\t\t}", "\t}",
-            "\tModel: \"Model::Slide\", \"Mesh\" {", "\t\tVertices: 0,0,0,1,0,0,1,1,0", "\t\tPolygonVertexIndex: 0,1,-3", "\t\tProperties60:  {",
-            "\t\t\tProperty: \"Lcl Translation\", \"Lcl Translation\", \"A+\",0,0,0", "\t\t\tProperty: \"Lcl Rotation\", \"Lcl Rotation\", \"A+\",0,0,0",
-            "\t\t\tProperty: \"Lcl Scaling\", \"Lcl Scaling\", \"A+\",1,1,1", "\t\t}", "\t}", "}",
-            "Connections:  {", "\tConnect: \"OO\", \"Model::Slide\", \"Model::Base\"", "}",
-            "Takes:  {", "\tCurrent: \"Take 001\"", "\tTake: \"Take 001\" {", "\t\tReferenceTime: 0,46186158000",
-            "\t\tModel: \"Model::Slide\" {", "\t\t\tChannel: \"Transform\" {", "\t\t\t\tChannel: \"T\" {", "\t\t\t\t\tChannel: \"X\" {",
-            "\t\t\t\t\t\tDefault: 0", "\t\t\t\t\t\tKeyCount: 2", "\t\t\t\t\t\tKey: 0,0,L,46186158000,4,L",
-            "\t\t\t\t\t}", "\t\t\t\t}", "\t\t\t}", "\t\t}", "\t}", "}" }));
+        GameObject model = FBXCreator.CreateFromText(Engine.FbxWithTake);
         Laminator take = model.GetComponent<Laminator>();
         take.Speed = 1;
         EngineLoop.RunFrames(10);

@@ -548,6 +548,16 @@ public class A1CoreTests {
         clicker.AddNewInstance();
         ScriptOptions rule = RuleRow(clicker);
         Assert.Equal("Always", rule.LinkControl.text);
+        Expandable fold = rule.GetComponent<Expandable>();   // A9.14: an active rule's row opens to its settings, its fold button shuts it
+        var rowHeight = rule.GetComponent<UnityEngine.UI.LayoutElement>();
+        Assert.True(fold.ExpandToFit.gameObject.activeSelf);
+        Assert.Same(rule.transform, fold.ExpandToFit.parent);
+        Assert.Equal(fold.CollapsedSize + fold.ExpandToFit.sizeDelta.y, rowHeight.minHeight);
+        Assert.Equal(270f, fold.ToggleButton.transform.eulerAngles.z, 1);
+        fold.Toggle();
+        Assert.False(fold.ExpandToFit.gameObject.activeSelf);
+        Assert.Equal(fold.CollapsedSize, rowHeight.minHeight);
+        Assert.Equal(0f, fold.ToggleButton.transform.eulerAngles.z, 1);
 
         rule.ToggleActiveStatus();
         Assert.Equal("Inactive", rule.LinkControl.text);

@@ -46,9 +46,7 @@ public class A2EnvironmentTests {
     public void ObjTextBecomesMeshes() {
         Engine.Fresh();
         // Object A: two triangles; "Tip" has a single face, so it is an anchor (a marker child), not geometry.
-        string obj = "o A\nv 0 0 0\nv 1 0 0\nv 1 1 0\nv 0 1 0\nvn 0 0 1\nf 1//1 2//1 3//1\nf 1//1 3//1 4//1\n" +
-                     "o Tip\nv 0 0 2\nv 1 0 2\nv 0 1 2\nf 5//1 6//1 7//1\no B\nv 0 0 1\nv 1 0 1\nv 1 1 1\nf 8//1 9//1 10//1\n";
-        GameObject G = OBJCreator.CreateFromText(obj, "Model");
+        GameObject G = OBJCreator.CreateFromText(Engine.ObjText, "Model");
         Assert.NotNull(G);
         Assert.Equal(3, Triangles(G));
         Assert.Contains(G.GetComponentsInChildren<Transform>(), t => t.name.Contains("Tip"));

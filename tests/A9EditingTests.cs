@@ -399,4 +399,62 @@ public class A9EditingTests {
         }
         finally { Application.logMessageReceived -= opened; server.Stop(); }
     }
+
+    static float Size(Transform model) {
+        Bounds b = scriptperspective.GetAssetBounds(model.gameObject);
+        return Mathf.Max(b.size.x, Mathf.Max(b.size.y, b.size.z));
+    }
+
+    // A9.14, the model viewer (--scene "Model Preview"): the file picked in its browser (an ASCII FBX with a take, an
+    // OBJ, a zip of an OBJ with its diffuse skin, unpacked under %LOCALAPPDATA%) is shown scaled to 10 units, painted
+    // green, then in the colour wheel's colour; the slider moves the take; P hides the interface for the screenshot.
+    [Fact]
+    public void ModelViewerShowsThePickedFbxObjAndZippedModelRecolouredAnimatedAndScreenshot() {
+        Engine.Fresh();
+        string folder = Application.RootFolder, local = Path.Combine(Path.GetTempPath(), System.Guid.NewGuid().ToString("N"));
+        string userLocal = System.Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+        System.Environment.SetEnvironmentVariable("XDG_DATA_HOME", local);   // Mono's LocalApplicationData
+        int width = Screen.width, height = Screen.height;
+        Screen.width = 160; Screen.height = 90;   // a small screenshot
+        try {
+            Directory.CreateDirectory(Path.Combine(folder, "pack"));
+            File.WriteAllText(Path.Combine(folder, "crane.fbx"), Engine.FbxWithTake);
+            File.WriteAllText(Path.Combine(folder, "pack", "tank.obj"), Engine.ObjText);
+            Png(Path.Combine(folder, "pack", "0_diffuse.png"), 4, 2);
+            new ICSharpCode.SharpZipLib.Zip.FastZip().CreateZip(Path.Combine(folder, "tank.zip"), Path.Combine(folder, "pack"), false, null);
+            EngineLoop.LoadSceneNow(Scenes.ModelPreview);
+            ModelPreviewTD viewer = Object.FindObjectOfType<ModelPreviewTD>();
+            FileBrowser.Pick(Path.Combine(folder, "crane.fbx"));   // the browser Start opened
+            EngineLoop.RunFrames(1);
+            Transform crane = viewer.transform.GetChild(0);
+            Assert.Equal(10f, Size(crane), 2);
+            Assert.All(crane.GetComponentsInChildren<Renderer>(), r => Assert.Equal(Color.green, r.material.GetColor("_Paint")));
+            viewer.CP.CurrentColor = Color.red;
+            viewer.AnimSlider.value = 50;
+            EngineLoop.RunFrames(1);
+            Assert.All(crane.GetComponentsInChildren<Renderer>(), r => Assert.Equal(Color.red, r.material.GetColor("_Paint")));
+            Assert.Equal(2f, crane.Find("Slide").localPosition.x, 2);   // half way through the take
+            Input.SetKey(KeyCode.P, true);
+            EngineLoop.RunFrames(1);
+            Input.SetKey(KeyCode.P, false);
+            Assert.False(viewer.UserInterface.activeSelf);
+            EngineLoop.RunFrames(2);
+            Assert.True(viewer.UserInterface.activeSelf && viewer.CP.gameObject.activeSelf);
+            Assert.True(File.Exists(Path.Combine(folder, "crane.png")));   // beside the Data folder
+
+            foreach (string file in new[] { "pack/tank.obj", "tank.zip" }) {
+                viewer.LoadModel();
+                FileBrowser.Pick(Path.Combine(folder, file));
+                EngineLoop.RunFrames(1);
+                Transform tank = viewer.transform.GetChild(0);
+                Assert.Equal(1, viewer.transform.childCount);   // the last model is gone
+                Assert.Equal(3, tank.GetComponentsInChildren<MeshFilter>().Sum(f => f.sharedMesh.triangles.Length / 3));
+                Assert.Equal(10f, Size(tank), 2);
+                Assert.False(viewer.AnimSlider.gameObject.activeSelf);
+            }
+            Assert.All(viewer.GetComponentsInChildren<MeshRenderer>(), r => Assert.Equal(4, r.material.GetTexture("_MainTex").width));
+            Assert.Empty(Directory.GetFiles(Path.Combine(local, "IxvolixTemp")));   // the unpacked files are removed
+        }
+        finally { System.Environment.SetEnvironmentVariable("XDG_DATA_HOME", userLocal); Screen.width = width; Screen.height = height; }
+    }
 }

@@ -33,6 +33,25 @@ static class Engine {
         return server;
     }
 
+    /// <summary>A tiny OBJ: object A (two triangles), "Tip" (a single face, so an anchor), B (one triangle).</summary>
+    public const string ObjText = "o A\nv 0 0 0\nv 1 0 0\nv 1 1 0\nv 0 1 0\nvn 0 0 1\nf 1//1 2//1 3//1\nf 1//1 3//1 4//1\n" +
+                                  "o Tip\nv 0 0 2\nv 1 0 2\nv 0 1 2\nf 5//1 6//1 7//1\no B\nv 0 0 1\nv 1 0 1\nv 1 1 1\nf 8//1 9//1 10//1\n";
+
+    /// <summary>A tiny ASCII FBX (6.1) with a take: part "Slide" (under "Base", one triangle each) is keyed from X 0 to
+    /// X 4 over the take's one second of reference time.</summary>
+    public static readonly string FbxWithTake = string.Join("\n", new[] {
+        "; FBX 6.1.0 project file", "FBXHeaderExtension:  {", "\tFBXVersion: 6100", "}", "Objects:  {",
+        "\tModel: \"Model::Base\", \"Mesh\" {", "\t\tVertices: 0,0,0,1,0,0,1,1,0", "\t\tPolygonVertexIndex: 0,1,-3", "\t\tProperties60:  {",
+        "\t\t\tProperty: \"Lcl Scaling\", \"Lcl Scaling\", \"A+\",1,1,1", "\t\t}", "\t}",
+        "\tModel: \"Model::Slide\", \"Mesh\" {", "\t\tVertices: 0,0,0,1,0,0,1,1,0", "\t\tPolygonVertexIndex: 0,1,-3", "\t\tProperties60:  {",
+        "\t\t\tProperty: \"Lcl Translation\", \"Lcl Translation\", \"A+\",0,0,0", "\t\t\tProperty: \"Lcl Rotation\", \"Lcl Rotation\", \"A+\",0,0,0",
+        "\t\t\tProperty: \"Lcl Scaling\", \"Lcl Scaling\", \"A+\",1,1,1", "\t\t}", "\t}", "}",
+        "Connections:  {", "\tConnect: \"OO\", \"Model::Slide\", \"Model::Base\"", "}",
+        "Takes:  {", "\tCurrent: \"Take 001\"", "\tTake: \"Take 001\" {", "\t\tReferenceTime: 0,46186158000",
+        "\t\tModel: \"Model::Slide\" {", "\t\t\tChannel: \"Transform\" {", "\t\t\t\tChannel: \"T\" {", "\t\t\t\t\tChannel: \"X\" {",
+        "\t\t\t\t\t\tDefault: 0", "\t\t\t\t\t\tKeyCount: 2", "\t\t\t\t\t\tKey: 0,0,L,46186158000,4,L",
+        "\t\t\t\t\t}", "\t\t\t\t}", "\t\t\t}", "\t\t}", "\t}", "}" });
+
     static string Here([CallerFilePath] string path = "") { return path; }
 
     /// <summary>The Virtual Environment scene with its server link on DataCore pointed at the stand-in's web and
