@@ -457,4 +457,29 @@ public class A9EditingTests {
         }
         finally { System.Environment.SetEnvironmentVariable("XDG_DATA_HOME", userLocal); Screen.width = width; Screen.height = height; }
     }
+
+    // A9.14, ModelConfig (a model holder whose file the scene names): on start it shows the file's model under itself in
+    // its material, grey, 10 units across and centred on the origin; an FBX's meshes also get colliders to be clicked.
+    [Fact]
+    public void ModelConfigShowsItsFileTenUnitsAcrossCentredWithCollidersOnFbxMeshes() {
+        Engine.Fresh();
+        foreach (string file in new[] { "crane.fbx", "tank.obj" }) {
+            string path = Path.Combine(Application.dataPath, file);
+            File.WriteAllText(path, file.EndsWith(".fbx") ? Engine.FbxWithTake : "v 0 0 0\nv 1 0 0\nv 1 2 0\nf 1 2 3\nf 1 3 2\n");   // one object
+            var holder = new GameObject("Holder");
+            holder.SetActive(false);
+            ModelConfig config = holder.AddComponent<ModelConfig>();
+            config.ModelName = path;
+            config.AssetMaterial = new Material(Shader.Find("Standard"));
+            holder.SetActive(true);
+            EngineLoop.RunFrames(1);
+            Transform model = holder.transform.GetChild(0);
+            Bounds shown = model.GetComponent<Renderer>().bounds;
+            Assert.Equal(10f, Mathf.Max(shown.size.x, Mathf.Max(shown.size.y, shown.size.z)), 2);
+            Assert.Equal(0f, shown.center.magnitude, 2);
+            Assert.All(model.GetComponentsInChildren<MeshRenderer>(), r => Assert.Equal(new Color(0.5f, 0.5f, 0.5f, 1), r.material.GetColor("_Paint")));
+            Assert.Equal(file.EndsWith(".fbx") ? model.GetComponentsInChildren<MeshFilter>().Select(f => f.sharedMesh) : new Mesh[0],
+                         model.GetComponentsInChildren<MeshCollider>().Select(c => c.sharedMesh));
+        }
+    }
 }
