@@ -140,7 +140,6 @@ public class A11PipesTests {
     [Fact]
     public void ShowConnectedHighlightsFeedsAndIsolationPointsAndEscUndoes() {
         Core();
-        Camera.main.gameObject.AddComponent<DisplayModeBase>();
         var active = new Material(Shader.Find("Standard"));
         GameObject pump = Asset("Pump", Vector3.zero), feed = Asset("Feed", Vector3.one), valve = Asset("Valve", Vector3.one * 2);
         foreach (GameObject g in new[] { pump, feed, valve }) g.AddComponent<MeshRenderer>().materials = new[] { new Material(Shader.Find("Standard")) };

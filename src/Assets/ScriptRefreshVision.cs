@@ -9,7 +9,7 @@ public class refreshvision : ScriptStep
 
     public override void Begin()
     {
-        Camera.main.GetComponent<DisplayModeBase>().RefreshVisible();
+        DataCore.GetCore().GetComponent<DisplayModeBase>().RefreshVisible();
         Finished();
     }
 }

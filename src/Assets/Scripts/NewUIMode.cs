@@ -731,7 +731,7 @@ public class NewUIMode : MonoBehaviour
                 CollabConnection.Instance.BroadcastToGroup("CLOSESELECTED^0");
             }
 
-            DisplayModeBase DMB = Camera.main.GetComponent<DisplayModeBase>();
+            DisplayModeBase DMB = DataCore.GetCore().GetComponent<DisplayModeBase>();
             if (DMB != null)
             {
                 DMB.RefreshIndicators();

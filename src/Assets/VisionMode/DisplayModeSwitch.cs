@@ -13,7 +13,7 @@ public class DisplayModeSwitch : MonoBehaviour
     {
 	    if (Input.GetKeyDown(KeyCode.T))
         {
-            DisplayModeBase DMB = Camera.main.GetComponent<DisplayModeBase>();
+            DisplayModeBase DMB = DataCore.GetCore().GetComponent<DisplayModeBase>();
             if (DMB.ModeName == "Thermal")
             {
                 DMB.ModeName = "None";

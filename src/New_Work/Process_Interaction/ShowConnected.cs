@@ -168,7 +168,7 @@ public class ShowConnected : Interaction, EscapableAction
             /// remove the lighting environment
             ///
 
-            DisplayModeBase Dmc = Camera.main.GetComponent<DisplayModeBase>();
+            DisplayModeBase Dmc = DataCore.GetCore().GetComponent<DisplayModeBase>();
 
             if (Dmc != null)
             {
@@ -179,7 +179,7 @@ public class ShowConnected : Interaction, EscapableAction
 
 	void Display()
 	{		
-		Monitor = Camera.main.gameObject.GetComponent<DisplayModeBase> ();
+		Monitor = DataCore.GetCore().GetComponent<DisplayModeBase> ();
 		
 		if (Active)
 		{

@@ -38,7 +38,7 @@ public class MenuSubsystem : MenuModule
 	{
 		if (Base == null)
 		{
-			Base = Camera.main.GetComponent<DisplayModeBase>();
+			Base = DataCore.GetCore().GetComponent<DisplayModeBase>();
 		}
 		return 30 * Base.Regions.Count;
 	}
@@ -47,7 +47,7 @@ public class MenuSubsystem : MenuModule
 	{
 		if (Base == null)
 		{
-			Base = Camera.main.GetComponent<DisplayModeBase>();
+			Base = DataCore.GetCore().GetComponent<DisplayModeBase>();
 		}
 		if (Base != null && Base.Regions.Count > 1)
 			return true;

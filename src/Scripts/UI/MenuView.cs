@@ -27,7 +27,7 @@ public class MenuView : MenuModule
         }
 
         GUIStyle Button = GUI.skin.button;
-		DisplayModeBase Base = Camera.main.GetComponent<DisplayModeBase>();
+		DisplayModeBase Base = DataCore.GetCore().GetComponent<DisplayModeBase>();
         if (Base.ModeName == "None" || Base.ModeName == "")
             Button = GUI.skin.GetStyle("ActiveButton");
         if (GUI.Button(new Rect(0, 30, width, 25), "Normal View", Button))

@@ -334,7 +334,7 @@ public class IntroDisplay : MonoBehaviour, EscapableAction
             {
 				Mode = 5;
 				ControlSystem.LockControl(gameObject);
-				DisplayModeBase DB = Camera.main.GetComponent<DisplayModeBase>();
+				DisplayModeBase DB = DataCore.GetCore().GetComponent<DisplayModeBase>();
 				if (DB.ModeName != "None")
 					DB.ModeName = "None";
 
@@ -351,7 +351,7 @@ public class IntroDisplay : MonoBehaviour, EscapableAction
 			Sys = null;
 			ControlSystem.UnlockControl(gameObject);
             PlantRuleObject.active = true;
-            DisplayModeBase DB = Camera.main.GetComponent<DisplayModeBase>();
+            DisplayModeBase DB = DataCore.GetCore().GetComponent<DisplayModeBase>();
 			if (DB.ModeName != "None")
 				DB.ModeName = "None";
 			Cursor.visible = true;
