@@ -205,8 +205,8 @@ public static class Scenes {
         alarms.NoticeClip = AudioClip.Create("Notice", 44100, 1, 44100, false);
         core.AddComponent<PinSet>();
         core.AddComponent<TextureHub>();   // the icon/texture download queue, fetched from DataCore (LoadSysConfig, display modes)
-        // DisplayModeBase: most code fetches it from DataCore; a few menus (MenuSubsystem, SideSlideMenu, MenuView,
-        // NewUIMode, ShowConnected) read it off Camera.main, which is the same object only where DataCore is the camera.
+        // DisplayModeBase: the code fetches it from DataCore (DataCore.GetCore() falls back to the main camera only where
+        // no DataCore object exists).
         DisplayModeBase modes = core.AddComponent<DisplayModeBase>();
         modes.ScreenTransition = Prepare("Screen Transition").AddComponent<Animator>();
         modes.CameraModeList = Prepare("Camera Mode List").AddComponent<UnityEngine.UI.Image>();
@@ -224,8 +224,13 @@ public static class Scenes {
         GameObject barShape = GameObject.CreatePrimitive(PrimitiveType.Cube);   // the bar (and voxel) mesh is a unit cube (scene art)
         modes.BargraphMesh = barShape.GetComponent<MeshFilter>().sharedMesh;
         Object.DestroyImmediate(barShape);
+        // The voxel displays' art (SurfaceGuidedVoxelSystem loads it untyped): their colour scale and their two shaders.
+        Resources.RegisterAsset("Ixvolix/SGVS/virdis", new Texture2D(256, 1) { name = "virdis" });
+        Resources.RegisterAsset("Ixvolix/SGVS/SGVSNormal", new Material(Shader.Find("Ixvolix/SGVSNormal")) { name = "SGVSNormal" });
+        Resources.RegisterAsset("Ixvolix/SGVS/SGVSValue", new Material(Shader.Find("Ixvolix/SGVSValue")) { name = "SGVSValue" });
 
         camera.AddComponent<VEMouseUI>();
+        camera.AddComponent<DisplayModeSwitch>();   // key T toggles the "Thermal" display mode
         camera.AddComponent<ActivityDisplay>();   // the activity tour: ActivityPoint and MenuOverview fetch it off Camera.main
         // The camera views panel: the orbit camera (PerspUI), FocusOn (ControlledBy on the camera), scriptperspective and
         // movecamera lock the view to an asset and unlock it through it.
@@ -356,11 +361,13 @@ public static class Scenes {
         GameObject visionPanel = Prepare("Vision Mode UI");
         VisionModeUI vision = visionPanel.AddComponent<VisionModeUI>();
         vision.DMB = modes;
+        modes.UI = vision;   // the display modes add outside modes (voxels) to the chooser through it
         vision.Builder = builder;
         vision.Search = Prepare("Search").AddComponent<UnityEngine.UI.InputField>();
         vision.NormalToggle = Prepare("Normal Toggle").AddComponent<UnityEngine.UI.Image>();
         vision.StyleSegment = Prepare("Style Segment");
-        GameObject modeView = Prepare("Mode View");
+        GameObject modeView = new GameObject("Mode View");   // the panel's scrolled mode list, shown with the panel
+        modeView.transform.SetParent(visionPanel.transform, false);
         modeView.AddComponent<UnityEngine.UI.ScrollRect>();
         GameObject modeContent = new GameObject("Mode List");
         modeContent.AddComponent<RectTransform>().SetParent(modeView.transform, false);
@@ -385,7 +392,10 @@ public static class Scenes {
         events.AddComponent<UnityEngine.EventSystems.EventSystem>();
         events.AddComponent<UnityEngine.EventSystems.StandaloneInputModule>();
         ScenePanels.Quiz(overlay);   // the questionnaire the question script steps fill, with its choice popup
-        ScenePanels.SidePanels(overlay, timeControl, builder, core, orbit);   // side panels (ToggleSet): asset search, filters (FilterSystem on DataCore), settings
+        ToggleSet sides = ScenePanels.SidePanels(overlay, timeControl, builder, core, orbit);   // side panels (ToggleSet): asset search, filters (FilterSystem on DataCore), settings
+        // The chooser is the side panels' "Display Mode": its buttons toggle their parent's set to it, MoreButton finds it there.
+        visionPanel.transform.SetParent(sides.transform, false);
+        sides.Items.Add(new ToggleSet.ToggleItem { Name = "Display Mode", Screen = vision });
 
         GameObject igloo = Prepare("Igloo");
         igloo.AddComponent<IglooOSC>();

@@ -114,6 +114,31 @@ public class A5DisplayTests {
         Assert.Same(wallLook, tank.GetComponent<Renderer>().sharedMaterial);
     }
 
+    // A5.1: the side panels' "Display Mode" chooser lists the site's modes; a mode's button switches to it and colours its
+    // assets; key T toggles "Thermal" on and off.
+    [Fact]
+    public void ChooserButtonAndKeyTSwitchTheMode() {
+        DisplayModeBase dmb = TwoAssets(out SharedVariable tank, out SharedVariable pump, out _);
+        dmb.DisplayModes = dmb.DisplayModes.Append(new DisplayModeInfo { Name = "Thermal", DefaultRange = new Vector2(0, 100) }).ToArray();
+        GameObject.Find("Environment").GetComponent<OptimisedEnvBuild>().PropertiesPresent.Add("Temperature");   // as the builder records the site's properties
+        ToggleSet.SetScreen("Display Mode");
+        VisionModeUI chooser = ToggleSet.Instance.GetComponentInChildren<VisionModeUI>();
+        chooser.GetComponentsInChildren<UIVMButton>().Single(b => b.VMName == "Temperature").Activate();
+        EngineLoop.RunFrames(3);
+        Assert.Equal("Temperature", dmb.ModeName);
+        Assert.Equal(1f, Level(pump));
+        Assert.True(chooser.IsOpen);
+
+        Input.SetKey(KeyCode.T, true);
+        EngineLoop.RunFrames(1);
+        Input.SetKey(KeyCode.T, false);
+        EngineLoop.RunFrames(1);
+        Assert.Equal("Thermal", dmb.ModeName);
+        Input.SetKey(KeyCode.T, true);
+        EngineLoop.RunFrames(1);
+        Assert.Equal("None", dmb.ModeName);
+    }
+
     // A5.2: lockrange holds the scale while values change, unlockrange lets it follow them, the scene range mode only widens.
     [Fact]
     public void RangeStepsLockUnlockAndWiden() {
@@ -355,6 +380,23 @@ public class A5DisplayTests {
         }
         finally { server.Stop(); }
     }
+    /// <summary>The notice column (static Instance) that downloads and builds show in, with the icons they name.</summary>
+    static void Notices() {
+        GameObject notices = new GameObject("Notices");
+        notices.SetActive(false);
+        var nm = notices.AddComponent<NoticeManager>();
+        nm.Basis = new GameObject("Notice");
+        nm.Basis.AddComponent<UnityEngine.UI.RawImage>();
+        nm.Basis.AddComponent<NoticeItem>();
+        nm.Tooltip = new GameObject("Tooltip");
+        nm.DisplayModeScale = new GameObject("Scale");
+        nm.NameBar = new GameObject("Name Bar");
+        foreach (string icon in new[] { "Downloading", "Processing" })
+            nm.PreloadedTextures.Add(new NoticeManager.Prebuilt { Name = icon, Texture = new Texture2D(4, 4) });
+        notices.SetActive(true);
+        EngineLoop.RunFrames(1);
+    }
+
     // A5.8: a value ribbon on a moving asset fetches the asset's track with a property's values from the server and draws
     // it as a ribbon mesh, four corners a sample, reporting the values' range.
     [Fact]
@@ -374,18 +416,7 @@ public class A5DisplayTests {
             ardi.Passive = true;
             ardi.WebServerURL = "127.0.0.1:" + server.WebPort;
             ardi.WebPortNumber = server.WebPort;
-            GameObject notices = new GameObject("Notices");   // the notice column the download shows in
-            notices.SetActive(false);
-            var nm = notices.AddComponent<NoticeManager>();
-            nm.Basis = new GameObject("Notice");
-            nm.Basis.AddComponent<UnityEngine.UI.RawImage>();
-            nm.Basis.AddComponent<NoticeItem>();
-            nm.Tooltip = new GameObject("Tooltip");
-            nm.DisplayModeScale = new GameObject("Scale");
-            nm.NameBar = new GameObject("Name Bar");
-            nm.PreloadedTextures.Add(new NoticeManager.Prebuilt { Name = "Downloading", Texture = new Texture2D(4, 4) });
-            notices.SetActive(true);
-            EngineLoop.RunFrames(1);
+            Notices();
 
             GameObject forklift = new GameObject("Forklift");
             forklift.SetActive(false);
@@ -402,5 +433,54 @@ public class A5DisplayTests {
             Assert.Equal(new Vector2(12, 30), ribbon.GetRange());
         }
         finally { server.Stop(); }
+    }
+
+    // A5.8: a voxel system over a scanned surface builds its voxel mesh from its data source's layers in the background
+    // (coloured by its mode's table, values along the mesh for the shader) and offers the source's other channels in the
+    // chooser; the editor's resolution slider rebuilds it from fewer cells.
+    [Fact]
+    public void VoxelSystemBuildsFromItsSourceAndTheEditorRescalesIt() {
+        Engine.Fresh(0.1f);
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        Notices();
+        var layers = new ColourLookupTable();
+        layers.Set(1, "Clay", Color.red);
+        layers.Set(2, "Rock", Color.grey);
+        DataCore.GetCore().GetComponent<DisplayModeBase>().DisplayModes = new[] { new DisplayModeInfo { Name = "Material", ColourLookup = layers } };
+        GameObject scan = GameObject.CreatePrimitive(PrimitiveType.Plane);
+        scan.SetActive(false);
+        var source = scan.AddComponent<VoxelDataSource>();
+        var raw = new float[8, 8, 2];
+        for (int x = 0; x < 8; x++) for (int y = 0; y < 8; y++) { raw[x, y, 0] = 1; raw[x, y, 1] = 2; }
+        source.RawData["Material"] = source.RawData["Density"] = raw;
+        var voxels = scan.AddComponent<SurfaceGuidedVoxelSystem>();
+        voxels.Src = source;
+        voxels.WaitForSourceMesh = true;
+        scan.SetActive(true);
+        System.Func<Mesh> built = () => {
+            EngineLoop.RunFrames(1);
+            Assert.True(EngineLoop.RunUntil(() => { System.Threading.Thread.Sleep(1); return voxels.Reloaded; }, 3000));
+            return scan.GetComponent<MeshFilter>().sharedMesh;
+        };
+        Mesh fine = built();
+        Assert.Equal(new[] { 1f, 2f }, fine.uv.Select(uv => uv.y).Distinct().OrderBy(v => v));
+        Assert.Contains(Color.red, fine.colors);
+        Assert.Contains(Color.grey, fine.colors);
+        Assert.Equal("Voxels/Density", DataCore.GetCore().GetComponent<DisplayModeBase>().UI.OtherModes.Select(m => m.Folder + "/" + m.Name).Single());   // the site's modes already hold Material
+
+        System.Func<string, GameObject> part = n => new GameObject(n, typeof(RectTransform));
+        var editor = part("Voxel Editor").AddComponent<VoxelVisEditor>();
+        editor.XAxis = part("X").AddComponent<UnityEngine.UI.Slider>(); editor.YAxis = part("Y").AddComponent<UnityEngine.UI.Slider>();
+        editor.TrimMin = part("Min").AddComponent<UnityEngine.UI.Slider>(); editor.TrimMax = part("Max").AddComponent<UnityEngine.UI.Slider>();
+        editor.XAxisText = part("X Text").AddComponent<UnityEngine.UI.Text>(); editor.YAxisText = part("Y Text").AddComponent<UnityEngine.UI.Text>();
+        editor.TrimMinText = part("Min Text").AddComponent<UnityEngine.UI.Text>(); editor.TrimMaxText = part("Max Text").AddComponent<UnityEngine.UI.Text>();
+        editor.Mode = part("Mode").AddComponent<UnityEngine.UI.Dropdown>();
+        editor.Sys = voxels;   // as a shift-click on the voxel level opens it
+        editor.OpenEditor();
+        Assert.Equal(8f, editor.TrimMax.maxValue);
+        editor.XScaleChanged(0.5f);
+        Mesh coarse = built();
+        Assert.Equal(4, voxels.DataWidth);
+        Assert.InRange(coarse.vertexCount, 1, fine.vertexCount - 1);
     }
 }

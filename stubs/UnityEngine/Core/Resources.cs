@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: Resources. Text and image files come from the resources/ folder; a prefab is
-// built in code by the host (RegisterPrefab); other missing art is a blank placeholder object.
+// built in code by the host (RegisterPrefab), as is other art the code loads untyped (RegisterAsset); other missing
+// art is a blank placeholder object.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,6 +20,7 @@ namespace UnityEngine {
     public static class Resources {
         static readonly Dictionary<string, Func<GameObject>> prefabs = new Dictionary<string, Func<GameObject>>(StringComparer.OrdinalIgnoreCase);
         static readonly Dictionary<string, GameObject> built = new Dictionary<string, GameObject>(StringComparer.OrdinalIgnoreCase);
+        static readonly Dictionary<string, Object> assets = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
         static string folder;
 
         /// <summary>Stand-in only: the folder of files Resources.Load reads (default: the first "resources" folder found upwards from the program).</summary>
@@ -35,12 +37,16 @@ namespace UnityEngine {
         /// <summary>Stand-in only: the host builds the prefab at this path in code, as the project's prefab holds it.</summary>
         public static void RegisterPrefab(string path, Func<GameObject> build) { prefabs[Norm(path)] = build; built.Remove(Norm(path)); }
 
+        /// <summary>Stand-in only: the host gives the asset (a texture, a material) at this path, as the project's art holds it.</summary>
+        public static void RegisterAsset(string path, Object asset) { assets[Norm(path)] = asset; }
+
         static string Norm(string p) { return p.Replace('\\', '/').Trim('/'); }
 
         public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
         public static Object Load(string path) { return Load(path, typeof(Object)); }
         public static Object Load(string path, Type type) {
             path = Norm(path);
+            if (assets.TryGetValue(path, out Object art) && type.IsInstanceOfType(art)) return art;
             if (type == typeof(GameObject) || type == typeof(Object)) {
                 if (prefabs.TryGetValue(path, out var build)) {
                     if (!built.TryGetValue(path, out GameObject g) || g == null) {

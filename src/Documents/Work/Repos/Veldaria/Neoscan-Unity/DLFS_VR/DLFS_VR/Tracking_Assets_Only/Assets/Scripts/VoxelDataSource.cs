@@ -3,12 +3,13 @@ using UnityEngine;
 
 /// <summary>
 /// Volumetric scan data laid over a surface mesh, for the SurfaceGuidedVoxelSystem. Each channel of RawData is a
-/// grid of values [u, v, layer]; the system reads it resampled to Scale (cells along u and v) as Width x Height x Depth.
+/// grid of values [u, v, layer]; the system reads it resampled by Scale (the fraction of its cells kept along u and v,
+/// 0.1 - 1 in VoxelVisEditor) as Width x Height x Depth.
 /// </summary>
 public class VoxelDataSource : MonoBehaviour
 {
     public MeshFilter Surface;
-    public Vector3 Scale = new Vector3(32, 32, 1);
+    public Vector3 Scale = new Vector3(1, 1, 1);
     public string LayerHeightChannel = "";
     public Dictionary<string, float[,,]> RawData = new Dictionary<string, float[,,]>();
 
@@ -34,10 +35,13 @@ public class VoxelDataSource : MonoBehaviour
     /// <summary>Resamples every channel (nearest cell) to the resolution in Scale.</summary>
     public void Reload()
     {
-        Width = Mathf.Max(1, (int)Scale.x);
-        Height = Mathf.Max(1, (int)Scale.y);
-        Depth = 1;
-        foreach (float[,,] Raw in RawData.Values) Depth = Mathf.Max(Depth, Raw.GetLength(2));
+        Width = Height = Depth = 1;
+        foreach (float[,,] Raw in RawData.Values)
+        {
+            Width = Mathf.Max(Width, Mathf.RoundToInt(Raw.GetLength(0) * Scale.x));
+            Height = Mathf.Max(Height, Mathf.RoundToInt(Raw.GetLength(1) * Scale.y));
+            Depth = Mathf.Max(Depth, Raw.GetLength(2));
+        }
         Sampled.Clear();
         foreach (KeyValuePair<string, float[,,]> KVP in RawData)
         {
