@@ -141,6 +141,7 @@ public static class ScenePanels {
         search.TimeControl = time;
         search.Builder = builder;
         search.SearchIn = Part("Search Field", panel.transform).AddComponent<InputField>();
+        search.SearchIn.gameObject.AddComponent<Image>();   // the field's background, which pointers (the VR panel's laser) hit
         search.SearchIn.textComponent = Label("Text", search.SearchIn.transform);
         search.SearchIn.onValueChanged.AddListener(s => search.Updated());
         search.SearchAction = Label("Search Action", panel.transform);

@@ -414,6 +414,8 @@ public static class Scenes {
         events.AddComponent<UnityEngine.EventSystems.StandaloneInputModule>();
         ScenePanels.Quiz(overlay);   // the questionnaire the question script steps fill, with its choice popup
         ScenePanels.SidePanels(overlay, timeControl, builder, core, orbit);   // side panels (ToggleSet): asset search, filters (FilterSystem on DataCore), settings
+        // The VR rig's menu panel (VRUIPanel, in the SteamVR rig that a headset switches on) offers the asset search and the visual options.
+        SceneVR.SteamRig(vr, SceneVR.Item("Search", overlay, "Side Panels/Search"), SceneVR.Item("Visual Options", overlay, "Options Strip"));
 
         GameObject igloo = Prepare("Igloo");
         igloo.AddComponent<IglooOSC>();

@@ -532,4 +532,52 @@ public class A9UITests {
         toolbar.ToggleBarChart.GetComponent<Button>().onClick.Invoke();
         Assert.NotEqual(bars, toolbar.DMB.MinMaxMode);
     }
+
+    // A9.13: with a headset (the player's -vrmode) the rig's VR panel clones the desktop search panel onto its canvas;
+    // the laser on the clone's field brings up the world keyboard, whose keys fill that field and enter commits it; the
+    // menu's next item clones the visual options, and the laser's click on its voxel button reaches the toolbar.
+    [Fact]
+    public void VrPanelClonesDesktopPanelsTakesLaserClicksAndTypesWithTheKeyboard() {
+        Engine.Fresh(0.1f);
+        UnityEngine.XR.XRSettings.LoadDeviceByName("OpenVR");   // as Program's -vrmode OpenVR
+        UnityEngine.XR.XRSettings.enabled = true;
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        EngineLoop.RunFrames(2);
+        Assert.Equal(VRCameraState.VRStyle.steam, VRCameraState.Style);
+        VRUIPanel panel = VRUIPanel.Instance;
+        GameObject desktop = ToggleSet.Instance.GetComponentInChildren<SearchUI>(true).gameObject, clone = VRUIPanel.GetCurrentUIItem();
+        Assert.NotSame(desktop, clone);
+        Assert.Same(panel.VRUICanvas.transform, clone.transform.parent);
+        InputField field = clone.GetComponent<SearchUI>().SearchIn;
+        Assert.Same(clone.transform, field.transform.parent);
+
+        Laser(panel, field.transform);
+        VRKeys.Keyboard keys = panel.Keyboard;
+        Assert.True(keys.gameObject.activeSelf && !keys.disabled);
+        foreach (string key in new[] { "p", "u", "m", "p" }) Press(keys, key);
+        Assert.Equal("pump", field.text);
+        Press(keys, "Enter");
+        Assert.False(keys.gameObject.activeSelf);
+        Assert.Equal("pump", field.text);
+
+        panel.VRUIController.Down();   // the menu's next item, as the thumbstick's down picks it
+        EngineLoop.Step();
+        Transform voxel = VRUIPanel.GetCurrentUIItem().transform.Find("Voxel");
+        bool before = IconToolbar.GetOption("voxel");
+        Laser(panel, voxel);
+        Assert.Equal(!before, IconToolbar.GetOption("voxel"));
+    }
+
+    /// <summary>The laser from the eye at a canvas element: its canvas point, in UI camera pixels, is a texture point of the panel's surface.</summary>
+    static void Laser(VRUIPanel panel, Transform target) {
+        Vector3 p = target.position;
+        Vector3 onSurface = panel.transform.TransformPoint(new Vector3(p.x / panel.UICam.pixelWidth - 0.5f, p.y / panel.UICam.pixelHeight - 0.5f, 0));
+        Vector3 eye = VRCameraState.Current.transform.position;
+        Assert.True(VRUIPanel.OnPanelClick(eye, onSurface - eye));
+    }
+
+    static void Press(VRKeys.Keyboard keyboard, string name) {
+        Transform key = keyboard.transform.Find(name);
+        key.GetComponent<VRKeys.Key>().HandleTriggerEnter(key.GetComponent<Collider>());
+    }
 }

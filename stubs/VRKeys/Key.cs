@@ -1,4 +1,5 @@
-// Stands in for VRKeys' Key (a Unity asset: one key of the VR keyboard): highlighted while a laser points at it, typed when it is hit.
+// Stands in for VRKeys' Key (a Unity asset: one key of the VR keyboard): highlighted while a laser points at it, typed
+// when it is hit; EnterKey submits the keyboard's text.
 using UnityEngine;
 
 namespace VRKeys {
@@ -10,9 +11,18 @@ namespace VRKeys {
         public void Highlight() { highlighted = true; }
         public void Unhighlight() { highlighted = false; }
 
-        public void HandleTriggerEnter(Collider other) {
-            Keyboard k = keyboard != null ? keyboard : GetComponentInParent<Keyboard>();
+        protected Keyboard Board { get { return keyboard != null ? keyboard : GetComponentInParent<Keyboard>(); } }
+
+        public virtual void HandleTriggerEnter(Collider other) {
+            Keyboard k = Board;
             if (k != null) k.AddCharacter(character);
+        }
+    }
+
+    public class EnterKey : Key {
+        public override void HandleTriggerEnter(Collider other) {
+            Keyboard k = Board;
+            if (k != null) k.Submit();
         }
     }
 }

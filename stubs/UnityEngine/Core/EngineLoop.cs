@@ -159,6 +159,7 @@ namespace UnityEngine {
             QuitRequested = false;
             Time.ResetClock();
             Input.ResetAll();
+            XR.XRSettings.Reset();
             Application.platform = RuntimePlatform.LinuxPlayer;
         }
     }
