@@ -1,14 +1,16 @@
 // The SteamVR rig of the "Virtual Environment" scene, which VRCameraState switches on when it finds a headset (the
-// player started with -vrmode OpenVR): the rig's origin point, its eye camera, and the VR menu panel (VRUIPanel) in
-// front of the eyes. The panel is a surface whose texture a UI camera renders the panel's canvas into; desktop panels
-// of the scene are cloned onto that canvas, the laser's hit on the surface is turned into a click on the canvas, and
-// the world keyboard (VRKeys) types into the input field the laser chose.
+// player started with -vrmode OpenVR): the rig's origin point, its eye camera, the VR menu panel (VRUIPanel) in front
+// of the eyes and the laser hand. The panel is a surface whose texture a UI camera renders the panel's canvas into;
+// desktop panels of the scene are cloned onto that canvas, the laser's hit on the surface is turned into a click on the
+// canvas, and the world keyboard (VRKeys) types into the input field the laser chose.
 using UnityEngine;
 using UnityEngine.UI;
 
 public static class SceneVR {
     /// <summary>The layer of the panel's surface, the only thing the panel's laser test hits (Unity's "UI" layer).</summary>
     public const int PanelLayer = 5;
+    /// <summary>The layer of the keyboard's keys, which the laser tries before the panel.</summary>
+    public const int KeysLayer = 30;
 
     /// <summary>Fills the (inactive) SteamVR rig: its menu lists the desktop panels by name.</summary>
     public static void SteamRig(VRCameraState vr, params VRUIPanel.VRUIItem[] items) {
@@ -65,10 +67,27 @@ public static class SceneVR {
         keyboard.OnSubmit.AddListener(s => panel.OnKeyVRDone());
         board.SetActive(false);
         panel.Keyboard = keyboard;
+
+        // The laser hand: its controller's trigger clicks the panel or a key, its touchpad (thumbstick) opens, closes
+        // and steps through the panel's menu.
+        GameObject hand = Part("Controller (right)", rig.transform, new Vector3(0.2f, -0.3f, 0.3f));
+        panel.currentHand = hand.AddComponent<Valve.VR.InteractionSystem.Hand>();
+        VRControls laser = hand.AddComponent<VRControls>();
+        laser.hand = panel.currentHand;
+        laser.line = hand.AddComponent<LineRenderer>();
+        laser.VRCamera = eye;
+        laser.vruiPanel = panel;
+        laser.Keyboard = keyboard;
+        laser.VRKeysLayer = 1 << KeysLayer;
+        laser.CastToLayer = ~0;   // assets on any layer, as the mouse picks them
+        laser.HighlightUI = Part("Highlight", rig.transform, Vector3.zero);   // the name of the asset the laser points at
+        Part("Content", laser.HighlightUI.transform, Vector3.zero).AddComponent<Text>();
+        laser.HighlightUI.SetActive(false);
     }
 
     static T Key<T>(string name, Transform board, Vector3 at) where T : VRKeys.Key {
         GameObject key = Part(name, board, at);
+        key.layer = KeysLayer;
         key.AddComponent<BoxCollider>().size = new Vector3(0.05f, 0.05f, 0.02f);
         return key.AddComponent<T>();
     }

@@ -533,9 +533,9 @@ public class A9UITests {
         Assert.NotEqual(bars, toolbar.DMB.MinMaxMode);
     }
 
-    // A9.13: with a headset (the player's -vrmode) the rig's VR panel clones the desktop search panel onto its canvas;
-    // the laser on the clone's field brings up the world keyboard, whose keys fill that field and enter commits it; the
-    // menu's next item clones the visual options, and the laser's click on its voxel button reaches the toolbar.
+    // A9.13: with a headset (the player's -vrmode) the rig's VR panel clones the desktop search panel onto its canvas,
+    // which the touchpad opens; the laser on the clone's field brings up the world keyboard, whose keys fill that field
+    // and enter commits it; back, down and open again show the visual options, whose voxel button the laser reaches.
     [Fact]
     public void VrPanelClonesDesktopPanelsTakesLaserClicksAndTypesWithTheKeyboard() {
         Engine.Fresh(0.1f);
@@ -543,41 +543,62 @@ public class A9UITests {
         UnityEngine.XR.XRSettings.enabled = true;
         EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
         EngineLoop.RunFrames(2);
+        try { VrPanel(); }
+        finally { VRCameraState.Style = VRCameraState.VRStyle.none; }   // static: later tests without the scene are on the desktop
+    }
+
+    static void VrPanel() {
         Assert.Equal(VRCameraState.VRStyle.steam, VRCameraState.Style);
         VRUIPanel panel = VRUIPanel.Instance;
+        Assert.False(panel.VRUICanvas.activeSelf);
+        Touchpad(panel, Vector2.right);   // open the menu's item
+        Assert.Equal(VRUIPanel.PanelState.Open, VRUIPanel.GetPanelState());
         GameObject desktop = ToggleSet.Instance.GetComponentInChildren<SearchUI>(true).gameObject, clone = VRUIPanel.GetCurrentUIItem();
         Assert.NotSame(desktop, clone);
         Assert.Same(panel.VRUICanvas.transform, clone.transform.parent);
         InputField field = clone.GetComponent<SearchUI>().SearchIn;
         Assert.Same(clone.transform, field.transform.parent);
 
-        Laser(panel, field.transform);
+        Laser(panel, OnSurface(panel, field.transform));
         VRKeys.Keyboard keys = panel.Keyboard;
         Assert.True(keys.gameObject.activeSelf && !keys.disabled);
-        foreach (string key in new[] { "p", "u", "m", "p" }) Press(keys, key);
-        Assert.Equal("pump", field.text);
-        Press(keys, "Enter");
+        foreach (string key in new[] { "p", "u", "m", "p", "Enter" }) Laser(panel, keys.transform.Find(key).position);
         Assert.False(keys.gameObject.activeSelf);
         Assert.Equal("pump", field.text);
 
-        panel.VRUIController.Down();   // the menu's next item, as the thumbstick's down picks it
-        EngineLoop.Step();
+        Touchpad(panel, Vector2.left);   // back to the menu, down to its next item, open it
+        Touchpad(panel, Vector2.down);
+        Touchpad(panel, Vector2.right);
         Transform voxel = VRUIPanel.GetCurrentUIItem().transform.Find("Voxel");
         bool before = IconToolbar.GetOption("voxel");
-        Laser(panel, voxel);
+        Laser(panel, OnSurface(panel, voxel));
         Assert.Equal(!before, IconToolbar.GetOption("voxel"));
     }
 
-    /// <summary>The laser from the eye at a canvas element: its canvas point, in UI camera pixels, is a texture point of the panel's surface.</summary>
-    static void Laser(VRUIPanel panel, Transform target) {
-        Vector3 p = target.position;
-        Vector3 onSurface = panel.transform.TransformPoint(new Vector3(p.x / panel.UICam.pixelWidth - 0.5f, p.y / panel.UICam.pixelHeight - 0.5f, 0));
-        Vector3 eye = VRCameraState.Current.transform.position;
-        Assert.True(VRUIPanel.OnPanelClick(eye, onSurface - eye));
+    /// <summary>The point of the panel's surface showing a canvas element: its canvas point in UI camera pixels is a texture point.</summary>
+    static Vector3 OnSurface(VRUIPanel panel, Transform element) {
+        Vector3 p = element.position;
+        return panel.transform.TransformPoint(new Vector3(p.x / panel.UICam.pixelWidth - 0.5f, p.y / panel.UICam.pixelHeight - 0.5f, 0));
     }
 
-    static void Press(VRKeys.Keyboard keyboard, string name) {
-        Transform key = keyboard.transform.Find(name);
-        key.GetComponent<VRKeys.Key>().HandleTriggerEnter(key.GetComponent<Collider>());
+    /// <summary>Points the laser hand at a point and pulls and lets go of its trigger.</summary>
+    static void Laser(VRUIPanel panel, Vector3 at) {
+        panel.currentHand.transform.LookAt(at);
+        SteamVR_Controller.Device trigger = panel.currentHand.controller;
+        trigger.SetPress(Valve.VR.EVRButtonId.k_EButton_SteamVR_Trigger, true);
+        EngineLoop.Step();
+        trigger.SetPress(Valve.VR.EVRButtonId.k_EButton_SteamVR_Trigger, false);
+        EngineLoop.Step();
+    }
+
+    /// <summary>A press on the edge of the laser hand's touchpad.</summary>
+    static void Touchpad(VRUIPanel panel, Vector2 edge) {
+        SteamVR_Controller.Device pad = panel.currentHand.controller;
+        pad.SetAxis(Valve.VR.EVRButtonId.k_EButton_Axis0, edge);
+        pad.SetPress(Valve.VR.EVRButtonId.k_EButton_Axis0, true);
+        EngineLoop.Step();
+        pad.SetPress(Valve.VR.EVRButtonId.k_EButton_Axis0, false);
+        pad.SetAxis(Valve.VR.EVRButtonId.k_EButton_Axis0, Vector2.zero);
+        EngineLoop.Step();
     }
 }

@@ -1,5 +1,6 @@
-// Stand-in for the SteamVR 1.x plugin: SteamVR (no headset is present, so it is never active and has no instance),
-// SteamVR_Events (the system events that a headset would raise; none come here) and SteamVR_Controller.Device.
+// Stand-in for the SteamVR 1.x plugin: SteamVR (active while the engine has a headset, XRDevice.isPresent; it has no
+// running session instance), SteamVR_Events (the system events that a headset would raise; none come here) and
+// SteamVR_Controller (the tracked controllers, whose buttons the host holds).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -30,14 +31,31 @@ public static class SteamVR_Events {
 }
 
 public static class SteamVR_Controller {
-    /// <summary>A tracked controller; with no headset none is connected, so nothing is pressed and the axes rest.</summary>
+    static readonly Dictionary<int, Device> devices = new Dictionary<int, Device>();
+
+    /// <summary>The tracked device of an index (the same object each time).</summary>
+    public static Device Input(int deviceIndex) {
+        if (!devices.TryGetValue(deviceIndex, out var d)) devices[deviceIndex] = d = new Device((uint)deviceIndex);
+        return d;
+    }
+
+    /// <summary>A tracked controller: connected while a headset is present. Its buttons and touchpad are held and
+    /// moved by the host (SetPress, SetAxis), as the engine's Input is; "Down"/"Up" are changes since the last frame.</summary>
     public class Device {
+        readonly Dictionary<EVRButtonId, (bool held, int frame)> buttons = new Dictionary<EVRButtonId, (bool, int)>();
+        readonly Dictionary<EVRButtonId, Vector2> axes = new Dictionary<EVRButtonId, Vector2>();
         public uint index { get; private set; }
         public Device(uint i) { index = i; }
-        public bool connected { get { return false; } }
-        public bool GetPress(EVRButtonId buttonId) { return false; }
-        public bool GetPressDown(EVRButtonId buttonId) { return false; }
-        public bool GetPressUp(EVRButtonId buttonId) { return false; }
-        public Vector2 GetAxis(EVRButtonId buttonId = EVRButtonId.k_EButton_Axis0) { return Vector2.zero; }
+        public bool connected { get { return SteamVR.active; } }
+        public void SetPress(EVRButtonId buttonId, bool down) { buttons[buttonId] = (down, Time.frameCount); }
+        public void SetAxis(EVRButtonId buttonId, Vector2 value) { axes[buttonId] = value; }
+        bool Held(EVRButtonId b, out bool changed) {
+            changed = buttons.TryGetValue(b, out var s) && s.frame == Time.frameCount - 1;
+            return connected && buttons.ContainsKey(b) && buttons[b].held;
+        }
+        public bool GetPress(EVRButtonId buttonId) { return Held(buttonId, out _); }
+        public bool GetPressDown(EVRButtonId buttonId) { return Held(buttonId, out bool changed) && changed; }
+        public bool GetPressUp(EVRButtonId buttonId) { return connected && !Held(buttonId, out bool changed) && changed; }
+        public Vector2 GetAxis(EVRButtonId buttonId = EVRButtonId.k_EButton_Axis0) { return connected && axes.TryGetValue(buttonId, out var v) ? v : Vector2.zero; }
     }
 }
