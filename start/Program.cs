@@ -15,13 +15,11 @@ public static class Program {
                 case "--server": server = args[++i]; break;
                 case "--data": Application.RootFolder = args[++i]; break;
                 case "--scene": scene = args[++i]; break;   // e.g. "Server Choice" (the navigator), "Model Tweaker" or "Model Preview"
-                // the player's own option: start with this VR device (OpenVR, Oculus), whose headset VRCameraState then finds
-                case "-vrmode": UnityEngine.XR.XRSettings.LoadDeviceByName(args[++i]); UnityEngine.XR.XRSettings.enabled = true; break;
                 // read by the code itself from the process's command line
                 case "-hwcursor": case "--kiosk": case "-igloo3DEnabled": case "-iglooSpoutReset":
                 case "-setVsync0": case "-setVsync1": case "-setVsync2": break;
                 case "-iglooCameraType": i++; break;
-                default: Console.Error.WriteLine("usage: ARDIVirtualEnvironment [--server host:port] [--scene name] [--frames N] [--data folder] [-vrmode device] [-hwcursor] [--kiosk] [-iglooCameraType T] [-igloo3DEnabled] [-iglooSpoutReset] [-setVsyncN]"); return 2;
+                default: Console.Error.WriteLine("usage: ARDIVirtualEnvironment [--server host:port] [--scene name] [--frames N] [--data folder] [-hwcursor] [--kiosk] [-iglooCameraType T] [-igloo3DEnabled] [-iglooSpoutReset] [-setVsyncN]"); return 2;
             }
         }
         Scenes.Register();

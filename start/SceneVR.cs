@@ -1,6 +1,6 @@
 // The SteamVR rig of the "Virtual Environment" scene, which VRCameraState switches on when it finds a headset (the
-// player started with -vrmode OpenVR): the rig's origin point, its eye camera, the VR menu panel (VRUIPanel) in front
-// of the eyes and the laser hand. The panel is a surface whose texture a UI camera renders the panel's canvas into;
+// SteamVR stand-in reports one only when the host says so): the rig's origin point, its eye camera, the VR menu panel
+// (VRUIPanel) in front of the eyes and the laser hand. The panel is a surface whose texture a UI camera renders the panel's canvas into;
 // desktop panels of the scene are cloned onto that canvas, the laser's hit on the surface is turned into a click on the
 // canvas, and the world keyboard (VRKeys) types into the input field the laser chose.
 using UnityEngine;

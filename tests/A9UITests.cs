@@ -533,18 +533,17 @@ public class A9UITests {
         Assert.NotEqual(bars, toolbar.DMB.MinMaxMode);
     }
 
-    // A9.13: with a headset (the player's -vrmode) the rig's VR panel clones the desktop search panel onto its canvas,
+    // A9.13: with a SteamVR headset connected the rig's VR panel clones the desktop search panel onto its canvas,
     // which the touchpad opens; the laser on the clone's field brings up the world keyboard, whose keys fill that field
     // and enter commits it; back, down and open again show the visual options, whose voxel button the laser reaches.
     [Fact]
     public void VrPanelClonesDesktopPanelsTakesLaserClicksAndTypesWithTheKeyboard() {
         Engine.Fresh(0.1f);
-        UnityEngine.XR.XRSettings.LoadDeviceByName("OpenVR");   // as Program's -vrmode OpenVR
-        UnityEngine.XR.XRSettings.enabled = true;
+        SteamVR.active = true;   // the SteamVR stand-in's headset, connected by the host
         EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
         EngineLoop.RunFrames(2);
         try { VrPanel(); }
-        finally { VRCameraState.Style = VRCameraState.VRStyle.none; }   // static: later tests without the scene are on the desktop
+        finally { SteamVR.active = false; VRCameraState.Style = VRCameraState.VRStyle.none; }   // static: later tests without the scene are on the desktop
     }
 
     static void VrPanel() {

@@ -1,14 +1,14 @@
-// Stand-in for the SteamVR 1.x plugin: SteamVR (active while the engine has a headset, XRDevice.isPresent; it has no
-// running session instance), SteamVR_Events (the system events that a headset would raise; none come here) and
+// Stand-in for the SteamVR 1.x plugin: SteamVR (active only while the host says a SteamVR headset is connected, as a
+// test may; the engine's own XR stays without a headset; it has no running session instance), SteamVR_Events (the system events that a headset would raise; none come here) and
 // SteamVR_Controller (the tracked controllers, whose buttons the host holds).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.XR;
 using Valve.VR;
 
 public class SteamVR {
-    public static bool active { get { return XRDevice.isPresent; } }
+    /// <summary>Stand-in only: set by the host while a SteamVR headset is connected; false otherwise.</summary>
+    public static bool active { get; set; }
     /// <summary>The running SteamVR session: none without a headset.</summary>
     public static SteamVR instance { get { return null; } }
     public CVROverlay overlay = new CVROverlay();

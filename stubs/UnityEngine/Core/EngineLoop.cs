@@ -159,7 +159,6 @@ namespace UnityEngine {
             QuitRequested = false;
             Time.ResetClock();
             Input.ResetAll();
-            XR.XRSettings.Reset();
             Application.platform = RuntimePlatform.LinuxPlayer;
         }
     }

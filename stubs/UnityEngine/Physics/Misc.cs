@@ -1,5 +1,4 @@
-// Stand-in for the Unity engine: the rest of the engine components as state: video, navigation (a flat world), XR (no headset
-// unless the host loads a VR device, as the player's -vrmode option does: the loaded device then stands for its headset),
+// Stand-in for the Unity engine: the rest of the engine components as state: video, navigation (a flat world), XR (no headset),
 // asset bundles (engine-native content can't be read: a blank placeholder), webcam (none), handheld, culling groups.
 using System;
 using System.Collections.Generic;
@@ -197,26 +196,23 @@ namespace UnityEngine.XR {
     public enum TrackingSpaceType { Stationary = 0, RoomScale = 1 }
     public enum UserPresenceState { Unsupported = -1, NotPresent = 0, Present = 1, Unknown = 2 }
 
-    /// <summary>XR is off and no device is loaded until the host loads one (the player's -vrmode option); a loaded
-    /// device other than "None", with XR enabled, stands for its headset being present.</summary>
+    /// <summary>No headset is present and XR is off.</summary>
     public static class XRSettings {
-        static string loaded = "";
         public static bool enabled { get; set; }
-        public static bool isDeviceActive { get { return XRDevice.isPresent; } }
-        public static string loadedDeviceName { get { return loaded; } }
+        public static bool isDeviceActive { get { return false; } }
+        public static string loadedDeviceName { get { return ""; } }
         public static string[] supportedDevices { get { return new string[0]; } }
         public static float eyeTextureResolutionScale { get; set; } = 1f;
         public static float renderViewportScale { get; set; } = 1f;
         public static int eyeTextureWidth { get { return 0; } }
         public static int eyeTextureHeight { get { return 0; } }
         public static bool showDeviceView { get; set; } = true;
-        public static void LoadDeviceByName(string deviceName) { loaded = deviceName == "None" ? "" : deviceName ?? ""; }
-        public static void LoadDeviceByName(string[] prioritizedDeviceNameList) { LoadDeviceByName(prioritizedDeviceNameList.Length > 0 ? prioritizedDeviceNameList[0] : ""); }
-        internal static void Reset() { loaded = ""; enabled = false; }
+        public static void LoadDeviceByName(string deviceName) { }
+        public static void LoadDeviceByName(string[] prioritizedDeviceNameList) { }
     }
     public static class XRDevice {
-        public static bool isPresent { get { return XRSettings.enabled && XRSettings.loadedDeviceName != ""; } }
-        public static string model { get { return isPresent ? XRSettings.loadedDeviceName : ""; } }
+        public static bool isPresent { get { return false; } }
+        public static string model { get { return ""; } }
         public static float refreshRate { get { return 0f; } }
         public static UserPresenceState userPresence { get { return UserPresenceState.Unsupported; } }
         public static float fovZoomFactor { get; set; } = 1f;
