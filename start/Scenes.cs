@@ -424,6 +424,8 @@ public static class Scenes {
         // The chooser is the side panels' "Display Mode": its buttons toggle their parent's set to it, MoreButton finds it there.
         visionPanel.transform.SetParent(sides.transform, false);
         sides.Items.Add(new ToggleSet.ToggleItem { Name = "Display Mode", Screen = vision });
+        // The VR rig's menu panel (VRUIPanel, in the SteamVR rig that a headset switches on) offers the asset search and the visual options.
+        SceneVR.SteamRig(vr, SceneVR.Item("Search", overlay, "Side Panels/Search"), SceneVR.Item("Visual Options", overlay, "Options Strip"));
 
         GameObject igloo = Prepare("Igloo");
         igloo.AddComponent<IglooOSC>();
