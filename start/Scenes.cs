@@ -351,6 +351,7 @@ public static class Scenes {
         environments.ServerBrowse = ServerList(overlay, server);   // the server names the chosen environment in the list
 
         BuildEditor(camera, core, orbit, overlay, builder, server);
+        BuildEditRig(core);
 
         // The display-mode chooser: its mode list is cloned from VMButton into the button's scroll view.
         GameObject visionPanel = Prepare("Vision Mode UI");
@@ -521,7 +522,11 @@ public static class Scenes {
         GameObject plane = GameObject.CreatePrimitive(PrimitiveType.Plane);
         plane.name = "Grid";
         plane.transform.SetParent(editor.AssetAdjuster.transform, false);
-        editor.AssetAdjuster.AddComponent<ConnectorGrid>().Panel = plane;
+        ConnectorGrid grid = editor.AssetAdjuster.AddComponent<ConnectorGrid>();
+        grid.Panel = plane;
+        grid.PanelCollider = GameObject.CreatePrimitive(PrimitiveType.Plane);   // the collider that RefreshPosition keeps on the grid
+        grid.PanelCollider.name = "Grid Collider";
+        grid.PanelCollider.transform.SetParent(editor.AssetAdjuster.transform, false);
         editor.Line = new GameObject("Editor Line").AddComponent<LineRenderer>();
         editor.Line2 = new GameObject("Editor Line 2").AddComponent<LineRenderer>();
         editor.SnapIndicator = new GameObject("Snap Indicator");
@@ -544,6 +549,38 @@ public static class Scenes {
         UiPart<Image>("LeftColour", connector.UIRelationshipButton.transform);
         connector.ConnectionPointPrefab = GameObject.CreatePrimitive(PrimitiveType.Sphere);   // the marker on each connection point (scene art)
         connector.ConnectionPointPrefab.SetActive(false);
+    }
+
+    /// <summary>The quad-view edit rig that an asset's "Move" interaction (MoveObject) opens through EditMode on DataCore,
+    /// off until then: four views (Above, the first, is the one the menu follows), the selection menu (ObjectSelectionUI)
+    /// and the placer (DynamicObjectPlacement) that its Move/Scale/Rotate start and that saves the result.</summary>
+    static void BuildEditRig(GameObject core) {
+        GameObject rig = Prepare("Edit Mode Rig");
+        DynamicObjectPlacement placer = rig.AddComponent<DynamicObjectPlacement>();
+        placer.EditorCameraParent = rig;
+        placer.CollideWith = placer.AdjustWith = ~0;
+        placer.ObjectMaterial = placer.AdjustmentScale = placer.AdjustmentRotation = new Material(Shader.Find("Standard"));   // scene art
+        string[] views = { "Above", "Perspective", "Front", "Left" };
+        Rect[] quarters = { new Rect(0, 0.5f, 0.5f, 0.5f), new Rect(0.5f, 0.5f, 0.5f, 0.5f), new Rect(0.5f, 0, 0.5f, 0.5f), new Rect(0, 0, 0.5f, 0.5f) };
+        Vector3[] at = { new Vector3(20, 50, 15), new Vector3(20, 20, -15), new Vector3(20, 5, -40), new Vector3(-30, 5, 15) };
+        Vector3[] turn = { new Vector3(90, 0, 0), new Vector3(35, 0, 0), Vector3.zero, new Vector3(0, 90, 0) };
+        for (int i = 0; i < 4; i++) {
+            Camera view = new GameObject(views[i]).AddComponent<Camera>();
+            view.transform.SetParent(rig.transform, false);
+            view.transform.localPosition = at[i];
+            view.transform.localRotation = Quaternion.Euler(turn[i]);
+            view.rect = quarters[i];
+            view.orthographic = i != 1;
+            view.orthographicSize = 20;
+        }
+        rig.transform.GetChild(1).tag = "MainCamera";   // the perspective view stands in for the main camera while editing
+        ObjectSelectionUI menu = rig.AddComponent<ObjectSelectionUI>();
+        menu.ObjectPlacer = placer;
+        menu.DefaultCamera = rig.transform.GetChild(1).GetComponent<Camera>();
+        menu.Black = Texture2D.blackTexture;
+        menu.GUIColor = Color.white;
+        menu.LinkMaterial = placer.ObjectMaterial;
+        core.AddComponent<EditMode>().EditModeBase = rig;
     }
 
     static GameObject SortButton(string name, GameObject panel) {

@@ -399,4 +399,109 @@ public class A9EditingTests {
         }
         finally { Application.logMessageReceived -= opened; server.Stop(); }
     }
+
+    static string[] SavedRow(ArdiStandIn server, int id) {
+        string[] cols = File.ReadAllLines(Path.Combine(server.Folder, "assets.csv")).FirstOrDefault(l => l.StartsWith(id + ","))?.Split(',');
+        return cols != null && cols.Length == 8 ? cols : null;
+    }
+
+    static Transform Base(int id) {
+        Transform t = Asset(id).transform;
+        while (t.parent != null && t.parent.parent != null) t = t.parent;
+        return t;
+    }
+
+    // A9.4, rotate and copy: in rotate mode Ctrl + keypad 4 turns the selection a 45 degree step about the grid's axis,
+    // which is saved; in copy mode a click on another asset gives the edited one that asset's rotation and size, and the
+    // server copies that asset's behaviours to it.
+    [Fact]
+    public void EditorRotatesInStepsAndCopyModeTakesTheOtherAssetsRotationScaleAndBehaviours() {
+        Engine.Fresh();
+        ArdiStandIn server = Engine.SampleSite();
+        try {
+            StartScene(server);
+            EditorMode editor = Camera.main.GetComponent<EditorMode>();
+            VEMouseUI mouse = Camera.main.GetComponent<VEMouseUI>();
+            mouse.Select(Asset(3), "Values", false);
+            editor.SwitchToEditMode();
+            editor.SetMode(EditorMode.EditingMode.Rotate);
+            Assert.True(editor.EditorPanelRotate.activeSelf);
+            EngineLoop.RunFrames(2);   // the grid turns to face the camera: upright, across the view
+            Input.SetKey(KeyCode.LeftControl, true);
+            Press(KeyCode.Keypad4);
+            Input.SetKey(KeyCode.LeftControl, false);
+            Assert.Equal("45", editor.RotatePanelZ.text);
+            Press(KeyCode.KeypadEnter);
+            string[] row = null;
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); row = SavedRow(server, 3); return row != null && row[5] != "0 0 0"; }, 2000));
+            Assert.Equal("0 0 45", row[5]);
+
+            mouse.Select(Asset(4), "Values", false);   // the forklift is edited now
+            EngineLoop.RunFrames(1);
+            editor.SetMode(EditorMode.EditingMode.Copy);
+            mouse.Select(Asset(3), "Values", false);   // copy from the pump
+            EngineLoop.RunFrames(1);
+            Assert.Equal(EditorMode.EditingMode.Translate, editor.CurrentMode);
+            Assert.Same(Asset(4).GetComponent<Identity>(), mouse.SelectedAsset);
+            Assert.Equal(Base(3).rotation, Base(4).rotation);
+            Assert.Equal(Base(3).localScale, Base(4).localScale);
+            string behaviours = Path.Combine(server.Folder, "behaviours.csv");
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return File.ReadAllText(behaviours).Contains("4,Spin,speed=30;axis=0,0,1"); }, 2000));
+            Press(KeyCode.KeypadEnter);
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); row = SavedRow(server, 4); return row != null && row[5] != "0 0 0"; }, 2000));
+            Assert.Equal("0 0 45", row[5]);
+        }
+        finally { server.Stop(); }
+    }
+
+    static void ClickScreen(Vector3 at) {
+        Input.mousePosition = at;
+        Input.SetMouseButton(0, true);
+        EngineLoop.Step();
+        Input.SetMouseButton(0, false);
+        EngineLoop.Step();
+    }
+
+    // A9.4, the quad-view rig: an asset's "Move" action opens the edit rig on it in place of the main view; the menu's
+    // Move button picks the asset up, a click on the floor in the view from above puts it there, and its location is
+    // saved to the server. Going back returns to the main view.
+    [Fact]
+    public void MoveActionOpensTheQuadViewRigThatPlacesTheAssetWhereClickedAndSavesIt() {
+        Engine.Fresh();
+        ArdiStandIn server = Engine.SampleSite(site => {   // the sample's survey floor faces down: turned up, to be hit from above
+            string floor = Path.Combine(site, "models", "env1_2.ply");
+            File.WriteAllText(floor, File.ReadAllText(floor).Replace("3 0 1 2\n3 0 2 3", "3 0 2 1\n3 0 3 2"));
+        });
+        try {
+            StartScene(server);
+            GameObject pump = Asset(3);
+            pump.AddComponent<MoveObject>().Name = "Move";   // the asset's Move action, as its prefab carries it
+            Camera main = Camera.main;
+            main.GetComponent<VEMouseUI>().Select(pump);
+            NewUIMode panel = VEMouseUI.GetSelectedUI().GetComponent<NewUIMode>();
+            panel.ChangeUIMode("Actions");
+            panel.Actions.GetComponentsInChildren<URLButton>().Single(b => b.URL == "#Move").OpenURL();
+            GameObject rig = DataCore.GetCore().GetComponent<EditMode>().EditModeBase;
+            Assert.True(rig.activeSelf);
+            Assert.False(main.gameObject.activeSelf);
+
+            Camera above = rig.transform.GetChild(0).GetComponent<Camera>();
+            Vector3 p = above.WorldToScreenPoint(pump.transform.position);
+            ClickScreen(new Vector3(p.x - 100, p.y + 15));   // the menu's Move button, left of the asset
+            DynamicObjectPlacement placer = rig.GetComponent<DynamicObjectPlacement>();
+            Assert.Same(pump, placer.ToPosition);
+            Vector3 to = new Vector3(12, 0, 16);
+            ClickScreen(above.WorldToScreenPoint(to));
+            Assert.Null(placer.ToPosition);
+            Assert.True(Vector3.Distance(to, pump.transform.position) < 0.01f);
+            string[] row = null;
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); row = SavedRow(server, 3); return row != null && row[4] != "16 10 0"; }, 2000));
+            Assert.Equal("12.0 0.0 16.0", row[4]);   // the placer saves the asset's own (local) position
+
+            Escapable.Escape();
+            Assert.True(main.gameObject.activeSelf);
+            Assert.False(rig.activeSelf);
+        }
+        finally { server.Stop(); }
+    }
 }
