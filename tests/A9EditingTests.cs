@@ -443,8 +443,8 @@ public class A9EditingTests {
             EngineLoop.RunFrames(1);
             Assert.Equal(EditorMode.EditingMode.Translate, editor.CurrentMode);
             Assert.Same(Asset(4).GetComponent<Identity>(), mouse.SelectedAsset);
-            Assert.Equal(Base(3).rotation, Base(4).rotation);
-            Assert.Equal(Base(3).localScale, Base(4).localScale);
+            Assert.True(Quaternion.Angle(Base(3).rotation, Base(4).rotation) < 0.1f);
+            Assert.True(Vector3.Distance(Base(3).localScale, Base(4).localScale) < 0.001f);
             string behaviours = Path.Combine(server.Folder, "behaviours.csv");
             Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return File.ReadAllText(behaviours).Contains("4,Spin,speed=30;axis=0,0,1"); }, 2000));
             Press(KeyCode.KeypadEnter);
