@@ -312,6 +312,59 @@ public static class ScenePanels {
         return button;
     }
 
+    /// <summary>The notice column (NoticeManager, static Instance) under the overlay: the icon template (a RawImage whose
+    /// click runs its notice), the tooltip with its text, the two bars it stacks beside, the hub that fetches the icons
+    /// and the built-in icons the code names ("Downloading", "Processing": blank scene art).</summary>
+    public static void Notices(Transform overlay, TextureHub hub, GameObject nameBar, GameObject scale) {
+        GameObject root = Part("Notices", overlay, 0, false);
+        NoticeManager notices = root.AddComponent<NoticeManager>();
+        notices.Basis = Part("Notice", root.transform, 64);
+        notices.Basis.AddComponent<RawImage>();
+        Click(notices.Basis, notices.Basis.AddComponent<NoticeItem>(), "WhenClicked");
+        notices.Tooltip = Part("Tooltip", root.transform, 30);
+        Label("Text", notices.Tooltip.transform);
+        notices.NameBar = nameBar;
+        notices.DisplayModeScale = scale;
+        notices.Hub = hub;
+        foreach (string icon in new[] { "Downloading", "Processing" })
+            notices.PreloadedTextures.Add(new NoticeManager.Prebuilt { Name = icon, Texture = new Texture2D(4, 4) { name = icon } });
+        root.SetActive(true);
+    }
+
+    /// <summary>The display-mode chooser's row template: the mode's "Name" and its "Toggle" lamp, a click activating its UIVMButton.</summary>
+    public static void ModeButton(GameObject button, VisionModeUI chooser) {
+        Label("Name", button.transform);
+        Part("Toggle", button.transform, 20).AddComponent<Image>();
+        UIVMButton press = button.AddComponent<UIVMButton>();
+        press.VMUI = chooser;
+        Click(button, press, "Activate");
+    }
+
+    /// <summary>The voxel display editor (VoxelVisEditor), hidden until a shift-click on a voxel level opens it: the X/Y
+    /// resolution sliders, the trim axis list (X, Y, Z, Value) with its min/max sliders, their captions and Close.</summary>
+    public static VoxelVisEditor VoxelEditor(Transform overlay) {
+        GameObject root = Part("Voxel Editor", overlay, 300, false);
+        VoxelVisEditor editor = root.AddComponent<VoxelVisEditor>();
+        System.Func<string, UnityEngine.Events.UnityAction<float>, Slider> slider = (name, changed) => {
+            Slider s = Part(name, root.transform).AddComponent<Slider>();
+            s.onValueChanged.AddListener(changed);
+            return s;
+        };
+        editor.XAxisText = Label("X-Axis Text", root.transform);
+        editor.XAxis = slider("X-Axis", editor.XScaleChanged);
+        editor.YAxisText = Label("Y-Axis Text", root.transform);
+        editor.YAxis = slider("Y-Axis", editor.YScaleChanged);
+        editor.Mode = Part("Trim Axis", root.transform).AddComponent<Dropdown>();
+        editor.Mode.AddOptions(new System.Collections.Generic.List<string> { "X", "Y", "Z", "Value" });
+        editor.Mode.onValueChanged.AddListener(editor.ModeChanged);
+        editor.TrimMinText = Label("Trim Min Text", root.transform);
+        editor.TrimMin = slider("Trim Min", editor.TrimMinChanged);
+        editor.TrimMaxText = Label("Trim Max Text", root.transform);
+        editor.TrimMax = slider("Trim Max", editor.TrimMaxChanged);
+        Click(Part("Close", root.transform), editor, "Close");
+        return editor;
+    }
+
     /// <summary>The script caption panel (ScriptSystemNewUI on DataCore, where the steps find it): the caption panel with
     /// its little and big texts, Next and Cancel, the media panel with its player, and the fade-to image on its own canvas.</summary>
     public static void ScriptCaptions(ScriptSystemNewUI ui, Transform overlay) {

@@ -371,10 +371,13 @@ public static class Scenes {
         levels.PanelButton = Prepare("Level Panel Button");
         Prepare("Level Panel").transform.SetParent(builder.LevelControl.transform);
         ScenePanels.LevelButtons(levels);   // the solo/mute button templates of the level list
+        levels.VVE = ScenePanels.VoxelEditor(overlay);   // the voxel editor a shift-click on a voxel level opens
         builder.NameBar = Prepare("Name Bar");
         builder.NameBar.AddComponent<UINameBar>();
         builder.NameBar.AddComponent<UIToggleDisplay>();
         new GameObject("Site Name").AddComponent<UnityEngine.UI.Text>().transform.SetParent(builder.NameBar.transform);
+        modes.DisplayModeScale = Prepare("Display Mode Scale");   // the notice column (static Instance) stacks beside the scale and the name bar
+        ScenePanels.Notices(overlay, core.GetComponent<TextureHub>(), builder.NameBar, modes.DisplayModeScale);
         // The builder waits for the environment list: AssetBrowser picks the site's one environment, or the one named
         // in the server address (#id), sets it as the builder's AroundAsset and enables it; with several it lists them.
         builder.enabled = false;
@@ -401,7 +404,7 @@ public static class Scenes {
         modeContent.AddComponent<RectTransform>().SetParent(modeView.transform, false);
         vision.VMButton = Prepare("VM Button");
         vision.VMButton.AddComponent<RectTransform>().SetParent(modeContent.transform, false);
-        vision.VMButton.AddComponent<UIVMButton>().VMUI = vision;
+        ScenePanels.ModeButton(vision.VMButton, vision);   // the row's Name and Toggle, a click activating its UIVMButton
         // The icon toolbar (static Instance) switches the data-change monitor on DataCore, which is off until asked.
         ChangeOverlay changes = core.AddComponent<ChangeOverlay>();
         changes.enabled = false;

@@ -123,7 +123,9 @@ public class A5DisplayTests {
         GameObject.Find("Environment").GetComponent<OptimisedEnvBuild>().PropertiesPresent.Add("Temperature");   // as the builder records the site's properties
         ToggleSet.SetScreen("Display Mode");
         VisionModeUI chooser = ToggleSet.Instance.GetComponentInChildren<VisionModeUI>();
-        chooser.GetComponentsInChildren<UIVMButton>().Single(b => b.VMName == "Temperature").Activate();
+        UIVMButton row = chooser.GetComponentsInChildren<UIVMButton>().Single(b => b.VMName == "Temperature");
+        Assert.Equal("Temperature", row.transform.Find("Name").GetComponent<UnityEngine.UI.Text>().text);
+        row.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         EngineLoop.RunFrames(3);
         Assert.Equal("Temperature", dmb.ModeName);
         Assert.Equal(1f, Level(pump));
@@ -380,23 +382,6 @@ public class A5DisplayTests {
         }
         finally { server.Stop(); }
     }
-    /// <summary>The notice column (static Instance) that downloads and builds show in, with the icons they name.</summary>
-    static void Notices() {
-        GameObject notices = new GameObject("Notices");
-        notices.SetActive(false);
-        var nm = notices.AddComponent<NoticeManager>();
-        nm.Basis = new GameObject("Notice");
-        nm.Basis.AddComponent<UnityEngine.UI.RawImage>();
-        nm.Basis.AddComponent<NoticeItem>();
-        nm.Tooltip = new GameObject("Tooltip");
-        nm.DisplayModeScale = new GameObject("Scale");
-        nm.NameBar = new GameObject("Name Bar");
-        foreach (string icon in new[] { "Downloading", "Processing" })
-            nm.PreloadedTextures.Add(new NoticeManager.Prebuilt { Name = icon, Texture = new Texture2D(4, 4) });
-        notices.SetActive(true);
-        EngineLoop.RunFrames(1);
-    }
-
     // A5.8: a value ribbon on a moving asset fetches the asset's track with a property's values from the server and draws
     // it as a ribbon mesh, four corners a sample, reporting the values' range.
     [Fact]
@@ -416,7 +401,6 @@ public class A5DisplayTests {
             ardi.Passive = true;
             ardi.WebServerURL = "127.0.0.1:" + server.WebPort;
             ardi.WebPortNumber = server.WebPort;
-            Notices();
 
             GameObject forklift = new GameObject("Forklift");
             forklift.SetActive(false);
@@ -442,7 +426,6 @@ public class A5DisplayTests {
     public void VoxelSystemBuildsFromItsSourceAndTheEditorRescalesIt() {
         Engine.Fresh(0.1f);
         EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
-        Notices();
         var layers = new ColourLookupTable();
         layers.Set(1, "Clay", Color.red);
         layers.Set(2, "Rock", Color.grey);
@@ -468,17 +451,16 @@ public class A5DisplayTests {
         Assert.Contains(Color.grey, fine.colors);
         Assert.Equal("Voxels/Density", DataCore.GetCore().GetComponent<DisplayModeBase>().UI.OtherModes.Select(m => m.Folder + "/" + m.Name).Single());   // the site's modes already hold Material
 
-        System.Func<string, GameObject> part = n => new GameObject(n, typeof(RectTransform));
-        var editor = part("Voxel Editor").AddComponent<VoxelVisEditor>();
-        editor.XAxis = part("X").AddComponent<UnityEngine.UI.Slider>(); editor.YAxis = part("Y").AddComponent<UnityEngine.UI.Slider>();
-        editor.TrimMin = part("Min").AddComponent<UnityEngine.UI.Slider>(); editor.TrimMax = part("Max").AddComponent<UnityEngine.UI.Slider>();
-        editor.XAxisText = part("X Text").AddComponent<UnityEngine.UI.Text>(); editor.YAxisText = part("Y Text").AddComponent<UnityEngine.UI.Text>();
-        editor.TrimMinText = part("Min Text").AddComponent<UnityEngine.UI.Text>(); editor.TrimMaxText = part("Max Text").AddComponent<UnityEngine.UI.Text>();
-        editor.Mode = part("Mode").AddComponent<UnityEngine.UI.Dropdown>();
-        editor.Sys = voxels;   // as a shift-click on the voxel level opens it
-        editor.OpenEditor();
+        scan.AddComponent<AddAssetToLevel>().AddToLevel("Scan", LevelUI.Instance.gameObject);
+        LevelUI.Instance.OpenUI();   // the level list, as its panel button opens it
+        Input.SetKey(KeyCode.LeftShift, true);   // a shift-click on the scan's level opens the scene's voxel editor on it
+        LevelUI.Instance.LevelDict.Single(l => l.Name == "Scan").SoloButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        Input.SetKey(KeyCode.LeftShift, false);
+        VoxelVisEditor editor = LevelUI.Instance.VVE;
+        Assert.True(editor.gameObject.activeInHierarchy);
+        Assert.Same(voxels, editor.Sys);
         Assert.Equal(8f, editor.TrimMax.maxValue);
-        editor.XScaleChanged(0.5f);
+        editor.XAxis.value = 0.5f;
         Mesh coarse = built();
         Assert.Equal(4, voxels.DataWidth);
         Assert.InRange(coarse.vertexCount, 1, fine.vertexCount - 1);

@@ -7,7 +7,7 @@ using Xunit;
 // as the start builds it: InteractionSystem, AlarmManager (with its three tone clips), ShaderHistory, PinSet, DisplayModeBase,
 // ARDIServer and DynamicServerSource on DataCore; AlarmPointDisplay, PointerOverlayUI (with its overlay canvas and pointer
 // templates, the change pointer carrying a ChangePopup) and VEMouseUI on the main camera, under the "Camera Rig" that camera
-// flights move. The tests use those objects; the alarm, notice and pins panels are built here as the UI holds them.
+// flights move, and the notice column. The tests use those objects; the alarm and pins panels are built here as the UI holds them.
 public partial class A6AlarmsTests {
     static AlarmManager Alarms() {
         Engine.Fresh();
@@ -140,24 +140,6 @@ public partial class A6AlarmsTests {
         return g;
     }
 
-    /// <summary>The notice column as the desktop UI holds it: an icon template, a tooltip, and the two bars it moves around.</summary>
-    static NoticeManager Notices() {
-        var panel = Ui("Notices", null);
-        panel.SetActive(false);
-        var nm = panel.AddComponent<NoticeManager>();
-        nm.Basis = Ui("Notice", panel.transform);
-        nm.Basis.AddComponent<UnityEngine.UI.RawImage>();
-        nm.Basis.AddComponent<NoticeItem>();
-        nm.Tooltip = Ui("Tooltip", panel.transform);
-        Ui("Text", nm.Tooltip.transform).AddComponent<UnityEngine.UI.Text>();
-        nm.DisplayModeScale = Ui("Scale", panel.transform);
-        nm.NameBar = Ui("Name Bar", panel.transform);
-        nm.Hub = DataCore.GetCore().GetComponent<TextureHub>();
-        panel.SetActive(true);
-        EngineLoop.RunFrames(1);
-        return nm;
-    }
-
     /// <summary>The alarm panel: a scrolling list whose row template carries the alarm button, and the toolbar alarm button.</summary>
     static AlarmUI AlarmPanel() {
         var panel = Ui("Alarms", null);
@@ -179,7 +161,6 @@ public partial class A6AlarmsTests {
     [Fact]
     public void AlarmPanelListsTheAlarmsAndItsWatchersRaiseNotices() {
         AlarmManager am = Alarms();
-        NoticeManager nm = Notices();
         AlarmUI ui = AlarmPanel();
         Camera.main.GetComponent<VEMouseUI>().HideControls();  // no asset selection pop-up built here
         SharedVariable boiler = Asset("Boiler", "Temp", "60", new Vector3(0, 0, 30));
@@ -216,7 +197,7 @@ public partial class A6AlarmsTests {
     [Fact]
     public void NoticesStackWithTooltipsAndAClickSwitchesTheVisionMode() {
         Alarms();
-        NoticeManager nm = Notices();
+        NoticeManager nm = NoticeManager.Instance;   // the scene's notice column
         var icon = new Texture2D(8, 8);
         nm.PreloadedTextures.Add(new NoticeManager.Prebuilt { Name = "icons/heat.png", Texture = icon });
         int heat = NoticeManager.Add("Heat", "icons/heat.png", "VISIONMODE:Thermal");
@@ -230,7 +211,7 @@ public partial class A6AlarmsTests {
         gasIcon.GetComponent<NoticeItem>().ShowTooltip();
         Assert.True(nm.Tooltip.activeSelf);
         Assert.Equal("Gas", nm.Tooltip.GetComponentInChildren<UnityEngine.UI.Text>().text);
-        heatIcon.GetComponent<NoticeItem>().WhenClicked();
+        heatIcon.GetComponent<Button>().onClick.Invoke();
         Assert.Equal("Thermal", DataCore.GetCore().GetComponent<DisplayModeBase>().ModeName);
 
         Vector2 first = heatIcon.GetComponent<RectTransform>().anchoredPosition;
