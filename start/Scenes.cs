@@ -1,7 +1,7 @@
 // The scenes that the code loads by name, built in code as the scene holds them: the "DataCore" object carrying the
-// managers that the code fetches through DataCore.GetCore().GetComponent<...>(), and the main camera. Also the two
-// scenes a launcher opens instead (Program --scene): the navigator (server, site and environment choice) and the
-// model tweaker.
+// managers that the code fetches through DataCore.GetCore().GetComponent<...>(), and the main camera. Also the
+// scenes a launcher opens instead (Program --scene): the navigator (server, site and environment choice), the
+// model tweaker and the model viewer.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -14,10 +14,14 @@ public static class Scenes {
     /// <summary>The model binding editor (ModelTweakClicker), opened on InterScene's server and FocusAsset.</summary>
     public const string ModelTweaker = "Model Tweaker";
 
+    /// <summary>The stand-alone model viewer (ModelPreviewTD): browse a model or texture file, recolour, animate, screenshot.</summary>
+    public const string ModelPreview = "Model Preview";
+
     public static void Register() {
         EngineLoop.RegisterScene(VirtualEnvironment, BuildVirtualEnvironment);
         EngineLoop.RegisterScene(ServerChoice, BuildServerChoice);
         EngineLoop.RegisterScene(ModelTweaker, BuildModelTweaker);
+        EngineLoop.RegisterScene(ModelPreview, BuildModelPreview);
     }
 
     /// <summary>A property row template of the tweaker's adjustment list: titles, the value control, and the bind buttons.</summary>
@@ -67,6 +71,30 @@ public static class Scenes {
         canvas.SetActive(true);
         core.SetActive(true);
         events.SetActive(true);
+    }
+
+    /// <summary>The viewer's scene: the camera, the viewer the model is shown under, its colour wheel, and the user
+    /// interface (hidden for a screenshot) with the animation slider (0-100) wired to the viewer's AnimationPosChanged.</summary>
+    public static void BuildModelPreview() {
+        GameObject camera = Prepare("Main Camera", "MainCamera");
+        camera.AddComponent<Camera>();
+        camera.transform.position = new Vector3(0, 0, -20);
+        camera.AddComponent<AdvancedLOD>();   // the textures loaded onto the model are handed on to its LOD copies (static Instance)
+        GameObject viewer = Prepare("Model Viewer");
+        ModelPreviewTD preview = viewer.AddComponent<ModelPreviewTD>();
+        preview.AssetMaterial = new Material(Shader.Find("Standard"));
+        preview.AssetMaterialBump = new Material(Shader.Find("Bumped Diffuse"));
+        GameObject canvas = Prepare("Viewer Canvas");
+        canvas.AddComponent<Canvas>();
+        RectTransform panel = canvas.AddComponent<RectTransform>();
+        preview.CP = UiPart<ColorPicker>("Color Picker", panel);
+        preview.UserInterface = UiPart<RectTransform>("User Interface", panel).gameObject;
+        preview.AnimSlider = UiPart<Slider>("Animation", preview.UserInterface.transform, false);
+        preview.AnimSlider.maxValue = 100;
+        preview.AnimSlider.onValueChanged.AddListener(preview.AnimationPosChanged);
+        camera.SetActive(true);
+        canvas.SetActive(true);
+        viewer.SetActive(true);
     }
 
     /// <summary>A list page: a scrolled list holding a row template (a button with a label) that the page clones per item.</summary>
@@ -207,8 +235,8 @@ public static class Scenes {
         core.AddComponent<PinSet>();
         core.AddComponent<PlayerGuidance>();   // guides the player to what the top bars (DisplayUI, AugmentedUI) and the map choose
         core.AddComponent<TextureHub>();   // the icon/texture download queue, fetched from DataCore (LoadSysConfig, display modes)
-        // DisplayModeBase: most code fetches it from DataCore; a few menus (MenuSubsystem, SideSlideMenu, MenuView,
-        // NewUIMode, ShowConnected) read it off Camera.main, which is the same object only where DataCore is the camera.
+        // DisplayModeBase: the code fetches it from DataCore (DataCore.GetCore() falls back to the main camera only where
+        // no DataCore object exists).
         DisplayModeBase modes = core.AddComponent<DisplayModeBase>();
         modes.ScreenTransition = Prepare("Screen Transition").AddComponent<Animator>();
         modes.CameraModeList = Prepare("Camera Mode List").AddComponent<UnityEngine.UI.Image>();
@@ -226,8 +254,13 @@ public static class Scenes {
         GameObject barShape = GameObject.CreatePrimitive(PrimitiveType.Cube);   // the bar (and voxel) mesh is a unit cube (scene art)
         modes.BargraphMesh = barShape.GetComponent<MeshFilter>().sharedMesh;
         Object.DestroyImmediate(barShape);
+        // The voxel displays' art (SurfaceGuidedVoxelSystem loads it untyped): their colour scale and their two shaders.
+        Resources.RegisterAsset("Ixvolix/SGVS/virdis", new Texture2D(256, 1) { name = "virdis" });
+        Resources.RegisterAsset("Ixvolix/SGVS/SGVSNormal", new Material(Shader.Find("Ixvolix/SGVSNormal")) { name = "SGVSNormal" });
+        Resources.RegisterAsset("Ixvolix/SGVS/SGVSValue", new Material(Shader.Find("Ixvolix/SGVSValue")) { name = "SGVSValue" });
 
         camera.AddComponent<VEMouseUI>();
+        camera.AddComponent<DisplayModeSwitch>();   // key T toggles the "Thermal" display mode
         camera.AddComponent<ActivityDisplay>();   // the activity tour: ActivityPoint and MenuOverview fetch it off Camera.main
         // The camera views panel: the orbit camera (PerspUI), FocusOn (ControlledBy on the camera), scriptperspective and
         // movecamera lock the view to an asset and unlock it through it.
@@ -349,10 +382,13 @@ public static class Scenes {
         levels.PanelButton = Prepare("Level Panel Button");
         Prepare("Level Panel").transform.SetParent(builder.LevelControl.transform);
         ScenePanels.LevelButtons(levels);   // the solo/mute button templates of the level list
+        levels.VVE = ScenePanels.VoxelEditor(overlay);   // the voxel editor a shift-click on a voxel level opens
         builder.NameBar = Prepare("Name Bar");
         builder.NameBar.AddComponent<UINameBar>();
         builder.NameBar.AddComponent<UIToggleDisplay>();
         new GameObject("Site Name").AddComponent<UnityEngine.UI.Text>().transform.SetParent(builder.NameBar.transform);
+        modes.DisplayModeScale = Prepare("Display Mode Scale");   // the notice column (static Instance) stacks beside the scale and the name bar
+        ScenePanels.Notices(overlay, core.GetComponent<TextureHub>(), builder.NameBar, modes.DisplayModeScale);
         // The builder waits for the environment list: AssetBrowser picks the site's one environment, or the one named
         // in the server address (#id), sets it as the builder's AroundAsset and enables it; with several it lists them.
         builder.enabled = false;
@@ -362,22 +398,25 @@ public static class Scenes {
         environments.ServerBrowse = ServerList(overlay, server);   // the server names the chosen environment in the list
 
         BuildEditor(camera, core, orbit, overlay, builder, server);
+        BuildEditRig(core);
 
         // The display-mode chooser: its mode list is cloned from VMButton into the button's scroll view.
         GameObject visionPanel = Prepare("Vision Mode UI");
         VisionModeUI vision = visionPanel.AddComponent<VisionModeUI>();
         vision.DMB = modes;
+        modes.UI = vision;   // the display modes add outside modes (voxels) to the chooser through it
         vision.Builder = builder;
         vision.Search = Prepare("Search").AddComponent<UnityEngine.UI.InputField>();
         vision.NormalToggle = Prepare("Normal Toggle").AddComponent<UnityEngine.UI.Image>();
         vision.StyleSegment = Prepare("Style Segment");
-        GameObject modeView = Prepare("Mode View");
+        GameObject modeView = new GameObject("Mode View");   // the panel's scrolled mode list, shown with the panel
+        modeView.transform.SetParent(visionPanel.transform, false);
         modeView.AddComponent<UnityEngine.UI.ScrollRect>();
         GameObject modeContent = new GameObject("Mode List");
         modeContent.AddComponent<RectTransform>().SetParent(modeView.transform, false);
         vision.VMButton = Prepare("VM Button");
         vision.VMButton.AddComponent<RectTransform>().SetParent(modeContent.transform, false);
-        vision.VMButton.AddComponent<UIVMButton>().VMUI = vision;
+        ScenePanels.ModeButton(vision.VMButton, vision);   // the row's Name and Toggle, a click activating its UIVMButton
         // The icon toolbar (static Instance) switches the data-change monitor on DataCore, which is off until asked.
         ChangeOverlay changes = core.AddComponent<ChangeOverlay>();
         changes.enabled = false;
@@ -396,7 +435,12 @@ public static class Scenes {
         events.AddComponent<UnityEngine.EventSystems.EventSystem>();
         events.AddComponent<UnityEngine.EventSystems.StandaloneInputModule>();
         ScenePanels.Quiz(overlay);   // the questionnaire the question script steps fill, with its choice popup
-        ScenePanels.SidePanels(overlay, timeControl, builder, core, orbit);   // side panels (ToggleSet): asset search, filters (FilterSystem on DataCore), settings
+        ToggleSet sides = ScenePanels.SidePanels(overlay, timeControl, builder, core, orbit);   // side panels (ToggleSet): asset search, filters (FilterSystem on DataCore), settings
+        // The chooser is the side panels' "Display Mode": its buttons toggle their parent's set to it, MoreButton finds it there.
+        visionPanel.transform.SetParent(sides.transform, false);
+        sides.Items.Add(new ToggleSet.ToggleItem { Name = "Display Mode", Screen = vision });
+        // The VR rig's menu panel (VRUIPanel, in the SteamVR rig that a headset switches on) offers the asset search and the visual options.
+        SceneVR.SteamRig(vr, SceneVR.Item("Search", overlay, "Side Panels/Search"), SceneVR.Item("Visual Options", overlay, "Options Strip"));
 
         GameObject igloo = Prepare("Igloo");
         igloo.AddComponent<IglooOSC>();
@@ -532,7 +576,11 @@ public static class Scenes {
         GameObject plane = GameObject.CreatePrimitive(PrimitiveType.Plane);
         plane.name = "Grid";
         plane.transform.SetParent(editor.AssetAdjuster.transform, false);
-        editor.AssetAdjuster.AddComponent<ConnectorGrid>().Panel = plane;
+        ConnectorGrid grid = editor.AssetAdjuster.AddComponent<ConnectorGrid>();
+        grid.Panel = plane;
+        grid.PanelCollider = GameObject.CreatePrimitive(PrimitiveType.Plane);   // the collider that RefreshPosition keeps on the grid
+        grid.PanelCollider.name = "Grid Collider";
+        grid.PanelCollider.transform.SetParent(editor.AssetAdjuster.transform, false);
         editor.Line = new GameObject("Editor Line").AddComponent<LineRenderer>();
         editor.Line2 = new GameObject("Editor Line 2").AddComponent<LineRenderer>();
         editor.SnapIndicator = new GameObject("Snap Indicator");
@@ -555,6 +603,38 @@ public static class Scenes {
         UiPart<Image>("LeftColour", connector.UIRelationshipButton.transform);
         connector.ConnectionPointPrefab = GameObject.CreatePrimitive(PrimitiveType.Sphere);   // the marker on each connection point (scene art)
         connector.ConnectionPointPrefab.SetActive(false);
+    }
+
+    /// <summary>The quad-view edit rig that an asset's "Move" interaction (MoveObject) opens through EditMode on DataCore,
+    /// off until then: four views (Above, the first, is the one the menu follows), the selection menu (ObjectSelectionUI)
+    /// and the placer (DynamicObjectPlacement) that its Move/Scale/Rotate start and that saves the result.</summary>
+    static void BuildEditRig(GameObject core) {
+        GameObject rig = Prepare("Edit Mode Rig");
+        DynamicObjectPlacement placer = rig.AddComponent<DynamicObjectPlacement>();
+        placer.EditorCameraParent = rig;
+        placer.CollideWith = placer.AdjustWith = ~0;
+        placer.ObjectMaterial = placer.AdjustmentScale = placer.AdjustmentRotation = new Material(Shader.Find("Standard"));   // scene art
+        string[] views = { "Above", "Perspective", "Front", "Left" };
+        Rect[] quarters = { new Rect(0, 0.5f, 0.5f, 0.5f), new Rect(0.5f, 0.5f, 0.5f, 0.5f), new Rect(0.5f, 0, 0.5f, 0.5f), new Rect(0, 0, 0.5f, 0.5f) };
+        Vector3[] at = { new Vector3(20, 50, 15), new Vector3(20, 20, -15), new Vector3(20, 5, -40), new Vector3(-30, 5, 15) };
+        Vector3[] turn = { new Vector3(90, 0, 0), new Vector3(35, 0, 0), Vector3.zero, new Vector3(0, 90, 0) };
+        for (int i = 0; i < 4; i++) {
+            Camera view = new GameObject(views[i]).AddComponent<Camera>();
+            view.transform.SetParent(rig.transform, false);
+            view.transform.localPosition = at[i];
+            view.transform.localRotation = Quaternion.Euler(turn[i]);
+            view.rect = quarters[i];
+            view.orthographic = i != 1;
+            view.orthographicSize = 20;
+        }
+        rig.transform.GetChild(1).tag = "MainCamera";   // the perspective view stands in for the main camera while editing
+        ObjectSelectionUI menu = rig.AddComponent<ObjectSelectionUI>();
+        menu.ObjectPlacer = placer;
+        menu.DefaultCamera = rig.transform.GetChild(1).GetComponent<Camera>();
+        menu.Black = Texture2D.blackTexture;
+        menu.GUIColor = Color.white;
+        menu.LinkMaterial = placer.ObjectMaterial;
+        core.AddComponent<EditMode>().EditModeBase = rig;
     }
 
     static GameObject SortButton(string name, GameObject panel) {

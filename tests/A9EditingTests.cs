@@ -399,4 +399,192 @@ public class A9EditingTests {
         }
         finally { Application.logMessageReceived -= opened; server.Stop(); }
     }
+
+    static string[] SavedRow(ArdiStandIn server, int id) {
+        string[] cols = File.ReadAllLines(Path.Combine(server.Folder, "assets.csv")).FirstOrDefault(l => l.StartsWith(id + ","))?.Split(',');
+        return cols != null && cols.Length == 8 ? cols : null;
+    }
+
+    static Transform Base(int id) {
+        Transform t = Asset(id).transform;
+        while (t.parent != null && t.parent.parent != null) t = t.parent;
+        return t;
+    }
+
+    // A9.4, rotate and copy: in rotate mode Ctrl + keypad 4 turns the selection a 45 degree step about the grid's axis,
+    // which is saved; in copy mode a click on another asset gives the edited one that asset's rotation and size, and the
+    // server copies that asset's behaviours to it.
+    [Fact]
+    public void EditorRotatesInStepsAndCopyModeTakesTheOtherAssetsRotationScaleAndBehaviours() {
+        Engine.Fresh();
+        ArdiStandIn server = Engine.SampleSite();
+        try {
+            StartScene(server);
+            EditorMode editor = Camera.main.GetComponent<EditorMode>();
+            VEMouseUI mouse = Camera.main.GetComponent<VEMouseUI>();
+            mouse.Select(Asset(3), "Values", false);
+            editor.SwitchToEditMode();
+            editor.SetMode(EditorMode.EditingMode.Rotate);
+            Assert.True(editor.EditorPanelRotate.activeSelf);
+            EngineLoop.RunFrames(2);   // the grid turns to face the camera: upright, across the view
+            Input.SetKey(KeyCode.LeftControl, true);
+            Press(KeyCode.Keypad4);
+            Input.SetKey(KeyCode.LeftControl, false);
+            Assert.Equal("45", editor.RotatePanelZ.text);
+            Press(KeyCode.KeypadEnter);
+            string[] row = null;
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); row = SavedRow(server, 3); return row != null && row[5] != "0 0 0"; }, 2000));
+            Assert.Equal("0 0 45", row[5]);
+
+            mouse.Select(Asset(4), "Values", false);   // the forklift is edited now
+            EngineLoop.RunFrames(1);
+            editor.SetMode(EditorMode.EditingMode.Copy);
+            mouse.Select(Asset(3), "Values", false);   // copy from the pump
+            EngineLoop.RunFrames(1);
+            Assert.Equal(EditorMode.EditingMode.Translate, editor.CurrentMode);
+            Assert.Same(Asset(4).GetComponent<Identity>(), mouse.SelectedAsset);
+            Assert.True(Quaternion.Angle(Base(3).rotation, Base(4).rotation) < 0.1f);
+            Assert.True(Vector3.Distance(Base(3).localScale, Base(4).localScale) < 0.001f);
+            string behaviours = Path.Combine(server.Folder, "behaviours.csv");
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return File.ReadAllText(behaviours).Contains("4,Spin,speed=30;axis=0,0,1"); }, 2000));
+            Press(KeyCode.KeypadEnter);
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); row = SavedRow(server, 4); return row != null && row[5] != "0 0 0"; }, 2000));
+            Assert.Equal("0 0 45", row[5]);
+        }
+        finally { server.Stop(); }
+    }
+
+    static void ClickScreen(Vector3 at) {
+        Input.mousePosition = at;
+        Input.SetMouseButton(0, true);
+        EngineLoop.Step();
+        Input.SetMouseButton(0, false);
+        EngineLoop.Step();
+    }
+
+    // A9.4, the quad-view rig: an asset's "Move" action opens the edit rig on it in place of the main view; the menu's
+    // Move button picks the asset up, a click on the floor in the view from above puts it there, and its location is
+    // saved to the server. Going back returns to the main view.
+    [Fact]
+    public void MoveActionOpensTheQuadViewRigThatPlacesTheAssetWhereClickedAndSavesIt() {
+        Engine.Fresh();
+        ArdiStandIn server = Engine.SampleSite(site => {   // the sample's survey floor faces down: turned up, to be hit from above
+            string floor = Path.Combine(site, "models", "env1_2.ply");
+            File.WriteAllText(floor, File.ReadAllText(floor).Replace("3 0 1 2\n3 0 2 3", "3 0 2 1\n3 0 3 2"));
+        });
+        try {
+            StartScene(server);
+            GameObject pump = Asset(3);
+            pump.AddComponent<MoveObject>().Name = "Move";   // the asset's Move action, as its prefab carries it
+            Camera main = Camera.main;
+            main.GetComponent<VEMouseUI>().Select(pump);
+            NewUIMode panel = VEMouseUI.GetSelectedUI().GetComponent<NewUIMode>();
+            panel.ChangeUIMode("Actions");
+            panel.Actions.GetComponentsInChildren<URLButton>().Single(b => b.URL == "#Move").OpenURL();
+            GameObject rig = DataCore.GetCore().GetComponent<EditMode>().EditModeBase;
+            Assert.True(rig.activeSelf);
+            Assert.False(main.gameObject.activeSelf);
+
+            Camera above = rig.transform.GetChild(0).GetComponent<Camera>();
+            Vector3 p = above.WorldToScreenPoint(pump.transform.position);
+            ClickScreen(new Vector3(p.x - 100, p.y + 15));   // the menu's Move button, left of the asset
+            DynamicObjectPlacement placer = rig.GetComponent<DynamicObjectPlacement>();
+            Assert.Same(pump, placer.ToPosition);
+            Vector3 to = new Vector3(12, 0, 16);
+            ClickScreen(above.WorldToScreenPoint(to));
+            Assert.Null(placer.ToPosition);
+            Assert.True(Vector3.Distance(to, pump.transform.position) < 0.01f);
+            string[] row = null;
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); row = SavedRow(server, 3); return row != null && row[4] != "16 10 0"; }, 2000));
+            Assert.Equal("12.0 0.0 16.0", row[4]);   // the placer saves the asset's own (local) position
+
+            Escapable.Escape();
+            Assert.True(main.gameObject.activeSelf);
+            Assert.False(rig.activeSelf);
+        }
+        finally { server.Stop(); }
+    }
+
+    static float Size(Transform model) {
+        Bounds b = scriptperspective.GetAssetBounds(model.gameObject);
+        return Mathf.Max(b.size.x, Mathf.Max(b.size.y, b.size.z));
+    }
+
+    // A9.14, the model viewer (--scene "Model Preview"): the file picked in its browser (an ASCII FBX with a take, an
+    // OBJ, a zip of an OBJ with its diffuse skin, unpacked under %LOCALAPPDATA%) is shown scaled to 10 units, painted
+    // green, then in the colour wheel's colour; the slider moves the take; P hides the interface for the screenshot.
+    [Fact]
+    public void ModelViewerShowsThePickedFbxObjAndZippedModelRecolouredAnimatedAndScreenshot() {
+        Engine.Fresh();
+        string folder = Application.RootFolder, local = Path.Combine(Path.GetTempPath(), System.Guid.NewGuid().ToString("N"));
+        string userLocal = System.Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+        System.Environment.SetEnvironmentVariable("XDG_DATA_HOME", local);   // Mono's LocalApplicationData
+        int width = Screen.width, height = Screen.height;
+        Screen.width = 160; Screen.height = 90;   // a small screenshot
+        try {
+            Directory.CreateDirectory(Path.Combine(folder, "pack"));
+            File.WriteAllText(Path.Combine(folder, "crane.fbx"), Engine.FbxWithTake);
+            File.WriteAllText(Path.Combine(folder, "pack", "tank.obj"), Engine.ObjText);
+            Png(Path.Combine(folder, "pack", "0_diffuse.png"), 4, 2);
+            new ICSharpCode.SharpZipLib.Zip.FastZip().CreateZip(Path.Combine(folder, "tank.zip"), Path.Combine(folder, "pack"), false, null);
+            EngineLoop.LoadSceneNow(Scenes.ModelPreview);
+            ModelPreviewTD viewer = Object.FindObjectOfType<ModelPreviewTD>();
+            FileBrowser.Pick(Path.Combine(folder, "crane.fbx"));   // the browser Start opened
+            EngineLoop.RunFrames(1);
+            Transform crane = viewer.transform.GetChild(0);
+            Assert.Equal(10f, Size(crane), 2);
+            Assert.All(crane.GetComponentsInChildren<Renderer>(), r => Assert.Equal(Color.green, r.material.GetColor("_Paint")));
+            viewer.CP.CurrentColor = Color.red;
+            viewer.AnimSlider.value = 50;
+            EngineLoop.RunFrames(1);
+            Assert.All(crane.GetComponentsInChildren<Renderer>(), r => Assert.Equal(Color.red, r.material.GetColor("_Paint")));
+            Assert.Equal(2f, crane.Find("Slide").localPosition.x, 2);   // half way through the take
+            Input.SetKey(KeyCode.P, true);
+            EngineLoop.RunFrames(1);
+            Input.SetKey(KeyCode.P, false);
+            Assert.False(viewer.UserInterface.activeSelf);
+            EngineLoop.RunFrames(2);
+            Assert.True(viewer.UserInterface.activeSelf && viewer.CP.gameObject.activeSelf);
+            Assert.True(File.Exists(Path.Combine(folder, "crane.png")));   // beside the Data folder
+
+            foreach (string file in new[] { "pack/tank.obj", "tank.zip" }) {
+                viewer.LoadModel();
+                FileBrowser.Pick(Path.Combine(folder, file));
+                EngineLoop.RunFrames(1);
+                Transform tank = viewer.transform.GetChild(0);
+                Assert.Equal(1, viewer.transform.childCount);   // the last model is gone
+                Assert.Equal(3, tank.GetComponentsInChildren<MeshFilter>().Sum(f => f.sharedMesh.triangles.Length / 3));
+                Assert.Equal(10f, Size(tank), 2);
+                Assert.False(viewer.AnimSlider.gameObject.activeSelf);
+            }
+            Assert.All(viewer.GetComponentsInChildren<MeshRenderer>(), r => Assert.Equal(4, r.material.GetTexture("_MainTex").width));
+            Assert.Empty(Directory.GetFiles(Path.Combine(local, "IxvolixTemp")));   // the unpacked files are removed
+        }
+        finally { System.Environment.SetEnvironmentVariable("XDG_DATA_HOME", userLocal); Screen.width = width; Screen.height = height; }
+    }
+
+    // A9.14, ModelConfig (a model holder whose file the scene names): on start it shows the file's model under itself in
+    // its material, grey, 10 units across and centred on the origin; an FBX's meshes also get colliders to be clicked.
+    [Fact]
+    public void ModelConfigShowsItsFileTenUnitsAcrossCentredWithCollidersOnFbxMeshes() {
+        Engine.Fresh();
+        foreach (string file in new[] { "crane.fbx", "tank.obj" }) {
+            string path = Path.Combine(Application.dataPath, file);
+            File.WriteAllText(path, file.EndsWith(".fbx") ? Engine.FbxWithTake : "v 0 0 0\nv 1 0 0\nv 1 2 0\nf 1 2 3\nf 1 3 2\n");   // one object
+            var holder = new GameObject("Holder");
+            holder.SetActive(false);
+            ModelConfig config = holder.AddComponent<ModelConfig>();
+            config.ModelName = path;
+            config.AssetMaterial = new Material(Shader.Find("Standard"));
+            holder.SetActive(true);
+            EngineLoop.RunFrames(1);
+            Transform model = holder.transform.GetChild(0);
+            Bounds shown = model.GetComponent<Renderer>().bounds;
+            Assert.Equal(10f, Mathf.Max(shown.size.x, Mathf.Max(shown.size.y, shown.size.z)), 2);
+            Assert.Equal(0f, shown.center.magnitude, 2);
+            Assert.All(model.GetComponentsInChildren<MeshRenderer>(), r => Assert.Equal(new Color(0.5f, 0.5f, 0.5f, 1), r.material.GetColor("_Paint")));
+            Assert.Equal(file.EndsWith(".fbx") ? model.GetComponentsInChildren<MeshFilter>().Select(f => f.sharedMesh) : new Mesh[0],
+                         model.GetComponentsInChildren<MeshCollider>().Select(c => c.sharedMesh));
+        }
+    }
 }
