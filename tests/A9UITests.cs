@@ -655,9 +655,9 @@ public class A9UITests {
     }
 
     // A9.8: the map bar on the camera shows the floor under the player, lists the places of interest (a click moves the
-    // view there) and searches names and tags (a tag found fades all else); the augmented bar beside it plays a script of
-    // its play list. The map bar's buttons sit 32 apart, 128 left of its right end (250 wide; 200 with places, 206 with
-    // maps, listed below it); its pull-downs open in a second.
+    // view there), searches names and tags (a tag found fades all else) and starts the time travel; the augmented bar
+    // beside it plays a script of its play list. The map bar's buttons sit 32 apart, 160 left of its right end (250 wide;
+    // 200 with places or history, 206 with maps, listed below it); its pull-downs open in a second.
     [Fact]
     public void MapBarShowsFloorsPlacesAndSearchesAndTheBarBesideItPlaysScripts() {
         Engine.Fresh(0.1f);
@@ -678,15 +678,16 @@ public class A9UITests {
         map.Maps = new[] { new ActiveMap { Width = 100, Layers = new[] { new ActiveMap.Layer { LayerDepth = -10 }, new ActiveMap.Layer { LayerDepth = -1 }, new ActiveMap.Layer { LayerDepth = 5 } } } };
         map.POI = new[] { new PointsOfInterest { Name = "Control Room", Location = new[] { place.transform } } };
         map.Additional = new AdditionalFunction[0];
+        map.HistoryEnabled = true;
         AugmentedUI beside = camera.AddComponent<AugmentedUI>();
         beside.Playlist = new[] { new AugmentedUI.PlayListItem { Name = "Watch changes", File = script, ItemType = AugmentedUI.PlayListItem.PlayListItemType.Script } };
         camera.SetActive(true);
         EngineLoop.Step();
 
-        GuiClick(250 - 128 + 12, 12);   // maps
+        GuiClick(250 - 160 + 12, 12);   // maps
         EngineLoop.RunFrames(12);
         Assert.Equal(1, map.Maps[0].ActiveLayer);   // the floor below the player's height (0)
-        GuiClick(206 - 96 + 12, 200 + 12);   // places, on the bar below the map
+        GuiClick(206 - 128 + 12, 200 + 12);   // places, on the bar below the map
         EngineLoop.RunFrames(22);
         GuiClick(100, 22);
         Assert.Same(place.transform, camera.transform.parent.parent);
@@ -700,6 +701,12 @@ public class A9UITests {
         FaderSystem fader = DataCore.GetCore().GetComponent<FaderSystem>();
         Assert.Contains(tank, fader.Exceptions);
         Assert.DoesNotContain(pump, fader.Exceptions);
+        EngineLoop.RunFrames(12);   // the search pull-down closes
+        GuiClick(250 - 96 + 12, 12);   // history
+        EngineLoop.RunFrames(22);
+        GuiClick(100, 22);   // Time Travel
+        Assert.Equal(DateRangeUI.HistorianMode.live, DataCore.GetCore().GetComponent<DateRangeUI>().Mode);
+        Assert.NotEqual(HistoryPlayback.HistorianMode.offline, DataCore.GetCore().GetComponent<HistoryPlayback>().Mode);
 
         float x = map.Width + 10;   // the augmented bar starts right of the map bar
         Assert.False(IconToolbar.GetOption("change"));   // the data-change monitor: off until the script turns it on
