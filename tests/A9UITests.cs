@@ -553,7 +553,7 @@ public class A9UITests {
 
     // A9.8: the walk camera's side menu slides in from its tab; its modules' buttons toggle the valve-alert tour and the
     // indicators, switch to the thermal view, hide and show a plant system (listed once the view has found its regions),
-    // set touch control, and search an asset and take the player to it. Buttons sit at the menu's fixed places: modules
+    // set touch control, zoom the popups, and search an asset and take the player to it. Buttons sit at the menu's fixed places: modules
     // 35 apart, their open contents rows 30 apart; the hits and the find menu beside the search module.
     [Fact]
     public void SideMenuTogglesToursIndicatorsViewsSystemsAndControl() {
@@ -570,6 +570,7 @@ public class A9UITests {
         CameraAndMovement walk = camera.AddComponent<CameraAndMovement>();   // the side menu's home: the walk camera
         camera.AddComponent<CharacterMotor>();
         walk.Convertible = true;
+        camera.AddComponent<IndustrialUI>();   // the legacy picker beside it, whose popups the options zoom
         var menu = new GameObject("Side Menu").AddComponent<SideSlideMenu>();
         menu.Skin = new GUISkin();
         menu.Tab = new Texture2D(40, 40);
@@ -599,6 +600,10 @@ public class A9UITests {
         Assert.True(first.activeSelf);
         GuiClick(x, 587);   // Control: Touch Control
         Assert.Equal(CameraAndMovement.ControlMethod.Touchscreen2, walk.Mode);
+        GuiClick(x, 627);   // Options
+        EngineLoop.RunFrames(6);
+        GuiClick(x, 692);   // its UI zoom steps up
+        Assert.Equal(1.15f, camera.GetComponent<IndustrialUI>().ZoomLevel);
 
         GuiClick(x, 487);   // Search
         EngineLoop.RunFrames(6);
