@@ -42,3 +42,13 @@ public static class Program {
         else inter.ServerURL = server;
     }
 }
+
+/// <summary>The player's process (the exe's entry point): it ends when the program returns, taking along the threads that
+/// scripts leave running (the collaboration links' connection threads), as Unity's player process does.</summary>
+static class Player {
+    static int Main(string[] args) {
+        int code = Program.Main(args);
+        Environment.Exit(code);
+        return code;
+    }
+}

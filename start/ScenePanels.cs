@@ -382,8 +382,99 @@ public static class ScenePanels {
         Part("Player", ui.ScriptImagePanel.transform).AddComponent<UniversalMediaPlayer>();
         ui.FadeTo = Part("Fade To", new GameObject("Fade Canvas", typeof(RectTransform)).transform).AddComponent<Image>();
     }
-}
+    /// <summary>The share handlers of the collaboration panel: every IShareHandler of the code, found on the panel by
+    /// their ShareCommand (incoming shares and broadcasts) and listed in its share menu (those not of type Broadcast).</summary>
+    public static readonly System.Type[] ShareHandlers = {
+        typeof(ShareJoinGroup), typeof(ShareRequestBroadcast), typeof(ShareConfirmBroadcast), typeof(ShareCancelBroadcast),
+        typeof(ShareAskBroadcast), typeof(ShareUpdateCamera), typeof(ShareAddCamera), typeof(ShareRemoveCamera),
+        typeof(ShareSortCamera), typeof(ShareAttachSubCamera), typeof(ShareAddFeedCamera), typeof(ShareUpdateAllSubCameras),
+        typeof(ShareToggleViewMode), typeof(ShareSubCamPanelMove), typeof(ShareSubCamResize), typeof(ShareSelectAsset),
+        typeof(ShareShowAsset), typeof(ShareCloseSelected), typeof(ShareSelectPoint), typeof(ShareScrollSelect),
+        typeof(ShareLevels), typeof(ShareSelectLevel), typeof(ShareIconToolbar), typeof(ShareVisionMode),
+        typeof(ShareAddPin), typeof(ShareSendPinList), typeof(ShareURL), typeof(ShareRunScript), typeof(ShareWaitForClick),
+        typeof(ShareCreateCube) };
 
+    /// <summary>A row template of a list (inactive, as the panel keeps them) with its texts.</summary>
+    static GameObject Row(string name, Transform content, params string[] texts) {
+        GameObject row = Part(name, content);
+        foreach (string t in texts) Label(t, row.transform);
+        row.SetActive(false);
+        return row;
+    }
+
+    /// <summary>The collaboration panel (CollabConnection), built inactive with the share handlers given on it: the group
+    /// list ("Content" with the group row, its join icon, and the contact row with its message and share icons), the share
+    /// menu, the chat window (TextChatSession with its message and share-line templates), the voice, share and notice tabs,
+    /// the room controls, the broadcast/receive indicators, its buttons and animator. The caller names the user and the
+    /// site's web server (its inspector values) and switches it on.</summary>
+    public static CollabConnection Collaboration(string name, Transform parent, params System.Type[] shares) {
+        GameObject panel = Part(name, parent, 300, false);
+        CollabConnection cc = panel.AddComponent<CollabConnection>();
+        foreach (System.Type t in shares) panel.AddComponent(t);
+        cc.ChannelList = Part("Groups", panel.transform, 200);
+        Transform groups = Part("Content", cc.ChannelList.transform, 200).transform;
+        cc.GroupPrefab = Row("Group", groups, "Name");
+        Part("JoinIcon", cc.GroupPrefab.transform).AddComponent<UICollabJoinGroup>();
+        cc.ContactPrefab = Row("Contact", groups, "Name");
+        CollabContactUI contact = cc.ContactPrefab.AddComponent<CollabContactUI>();
+        contact.Collab = cc;
+        contact.MessageIcon = Part("Message", cc.ContactPrefab.transform);
+        contact.ShareIcon = Part("Share", cc.ContactPrefab.transform);
+        cc.ShareList = Part("Shares", panel.transform, 200);
+        cc.SharePrefab = Row("Share", Part("Content", cc.ShareList.transform, 200).transform, "Name");
+        cc.SharePrefab.AddComponent<UIShareAction>();
+        cc.CollabButton = Part("Collab Button", panel.transform).AddComponent<Button>();
+        cc.MessageButton = Part("Message Button", panel.transform).AddComponent<Button>();
+        cc.ConnectAnim = panel.AddComponent<Animator>();
+        cc.IconSet = cc.ConnectAnim;
+        cc.GroupTab = Part("Group Tab", panel.transform, 200);
+        cc.MessageTab = Part("Message Tab", panel.transform, 200);
+        cc.ChatSession = cc.MessageTab.AddComponent<TextChatSession>();
+        Transform lines = Part("Content", cc.MessageTab.transform, 200).transform;
+        cc.ChatSession.MessagePrefab = Row("Message", lines, "Text");
+        cc.ChatSession.SharePrefab = Row("Share Line", lines, "Text");
+        cc.ChatSession.SharePrefab.AddComponent<MessageShareData>();
+        cc.MessageTab.SetActive(false);
+        cc.VoiceTab = Part("Voice Tab", panel.transform, 200, false);
+        cc.VoiceChatSpecial = Label("Voice Note", cc.VoiceTab.transform);
+        cc.ShareTab = Part("Share Tab", panel.transform, 200, false);
+        cc.ShareNoticeTab = Part("Share Notice", panel.transform, 28, false);
+        cc.RoomControls = Part("Room Controls", panel.transform, 28, false);
+        cc.RoomNameField = cc.RoomControls.AddComponent<InputField>();
+        cc.BroadcastButtons = new[] { Part("Stop Broadcast", panel.transform) };
+        cc.ReceiveButtons = new[] { Part("CurrentlyRecieving", panel.transform) };
+        cc.ReceiveButtons[0].AddComponent<Text>();
+        cc.UsernameIndicators = new System.Collections.Generic.List<Text>();
+        return cc;
+    }
+
+    /// <summary>The "Pins" side panel (PinnedUI, static Pinnie once started): the pinned-value row templates (Name,
+    /// Location, Value) and the history row template (three cells) in a scrolling list, the alarm button, the
+    /// pinned/recent switch, Clear and Stop; the side panels switch to it when a value is pinned.</summary>
+    public static PinnedUI Pins(ToggleSet set, TimeControlUI time) {
+        GameObject panel = Part("Pins", set.transform, 300, false);
+        panel.AddComponent<Animator>();
+        PinnedUI pins = panel.AddComponent<PinnedUI>();
+        pins.BG = Part("BG", panel.transform, 300);
+        Transform content = Part("Content", Part("Scroll", pins.BG.transform, 300).AddComponent<ScrollRect>().transform, 300).transform;
+        pins.MeasurementButton = Part("Measurement", content);
+        pins.EnumButton = Part("Enumeration", content);
+        foreach (GameObject b in new[] { pins.MeasurementButton, pins.EnumButton })  // left active: rows find their texts
+            foreach (string t in new[] { "Name", "Location", "Value" }) Label(t, b.transform);
+        pins.HistoryButton = Part("History", content, 22, false);
+        for (int i = 0; i < 3; i++) Label("Cell" + i, pins.HistoryButton.transform).gameObject.AddComponent<Button>();
+        pins.AlarmButton = Part("Alarm", panel.transform).AddComponent<Image>();
+        pins.DropMode = Part("Mode", panel.transform).AddComponent<Dropdown>();
+        pins.DropMode.AddOptions(new System.Collections.Generic.List<string> { "Pinned", "Recent" });
+        pins.ClearButton = Part("Clear", panel.transform);
+        pins.StopButton = Part("Stop", panel.transform);
+        pins.Toggle = set;
+        pins.TimeControl = time;
+        set.Items.Add(new ToggleSet.ToggleItem { Name = "Pins", Screen = pins });
+        panel.SetActive(true);
+        return pins;
+    }
+}
 /// <summary>Stands in for a persistent On Click entry of the scene: the engine keeps such calls on copies of the button,
 /// aimed at the copy's own component, where listeners added in code are not copied.</summary>
 public class PersistentClick : MonoBehaviour {

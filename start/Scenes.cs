@@ -428,6 +428,32 @@ public static class Scenes {
         // The chooser is the side panels' "Display Mode": its buttons toggle their parent's set to it, MoreButton finds it there.
         visionPanel.transform.SetParent(sides.transform, false);
         sides.Items.Add(new ToggleSet.ToggleItem { Name = "Display Mode", Screen = vision });
+        // The pinned values (PinnedUI.Pinnie, where pin buttons, PinProperty and shares pin) among the side panels; the
+        // change monitor records its events there.
+        PinnedUI pins = ScenePanels.Pins(sides, timeControl);
+        changes.HistoryUI = pins;
+        // The collaboration panel (CollabConnection.Instance) with the share handlers, those that point at the scene's parts
+        // wired; the user's pins come back when the user's settings load. It names the site's web server (its inspector
+        // value) as the start hands it on, and asks it for the collaboration link when switched on; with no server named
+        // it stays off (a host switches it on once it has named one).
+        CollabConnection collab = ScenePanels.Collaboration("Collaboration", overlay, ScenePanels.ShareHandlers);
+        collab.OnUserConfigLoaded.AddListener(pins.LoadConfigurationPins);
+        collab.GetComponent<ShareLevels>().Levels = collab.GetComponent<ShareSelectLevel>().Levels = levels;
+        collab.GetComponent<ShareAddCamera>().roaming = collab.GetComponent<ShareRemoveCamera>().roaming = roaming;
+        collab.GetComponent<ShareSortCamera>().Roaming = collab.GetComponent<ShareAttachSubCamera>().Roaming = roaming;
+        collab.GetComponent<ShareSubCamResize>().Roaming = collab.GetComponent<ShareUpdateAllSubCameras>().RC = roaming;
+        collab.GetComponent<ShareAddPin>().PUI = collab.GetComponent<ShareSendPinList>().PUI = pins;
+        collab.GetComponent<ShareIconToolbar>().ICT = icons;
+        collab.GetComponent<ShareAskBroadcast>().PopupList = ScenePanels.PopupList("User List", overlay);
+        InterScene handedOn = InterScene.Get();
+        if (handedOn.ServerURL != "") {
+            collab.ARDIServer = handedOn.ServerURL + (handedOn.Port != 80 && handedOn.ServerURL.IndexOf(':') == -1 ? ":" + handedOn.Port : "");
+            collab.gameObject.SetActive(true);
+        }
+        // The ARCC collaboration link on DataCore, whose fields (WebServerURL, Users, RoomName, ShareRequests) the code
+        // reads there. Off: its Start runs a thread that never ends, retrying its server at once or scanning the LAN for
+        // one, so a host that has an ARCC server names its Address and switches it on.
+        core.AddComponent<ARCCCollaboration>().enabled = false;
         // The VR rig's menu panel (VRUIPanel, in the SteamVR rig that a headset switches on) offers the asset search and the visual options.
         SceneVR.SteamRig(vr, SceneVR.Item("Search", overlay, "Side Panels/Search"), SceneVR.Item("Visual Options", overlay, "Options Strip"));
 

@@ -351,7 +351,8 @@ public class A2EnvironmentTests {
         finally { server.Stop(); }
     }
 
-    // A2.18: XML behaviours for markers, mesh colliders, repeats, shown properties and the flip marker add their parts.
+    // A2.18: XML behaviours for markers, mesh colliders, repeats, shown properties and the flip marker add their parts;
+    // a pinned property is in the scene's pins panel.
     [Fact]
     public void MarkerColliderRepeatAndShowPropertyBehavioursAddTheirParts() {
         Engine.Fresh();
@@ -361,7 +362,7 @@ public class A2EnvironmentTests {
             return pointer;
         });
         ArdiStandIn server = Engine.SampleSite(site => File.AppendAllText(Path.Combine(site, "behaviours.csv"),
-            "3,ShowSequenceMarkers,relationship=Pipe;frequency=1\n3,MeshCollider,\n2,RepeatChildren,\n4,ShowProperty,asset=2;property=3\n4,FlipForward,\n"));
+            "3,ShowSequenceMarkers,relationship=Pipe;frequency=1\n3,MeshCollider,\n2,RepeatChildren,\n4,ShowProperty,asset=2;property=3\n4,FlipForward,\n4,PinProperty,property=3:Running\n"));
         try {
             Build(server);
             Assert.Equal(new[] { "1", "2" }, new[] { Asset(3), Asset(2) }.Select(a => string.Join(",", a.GetComponentsInChildren<TextMesh>().Select(t => t.text).Distinct())));   // from the pump along the pipe
@@ -373,6 +374,7 @@ public class A2EnvironmentTests {
             Assert.Same(Asset(2), shown.Obj);
             Assert.Equal("Temperature", shown.Property.Name);
             Assert.NotNull(Asset(4).GetComponent<FlipFrontVector>());
+            Assert.Same(pump.GetComponents<SharedVariable>().Single(v => v.Name == "Running"), PinnedUI.Pinnie.GetList().Single().Var);
         }
         finally { server.Stop(); }
     }

@@ -260,32 +260,6 @@ public partial class A6AlarmsTests {
         Assert.Equal(rest, img.localScale);
     }
 
-    /// <summary>The "Pins" panel: pinned-value and history row templates in a scrolling list, the list/history switch.</summary>
-    static PinnedUI PinsPanel() {
-        var panel = Ui("Pins", null);
-        panel.SetActive(false);
-        var pins = panel.AddComponent<PinnedUI>();
-        pins.BG = Ui("BG", panel.transform);
-        var content = Ui("Content", Ui("Scroll", pins.BG.transform).AddComponent<ScrollRect>().transform);
-        pins.MeasurementButton = Ui("Measurement", content.transform);
-        pins.EnumButton = Ui("Enumeration", content.transform);
-        foreach (GameObject b in new[] { pins.MeasurementButton, pins.EnumButton })  // left active: rows find their texts
-            foreach (string t in new[] { "Name", "Location", "Value" }) Ui(t, b.transform).AddComponent<Text>();
-        pins.HistoryButton = Ui("History", content.transform);
-        for (int i = 0; i < 3; i++) { var c = Ui("Cell" + i, pins.HistoryButton.transform); c.AddComponent<Text>(); c.AddComponent<Button>(); }
-        pins.HistoryButton.SetActive(false);
-        pins.AlarmButton = Ui("Alarm", panel.transform).AddComponent<Image>();
-        pins.DropMode = Ui("Mode", panel.transform).AddComponent<Dropdown>();
-        pins.DropMode.options.Add(new Dropdown.OptionData("Pinned"));
-        pins.DropMode.options.Add(new Dropdown.OptionData("Recent"));
-        pins.ClearButton = Ui("Clear", panel.transform);
-        pins.StopButton = Ui("Stop", panel.transform);
-        pins.Toggle = panel.AddComponent<ToggleSet>();
-        pins.TimeControl = panel.AddComponent<TimeControlUI>();
-        panel.SetActive(true);
-        return pins;
-    }
-
     [Fact]
     public void ChangeMonitorMarksDigitalFlipsAndAnalogueSpikes() {
         string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ardi-" + System.IO.Path.GetRandomFileName());
@@ -302,11 +276,10 @@ public partial class A6AlarmsTests {
         ardi.WebServerURL = "127.0.0.1:" + server.WebPort;
         ardi.WebPortNumber = server.WebPort;
         ardi.SubscriptionPortNumber = server.DataPort;
-        PinnedUI pins = PinsPanel();
+        PinnedUI pins = PinnedUI.Pinnie;   // the scene's pins panel, where the monitor records its events
         pins.DropMode.value = 1;
         var monitor = core.GetComponent<ChangeOverlay>();   // the scene's change monitor, switched on
         monitor.ToggleButton = Ui("Record", null).AddComponent<Image>();
-        monitor.HistoryUI = pins;
         monitor.enabled = true;
         SharedVariable running = Asset("Pump", "Running", "0", new Vector3(0, 0, 20));
         running.Animatable = false;
@@ -337,18 +310,24 @@ public partial class A6AlarmsTests {
         Assert.DoesNotContain(monitor, monitor.LiveSource.Monitoring);
     }
 
+    /// <summary>A flow meter bound to its live code, as the scene's loading binds it.</summary>
+    static SharedVariable Meter() {
+        SharedVariable flow = Asset("Meter", "Flow", "12", Vector3.zero);
+        flow.Format = "{0} l/s";
+        DataCore.GetCore().GetComponent<DynamicServerSource>().AddData(flow, "12:1:measurement");
+        return flow;
+    }
+
     [Fact]
     public void PinnedValuesShowLiveAreSavedToTheUsersSettingsAndReloadOnTheNextConnection() {
         Alarms();
         using (var relay = new CollabRelay.MumbleRelay(System.Net.IPAddress.Loopback, 0, 0)) {
             ArdiServer.ArdiStandIn web = A7CollaborationTests.Web(relay);
             try {
-                CollabConnection link = A7CollaborationTests.Panel("ann", web);
+                A7CollaborationTests.SceneLink("ann", web);
                 Assert.True(A7CollaborationTests.Wait(() => CollabConnection.GetConfigurationItem("Theme") == "dark"), "connected");
-                PinnedUI pins = PinsPanel();
-                SharedVariable flow = Asset("Meter", "Flow", "12", Vector3.zero);
-                flow.Format = "{0} l/s";
-                DataCore.GetCore().GetComponent<DynamicServerSource>().AddData(flow, "12:1:measurement");
+                PinnedUI pins = PinnedUI.Pinnie;
+                SharedVariable flow = Meter();
                 var pin = Ui("Pin", null).AddComponent<PinButton>();
                 pin.Var = flow;
                 EngineLoop.RunFrames(1);
@@ -362,12 +341,12 @@ public partial class A6AlarmsTests {
                 string saved = System.IO.Path.Combine(web.Folder, "usersettings", "ann.txt");
                 Assert.True(A7CollaborationTests.Wait(() => System.IO.File.ReadAllText(saved).Contains("PinList=")), "saved");
 
-                // the next start: a new pins panel, loading the pins when the user's settings come with the new link
-                A7CollaborationTests.Close(link);
-                UnityEngine.Object.Destroy(pins.gameObject);
-                PinnedUI reloaded = PinsPanel();
-                CollabConnection again = A7CollaborationTests.Panel("ann", web);
-                again.OnUserConfigLoaded.AddListener(reloaded.LoadConfigurationPins);
+                // the next start: the scene's new pins panel loads the pins when the user's settings come with its link
+                EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+                EngineLoop.RunFrames(1);
+                flow = Meter();
+                CollabConnection again = A7CollaborationTests.SceneLink("ann", web);
+                PinnedUI reloaded = PinnedUI.Pinnie;
                 Assert.True(A7CollaborationTests.Wait(() => reloaded.GetList().Count == 1), "reloaded");
                 Assert.Same(flow, reloaded.GetList()[0].Var);
                 A7CollaborationTests.Close(again);

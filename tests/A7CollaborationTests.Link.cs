@@ -13,68 +13,22 @@ using Xunit;
 // the share handlers on the panel), in the Virtual Environment scene, finding the collaboration link through the
 // ARDI stand-in's /api/connect and talking to the Mumble-framed relay (stubs/CollabRelay).
 public partial class A7CollaborationTests {
-    static GameObject Ui(string name, Transform parent) {
-        var g = new GameObject(name);
-        g.AddComponent<RectTransform>().SetParent(parent, false);
-        return g;
-    }
-
-    /// <summary>A list with a "Content" child holding the row templates (inactive, as the panel keeps them).</summary>
-    static GameObject Row(string name, Transform content, params string[] texts) {
-        var row = Ui(name, content);
-        foreach (string t in texts) Ui(t, row.transform).AddComponent<Text>();
-        row.SetActive(false);
-        return row;
-    }
-
-    /// <summary>The collaboration panel of one user, with the share handlers given, pointed at the ARDI stand-in.</summary>
-    internal static CollabConnection Panel(string user, ArdiStandIn web, params Type[] shares) {
-        var panel = Ui("Collaboration " + user, null);
-        panel.SetActive(false);
-        var cc = panel.AddComponent<CollabConnection>();
-        foreach (Type t in shares) panel.AddComponent(t);
+    /// <summary>A collaboration panel (the scene's builder) named for one user and pointed at the ARDI stand-in, switched on.</summary>
+    static CollabConnection Link(CollabConnection cc, string user, ArdiStandIn web) {
         cc.Username = user;
         cc.ARDIServer = "127.0.0.1:" + web.WebPort;
-        cc.ChannelList = Ui("Groups", panel.transform);
-        Transform groups = Ui("Content", cc.ChannelList.transform).transform;
-        cc.GroupPrefab = Row("Group", groups, "Name");
-        Ui("JoinIcon", cc.GroupPrefab.transform).AddComponent<UICollabJoinGroup>();
-        cc.ContactPrefab = Row("Contact", groups, "Name");
-        var contact = cc.ContactPrefab.AddComponent<CollabContactUI>();
-        contact.Collab = cc;
-        contact.MessageIcon = Ui("Message", cc.ContactPrefab.transform);
-        contact.ShareIcon = Ui("Share", cc.ContactPrefab.transform);
-        cc.ShareList = Ui("Shares", panel.transform);
-        cc.SharePrefab = Row("Share", Ui("Content", cc.ShareList.transform).transform, "Name");
-        cc.SharePrefab.AddComponent<UIShareAction>();
-        cc.CollabButton = Ui("Collab Button", panel.transform).AddComponent<Button>();
-        cc.MessageButton = Ui("Message Button", panel.transform).AddComponent<Button>();
-        cc.ConnectAnim = panel.AddComponent<Animator>();
-        cc.IconSet = cc.ConnectAnim;
-        cc.GroupTab = Ui("Group Tab", panel.transform);
-        cc.MessageTab = Ui("Message Tab", panel.transform);
-        cc.ChatSession = cc.MessageTab.AddComponent<TextChatSession>();
-        Transform lines = Ui("Content", cc.MessageTab.transform).transform;
-        cc.ChatSession.MessagePrefab = Row("Message", lines, "Text");
-        cc.ChatSession.SharePrefab = Row("Share Line", lines, "Text");
-        cc.ChatSession.SharePrefab.AddComponent<MessageShareData>();
-        cc.MessageTab.SetActive(false);
-        cc.VoiceTab = Ui("Voice Tab", panel.transform);
-        cc.VoiceChatSpecial = Ui("Voice Note", cc.VoiceTab.transform).AddComponent<Text>();
-        cc.VoiceTab.SetActive(false);
-        cc.ShareTab = Ui("Share Tab", panel.transform);
-        cc.ShareTab.SetActive(false);
-        cc.ShareNoticeTab = Ui("Share Notice", panel.transform);
-        cc.ShareNoticeTab.SetActive(false);
-        cc.RoomControls = Ui("Room Controls", panel.transform);
-        cc.RoomNameField = cc.RoomControls.AddComponent<InputField>();
-        cc.RoomControls.SetActive(false);
-        cc.BroadcastButtons = new[] { Ui("Stop Broadcast", panel.transform) };
-        cc.ReceiveButtons = new[] { Ui("CurrentlyRecieving", panel.transform) };
-        cc.ReceiveButtons[0].AddComponent<Text>();
-        cc.UsernameIndicators = new List<Text>();
-        panel.SetActive(true);
+        cc.gameObject.SetActive(true);
         return cc;
+    }
+
+    /// <summary>The scene's collaboration panel (off until a server is named), as the program of the given user holds it.</summary>
+    internal static CollabConnection SceneLink(string user, ArdiStandIn web) {
+        return Link(GameObject.Find("Overlay Canvas").transform.Find("Collaboration").GetComponent<CollabConnection>(), user, web);
+    }
+
+    /// <summary>Another user's program: a collaboration panel built as the scene builds it, with the share handlers given.</summary>
+    internal static CollabConnection Panel(string user, ArdiStandIn web, params Type[] shares) {
+        return Link(ScenePanels.Collaboration("Collaboration " + user, null, shares), user, web);
     }
 
     /// <summary>The ARDI stand-in announcing the relay as service "collab", with one user setting stored.</summary>
@@ -107,7 +61,7 @@ public partial class A7CollaborationTests {
         using (var relay = new MumbleRelay(IPAddress.Loopback, 0, 0)) {
             ArdiStandIn web = Web(relay);
             try {
-                CollabConnection ann = Panel("ann", web);
+                CollabConnection ann = SceneLink("ann", web);
                 Assert.True(Wait(() => CollabConnection.GetConfigurationItem("Theme") == "dark"));
                 Assert.True(ann.ThreadAlive);
                 Assert.Equal(1, CollabConnection.GetSessionID());
@@ -124,13 +78,14 @@ public partial class A7CollaborationTests {
             .First(g => g.activeSelf && g.GetComponentInChildren<Text>(true).text == text);
     }
 
+    /// <summary>ann's program (the scene's panel, with all its share handlers) and bob's (a panel with the handlers given).</summary>
     static void Pair(Action<CollabConnection, CollabConnection> test, params Type[] shares) {
         Engine.Fresh();
         EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
         using (var relay = new MumbleRelay(IPAddress.Loopback, 0, 0)) {
             ArdiStandIn web = Web(relay);
             try {
-                CollabConnection ann = Panel("ann", web, shares), bob = Panel("bob", web, shares);
+                CollabConnection ann = SceneLink("ann", web), bob = Panel("bob", web, shares);
                 Assert.True(Wait(() => Rows(ann.ChannelList).Count == 3 && Rows(bob.ChannelList).Count == 3));
                 try { test(ann, bob); } finally { Close(ann, bob); }
             } finally { web.Stop(); }
@@ -168,7 +123,8 @@ public partial class A7CollaborationTests {
     public void AShareSentToOneUserIsListedInTheirChatAcceptedToActOrRightClickedAway() {
         Pair((ann, bob) => {
             CollabConnection.Instance = ann;  // ann's program
-            Assert.Equal(new[] { "Ask To Join Group" }, Rows(ann.ShareList));
+            Assert.Equal(new[] { "Ask To Join Group", "Broadcast to Anyone", "Update Camera Position", "Send View as Sub-Camera", "Share All Sub-cameras",
+                "Share Selection", "Show a Selected Asset", "Send Pin List", "Send A URL", "Create a Cube" }, Rows(ann.ShareList));  // the scene's menu: no Broadcast shares
             ann.gameObject.AddComponent<GroupHandler>().HandleGroupChange("Team");
             Assert.True(Wait(() => ann.ChannelName() == "Team"));
             Line(ann.ChannelList, "bob").GetComponent<CollabContactUI>().ShareWithUser();
@@ -259,7 +215,7 @@ public partial class A7CollaborationTests {
         using (var carl = new System.Net.Sockets.TcpClient()) {
             ArdiStandIn web = Web(relay);
             try {
-                CollabConnection ann = Panel("ann", web);
+                CollabConnection ann = SceneLink("ann", web);
                 Assert.True(Wait(() => Rows(ann.ChannelList).Count == 2));
                 carl.Connect(IPAddress.Loopback, relay.Port);  // another user's client, in the same group
                 Send(carl.GetStream(), 2, System.Text.Encoding.UTF8.GetBytes("carl"));

@@ -97,11 +97,13 @@ public partial class A7CollaborationTests {
         Assert.Equal(new[] { 1, 2, 5, 9 }, new[] { 5UL, 300UL, 70000UL, 1UL << 40 }.Select(v => MumbleNum.getBytes(v, false).Length));
     }
 
-    static ARCCCollaboration Arcc(GameObject on, string user) {
+    /// <summary>An ARCC link (the scene's, off in the scene, or another user's) named for the user, pointed at the relay
+    /// without scanning, and switched on.</summary>
+    static ARCCCollaboration Arcc(ARCCCollaboration c, string user) {
         PlayerPrefs.SetString("ARCCUsername", user);
-        ARCCCollaboration c = on.AddComponent<ARCCCollaboration>();
         c.Address = "127.0.0.1";
         c.DisableAutoscan = true;
+        c.enabled = true;
         EngineLoop.RunFrames(1);
         return c;
     }
@@ -113,9 +115,9 @@ public partial class A7CollaborationTests {
         using (var relay = new ArccRelay(IPAddress.Loopback, 5225)) {
             GameObject core = DataCore.GetCore();
             ARCRemoteControl remote = core.AddComponent<ARCRemoteControl>();
-            ARCCCollaboration ann = Arcc(core, "ann");
+            ARCCCollaboration ann = Arcc(core.GetComponent<ARCCCollaboration>(), "ann");
             Assert.True(Wait(() => ann.Users.Count == 1));  // ann first in the relay's user list
-            ARCCCollaboration bob = Arcc(new GameObject("Bob"), "bob");
+            ARCCCollaboration bob = Arcc(new GameObject("Bob").AddComponent<ARCCCollaboration>(), "bob");
             Assert.True(Wait(() => ann.Connected && bob.Connected && ann.Users.Count == 2 && bob.Users.Count == 2));
             Assert.Equal(new[] { "ann", "bob" }, bob.Users.Select(u => u.Name));
             Assert.Equal(ann.UserID, bob.Users[0].ID);
@@ -164,9 +166,9 @@ public partial class A7CollaborationTests {
         using (var relay = new ArccRelay(IPAddress.Loopback, 5225)) {
             GameObject core = DataCore.GetCore();
             core.AddComponent<ARCRemoteControl>();  // its share modules (JOINROOM among them)
-            ARCCCollaboration ann = Arcc(core, "");
+            ARCCCollaboration ann = Arcc(core.GetComponent<ARCCCollaboration>(), "");
             Camera.main.gameObject.AddComponent<ARCCServerUI>();  // where ARCCServerUI.Share looks for it
-            ARCCCollaboration bob = Arcc(new GameObject("Bob"), "bob");
+            ARCCCollaboration bob = Arcc(new GameObject("Bob").AddComponent<ARCCCollaboration>(), "bob");
             Assert.True(Wait(() => ann.Connected && ann.Users.Count == 1));
             float w = Screen.width, h = Screen.height;
 
