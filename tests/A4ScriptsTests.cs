@@ -36,13 +36,17 @@ public class A4ScriptsTests {
     public void AnXmlScriptRunsOneStepPerTagAndCleansUpAtTheEnd() {
         ScriptSystemNewUI ui = ScriptPanel();
         GameObject pump = Asset("Pump 1");
-        ScriptSystem2 script = ScriptSystem2.Run(null, "<script><comment text='Hi'/><hideobject target='Pump 1'/><nosuchstep/><delay duration='1'/></script>");
+        Identity id = pump.AddComponent<Identity>();
+        id.Name = "Pump 1";
+        id.ARDIID = 3;
+        ScriptSystem2 script = ScriptSystem2.Run(null, "<script><comment text='Hi'/><hideobject target='Pump 1'/><nosuchstep/><focus target='none'/>" +
+            "<setdata asset='Pump 1' property='Running' value='1'/><delay duration='1'/></script>");
         EngineLoop.RunFrames(5);
         Assert.True(script.Playing);
         Assert.Equal("Hi", ui.Caption.text);
         Assert.True(ui.UI.activeSelf);
         Assert.False(pump.GetComponent<Renderer>().enabled);
-        Assert.Equal(4, script.NumSteps());     // comment, hideobject, delay and the closing block; the unknown tag is skipped
+        Assert.Equal(6, script.NumSteps());     // comment, hideobject, focus, setdata, delay and the closing block; the unknown tag is skipped
 
         EngineLoop.RunFrames(70);
         Assert.True(script == null);

@@ -7,6 +7,7 @@ public class focus : ScriptStep {
 	{
 			if (Target == "" || Target == "none") {
 				Parent.FocusedObject = null;
+				Finished();
 				return;
 			}
             Parent.FocusedObject = VEAssetHierarchy.Find(Target, null);

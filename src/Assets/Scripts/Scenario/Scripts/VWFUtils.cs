@@ -137,6 +137,7 @@ public class setdata : ScriptStep {
     DSS = DataCore.GetCore().GetComponent<DynamicServerSource>();
     string Translation = ARDIAssetID + ":" + ARDIPropertyID + ":" + Node;
     DSS.Inject (Translation, Value);
+    Finished();
   }
 }
 
