@@ -289,6 +289,7 @@ public static class Scenes {
         sorter.BindButton = SortButton("Follow", sortPanel);
         sorter.FollowText = sorter.BindButton.transform.Find("Text").GetComponent<UnityEngine.UI.Text>();
         views.Roaming = roaming;
+        views.PIP = Prepare("Picture In Picture");   // the sub-camera panel, shown by the toolbar's "pip" option (a shared sub-camera opens it)
         camera.AddComponent<AlarmPointDisplay>().Icon = new Texture2D(20, 20);
         GameObject canvas = Prepare("Overlay Canvas");
         canvas.AddComponent<Canvas>();

@@ -261,7 +261,7 @@ public partial class A6AlarmsTests {
     }
 
     /// <summary>The "Pins" panel: pinned-value and history row templates in a scrolling list, the list/history switch.</summary>
-    static PinnedUI PinsPanel() {
+    internal static PinnedUI PinsPanel() {
         var panel = Ui("Pins", null);
         panel.SetActive(false);
         var pins = panel.AddComponent<PinnedUI>();

@@ -129,11 +129,31 @@ public partial class A7CollaborationTests {
         EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
         using (var relay = new MumbleRelay(IPAddress.Loopback, 0, 0)) {
             ArdiStandIn web = Web(relay);
+            try { Link(web, test, shares); } finally { web.Stop(); }
+        }
+    }
+
+    /// <summary>ann's and bob's panels, both in the General group.</summary>
+    static void Link(ArdiStandIn web, Action<CollabConnection, CollabConnection> test, Type[] shares) {
+        CollabConnection ann = Panel("ann", web, shares), bob = Panel("bob", web, shares);
+        Assert.True(Wait(() => Rows(ann.ChannelList).Count == 3 && Rows(bob.ChannelList).Count == 3));
+        try { test(ann, bob); } finally { Close(ann, bob); }
+    }
+
+    /// <summary>As Pair, on the sample site as the program builds it (assets 2 Tank 1, 3 Pump 1, 4 Forklift; levels
+    /// Ground and Survey), its server announcing the relay.</summary>
+    static void PairOnSite(Action<CollabConnection, CollabConnection> test, params Type[] shares) {
+        Engine.Fresh();
+        ArdiStandIn site = Engine.SampleSite();
+        using (var relay = new MumbleRelay(IPAddress.Loopback, 0, 0)) {
             try {
-                CollabConnection ann = Panel("ann", web, shares), bob = Panel("bob", web, shares);
-                Assert.True(Wait(() => Rows(ann.ChannelList).Count == 3 && Rows(bob.ChannelList).Count == 3));
-                try { test(ann, bob); } finally { Close(ann, bob); }
-            } finally { web.Stop(); }
+                site.CollabPort = relay.Port;
+                Program.HandOnServer("127.0.0.1:" + site.WebPort);
+                EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+                OptimisedEnvBuild builder = GameObject.Find("Environment").GetComponent<OptimisedEnvBuild>();
+                Assert.True(EngineLoop.RunUntil(() => { System.Threading.Thread.Sleep(1); return builder.LoadingComplete && builder.AllLoadingComplete; }, 3000));
+                Link(site, test, shares);
+            } finally { site.Stop(); }
         }
     }
 

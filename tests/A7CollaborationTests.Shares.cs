@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// CollabConnection's share handlers carried out on the receiving side, on the sample site as the program builds it.
+public partial class A7CollaborationTests {
+    /// <summary>Accepts the chat's share lines in the order they came (as the user clicks each).</summary>
+    static void AcceptAll(CollabConnection c) {
+        Transform content = c.MessageTab.transform.GetChild(0);
+        foreach (MessageShareData line in Enumerable.Range(0, content.childCount).Select(i => content.GetChild(i).GetComponent<MessageShareData>())
+                     .Where(m => m != null && m.gameObject.activeSelf).ToList())
+            line.AcceptShare();
+    }
+
+    static GameObject SiteAsset(int id) {
+        return UnityEngine.Object.FindObjectsOfType<Identity>().First(i => i.ARDIID == id && i.GetComponent<SharedVariable>() != null).gameObject;
+    }
+
+    [Fact]
+    public void SharesSentToTheGroupAreListedAndEachIsCarriedOutWhenAccepted() {
+        PairOnSite((ann, bob) => {
+            // bob's program: his pins panel, the scene's levels, sub-cameras and icon toolbar
+            PinnedUI pins = A6AlarmsTests.PinsPanel();
+            bob.GetComponent<ShareAddPin>().PUI = pins;
+            bob.GetComponent<ShareLevels>().Levels = LevelUI.Instance;
+            RoamingCameras roaming = Camera.main.GetComponent<RoamingCameras>();
+            bob.GetComponent<ShareAddCamera>().roaming = roaming;
+            IconToolbar toolbar = UnityEngine.Object.FindObjectOfType<IconToolbar>();
+            bob.GetComponent<ShareIconToolbar>().ICT = toolbar;
+            GameObject strip = toolbar.ToggleVoxel.transform.parent.gameObject;
+            bool stripShown = strip.activeSelf;
+            GameObject pump = SiteAsset(3), tank = SiteAsset(2);
+            string opened = null;
+            Application.LogCallback log = (m, st, t) => { if (m.StartsWith("OpenURL: ")) opened = m.Substring(9); };
+            Application.logMessageReceived += log;
+            try {
+                CollabConnection.Instance = ann;
+                foreach (string share in new[] { "SHOWASSET^3", "ADDPIN^" + pump.name + ",Temperature", "TOGGLELEVEL^Ground",
+                             "RUNSCRIPT^<addshape Shape=\"Cube\" Name=\"Crate\" Position=\"0,1,0\" />", "ADDCAMERA^1,2,3|0,0,0,1|Tank 1",
+                             "TOGGLETOOLBAR^0", "URL^/dashboard" })
+                    ann.SendTextMessageToGroup("SHARE^" + share);
+                CollabConnection.Instance = bob;
+                Assert.True(Wait(() => Rows(bob.MessageTab).Count == 7));
+                Assert.Equal(new[] { "ann would like to show you a specific asset", "ann wants to send you a new Pin",
+                    "ann would like to share a level toggle", "ann is sending you a script: ", "ann would like to add a sub-camera",
+                    "ann would like to toggle the Icon Toolbar", "ann : /dashboard" }, Rows(bob.MessageTab));
+                Assert.Null(VEMouseUI.Instance.GetSelection());
+                bob.Texts();
+                AcceptAll(bob);
+                Assert.True(Wait(() => GameObject.Find("Crate") != null && VEMouseUI.Instance.GetSelection() == pump));
+            } finally { Application.logMessageReceived -= log; }
+            Assert.Equal(new[] { "Temperature" }, pins.GetList().Select(p => p.Var.Name));
+            Assert.Same(pump, pins.GetList()[0].Var.gameObject);
+            Assert.Equal(LevelUI.LevelDetail.StateName.movingout, LevelUI.Instance.LevelDict.Single(l => l.Name == "Ground").State);
+            Assert.Equal(LevelUI.LevelDetail.StateName.inpos, LevelUI.Instance.LevelDict.Single(l => l.Name == "Survey").State);
+            Assert.Single(roaming.cameras);
+            Assert.Same(tank.transform, roaming.cameras[0].Cam.transform.parent);
+            Assert.True(IconToolbar.GetOption("pip"));
+            Assert.NotEqual(stripShown, strip.activeSelf);
+            Assert.Equal("http://" + DataCore.GetCore().GetComponent<ARDIServer>().WebURL + "/dashboard", opened);
+        }, typeof(ShareShowAsset), typeof(ShareAddPin), typeof(ShareLevels), typeof(ShareRunScript), typeof(ShareAddCamera),
+           typeof(ShareIconToolbar), typeof(ShareURL));
+    }
+}
