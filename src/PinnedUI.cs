@@ -196,7 +196,7 @@ public class PinnedUI : UITransition {
         // 共有状態なら、相手にも送ってやる。
         if (CollabConnection.Broadcasting)
         {
-            CollabConnection.Instance.BroadcastToGroup("ADDPIN^" + Var.gameObject.name + "." + Var.Name);
+            CollabConnection.Instance.BroadcastToGroup("ADDPIN^" + Var.gameObject.name + "," + Var.Name);
         }
 
 		for(int n = 0; n < Pins.Count; n++)

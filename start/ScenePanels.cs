@@ -74,6 +74,8 @@ public static class ScenePanels {
         UIVerticalManager rows = ui.Values.AddComponent<UIVerticalManager>();
         rows.ExpandScroller = NewUIMode.FindAssetNamed("ScrollRegion", ui.Values);
         rows.ExpandBackground = NewUIMode.FindAssetNamed("Background", ui.Values);
+        rows.Scrollbar = NewUIMode.FindAssetNamed("Scrollbar", ui.Values).AddComponent<Scrollbar>();   // the values list's bar, which a broadcaster's scrolling moves (ShareScrollSelect)
+        rows.Scrollbar.gameObject.SetActive(true);
         Part("Alarm", ui.Values.transform, 28, false);
         ui.RelList = List("Relationships", panel.transform);
         ui.Actions = List("Actions", panel.transform);

@@ -65,3 +65,48 @@ public partial class A7CollaborationTests {
            typeof(ShareIconToolbar), typeof(ShareURL));
     }
 }
+
+public partial class A7CollaborationTests {
+    [Fact]
+    public void AUserAsksAnotherToBroadcastThenFollowsTheirPinsAndScrollingWithOverlaysHidden() {
+        PairOnSite((ann, bob) => {
+            PinnedUI annPins = A6AlarmsTests.PinsPanel(), bobPins = A6AlarmsTests.PinsPanel();  // each user's pins panel
+            ann.GetComponent<ShareAddPin>().PUI = annPins;
+            ShareAskBroadcast ask = ann.GetComponent<ShareAskBroadcast>();
+            ask.PopupList = ScenePanels.PopupList("Users", ann.transform);
+            GameObject overlay = Ui("Alarm Overlay", ann.transform);
+            ann.DisableObjects.Add(overlay);
+            GameObject pump = SiteAsset(3);
+            VEMouseUI.Interact(pump);  // the pump's panel is open (one world: on both screens)
+            Scrollbar bar = VEMouseUI.GetSelectedUI().GetComponentInChildren<Scrollbar>();
+
+            CollabConnection.Instance = ann;  // ann asks bob, picked from the list of users
+            ann.SendShare(ask);
+            Assert.Equal(new[] { "bob", "Cancel" }, ask.PopupList.Items);
+            ask.PopupList.GetComponentsInChildren<PopupMenuButton>().Single(b => b.Code == "bob").GetComponent<Button>().onClick.Invoke();
+            Assert.Equal(CollabConnection.GetServerUserIDFromName("bob"), ann.BroadcasterID);
+            var follow = new GameObject("Following").AddComponent<OverlayDisabler>();  // ann's view while following
+            Assert.False(overlay.activeSelf);
+
+            CollabConnection.Instance = bob;
+            Assert.True(Wait(() => Rows(bob.MessageTab).Count == 1));
+            bob.Texts();
+            Line(bob.MessageTab, "ann is asking for you to broadcast to them").GetComponent<MessageShareData>().AcceptShare();
+            Assert.True(bob.IsBroadcasting);
+            Assert.False(bob.MessageTab.activeSelf);
+
+            // bob pins the pump's temperature and scrolls the panel; ann's program (her own bar still at the top) follows
+            bobPins.AddTag(pump.GetComponents<SharedVariable>().Single(v => v.Name == "Temperature"));
+            var scroller = new GameObject("Scroll Sender").AddComponent<BroadcastScrollBar>();
+            scroller.Scroll = bar;
+            bar.value = 0.75f;
+            scroller.UpdateScrollBar();
+            bar.value = 0;
+            CollabConnection.Instance = ann;
+            Assert.True(Wait(() => annPins.GetList().Count == 1 && bar.value == 0.75f));
+            Assert.Same(bobPins.GetList()[0].Var, annPins.GetList()[0].Var);
+            follow.gameObject.SetActive(false);
+            Assert.True(overlay.activeSelf);
+        }, typeof(ShareAskBroadcast), typeof(ShareAddPin), typeof(ShareScrollSelect));
+    }
+}
