@@ -29,9 +29,15 @@ public partial class A7CollaborationTests {
 
     /// <summary>The collaboration panel of one user, with the share handlers given, pointed at the ARDI stand-in.</summary>
     internal static CollabConnection Panel(string user, ArdiStandIn web, params Type[] shares) {
+        return Panel(user, web, false, shares);
+    }
+
+    /// <summary>As above, linking over the chat websocket (UseWebSockets) or the Mumble-framed link.</summary>
+    static CollabConnection Panel(string user, ArdiStandIn web, bool webSockets, params Type[] shares) {
         var panel = Ui("Collaboration " + user, null);
         panel.SetActive(false);
         var cc = panel.AddComponent<CollabConnection>();
+        cc.UseWebSockets = webSockets;
         foreach (Type t in shares) panel.AddComponent(t);
         cc.Username = user;
         cc.ARDIServer = "127.0.0.1:" + web.WebPort;
@@ -79,10 +85,14 @@ public partial class A7CollaborationTests {
 
     /// <summary>The ARDI stand-in announcing the relay as service "collab", with one user setting stored.</summary>
     internal static ArdiStandIn Web(MumbleRelay relay) {
+        return Web(relay.Port);
+    }
+
+    static ArdiStandIn Web(int collabPort) {
         string folder = Path.Combine(Application.RootFolder, "ardi");
         Directory.CreateDirectory(Path.Combine(folder, "usersettings"));
         File.WriteAllLines(Path.Combine(folder, "usersettings", "ann.txt"), new[] { "Theme=dark" });
-        var web = new ArdiStandIn(folder, ArdiStandIn.FreePort()) { CollabPort = relay.Port };
+        var web = new ArdiStandIn(folder, ArdiStandIn.FreePort()) { CollabPort = collabPort };
         web.Start();
         // a panel enabled after the first takes the address from the scene's ARDIServer
         DataCore.GetCore().GetComponent<ARDIServer>().WebServerURL = "127.0.0.1:" + web.WebPort;

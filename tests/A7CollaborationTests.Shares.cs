@@ -3,9 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
+using CollabRelay;
 using Xunit;
 
-// CollabConnection's share handlers carried out on the receiving side, on the sample site as the program builds it.
+// CollabConnection's shares carried out on the receiving side and a broadcast asked for by its follower (on the sample
+// site as the program builds it), and the panel's link over the chat websocket (UseWebSockets).
 public partial class A7CollaborationTests {
     /// <summary>Accepts the chat's share lines in the order they came (as the user clicks each).</summary>
     static void AcceptAll(CollabConnection c) {
@@ -108,5 +110,41 @@ public partial class A7CollaborationTests {
             follow.gameObject.SetActive(false);
             Assert.True(overlay.activeSelf);
         }, typeof(ShareAskBroadcast), typeof(ShareAddPin), typeof(ShareScrollSelect));
+    }
+}
+
+public partial class A7CollaborationTests {
+    [Fact]
+    public void OverTheWebSocketLinkGroupsChatAndSharesGetThrough() {
+        Engine.Fresh();
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        using (var relay = new ChatRelay(System.Net.IPAddress.Loopback, 0)) {
+            ArdiServer.ArdiStandIn web = Web(relay.Port);
+            CollabConnection ann = Panel("ann", web, true, typeof(ShareJoinGroup)), bob = Panel("bob", web, true, typeof(ShareJoinGroup));
+            try {
+                Assert.True(Wait(() => Rows(ann.ChannelList).Count == 3 && Rows(bob.ChannelList).Count == 3));
+                Assert.Equal("General", Rows(bob.ChannelList)[0]);
+                CollabConnection.Instance = ann;  // ann's program: a new group, joined from its row
+                Assert.Equal(CollabConnection.GetServerUserIDFromName("ann"), CollabConnection.GetSessionID());
+                ann.gameObject.AddComponent<GroupHandler>().HandleGroupChange("Team");
+                Assert.True(Wait(() => Rows(ann.ChannelList).Contains("Team")));
+                Line(ann.ChannelList, "Team").transform.Find("JoinIcon").GetComponent<UICollabJoinGroup>().OnClick();
+                Assert.True(Wait(() => ann.ChannelName() == "Team"));
+                Line(ann.ChannelList, "bob").GetComponent<CollabContactUI>().ShareWithUser();  // asks bob (privately) to join
+                Line(ann.ShareList, "Ask To Join Group").GetComponent<UIShareAction>().OnClick();
+
+                CollabConnection.Instance = bob;
+                Assert.True(Wait(() => Rows(bob.MessageTab).Count == 1));
+                bob.Texts();
+                Line(bob.MessageTab, "ann would like you to join the Team group").GetComponent<MessageShareData>().AcceptShare();
+                Assert.True(Wait(() => BothInTeam(bob) && BothInTeam(ann)));
+                CollabConnection.Instance = ann;
+                ann.SendTextMessageToGroup("hello team");
+                Assert.True(Wait(() => Rows(bob.MessageTab).Count == 1));
+                Assert.Equal("ann: hello team", Rows(bob.MessageTab)[0]);
+                // the chat server hands ann her own share back: listed as hers (and carried out: she stays in Team)
+                Assert.Equal(new[] { "You would like you to join the Team group" }, Rows(ann.MessageTab));
+            } finally { Close(ann, bob); web.Stop(); }
+        }
     }
 }
