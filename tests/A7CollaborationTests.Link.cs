@@ -153,18 +153,27 @@ public partial class A7CollaborationTests {
     /// <summary>As Pair, on the sample site as the program builds it (assets 2 Tank 1, 3 Pump 1, 4 Forklift; levels
     /// Ground and Survey), its server announcing the relay.</summary>
     static void PairOnSite(Action<CollabConnection, CollabConnection> test, params Type[] shares) {
-        Engine.Fresh();
-        ArdiStandIn site = Engine.SampleSite();
+        ArdiStandIn site = BuildSite();
         using (var relay = new MumbleRelay(IPAddress.Loopback, 0, 0)) {
             try {
                 site.CollabPort = relay.Port;
-                Program.HandOnServer("127.0.0.1:" + site.WebPort);
-                EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
-                OptimisedEnvBuild builder = GameObject.Find("Environment").GetComponent<OptimisedEnvBuild>();
-                Assert.True(EngineLoop.RunUntil(() => { System.Threading.Thread.Sleep(1); return builder.LoadingComplete && builder.AllLoadingComplete; }, 3000));
                 Link(site, test, shares);
             } finally { site.Stop(); }
         }
+    }
+
+    /// <summary>The sample site served and built as the program builds it (the launcher hands the server on).</summary>
+    static ArdiStandIn BuildSite() {
+        Engine.Fresh();
+        ArdiStandIn site = Engine.SampleSite();
+        Program.HandOnServer("127.0.0.1:" + site.WebPort);
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        OptimisedEnvBuild builder = GameObject.Find("Environment").GetComponent<OptimisedEnvBuild>();
+        if (!EngineLoop.RunUntil(() => { System.Threading.Thread.Sleep(1); return builder.LoadingComplete && builder.AllLoadingComplete; }, 3000)) {
+            site.Stop();
+            Assert.Fail("the site was not built");
+        }
+        return site;
     }
 
     /// <summary>The group list shows ann and bob (in the order they came) under "Team", and nobody left in General.</summary>

@@ -66,9 +66,7 @@ public partial class A7CollaborationTests {
         }, typeof(ShareShowAsset), typeof(ShareAddPin), typeof(ShareLevels), typeof(ShareRunScript), typeof(ShareAddCamera),
            typeof(ShareIconToolbar), typeof(ShareURL));
     }
-}
 
-public partial class A7CollaborationTests {
     [Fact]
     public void AUserAsksAnotherToBroadcastThenFollowsTheirPinsAndScrollingWithOverlaysHidden() {
         PairOnSite((ann, bob) => {
@@ -111,9 +109,7 @@ public partial class A7CollaborationTests {
             Assert.True(overlay.activeSelf);
         }, typeof(ShareAskBroadcast), typeof(ShareAddPin), typeof(ShareScrollSelect));
     }
-}
 
-public partial class A7CollaborationTests {
     [Fact]
     public void OverTheWebSocketLinkGroupsChatAndSharesGetThrough() {
         Engine.Fresh();

@@ -206,4 +206,47 @@ public partial class A7CollaborationTests {
             EngineLoop.RunFrames(1);
         }
     }
+
+    [Fact]
+    public void ArccSharesAcceptedAreCarriedOutAndRoomScriptsRun() {
+        ArdiServer.ArdiStandIn site = BuildSite();
+        try {
+            using (var relay = new ArccRelay(IPAddress.Loopback, 5225)) {
+                GameObject core = DataCore.GetCore();
+                ARCRemoteControl remote = core.AddComponent<ARCRemoteControl>();
+                ARCCCollaboration bob = Arcc(core, "bob");  // bob's program: its service, share panel and AR view
+                Camera.main.gameObject.AddComponent<ARCCServerUI>();
+                IndustrialUI view = Camera.main.gameObject.AddComponent<IndustrialUI>();
+                ShowLocation locator = core.GetComponent<ShowLocation>();  // added by the location module; its art as the scene holds it
+                locator.TrackerParent = new GameObject("Floor");
+                locator.TrackerPrefab = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+                locator.FloorMaterial = locator.TargetMaterial = new Material(Shader.Find("Standard"));
+                Assert.True(Wait(() => bob.Connected && bob.Users.Count == 1));
+                ARCCCollaboration ann = Arcc(new GameObject("Ann"), "ann");
+                Assert.True(Wait(() => bob.Users.Count == 2));
+                ann.RoomCreate("Control");
+                Assert.True(Wait(() => bob.Rooms.Contains("Control")));
+                ann.RoomJoin("Control");
+                bob.RoomJoin("Control");
+                Assert.True(Wait(() => bob.RoomMembers.Count == 2));
+
+                ann.SendText("SHARE|bob|OBJSELECT|Pump 1");
+                Assert.True(Wait(() => bob.ShareRequests.Count == 1));
+                float w = Screen.width;
+                Click(new Rect(w / 2 - 190 + 252, 150, 116, 25));  // "Always": carried out, and ann's next shares unasked
+                Assert.Equal("Pump 1", view.GetSelection().GetComponent<Identity>().Name);
+                ann.SendText("SHARE|bob|LOCATION|1,2,3");
+                ann.SendText("SHARE|bob|STARTCAST|ann");  // bob subscribes to ann's view: her program broadcasts
+                ann.SendScript("<selectasset Target=\"Tank 1\" />");  // to the room
+                Assert.True(Wait(() => remote.Mode == ARCRemoteControl.ControlMode.Broadcasting && VEMouseUI.Instance.GetSelection() != null
+                    && locator.TrackerParent.transform.childCount == 1));
+                Assert.Empty(bob.ShareRequests);
+                Assert.Equal("Tank 1", VEMouseUI.Instance.GetSelection().GetComponent<Identity>().Name);
+                Assert.Equal(new Vector3(1, 2, 3), locator.TrackerParent.transform.GetChild(0).localPosition);
+                UnityEngine.Object.Destroy(ann.gameObject);
+                UnityEngine.Object.Destroy(bob);
+                EngineLoop.RunFrames(1);
+            }
+        } finally { site.Stop(); }
+    }
 }
