@@ -29,7 +29,8 @@ public partial class A7CollaborationTests {
             bob.GetComponent<ShareAddPin>().PUI = pins;
             bob.GetComponent<ShareLevels>().Levels = LevelUI.Instance;
             RoamingCameras roaming = Camera.main.GetComponent<RoamingCameras>();
-            bob.GetComponent<ShareAddCamera>().roaming = roaming;
+            bob.GetComponent<ShareAddCamera>().roaming = bob.GetComponent<ShareAttachSubCamera>().Roaming = roaming;
+            bob.GetComponent<ShareSendPinList>().PUI = pins;
             IconToolbar toolbar = UnityEngine.Object.FindObjectOfType<IconToolbar>();
             bob.GetComponent<ShareIconToolbar>().ICT = toolbar;
             GameObject strip = toolbar.ToggleVoxel.transform.parent.gameObject;
@@ -42,29 +43,33 @@ public partial class A7CollaborationTests {
                 CollabConnection.Instance = ann;
                 foreach (string share in new[] { "SHOWASSET^3", "ADDPIN^" + pump.name + ",Temperature", "TOGGLELEVEL^Ground",
                              "RUNSCRIPT^<addshape Shape=\"Cube\" Name=\"Crate\" Position=\"0,1,0\" />", "ADDCAMERA^1,2,3|0,0,0,1|Tank 1",
+                             "ATTACHSUBCAM^0,Forklift", "SENDPINLIST^Tank 1,Temperature,{0},2,2:3:measurement", "VISIONMODE^Running",
                              "TOGGLETOOLBAR^0", "URL^/dashboard" })
                     ann.SendTextMessageToGroup("SHARE^" + share);
                 CollabConnection.Instance = bob;
-                Assert.True(Wait(() => Rows(bob.MessageTab).Count == 7));
+                Assert.True(Wait(() => Rows(bob.MessageTab).Count == 10));
                 Assert.Equal(new[] { "ann would like to show you a specific asset", "ann wants to send you a new Pin",
                     "ann would like to share a level toggle", "ann is sending you a script: ", "ann would like to add a sub-camera",
+                    "ann would like to attach a sub-camera to another asset", "ann is asking to send you a list of pins",
+                    "ann would like to set your vision mode",
                     "ann would like to toggle the Icon Toolbar", "ann : /dashboard" }, Rows(bob.MessageTab));
                 Assert.Null(VEMouseUI.Instance.GetSelection());
                 bob.Texts();
                 AcceptAll(bob);
                 Assert.True(Wait(() => GameObject.Find("Crate") != null && VEMouseUI.Instance.GetSelection() == pump));
             } finally { Application.logMessageReceived -= log; }
-            Assert.Equal(new[] { "Temperature" }, pins.GetList().Select(p => p.Var.Name));
-            Assert.Same(pump, pins.GetList()[0].Var.gameObject);
+            Assert.Equal(new[] { pump, tank }, pins.GetList().Select(p => p.Var.gameObject));  // by name, and by live address
+            Assert.All(pins.GetList(), p => Assert.Equal("Temperature", p.Var.Name));
             Assert.Equal(LevelUI.LevelDetail.StateName.movingout, LevelUI.Instance.LevelDict.Single(l => l.Name == "Ground").State);
             Assert.Equal(LevelUI.LevelDetail.StateName.inpos, LevelUI.Instance.LevelDict.Single(l => l.Name == "Survey").State);
             Assert.Single(roaming.cameras);
-            Assert.Same(tank.transform, roaming.cameras[0].Cam.transform.parent);
+            Assert.Equal("Forklift", roaming.cameras[0].Cam.transform.parent.name);  // moved onto the Forklift
+            Assert.Equal("Running", DataCore.GetCore().GetComponent<DisplayModeBase>().ModeName);
             Assert.True(IconToolbar.GetOption("pip"));
             Assert.NotEqual(stripShown, strip.activeSelf);
             Assert.Equal("http://" + DataCore.GetCore().GetComponent<ARDIServer>().WebURL + "/dashboard", opened);
         }, typeof(ShareShowAsset), typeof(ShareAddPin), typeof(ShareLevels), typeof(ShareRunScript), typeof(ShareAddCamera),
-           typeof(ShareIconToolbar), typeof(ShareURL));
+           typeof(ShareAttachSubCamera), typeof(ShareSendPinList), typeof(ShareVisionMode), typeof(ShareIconToolbar), typeof(ShareURL));
     }
 
     [Fact]
