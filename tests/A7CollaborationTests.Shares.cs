@@ -73,7 +73,7 @@ public partial class A7CollaborationTests {
     }
 
     [Fact]
-    public void AUserAsksAnotherToBroadcastThenFollowsTheirPinsAndScrollingWithOverlaysHidden() {
+    public void AUserAsksAnotherToBroadcastThenFollowsTheirPinsScrollingAndSelectionWithOverlaysHidden() {
         PairOnSite((ann, bob) => {
             PinnedUI annPins = A6AlarmsTests.PinsPanel(), bobPins = A6AlarmsTests.PinsPanel();  // each user's pins panel
             ann.GetComponent<ShareAddPin>().PUI = annPins;
@@ -110,9 +110,15 @@ public partial class A7CollaborationTests {
             CollabConnection.Instance = ann;
             Assert.True(Wait(() => annPins.GetList().Count == 1 && bar.value == 0.75f));
             Assert.Same(bobPins.GetList()[0].Var, annPins.GetList()[0].Var);
+            CollabConnection.Instance = bob;  // bob picks the tank; ann's view (the panel closed) follows
+            GameObject tank = SiteAsset(2);
+            VEMouseUI.Interact(tank);
+            VEMouseUI.Instance.Deselect();
+            CollabConnection.Instance = ann;
+            Assert.True(Wait(() => VEMouseUI.Instance.GetSelection() == tank));
             follow.gameObject.SetActive(false);
             Assert.True(overlay.activeSelf);
-        }, typeof(ShareAskBroadcast), typeof(ShareAddPin), typeof(ShareScrollSelect));
+        }, typeof(ShareAskBroadcast), typeof(ShareAddPin), typeof(ShareScrollSelect), typeof(ShareSelectAsset));
     }
 
     [Fact]
