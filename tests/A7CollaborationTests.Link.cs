@@ -13,8 +13,10 @@ using Xunit;
 // the share handlers on the panel), in the Virtual Environment scene, finding the collaboration link through the
 // ARDI stand-in's /api/connect and talking to the Mumble-framed relay (stubs/CollabRelay).
 public partial class A7CollaborationTests {
-    /// <summary>A collaboration panel (the scene's builder) named for one user and pointed at the ARDI stand-in, switched on.</summary>
-    static CollabConnection Link(CollabConnection cc, string user, ArdiStandIn web) {
+    /// <summary>A collaboration panel (the scene's builder) named for one user and pointed at the ARDI stand-in, linking over
+    /// the chat websocket (UseWebSockets) or the Mumble-framed link, switched on.</summary>
+    static CollabConnection Link(CollabConnection cc, string user, ArdiStandIn web, bool webSockets = false) {
+        cc.UseWebSockets = webSockets;
         cc.Username = user;
         cc.ARDIServer = "127.0.0.1:" + web.WebPort;
         cc.gameObject.SetActive(true);
@@ -22,21 +24,30 @@ public partial class A7CollaborationTests {
     }
 
     /// <summary>The scene's collaboration panel (off until a server is named), as the program of the given user holds it.</summary>
-    internal static CollabConnection SceneLink(string user, ArdiStandIn web) {
-        return Link(GameObject.Find("Overlay Canvas").transform.Find("Collaboration").GetComponent<CollabConnection>(), user, web);
+    internal static CollabConnection SceneLink(string user, ArdiStandIn web, bool webSockets = false) {
+        return Link(GameObject.Find("Overlay Canvas").transform.Find("Collaboration").GetComponent<CollabConnection>(), user, web, webSockets);
     }
 
     /// <summary>Another user's program: a collaboration panel built as the scene builds it, with the share handlers given.</summary>
     internal static CollabConnection Panel(string user, ArdiStandIn web, params Type[] shares) {
-        return Link(ScenePanels.Collaboration("Collaboration " + user, null, shares), user, web);
+        return Panel(user, web, false, shares);
+    }
+
+    /// <summary>As above, linking over the chat websocket (UseWebSockets) or the Mumble-framed link.</summary>
+    static CollabConnection Panel(string user, ArdiStandIn web, bool webSockets, params Type[] shares) {
+        return Link(ScenePanels.Collaboration("Collaboration " + user, null, shares), user, web, webSockets);
     }
 
     /// <summary>The ARDI stand-in announcing the relay as service "collab", with one user setting stored.</summary>
     internal static ArdiStandIn Web(MumbleRelay relay) {
+        return Web(relay.Port);
+    }
+
+    static ArdiStandIn Web(int collabPort) {
         string folder = Path.Combine(Application.RootFolder, "ardi");
         Directory.CreateDirectory(Path.Combine(folder, "usersettings"));
         File.WriteAllLines(Path.Combine(folder, "usersettings", "ann.txt"), new[] { "Theme=dark" });
-        var web = new ArdiStandIn(folder, ArdiStandIn.FreePort()) { CollabPort = relay.Port };
+        var web = new ArdiStandIn(folder, ArdiStandIn.FreePort()) { CollabPort = collabPort };
         web.Start();
         // a panel enabled after the first takes the address from the scene's ARDIServer
         DataCore.GetCore().GetComponent<ARDIServer>().WebServerURL = "127.0.0.1:" + web.WebPort;
@@ -84,12 +95,41 @@ public partial class A7CollaborationTests {
         EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
         using (var relay = new MumbleRelay(IPAddress.Loopback, 0, 0)) {
             ArdiStandIn web = Web(relay);
-            try {
-                CollabConnection ann = SceneLink("ann", web), bob = Panel("bob", web, shares);
-                Assert.True(Wait(() => Rows(ann.ChannelList).Count == 3 && Rows(bob.ChannelList).Count == 3));
-                try { test(ann, bob); } finally { Close(ann, bob); }
-            } finally { web.Stop(); }
+            try { Pair(web, test, shares); } finally { web.Stop(); }
         }
+    }
+
+    /// <summary>ann's panel (the scene's) and bob's, both in the General group.</summary>
+    static void Pair(ArdiStandIn web, Action<CollabConnection, CollabConnection> test, Type[] shares) {
+        CollabConnection ann = SceneLink("ann", web), bob = Panel("bob", web, shares);
+        Assert.True(Wait(() => Rows(ann.ChannelList).Count == 3 && Rows(bob.ChannelList).Count == 3));
+        try { test(ann, bob); } finally { Close(ann, bob); }
+    }
+
+    /// <summary>As Pair, on the sample site as the program builds it (assets 2 Tank 1, 3 Pump 1, 4 Forklift; levels
+    /// Ground and Survey), its server announcing the relay.</summary>
+    static void PairOnSite(Action<CollabConnection, CollabConnection> test, params Type[] shares) {
+        using (var relay = new MumbleRelay(IPAddress.Loopback, 0, 0)) {
+            ArdiStandIn site = BuildSite(relay);
+            try { Pair(site, test, shares); } finally { site.Stop(); }
+        }
+    }
+
+    /// <summary>The sample site served and built as the program builds it (the launcher hands the server on, the scene
+    /// switches its collaboration panel on); with a relay, the server announces it and the panel is ann's.</summary>
+    static ArdiStandIn BuildSite(MumbleRelay relay = null) {
+        Engine.Fresh();
+        ArdiStandIn site = Engine.SampleSite();
+        Program.HandOnServer("127.0.0.1:" + site.WebPort);
+        if (relay != null) site.CollabPort = relay.Port;
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        if (relay != null) SceneLink("ann", site);  // named before the panel's first frame asks the server for the link
+        OptimisedEnvBuild builder = GameObject.Find("Environment").GetComponent<OptimisedEnvBuild>();
+        if (!EngineLoop.RunUntil(() => { System.Threading.Thread.Sleep(1); return builder.LoadingComplete && builder.AllLoadingComplete; }, 3000)) {
+            site.Stop();
+            Assert.Fail("the site was not built");
+        }
+        return site;
     }
 
     /// <summary>The group list shows ann and bob (in the order they came) under "Team", and nobody left in General.</summary>
