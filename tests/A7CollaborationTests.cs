@@ -17,9 +17,14 @@ public partial class A7CollaborationTests {
         public void Dispose() { Application.logMessageReceivedThreaded -= Add; }
     }
 
+    /// <summary>Whether done holds; a list that the clients' own threads change under the check reads as not yet.</summary>
+    static bool Holds(Func<bool> done) {
+        try { return done(); } catch (InvalidOperationException) { return false; }
+    }
+
     internal static bool Wait(Func<bool> done) {
         EngineLoop.RealTime = true;
-        return EngineLoop.RunUntil(done, 600);
+        return EngineLoop.RunUntil(() => Holds(done), 600);
     }
 
     [Fact]
@@ -40,8 +45,8 @@ public partial class A7CollaborationTests {
     }
 
     static bool Within(Func<bool> done) {
-        for (int i = 0; i < 500 && !done(); i++) System.Threading.Thread.Sleep(10);
-        return done();
+        for (int i = 0; i < 500 && !Holds(done); i++) System.Threading.Thread.Sleep(10);
+        return Holds(done);
     }
 
     [Fact]
