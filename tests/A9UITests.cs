@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using ArdiServer;
 using UnityEngine;
@@ -112,7 +111,7 @@ public class A9UITests {
         popup.EntryField = Child<InputField>(popupGo, "Entry");
         var anchor = Child<Button>(canvas, "Rename");
         popupGo.SetActive(false);
-        var got = new System.Collections.Generic.List<string>();
+        var got = new List<string>();
         popup.TextHandler = s => got.Add(s);
 
         popup.PopupAt(10, 0, PopupTextEntry.AppearOnSide.left, anchor.gameObject, "Rename asset", "New name");
