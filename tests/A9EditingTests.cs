@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using ArdiServer;
 using UnityEngine;
@@ -137,11 +136,22 @@ public class A9EditingTests {
         finally { server.Stop(); }
     }
 
+    /// <summary>The asset's row in the server's asset table, or null while the table is being rewritten.</summary>
+    static string[] SavedRow(ArdiStandIn server, int id) {
+        string[] cols = File.ReadAllLines(Path.Combine(server.Folder, "assets.csv")).FirstOrDefault(l => l.StartsWith(id + ","))?.Split(',');
+        return cols != null && cols.Length == 8 ? cols : null;
+    }
+
+    static Transform Base(int id) {
+        Transform t = Asset(id).transform;
+        while (t.parent != null && t.parent.parent != null) t = t.parent;
+        return t;
+    }
+
     /// <summary>The asset's position in the server's asset table, or null while the table is being rewritten.</summary>
     static Vector3? SavedPosition(ArdiStandIn server, int id) {
-        string row = File.ReadAllLines(Path.Combine(server.Folder, "assets.csv")).FirstOrDefault(l => l.StartsWith(id + ","));
-        string[] cols = row?.Split(',');
-        if (cols == null || cols.Length < 8) return null;
+        string[] cols = SavedRow(server, id);
+        if (cols == null) return null;
         float[] p = cols[4].Split(' ').Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
         return new Vector3(p[0], p[1], p[2]);
     }
@@ -155,8 +165,7 @@ public class A9EditingTests {
         try {
             StartScene(server);
             EditorMode editor = Camera.main.GetComponent<EditorMode>();
-            Transform pump = Asset(3).transform;
-            while (pump.parent != null && pump.parent.parent != null) pump = pump.parent;   // the asset's base object, which the editor moves
+            Transform pump = Base(3);   // the asset's base object, which the editor moves
             Camera.main.GetComponent<VEMouseUI>().Select(Asset(3), "Values", false);
             editor.SwitchToEditMode();
             Assert.Equal(EditorMode.EditingMode.Translate, editor.CurrentMode);
@@ -256,11 +265,7 @@ public class A9EditingTests {
             Assert.Equal("1.1", editor.ScalePanelX.text);
             Press(KeyCode.KeypadEnter);
             string[] row = null;
-            Assert.True(EngineLoop.RunUntil(() => {
-                Thread.Sleep(1);
-                row = File.ReadAllLines(Path.Combine(server.Folder, "assets.csv")).FirstOrDefault(l => l.StartsWith("3,"))?.Split(',');
-                return row != null && row.Length == 8 && row[6] != "1 1 1";
-            }, 2000));
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); row = SavedRow(server, 3); return row != null && row[6] != "1 1 1"; }, 2000));
             Assert.Equal(new[] { 1.1f, 1.1f, 1.08f }, row[6].Split(' ').Select(v => (float)System.Math.Round(float.Parse(v, System.Globalization.CultureInfo.InvariantCulture), 3)).ToArray());
         }
         finally { server.Stop(); }
@@ -398,17 +403,6 @@ public class A9EditingTests {
             Assert.NotEqual("", ardi.AuthCode);
         }
         finally { Application.logMessageReceived -= opened; server.Stop(); }
-    }
-
-    static string[] SavedRow(ArdiStandIn server, int id) {
-        string[] cols = File.ReadAllLines(Path.Combine(server.Folder, "assets.csv")).FirstOrDefault(l => l.StartsWith(id + ","))?.Split(',');
-        return cols != null && cols.Length == 8 ? cols : null;
-    }
-
-    static Transform Base(int id) {
-        Transform t = Asset(id).transform;
-        while (t.parent != null && t.parent.parent != null) t = t.parent;
-        return t;
     }
 
     // A9.4, rotate and copy: in rotate mode Ctrl + keypad 4 turns the selection a 45 degree step about the grid's axis,
