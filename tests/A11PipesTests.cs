@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using ArdiServer;
-using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -102,8 +102,7 @@ public class A11PipesTests {
     static GameObject Core() {
         Engine.Fresh();
         EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
-        GameObject core = DataCore.GetCore();
-        return core;
+        return DataCore.GetCore();
     }
 
     static SharedVariable Var(GameObject g, string name, string value) {
@@ -310,16 +309,9 @@ public class A11PipesTests {
 
     [Fact]
     public void PipeEditorPutsAHandleOnEachControlPointAndTheMovedPipeIsSavedToTheServer() {
-        string site = Path.Combine(Path.GetTempPath(), "ardi-" + Path.GetRandomFileName());
-        Directory.CreateDirectory(site);
-        var server = new ArdiStandIn(site, ArdiStandIn.FreePort());
-        server.Start();
+        ArdiStandIn server = Engine.SampleSite();
         try {
-            GameObject core = Core();
-            var ardi = core.GetComponent<ARDIServer>();   // the scene's link, pointed at the stand-in, never connected
-            ardi.Passive = true;
-            ardi.WebServerURL = "127.0.0.1:" + server.WebPort;
-            ardi.WebPortNumber = server.WebPort;
+            ARDIServer ardi = Engine.SceneLink(server);   // the scene's link, pointed at the stand-in, never connected
             ardi.ARDIRelationships.Add(new ARDIServer.Rel { Name = "Feeds", ID = 5 });
             GameObject pump = Asset("Pump", new Vector3(2, 0, 0));
             Identity id = pump.AddComponent<Identity>();
@@ -348,7 +340,7 @@ public class A11PipesTests {
 
             handles.Keys.ElementAt(1).transform.position = new Vector3(2, 3, 4);   // the bend's handle dragged up
             editor.SavePipe();
-            string saved = Path.Combine(site, "pipes", "7_5.txt");
+            string saved = Path.Combine(server.Folder, "pipes", "7_5.txt");
             Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return File.Exists(saved) && new FileInfo(saved).Length > 40; }, 5000));
             Assert.Equal(new[] { "a,7,0,1,0,0.5,-1,0", "c,0,1,2,3,4,0.25", "c,1,2,6,1,4,0.25" }, File.ReadAllLines(saved));
         }
@@ -363,7 +355,7 @@ public class A11PipesTests {
 
     [Fact]
     public void KeyCOffersTheSelectedAssetsConnectionPointsAndThePathEditorDrawsTheLinkWithSnapping() {
-        GameObject core = Core();
+        Core();
         GameObject pump = Block("Pump", 1), tank = Block("Tank", 2);
         tank.transform.position = new Vector3(6, 0, 4);
         var outlet = pump.AddComponent<ConnectionPoint>();
