@@ -926,7 +926,7 @@ public class A10ResponsesTests {
         var server = new ArdiServer.ArdiStandIn(folder, ArdiServer.ArdiStandIn.FreePort());
         server.Start();
         try {
-            var ardi = Engine.SceneLink(server);   // the site's server, never connected (no licence asked)
+            Engine.SceneLink(server);   // the site's server, never connected (no licence asked)
             GameObject core = DataCore.GetCore();
             var display = core.GetComponent<PropertyDisplay>();
             display.Digitals.Add(new PropertyDisplay.Digital { ID = 3, RingMode = 1 });   // as the site's configuration gives a STATUS property
