@@ -284,8 +284,7 @@ public static class Scenes {
         roaming.UpDownCanvas.AddComponent<SimpleFaceCamera>();
         SortButtons sorter = roaming.UpDownCanvas.AddComponent<SortButtons>();
         sorter.Roaming = roaming;
-        GameObject sortPanel = new GameObject("Panel");
-        sortPanel.AddComponent<RectTransform>().SetParent(roaming.UpDownCanvas.transform, false);
+        GameObject sortPanel = UiPart<RectTransform>("Panel", roaming.UpDownCanvas.transform).gameObject;
         sorter.UpButton = SortButton("Up", sortPanel);
         sorter.DownButton = SortButton("Down", sortPanel);
         sorter.BindButton = SortButton("Follow", sortPanel);
@@ -665,11 +664,9 @@ public static class Scenes {
     }
 
     static GameObject SortButton(string name, GameObject panel) {
-        GameObject g = new GameObject(name);
-        g.AddComponent<RectTransform>().SetParent(panel.transform, false);
-        g.AddComponent<UnityEngine.UI.Button>();
-        new GameObject("Text").AddComponent<UnityEngine.UI.Text>().transform.SetParent(g.transform, false);
-        return g;
+        Button button = UiPart<Button>(name, panel.transform);
+        UiPart<Text>("Text", button.transform);
+        return button.gameObject;
     }
 
     /// <summary>The Igloo camera rig prefabs that IglooCameraCreator instantiates by type: the rig with its stereo
