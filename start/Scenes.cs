@@ -271,7 +271,7 @@ public static class Scenes {
         views.LockedHalo.AddComponent<Animator>();
         views.SelectedObject = Prepare("Selected Object").AddComponent<UnityEngine.UI.Button>();
         views.LockButton = Prepare("Lock Button").AddComponent<UnityEngine.UI.Button>();
-        new GameObject("Text").AddComponent<UnityEngine.UI.Text>().transform.SetParent(views.LockButton.transform);
+        UiPart<Text>("Text", views.LockButton.transform);
         orbit.PerspUI = views;
         camera.AddComponent<ControlledBy>().Obj = perspective;
         // Picture-in-picture sub-cameras (static Instance) on the main camera: each gets the camera's sky and a clone
@@ -409,13 +409,9 @@ public static class Scenes {
         vision.Search = Prepare("Search").AddComponent<UnityEngine.UI.InputField>();
         vision.NormalToggle = Prepare("Normal Toggle").AddComponent<UnityEngine.UI.Image>();
         vision.StyleSegment = Prepare("Style Segment");
-        GameObject modeView = new GameObject("Mode View");   // the panel's scrolled mode list, shown with the panel
-        modeView.transform.SetParent(visionPanel.transform, false);
-        modeView.AddComponent<UnityEngine.UI.ScrollRect>();
-        GameObject modeContent = new GameObject("Mode List");
-        modeContent.AddComponent<RectTransform>().SetParent(modeView.transform, false);
+        Transform modeContent = UiPart<RectTransform>("Mode List", UiPart<ScrollRect>("Mode View", visionPanel.transform).transform);   // the panel's scrolled mode list, shown with the panel
         vision.VMButton = Prepare("VM Button");
-        vision.VMButton.AddComponent<RectTransform>().SetParent(modeContent.transform, false);
+        vision.VMButton.AddComponent<RectTransform>().SetParent(modeContent, false);
         ScenePanels.ModeButton(vision.VMButton, vision);   // the row's Name and Toggle, a click activating its UIVMButton
         // The icon toolbar (static Instance) switches the data-change monitor on DataCore, which is off until asked.
         ChangeOverlay changes = core.AddComponent<ChangeOverlay>();
