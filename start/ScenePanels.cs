@@ -1,5 +1,7 @@
 // UI panels of the "Virtual Environment" scene, built in code with the names and parts that their scripts look up
-// (the scene's prefab layout): the selected-asset panel that VEMouseUI clones (NewUIMode) and the popup list menu.
+// (the scene's prefab layout): the selected-asset panel that VEMouseUI clones (NewUIMode), the popup menus, the side
+// panels (search, filters, play list, settings, pins), the questionnaire, the toolbar strip, the level buttons, the
+// notices, the voxel editor, the script captions and the collaboration panel.
 using UnityEngine;
 using UnityEngine.UI;
 
