@@ -145,6 +145,7 @@ namespace ArdiServer {
             string kv = p == null ? null : p[3].Split(';').FirstOrDefault(a => a.StartsWith(key + "="));
             return kv == null ? "" : kv.Substring(key.Length + 1);
         }
+        string Places(string id) { string p = PropAttr(id, "places"); return p == "" ? "2" : p; }
         string User(Request q) { string u; return q["apicode"] != null && authCodes.TryGetValue(q["apicode"], out u) ? u : "guest"; }
 
         // ---------- HTTP ----------
@@ -282,14 +283,16 @@ namespace ArdiServer {
                 signIns.Remove(q["code"]);
                 return Issue(signedIn);
             }
-            var user = Rows("users.csv").FirstOrDefault(r => r[0] == q["username"] && r[1] == q["password"]);
+            var user = SignedUser(q);
             if (user == null) return Response.Text("<auth><error>Invalid username or password</error></auth>");
             return Issue(user);
         }
 
+        string[] SignedUser(Request q) { return Rows("users.csv").FirstOrDefault(r => r[0] == q["username"] && r[1] == q["password"]); }
+
         Response SignInPage(Request q) {
             if (q["code"] == null || !signIns.ContainsKey(q["code"])) return Response.NotFound();
-            var user = Rows("users.csv").FirstOrDefault(r => r[0] == q["username"] && r[1] == q["password"]);
+            var user = SignedUser(q);
             if (user == null) return new Response { Status = 403, ContentType = "text/html", Body = Encoding.UTF8.GetBytes("<html><body>Invalid username or password</body></html>") };
             signIns[q["code"]] = user;
             return Response.Text("<html><body>Signed in as " + X(user[0]) + " - you may return to the application</body></html>", "text/html");
@@ -404,7 +407,7 @@ namespace ArdiServer {
                     // STATUS: the labels of states 0 and 1 (the property's zero/one), which the client formats as |0=off|1=on
                     if (type == "STATUS") sb.Append(" off=\"" + X(PropAttr(v[1], "zero")) + "\" on=\"" + X(PropAttr(v[1], "one")) + "\"");
                     // MEASUREMENT: decimal places (the property's places, else 2), which the client's format needs
-                    if (type == "MEASUREMENT") sb.Append(" places=\"" + X(PropAttr(v[1], "places") == "" ? "2" : PropAttr(v[1], "places")) + "\"");
+                    if (type == "MEASUREMENT") sb.Append(" places=\"" + X(Places(v[1])) + "\"");
                     sb.Append("/>");
                 }
                 // behaviours.csv: asset,name,attributes (k=v;k=v)
@@ -507,7 +510,7 @@ namespace ArdiServer {
                     string cur;
                     live.TryGetValue(v[0] + ":" + v[1] + ":" + v[2], out cur);
                     sb.Append("<value id=\"" + v[1] + "\" measurement=\"@" + X(v[2] + ":" + v[0] + ":" + v[1] + ":" + cur) + "\" min=\"" + v[4] + "\" max=\"" + v[5]
-                        + "\" places=\"" + X(PropAttr(v[1], "places") == "" ? "2" : PropAttr(v[1], "places")) + "\" units=\"" + X(v[3]) + "\"/>");
+                        + "\" places=\"" + X(Places(v[1])) + "\" units=\"" + X(v[3]) + "\"/>");
                 }
                 sb.Append("</asset>");
             }
@@ -657,8 +660,7 @@ namespace ArdiServer {
             var rows = Rows("behaviours.csv");
             rows.RemoveAll(r => r[0] == to);
             rows.AddRange(rows.Where(r => r[0] == from).Select(r => new[] { to, r[1], r[2] }).ToList());
-            if (!File.Exists(PathOf("behaviours.csv"))) File.WriteAllText(PathOf("behaviours.csv"), "asset,name,attributes\n");
-            WriteRows("behaviours.csv", rows);
+            WriteBehaviours(rows);
             return Response.Text("<result>behaviours copied</result>");
         }
 
@@ -724,6 +726,11 @@ namespace ArdiServer {
             return Response.Text(sb + "</behaviours></vemodel>");
         }
 
+        void WriteBehaviours(List<string[]> rows) {
+            if (!File.Exists(PathOf("behaviours.csv"))) File.WriteAllText(PathOf("behaviours.csv"), "asset,name,attributes\n");
+            WriteRows("behaviours.csv", rows);
+        }
+
         // POST vemodeldetails: the bindings are kept in modeldetails/{id}.xml; the behaviours of the whole model (no
         // "appliesto") become the asset's rows of behaviours.csv, so the environment shows them.
         Response SaveModelDetails(string id, string content) {
@@ -735,8 +742,7 @@ namespace ArdiServer {
             foreach (System.Xml.XmlNode b in doc.GetElementsByTagName("behaviours").Cast<System.Xml.XmlNode>().SelectMany(n => n.ChildNodes.Cast<System.Xml.XmlNode>()))
                 if (b is System.Xml.XmlElement e && !e.HasAttribute("appliesto"))
                     rows.Add(new[] { id, e.Name.StartsWith("Dynamic") ? e.Name.Substring(7) : e.Name, string.Join(";", e.Attributes.Cast<System.Xml.XmlAttribute>().Select(x => x.Name + "=" + x.Value)) });
-            if (!File.Exists(PathOf("behaviours.csv"))) File.WriteAllText(PathOf("behaviours.csv"), "asset,name,attributes\n");
-            WriteRows("behaviours.csv", rows);
+            WriteBehaviours(rows);
             Directory.CreateDirectory(PathOf("modeldetails"));
             File.WriteAllText(PathOf("modeldetails/" + id + ".xml"), content);
             return Response.Text("<result>model details of " + X(id) + " saved</result>");
