@@ -8,7 +8,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 
 namespace CollabRelay {
     public class ArccRelay : TcpRelay, IDisposable {
@@ -26,7 +25,6 @@ namespace CollabRelay {
         readonly List<string> rooms = new List<string>();
         readonly object gate = new object();
         int nextId = 1;
-
 
         public ArccRelay(IPAddress address, int port) : base(address, port) {
             Listen("ARCC relay");

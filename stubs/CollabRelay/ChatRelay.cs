@@ -11,7 +11,6 @@ using System.Security;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
 
 namespace CollabRelay {
     public class ChatRelay : TcpRelay, IDisposable {
@@ -27,7 +26,6 @@ namespace CollabRelay {
         readonly SortedDictionary<int, string> channels = new SortedDictionary<int, string>();
         readonly object gate = new object();
         int nextId = 1, nextChannel = 1;
-
 
         public ChatRelay(IPAddress address, int port) : base(address, port) {
             Listen("chat relay");
