@@ -86,7 +86,7 @@ namespace ArdiServer {
                         int colon = line.IndexOf(':');
                         if (colon > 0) headers[line.Substring(0, colon).Trim()] = line.Substring(colon + 1).Trim();
                     }
-                    // The path ends at the first '?' or '&'.
+                    // The path ends at the first '?' or '&' (the client sends e.g. /api/getuserpersistent&camera=true?apicode=X).
                     string target = first[1];
                     int cut = target.IndexOfAny(new[] { '?', '&' });
                     req.Path = cut < 0 ? target : target.Substring(0, cut);

@@ -353,7 +353,7 @@ public class ARDIServer : MonoBehaviour {
 	
 	IEnumerator GetPersistentData()
 	{
-		string Addr = Sign(GetProtocol() + "://" + WebURL + "/api/getuserpersistent"+"?camera=true");
+		string Addr = Sign(GetProtocol() + "://" + WebURL + "/api/getuserpersistent"+"&camera=true");
 		
 		Debug.LogWarning("Requesting Persistent Data- " + WebURL);
 		
