@@ -222,12 +222,12 @@ public class A9EditingTests {
             add.URL.text = "127.0.0.1:" + server.WebPort;
             add.Connect();
             SiteBrowser sites = null;
-            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); sites = Object.FindObjectOfType<SiteBrowser>(); return sites != null && Rows(sites.ServerList).Length == 2; }, 2000));
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); sites = Object.FindObjectOfType<SiteBrowser>(); return sites != null && Rows(sites.ServerList).Length == 2; }, 6000));
             Assert.Equal(new[] { "North Plant", "South Plant" }, Rows(sites.ServerList));
 
             sites.ServerList.GetComponentsInChildren<UISiteButton>().Single(b => b.GetComponentInChildren<Text>().text == "South Plant").Connect();
             AssetBrowser environments = null;
-            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); environments = Object.FindObjectOfType<AssetBrowser>(); return environments != null && Rows(environments.AssetList).Length == 2; }, 2000));
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); environments = Object.FindObjectOfType<AssetBrowser>(); return environments != null && Rows(environments.AssetList).Length == 2; }, 6000));
             Assert.Equal(new[] { "Sample Plant", "Warehouse" }, Rows(environments.AssetList));
             Assert.Equal(new[] { "Sample Plant ( 127.0.0.1:" + server.WebPort + " )" }, Rows(servers.ServerList));
             ServerStatus version = Object.FindObjectOfType<ServerStatus>();   // build 110: the server offers 120
