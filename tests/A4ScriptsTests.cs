@@ -24,7 +24,6 @@ public class A4ScriptsTests {
         return g.AddComponent<T>();
     }
 
-    /// <summary>The choice popup: headings, image, panel, and a scrolling list with its button template.</summary>
     static GameObject Asset(string name) {
         GameObject g = GameObject.CreatePrimitive(PrimitiveType.Cube);
         g.name = name;
