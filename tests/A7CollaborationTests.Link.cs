@@ -28,12 +28,8 @@ public partial class A7CollaborationTests {
         return Link(GameObject.Find("Overlay Canvas").transform.Find("Collaboration").GetComponent<CollabConnection>(), user, web, webSockets);
     }
 
-    /// <summary>Another user's program: a collaboration panel built as the scene builds it, with the share handlers given.</summary>
-    internal static CollabConnection Panel(string user, ArdiStandIn web, params Type[] shares) {
-        return Panel(user, web, false, shares);
-    }
-
-    /// <summary>As above, linking over the chat websocket (UseWebSockets) or the Mumble-framed link.</summary>
+    /// <summary>Another user's program: a collaboration panel built as the scene builds it, with the share handlers given,
+    /// linking over the chat websocket (UseWebSockets) or the Mumble-framed link.</summary>
     static CollabConnection Panel(string user, ArdiStandIn web, bool webSockets, params Type[] shares) {
         return Link(ScenePanels.Collaboration("Collaboration " + user, null, shares), user, web, webSockets);
     }
@@ -54,10 +50,14 @@ public partial class A7CollaborationTests {
         return web;
     }
 
-    static List<string> Rows(GameObject list) {
+    /// <summary>The rows shown in a panel's list (group list, chat window, share menu).</summary>
+    static IEnumerable<GameObject> Shown(GameObject list) {
         Transform content = list.transform.GetChild(0);
-        return Enumerable.Range(0, content.childCount).Select(i => content.GetChild(i).gameObject)
-            .Where(g => g.activeSelf).Select(g => g.GetComponentInChildren<Text>(true).text).ToList();
+        return Enumerable.Range(0, content.childCount).Select(i => content.GetChild(i).gameObject).Where(g => g.activeSelf);
+    }
+
+    static List<string> Rows(GameObject list) {
+        return Shown(list).Select(g => g.GetComponentInChildren<Text>(true).text).ToList();
     }
 
     internal static void Close(params CollabConnection[] panels) {
@@ -84,9 +84,7 @@ public partial class A7CollaborationTests {
 
     /// <summary>A row of a panel's group list or chat window, by its text.</summary>
     static GameObject Line(GameObject list, string text) {
-        Transform content = list.transform.GetChild(0);
-        return Enumerable.Range(0, content.childCount).Select(i => content.GetChild(i).gameObject)
-            .First(g => g.activeSelf && g.GetComponentInChildren<Text>(true).text == text);
+        return Shown(list).First(g => g.GetComponentInChildren<Text>(true).text == text);
     }
 
     /// <summary>ann's program (the scene's panel, with all its share handlers) and bob's (a panel with the handlers given).</summary>
@@ -101,7 +99,7 @@ public partial class A7CollaborationTests {
 
     /// <summary>ann's panel (the scene's) and bob's, both in the General group.</summary>
     static void Pair(ArdiStandIn web, Action<CollabConnection, CollabConnection> test, Type[] shares) {
-        CollabConnection ann = SceneLink("ann", web), bob = Panel("bob", web, shares);
+        CollabConnection ann = SceneLink("ann", web), bob = Panel("bob", web, false, shares);
         Assert.True(Wait(() => Rows(ann.ChannelList).Count == 3 && Rows(bob.ChannelList).Count == 3));
         try { test(ann, bob); } finally { Close(ann, bob); }
     }

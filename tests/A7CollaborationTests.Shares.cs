@@ -9,9 +9,7 @@ using Xunit;
 public partial class A7CollaborationTests {
     /// <summary>Accepts the chat's share lines in the order they came (as the user clicks each).</summary>
     static void AcceptAll(CollabConnection c) {
-        Transform content = c.MessageTab.transform.GetChild(0);
-        foreach (MessageShareData line in Enumerable.Range(0, content.childCount).Select(i => content.GetChild(i).GetComponent<MessageShareData>())
-                     .Where(m => m != null && m.gameObject.activeSelf).ToList())
+        foreach (MessageShareData line in Shown(c.MessageTab).Select(g => g.GetComponent<MessageShareData>()).Where(m => m != null).ToList())
             line.AcceptShare();
     }
 
