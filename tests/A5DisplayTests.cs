@@ -362,7 +362,7 @@ public class A5DisplayTests {
         var server = new ArdiServer.ArdiStandIn(folder, ArdiServer.ArdiStandIn.FreePort());
         server.Start();
         try {
-            ARDIServer ardi = Engine.SceneLink(server);   // pointed at the stand-in, never connected
+            Engine.SceneLink(server);   // pointed at the stand-in, never connected
             DisplayModeBase dmb = DataCore.GetCore().GetComponent<DisplayModeBase>();
             dmb.DisplayModes = new[] { new DisplayModeInfo { Name = "Temperature", AdditionalData = true, DefaultRange = new Vector2(0, 10) } };
             GameObject scan = PLYImport.ImportPLYFile("ply\nformat ascii 1.0\nelement vertex 3\nproperty float x\nproperty float y\nproperty float z\n" +
@@ -395,12 +395,7 @@ public class A5DisplayTests {
         var server = new ArdiServer.ArdiStandIn(folder, ArdiServer.ArdiStandIn.FreePort());
         server.Start();
         try {
-            Engine.Fresh(0.1f);
-            EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
-            ARDIServer ardi = DataCore.GetCore().GetComponent<ARDIServer>();   // pointed at the stand-in, never connected
-            ardi.Passive = true;
-            ardi.WebServerURL = "127.0.0.1:" + server.WebPort;
-            ardi.WebPortNumber = server.WebPort;
+            Engine.SceneLink(server);   // pointed at the stand-in, never connected
 
             GameObject forklift = new GameObject("Forklift");
             forklift.SetActive(false);
