@@ -5,7 +5,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-public static class ScenePanels {
+public static partial class ScenePanels {
     static GameObject Part(string name, Transform parent, float height = 28, bool active = true) {
         GameObject g = new GameObject(name, typeof(RectTransform));
         g.transform.SetParent(parent, false);

@@ -5,7 +5,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-public static class Scenes {
+public static partial class Scenes {
     public const string VirtualEnvironment = "Virtual Environment";
 
     /// <summary>The navigator's first page: pick a server, a site and an environment (no scene of the code loads it by name).</summary>

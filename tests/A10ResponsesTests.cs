@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-public class A10ResponsesTests {
+public partial class A10ResponsesTests {
     static GameObject Part(string name, Vector3 at, Transform parent = null) {
         var g = new GameObject(name);
         if (parent != null) g.transform.SetParent(parent, false);

@@ -6,7 +6,7 @@ using ArdiServer;
 using UnityEngine;
 using Xunit;
 
-public class A11PipesTests {
+public partial class A11PipesTests {
     static GameObject Asset(string name, Vector3 at) {
         var g = new GameObject(name);
         g.transform.position = at;

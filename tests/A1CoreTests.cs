@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-public class A1CoreTests {
+public partial class A1CoreTests {
     class Action : EscapableAction {
         public readonly List<string> Log;
         public readonly string Name;

@@ -6,7 +6,7 @@ using ArdiServer;
 using UnityEngine;
 using Xunit;
 
-public class A2EnvironmentTests {
+public partial class A2EnvironmentTests {
     static int Triangles(GameObject G) {
         return G.GetComponentsInChildren<MeshFilter>().Sum(f => f.sharedMesh.triangles.Length / 3);
     }

@@ -8,7 +8,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-public class A3LiveDataTests {
+public partial class A3LiveDataTests {
     /// <summary>A stand-in ARDI server on a free loopback port, serving a data folder written here from name/content pairs.</summary>
     static ArdiStandIn Server(int discoveryPort, params string[] files) {
         string folder = Path.Combine(Path.GetTempPath(), "ardi-" + Path.GetRandomFileName());

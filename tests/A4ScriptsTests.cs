@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-public class A4ScriptsTests {
+public partial class A4ScriptsTests {
     /// <summary>The caption panel of the scene, on DataCore, where the steps find it.</summary>
     static ScriptSystemNewUI ScriptPanel() {
         Engine.Fresh();

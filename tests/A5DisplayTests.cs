@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-public class A5DisplayTests {
+public partial class A5DisplayTests {
     // A5.10: a vision effect scales its object while applied and puts it back; a texture slide scrolls over the frames.
     [Fact]
     public void VisionEffectsApplyRevertAndSlide() {

@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-public class A9EditingTests {
+public partial class A9EditingTests {
     /// <summary>The program's scene, handed the stand-in's address as the start does; waits until the sample's assets are built.</summary>
     static ARDIServer StartScene(ArdiStandIn server) {
         Program.HandOnServer("127.0.0.1:" + server.WebPort);

@@ -9,7 +9,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-public class A9UITests {
+public partial class A9UITests {
     static RectTransform Row(Transform parent, string name, float height, bool active) {
         var go = new GameObject(name, typeof(RectTransform));
         go.transform.SetParent(parent);

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-public class CoreTests {
+public partial class CoreTests {
     [Fact]
     public void TimersRiseAndFallOverFramesAndTimerSetHoldsThemByName() {
         Engine.Fresh(0.1f);

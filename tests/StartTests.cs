@@ -7,7 +7,7 @@ using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-public class StartTests {
+public partial class StartTests {
     class Recorder : MonoBehaviour {
         public static readonly List<string> Calls = new List<string>();
         public int QuitAtFrame = -1;
