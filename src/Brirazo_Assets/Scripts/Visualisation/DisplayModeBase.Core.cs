@@ -686,6 +686,7 @@ public partial class DisplayModeBase : MonoBehaviour, EscapableAction {
                 GetRegion(G.transform);
                 foreach (VisionModeEffect E in G.GetComponents<VisionModeEffect>())
                 {
+                    if (AppliedEffects.Contains(E)) continue;   // an asset with several properties is listed once per property
                     E.Apply();
                     AppliedEffects.Add(E);
                 }
