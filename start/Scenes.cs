@@ -205,6 +205,8 @@ public static partial class Scenes {
         OrbitalCamera orbit = rig.AddComponent<OrbitalCamera>();
         orbit.FlightReticle = Prepare("Flight Reticle").AddComponent<UnityEngine.UI.Image>();
         orbit.FocusUI = Prepare("Focus UI");
+        orbit.ObjectHeading = UiPart<Text>("Heading", orbit.FocusUI.transform);   // the name and hint of the asset under the mouse
+        orbit.ObjectContent = UiPart<Text>("Content", orbit.FocusUI.transform);
         camera.transform.SetParent(rig.transform);
         // The rig stands in a "Player" object, beside the site grid that ShowGrid (an XML behaviour) looks for there.
         GameObject player = Prepare("Player");
