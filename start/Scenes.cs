@@ -205,6 +205,7 @@ public static partial class Scenes {
         OrbitalCamera orbit = rig.AddComponent<OrbitalCamera>();
         orbit.FlightReticle = Prepare("Flight Reticle").AddComponent<UnityEngine.UI.Image>();
         orbit.FocusUI = Prepare("Focus UI");
+        ScenePanels.FocusHint(orbit);   // the hovered asset's name and the focus hint
         camera.transform.SetParent(rig.transform);
         // The rig stands in a "Player" object, beside the site grid that ShowGrid (an XML behaviour) looks for there.
         GameObject player = Prepare("Player");

@@ -1,0 +1,21 @@
+// Area A8: the orbit camera names the asset under the pointer in the scene's focus hint.
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public partial class A8CamerasTests {
+    [Fact]
+    public void OrbitCameraNamesTheHoveredAssetInTheScenesFocusHint() {
+        GameObject camera = Start();
+        EngineLoop.RunFrames(1);
+        Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
+        Ray ray = camera.GetComponent<Camera>().ScreenPointToRay(Input.mousePosition);
+        Asset("Pump", 7, ray.GetPoint(10f));
+        EngineLoop.RunFrames(2);
+
+        OrbitalCamera orbit = camera.transform.parent.GetComponent<OrbitalCamera>();
+        Assert.True(orbit.FocusUI.activeSelf);
+        Assert.Equal("Pump", orbit.FocusUI.transform.Find("Heading").GetComponent<Text>().text);
+        Assert.Equal("Double Click to focus on this asset.", orbit.FocusUI.transform.Find("Content").GetComponent<Text>().text);
+    }
+}
