@@ -169,11 +169,6 @@ public partial class A11PipesTests {
         ardi.ARDIRelationships.Add(new ARDIServer.Rel { Name = "Feeds", ID = 1 });
         var vis = core.GetComponent<RelationshipVis>();
         vis.Links = new List<GameObject>();
-        vis.Sidebar = Asset("Sidebar", Vector3.zero);
-        vis.RelList = Asset("RelList", Vector3.zero).AddComponent<RelationshipList>();
-        vis.RelList.ButtonTemplate = Asset("Button", Vector3.zero);
-        vis.RelList.ButtonTemplate.transform.SetParent(vis.RelList.transform);
-        vis.RelList.ButtonTemplate.AddComponent<UnityEngine.UI.Button>();
         core.SetActive(true);
         GameObject pump = Asset("Pump", Vector3.zero), tank = Asset("Tank", new Vector3(6, 0, 0));
         RelatedTo.DefineRelationship("Feeds", pump, tank);
@@ -185,7 +180,8 @@ public partial class A11PipesTests {
         GameObject link = vis.Links.Single();
         Assert.Equal("Feeds Link", link.name);
         Assert.True(link.GetComponent<MeshFilter>().sharedMesh.bounds.size.x > 4f);
-        Assert.NotNull(vis.RelList.transform.Find("Feeds"));
+        Transform row = vis.RelList.ButtonTemplate.transform.parent.Find("Feeds");
+        Assert.Equal("Feeds", row.GetComponentInChildren<UnityEngine.UI.Text>().text);
         Assert.False(vis.Sidebar.activeSelf);
 
         Escapable.Escape();
