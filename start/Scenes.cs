@@ -380,7 +380,7 @@ public static partial class Scenes {
         GameObject featureControls = Prepare("Feature Controls");
         builder.LevelControl.transform.SetParent(featureControls.transform);
         LevelUI levels = builder.LevelControl.AddComponent<LevelUI>();
-        levels.PanelButton = Prepare("Level Panel Button");
+        ScenePanels.LevelPanelButton(levels, overlay);   // the button that opens the level list
         Prepare("Level Panel").transform.SetParent(builder.LevelControl.transform);
         ScenePanels.LevelButtons(levels);   // the solo/mute button templates of the level list
         levels.VVE = ScenePanels.VoxelEditor(overlay);   // the voxel editor a shift-click on a voxel level opens

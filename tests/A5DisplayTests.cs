@@ -447,7 +447,7 @@ public partial class A5DisplayTests {
         Assert.Equal("Voxels/Density", DataCore.GetCore().GetComponent<DisplayModeBase>().UI.OtherModes.Select(m => m.Folder + "/" + m.Name).Single());   // the site's modes already hold Material
 
         scan.AddComponent<AddAssetToLevel>().AddToLevel("Scan", LevelUI.Instance.gameObject);
-        LevelUI.Instance.OpenUI();   // the level list, as its panel button opens it
+        LevelUI.Instance.PanelButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();   // the level list, opened by its panel button
         Input.SetKey(KeyCode.LeftShift, true);   // a shift-click on the scan's level opens the scene's voxel editor on it
         LevelUI.Instance.LevelDict.Single(l => l.Name == "Scan").SoloButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         Input.SetKey(KeyCode.LeftShift, false);
