@@ -423,8 +423,10 @@ public partial class A9UITests {
         Engine.Fresh(0.1f);
         EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
         EngineLoop.Step();
-        OptionsPage page = ToggleSet.Instance.GetComponentInChildren<OptionsPage>(true);
-        page.gameObject.SetActive(true);   // the settings page opened
+        ServerBrowser servers = DataCore.GetCore().GetComponent<ARDIServer>().Browser;
+        servers.transform.Find("Settings").GetComponent<Button>().onClick.Invoke();   // the settings page opened by its button
+        OptionsPage page = servers.ConfigWindow;
+        Assert.True(page.gameObject.activeInHierarchy);
         EngineLoop.Step();
         Assert.Equal(Screen.width + "x" + Screen.height + " (16:9)", page.ResolutionList.options[page.ResolutionList.value].text);
 
