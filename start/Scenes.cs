@@ -354,6 +354,7 @@ public static partial class Scenes {
         core.AddComponent<PropertyFlowManager>();
         core.AddComponent<PropertyDisplay>().Overlay = pointers;
         ScenePanels.ScriptCaptions(core.AddComponent<ScriptSystemNewUI>(), overlay);
+        ScenePanels.ScriptButtons(core.GetComponent<ScriptSystemNewUI>(), overlay);   // Next, Cancel and the popup confirming a cancel
         core.AddComponent<ScriptQueue>();   // scripts queued from other threads, the tutorial and shares run here (static Instance)
         core.AddComponent<CameraSystem>().ConnectString = "";
         core.AddComponent<AdvancedLOD>();

@@ -68,7 +68,7 @@ public partial class A4ScriptsTests {
         Assert.Equal("Continue?", ui.Caption.text);
         Assert.True(ui.Next.activeSelf);
 
-        ui.NextButtonPressed();
+        ui.Next.GetComponent<Button>().onClick.Invoke();
         EngineLoop.RunFrames(2);
         Assert.True(valves[0].GetComponent<Renderer>().enabled);
         Assert.False(ui.Next.activeSelf);
@@ -212,9 +212,6 @@ public partial class A4ScriptsTests {
     [Fact]
     public void TheCaptionPanelShowsBigTextAndItsCancelStopsTheScript() {
         ScriptSystemNewUI ui = ScriptPanel();
-        ui.POC = new GameObject("Confirm").AddComponent<PopupConfirm>();
-        Part<Text>("Heading", ui.POC.gameObject);
-        ui.POC.Panel = Part<RectTransform>("Panel", ui.POC.gameObject).gameObject;
         GameObject pump = Asset("Pump 1");
         bool cancelled = false;
         ui.CancelAction = () => cancelled = true;
@@ -222,8 +219,8 @@ public partial class A4ScriptsTests {
         EngineLoop.RunFrames(2);
         Assert.Equal("Read this", ui.BigCaption.text);
         Assert.True(ui.UI.GetComponent<Animator>().GetBool("BigText"));
-        ui.CancelButtonPressed();
-        ui.HandlePopupClick(PopupConfirm.Result.yes);
+        ui.Cancel.GetComponent<Button>().onClick.Invoke();
+        ui.POC.Panel.transform.Find("Yes").GetComponent<Button>().onClick.Invoke();
         EngineLoop.RunFrames(40);
         Assert.True(cancelled);
         Assert.True(pump.GetComponent<Renderer>().enabled);
