@@ -205,8 +205,7 @@ public static partial class Scenes {
         OrbitalCamera orbit = rig.AddComponent<OrbitalCamera>();
         orbit.FlightReticle = Prepare("Flight Reticle").AddComponent<UnityEngine.UI.Image>();
         orbit.FocusUI = Prepare("Focus UI");
-        orbit.ObjectHeading = UiPart<Text>("Heading", orbit.FocusUI.transform);   // the name and hint of the asset under the mouse
-        orbit.ObjectContent = UiPart<Text>("Content", orbit.FocusUI.transform);
+        ScenePanels.FocusHint(orbit);   // the hovered asset's name and the focus hint
         camera.transform.SetParent(rig.transform);
         // The rig stands in a "Player" object, beside the site grid that ShowGrid (an XML behaviour) looks for there.
         GameObject player = Prepare("Player");
@@ -355,6 +354,7 @@ public static partial class Scenes {
         core.AddComponent<PropertyFlowManager>();
         core.AddComponent<PropertyDisplay>().Overlay = pointers;
         ScenePanels.ScriptCaptions(core.AddComponent<ScriptSystemNewUI>(), overlay);
+        ScenePanels.ScriptButtons(core.GetComponent<ScriptSystemNewUI>(), overlay);   // Next, Cancel and the popup confirming a cancel
         core.AddComponent<ScriptQueue>();   // scripts queued from other threads, the tutorial and shares run here (static Instance)
         core.AddComponent<CameraSystem>().ConnectString = "";
         core.AddComponent<AdvancedLOD>();
@@ -381,7 +381,7 @@ public static partial class Scenes {
         GameObject featureControls = Prepare("Feature Controls");
         builder.LevelControl.transform.SetParent(featureControls.transform);
         LevelUI levels = builder.LevelControl.AddComponent<LevelUI>();
-        levels.PanelButton = Prepare("Level Panel Button");
+        ScenePanels.LevelPanelButton(levels, overlay);   // the button that opens the level list
         Prepare("Level Panel").transform.SetParent(builder.LevelControl.transform);
         ScenePanels.LevelButtons(levels);   // the solo/mute button templates of the level list
         levels.VVE = ScenePanels.VoxelEditor(overlay);   // the voxel editor a shift-click on a voxel level opens
@@ -434,6 +434,8 @@ public static partial class Scenes {
         events.AddComponent<UnityEngine.EventSystems.StandaloneInputModule>();
         ScenePanels.Quiz(overlay);   // the questionnaire the question script steps fill, with its choice popup
         ToggleSet sides = ScenePanels.SidePanels(overlay, timeControl, builder, core, orbit);   // side panels (ToggleSet): asset search, filters (FilterSystem on DataCore), settings
+        ScenePanels.Relationships(relationships, overlay, sides.gameObject);   // the relationship list shown in place of the side panels
+        ScenePanels.SettingsButton(environments.ServerBrowse, sides);   // the server list's button that opens the settings page
         // The chooser is the side panels' "Display Mode": its buttons toggle their parent's set to it, MoreButton finds it there.
         visionPanel.transform.SetParent(sides.transform, false);
         sides.Items.Add(new ToggleSet.ToggleItem { Name = "Display Mode", Screen = vision });
