@@ -41,6 +41,8 @@ public static partial class Scenes {
         GameObject camera = Prepare("Main Camera", "MainCamera");
         camera.AddComponent<Camera>();
         camera.transform.position = new Vector3(0, 0, -20);
+        camera.transform.SetParent(new GameObject("Camera Pivot").transform, true);   // the clicker keeps the camera's base, its parent's parent
+        camera.transform.parent.SetParent(new GameObject("Camera Base").transform, true);
         GameObject core = Prepare("DataCore");
         core.AddComponent<DataCore>();
         core.AddComponent<ControlSystem>();
@@ -53,7 +55,7 @@ public static partial class Scenes {
         RectTransform panel = canvas.AddComponent<RectTransform>();
         clicker.AssetNameDropdown = UiPart<Dropdown>("Asset Name", panel);
         clicker.AssetNameDropdown.itemText = UiPart<Text>("Label", clicker.AssetNameDropdown.transform);
-        clicker.PropAdjust_Region = UiPart<RectTransform>("Adjustments", panel).gameObject;
+        clicker.PropAdjust_Region = UiPart<RectTransform>("Adjustments", ScenePanels.TweakerLists(clicker, panel)).gameObject;
         clicker.PropAdjust_Analogue = AdjustRow("Analogue", clicker.PropAdjust_Region.transform);
         UiPart<Slider>("Value", clicker.PropAdjust_Analogue.transform);
         clicker.PropAdjust_Digital = AdjustRow("Digital", clicker.PropAdjust_Region.transform);

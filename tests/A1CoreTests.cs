@@ -472,110 +472,76 @@ public partial class A1CoreTests {
         Assert.Single(box.GetComponent<Renderer>().sharedMaterials);
     }
 
-    static T Widget<T>(string name, GameObject parent) where T : Component {
-        var g = new GameObject(name);
-        g.AddComponent<RectTransform>();
-        if (parent != null) g.transform.SetParent(parent.transform, false);
-        return g.GetComponent<T>() ?? g.AddComponent<T>();
+    /// <summary>The rule rows of the tweaker's action list (the template hidden).</summary>
+    static ScriptOptions[] RuleRows(ModelTweakClicker clicker) {
+        return clicker.BPanel_Region.GetComponentsInChildren<ScriptOptions>();
     }
 
-    /// <summary>The model tweaker with its panels as its scene holds them: the asset-name list, the property rows and the
-    /// behaviour rows with their templates; it fetches nothing, the test hands it the loaded model and metadata.</summary>
-    static ModelTweakClicker Tweaker() {
-        var clicker = new GameObject("Model Tweaker").AddComponent<ModelTweakClicker>();
-        clicker.ServerName = "";
-        clicker.AssetNameDropdown = Widget<UnityEngine.UI.Dropdown>("Asset Name", null);
-        clicker.AssetNameDropdown.itemText = Widget<UnityEngine.UI.Text>("Item", clicker.AssetNameDropdown.gameObject);
-        clicker.AnimationButton = Widget<UnityEngine.UI.Button>("Animation", null);
-        clicker.AssetPanel = new GameObject("Asset Panel");
-        clicker.PropertyList = new GameObject("Property List");
-        clicker.ActionList = new GameObject("Action List");
-        clicker.PropAdjust_Region = Widget<RectTransform>("Property Rows", clicker.PropertyList).gameObject;
-        clicker.PropAdjust_Digital = Widget<UnityEngine.UI.Image>("Digital", clicker.PropAdjust_Region).gameObject;
-        Widget<UnityEngine.UI.Text>("PropertyTitle", clicker.PropAdjust_Digital);
-        clicker.PropAdjust_Digital.SetActive(false);
-        clicker.BPanel_ScriptSelect = Widget<UnityEngine.UI.Dropdown>("Script Select", clicker.ActionList);
-        clicker.BPanel_ScriptSelect.options.Add(new UnityEngine.UI.Dropdown.OptionData("Spin"));
-        clicker.BPanel_Region = Widget<RectTransform>("Behaviour Rows", clicker.ActionList).gameObject;
-        GameObject row = Widget<UnityEngine.UI.LayoutElement>("Connection", clicker.BPanel_Region).gameObject;
-        Widget<UnityEngine.UI.Text>("Heading", row);
-        ScriptOptions rule = row.AddComponent<ScriptOptions>();
-        rule.Clicker = clicker;
-        rule.LinkControl = Widget<UnityEngine.UI.Text>("Linktext", row);
-        Expandable fold = row.AddComponent<Expandable>();
-        fold.Host = clicker.ActionList.AddComponent<ExpansionHost>();
-        fold.ToggleButton = Widget<UnityEngine.UI.Image>("Fold", row).gameObject;
-        fold.ExpandToFit = Widget<RectTransform>("Properties", row);
-        fold.ExpandToFit.gameObject.SetActive(false);
-        row.SetActive(false);
-        clicker.BPanel_Connection = row;
-        GameObject templates = new GameObject("Templates");
-        templates.SetActive(false);
-        clicker.BPanel_Input = Widget<UnityEngine.UI.InputField>("Input", templates).gameObject;
-        clicker.BPanel_Vec3 = Widget<RectTransform>("Vec3", templates).gameObject;
-        foreach (string axis in new[] { "X", "Y", "Z" }) Widget<UnityEngine.UI.InputField>(axis, clicker.BPanel_Vec3);
-        clicker.BPanel_Bool = Widget<UnityEngine.UI.Button>("Bool", templates).gameObject;
-        Widget<UnityEngine.UI.Image>("Tick", clicker.BPanel_Bool);
-        return clicker;
-    }
-
-    static ScriptOptions RuleRow(ModelTweakClicker clicker) {
+    /// <summary>A press of a button in a frame, as the pointer's click comes.</summary>
+    static void Press(UnityEngine.UI.Button button) {
+        EngineLoop.Post(button.onClick.Invoke);
         EngineLoop.RunFrames(1);
-        return clicker.BPanel_Region.GetComponentsInChildren<ScriptOptions>().Single();
     }
 
+    // A1.21: the tweaker's scene opened on Pump 1 of the sample site: a click selects the model, the Animation button
+    // opens the action list (the saved Spin rule with its settings), the Add button adds a Pivot rule, whose row cycles
+    // it between Always and Inactive, and after the Running property's link button it ties it to Running's states.
     [Fact]
     public void ARuleRowCyclesWhenItsBehaviourIsEnabled() {
-        Core();
-        GameObject part = GameObject.CreatePrimitive(PrimitiveType.Cube);
-        part.name = "Valve Wheel";
-        part.transform.position = new Vector3(0, 10, 0);
-        ModelTweakClicker.Model3D = part;
-        ModelTweakClicker clicker = Tweaker();
-        var valve = new ModelTweakClicker.Asset { ID = clicker.BaseID, Name = "Valve 1" };
-        valve.Properties.Add(new ModelTweakClicker.Asset.Property { ID = 5, Name = "State", Style = ModelTweakClicker.Asset.Property.StyleOption.digital, Min = "Closed", Max = "Open" });
-        clicker.Assets.Add(valve);
-        var binding = new ModelTweakClicker.PartBinding { ModelPart = part, First = true, BoundTo = valve, InitialPos = part.transform.localPosition, InitialRot = part.transform.localRotation, InitialScale = Vector3.one };
-        clicker.PartBindings.Add(binding);
-        EngineLoop.RunFrames(1);
-        Input.mousePosition = new Vector3(Screen.width / 2, Screen.height / 2, 0);     // a click on the part selects it
-        Input.SetMouseButton(0, true);
-        EngineLoop.RunFrames(1);
-        Input.SetMouseButton(0, false);
-        EngineLoop.RunFrames(1);
-        clicker.SwitchPanel();
-        clicker.BPanel_ScriptSelect.value = clicker.BPanel_ScriptSelect.options.FindIndex(o => o.text == "Spin");
-        clicker.AddNewInstance();
-        ScriptOptions rule = RuleRow(clicker);
-        Assert.Equal("Always", rule.LinkControl.text);
-        Expandable fold = rule.GetComponent<Expandable>();   // A9.14: an active rule's row opens to its settings, its fold button shuts it
-        var rowHeight = rule.GetComponent<UnityEngine.UI.LayoutElement>();
-        Assert.True(fold.ExpandToFit.gameObject.activeSelf);
-        Assert.Same(rule.transform, fold.ExpandToFit.parent);
-        Assert.Equal(fold.CollapsedSize + fold.ExpandToFit.sizeDelta.y, rowHeight.minHeight);
-        Assert.Equal(270f, fold.ToggleButton.transform.eulerAngles.z, 1);
-        fold.Toggle();
-        Assert.False(fold.ExpandToFit.gameObject.activeSelf);
-        Assert.Equal(fold.CollapsedSize, rowHeight.minHeight);
-        Assert.Equal(0f, fold.ToggleButton.transform.eulerAngles.z, 1);
+        Engine.Fresh();
+        ArdiServer.ArdiStandIn server = Engine.SampleSite();
+        try {
+            InterScene.Get().ServerURL = "127.0.0.1:" + server.WebPort;
+            InterScene.Get().FocusAsset = 3;
+            EngineLoop.LoadSceneNow(Scenes.ModelTweaker);
+            ModelTweakClicker clicker = DataCore.GetCore().GetComponent<ModelTweakClicker>();
+            Assert.True(EngineLoop.RunUntil(() => { System.Threading.Thread.Sleep(1); return clicker.PartBindings.Count > 0; }, 2000));
+            ModelTweakClicker.PartBinding binding = clicker.PartBindings.Single(p => p.First);
+            Input.mousePosition = Camera.main.WorldToScreenPoint(binding.ModelPart.GetComponent<Renderer>().bounds.center);
+            Input.SetMouseButton(0, true);      // a click on the model selects it
+            EngineLoop.RunFrames(1);
+            Input.SetMouseButton(0, false);
+            EngineLoop.RunFrames(1);
+            Assert.True(clicker.AnimationButton.interactable);
+            Press(clicker.AnimationButton);
+            Assert.True(clicker.ActionList.activeSelf);
+            ScriptOptions spin = RuleRows(clicker).Single();
+            Assert.Equal("Always", spin.LinkControl.text);
+            Assert.Equal("30", spin.GetComponentsInChildren<UnityEngine.UI.InputField>().First().text);
+            Assert.Equal(new[] { "0", "0", "1" }, spin.GetComponentsInChildren<UnityEngine.UI.InputField>().Where(f => f.name.Length == 1).Select(f => f.text));
 
-        rule.ToggleActiveStatus();
-        Assert.Equal("Inactive", rule.LinkControl.text);
-        Assert.Equal("0", binding.Behavours[0].Enabled);
-        rule.ToggleActiveStatus();
-        Assert.Equal("Always", rule.LinkControl.text);
-        Assert.Equal("1", binding.Behavours[0].Enabled);
-        Assert.NotNull(part.GetComponent<DynamicSpin.Spinner>());
+            clicker.BPanel_ScriptSelect.value = clicker.BPanel_ScriptSelect.options.FindIndex(o => o.text == "Pivot");
+            Press(clicker.ActionList.GetComponentsInChildren<UnityEngine.UI.Button>().Single(b => b.name == "Add"));
+            ScriptOptions rule = RuleRows(clicker).Single(r => r.Behaviour.XML == "DynamicPivot");
+            ModelTweakClicker.ScriptedBehaviour pivot = binding.Behavours.Single(b => b.XML == "DynamicPivot");
+            Assert.Equal("Always", rule.LinkControl.text);
+            Expandable fold = rule.GetComponent<Expandable>();   // A9.14: an active rule's row opens to its settings, its fold button shuts it
+            Assert.True(fold.ExpandToFit.gameObject.activeSelf);
+            Press(fold.ToggleButton.GetComponent<UnityEngine.UI.Button>());
+            Assert.False(fold.ExpandToFit.gameObject.activeSelf);
+            Assert.Equal(fold.CollapsedSize, rule.GetComponent<UnityEngine.UI.LayoutElement>().minHeight);
 
-        clicker.BindProperty(valve.ID, 5);      // the property row's link button: the next click ties the rule to it
-        RuleRow(clicker).ToggleActiveStatus();
-        Assert.Equal("[5]", binding.Behavours[0].Enabled);
-        rule = RuleRow(clicker);
-        Assert.Equal("When Open", rule.LinkControl.text);
-        rule.ToggleActiveStatus();
-        Assert.Equal("When Closed", rule.LinkControl.text);
-        Assert.Equal("[5|0]", binding.Behavours[0].Enabled);
-        rule.ToggleActiveStatus();
-        Assert.Equal("[5]", binding.Behavours[0].Enabled);
+            UnityEngine.UI.Button link = rule.LinkControl.GetComponent<UnityEngine.UI.Button>();
+            Press(link);
+            Assert.Equal("Inactive", rule.LinkControl.text);
+            Assert.Equal("0", pivot.Enabled);
+            Press(link);
+            Assert.Equal("Always", rule.LinkControl.text);
+            Assert.Equal("1", pivot.Enabled);
+
+            Press(clicker.AnimationButton);       // back to the property list: Running's link button ties the next rule press to it
+            Assert.True(clicker.PropertyList.activeSelf);
+            Press(clicker.PropAdjust_Region.GetComponentsInChildren<UnityEngine.UI.Text>().Single(t => t.name == "PropertyTitle" && t.text == "Running")
+                .transform.parent.GetComponentsInChildren<UnityEngine.UI.Button>().Single(b => b.name == "DisplayButton"));
+            Assert.True(clicker.ActionList.activeSelf);
+            Press(RuleRows(clicker).Single(r => r.Behaviour.XML == "DynamicPivot").LinkControl.GetComponent<UnityEngine.UI.Button>());
+            Assert.Equal("[4]", pivot.Enabled);
+            rule = RuleRows(clicker).Single(r => r.Behaviour.XML == "DynamicPivot");
+            Assert.Equal("When 1", rule.LinkControl.text);
+            Press(rule.LinkControl.GetComponent<UnityEngine.UI.Button>());
+            Assert.Equal("When 0", rule.LinkControl.text);
+            Assert.Equal("[4|0]", pivot.Enabled);
+        }
+        finally { server.Stop(); }
     }
 }
