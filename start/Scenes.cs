@@ -473,6 +473,10 @@ public static partial class Scenes {
             IglooRig<IglooSpoutCamera3D>("Cylinder", 4), IglooRig<IglooCubeCameraBasic>("Cube", 4), IglooRig<IglooUnwrapCamera>("Unwrap", 4),
             IglooRig<IglooSpoutCamera3D>("Cylinder6", 6), IglooRig<IglooCubeCameraBasic>("Cube3", 3) };
         igloo.AddComponent<IglooInputController>();
+        Smoother(core);
+        MapViewer(overlay);
+        BehaviourPanel(overlay);
+        MapCamera();
 
         core.SetActive(true);
         camera.SetActive(true);

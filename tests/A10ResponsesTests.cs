@@ -561,7 +561,6 @@ public partial class A10ResponsesTests {
         SharedVariable start = Variable("Panel", "Start", "0");
         SharedVariable stop = Variable("Panel2", "Stop", "0");
         SharedVariable latch = Variable("Relay", "Latched", "no");
-        new GameObject("Smoother").AddComponent<VariableSmoother>();
         var sr = new GameObject("Latch").AddComponent<SetResetResponse>();
         sr.VariableName = "Relay.Latched"; sr.SetValue = "yes"; sr.ResetValue = "no";
         sr.OnSetVariable = "Panel.Start"; sr.OnSetValue = "1";

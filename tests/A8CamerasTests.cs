@@ -287,18 +287,13 @@ public partial class A8CamerasTests {
     [Fact]
     public void MapCameraPansWithTheKeysAndZoomsWithTheWheel() {
         Orbit(Start());
-        GameObject map = new GameObject("Map");
-        map.SetActive(false);
-        map.AddComponent<OrbitalCamera>().enabled = false;   // the map rig's own orbit is off
-        map.AddComponent<MappingCamera>();
-        Camera lens = new GameObject("Map lens").AddComponent<Camera>();
-        lens.transform.SetParent(map.transform, false);
-        lens.orthographicSize = 50f;
-        map.SetActive(true);
+        GameObject map = GameObject.Find("Map Camera");   // the scene's map rig, its own orbit off
+        Camera lens = map.GetComponentInChildren<Camera>();
+        float x = map.transform.position.x;
         Input.SetAxis("Horizontal", 1f);
         EngineLoop.RunFrames(60);
         Input.SetAxis("Horizontal", 0f);
-        Assert.Equal(4f, map.transform.position.x, 2);   // Mult per second
+        Assert.Equal(x + 4f, map.transform.position.x, 2);   // Mult per second
         Input.SetAxis("Mouse ScrollWheel", 1f);
         EngineLoop.RunFrames(1);
         Input.SetAxis("Mouse ScrollWheel", 0f);

@@ -39,21 +39,10 @@ public partial class A9EditingTests {
             Png(Path.Combine(server.Folder, "layouts", "1", "2.png"), 20, 20);
             StartScene(server);
 
-            var viewer = new GameObject("Map Viewer", typeof(RectTransform));
-            viewer.SetActive(false);
-            viewer.AddComponent<Animator>();
-            MapLoader loader = viewer.AddComponent<MapLoader>();
-            loader.LoadingPanel = Ui<RectTransform>("Loading", viewer.transform).gameObject;
-            Ui<Text>("Message", loader.LoadingPanel.transform);
-            loader.MapPanel = Ui<Image>("Map", viewer.transform);
-            loader.Pointer = Ui<Image>("Marker", loader.MapPanel.transform).gameObject;
-            loader.Pointer.SetActive(false);
-            loader.UpButton = Ui<Button>("Up", viewer.transform);
-            loader.DownButton = Ui<Button>("Down", viewer.transform);
-            loader.LevelName = Ui<Text>("Level", viewer.transform);
-            var button = new GameObject("Map Button").AddComponent<MapSceneButton>();
+            MapLoader loader = Object.FindObjectsOfType<RectTransform>().Select(t => t.Find("Map Viewer")).First(t => t != null).GetComponent<MapLoader>();
+            var button = GameObject.Find("Map Button").GetComponent<MapSceneButton>();   // the scene's viewer (hidden) and its button
+            Assert.Same(loader, button.ML);
             button.ARDIID = 3;
-            button.ML = loader;
 
             button.ShowMap();
             Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return loader.Assets.Count == 3 && loader.Assets.All(a => a.Ob != null); }, 2000));
@@ -271,17 +260,6 @@ public partial class A9EditingTests {
         finally { server.Stop(); }
     }
 
-    /// <summary>A tree row template as the panels clone it: a button with a "Title" label and an "Icon" expander.</summary>
-    static GameObject RowTemplate<TButton>(Transform content) where TButton : Component {
-        Image row = Ui<Image>("Row", content);
-        row.GetComponent<RectTransform>().sizeDelta = new Vector2(200, 20);
-        row.gameObject.AddComponent<TButton>();
-        Ui<Text>("Title", row.transform);
-        Ui<Image>("Icon", row.transform).gameObject.AddComponent<TButton>();
-        row.gameObject.SetActive(false);
-        return row.gameObject;
-    }
-
     static string[] Shown(GameObject content) {
         return content.GetComponentsInChildren<Text>().Where(t => t.name == "Title" && t.transform.parent.gameObject.activeSelf).Select(t => t.text).ToArray();
     }
@@ -295,27 +273,10 @@ public partial class A9EditingTests {
         try {
             StartScene(server);
             GameObject pump = Asset(3);
-            var panel = new GameObject("Behaviour Panel", typeof(RectTransform));
-            panel.SetActive(false);
-            AssetBindingDetails details = panel.AddComponent<AssetBindingDetails>();
-            BehaviourTreeList bindings = panel.AddComponent<BehaviourTreeList>();
-            bindings.Content = Ui<RectTransform>("Binding Rows", panel.transform).gameObject;
-            bindings.ToInstance = RowTemplate<TreeButton>(bindings.Content.transform);
-            bindings.ToInstance.transform.Find("Icon").GetComponent<TreeButton>().Action = TreeButton.ActionType.expandcontract;
-            bindings.ABD = details;
-            details.ListToUpdate = bindings;
-            BehaviourModelList parts = panel.AddComponent<BehaviourModelList>();
-            parts.Content = Ui<RectTransform>("Part Rows", panel.transform).gameObject;
-            parts.ToInstance = RowTemplate<BehaviourModelButton>(parts.Content.transform);
-            parts.ABD = details;
-            bindings.ModelLst = parts;
-            // The script command page (hidden here) that follows the chosen object.
-            var commands = new GameObject("Script Commands", typeof(RectTransform));
-            commands.SetActive(false);
-            parts.Language = commands.AddComponent<LanguageTree>();
-            parts.Language.Tree = commands.AddComponent<TreeList>();
-            parts.Language.Tree.Content = Ui<RectTransform>("Command Rows", commands.transform).gameObject;
-            parts.Language.Tree.ToInstance = RowTemplate<TreeButton>(parts.Language.Tree.Content.transform);
+            GameObject panel = Object.FindObjectsOfType<RectTransform>().Select(t => t.Find("Behaviour Panel")).First(t => t != null).gameObject;   // the scene's panel (hidden)
+            AssetBindingDetails details = panel.GetComponent<AssetBindingDetails>();
+            BehaviourTreeList bindings = panel.GetComponent<BehaviourTreeList>();
+            BehaviourModelList parts = panel.GetComponent<BehaviourModelList>();
             parts.baseObject = pump;
             panel.SetActive(true);
             EngineLoop.RunFrames(1);
