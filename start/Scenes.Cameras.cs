@@ -1,5 +1,7 @@
-// The camera parts of "Virtual Environment" that the code reaches by the objects they sit on: the map camera rig.
+// The camera parts of "Virtual Environment" that the code reaches by the objects they sit on: the map camera rig and
+// the page listing the in-scene cameras.
 using UnityEngine;
+using UnityEngine.UI;
 
 public static partial class Scenes {
     /// <summary>The map camera rig: its own orbit off (MappingCamera stays off while the rig's orbit is on), an
@@ -17,5 +19,16 @@ public static partial class Scenes {
         lens.orthographicSize = 50;
         lens.rect = new Rect(0.75f, 0.75f, 0.25f, 0.25f);
         map.SetActive(true);
+    }
+
+    /// <summary>The in-scene camera page (hidden) and the button that opens it: its list (InSceneCameraUI) clones the row
+    /// template per registered camera and a "Cancel" row, and closes the page (its parent) when a camera is chosen.</summary>
+    static void SceneCameraList(RectTransform overlay) {
+        GameObject page = UiPart<RectTransform>("Scene Cameras", overlay, false).gameObject;
+        RectTransform list = UiPart<RectTransform>("Camera List", page.transform);
+        InSceneCameraUI cameras = list.gameObject.AddComponent<InSceneCameraUI>();
+        cameras.ButtonToClone = UiPart<Button>("Row", list).gameObject;
+        UiPart<Text>("Label", cameras.ButtonToClone.transform);
+        UiPart<Button>("Scene Cameras Button", overlay).onClick.AddListener(() => page.SetActive(true));
     }
 }

@@ -477,6 +477,7 @@ public static partial class Scenes {
         MapViewer(overlay);
         BehaviourPanel(overlay);
         MapCamera();
+        SceneCameraList(overlay);
 
         core.SetActive(true);
         camera.SetActive(true);

@@ -346,14 +346,8 @@ public partial class A8CamerasTests {
         video.SweetSpot = new Vector3(12f, 2f, 26f);
         InSceneCameras.RegisterCamera(panel, InSceneCameras.Type.CameraVideo);
 
-        GameObject page = new GameObject("Camera Page"), list = new GameObject("Camera List");
-        list.AddComponent<RectTransform>().SetParent(page.transform, false);
-        GameObject template = new GameObject("Button");
-        template.AddComponent<RectTransform>().SetParent(list.transform, false);
-        template.AddComponent<Button>();
-        new GameObject("Label").AddComponent<Text>().transform.SetParent(template.transform, false);
-        InSceneCameraUI ui = list.AddComponent<InSceneCameraUI>();
-        ui.ButtonToClone = template;
+        GameObject.Find("Scene Cameras Button").GetComponent<Button>().onClick.Invoke();   // the scene's page, opened by its button
+        GameObject page = GameObject.Find("Scene Cameras"), list = page.transform.Find("Camera List").gameObject;
         EngineLoop.RunFrames(1);
         Button[] buttons = list.GetComponentsInChildren<Button>();
         Assert.Equal(new[] { "Gate Camera", "Cancel" }, buttons.Select(b => b.GetComponentInChildren<Text>().text));
