@@ -1,5 +1,5 @@
 // The camera parts of "Virtual Environment" that the code reaches by the objects they sit on: the map camera rig and
-// the page listing the in-scene cameras.
+// the page listing the in-scene cameras, and the walk camera that CamTransition switches to from the orbit rig.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -30,5 +30,25 @@ public static partial class Scenes {
         cameras.ButtonToClone = UiPart<Button>("Row", list).gameObject;
         UiPart<Text>("Label", cameras.ButtonToClone.transform);
         UiPart<Button>("Scene Cameras Button", overlay).onClick.AddListener(() => page.SetActive(true));
+    }
+
+    /// <summary>The walk camera in the player beside the orbit rig, off until its button's CamTransition swaps the main
+    /// camera for it (turning the orbit rig off, the walker on and handing it the controls; Escape or the button again
+    /// swaps back): the walker (CameraAndMovement with its CharacterMotor) and its camera as its child.</summary>
+    static void Walking(GameObject camera, GameObject player, RectTransform overlay) {
+        GameObject walker = Prepare("Walker");
+        walker.transform.SetParent(player.transform, false);
+        walker.transform.position = new Vector3(0, 2, -10);
+        walker.AddComponent<CameraAndMovement>();
+        walker.AddComponent<CharacterMotor>();
+        GameObject eyes = Prepare("Walk Camera", "MainCamera");
+        eyes.AddComponent<Camera>();
+        eyes.transform.SetParent(walker.transform, false);
+        eyes.SetActive(true);   // on with the walker
+        Button walk = UiPart<Button>("Walk Button", overlay);
+        CamTransition swap = walk.gameObject.AddComponent<CamTransition>();
+        swap.Camera1 = camera;
+        swap.Camera2 = eyes;
+        walk.onClick.AddListener(swap.Toggle);
     }
 }

@@ -478,6 +478,7 @@ public static partial class Scenes {
         BehaviourPanel(overlay);
         MapCamera();
         SceneCameraList(overlay);
+        Walking(camera, player, overlay);
 
         core.SetActive(true);
         camera.SetActive(true);

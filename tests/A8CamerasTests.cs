@@ -13,19 +13,22 @@ public partial class A8CamerasTests {
         return Camera.main.gameObject;
     }
 
-    static CameraAndMovement Walker(GameObject camera) {
-        CameraAndMovement walk = camera.AddComponent<CameraAndMovement>();
-        camera.AddComponent<CharacterMotor>();
+    /// <summary>The scene's walk camera, swapped in by its button (CamTransition), flying (no gravity).</summary>
+    static CameraAndMovement Walker(out GameObject camera) {
+        GameObject.Find("Walk Button").GetComponent<Button>().onClick.Invoke();
+        CamTransition swap = GameObject.Find("Walk Button").GetComponent<CamTransition>();
+        Assert.True(EngineLoop.RunUntil(() => swap.SecondCamera, 300));
+        camera = swap.Camera2;
         Input.SetKey(KeyCode.LeftControl, true);   // flight: no gravity
         EngineLoop.RunFrames(1);
         Input.SetKey(KeyCode.LeftControl, false);
-        return walk;
+        return camera.transform.parent.GetComponent<CameraAndMovement>();
     }
 
     [Fact]
     public void WalkModeMovesAndTurnsTheMainCameraFromTheAxes() {
-        GameObject camera = Start();
-        CameraAndMovement walk = Walker(camera);
+        Start();
+        CameraAndMovement walk = Walker(out GameObject camera);
         Assert.Same(walk, ControlSystem.GetActiveControlMethod());
         Vector3 from = camera.transform.position;
 
@@ -44,8 +47,8 @@ public partial class A8CamerasTests {
 
     [Fact]
     public void MoveToLocksWalkingUntilTheTargetPoseIsReached() {
-        GameObject camera = Start();
-        Walker(camera);
+        Start();
+        Walker(out GameObject camera);
         Transform target = new GameObject("Start Pose").transform;
         target.position = camera.transform.position + new Vector3(6f, 0f, 8f);
         target.rotation = Quaternion.Euler(0f, 90f, 0f);
@@ -118,8 +121,8 @@ public partial class A8CamerasTests {
 
     [Fact]
     public void WalkToAndGoToPutThePlayerBesideTheAssetFacingIt() {
-        GameObject camera = Start();
-        Walker(camera);
+        Start();
+        Walker(out GameObject camera);
         GameObject pump = new GameObject("Pump");
         pump.transform.position = new Vector3(20f, 0f, 10f);
         FlyRoute walk = new GameObject("Navigation").AddComponent<FlyRoute>();
@@ -194,28 +197,20 @@ public partial class A8CamerasTests {
     [Fact]
     public void CamTransitionHandsControlToTheWalkerAndEscapeReturnsToOrbit() {
         GameObject camera = Start();
-        OrbitalCamera orbit = Orbit(camera);
-        GameObject walker = new GameObject("Walker");
-        walker.SetActive(false);
-        walker.transform.position = new Vector3(10f, 2f, 0f);
-        CameraAndMovement walk = walker.AddComponent<CameraAndMovement>();
-        walker.AddComponent<CharacterMotor>();
-        GameObject eyes = new GameObject("Eyes");
-        eyes.transform.SetParent(walker.transform, false);
-        eyes.AddComponent<Camera>();
-        walker.SetActive(true);
+        OrbitalCamera orbit = camera.transform.parent.GetComponent<OrbitalCamera>();   // the scene's orbit rig, its walker and the button between them
+        CamTransition swap = GameObject.Find("Walk Button").GetComponent<CamTransition>();
+        GameObject eyes = swap.Camera2, walker = eyes.transform.parent.gameObject;
+        Assert.Same(camera, swap.Camera1);
+        Assert.False(walker.activeSelf);
         EngineLoop.RunFrames(1);
-        ControlSystem.ActiveControlMethod(orbit);
+        Assert.Same(orbit, ControlSystem.GetActiveControlMethod());
 
-        CamTransition swap = new GameObject("Switch").AddComponent<CamTransition>();
-        swap.Camera1 = camera;
-        swap.Camera2 = eyes;
-        swap.Toggle();
+        GameObject.Find("Walk Button").GetComponent<Button>().onClick.Invoke();
         EngineLoop.RunFrames(60);
         Assert.False(swap.SecondCamera);
         Assert.InRange(Vector3.Distance(camera.transform.position, eyes.transform.position), 0.01f, 30f);   // on its way
         Assert.True(EngineLoop.RunUntil(() => swap.SecondCamera, 200));
-        Assert.Same(walk, ControlSystem.GetActiveControlMethod());
+        Assert.Same(walker.GetComponent<CameraAndMovement>(), ControlSystem.GetActiveControlMethod());
         Assert.False(orbit.gameObject.activeSelf);
         Assert.True(walker.activeSelf);
 
