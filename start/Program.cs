@@ -15,11 +15,12 @@ public static class Program {
                 case "--server": server = args[++i]; break;
                 case "--data": Application.RootFolder = args[++i]; break;
                 case "--scene": scene = args[++i]; break;   // e.g. "Server Choice" (the navigator), "Model Tweaker" or "Model Preview"
+                case "--mvx": Scenes.MvxBatch = args[++i]; break;   // the MVX batch file that the playback on DataCore loads
                 // read by the code itself from the process's command line
                 case "-hwcursor": case "--kiosk": case "-igloo3DEnabled": case "-iglooSpoutReset":
                 case "-setVsync0": case "-setVsync1": case "-setVsync2": break;
                 case "-iglooCameraType": i++; break;
-                default: Console.Error.WriteLine("usage: ARDIVirtualEnvironment [--server host:port] [--scene name] [--frames N] [--data folder] [-hwcursor] [--kiosk] [-iglooCameraType T] [-igloo3DEnabled] [-iglooSpoutReset] [-setVsyncN]"); return 2;
+                default: Console.Error.WriteLine("usage: ARDIVirtualEnvironment [--server host:port] [--scene name] [--mvx batch.bxml] [--frames N] [--data folder] [-hwcursor] [--kiosk] [-iglooCameraType T] [-igloo3DEnabled] [-iglooSpoutReset] [-setVsyncN]"); return 2;
             }
         }
         Scenes.Register();

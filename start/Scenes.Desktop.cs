@@ -1,5 +1,6 @@
 // The desktop parts of "Virtual Environment" that the code reaches by the fields and statics they hold: the variable
-// smoother that the setsmooth step feeds, the floor map viewer with its button, and the behaviour/binding panel.
+// smoother that the setsmooth step feeds, the floor map viewer with its button, the behaviour/binding panel, the text
+// entry popup, Tab across the editor's fields, and the MVX playback of a batch file the user names (--mvx).
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -62,5 +63,42 @@ public static partial class Scenes {
         parts.Language.Tree = commands.AddComponent<TreeList>();
         parts.Language.Tree.Content = UiPart<RectTransform>("Command Rows", commands.transform).gameObject;
         parts.Language.Tree.ToInstance = TreeRow<TreeButton>(parts.Language.Tree.Content.transform);
+    }
+
+    /// <summary>The MVX batch file (view name, data file, granularity, tag mappings) that --mvx names; null: no playback.</summary>
+    public static string MvxBatch;
+
+    /// <summary>The MVX playback on DataCore (beside the DisplayModeBase it switches to differential), when a batch is named:
+    /// it loads the batch at Start and reads the data file from the batch's folder; R plays it.</summary>
+    static void MvxPlayback(GameObject core) {
+        if (MvxBatch == null) return;
+        PlaybackUI playback = core.AddComponent<PlaybackUI>();
+        playback.BatchFile = System.IO.Path.GetFullPath(MvxBatch);
+        playback.BaseDirectory = System.IO.Path.GetDirectoryName(playback.BatchFile) + System.IO.Path.DirectorySeparatorChar;
+    }
+
+    /// <summary>The text entry popup (hidden) that the camera views (a new view's name), the collaboration panel (the chat
+    /// user name) and its URL share ask through: its panel (the first child, where the URL share anchors it) with the
+    /// heading, the field with its placeholder, and the OK and Cancel buttons.</summary>
+    static void TextEntryPopup(RectTransform overlay, PerspectiveUI views, CollabConnection collab) {
+        GameObject entry = UiPart<RectTransform>("Text Entry Popup", overlay, false).gameObject;
+        PopupTextEntry popup = entry.AddComponent<PopupTextEntry>();
+        popup.Canvas = overlay.gameObject;
+        popup.Panel = UiPart<Image>("Panel", entry.transform).gameObject;
+        UiPart<Text>("Heading", popup.Panel.transform);
+        popup.EntryField = UiPart<InputField>("Entry", popup.Panel.transform);
+        UiPart<Text>("Placeholder", popup.EntryField.transform);
+        UiPart<Button>("OK", popup.Panel.transform).onClick.AddListener(popup.Commit);
+        UiPart<Button>("Cancel", popup.Panel.transform).onClick.AddListener(popup.Cancel);
+        views.PopupText = collab.PopupText = collab.GetComponent<ShareURL>().PopupText = popup;
+    }
+
+    /// <summary>Tab steps to the field on the right in the editor's panels (the X, Y and Z fields of translate, scale and
+    /// rotate), side by side.</summary>
+    static void EditorTabbing(GameObject camera) {
+        EditorMode editor = camera.GetComponent<EditorMode>();
+        editor.EditInterface.AddComponent<TabAcross>();
+        foreach (GameObject panel in new[] { editor.EditorPanelTranslate, editor.EditorPanelScale, editor.EditorPanelRotate })
+            for (int i = 0; i < 3; i++) panel.transform.GetChild(i).GetComponent<RectTransform>().anchoredPosition = new Vector2(i * 80, 0);
     }
 }

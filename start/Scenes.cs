@@ -479,6 +479,9 @@ public static partial class Scenes {
         MapCamera();
         SceneCameraList(overlay);
         Walking(camera, player, overlay);
+        MvxPlayback(core);
+        TextEntryPopup(overlay, views, collab);
+        EditorTabbing(camera);
 
         core.SetActive(true);
         camera.SetActive(true);

@@ -125,7 +125,9 @@ public partial class A3LiveDataTests {
             "<mapping from=\"TT101\" to=\"Furnace.Temp\"/></view>");
         File.WriteAllText(folder + "Run7.txt", "Time\tTT101\n2026-01-05 08:00:00\t20\n2026-01-05 08:00:02\t22\n2026-01-05 08:00:04\t25\n2026-01-05 08:00:06\t30\n");
         Engine.Fresh(1f);
-        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        Scenes.MvxBatch = folder + "Furnace.bxml";   // as --mvx names it
+        try { EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment); }
+        finally { Scenes.MvxBatch = null; }
         GameObject core = DataCore.GetCore();
         var furnace = new GameObject("Furnace");   // an asset of the environment
         furnace.transform.SetParent(new GameObject("Dynamic Object Base").transform);
@@ -134,8 +136,7 @@ public partial class A3LiveDataTests {
         var temp = furnace.AddComponent<SharedVariable>();
         temp.Name = "Temp"; temp.Value = "0";
         core.GetComponent<InteractionSystem>().UpdateList();
-        var playback = core.AddComponent<PlaybackUI>();   // its batch and data folder as the scene would set them
-        playback.BatchFile = folder + "Furnace.bxml"; playback.BaseDirectory = folder;
+        var playback = core.GetComponent<PlaybackUI>();
         EngineLoop.RunFrames(1);
 
         Input.SetKey(KeyCode.R, true); EngineLoop.RunFrames(1); Input.SetKey(KeyCode.R, false);

@@ -98,19 +98,12 @@ public partial class A9UITests {
     [Fact]
     public void PopupTextEntryHandsBackWhatWasTypedAnEmptyEntryToo() {
         Engine.Fresh(0.1f);
-        new GameObject("EventSystem").AddComponent<EventSystem>();
-        var canvas = new GameObject("Canvas", typeof(RectTransform));
-        canvas.AddComponent<Canvas>();
-        var popupGo = new GameObject("TextEntry", typeof(RectTransform));
-        popupGo.transform.SetParent(canvas.transform);
-        var popup = popupGo.AddComponent<PopupTextEntry>();
-        popup.Canvas = canvas;
-        popup.Panel = popupGo;
-        Child<Text>(popupGo, "Heading");
-        Child<Text>(popupGo, "Placeholder");
-        popup.EntryField = Child<InputField>(popupGo, "Entry");
-        var anchor = Child<Button>(canvas, "Rename");
-        popupGo.SetActive(false);
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        EngineLoop.Step();
+        PopupTextEntry popup = PerspectiveUI.Instance.PopupText;   // the scene's popup, which the camera views ask a name through
+        GameObject popupGo = popup.gameObject;
+        Assert.False(popupGo.activeSelf);
+        var anchor = Child<Button>(popup.Canvas, "Rename");
         var got = new List<string>();
         popup.TextHandler = s => got.Add(s);
 

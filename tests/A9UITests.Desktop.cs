@@ -1,0 +1,25 @@
+// Area A9: the desktop helpers as the scene holds them.
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+public partial class A9UITests {
+    // A9.19: in the editor's panels Tab steps to the field on the right (TabAcross on the edit interface): X, Y, then Z.
+    [Fact]
+    public void TabStepsAcrossTheEditorsFields() {
+        Engine.Fresh(0.1f);
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        EditorMode editor = Camera.main.GetComponent<EditorMode>();
+        editor.EditInterface.SetActive(true);   // as edit mode shows it
+        editor.EditorPanelTranslate.SetActive(true);
+        EngineLoop.Step();
+        EventSystem.current.SetSelectedGameObject(editor.TranslatePanelX.gameObject);
+        foreach (GameObject next in new[] { editor.TranslatePanelY.gameObject, editor.TranslatePanelZ.gameObject }) {
+            Input.SetKey(KeyCode.Tab, true);
+            EngineLoop.Step();
+            Input.SetKey(KeyCode.Tab, false);
+            EngineLoop.Step();
+            Assert.Same(next, EventSystem.current.currentSelectedGameObject);
+        }
+    }
+}
