@@ -479,6 +479,15 @@ public static partial class Scenes {
             IglooRig<IglooSpoutCamera3D>("Cylinder", 4), IglooRig<IglooCubeCameraBasic>("Cube", 4), IglooRig<IglooUnwrapCamera>("Unwrap", 4),
             IglooRig<IglooSpoutCamera3D>("Cylinder6", 6), IglooRig<IglooCubeCameraBasic>("Cube3", 3) };
         igloo.AddComponent<IglooInputController>();
+        Smoother(core);
+        MapViewer(overlay);
+        BehaviourPanel(overlay);
+        MapCamera();
+        SceneCameraList(overlay);
+        Walking(camera, player, overlay);
+        MvxPlayback(core);
+        TextEntryPopup(overlay, views, collab);
+        EditorTabbing(camera);
 
         core.SetActive(true);
         camera.SetActive(true);

@@ -1,0 +1,104 @@
+// The desktop parts of "Virtual Environment" that the code reaches by the fields and statics they hold: the variable
+// smoother that the setsmooth step feeds, the floor map viewer with its button, the behaviour/binding panel, the text
+// entry popup, Tab across the editor's fields, and the MVX playback of a batch file the user names (--mvx).
+using UnityEngine;
+using UnityEngine.UI;
+
+public static partial class Scenes {
+    /// <summary>The smoother on DataCore: VariableSmoother.Smooth (the setsmooth step) queues ramps that its Update runs.</summary>
+    static void Smoother(GameObject core) {
+        core.AddComponent<VariableSmoother>();
+    }
+
+    /// <summary>The floor map viewer (hidden, with the Animator its Load and Close drive) and the button that opens it on
+    /// the floor of its asset: the loading notice, the map image with its marker template, the floor buttons and name.</summary>
+    static void MapViewer(RectTransform overlay) {
+        GameObject viewer = UiPart<RectTransform>("Map Viewer", overlay, false).gameObject;
+        viewer.AddComponent<Animator>();
+        MapLoader loader = viewer.AddComponent<MapLoader>();
+        loader.LoadingPanel = UiPart<RectTransform>("Loading", viewer.transform).gameObject;
+        UiPart<Text>("Message", loader.LoadingPanel.transform);
+        loader.MapPanel = UiPart<Image>("Map", viewer.transform);
+        loader.Pointer = UiPart<Image>("Marker", loader.MapPanel.transform, false).gameObject;
+        loader.UpButton = UiPart<Button>("Up", viewer.transform);
+        loader.UpButton.onClick.AddListener(loader.MapUp);
+        loader.DownButton = UiPart<Button>("Down", viewer.transform);
+        loader.DownButton.onClick.AddListener(loader.MapDown);
+        loader.LevelName = UiPart<Text>("Level", viewer.transform);
+        UiPart<Button>("Close", viewer.transform).onClick.AddListener(loader.Close);
+        Button open = UiPart<Button>("Map Button", overlay);
+        MapSceneButton button = open.gameObject.AddComponent<MapSceneButton>();
+        button.ML = loader;
+        open.onClick.AddListener(button.ShowMap);
+    }
+
+    /// <summary>A tree row template as the panels clone it: a button with a "Title" label and an "Icon" expander.</summary>
+    static GameObject TreeRow<TButton>(Transform content) where TButton : Component {
+        Image row = UiPart<Image>("Row", content, false);
+        row.GetComponent<RectTransform>().sizeDelta = new Vector2(200, 20);
+        row.gameObject.AddComponent<TButton>();
+        UiPart<Text>("Title", row.transform);
+        UiPart<Image>("Icon", row.transform).gameObject.AddComponent<TButton>();
+        return row.gameObject;
+    }
+
+    /// <summary>The behaviour panel (hidden): the list of objects (the scene's, or those under its baseObject), the binding
+    /// tree that AssetBindingDetails fills from the server for the chosen asset, and the script command page that follows it.</summary>
+    static void BehaviourPanel(RectTransform overlay) {
+        GameObject panel = UiPart<RectTransform>("Behaviour Panel", overlay, false).gameObject;
+        AssetBindingDetails details = panel.AddComponent<AssetBindingDetails>();
+        BehaviourTreeList bindings = panel.AddComponent<BehaviourTreeList>();
+        bindings.Content = UiPart<RectTransform>("Binding Rows", panel.transform).gameObject;
+        bindings.ToInstance = TreeRow<TreeButton>(bindings.Content.transform);
+        bindings.ToInstance.transform.Find("Icon").GetComponent<TreeButton>().Action = TreeButton.ActionType.expandcontract;
+        bindings.ABD = details;
+        details.ListToUpdate = bindings;
+        BehaviourModelList parts = panel.AddComponent<BehaviourModelList>();
+        parts.Content = UiPart<RectTransform>("Part Rows", panel.transform).gameObject;
+        parts.ToInstance = TreeRow<BehaviourModelButton>(parts.Content.transform);
+        parts.ABD = details;
+        bindings.ModelLst = parts;
+        GameObject commands = UiPart<RectTransform>("Script Commands", panel.transform, false).gameObject;
+        parts.Language = commands.AddComponent<LanguageTree>();
+        parts.Language.Tree = commands.AddComponent<TreeList>();
+        parts.Language.Tree.Content = UiPart<RectTransform>("Command Rows", commands.transform).gameObject;
+        parts.Language.Tree.ToInstance = TreeRow<TreeButton>(parts.Language.Tree.Content.transform);
+    }
+
+    /// <summary>The MVX batch file (view name, data file, granularity, tag mappings) that --mvx names; null: no playback.</summary>
+    public static string MvxBatch;
+
+    /// <summary>The MVX playback on DataCore (beside the DisplayModeBase it switches to differential), when a batch is named:
+    /// it loads the batch at Start and reads the data file from the batch's folder; R plays it.</summary>
+    static void MvxPlayback(GameObject core) {
+        if (MvxBatch == null) return;
+        PlaybackUI playback = core.AddComponent<PlaybackUI>();
+        playback.BatchFile = System.IO.Path.GetFullPath(MvxBatch);
+        playback.BaseDirectory = System.IO.Path.GetDirectoryName(playback.BatchFile) + System.IO.Path.DirectorySeparatorChar;
+    }
+
+    /// <summary>The text entry popup (hidden) that the camera views (a new view's name), the collaboration panel (the chat
+    /// user name) and its URL share ask through: its panel (the first child, where the URL share anchors it) with the
+    /// heading, the field with its placeholder, and the OK and Cancel buttons.</summary>
+    static void TextEntryPopup(RectTransform overlay, PerspectiveUI views, CollabConnection collab) {
+        GameObject entry = UiPart<RectTransform>("Text Entry Popup", overlay, false).gameObject;
+        PopupTextEntry popup = entry.AddComponent<PopupTextEntry>();
+        popup.Canvas = overlay.gameObject;
+        popup.Panel = UiPart<Image>("Panel", entry.transform).gameObject;
+        UiPart<Text>("Heading", popup.Panel.transform);
+        popup.EntryField = UiPart<InputField>("Entry", popup.Panel.transform);
+        UiPart<Text>("Placeholder", popup.EntryField.transform);
+        UiPart<Button>("OK", popup.Panel.transform).onClick.AddListener(popup.Commit);
+        UiPart<Button>("Cancel", popup.Panel.transform).onClick.AddListener(popup.Cancel);
+        views.PopupText = collab.PopupText = collab.GetComponent<ShareURL>().PopupText = popup;
+    }
+
+    /// <summary>Tab steps to the field on the right in the editor's panels (the X, Y and Z fields of translate, scale and
+    /// rotate), side by side.</summary>
+    static void EditorTabbing(GameObject camera) {
+        EditorMode editor = camera.GetComponent<EditorMode>();
+        editor.EditInterface.AddComponent<TabAcross>();
+        foreach (GameObject panel in new[] { editor.EditorPanelTranslate, editor.EditorPanelScale, editor.EditorPanelRotate })
+            for (int i = 0; i < 3; i++) panel.transform.GetChild(i).GetComponent<RectTransform>().anchoredPosition = new Vector2(i * 80, 0);
+    }
+}
