@@ -199,6 +199,7 @@ namespace ArdiServer {
                     case "/api/ve/pipework": return Pipework(q);
                     case "/api/asset/effects": return Effects(q);
                     case "/api/ve/getadditionaldata": return AdditionalData(q["propname"]);
+                    case "/api/ve/getadditionalproperties": return AdditionalProperties(q["env"]);
                     case "/api/saveconnection": return SaveConnection(q);
                     case "/api/asset/copybehaviours": return CopyBehaviours(q["from"], q["to"]);
                     case "/api/getmaps": return Maps(q["id"]);
@@ -623,6 +624,13 @@ namespace ArdiServer {
             foreach (var r in Rows("vertexvalues.csv").Where(r => r[0] == mode))
                 sb.Append("<content format=\"vertexvalues\" asset=\"" + r[1] + "\">" + X(r[2]) + "</content>");
             return Response.Text(sb + "</additionaldata>");
+        }
+
+        // getadditionalproperties: each property (mode) that additional.csv or vertexvalues.csv holds rows of for an
+        // asset of the environment, once.
+        Response AdditionalProperties(string env) {
+            var names = Rows("additional.csv").Concat(Rows("vertexvalues.csv")).Where(r => InEnv(r[1], env)).Select(r => r[0]).Distinct();
+            return Response.Text("<additionalproperties>" + string.Concat(names.Select(n => "<available propertyname=\"" + X(n) + "\"/>")) + "</additionalproperties>");
         }
 
         Response Effects(Request q) {
