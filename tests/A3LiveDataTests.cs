@@ -30,13 +30,10 @@ public partial class A3LiveDataTests {
         var server = Server(0, "values.csv", "asset,property,node,units,min,max\n2,3,measurement,C,0,100\n",
             "live.csv", "code,value\n2:3:measurement,21.5\n");
         try {
-            var g = new GameObject("Gauge");
-            g.SetActive(false);
-            TextMesh text = g.AddComponent<TextMesh>();
-            var poll = g.AddComponent<WebPollUpdate>();
-            poll.URL = ":" + server.WebPort + "/api/measurement?code=2:3:measurement";
-            poll.RefreshTime = 1;
-            g.SetActive(true);
+            // The overlay demo's gauge, polling the server handed on.
+            Program.HandOnServer("127.0.0.1:" + server.WebPort);
+            EngineLoop.LoadSceneNow(Scenes.OverlayDemo);
+            TextMesh text = GameObject.Find("Tank 1 Gauge").GetComponent<TextMesh>();
             Assert.True(Until(() => text.text == "21.5C"));
             server.SetLive("2:3:measurement", "30");
             Assert.True(Until(() => text.text == "30C"));

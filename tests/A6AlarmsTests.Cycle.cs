@@ -356,14 +356,13 @@ public partial class A6AlarmsTests {
 
     [Fact]
     public void NameAndOkAreDrawnOverEachListedObjectOnScreen() {
-        Alarms();
-        GameObject pump = GameObject.CreatePrimitive(PrimitiveType.Cube), tank = GameObject.CreatePrimitive(PrimitiveType.Cube);
-        pump.name = "Pump"; tank.name = "Tank";
+        Engine.Fresh();
+        EngineLoop.LoadSceneNow(Scenes.OverlayDemo);
+        GameObject pump = GameObject.Find("Pump 1"), tank = GameObject.Find("Tank 1");
         tank.transform.position = Camera.main.transform.position + Camera.main.transform.forward * 10 + Camera.main.transform.right * 1000;  // off the screen
-        new GameObject("Overlay").AddComponent<OverlayAlarmDetail>().Objects = new[] { pump, tank };
         EngineLoop.RunFrames(1);
 
-        Assert.Equal(new[] { "Pump", "OK" }, GUI.DrawnLabels.Select(l => l.Value));
+        Assert.Equal(new[] { "Pump 1", "OK" }, GUI.DrawnLabels.Select(l => l.Value));
         Vector3 at = Camera.main.WorldToScreenPoint(pump.transform.position);
         Assert.Equal(new Vector2(at.x, Screen.height - at.y), GUI.DrawnLabels[1].Key.position);
         Assert.Equal(-15f, GUI.DrawnLabels[0].Key.y - GUI.DrawnLabels[1].Key.y, 3);
