@@ -29,4 +29,19 @@ public static partial class Scenes {
         overlay.SetActive(true);
         gauge.SetActive(true);
     }
+
+    /// <summary>The status icon row that DynamicStatusIndicator (an asset's StatusIndicator behaviour) instantiates over
+    /// its asset: StatusIcons with its icon template, a quad (cloned per property), off until placed.</summary>
+    public static void StatusDisplayPrefab() {
+        Resources.RegisterPrefab("Prefabs/StatusDisplay", () => {
+            var row = new GameObject("StatusDisplay");
+            row.SetActive(false);
+            StatusIcons icons = row.AddComponent<StatusIcons>();
+            icons.SampleImage = GameObject.CreatePrimitive(PrimitiveType.Quad);
+            icons.SampleImage.name = "Icon";
+            icons.SampleImage.SetActive(false);
+            icons.SampleImage.transform.SetParent(row.transform, false);
+            return row;
+        });
+    }
 }

@@ -259,6 +259,7 @@ public static partial class Scenes {
         Resources.RegisterAsset("Ixvolix/SGVS/virdis", new Texture2D(256, 1) { name = "virdis" });
         Resources.RegisterAsset("Ixvolix/SGVS/SGVSNormal", new Material(Shader.Find("Ixvolix/SGVSNormal")) { name = "SGVSNormal" });
         Resources.RegisterAsset("Ixvolix/SGVS/SGVSValue", new Material(Shader.Find("Ixvolix/SGVSValue")) { name = "SGVSValue" });
+        StatusDisplayPrefab();   // the icon row an asset's StatusIndicator behaviour places over it
 
         camera.AddComponent<VEMouseUI>();
         camera.AddComponent<DisplayModeSwitch>();   // key T toggles the "Thermal" display mode

@@ -224,40 +224,42 @@ public partial class A6AlarmsTests {
 
     [Fact]
     public void StatusIconsShowTheAssetsStateAboveItAndPulseOnChange() {
-        Alarms();
-        Texture2D running = new Texture2D(4, 4), stopped = new Texture2D(4, 4);
-        var table = new IconLookupTable();
-        table.Set(0, "Stopped", stopped);
-        table.Set(1, "Running", running);
-        DataCore.GetCore().GetComponent<DisplayModeBase>().DisplayModes = new[] { new DisplayModeInfo { Name = "Status", IconLookup = table } };
-        SharedVariable pump = Asset("Pump", "Status", "1", new Vector3(0, 0.5f, 0));
+        Engine.Fresh();
+        // The pump's StatusIndicator behaviour, and an image per state of "Running" (4 x 4 stopped, 8 x 8 running).
+        ArdiServer.ArdiStandIn server = Engine.SampleSite(site => {
+            System.IO.File.AppendAllText(System.IO.Path.Combine(site, "behaviours.csv"), "3,StatusIndicator,properties=Running\n");
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(site, "digitaltextures"));
+            System.IO.File.WriteAllBytes(System.IO.Path.Combine(site, "digitaltextures", "4_0.png"), new Texture2D(4, 4).EncodeToPNG());
+            System.IO.File.WriteAllBytes(System.IO.Path.Combine(site, "digitaltextures", "4_1.png"), new Texture2D(8, 8).EncodeToPNG());
+        });
+        try {
+            Program.HandOnServer("127.0.0.1:" + server.WebPort);
+            EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+            System.Func<Texture> shown = () => {
+                GameObject icon = GameObject.Find("Running Status");
+                if (icon == null) return null;
+                var shownBlock = new MaterialPropertyBlock();
+                icon.GetComponent<MeshRenderer>().GetPropertyBlock(shownBlock);
+                return shownBlock.GetTexture("_MainTex");
+            };
+            Assert.True(EngineLoop.RunUntil(() => { System.Threading.Thread.Sleep(1); return shown() != null && shown().width == 8; }, 3000));
+            Transform img = GameObject.Find("Running Status").transform;
+            Assert.Equal("Pump 1 Status Icons", img.parent.name);
+            Bounds pump = scriptperspective.GetAssetBounds(Object.FindObjectsOfType<Identity>().First(i => i.ARDIID == 3).gameObject);
+            Assert.True(img.position.y > pump.max.y, img.position + " over " + pump);
+            float settled = Time.time + 2f;
+            EngineLoop.RunUntil(() => Time.time > settled);
+            Vector3 rest = img.localScale;
 
-        // The "Prefabs/StatusDisplay" icon row as DynamicStatusIndicator places it over its asset.
-        var row = new GameObject("Pump Status Icons");
-        row.SetActive(false);
-        var icons = row.AddComponent<StatusIcons>();
-        icons.SampleImage = GameObject.CreatePrimitive(PrimitiveType.Quad);
-        icons.SampleImage.SetActive(false);
-        icons.Parent = pump.gameObject;
-        row.SetActive(true);
-        EngineLoop.RunFrames(3);
-
-        Transform img = icons.SampleImage.transform;
-        Assert.Equal("Status Status", img.name);
-        Assert.True(img.position.y > 1f);
-        var block = new MaterialPropertyBlock();
-        img.GetComponent<MeshRenderer>().GetPropertyBlock(block);
-        Assert.Same(running, block.GetTexture("_MainTex"));
-        EngineLoop.RunUntil(() => Time.time > 2f);
-        Vector3 rest = img.localScale;
-
-        pump.Set("0");
-        EngineLoop.RunUntil(() => Time.time > 2.5f);
-        img.GetComponent<MeshRenderer>().GetPropertyBlock(block);
-        Assert.Same(stopped, block.GetTexture("_MainTex"));
-        Assert.True(img.localScale.x > rest.x);
-        EngineLoop.RunUntil(() => Time.time > 4f);
-        Assert.Equal(rest, img.localScale);
+            server.SetLive("3:4:state", "0");
+            Assert.True(EngineLoop.RunUntil(() => { System.Threading.Thread.Sleep(1); return shown().width == 4; }, 3000));
+            EngineLoop.RunFrames(5);
+            Assert.True(img.localScale.x > rest.x);
+            float pulse = Time.time + 2f;
+            EngineLoop.RunUntil(() => Time.time > pulse);
+            Assert.Equal(rest, img.localScale);
+        }
+        finally { server.Stop(); }
     }
 
     [Fact]

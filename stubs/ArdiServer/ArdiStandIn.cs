@@ -355,7 +355,11 @@ namespace ArdiServer {
                     int eq = a.IndexOf('=');
                     sb.Append(" " + a.Substring(0, eq) + "=\"" + X(a.Substring(eq + 1)) + "\"");
                 }
-                sb.Append("/>");
+                // A STATUS property with an image per state (digitaltextures/) shows them as its icons.
+                string icon = "/tools/digitaltexture/gettexture?property=" + r[0] + "&amp;value=";
+                if (r[2] == "STATUS" && File.Exists(PathOf("digitaltextures/" + r[0] + "_0.png")) && File.Exists(PathOf("digitaltextures/" + r[0] + "_1.png")))
+                    sb.Append("><display><icons zero=\"" + icon + "0\" one=\"" + icon + "1\"/></display></property>");
+                else sb.Append("/>");
             }
             foreach (var r in Rows("relationtypes.csv"))
                 sb.Append("<relationship id=\"" + r[0] + "\" name=\"" + X(r[1]) + "\" upname=\"" + X(r[2]) + "\" downname=\"" + X(r[3]) + "\" type=\"" + X(r[4]) + "\" passes=\"" + X(r[5]) + "\"/>");
