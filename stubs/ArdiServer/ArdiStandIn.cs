@@ -199,6 +199,7 @@ namespace ArdiServer {
                     case "/api/ve/pipework": return Pipework(q);
                     case "/api/asset/effects": return Effects(q);
                     case "/api/ve/getadditionaldata": return AdditionalData(q["propname"]);
+                    case "/api/ve/getadditionalproperties": return AdditionalProperties(q["env"]);
                     case "/api/saveconnection": return SaveConnection(q);
                     case "/api/asset/copybehaviours": return CopyBehaviours(q["from"], q["to"]);
                     case "/api/getmaps": return Maps(q["id"]);
@@ -354,7 +355,11 @@ namespace ArdiServer {
                     int eq = a.IndexOf('=');
                     sb.Append(" " + a.Substring(0, eq) + "=\"" + X(a.Substring(eq + 1)) + "\"");
                 }
-                sb.Append("/>");
+                // A STATUS property with an image per state (digitaltextures/) shows them as its icons.
+                string icon = "/tools/digitaltexture/gettexture?property=" + r[0] + "&amp;value=";
+                if (r[2] == "STATUS" && File.Exists(PathOf("digitaltextures/" + r[0] + "_0.png")) && File.Exists(PathOf("digitaltextures/" + r[0] + "_1.png")))
+                    sb.Append("><display><icons zero=\"" + icon + "0\" one=\"" + icon + "1\"/></display></property>");
+                else sb.Append("/>");
             }
             foreach (var r in Rows("relationtypes.csv"))
                 sb.Append("<relationship id=\"" + r[0] + "\" name=\"" + X(r[1]) + "\" upname=\"" + X(r[2]) + "\" downname=\"" + X(r[3]) + "\" type=\"" + X(r[4]) + "\" passes=\"" + X(r[5]) + "\"/>");
@@ -623,6 +628,13 @@ namespace ArdiServer {
             foreach (var r in Rows("vertexvalues.csv").Where(r => r[0] == mode))
                 sb.Append("<content format=\"vertexvalues\" asset=\"" + r[1] + "\">" + X(r[2]) + "</content>");
             return Response.Text(sb + "</additionaldata>");
+        }
+
+        // getadditionalproperties: each property (mode) that additional.csv or vertexvalues.csv holds rows of for an
+        // asset of the environment, once.
+        Response AdditionalProperties(string env) {
+            var names = Rows("additional.csv").Concat(Rows("vertexvalues.csv")).Where(r => InEnv(r[1], env)).Select(r => r[0]).Distinct();
+            return Response.Text("<additionalproperties>" + string.Concat(names.Select(n => "<available propertyname=\"" + X(n) + "\"/>")) + "</additionalproperties>");
         }
 
         Response Effects(Request q) {
