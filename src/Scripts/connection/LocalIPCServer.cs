@@ -156,7 +156,6 @@ public class LocalIPCServer : MonoBehaviour
             C.StartThread();
             Clients.Add(C);
         }
-        catch (ObjectDisposedException) { } // listener stopped while an accept was pending
         finally
         {
             Awaiting = false;

@@ -331,7 +331,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
         }
 
 
-        if (ServerName != null && ServerName != "" && Srv.Connected)   // else Update loads once the server has connected
+        if (ServerName != null && ServerName != "")
         {
             Load();
         }

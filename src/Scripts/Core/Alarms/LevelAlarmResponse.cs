@@ -55,8 +55,7 @@ public class LevelAlarmResponse : MonoBehaviour, ISharedPropertyUser {
 
     public void PropertyUpdated() {
         bool Trip = false;
-        float Eval = Prop.AsFloat;
-        if (float.IsNaN(Eval)) return;
+        float Eval = float.Parse(Prop.Value);
        
         Debug.Log("Alarm Comparison for " + Eval + " against " + PointA);
         if (Comparison == ComparisonFunction.High) {

@@ -804,7 +804,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 			}
 		}
 
-		if (Srv != null && Srv.Connected)   // the server's name settles once it has connected
+		if (Srv != null)
 		{
 			if (LastSrvName != "")
 			{
@@ -837,7 +837,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 		{
 			ServerName = DataCore.GetCore().GetComponent<ARDIServer>().WebURL;
 		}
-		if (ServerName != "" && !Initialised && AroundAsset > 0 && Srv.Connected)
+		if (ServerName != "" && !Initialised && AroundAsset > 0)
 		{
 			Debug.Log("Loading...");
 			Load();
