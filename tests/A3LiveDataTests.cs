@@ -56,7 +56,7 @@ public partial class A3LiveDataTests {
             var found = new ARCC.AutoDiscoveryClient { ServerName = "SiteSight" }.GetRunningServer();
             Assert.Equal("127.0.0.1", found.Endpoint.Address.ToString());
             Assert.Equal(server.WebPort, found.WebServerPort);
-            Assert.Null(new AutoDiscoveryClient { ServerName = "Elsewhere", Timeout = 300 }.GetRunningServer());
+            Assert.Null(new AutoDiscoveryClient { ServerName = "Elsewhere" }.GetRunningServer());
         }
         finally {
             AutoDiscoveryClient.BroadcastAddress = oldAddress;

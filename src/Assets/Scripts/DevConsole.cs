@@ -2,14 +2,13 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// On-screen developer console: keeps the last lines added (errors of the editing tools) and one debug readout that is replaced on each call.
+/// Developer console: keeps the last lines added (errors of the editing tools) and one debug readout that is replaced on each call.
 /// </summary>
 public class DevConsole : MonoBehaviour
 {
     public static DevConsole Instance;
 
     public int MaxLines = 20;
-    public bool Visible = true;
     public List<string> Lines = new List<string>();
     public static string DebugText = "";
 
@@ -31,15 +30,5 @@ public class DevConsole : MonoBehaviour
     public static void DebugOutput(string Text)
     {
         DebugText = Text;
-    }
-
-    void OnGUI()
-    {
-        if (!Visible) return;
-        GUILayout.Label(DebugText);
-        foreach (string L in Lines)
-        {
-            GUILayout.Label(L);
-        }
     }
 }

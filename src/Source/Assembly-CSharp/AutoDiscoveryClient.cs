@@ -21,9 +21,8 @@ namespace ARDI
         public static int DiscoveryPort = 47474;
 
         public string ServerName = "ARDI";
-        public int Timeout = 3000;
 
-        /// <summary>The first server of that name that answers within Timeout ms, or null.</summary>
+        /// <summary>The first server of that name that answers within 3 s, or null.</summary>
         public ServerDetails GetRunningServer()
         {
             using (UdpClient Udp = new UdpClient(new IPEndPoint(IPAddress.Any, 0)))
@@ -32,7 +31,7 @@ namespace ARDI
                 byte[] Ask = Encoding.UTF8.GetBytes("ARDISCOVER|" + ServerName);
                 Udp.Send(Ask, Ask.Length, new IPEndPoint(IPAddress.Parse(BroadcastAddress), DiscoveryPort));
 
-                DateTime Until = DateTime.UtcNow.AddMilliseconds(Timeout);
+                DateTime Until = DateTime.UtcNow.AddMilliseconds(3000);
                 while (DateTime.UtcNow < Until)
                 {
                     Udp.Client.ReceiveTimeout = Math.Max(1, (int)(Until - DateTime.UtcNow).TotalMilliseconds);

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 
@@ -9,8 +8,6 @@ using UnityEngine;
 public class ModelInternalBehaviours
 {
     OptimisedEnvBuild Builder;
-
-    public List<DynamicBehaviour> Applied = new List<DynamicBehaviour>();
 
     public ModelInternalBehaviours(OptimisedEnvBuild Builder)
     {
@@ -96,7 +93,6 @@ public class ModelInternalBehaviours
         try
         {
             db.Apply();
-            Applied.Add(db);
         }
         catch (Exception e)
         {

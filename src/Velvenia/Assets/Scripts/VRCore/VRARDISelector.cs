@@ -2,14 +2,13 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// VR selection of the ARDI UI: remembers which hand carries the laser and which canvas raycaster the laser talks to
+/// VR selection of the ARDI UI: remembers whether a hand carries the laser and which canvas raycaster the laser talks to
 /// (only one canvas has focus at a time).
 /// </summary>
 public class VRARDISelector : MonoBehaviour
 {
     public static VRARDISelector Instance;
 
-    public GameObject LaserHand;
     public bool LaserHandSet = false;
     public GraphicRaycaster Caster;
 
@@ -21,7 +20,6 @@ public class VRARDISelector : MonoBehaviour
     public static void SetLaserHand(GameObject Hand)
     {
         if (Instance == null) return;
-        Instance.LaserHand = Hand;
         Instance.LaserHandSet = Hand != null;
     }
 

@@ -8,7 +8,7 @@ using UnityEngine;
 /// </summary>
 public class VoxelDataSource : MonoBehaviour
 {
-    public MeshFilter Surface;
+    MeshFilter Surface;
     public Vector3 Scale = new Vector3(1, 1, 1);
     public string LayerHeightChannel = "";
     public Dictionary<string, float[,,]> RawData = new Dictionary<string, float[,,]>();
@@ -28,7 +28,7 @@ public class VoxelDataSource : MonoBehaviour
 
     void Awake()
     {
-        if (Surface == null) Surface = GetComponent<MeshFilter>();
+        Surface = GetComponent<MeshFilter>();
         Reload();
     }
 
