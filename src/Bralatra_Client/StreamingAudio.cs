@@ -9,118 +9,118 @@ using UnityEngine;
 // (format assumed: the sending side is not part of this project).
 public class StreamingAudio : MonoBehaviour
 {
-    public string server;
-    public int port = 1000;
-    public float DistanceThreshold = 50;
+	public string server;
+	public int port = 1000;
+	public float DistanceThreshold = 50;
 
-    const int Frequency = 16000;
+	const int Frequency = 16000;
 
-    Queue<float> Samples = new Queue<float>();
-    TcpClient Client;
-    Thread Reader;
-    AudioSource Source;
+	Queue<float> Samples = new Queue<float>();
+	TcpClient Client;
+	Thread Reader;
+	AudioSource Source;
 
-    void Update()
-    {
-        if (Camera.main == null || string.IsNullOrEmpty(server))
-        {
-            return;
-        }
-        bool Near = (Camera.main.transform.position - transform.position).magnitude < DistanceThreshold;
-        if (Near && Client == null)
-        {
-            Connect();
-        }
-        else if (!Near && Client != null)
-        {
-            Disconnect();
-        }
-    }
+	void Update()
+	{
+		if (Camera.main == null || string.IsNullOrEmpty(server))
+		{
+			return;
+		}
+		bool Near = (Camera.main.transform.position - transform.position).magnitude < DistanceThreshold;
+		if (Near && Client == null)
+		{
+			Connect();
+		}
+		else if (!Near && Client != null)
+		{
+			Disconnect();
+		}
+	}
 
-    void Connect()
-    {
-        try
-        {
-            Client = new TcpClient(server, port);
-        }
-        catch (Exception e)
-        {
-            Debug.LogWarning("Audio stream " + server + ":" + port + " unavailable: " + e.Message);
-            Client = null;
-            enabled = false;
-            return;
-        }
-        TcpClient C = Client;
-        Reader = new Thread(() => Read(C));
-        Reader.IsBackground = true;
-        Reader.Start();
+	void Connect()
+	{
+		try
+		{
+			Client = new TcpClient(server, port);
+		}
+		catch (Exception e)
+		{
+			Debug.LogWarning("Audio stream " + server + ":" + port + " unavailable: " + e.Message);
+			Client = null;
+			enabled = false;
+			return;
+		}
+		TcpClient C = Client;
+		Reader = new Thread(() => Read(C));
+		Reader.IsBackground = true;
+		Reader.Start();
 
-        if (Source == null)
-        {
-            Source = gameObject.AddComponent<AudioSource>();
-            Source.spatialBlend = 1;
-            Source.maxDistance = DistanceThreshold;
-            Source.loop = true;
-            Source.clip = AudioClip.Create("Stream " + server, Frequency, 1, Frequency, true, Fill);
-        }
-        Source.Play();
-    }
+		if (Source == null)
+		{
+			Source = gameObject.AddComponent<AudioSource>();
+			Source.spatialBlend = 1;
+			Source.maxDistance = DistanceThreshold;
+			Source.loop = true;
+			Source.clip = AudioClip.Create("Stream " + server, Frequency, 1, Frequency, true, Fill);
+		}
+		Source.Play();
+	}
 
-    void Read(TcpClient C)
-    {
-        byte[] Buffer = new byte[4096];
-        try
-        {
-            NetworkStream S = C.GetStream();
-            int Len;
-            while ((Len = S.Read(Buffer, 0, Buffer.Length)) > 0)
-            {
-                lock (Samples)
-                {
-                    for (int i = 0; i + 1 < Len; i += 2)
-                    {
-                        Samples.Enqueue(BitConverter.ToInt16(Buffer, i) / 32768f);
-                    }
-                    // Keep at most a second of sound behind the live feed.
-                    while (Samples.Count > Frequency)
-                    {
-                        Samples.Dequeue();
-                    }
-                }
-            }
-        }
-        catch (Exception)
-        {
-        }
-    }
+	void Read(TcpClient C)
+	{
+		byte[] Buffer = new byte[4096];
+		try
+		{
+			NetworkStream S = C.GetStream();
+			int Len;
+			while ((Len = S.Read(Buffer, 0, Buffer.Length)) > 0)
+			{
+				lock (Samples)
+				{
+					for (int i = 0; i + 1 < Len; i += 2)
+					{
+						Samples.Enqueue(BitConverter.ToInt16(Buffer, i) / 32768f);
+					}
+					// Keep at most a second of sound behind the live feed.
+					while (Samples.Count > Frequency)
+					{
+						Samples.Dequeue();
+					}
+				}
+			}
+		}
+		catch (Exception)
+		{
+		}
+	}
 
-    void Fill(float[] Data)
-    {
-        lock (Samples)
-        {
-            for (int i = 0; i < Data.Length; i++)
-            {
-                Data[i] = Samples.Count > 0 ? Samples.Dequeue() : 0;
-            }
-        }
-    }
+	void Fill(float[] Data)
+	{
+		lock (Samples)
+		{
+			for (int i = 0; i < Data.Length; i++)
+			{
+				Data[i] = Samples.Count > 0 ? Samples.Dequeue() : 0;
+			}
+		}
+	}
 
-    void Disconnect()
-    {
-        if (Source != null)
-        {
-            Source.Stop();
-        }
-        Client.Close();
-        Client = null;
-        Reader = null;
-    }
+	void Disconnect()
+	{
+		if (Source != null)
+		{
+			Source.Stop();
+		}
+		Client.Close();
+		Client = null;
+		Reader = null;
+	}
 
-    void OnDestroy()
-    {
-        if (Client != null)
-        {
-            Disconnect();
-        }
-    }
+	void OnDestroy()
+	{
+		if (Client != null)
+		{
+			Disconnect();
+		}
+	}
 }

@@ -7,44 +7,44 @@ using UnityEngine;
 /// </summary>
 public class DropCamera : MonoBehaviour
 {
-    public GameObject Target;
+	public GameObject Target;
 
-    void Update()
-    {
-        if (Target == null || !Input.GetMouseButtonDown(0)) return;
+	void Update()
+	{
+		if (Target == null || !Input.GetMouseButtonDown(0)) return;
 
-        Ray R = Camera.main.ScreenPointToRay(Input.mousePosition);
-        foreach (RaycastHit H in Physics.RaycastAll(R))
-        {
-            if (!H.transform.IsChildOf(Target.transform)) continue;
+		Ray R = Camera.main.ScreenPointToRay(Input.mousePosition);
+		foreach (RaycastHit H in Physics.RaycastAll(R))
+		{
+			if (!H.transform.IsChildOf(Target.transform)) continue;
 
-            HasARTag Tag = Target.GetComponent<HasARTag>();
-            if (Tag == null) Tag = Target.AddComponent<HasARTag>();
-            Tag.ID = Target.GetComponent<Identity>().ARDIID;
-            Tag.Position = H.point;
-            Tag.Rotation = Quaternion.LookRotation(H.normal);
-            StartCoroutine(SaveARPosition(Tag));
-            break;
-        }
-    }
+			HasARTag Tag = Target.GetComponent<HasARTag>();
+			if (Tag == null) Tag = Target.AddComponent<HasARTag>();
+			Tag.ID = Target.GetComponent<Identity>().ARDIID;
+			Tag.Position = H.point;
+			Tag.Rotation = Quaternion.LookRotation(H.normal);
+			StartCoroutine(SaveARPosition(Tag));
+			break;
+		}
+	}
 
-    IEnumerator SaveARPosition(HasARTag Tag)
-    {
-        Target = null;
-        string URL = DataCore.GetCore().GetComponent<ARDIServer>().FullURL;
-        WWWForm Form = new WWWForm();
-        Form.AddField("id", Tag.ID);
-        Form.AddField("position", Shave(Tag.Position.ToString()));
-        Form.AddField("rotation", Shave(Tag.Rotation.ToString()));
-        Form.AddField("scale", Shave(Tag.Scaling.ToString()));
-        WWW www = new WWW(URL + "/api/setarlocation.php", Form);
-        yield return www;
-        Debug.Log("Saved AR Tag Position - " + www.text);
-        Destroy(this);
-    }
+	IEnumerator SaveARPosition(HasARTag Tag)
+	{
+		Target = null;
+		string URL = DataCore.GetCore().GetComponent<ARDIServer>().FullURL;
+		WWWForm Form = new WWWForm();
+		Form.AddField("id", Tag.ID);
+		Form.AddField("position", Shave(Tag.Position.ToString()));
+		Form.AddField("rotation", Shave(Tag.Rotation.ToString()));
+		Form.AddField("scale", Shave(Tag.Scaling.ToString()));
+		WWW www = new WWW(URL + "/api/setarlocation.php", Form);
+		yield return www;
+		Debug.Log("Saved AR Tag Position - " + www.text);
+		Destroy(this);
+	}
 
-    string Shave(string S)
-    {
-        return S.Substring(1, S.Length - 2);
-    }
+	string Shave(string S)
+	{
+		return S.Substring(1, S.Length - 2);
+	}
 }

@@ -5,10 +5,10 @@ using UnityEngine;
 /// </summary>
 public class UISiteButton : MonoBehaviour
 {
-    public string ServerURL;
+	public string ServerURL;
 
-    public void Connect()
-    {
-        DataCore.GetCore().GetComponent<ARDIServer>().Connect(ServerURL);
-    }
+	public void Connect()
+	{
+		DataCore.GetCore().GetComponent<ARDIServer>().Connect(ServerURL);
+	}
 }

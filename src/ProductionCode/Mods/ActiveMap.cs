@@ -6,23 +6,23 @@ using UnityEngine;
 [System.Serializable]
 public class ActiveMap
 {
-    public enum MapOrientation
-    {
-        Horizontal,
-        Vertical
-    }
+	public enum MapOrientation
+	{
+		Horizontal,
+		Vertical
+	}
 
-    [System.Serializable]
-    public class Layer
-    {
-        public Texture2D Tex;
-        public float LayerDepth;
-    }
+	[System.Serializable]
+	public class Layer
+	{
+		public Texture2D Tex;
+		public float LayerDepth;
+	}
 
-    public float Width;
-    public float Height;
-    public float Aspect = 1;
-    public MapOrientation Orientation;
-    public Layer[] Layers;
-    public int ActiveLayer;
+	public float Width;
+	public float Height;
+	public float Aspect = 1;
+	public MapOrientation Orientation;
+	public Layer[] Layers;
+	public int ActiveLayer;
 }

@@ -5,9 +5,9 @@ using UnityEngine;
 [System.Serializable]
 public class AdditionalFunction
 {
-    public string Name;
-    public Texture2D Icon;
-    public GameObject TargetObject;
-    public string BehaviourName;
-    public AdditionalMenuFunction Func;
+	public string Name;
+	public Texture2D Icon;
+	public GameObject TargetObject;
+	public string BehaviourName;
+	public AdditionalMenuFunction Func;
 }

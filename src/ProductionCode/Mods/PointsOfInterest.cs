@@ -4,6 +4,6 @@ using UnityEngine;
 [System.Serializable]
 public class PointsOfInterest
 {
-    public string Name;
-    public Transform[] Location;
+	public string Name;
+	public Transform[] Location;
 }

@@ -2,8 +2,8 @@
 // the historians fetch its properties' samples and hand them over as a package.
 public interface INonTrivialHistory
 {
-    SharedProperty[] GetNonTrivialProperties();
-    void NonTrivialRender(NTHistoryPackage Package, bool Comparison);
-    void NonTrivialCancel();
-    void NonTrivialComparison(NTHistoryPackage Package);
+	SharedProperty[] GetNonTrivialProperties();
+	void NonTrivialRender(NTHistoryPackage Package, bool Comparison);
+	void NonTrivialCancel();
+	void NonTrivialComparison(NTHistoryPackage Package);
 }

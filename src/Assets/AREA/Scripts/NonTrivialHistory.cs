@@ -4,15 +4,15 @@ using UnityEngine;
 // non-trivial history; it points back at its owner.
 public class NonTrivialHistory : MonoBehaviour
 {
-    public INonTrivialHistory Target;
+	public INonTrivialHistory Target;
 
-    public static NonTrivialHistory Enable(INonTrivialHistory Owner)
-    {
-        GameObject G = ((Component)Owner).gameObject;
-        NonTrivialHistory N = G.GetComponent<NonTrivialHistory>();
-        if (N == null)
-            N = G.AddComponent<NonTrivialHistory>();
-        N.Target = Owner;
-        return N;
-    }
+	public static NonTrivialHistory Enable(INonTrivialHistory Owner)
+	{
+		GameObject G = ((Component)Owner).gameObject;
+		NonTrivialHistory N = G.GetComponent<NonTrivialHistory>();
+		if (N == null)
+			N = G.AddComponent<NonTrivialHistory>();
+		N.Target = Owner;
+		return N;
+	}
 }

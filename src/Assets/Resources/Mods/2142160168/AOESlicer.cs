@@ -6,14 +6,14 @@ using UnityEngine;
 /// </summary>
 public class AOESlicer : MonoBehaviour
 {
-    public AreaOfEffect[] AOEs;
+	public AreaOfEffect[] AOEs;
 
-    void OnEnable()
-    {
-        MeshFilter MF = GetComponent<MeshFilter>();
-        if (MF == null || MF.sharedMesh == null) return;
-        MeshCollider MC = GetComponent<MeshCollider>();
-        if (MC == null) MC = gameObject.AddComponent<MeshCollider>();
-        MC.sharedMesh = MF.sharedMesh;
-    }
+	void OnEnable()
+	{
+		MeshFilter MF = GetComponent<MeshFilter>();
+		if (MF == null || MF.sharedMesh == null) return;
+		MeshCollider MC = GetComponent<MeshCollider>();
+		if (MC == null) MC = gameObject.AddComponent<MeshCollider>();
+		MC.sharedMesh = MF.sharedMesh;
+	}
 }

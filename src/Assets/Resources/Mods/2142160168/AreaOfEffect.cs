@@ -6,13 +6,13 @@ using UnityEngine;
 /// </summary>
 public class AreaOfEffect : MonoBehaviour
 {
-    public enum EffectShape
-    {
-        sphere
-    }
+	public enum EffectShape
+	{
+		sphere
+	}
 
-    public EffectShape Shape = EffectShape.sphere;
-    public float Size = 1f;
-    public float Value;
-    public bool PreventClustering;
+	public EffectShape Shape = EffectShape.sphere;
+	public float Size = 1f;
+	public float Value;
+	public bool PreventClustering;
 }

@@ -5,7 +5,7 @@ using MIConvexHull;
 /// </summary>
 public class HullVertex : IVertex
 {
-    public double[] Position { get; set; }
+	public double[] Position { get; set; }
 }
 
 /// <summary>

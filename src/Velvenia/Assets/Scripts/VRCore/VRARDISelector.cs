@@ -7,30 +7,30 @@ using UnityEngine.UI;
 /// </summary>
 public class VRARDISelector : MonoBehaviour
 {
-    public static VRARDISelector Instance;
+	public static VRARDISelector Instance;
 
-    public bool LaserHandSet = false;
-    public GraphicRaycaster Caster;
+	public bool LaserHandSet = false;
+	public GraphicRaycaster Caster;
 
-    void Awake()
-    {
-        Instance = this;
-    }
+	void Awake()
+	{
+		Instance = this;
+	}
 
-    public static void SetLaserHand(GameObject Hand)
-    {
-        if (Instance == null) return;
-        Instance.LaserHandSet = Hand != null;
-    }
+	public static void SetLaserHand(GameObject Hand)
+	{
+		if (Instance == null) return;
+		Instance.LaserHandSet = Hand != null;
+	}
 
-    public static void SetRayCaster(GraphicRaycaster GR)
-    {
-        if (Instance == null) return;
-        if (Instance.Caster != null && Instance.Caster != GR)
-        {
-            Instance.Caster.enabled = false;
-        }
-        Instance.Caster = GR;
-        GR.enabled = true;
-    }
+	public static void SetRayCaster(GraphicRaycaster GR)
+	{
+		if (Instance == null) return;
+		if (Instance.Caster != null && Instance.Caster != GR)
+		{
+			Instance.Caster.enabled = false;
+		}
+		Instance.Caster = GR;
+		GR.enabled = true;
+	}
 }

@@ -5,12 +5,12 @@ using UnityEngine;
 /// </summary>
 public class VROriginPoint : MonoBehaviour
 {
-    public Vector3 OriginScale;
-    public Vector3 OriginPosition;
+	public Vector3 OriginScale;
+	public Vector3 OriginPosition;
 
-    void Awake()
-    {
-        OriginScale = transform.localScale;
-        OriginPosition = transform.position;
-    }
+	void Awake()
+	{
+		OriginScale = transform.localScale;
+		OriginPosition = transform.position;
+	}
 }

@@ -6,13 +6,13 @@ using UnityEngine;
 /// </summary>
 public class VRTrackToObject : MonoBehaviour
 {
-    public GameObject TrackedObject;
-    public Vector3 Offset;
-    public bool TrackToObject = false;
+	public GameObject TrackedObject;
+	public Vector3 Offset;
+	public bool TrackToObject = false;
 
-    void LateUpdate()
-    {
-        if (TrackToObject && TrackedObject != null)
-            transform.position = TrackedObject.transform.position + Offset;
-    }
+	void LateUpdate()
+	{
+		if (TrackToObject && TrackedObject != null)
+			transform.position = TrackedObject.transform.position + Offset;
+	}
 }
