@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// The pinned values (the set older than PinnedUI), kept on the DataCore: each variable that was pinned, once.
+/// The pinned values, kept on the DataCore: each variable that was pinned, once.
 /// </summary>
 public class PinSet : MonoBehaviour {
     public List<SharedVariable> Pins = new List<SharedVariable>();

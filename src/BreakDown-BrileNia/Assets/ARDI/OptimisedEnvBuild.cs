@@ -48,7 +48,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
         Interactive,
         Editing,
         GENERATE,
-        Primary = GENERATE   // one mode under two names: the decompiled part (Project_00) reads GENERATE, ParliamentVis Primary
+        Primary = GENERATE   // the same mode under a second name
     }
 
     public BuildMode Mode = BuildMode.Full;
