@@ -284,8 +284,11 @@ public static partial class ScenePanels {
     /// text, hidden until the toolbar's toggle shows it.</summary>
     public static void ToolbarStrip(IconToolbar toolbar, Transform overlay) {
         GameObject strip = Part("Options Strip", overlay, 50, false);
+        int placed = 0;
         System.Func<string, string, Image> icon = (name, method) => {
-            GameObject b = Part(name, strip.transform);
+            GameObject b = Part(name, strip.transform, 40);
+            b.GetComponent<RectTransform>().sizeDelta = new Vector2(40, 40);   // side by side along the strip
+            b.GetComponent<RectTransform>().anchoredPosition = new Vector2(45 * placed++ - 67.5f, 0);
             Click(b, toolbar, method);
             return b.AddComponent<Image>();
         };
@@ -294,6 +297,7 @@ public static partial class ScenePanels {
         toolbar.TogglePictureInPicture = icon("Picture In Picture", "PictureInPicture");
         toolbar.ToggleAlarms = icon("Alarms", "Alarms");
         toolbar.HelpText = Label("Help", strip.transform);
+        toolbar.HelpText.rectTransform.anchoredPosition = new Vector2(0, -45);   // below the icons
         toolbar.gameObject.AddComponent<RectTransform>();
         Click(toolbar.gameObject, toolbar, "Toggle");
     }
