@@ -437,6 +437,7 @@ public static partial class Scenes {
         ScenePanels.Relationships(relationships, overlay, sides.gameObject);   // the relationship list shown in place of the side panels
         ScenePanels.SettingsButton(environments.ServerBrowse, sides);   // the server list's button that opens the settings page
         ScenePanels.CameraViews(views, sides, overlay);   // the camera views panel ("Camera") with its saved views list and popups
+        ScenePanels.Alarms(sides, overlay);   // the alarm list ("Alarms", AlarmUI.Instance) and its button
         // The chooser is the side panels' "Display Mode": its buttons toggle their parent's set to it, MoreButton finds it there.
         visionPanel.transform.SetParent(sides.transform, false);
         sides.Items.Add(new ToggleSet.ToggleItem { Name = "Display Mode", Screen = vision });

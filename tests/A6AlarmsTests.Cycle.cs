@@ -140,28 +140,10 @@ public partial class A6AlarmsTests {
         return g;
     }
 
-    /// <summary>The alarm panel: a scrolling list whose row template carries the alarm button, and the toolbar alarm button.</summary>
-    static AlarmUI AlarmPanel() {
-        var panel = Ui("Alarms", null);
-        panel.SetActive(false);
-        var ui = panel.AddComponent<AlarmUI>();
-        var scroll = Ui("Scroll", panel.transform);
-        scroll.AddComponent<UnityEngine.UI.ScrollRect>();
-        var content = Ui("Content", scroll.transform);
-        ui.VMButton = Ui("Alarm Row", content.transform);
-        ui.VMButton.AddComponent<UnityEngine.UI.Image>();
-        Ui("Text", ui.VMButton.transform).AddComponent<UnityEngine.UI.Text>();
-        ui.VMButton.AddComponent<UIAlarmButton>();
-        ui.VMButton.SetActive(false);
-        ui.AlarmButton = Ui("Alarm Button", null).AddComponent<UnityEngine.UI.Image>();
-        panel.SetActive(true);
-        return ui;
-    }
-
     [Fact]
     public void AlarmPanelListsTheAlarmsAndItsWatchersRaiseNotices() {
         AlarmManager am = Alarms();
-        AlarmUI ui = AlarmPanel();
+        AlarmUI ui = AlarmUI.Instance;   // the scene's "Alarms" side panel
         Camera.main.GetComponent<VEMouseUI>().HideControls();  // no asset selection pop-up built here
         SharedVariable boiler = Asset("Boiler", "Temp", "60", new Vector3(0, 0, 30));
         ui.Watchers.Add(new AlarmUI.ValueWatcher { Name = "Hot Plant", Property = "Temp", Value = 80 });
@@ -174,7 +156,7 @@ public partial class A6AlarmsTests {
         EngineLoop.RunFrames(1);
         Assert.Contains(am.CurrentAlarms, a => a.Name == "Hot Plant" && a.Priority == AlarmDetail.AlarmPriority.Watcher);
         Assert.NotNull(GameObject.Find("Hot Plant"));
-        ui.OpenUI();
+        ToggleSet.SetScreen("Alarms");
         Transform content = ui.VMButton.transform.parent;
         var rows = Enumerable.Range(0, content.childCount).Select(i => content.GetChild(i).GetComponent<UIAlarmButton>())
             .Where(b => b.gameObject != ui.VMButton).ToList();
@@ -182,10 +164,10 @@ public partial class A6AlarmsTests {
         Assert.Equal(new Color(.8f, 0, 0, .8f), ui.AlarmButton.color);
 
         Vector3 from = Camera.main.transform.position;
-        rows.Single(b => b.Origin == boiler.gameObject).Activate();
+        rows.Single(b => b.Origin == boiler.gameObject).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         EngineLoop.RunFrames(60);
         Assert.True((Camera.main.transform.position - boiler.transform.position).magnitude < (from - boiler.transform.position).magnitude);
-        rows.Single(b => b.Style == "Watcher").Activate();
+        rows.Single(b => b.Style == "Watcher").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         Assert.Equal("Temp", DataCore.GetCore().GetComponent<DisplayModeBase>().ModeName);
 
         boiler.Set("60");
