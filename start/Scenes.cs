@@ -243,7 +243,6 @@ public static partial class Scenes {
         modes.CameraModeList = Prepare("Camera Mode List").AddComponent<UnityEngine.UI.Image>();
         modes.CameraOptionList = Prepare("Camera Option List").AddComponent<UnityEngine.UI.Image>();
         modes.LockScaleImage = Prepare("Lock Scale").AddComponent<UnityEngine.UI.Image>();
-        modes.Legends = new DisplayModeLegend[0];
         modes.DefaultVariableMaterial = new Material(Shader.Find("Standard"));
         modes.DefaultDiscreteMaterial = new Material(Shader.Find("Standard"));
         modes.OtherMaterial = new Material(Shader.Find("Standard"));   // faded look of the objects a mode leaves out (scene art)
@@ -314,6 +313,7 @@ public static partial class Scenes {
         VEMouseUI mouse = camera.GetComponent<VEMouseUI>();
         mouse.ColliderLayer = ~0;   // the inspector's "Everything": assets on any layer can be picked
         mouse.UI_Mouse_Selection = ScenePanels.SelectionPanel(overlay);   // the selected-asset panel that VEMouseUI clones
+        ScenePanels.ModeDisplay(modes, overlay);   // the display mode's name, range and legend
         // The HUD registry (static Instance) where the video panels find their "ReminderPanel": the snap-to-view prompt and its button.
         GameObject reminder = UiPart<Image>("Reminder Panel", overlay, false).gameObject;
         UiPart<Button>("Snap", reminder.transform);

@@ -93,11 +93,7 @@ public partial class A5DisplayTests {
     public void VisionModeColoursAssetsFadesOthersAndReverts() {
         DisplayModeBase dmb = TwoAssets(out SharedVariable tank, out SharedVariable pump, out GameObject wall);
         Material wallLook = wall.GetComponent<Renderer>().sharedMaterial;
-        GameObject panel = new GameObject("Mode UI");
-        var ui = panel.AddComponent<DisplayModeUI>();
-        ui.ModeName = new GameObject("Name").AddComponent<UnityEngine.UI.Text>();
-        ui.ModeRange = new GameObject("Range").AddComponent<UnityEngine.UI.Text>();
-        ui.DMB = dmb;
+        DisplayModeUI ui = Object.FindObjectOfType<DisplayModeUI>();   // the scene's mode panel
 
         StandaloneScriptPoint.RunScriptStep(new visionmode { Name = "Temperature" });
         EngineLoop.RunFrames(3);
@@ -205,9 +201,8 @@ public partial class A5DisplayTests {
         var table = new ColourLookupTable();
         table.Set(0, "Stopped", Color.red);
         table.Set(1, "Running", Color.green);
-        GameObject template = LegendTemplate();
-        var legend = template.transform.parent.parent.gameObject.AddComponent<DisplayModeLegend>();
-        legend.LegendBase = template;
+        DisplayModeLegend legend = dmb.Legends.Single();   // the scene's legend
+        GameObject template = legend.LegendBase;
         legend.Tables = new[] { table };
         var entries = Entries(template);
         Assert.Equal(new[] { "Stopped", "Running" }, entries.Select(t => t.text));
