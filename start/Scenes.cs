@@ -246,7 +246,6 @@ public static partial class Scenes {
         modes.CameraModeList = Prepare("Camera Mode List").AddComponent<UnityEngine.UI.Image>();
         modes.CameraOptionList = Prepare("Camera Option List").AddComponent<UnityEngine.UI.Image>();
         modes.LockScaleImage = Prepare("Lock Scale").AddComponent<UnityEngine.UI.Image>();
-        modes.Legends = new DisplayModeLegend[0];
         modes.DefaultVariableMaterial = new Material(Shader.Find("Standard"));
         modes.DefaultDiscreteMaterial = new Material(Shader.Find("Standard"));
         modes.OtherMaterial = new Material(Shader.Find("Standard"));   // faded look of the objects a mode leaves out (scene art)
@@ -318,6 +317,7 @@ public static partial class Scenes {
         VEMouseUI mouse = camera.GetComponent<VEMouseUI>();
         mouse.ColliderLayer = ~0;   // the inspector's "Everything": assets on any layer can be picked
         mouse.UI_Mouse_Selection = ScenePanels.SelectionPanel(overlay);   // the selected-asset panel that VEMouseUI clones
+        ScenePanels.ModeDisplay(modes, overlay);   // the display mode's name, range and legend
         // The HUD registry (static Instance) where the video panels find their "ReminderPanel": the snap-to-view prompt and its button.
         GameObject reminder = UiPart<Image>("Reminder Panel", overlay, false).gameObject;
         UiPart<Button>("Snap", reminder.transform);
@@ -440,6 +440,8 @@ public static partial class Scenes {
         ToggleSet sides = ScenePanels.SidePanels(overlay, timeControl, builder, core, orbit);   // side panels (ToggleSet): asset search, filters (FilterSystem on DataCore), settings
         ScenePanels.Relationships(relationships, overlay, sides.gameObject);   // the relationship list shown in place of the side panels
         ScenePanels.SettingsButton(environments.ServerBrowse, sides);   // the server list's button that opens the settings page
+        ScenePanels.CameraViews(views, sides, overlay);   // the camera views panel ("Camera") with its saved views list and popups
+        ScenePanels.Alarms(sides, overlay);   // the alarm list ("Alarms", AlarmUI.Instance) and its button
         // The chooser is the side panels' "Display Mode": its buttons toggle their parent's set to it, MoreButton finds it there.
         visionPanel.transform.SetParent(sides.transform, false);
         sides.Items.Add(new ToggleSet.ToggleItem { Name = "Display Mode", Screen = vision });
