@@ -19,7 +19,7 @@ public static class Program {
                 case "-hwcursor": case "--kiosk": case "-igloo3DEnabled": case "-iglooSpoutReset":
                 case "-setVsync0": case "-setVsync1": case "-setVsync2": break;
                 case "-iglooCameraType": i++; break;
-                default: Console.Error.WriteLine("usage: ARDIVirtualEnvironment [--server host:port] [--scene name] [--frames N] [--data folder] [-hwcursor] [--kiosk] [-iglooCameraType T] [-igloo3DEnabled] [-iglooSpoutReset] [-setVsyncN]"); return 2;
+                default: Console.Error.WriteLine("usage: ARDIVirtualEnvironment [--server host:port[#asset]] [--scene name] [--frames N] [--data folder] [-hwcursor] [--kiosk] [-iglooCameraType T] [-igloo3DEnabled] [-iglooSpoutReset] [-setVsyncN]"); return 2;
             }
         }
         Scenes.Register();
@@ -31,15 +31,19 @@ public static class Program {
         return 0;
     }
 
-    /// <summary>As the launcher does before it loads the environment: the address and port go into InterScene.</summary>
+    /// <summary>As the code does before it loads the environment (OptEnvBuild.ReloadAround): the full "host:port" goes
+    /// into InterScene's ServerURL, and the port into its Port; an asset after a '#' (as in ARDIServer's full server
+    /// name) is the asset handed on (AssetNumber and FocusAsset), which the model tweaker opens.</summary>
     public static void HandOnServer(string server) {
         InterScene inter = InterScene.Get();
-        int colon = server.LastIndexOf(':');
-        if (colon > 0 && int.TryParse(server.Substring(colon + 1), out int port)) {
-            inter.ServerURL = server.Substring(0, colon);
-            inter.Port = port;
+        int hash = server.IndexOf('#');
+        if (hash > 0 && int.TryParse(server.Substring(hash + 1), out int asset)) {
+            inter.AssetNumber = inter.FocusAsset = asset;
+            server = server.Substring(0, hash);
         }
-        else inter.ServerURL = server;
+        inter.ServerURL = server;
+        int colon = server.LastIndexOf(':');
+        if (colon > 0 && int.TryParse(server.Substring(colon + 1), out int port)) inter.Port = port;
     }
 }
 

@@ -491,7 +491,7 @@ public partial class A1CoreTests {
         Engine.Fresh();
         ArdiServer.ArdiStandIn server = Engine.SampleSite();
         try {
-            InterScene.Get().ServerURL = "127.0.0.1:" + server.WebPort;
+            Program.HandOnServer("127.0.0.1:" + server.WebPort);
             InterScene.Get().FocusAsset = 3;
             EngineLoop.LoadSceneNow(Scenes.ModelTweaker);
             ModelTweakClicker clicker = DataCore.GetCore().GetComponent<ModelTweakClicker>();

@@ -346,9 +346,8 @@ public partial class A9EditingTests {
         Engine.Fresh();
         ArdiStandIn server = Engine.SampleSite();
         try {
-            InterScene handOver = InterScene.Get();
-            handOver.ServerURL = "127.0.0.1:" + server.WebPort;
-            handOver.FocusAsset = 3;
+            Program.HandOnServer("127.0.0.1:" + server.WebPort);   // as the start hands on --server
+            InterScene.Get().FocusAsset = 3;
             EngineLoop.LoadSceneNow(Scenes.ModelTweaker);
             ModelTweakClicker tweaker = DataCore.GetCore().GetComponent<ModelTweakClicker>();
             Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return tweaker.PartBindings.Count > 0; }, 2000));
