@@ -1,6 +1,8 @@
 // The desktop parts of "Virtual Environment" that the code reaches by the fields and statics they hold: the variable
 // smoother that the setsmooth step feeds, the floor map viewer with its button, the behaviour/binding panel, the text
-// entry popup, Tab across the editor's fields, and the MVX playback of a batch file the user names (--mvx).
+// entry popup, Tab across the editor's fields, and the MVX playback of a batch file the user names (--mvx). And the
+// variants of the scene that hold the legacy IMGUI parts in place of the parts they would fight for the same input:
+// the walk-through (the main camera walks, with the side menu), the map bars and the top bar.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -100,5 +102,55 @@ public static partial class Scenes {
         editor.EditInterface.AddComponent<TabAcross>();
         foreach (GameObject panel in new[] { editor.EditorPanelTranslate, editor.EditorPanelScale, editor.EditorPanelRotate })
             for (int i = 0; i < 3; i++) panel.transform.GetChild(i).GetComponent<RectTransform>().anchoredPosition = new Vector2(i * 80, 0);
+    }
+
+    /// <summary>The walk-through: the main camera walks (CameraAndMovement with its CharacterMotor on the camera, where the
+    /// side menu's modules look for it; the orbit rig's own turning off), the legacy picker picks, and the side menu
+    /// (tours, indicators, views, systems, search, control, options) slides in from its tab.</summary>
+    public const string WalkThrough = "Virtual Environment Walk Through";
+
+    /// <summary>The map bar (floors, places of interest, search, time travel) on the main camera with the augmented bar
+    /// beside it (display modes, play list, alarms), selecting through the legacy picker.</summary>
+    public const string MapBars = "Virtual Environment Map Bars";
+
+    /// <summary>The top bar on DataCore (display modes and systems, play list, alarms), selecting through the legacy picker.</summary>
+    public const string TopBar = "Virtual Environment Top Bar";
+
+    /// <summary>The legacy IMGUI picker on the main camera (where IndustrialUI.Interact and the bars look for it) in place
+    /// of VEMouseUI, which would pick the same clicks.</summary>
+    static void LegacyPicker(GameObject camera) {
+        camera.GetComponent<VEMouseUI>().enabled = false;
+        IndustrialUI picker = camera.AddComponent<IndustrialUI>();
+        picker.Mode = IndustrialUI.UsageMode.click;
+        picker.ColliderLayer = ~0;
+    }
+
+    public static void BuildWalkThrough() {
+        BuildVirtualEnvironment();
+        GameObject camera = Camera.main.gameObject;
+        camera.transform.parent.GetComponent<OrbitalCamera>().enabled = false;
+        camera.AddComponent<CharacterMotor>();
+        camera.AddComponent<CameraAndMovement>();
+        LegacyPicker(camera);
+        SideSlideMenu menu = new GameObject("Side Menu").AddComponent<SideSlideMenu>();
+        menu.Skin = new GUISkin();   // the menu's skin and tab (art)
+        menu.Tab = new Texture2D(40, 40);
+    }
+
+    public static void BuildMapBars() {
+        BuildVirtualEnvironment();
+        GameObject camera = Camera.main.gameObject;
+        LegacyPicker(camera);
+        MapUI map = camera.AddComponent<MapUI>();
+        map.Maps = new ActiveMap[0];   // the floor maps (art), the places and the plug-in functions: none set in the scene
+        map.POI = new PointsOfInterest[0];
+        map.Additional = new AdditionalFunction[0];
+        camera.AddComponent<AugmentedUI>().Playlist = new AugmentedUI.PlayListItem[0];
+    }
+
+    public static void BuildTopBar() {
+        BuildVirtualEnvironment();
+        LegacyPicker(Camera.main.gameObject);
+        DataCore.GetCore().AddComponent<DisplayUI>().Playlist = new DisplayUI.PlayListItem[0];
     }
 }

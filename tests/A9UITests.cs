@@ -148,13 +148,13 @@ public partial class A9UITests {
 
     /// <summary>The program's start against the stand-in serving a copy of the sample site, run until its assets are
     /// built with their colliders and tags (Tank 1, Pump 1, Forklift).</summary>
-    static ArdiStandIn StartWithSampleSite(string moreAssets = "", string moreLinks = "") {
+    static ArdiStandIn StartWithSampleSite(string moreAssets = "", string moreLinks = "", string scene = Scenes.VirtualEnvironment) {
         ArdiStandIn server = Engine.SampleSite(site => {
             File.AppendAllText(Path.Combine(site, "assets.csv"), moreAssets);
             File.AppendAllText(Path.Combine(site, "links.csv"), moreLinks);
         });
         Program.HandOnServer("127.0.0.1:" + server.WebPort);
-        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        EngineLoop.LoadSceneNow(scene);
         DataCore.GetCore().GetComponent<OrbitalAttract>().ToggleIdleTrigger(true);   // no attract mode moving the view however long the site takes
         Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return Asset(2) != null && Asset(3) != null && Asset(4) != null && Asset(2).GetComponent<Collider>() != null && Asset(2).GetComponent<Tagged>() != null && Asset(2).GetComponent<FocusOn>() != null; }, 20000));
         return server;
@@ -303,10 +303,9 @@ public partial class A9UITests {
     [Fact]
     public void LegacyPickerPopupRunsTheChosenInteraction() {
         Engine.Fresh(0.1f);
-        ArdiStandIn server = StartWithSampleSite();
+        ArdiStandIn server = StartWithSampleSite(scene: Scenes.TopBar);
         try {
-            var picker = Camera.main.gameObject.AddComponent<IndustrialUI>();   // the legacy picker, on the camera where IndustrialUI.Interact looks
-            picker.Mode = IndustrialUI.UsageMode.click;
+            var picker = Camera.main.GetComponent<IndustrialUI>();   // the scene's legacy picker, on the camera where IndustrialUI.Interact looks
             picker.ColliderLayer = 0;   // clicks pick nothing behind the popup: it is opened through Interact
             picker.Skin = new GUISkin();
             picker.Skin.customStyles = new[] {
@@ -550,7 +549,7 @@ public partial class A9UITests {
     [Fact]
     public void SideMenuTogglesToursIndicatorsViewsSystemsAndControl() {
         Engine.Fresh(0.1f);
-        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        EngineLoop.LoadSceneNow(Scenes.WalkThrough);
         DisplayModeBase dmb = DataCore.GetCore().GetComponent<DisplayModeBase>();
         dmb.DisplayModes = new[] { new DisplayModeInfo { Name = "Temperature", DefaultRange = new Vector2(0, 100), VariableMaterial = new Material(Shader.Find("Standard")) } };
         GameObject north = Region("North", 0), south = Region("South", 4);
@@ -559,13 +558,9 @@ public partial class A9UITests {
         pump.AddComponent<Identity>().Name = "Pump 1";
         SearchIndex.Refresh();
         GameObject camera = Camera.main.gameObject;
-        CameraAndMovement walk = camera.AddComponent<CameraAndMovement>();   // the side menu's home: the walk camera
-        camera.AddComponent<CharacterMotor>();
+        CameraAndMovement walk = camera.GetComponent<CameraAndMovement>();   // the side menu's home: the walk camera, with the legacy picker beside it
         walk.Convertible = true;
-        camera.AddComponent<IndustrialUI>();   // the legacy picker beside it, whose popups the options zoom
-        var menu = new GameObject("Side Menu").AddComponent<SideSlideMenu>();
-        menu.Skin = new GUISkin();
-        menu.Tab = new Texture2D(40, 40);
+        var menu = Object.FindObjectOfType<SideSlideMenu>();
         EngineLoop.Step();
         ActivityDisplay tour = camera.GetComponent<ActivityDisplay>();
         bool touring = tour.enabled;
@@ -616,15 +611,15 @@ public partial class A9UITests {
     [Fact]
     public void TopBarPullsDownModesSystemsPlayListAndAlarms() {
         Engine.Fresh(0.1f);
-        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        EngineLoop.LoadSceneNow(Scenes.TopBar);
         DisplayModeBase dmb = DataCore.GetCore().GetComponent<DisplayModeBase>();
         dmb.DisplayModes = new[] { new DisplayModeInfo { Name = "Temperature", DefaultRange = new Vector2(0, 100), VariableMaterial = new Material(Shader.Find("Standard")) } };
         Region("North", 0); Region("South", 4);
-        DisplayUI bar = DataCore.GetCore().AddComponent<DisplayUI>();   // the top bar, on DataCore where the builder looks for it
+        DisplayUI bar = DataCore.GetCore().GetComponent<DisplayUI>();   // the scene's top bar, on DataCore where the builder looks for it
         bar.Playlist = new[] { new DisplayUI.PlayListItem { Name = "Pump manual", File = "http://127.0.0.1/manual.pdf", ItemType = DisplayUI.PlayListItem.PlayListItemType.WebLink } };
         GameObject pump = GameObject.CreatePrimitive(PrimitiveType.Cube);
         pump.AddComponent<Identity>().Name = "Pump";
-        var picker = Camera.main.gameObject.AddComponent<IndustrialUI>();   // the legacy picker, on the camera where the bar selects
+        var picker = Camera.main.GetComponent<IndustrialUI>();   // the legacy picker, on the camera where the bar selects
         EngineLoop.Step();
         AlarmManager.Alarm(new AlarmDetail { Name = "High Temperature", Origin = pump, State = AlarmDetail.AlarmState.Alarm });
         float right = 10 + Screen.width - 40;   // the bar's right end
@@ -658,7 +653,7 @@ public partial class A9UITests {
     [Fact]
     public void MapBarShowsFloorsPlacesAndSearchesAndTheBarBesideItPlaysScripts() {
         Engine.Fresh(0.1f);
-        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        EngineLoop.LoadSceneNow(Scenes.MapBars);
         GameObject place = new GameObject("Control Room");
         place.AddComponent<PointOfInterest>();
         GameObject tank = GameObject.CreatePrimitive(PrimitiveType.Cube), pump = GameObject.CreatePrimitive(PrimitiveType.Cube);
@@ -670,15 +665,13 @@ public partial class A9UITests {
         Directory.CreateDirectory(Application.RootFolder);
         File.WriteAllText(script, "<script><setoption option='change' mode='true'/></script>");
         GameObject camera = Camera.main.gameObject;
-        camera.SetActive(false);   // both bars set up as the scene holds them, before they start
-        MapUI map = camera.AddComponent<MapUI>();
+        MapUI map = camera.GetComponent<MapUI>();   // the scene's bars, given the site's floors and places before they start
         map.Maps = new[] { new ActiveMap { Width = 100, Layers = new[] { new ActiveMap.Layer { LayerDepth = -10 }, new ActiveMap.Layer { LayerDepth = -1 }, new ActiveMap.Layer { LayerDepth = 5 } } } };
         map.POI = new[] { new PointsOfInterest { Name = "Control Room", Location = new[] { place.transform } } };
         map.Additional = new AdditionalFunction[0];
         map.HistoryEnabled = true;
-        AugmentedUI beside = camera.AddComponent<AugmentedUI>();
+        AugmentedUI beside = camera.GetComponent<AugmentedUI>();
         beside.Playlist = new[] { new AugmentedUI.PlayListItem { Name = "Watch changes", File = script, ItemType = AugmentedUI.PlayListItem.PlayListItemType.Script } };
-        camera.SetActive(true);
         EngineLoop.Step();
 
         GuiClick(250 - 160 + 12, 12);   // maps
@@ -749,7 +742,7 @@ public partial class A9UITests {
     [Fact]
     public void HelpersWrapPopupTextListDocumentsAndTabToTheNextField() {
         Engine.Fresh(0.1f);
-        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        EngineLoop.LoadSceneNow(Scenes.WalkThrough);
         GameObject pump = GameObject.CreatePrimitive(PrimitiveType.Cube);
         pump.transform.position = Camera.main.transform.position + Camera.main.transform.forward * 10;
         Identity id = pump.AddComponent<Identity>();
@@ -758,7 +751,6 @@ public partial class A9UITests {
         var docs = pump.AddComponent<Documentation>();
         docs.Name = "Documents";
         docs.Documents = new[] { new DocumentationDoc { Name = "Manual", URL = "http://127.0.0.1/manual.pdf" }, new DocumentationDoc { Name = "Drawing", URL = "http://127.0.0.1/drawing.pdf" } };
-        Camera.main.gameObject.AddComponent<IndustrialUI>().Mode = IndustrialUI.UsageMode.click;   // the legacy picker, on the camera where IndustrialUI.Interact looks
         EngineLoop.Step();
         IndustrialUI.Interact(pump);
         EngineLoop.Step();
