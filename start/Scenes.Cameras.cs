@@ -34,7 +34,8 @@ public static partial class Scenes {
 
     /// <summary>The walk camera in the player beside the orbit rig, off until its button's CamTransition swaps the main
     /// camera for it (turning the orbit rig off, the walker on and handing it the controls; Escape or the button again
-    /// swaps back): the walker (CameraAndMovement with its CharacterMotor) and its camera as its child.</summary>
+    /// swaps back): the walker (CameraAndMovement with its CharacterMotor) and its camera as its child, with the
+    /// picker (TrainingUI) that, like it, looks for the walker on the camera's parent.</summary>
     static void Walking(GameObject camera, GameObject player, RectTransform overlay) {
         GameObject walker = Prepare("Walker");
         walker.transform.SetParent(player.transform, false);
@@ -43,6 +44,9 @@ public static partial class Scenes {
         walker.AddComponent<CharacterMotor>();
         GameObject eyes = Prepare("Walk Camera", "MainCamera");
         eyes.AddComponent<Camera>();
+        TrainingUI picker = eyes.AddComponent<TrainingUI>();   // names what the mouse rests on, a click opens its actions (TrainingUI.Interact looks on Camera.main)
+        picker.Mode = TrainingUI.UsageMode.click;
+        picker.ColliderLayer = ~0;
         eyes.transform.SetParent(walker.transform, false);
         eyes.SetActive(true);   // on with the walker
         Button walk = UiPart<Button>("Walk Button", overlay);
@@ -50,5 +54,16 @@ public static partial class Scenes {
         swap.Camera1 = camera;
         swap.Camera2 = eyes;
         walk.onClick.AddListener(swap.Toggle);
+    }
+
+    /// <summary>The drag-look variant: the main camera turns where the mouse drags it (MouseMovement) in place of the orbit
+    /// rig's turning, which the same drag would drive.</summary>
+    public const string DragLook = "Virtual Environment Drag Look";
+
+    public static void BuildDragLook() {
+        BuildVirtualEnvironment();
+        GameObject camera = Camera.main.gameObject;
+        camera.transform.parent.GetComponent<OrbitalCamera>().enabled = false;
+        camera.AddComponent<MouseMovement>();
     }
 }

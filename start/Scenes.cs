@@ -25,6 +25,7 @@ public static partial class Scenes {
         EngineLoop.RegisterScene(WalkThrough, BuildWalkThrough);
         EngineLoop.RegisterScene(MapBars, BuildMapBars);
         EngineLoop.RegisterScene(TopBar, BuildTopBar);
+        EngineLoop.RegisterScene(DragLook, BuildDragLook);
     }
 
     /// <summary>A property row template of the tweaker's adjustment list: titles, the value control, and the bind buttons.</summary>
