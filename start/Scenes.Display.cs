@@ -44,4 +44,15 @@ public static partial class Scenes {
             return row;
         });
     }
+
+    /// <summary>The area-of-effect renderer, the display modes' AOERenderer (a mode switch hands it the mode's scale):
+    /// on enabling, it clusters the scene's AreaOfEffect sources and draws spheres and hulls in its materials (scene art).</summary>
+    public static void AreaOfEffectRenderer(DisplayModeBase modes) {
+        GameObject host = Prepare("Areas Of Effect");
+        AOEEngine engine = host.AddComponent<AOEEngine>();
+        engine.AOEMaterial = new Material(Shader.Find("Standard"));
+        engine.AOEPointMaterial = new Material(Shader.Find("Standard"));
+        modes.AOERenderer = engine;
+        host.SetActive(true);
+    }
 }

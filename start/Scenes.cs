@@ -260,6 +260,7 @@ public static partial class Scenes {
         Resources.RegisterAsset("Ixvolix/SGVS/SGVSNormal", new Material(Shader.Find("Ixvolix/SGVSNormal")) { name = "SGVSNormal" });
         Resources.RegisterAsset("Ixvolix/SGVS/SGVSValue", new Material(Shader.Find("Ixvolix/SGVSValue")) { name = "SGVSValue" });
         StatusDisplayPrefab();   // the icon row an asset's StatusIndicator behaviour places over it
+        AreaOfEffectRenderer(modes);
 
         camera.AddComponent<VEMouseUI>();
         camera.AddComponent<DisplayModeSwitch>();   // key T toggles the "Thermal" display mode

@@ -330,11 +330,9 @@ public partial class A5DisplayTests {
         Effect("Gas A", Vector3.zero, 3, 0.2f);
         Effect("Gas B", new Vector3(2, 0, 0), 3, 0.4f);
         Effect("Gas C", new Vector3(0, 2, 0), 3, 0.9f);
-        GameObject host = new GameObject("AOE");
+        GameObject host = GameObject.Find("Areas Of Effect");   // the scene's renderer, drawing the sources present when enabled
+        Assert.Same(host.GetComponent<AOEEngine>(), DataCore.GetCore().GetComponent<DisplayModeBase>().AOERenderer);
         host.SetActive(false);
-        var engine = host.AddComponent<AOEEngine>();
-        engine.AOEMaterial = new Material(Shader.Find("Standard"));
-        engine.AOEPointMaterial = new Material(Shader.Find("Standard"));
         host.SetActive(true);
         EngineLoop.RunFrames(2);
 
