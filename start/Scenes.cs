@@ -23,6 +23,7 @@ public static partial class Scenes {
         EngineLoop.RegisterScene(ModelTweaker, BuildModelTweaker);
         EngineLoop.RegisterScene(ModelPreview, BuildModelPreview);
         EngineLoop.RegisterScene(OverlayDemo, BuildOverlayDemo);
+        EngineLoop.RegisterScene(ScriptEditor, BuildScriptEditor);
     }
 
     /// <summary>A property row template of the tweaker's adjustment list: titles, the value control, and the bind buttons.</summary>

@@ -87,13 +87,6 @@ public partial class A4ScriptsTests {
         Assert.Single(DataCore.GetCore().GetComponents<ScriptSystem2>());
         Assert.False(pump.GetComponent<Renderer>().enabled || tank.GetComponent<Renderer>().enabled);
 
-        PlayScriptButton button = new GameObject("Play").AddComponent<PlayScriptButton>();
-        button.Fld = new GameObject("Field").AddComponent<InputField>();
-        button.Fld.text = "<comment text='typed'/>";
-        button.RunScript();
-        EngineLoop.RunFrames(1);
-        Assert.Equal("typed", DataCore.GetCore().GetComponent<ScriptSystemNewUI>().Caption.text);
-
         GameObject point = StandaloneScriptPoint.RunScriptStep(new pause { time = "0.1" });
         EngineLoop.RunFrames(10);
         Assert.True(point == null);
@@ -421,70 +414,42 @@ public partial class A4ScriptsTests {
         return System.Array.Find(content.GetComponentsInChildren<Text>(), t => t.text == title).transform.parent.gameObject;
     }
 
+    // A4.15, A4.3: the script editor scene's command tree (from resources/Scripting/ScriptLanguage.xml) and object tree
+    // build a step for the chosen object and property, its Play button runs it; a preset button runs its preset step.
     [Fact]
     public void TheAuthoringTreesBuildARunnableStepFromTheChosenCommandObjectAndValue() {
-        ScriptPanel();
-        GameObject plant = GameObject.Find("Dynamic Object Base");
-        InteractionSystem.SetBaseObject(plant);     // as the builder does
-        GameObject pump = Asset("Pump 1");
-        SharedVariable run = pump.AddComponent<SharedVariable>();
-        run.Name = "Run"; run.Value = "0";
-        string folder = System.IO.Path.Combine(Application.RootFolder, "resources");
-        System.IO.Directory.CreateDirectory(System.IO.Path.Combine(folder, "Scripting"));
-        System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "Scripting", "ScriptLanguage.xml"), "<language>" +
-            "<function name='hideobject'><category>Objects</category><name>Hide Object</name><context>object</context><argument name='Target' type='object' context='yes'/></function>" +
-            "<function name='comment'><category>Presentation</category><name>Show Caption</name><argument name='Text' type='text' default=''/></function>" +
-            "<function name='setproperty'><category>Data</category><name>Set Property</name><context>property</context>" +
-            "<argument name='Target' type='propertypath' context='yes'/><argument name='Amount' type='text' default='0'/></function></language>");
-        Resources.Folder = folder;
-        try {
-            GameObject editor = new GameObject("Editor");
-            editor.AddComponent<Animator>();
-            StepParameters form = Part<StepParameters>("Form", editor);
-            form.PathRoot = plant;
-            form.Content = Part<RectTransform>("Fields", form.gameObject).gameObject;
-            GameObject textField = Part<RectTransform>("text", form.Content).gameObject;
-            Part<Text>("Title", textField);
-            Part<InputField>("InputField", textField);
-            textField.SetActive(false);
-            form.Result = Part<InputField>("Result", editor).gameObject;
-            TreeList tree = editor.AddComponent<TreeList>();
-            GameObject commands = RowList<TreeButton>("Commands", out tree.ToInstance);
-            tree.Content = commands;
-            tree.SelectLeavesOnly = true;
-            tree.ParamPage = form;
-            LanguageTree language = editor.AddComponent<LanguageTree>();
-            language.Tree = tree;
-            form.Language = language;
-            ModelList models = editor.AddComponent<ModelList>();
-            GameObject objects = RowList<ModelButton>("Objects", out models.ToInstance);
-            models.Content = objects;
-            models.baseObject = plant;
-            models.Language = language;
-            EngineLoop.RunFrames(2);
-            Assert.Equal(new[] { "Presentation", "Show Caption" }, Titles(commands));
-            Row(commands, "Presentation").GetComponent<TreeButton>().Toggle();
-            Assert.Equal(new[] { "Presentation" }, Titles(commands));
-            Assert.Equal(new[] { "Dynamic Object Base", "Pump 1" }, Titles(objects));
+        Engine.Fresh();
+        EngineLoop.LoadSceneNow(Scenes.ScriptEditor);
+        GameObject editor = GameObject.Find("Script Editor");
+        StepParameters form = editor.GetComponentInChildren<StepParameters>();
+        GameObject pump = GameObject.Find("Pump 1");
+        SharedVariable run = pump.GetComponent<SharedVariable>();
+        GameObject commands = GameObject.Find("Commands"), objects = GameObject.Find("Objects");
+        EngineLoop.RunFrames(2);
+        Assert.Equal(new[] { "Presentation", "Show Caption", "Pause" }, Titles(commands));
+        Click(Row(commands, "Presentation").transform.Find("Icon").gameObject);
+        Assert.Equal(new[] { "Presentation" }, Titles(commands));
+        Assert.Equal(new[] { "Plant", "Pump 1", "Tank 1" }, Titles(objects));
 
-            Row(objects, "Pump 1").GetComponent<ModelButton>().Toggle();
-            EngineLoop.RunFrames(1);
-            Assert.NotNull(pump.GetComponent<InteractionBeacon>());
-            Assert.Equal(new[] { "Objects", "Hide Object", "Data", "<b>Run</b> - Set Property" }, Titles(commands));
-            Row(commands, "Hide Object").GetComponent<TreeButton>().Toggle();
-            Assert.Equal("<hideobject Target=\"Pump 1\"/>", form.Result.GetComponent<InputField>().text);
-            Row(commands, "<b>Run</b> - Set Property").GetComponent<TreeButton>().Toggle();
-            Assert.True(editor.GetComponent<Animator>().GetBool("ShowDetail"));
-            form.Content.GetComponentInChildren<InputField>().text = "1";
-            form.ShowResult();
-            Assert.Equal("<setproperty Target=\"@/Pump 1/Run\" Amount=\"1\"/>", form.Result.GetComponent<InputField>().text);
-            PlayScriptButton play = editor.AddComponent<PlayScriptButton>();
-            play.Fld = form.Result.GetComponent<InputField>();
-            play.RunScript();
-            EngineLoop.RunFrames(2);
-            Assert.Equal("1", run.Value);
-        } finally {
-            Resources.Folder = null;
-        }
+        Click(Row(objects, "Pump 1"));
+        EngineLoop.RunFrames(1);
+        Assert.NotNull(pump.GetComponent<InteractionBeacon>());
+        Assert.Equal(new[] { "Objects", "Hide Object", "Show Object", "Camera", "Look At", "Data", "<b>Run</b> - Set Property" }, Titles(commands));
+        Click(Row(commands, "<b>Run</b> - Set Property"));
+        Assert.True(editor.GetComponent<Animator>().GetBool("ShowDetail"));
+        form.Content.GetComponentInChildren<InputField>().text = "1";
+        form.ShowResult();
+        Assert.Equal("<setproperty Target=\"@/Pump 1/Run\" Amount=\"1\"/>", form.Result.GetComponent<InputField>().text);
+        Click(GameObject.Find("Play Script"));
+        EngineLoop.RunFrames(2);
+        Assert.Equal("1", run.Value);
+
+        Click(GameObject.Find("Run Preset"));
+        EngineLoop.RunFrames(2);
+        Assert.Equal("Check the pump before starting.", DataCore.GetCore().GetComponent<ScriptSystemNewUI>().Caption.text);
+    }
+
+    static void Click(GameObject button) {
+        button.GetComponent<Button>().onClick.Invoke();
     }
 }
