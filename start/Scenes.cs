@@ -27,6 +27,7 @@ public static partial class Scenes {
         EngineLoop.RegisterScene(MapBars, BuildMapBars);
         EngineLoop.RegisterScene(TopBar, BuildTopBar);
         EngineLoop.RegisterScene(DragLook, BuildDragLook);
+        EngineLoop.RegisterScene(ScriptEditor, BuildScriptEditor);
     }
 
     /// <summary>A property row template of the tweaker's adjustment list: titles, the value control, and the bind buttons.</summary>
@@ -266,6 +267,7 @@ public static partial class Scenes {
         Resources.RegisterAsset("Ixvolix/SGVS/SGVSNormal", new Material(Shader.Find("Ixvolix/SGVSNormal")) { name = "SGVSNormal" });
         Resources.RegisterAsset("Ixvolix/SGVS/SGVSValue", new Material(Shader.Find("Ixvolix/SGVSValue")) { name = "SGVSValue" });
         StatusDisplayPrefab();   // the icon row an asset's StatusIndicator behaviour places over it
+        AreaOfEffectRenderer(modes);
 
         camera.AddComponent<VEMouseUI>();
         camera.AddComponent<DisplayModeSwitch>();   // key T toggles the "Thermal" display mode
