@@ -17,11 +17,6 @@ namespace UnityEngine {
 
     public sealed class AnimationEvent {
         public float time { get; set; }
-        public string functionName { get; set; } = "";
-        public string stringParameter { get; set; } = "";
-        public float floatParameter { get; set; }
-        public int intParameter { get; set; }
-        public Object objectReferenceParameter { get; set; }
     }
 
     public sealed class AnimationClip : Object {
@@ -39,22 +34,16 @@ namespace UnityEngine {
                 return end;
             }
         }
-        public float frameRate { get; set; } = 60f;
         public bool legacy { get; set; }
         public WrapMode wrapMode { get; set; }
         public Bounds localBounds { get; set; }
         public bool empty { get { return curves.Count == 0; } }
-        public bool humanMotion { get { return false; } }
         public AnimationEvent[] events { get { return eventList.ToArray(); } set { eventList.Clear(); if (value != null) eventList.AddRange(value); } }
-        public void AddEvent(AnimationEvent evt) { if (evt != null) eventList.Add(evt); }
 
         public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve) {
             curves.RemoveAll(c => c.path == relativePath && c.type == type && c.property == propertyName);
             if (curve != null) curves.Add(new Curve { path = relativePath, type = type, property = propertyName, curve = curve });
         }
-        public void ClearCurves() { curves.Clear(); }
-        public void EnsureQuaternionContinuity() { }
-        public void SampleAnimation(GameObject go, float time) { }
 
         internal override Object CloneAsset() {
             var c = (AnimationClip)base.CloneAsset();
@@ -76,7 +65,6 @@ namespace UnityEngine {
         public float time { get; set; }
         public float speed { get; set; } = 1f;
         public int layer { get; set; }
-        public AnimationBlendMode blendMode { get; set; }
         public float length { get { return clip != null ? clip.length : 0f; } }
         public float normalizedTime {
             get { float l = length; return l > 0f ? time / l : 0f; }
@@ -86,9 +74,6 @@ namespace UnityEngine {
             get { float l = length; return l > 0f ? speed / l : 0f; }
             set { speed = value * length; }
         }
-        public void AddMixingTransform(Transform mix) { }
-        public void AddMixingTransform(Transform mix, bool recursive) { }
-        public void RemoveMixingTransform(Transform mix) { }
 
         WrapMode EffectiveWrap {
             get {
@@ -130,10 +115,7 @@ namespace UnityEngine {
         [NonSerializedClone] Dictionary<string, AnimationState> stateCache = new Dictionary<string, AnimationState>();
         AnimationClip defaultClip;
         public AnimationClip clip { get { return defaultClip; } set { defaultClip = value; if (value != null && this[value.name] == null) AddClip(value, value.name); } }
-        public bool playAutomatically { get; set; } = true;
         public WrapMode wrapMode { get; set; }
-        public bool animatePhysics { get; set; }
-        public AnimationCullingType cullingType { get; set; }
         public Bounds localBounds { get; set; }
 
         IEnumerable<AnimationState> states { get { return clipList.Select(kv => this[kv.Key]).ToArray(); } }
@@ -147,7 +129,6 @@ namespace UnityEngine {
             }
         }
         public IEnumerator GetEnumerator() { return states.ToArray().GetEnumerator(); }
-        public int GetClipCount() { return clipList.Count; }
         public AnimationClip GetClip(string name) { return this[name]?.clip; }
 
         public void AddClip(AnimationClip clip, string newName) {
@@ -181,9 +162,6 @@ namespace UnityEngine {
             StartClock();
             return true;
         }
-        public void CrossFade(string animation) { Play(animation); }
-        public void CrossFade(string animation, float fadeLength) { Play(animation); }
-        public void CrossFade(string animation, float fadeLength, PlayMode mode) { Play(animation, mode); }
         public void Blend(string animation) { Blend(animation, 1f, 0.3f); }
         public void Blend(string animation, float targetWeight) { Blend(animation, targetWeight, 0.3f); }
         public void Blend(string animation, float targetWeight, float fadeLength) {
@@ -192,17 +170,10 @@ namespace UnityEngine {
             s.enabled = true; s.weight = targetWeight;
             StartClock();
         }
-        public AnimationState PlayQueued(string animation) { Play(animation); return this[animation]; }
-        public AnimationState PlayQueued(string animation, QueueMode queue) { Play(animation); return this[animation]; }
-        public AnimationState CrossFadeQueued(string animation) { Play(animation); return this[animation]; }
-        public AnimationState CrossFadeQueued(string animation, float fadeLength) { Play(animation); return this[animation]; }
 
         public void Stop() { foreach (AnimationState s in states) { s.enabled = false; s.time = 0f; } }
         public void Stop(string name) { AnimationState s = this[name]; if (s != null) { s.enabled = false; s.time = 0f; } }
-        public void Rewind() { foreach (AnimationState s in states) s.time = 0f; }
-        public void Rewind(string name) { AnimationState s = this[name]; if (s != null) s.time = 0f; }
         public void Sample() { }
-        public void SyncLayer(int layer) { }
 
         internal override void OnEnabledChanged() { if (!enabled) Stop(); }
         void StartClock() { MediaClock.Add(this, (u, dt) => {
@@ -213,36 +184,27 @@ namespace UnityEngine {
     }
 
     public class RuntimeAnimatorController : Object {
-        public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
     }
     public class AnimatorOverrideController : RuntimeAnimatorController {
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public AnimationClip this[string name] { get { return null; } set { } }
         public AnimationClip this[AnimationClip clip] { get { return clip; } set { } }
     }
     public class Avatar : Object {
         public bool isValid { get { return false; } }
-        public bool isHuman { get { return false; } }
     }
 
     public struct AnimatorStateInfo {
         internal int nameHash, layer;
         internal float timeValue, lengthValue, speedValue;
-        public int fullPathHash { get { return nameHash; } }
-        public int shortNameHash { get { return nameHash; } }
         [Obsolete] public int nameHash2 { get { return nameHash; } }
         public float normalizedTime { get { return lengthValue > 0f ? timeValue / lengthValue : timeValue; } }
         public float length { get { return lengthValue; } }
         public float speed { get { return speedValue; } }
-        public float speedMultiplier { get { return 1f; } }
         public bool loop { get { return false; } }
-        public int tagHash { get { return 0; } }
         public bool IsName(string name) { return Animator.StringToHash(name) == nameHash || Animator.StringToHash(StripLayer(name)) == nameHash; }
-        public bool IsTag(string tag) { return false; }
         static string StripLayer(string n) { int i = n.LastIndexOf('.'); return i >= 0 ? n.Substring(i + 1) : n; }
     }
     public struct AnimatorTransitionInfo {
-        public int fullPathHash { get { return 0; } }
         public float normalizedTime { get { return 0f; } }
         public bool IsName(string name) { return false; }
     }
@@ -255,9 +217,6 @@ namespace UnityEngine {
         public string name { get; set; } = "";
         public int nameHash { get { return Animator.StringToHash(name); } }
         public AnimatorControllerParameterType type { get; set; }
-        public float defaultFloat { get; set; }
-        public int defaultInt { get; set; }
-        public bool defaultBool { get; set; }
     }
 
     /// <summary>Keeps the parameters set on it and the state it was told to play (the controller's graph is not run).</summary>
@@ -265,24 +224,9 @@ namespace UnityEngine {
         [NonSerializedClone] readonly Dictionary<int, object> values = new Dictionary<int, object>();
         [NonSerializedClone] readonly Dictionary<int, string> names = new Dictionary<int, string>();
         [NonSerializedClone] readonly Dictionary<int, (int hash, float start)> playing = new Dictionary<int, (int, float)>();
-        readonly Dictionary<int, float> layerWeights = new Dictionary<int, float>();
         public float speed { get; set; } = 1f;
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
-        public Avatar avatar { get; set; }
         public AnimatorCullingMode cullingMode { get; set; }
-        public AnimatorUpdateMode updateMode { get; set; }
-        public bool applyRootMotion { get; set; }
-        public bool keepAnimatorControllerStateOnDisable { get; set; }
-        public bool fireEvents { get; set; } = true;
-        public bool logWarnings { get; set; } = true;
-        public bool isInitialized { get { return runtimeAnimatorController != null && isActiveAndEnabled; } }
-        public bool hasBoundPlayables { get { return runtimeAnimatorController != null; } }
-        public bool isHuman { get { return false; } }
-        public bool hasRootMotion { get { return false; } }
-        public int layerCount { get { return 1 + layerWeights.Keys.DefaultIfEmpty(0).Max(); } }
-        public float playbackTime { get; set; }
         public Vector3 deltaPosition { get { return Vector3.zero; } }
-        public Quaternion deltaRotation { get { return Quaternion.identity; } }
         public Vector3 velocity { get { return Vector3.zero; } }
 
         public static int StringToHash(string name) {
@@ -302,7 +246,6 @@ namespace UnityEngine {
                 }).ToArray();
             }
         }
-        public int parameterCount { get { return values.Count; } }
 
         int Key(string name) { int h = StringToHash(name); names[h] = name; return h; }
         T Get<T>(int id) { return values.TryGetValue(id, out object v) && v is T t ? t : default(T); }
@@ -319,14 +262,11 @@ namespace UnityEngine {
         public float GetFloat(int id) { return Get<float>(id); }
         public void SetInteger(string name, int value) { values[Key(name)] = value; }
         public void SetInteger(int id, int value) { values[id] = value; }
-        public int GetInteger(string name) { return Get<int>(Key(name)); }
-        public int GetInteger(int id) { return Get<int>(id); }
         /// <summary>A trigger stays set until ResetTrigger (no transition consumes it here).</summary>
         public void SetTrigger(string name) { values[Key(name)] = true; }
         public void SetTrigger(int id) { values[id] = true; }
         public void ResetTrigger(string name) { values[Key(name)] = false; }
         public void ResetTrigger(int id) { values[id] = false; }
-        public bool IsParameterControlledByCurve(string name) { return false; }
 
         public void Play(string stateName) { Play(StringToHash(StripLayer(stateName)), -1, float.NegativeInfinity); }
         public void Play(string stateName, int layer) { Play(StringToHash(StripLayer(stateName)), layer, float.NegativeInfinity); }
@@ -338,14 +278,6 @@ namespace UnityEngine {
             float start = float.IsNegativeInfinity(normalizedTime) ? (playing.TryGetValue(l, out var cur) && cur.hash == stateNameHash ? cur.start : Time.time) : Time.time - normalizedTime;
             playing[l] = (stateNameHash, start);
         }
-        public void PlayInFixedTime(string stateName, int layer = -1, float fixedTime = float.NegativeInfinity) { Play(stateName, layer, fixedTime); }
-        public void CrossFade(string stateName, float normalizedTransitionDuration) { Play(stateName); }
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer) { Play(stateName, layer); }
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer, float normalizedTimeOffset) { Play(stateName, layer, normalizedTimeOffset); }
-        public void CrossFade(int stateHashName, float normalizedTransitionDuration) { Play(stateHashName); }
-        public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer) { Play(stateHashName, layer); }
-        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration) { Play(stateName); }
-        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer) { Play(stateName, layer); }
         static string StripLayer(string n) { int i = n.LastIndexOf('.'); return i >= 0 ? n.Substring(i + 1) : n; }
 
         /// <summary>The state last played on the layer, with the time since (in seconds, as the clip lengths are not known).</summary>
@@ -353,20 +285,11 @@ namespace UnityEngine {
             if (!playing.TryGetValue(layerIndex, out var s)) return new AnimatorStateInfo { layer = layerIndex, speedValue = speed };
             return new AnimatorStateInfo { nameHash = s.hash, layer = layerIndex, timeValue = (Time.time - s.start) * speed, speedValue = speed };
         }
-        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo { layer = layerIndex }; }
-        public AnimatorTransitionInfo GetAnimatorTransitionInfo(int layerIndex) { return new AnimatorTransitionInfo(); }
-        public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex) { return new AnimatorClipInfo[0]; }
         public bool IsInTransition(int layerIndex) { return false; }
-        public bool HasState(int layerIndex, int stateID) { return true; }
-        public float GetLayerWeight(int layerIndex) { return layerIndex == 0 ? 1f : layerWeights.TryGetValue(layerIndex, out float w) ? w : 0f; }
-        public void SetLayerWeight(int layerIndex, float weight) { layerWeights[layerIndex] = weight; }
-        public string GetLayerName(int layerIndex) { return layerIndex == 0 ? "Base Layer" : "Layer " + layerIndex; }
-        public int GetLayerIndex(string layerName) { return layerName == "Base Layer" ? 0 : -1; }
         public void Rebind() { values.Clear(); playing.Clear(); }
         public void Update(float deltaTime) { }
         public void StartPlayback() { }
         public void StopPlayback() { }
-        public Transform GetBoneTransform(HumanBodyBones humanBoneId) { return null; }
     }
     public enum HumanBodyBones { Hips = 0, Head = 10, LeftHand = 17, RightHand = 18, LastBone = 55 }
 }

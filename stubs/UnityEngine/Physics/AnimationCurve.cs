@@ -32,8 +32,6 @@ namespace UnityEngine {
             list.Insert(i, key);
             return i;
         }
-        public int MoveKey(int index, Keyframe key) { list.RemoveAt(index); return AddKey(key); }
-        public void RemoveKey(int index) { list.RemoveAt(index); }
 
         public float Evaluate(float time) {
             int n = list.Count;
@@ -61,9 +59,6 @@ namespace UnityEngine {
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd) {
             float slope = timeEnd != timeStart ? (valueEnd - valueStart) / (timeEnd - timeStart) : 0f;
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, slope), new Keyframe(timeEnd, valueEnd, slope, 0f));
-        }
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) {
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
         }
     }
 }

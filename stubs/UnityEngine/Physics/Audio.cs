@@ -53,14 +53,7 @@ namespace UnityEngine {
         public int samples { get { return frames; } }
         public int channels { get { return chans; } }
         public int frequency { get { return freq; } }
-        public bool ambisonic { get { return false; } }
-        public bool preloadAudioData { get { return true; } }
-        public bool loadInBackground { get { return false; } }
-        public AudioClipLoadType loadType { get { return AudioClipLoadType.DecompressOnLoad; } }
-        public AudioDataLoadState loadState { get { return AudioDataLoadState.Loaded; } }
         public bool isReadyToPlay { get { return true; } }
-        public bool LoadAudioData() { return true; }
-        public bool UnloadAudioData() { return true; }
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) { return Create(name, lengthSamples, channels, frequency, stream, null, null); }
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream, PCMReaderCallback pcmreadercallback) { return Create(name, lengthSamples, channels, frequency, stream, pcmreadercallback, null); }
@@ -155,15 +148,9 @@ namespace UnityEngine {
         public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
         public int priority { get; set; } = 128;
-        public float panStereo { get; set; }
         public float spatialBlend { get; set; }
-        public bool spatialize { get; set; }
-        public float reverbZoneMix { get; set; } = 1f;
-        public float dopplerLevel { get; set; } = 1f;
         public float spread { get; set; }
-        public float minDistance { get; set; } = 1f;
         public float maxDistance { get; set; } = 500f;
-        public AudioRolloffMode rolloffMode { get; set; }
         public bool bypassEffects { get; set; }
         public bool bypassListenerEffects { get; set; }
         public bool bypassReverbZones { get; set; }
@@ -191,17 +178,8 @@ namespace UnityEngine {
             MediaClock.Add(this, Tick);
         }
         public void Play(ulong delay) { Play(); }
-        public void PlayDelayed(float delay) { Play(); }
-        public void PlayScheduled(double time) { Play(); }
         public void Stop() { playing = paused = false; playTime = 0f; oneShotLeft = 0f; }
         public void Pause() { if (playing) paused = true; }
-        public void UnPause() { if (playing && paused) { paused = false; MediaClock.Add(this, Tick); } }
-        public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
-        public void PlayOneShot(AudioClip clip, float volumeScale) {
-            if (clip == null || !CanPlay()) return;
-            oneShotLeft = Mathf.Max(oneShotLeft, clip.length / Mathf.Max(0.01f, Mathf.Abs(pitch)));
-            MediaClock.Add(this, Tick);
-        }
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { PlayClipAtPoint(clip, position, 1f); }
         /// <summary>A temporary "One shot audio" object that plays the clip and is destroyed when it ends.</summary>
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume) {
@@ -238,16 +216,13 @@ namespace UnityEngine {
 
         /// <summary>Nothing is heard, so the spectrum and output are silence.</summary>
         public void GetSpectrumData(float[] samples, int channel, FFTWindow window) { if (samples != null) Array.Clear(samples, 0, samples.Length); }
-        public void GetOutputData(float[] samples, int channel) { if (samples != null) Array.Clear(samples, 0, samples.Length); }
         public float[] GetSpectrumData(int numSamples, int channel, FFTWindow window) { return new float[numSamples]; }
-        public float[] GetOutputData(int numSamples, int channel) { return new float[numSamples]; }
     }
 
     public class AudioListener : Behaviour {
         public static float volume { get; set; } = 1f;
         public static bool pause { get; set; }
         public static void GetSpectrumData(float[] samples, int channel, FFTWindow window) { if (samples != null) Array.Clear(samples, 0, samples.Length); }
-        public static void GetOutputData(float[] samples, int channel) { if (samples != null) Array.Clear(samples, 0, samples.Length); }
     }
 
     /// <summary>No microphone is present.</summary>
@@ -258,7 +233,6 @@ namespace UnityEngine {
             return null;
         }
         public static void End(string deviceName) { }
-        public static bool IsRecording(string deviceName) { return false; }
         public static int GetPosition(string deviceName) { return 0; }
         public static void GetDeviceCaps(string deviceName, out int minFreq, out int maxFreq) { minFreq = 0; maxFreq = 0; }
     }

@@ -32,7 +32,6 @@ namespace UnityEngine {
         /// <summary>Set only while a camera renders; nothing renders here.</summary>
         public static Camera current { get; internal set; }
         public static Camera[] allCameras { get { return Enabled().OrderBy(c => c.depth).ToArray(); } }
-        public static int allCamerasCount { get { return Enabled().Count(); } }
         public static int GetAllCameras(Camera[] cameras) {
             Camera[] all = allCameras;
             int n = Math.Min(all.Length, cameras.Length);
@@ -48,34 +47,17 @@ namespace UnityEngine {
         public float orthographicSize { get; set; } = 5f;
         public float depth { get; set; }
         public int cullingMask { get; set; } = -1;
-        public int eventMask { get; set; } = -1;
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; } = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0f);
         public RenderTexture targetTexture { get; set; }
-        public RenderTexture activeTexture { get { return targetTexture; } }
         public int targetDisplay { get; set; }
         public RenderingPath renderingPath { get; set; } = RenderingPath.UsePlayerSettings;
-        public RenderingPath actualRenderingPath { get { return renderingPath == RenderingPath.UsePlayerSettings ? RenderingPath.Forward : renderingPath; } }
         public bool allowHDR { get; set; } = true;
         public bool allowMSAA { get; set; } = true;
-        public bool allowDynamicResolution { get; set; }
-        public bool useOcclusionCulling { get; set; } = true;
-        public bool forceIntoRenderTexture { get; set; }
-        public DepthTextureMode depthTextureMode { get; set; }
-        public StereoTargetEyeMask stereoTargetEye { get; set; } = StereoTargetEyeMask.Both;
-        public bool stereoEnabled { get { return false; } }
-        public float stereoSeparation { get; set; } = 0.022f;
         public float stereoConvergence { get; set; } = 10f;
         public CameraType cameraType { get; set; } = CameraType.Game;
-        public TransparencySortMode transparencySortMode { get; set; }
-        public Vector3 transparencySortAxis { get; set; } = new Vector3(0f, 0f, 1f);
-        public float[] layerCullDistances { get; set; } = new float[32];
-        public bool layerCullSpherical { get; set; }
         public bool usePhysicalProperties { get; set; }
-        public float focalLength { get; set; } = 50f;
-        public Vector2 sensorSize { get; set; } = new Vector2(36f, 24f);
         public Vector2 lensShift { get; set; }
-        public GateFitMode gateFit { get; set; } = GateFitMode.Horizontal;
         /// <summary>The camera's speed, measured from its movement since the end of the last frame (from the first read on).</summary>
         public Vector3 velocity {
             get {
@@ -107,8 +89,6 @@ namespace UnityEngine {
         }
         public int pixelWidth { get { return Math.Max(1, (int)Math.Round(pixelRect.width)); } }
         public int pixelHeight { get { return Math.Max(1, (int)Math.Round(pixelRect.height)); } }
-        public int scaledPixelWidth { get { return pixelWidth; } }
-        public int scaledPixelHeight { get { return pixelHeight; } }
         float? customAspect;
         public float aspect { get { return customAspect ?? (float)pixelWidth / pixelHeight; } set { customAspect = value; } }
         public void ResetAspect() { customAspect = null; }
@@ -136,8 +116,6 @@ namespace UnityEngine {
             }
             set { customProjection = value; }
         }
-        public Matrix4x4 nonJitteredProjectionMatrix { get { return projectionMatrix; } set { projectionMatrix = value; } }
-        public Matrix4x4 cullingMatrix { get { return projectionMatrix * worldToCameraMatrix; } }
         public void ResetProjectionMatrix() { customProjection = null; }
         /// <summary>World to camera space: the transform without its scale, with Z flipped (camera space is right-handed).</summary>
         public Matrix4x4 worldToCameraMatrix {
@@ -150,9 +128,6 @@ namespace UnityEngine {
             set { customView = value; }
         }
         public Matrix4x4 cameraToWorldMatrix { get { return worldToCameraMatrix.inverse; } }
-        public void ResetWorldToCameraMatrix() { customView = null; }
-        public Matrix4x4 GetStereoProjectionMatrix(StereoscopicEye eye) { return projectionMatrix; }
-        public Matrix4x4 GetStereoViewMatrix(StereoscopicEye eye) { return worldToCameraMatrix; }
 
         // ---- conversions (screen: pixels from the bottom left; viewport: 0..1; z: distance along the view in world units) ----
         static Vector4 Mul(Matrix4x4 m, Vector4 v) {
@@ -182,15 +157,6 @@ namespace UnityEngine {
             near = new Vector3(a.x, a.y, a.z) / a.w;
             far = new Vector3(b.x, b.y, b.z) / b.w;
         }
-        public Vector3 ViewportToWorldPoint(Vector3 position) {
-            Unproject(position, out Vector3 n, out Vector3 f);
-            float dz = f.z - n.z;
-            float t = Mathf.Abs(dz) > 1e-20f ? (-position.z - n.z) / dz : 0f;
-            return cameraToWorldMatrix.MultiplyPoint3x4(n + (f - n) * t);
-        }
-        public Vector3 ViewportToWorldPoint(Vector3 position, MonoOrStereoscopicEye eye) { return ViewportToWorldPoint(position); }
-        public Vector3 ScreenToWorldPoint(Vector3 position) { return ViewportToWorldPoint(ScreenToViewportPoint(position)); }
-        public Vector3 ScreenToWorldPoint(Vector3 position, MonoOrStereoscopicEye eye) { return ScreenToWorldPoint(position); }
         /// <summary>A ray from the near plane through the viewport point, in world space.</summary>
         public Ray ViewportPointToRay(Vector3 position) {
             Unproject(position, out Vector3 n, out Vector3 f);
@@ -216,25 +182,6 @@ namespace UnityEngine {
 
         // ---- rendering (nothing is drawn) ----
         public void Render() { }
-        public void RenderWithShader(Shader shader, string replacementTag) { }
         public void SetReplacementShader(Shader shader, string replacementTag) { }
-        public void ResetReplacementShader() { }
-        public bool RenderToCubemap(Cubemap cubemap) { return false; }
-        public bool RenderToCubemap(RenderTexture cubemap) { return false; }
-
-        public void CopyFrom(Camera other) {
-            if (other == null) return;
-            fieldOfView = other.fieldOfView; nearClipPlane = other.nearClipPlane; farClipPlane = other.farClipPlane;
-            orthographic = other.orthographic; orthographicSize = other.orthographicSize; depth = other.depth;
-            cullingMask = other.cullingMask; eventMask = other.eventMask; clearFlags = other.clearFlags; backgroundColor = other.backgroundColor;
-            targetTexture = other.targetTexture; targetDisplay = other.targetDisplay; renderingPath = other.renderingPath;
-            allowHDR = other.allowHDR; allowMSAA = other.allowMSAA; useOcclusionCulling = other.useOcclusionCulling;
-            depthTextureMode = other.depthTextureMode; stereoTargetEye = other.stereoTargetEye; normRect = other.normRect;
-            customAspect = other.customAspect; customProjection = other.customProjection; customView = other.customView;
-            usePhysicalProperties = other.usePhysicalProperties; focalLength = other.focalLength; sensorSize = other.sensorSize; lensShift = other.lensShift;
-            layerCullDistances = (float[])other.layerCullDistances.Clone(); layerCullSpherical = other.layerCullSpherical;
-            transparencySortMode = other.transparencySortMode;
-            if (transform != null && other.transform != null) { transform.position = other.transform.position; transform.rotation = other.transform.rotation; }
-        }
     }
 }

@@ -6,9 +6,6 @@ namespace UnityEngine {
     public class PhysicMaterial : Object {
         public PhysicMaterial() { }
         public PhysicMaterial(string name) { this.name = name; }
-        public float dynamicFriction { get; set; } = 0.6f;
-        public float staticFriction { get; set; } = 0.6f;
-        public float bounciness { get; set; }
     }
 
     public partial class Collider : Component {
@@ -19,10 +16,8 @@ namespace UnityEngine {
 
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
-        public float contactOffset { get; set; } = 0.01f;
         public PhysicMaterial sharedMaterial { get; set; }
         public PhysicMaterial material { get { return sharedMaterial ?? (sharedMaterial = new PhysicMaterial("Default (Instance)")); } set { sharedMaterial = value; } }
-        public Rigidbody attachedRigidbody { get { return gameObject != null ? gameObject.GetComponentInParent<Rigidbody>() : null; } }
 
         /// <summary>The shape's box in the transform's local space (false for a shape with none, such as a mesh collider without a mesh).</summary>
         internal virtual bool LocalBox(out Vector3 min, out Vector3 max) { min = max = Vector3.zero; return false; }
@@ -45,7 +40,6 @@ namespace UnityEngine {
             p = new Vector3(Mathf.Clamp(p.x, mn.x, mx.x), Mathf.Clamp(p.y, mn.y, mx.y), Mathf.Clamp(p.z, mn.z, mx.z));
             return transform.localToWorldMatrix.MultiplyPoint3x4(p);
         }
-        public Vector3 ClosestPointOnBounds(Vector3 position) { return bounds.ClosestPoint(position); }
 
         /// <summary>A ray against this collider alone (it need not be in a layer mask), as Collider.Raycast.</summary>
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) {
@@ -170,9 +164,7 @@ namespace UnityEngine {
     public class MeshCollider : Collider {
         public Mesh sharedMesh { get; set; }
         public bool convex { get; set; }
-        public bool inflateMesh { get; set; }
         public float skinWidth { get; set; } = 0.01f;
-        public MeshColliderCookingOptions cookingOptions { get; set; } = MeshColliderCookingOptions.CookForFasterSimulation | MeshColliderCookingOptions.EnableMeshCleaning | MeshColliderCookingOptions.WeldColocatedVertices | MeshColliderCookingOptions.UseFastMidphase;
         internal override void Attach(GameObject g) {
             base.Attach(g);
             MeshFilter f = g.GetComponent<MeshFilter>();

@@ -15,10 +15,8 @@ namespace UnityEngine.Video {
         VideoClip() { }
         public double length { get { return 0; } }
         public ulong frameCount { get { return 0; } }
-        public double frameRate { get { return 0; } }
         public uint width { get { return 0; } }
         public uint height { get { return 0; } }
-        public string originalPath { get { return name; } }
     }
 
     /// <summary>Holds its settings; no video can be decoded, so preparing fails with an error event and playing ends at once.</summary>
@@ -28,7 +26,6 @@ namespace UnityEngine.Video {
         public delegate void FrameReadyEventHandler(VideoPlayer source, long frameIdx);
         public event EventHandler prepareCompleted, started, loopPointReached;
         public event ErrorEventHandler errorReceived;
-        public event FrameReadyEventHandler frameReady;
 
         public VideoSource source { get; set; }
         public string url { get; set; }
@@ -36,34 +33,18 @@ namespace UnityEngine.Video {
         public VideoRenderMode renderMode { get; set; } = VideoRenderMode.MaterialOverride;
         public Camera targetCamera { get; set; }
         public RenderTexture targetTexture { get; set; }
-        public Renderer targetMaterialRenderer { get; set; }
-        public string targetMaterialProperty { get; set; } = "_MainTex";
         public VideoAspectRatio aspectRatio { get; set; } = VideoAspectRatio.FitHorizontally;
-        public VideoAudioOutputMode audioOutputMode { get; set; } = VideoAudioOutputMode.AudioSource;
         public bool playOnAwake { get; set; } = true;
-        public bool waitForFirstFrame { get; set; } = true;
-        public bool isLooping { get; set; }
-        public bool skipOnDrop { get; set; } = true;
         public float playbackSpeed { get; set; } = 1f;
         public double time { get; set; }
         public long frame { get; set; } = -1;
         public ulong frameCount { get { return 0; } }
-        public float frameRate { get { return 0f; } }
         public double length { get { return 0; } }
         public uint width { get { return 0; } }
         public uint height { get { return 0; } }
-        public bool isPrepared { get; private set; }
         public bool isPlaying { get; private set; }
         public bool isPaused { get; private set; }
-        public bool canSetTime { get { return false; } }
         public Texture texture { get { return null; } }
-        public bool sendFrameReadyEvents { get; set; }
-        public ushort audioTrackCount { get { return 0; } }
-        public void SetTargetAudioSource(ushort trackIndex, AudioSource source) { }
-        public AudioSource GetTargetAudioSource(ushort trackIndex) { return null; }
-        public void EnableAudioTrack(ushort trackIndex, bool enabled) { }
-        public void SetDirectAudioVolume(ushort trackIndex, float volume) { }
-        public void SetDirectAudioMute(ushort trackIndex, bool mute) { }
 
         void Fail() {
             string what = source == VideoSource.Url ? url : clip != null ? clip.name : "(no clip)";
@@ -77,7 +58,6 @@ namespace UnityEngine.Video {
         }
         public void Pause() { isPaused = true; }
         public void Stop() { isPlaying = false; isPaused = false; time = 0; frame = -1; }
-        public void StepForward() { }
     }
 }
 
@@ -97,8 +77,6 @@ namespace UnityEngine.AI {
         internal Vector3[] points = new Vector3[0];
         public NavMeshPathStatus status { get; internal set; } = NavMeshPathStatus.PathInvalid;
         public Vector3[] corners { get { return (Vector3[])points.Clone(); } }
-        public int GetCornersNonAlloc(Vector3[] results) { int n = Math.Min(results.Length, points.Length); Array.Copy(points, results, n); return n; }
-        public void ClearCorners() { points = new Vector3[0]; status = NavMeshPathStatus.PathInvalid; }
     }
 
     /// <summary>No navigation mesh is baked here: the world is taken as open and walkable, so a path is the straight line
@@ -120,38 +98,22 @@ namespace UnityEngine.AI {
             hit = new NavMeshHit { position = targetPosition, normal = Vector3.zero, distance = (targetPosition - sourcePosition).magnitude, mask = 1, hit = false };
             return false;
         }
-        public static bool FindClosestEdge(Vector3 sourcePosition, out NavMeshHit hit, int areaMask) {
-            hit = new NavMeshHit { position = sourcePosition, normal = Vector3.up, mask = 1 };
-            return false;
-        }
-        public static int GetAreaFromName(string areaName) { return areaName == "Walkable" ? 0 : areaName == "Not Walkable" ? 1 : areaName == "Jump" ? 2 : -1; }
     }
 
     /// <summary>Moves its transform along the straight path at its speed each frame.</summary>
     public class NavMeshAgent : Behaviour {
         public float speed { get; set; } = 3.5f;
-        public float angularSpeed { get; set; } = 120f;
-        public float acceleration { get; set; } = 8f;
         public float stoppingDistance { get; set; }
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
-        public float baseOffset { get; set; }
-        public bool autoBraking { get; set; } = true;
         public bool updatePosition { get; set; } = true;
         public bool updateRotation { get; set; } = true;
         public bool isStopped { get; set; }
         public int areaMask { get; set; } = NavMesh.AllAreas;
-        public ObstacleAvoidanceType obstacleAvoidanceType { get; set; } = ObstacleAvoidanceType.HighQualityObstacleAvoidance;
-        public bool isOnNavMesh { get { return isActiveAndEnabled; } }
-        public bool pathPending { get { return false; } }
         public bool hasPath { get; private set; }
-        public NavMeshPathStatus pathStatus { get { return hasPath ? NavMeshPathStatus.PathComplete : NavMeshPathStatus.PathInvalid; } }
         public Vector3 velocity { get; set; }
-        public Vector3 nextPosition { get { return transform.position; } set { transform.position = value; } }
         Vector3 dest;
         public Vector3 destination { get { return hasPath ? dest : transform.position; } set { SetDestination(value); } }
-        public float remainingDistance { get { return hasPath ? (dest - transform.position).magnitude : 0f; } }
-        public Vector3 steeringTarget { get { return destination; } }
         public NavMeshPath path {
             get { var p = new NavMeshPath(); if (hasPath) NavMesh.CalculatePath(transform.position, dest, areaMask, p); return p; }
             set { if (value != null && value.points.Length > 0) SetDestination(value.points[value.points.Length - 1]); }
@@ -175,17 +137,13 @@ namespace UnityEngine.AI {
             });
             return true;
         }
-        public bool SetPath(NavMeshPath p) { path = p; return hasPath; }
         public bool CalculatePath(Vector3 target, NavMeshPath p) { return NavMesh.CalculatePath(transform.position, target, areaMask, p); }
-        public void ResetPath() { hasPath = false; velocity = Vector3.zero; }
-        public bool Warp(Vector3 newPosition) { transform.position = newPosition; ResetPath(); return true; }
         public void Move(Vector3 offset) { transform.position += offset; }
         [Obsolete] public void Stop() { isStopped = true; }
         [Obsolete] public void Resume() { isStopped = false; }
     }
 
     public class NavMeshObstacle : Behaviour {
-        public bool carving { get; set; }
         public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
     }
@@ -199,32 +157,14 @@ namespace UnityEngine.XR {
     /// <summary>No headset is present and XR is off.</summary>
     public static class XRSettings {
         public static bool enabled { get; set; }
-        public static bool isDeviceActive { get { return false; } }
-        public static string loadedDeviceName { get { return ""; } }
-        public static string[] supportedDevices { get { return new string[0]; } }
-        public static float eyeTextureResolutionScale { get; set; } = 1f;
-        public static float renderViewportScale { get; set; } = 1f;
-        public static int eyeTextureWidth { get { return 0; } }
-        public static int eyeTextureHeight { get { return 0; } }
-        public static bool showDeviceView { get; set; } = true;
-        public static void LoadDeviceByName(string deviceName) { }
-        public static void LoadDeviceByName(string[] prioritizedDeviceNameList) { }
     }
     public static class XRDevice {
         public static bool isPresent { get { return false; } }
         public static string model { get { return ""; } }
         public static float refreshRate { get { return 0f; } }
-        public static UserPresenceState userPresence { get { return UserPresenceState.Unsupported; } }
-        public static float fovZoomFactor { get; set; } = 1f;
-        public static TrackingSpaceType GetTrackingSpaceType() { return TrackingSpaceType.Stationary; }
-        public static bool SetTrackingSpaceType(TrackingSpaceType t) { return false; }
-        public static IntPtr GetNativePtr() { return IntPtr.Zero; }
     }
     public static class InputTracking {
         public static Quaternion GetLocalRotation(XRNode node) { return Quaternion.identity; }
-        public static Vector3 GetLocalPosition(XRNode node) { return Vector3.zero; }
-        public static void Recenter() { }
-        public static bool disablePositionalTracking { get; set; }
     }
 }
 
@@ -232,8 +172,6 @@ namespace UnityEngine.VR {
     public enum VRNode { LeftEye = 0, RightEye = 1, CenterEye = 2, Head = 3, LeftHand = 4, RightHand = 5 }
     public static class VRSettings {
         public static bool enabled { get; set; }
-        public static string loadedDeviceName { get { return ""; } }
-        public static float renderScale { get; set; } = 1f;
     }
     public static class VRDevice {
         public static bool isPresent { get { return false; } }
@@ -241,8 +179,6 @@ namespace UnityEngine.VR {
     }
     public static class InputTracking {
         public static Quaternion GetLocalRotation(VRNode node) { return Quaternion.identity; }
-        public static Vector3 GetLocalPosition(VRNode node) { return Vector3.zero; }
-        public static void Recenter() { }
     }
 }
 
@@ -270,9 +206,6 @@ namespace UnityEngine {
             }
         }
         public Object mainAsset { get { return Placeholder; } }
-        public bool isStreamedSceneAssetBundle { get { return false; } }
-        public string[] GetAllAssetNames() { return new[] { Placeholder.name.ToLowerInvariant() }; }
-        public string[] GetAllScenePaths() { return new string[0]; }
         public bool Contains(string name) { return true; }
 
         public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
@@ -288,30 +221,20 @@ namespace UnityEngine {
             }
             catch (MissingMethodException) { return null; }
         }
-        public AssetBundleRequest LoadAssetAsync(string name) { return new AssetBundleRequest(LoadAsset(name), new[] { LoadAsset(name) }); }
-        public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object { return new AssetBundleRequest(LoadAsset<T>(name), new Object[] { LoadAsset<T>(name) }); }
-        public AssetBundleRequest LoadAssetAsync(string name, Type type) { Object o = LoadAsset(name, type); return new AssetBundleRequest(o, new[] { o }); }
         public Object[] LoadAllAssets() { return new[] { mainAsset }; }
         public T[] LoadAllAssets<T>() where T : Object { return LoadAllAssets(typeof(T)).Cast<T>().ToArray(); }
         public Object[] LoadAllAssets(Type type) { return type.IsAssignableFrom(typeof(GameObject)) ? new[] { mainAsset } : new Object[0]; }
-        public AssetBundleRequest LoadAllAssetsAsync() { return new AssetBundleRequest(mainAsset, LoadAllAssets()); }
 
         public void Unload(bool unloadAllLoadedObjects) {
             loaded.Remove(this);
             if (unloadAllLoadedObjects && placeholder != null) placeholder.DestroyNow();
         }
-        public static void UnloadAllAssetBundles(bool unloadAllObjects) { foreach (AssetBundle b in loaded.ToArray()) b.Unload(unloadAllObjects); }
-        public static IEnumerable<AssetBundle> GetAllLoadedAssetBundles() { return loaded.ToArray(); }
 
         public static AssetBundle LoadFromFile(string path) { return File.Exists(path) ? Make(Path.GetFileNameWithoutExtension(path)) : null; }
         public static AssetBundle LoadFromFile(string path, uint crc) { return LoadFromFile(path); }
         public static AssetBundle LoadFromFile(string path, uint crc, ulong offset) { return LoadFromFile(path); }
-        public static AssetBundleCreateRequest LoadFromFileAsync(string path) { return new AssetBundleCreateRequest(LoadFromFile(path)); }
-        public static AssetBundleCreateRequest LoadFromFileAsync(string path, uint crc) { return new AssetBundleCreateRequest(LoadFromFile(path)); }
         public static AssetBundle LoadFromMemory(byte[] binary) { return binary != null && binary.Length > 0 ? Make("AssetBundle") : null; }
         public static AssetBundle LoadFromMemory(byte[] binary, uint crc) { return LoadFromMemory(binary); }
-        public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary) { return new AssetBundleCreateRequest(LoadFromMemory(binary)); }
-        public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary, uint crc) { return new AssetBundleCreateRequest(LoadFromMemory(binary)); }
         public static AssetBundle LoadFromStream(Stream stream) { return stream != null ? Make("AssetBundle") : null; }
         [Obsolete] public static AssetBundle CreateFromMemoryImmediate(byte[] binary) { return LoadFromMemory(binary); }
         [Obsolete] public static AssetBundle CreateFromFile(string path) { return LoadFromFile(path); }
@@ -331,7 +254,6 @@ namespace UnityEngine {
     /// <summary>No webcam is present.</summary>
     public class WebCamDevice {
         public string name { get { return ""; } }
-        public bool isFrontFacing { get { return false; } }
     }
     public class WebCamTexture : Texture {
         public WebCamTexture() { }
@@ -345,9 +267,6 @@ namespace UnityEngine {
         public int requestedHeight { get; set; }
         public float requestedFPS { get; set; }
         public bool isPlaying { get { return false; } }
-        public bool didUpdateThisFrame { get { return false; } }
-        public int videoRotationAngle { get { return 0; } }
-        public bool videoVerticallyMirrored { get { return false; } }
         public void Play() { Debug.LogWarning("WebCamTexture: no camera device is present"); }
         public void Pause() { }
         public void Stop() { }
@@ -374,10 +293,6 @@ namespace UnityEngine {
 
     public static class Handheld {
         public static void Vibrate() { }
-        public static bool PlayFullScreenMovie(string path) { return false; }
-        public static void SetActivityIndicatorStyle(int style) { }
-        public static void StartActivityIndicator() { }
-        public static void StopActivityIndicator() { }
     }
 
     public struct BoundingSphere {
@@ -390,11 +305,7 @@ namespace UnityEngine {
         internal int idx; internal bool wasVis, isVis; internal int prevBand, band;
         public int index { get { return idx; } }
         public bool isVisible { get { return isVis; } }
-        public bool wasVisible { get { return wasVis; } }
-        public bool hasBecomeVisible { get { return isVis && !wasVis; } }
-        public bool hasBecomeInvisible { get { return !isVis && wasVis; } }
         public int currentDistance { get { return band; } }
-        public int previousDistance { get { return prevBand; } }
     }
 
     /// <summary>Spheres tested each frame against the target camera's view (its frustum, from the projection) and distance bands.</summary>
@@ -412,19 +323,7 @@ namespace UnityEngine {
 
         public CullingGroup() { MediaClock.Add(this, (u, s) => { if (!disposed && enabled) Update(); return !disposed; }); }
         public void Dispose() { disposed = true; }
-        public void SetBoundingSpheres(BoundingSphere[] array) { spheres = array ?? new BoundingSphere[0]; count = spheres.Length; Resize(); }
-        public void SetBoundingSphereCount(int count) { this.count = Math.Min(count, spheres.Length); }
-        public void EraseSwapBack(int index) { spheres[index] = spheres[count - 1]; count--; }
-        public void SetBoundingDistances(float[] distances) { bands = distances ?? new float[0]; }
-        public void SetDistanceReferencePoint(Vector3 point) { refPoint = point; refTransform = null; }
-        public void SetDistanceReferencePoint(Transform transform) { refTransform = transform; }
         public bool IsVisible(int index) { return index < visible.Length && visible[index]; }
-        public int GetDistance(int index) { return index < band.Length ? band[index] : 0; }
-        public int QueryIndices(bool visible, int[] result, int firstIndex) {
-            int n = 0;
-            for (int i = firstIndex; i < count && n < result.Length; i++) if (IsVisible(i) == visible) result[n++] = i;
-            return n;
-        }
         void Resize() { Array.Resize(ref visible, spheres.Length); Array.Resize(ref band, spheres.Length); }
 
         void Update() {

@@ -16,8 +16,6 @@ namespace UnityEngine {
     public class ParticleSystemRenderer : Renderer {
         public ParticleSystemRenderMode renderMode { get; set; }
         public Mesh mesh { get; set; }
-        public float maxParticleSize { get; set; } = 0.5f;
-        public float minParticleSize { get; set; }
     }
 
     public sealed class ParticleSystem : Component {
@@ -59,36 +57,23 @@ namespace UnityEngine {
             internal MainModule(ParticleSystem ps) { this.ps = ps; }
             public float duration { get { return ps.durationValue; } set { ps.durationValue = value; } }
             public bool loop { get { return ps.loopValue; } set { ps.loopValue = value; } }
-            public bool prewarm { get; set; }
             public bool playOnAwake { get { return ps.playOnAwakeValue; } set { ps.playOnAwakeValue = value; } }
-            public MinMaxCurve startDelay { get { return ps.startDelayValue; } set { ps.startDelayValue = value; } }
             public MinMaxCurve startLifetime { get { return ps.startLifetimeValue; } set { ps.startLifetimeValue = value; } }
             public MinMaxCurve startSpeed { get { return ps.startSpeedValue; } set { ps.startSpeedValue = value; } }
             public MinMaxCurve startSize { get { return ps.startSizeValue; } set { ps.startSizeValue = value; } }
-            public MinMaxCurve startRotation { get { return ps.startRotationValue; } set { ps.startRotationValue = value; } }
             public MinMaxGradient startColor { get { return ps.startColorValue; } set { ps.startColorValue = value; } }
-            public MinMaxCurve gravityModifier { get { return ps.gravityValue; } set { ps.gravityValue = value; } }
             public float simulationSpeed { get { return ps.simulationSpeedValue; } set { ps.simulationSpeedValue = value; } }
-            public ParticleSystemSimulationSpace simulationSpace { get { return ps.simulationSpaceValue; } set { ps.simulationSpaceValue = value; } }
-            public ParticleSystemScalingMode scalingMode { get { return ps.scalingModeValue; } set { ps.scalingModeValue = value; } }
             public int maxParticles { get { return ps.maxParticlesValue; } set { ps.maxParticlesValue = value; } }
-            public bool useUnscaledTime { get { return ps.unscaledValue; } set { ps.unscaledValue = value; } }
         }
         public struct EmissionModule {
             readonly ParticleSystem ps;
             internal EmissionModule(ParticleSystem ps) { this.ps = ps; }
             public bool enabled { get { return ps.emissionEnabled; } set { ps.emissionEnabled = value; } }
-            public MinMaxCurve rateOverTime { get { return ps.rateValue; } set { ps.rateValue = value; } }
-            public float rateOverTimeMultiplier { get { return ps.rateValue.constantMax; } set { ps.rateValue = value; } }
-            public MinMaxCurve rateOverDistance { get; set; }
-            public int burstCount { get { return 0; } }
         }
 
         public struct Particle {
             public Vector3 position { get; set; }
             public Vector3 velocity { get; set; }
-            public Vector3 animatedVelocity { get { return Vector3.zero; } }
-            public Vector3 totalVelocity { get { return velocity; } }
             public float remainingLifetime { get; set; }
             public float startLifetime { get; set; }
             public Color32 startColor { get; set; }
@@ -103,9 +88,6 @@ namespace UnityEngine {
             [Obsolete] public float lifetime { get { return remainingLifetime; } set { remainingLifetime = value; } }
             [Obsolete] public Color32 color { get { return startColor; } set { startColor = value; } }
             [Obsolete] public float size { get { return startSize; } set { startSize = value; } }
-            public Color32 GetCurrentColor(ParticleSystem system) { return startColor; }
-            public float GetCurrentSize(ParticleSystem system) { return startSize; }
-            public Vector3 GetCurrentSize3D(ParticleSystem system) { return startSize3D; }
         }
         public struct EmitParams {
             public Vector3 position { get { return p.position; } set { p.position = value; applyPosition = true; } }
@@ -122,7 +104,6 @@ namespace UnityEngine {
         MinMaxCurve startDelayValue = 0f, startLifetimeValue = 5f, startSpeedValue = 5f, startSizeValue = 1f, startRotationValue = 0f, gravityValue = 0f, rateValue = 10f;
         MinMaxGradient startColorValue = Color.white;
         ParticleSystemSimulationSpace simulationSpaceValue;
-        ParticleSystemScalingMode scalingModeValue = ParticleSystemScalingMode.Local;
         int maxParticlesValue = 1000;
         // state (this object's own)
         [NonSerializedClone] List<Particle> particles = new List<Particle>();
@@ -131,7 +112,6 @@ namespace UnityEngine {
         [NonSerializedClone] float playTime, emitDebt;
 
         public MainModule main { get { return new MainModule(this); } }
-        public EmissionModule emission { get { return new EmissionModule(this); } }
         [Obsolete] public bool enableEmission { get { return emissionEnabled; } set { emissionEnabled = value; } }
         [Obsolete] public float emissionRate { get { return rateValue.constantMax; } set { rateValue = value; } }
         [Obsolete] public float duration { get { return durationValue; } }
@@ -147,11 +127,9 @@ namespace UnityEngine {
         public bool isPlaying { get { return playing && !paused; } }
         public bool isPaused { get { return paused; } }
         public bool isStopped { get { return !playing && !paused; } }
-        public bool isEmitting { get { return playing && !paused && emitting; } }
         public int particleCount { get { return particles.Count; } }
         public float time { get { return playTime; } set { playTime = value; } }
         public uint randomSeed { get; set; }
-        public bool useAutoRandomSeed { get; set; } = true;
 
         IEnumerable<ParticleSystem> WithChildren(bool children) {
             return children ? gameObject.GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
@@ -242,11 +220,6 @@ namespace UnityEngine {
             customData.Clear();
             customData.AddRange(custom[(int)streamIndex]);
             return customData.Count;
-        }
-        public void SetCustomParticleData(List<Vector4> customData, ParticleSystemCustomData streamIndex) {
-            var c = customData.Take(particles.Count).ToList();
-            while (c.Count < particles.Count) c.Add(Vector4.zero);
-            custom[(int)streamIndex] = c;
         }
 
         void RemoveDead() {

@@ -14,19 +14,15 @@ namespace UnityEngine {
         public float distance { get; set; }
         public Vector2 textureCoord { get; internal set; }
         public Vector2 textureCoord2 { get; internal set; }
-        public Vector2 lightmapCoord { get { return textureCoord2; } }
         public Vector3 barycentricCoordinate { get; set; }
         public int triangleIndex { get; internal set; }
         public Collider collider { get { return col; } }
         public Transform transform { get { return col != null ? col.transform : null; } }
-        public Rigidbody rigidbody { get { return col != null ? col.attachedRigidbody : null; } }
     }
 
     public struct ContactPoint {
         public Vector3 point { get; internal set; }
         public Vector3 normal { get; internal set; }
-        public Collider thisCollider { get; internal set; }
-        public Collider otherCollider { get; internal set; }
         public float separation { get; internal set; }
     }
 
@@ -35,12 +31,7 @@ namespace UnityEngine {
         public Collider collider { get; internal set; }
         public GameObject gameObject { get { return collider != null ? collider.gameObject : null; } }
         public Transform transform { get { return collider != null ? collider.transform : null; } }
-        public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
-        public Vector3 relativeVelocity { get; internal set; }
-        public Vector3 impulse { get; internal set; }
         public ContactPoint[] contacts { get; internal set; } = new ContactPoint[0];
-        public int contactCount { get { return contacts.Length; } }
-        public ContactPoint GetContact(int index) { return contacts[index]; }
     }
 
     public static class Physics {
@@ -50,21 +41,7 @@ namespace UnityEngine {
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
         public static bool queriesHitTriggers { get; set; } = true;
         public static bool queriesHitBackfaces { get; set; }
-        public static bool autoSimulation { get; set; } = true;
-        public static bool autoSyncTransforms { get; set; }
-        public static float defaultContactOffset { get; set; } = 0.01f;
-        public static void SyncTransforms() { }
         public static void Simulate(float step) { }
-
-        static readonly HashSet<long> ignoredLayers = new HashSet<long>();
-        public static void IgnoreLayerCollision(int a, int b) { IgnoreLayerCollision(a, b, true); }
-        public static void IgnoreLayerCollision(int a, int b, bool ignore) {
-            long k = Math.Min(a, b) * 64L + Math.Max(a, b);
-            if (ignore) ignoredLayers.Add(k); else ignoredLayers.Remove(k);
-        }
-        public static bool GetIgnoreLayerCollision(int a, int b) { return ignoredLayers.Contains(Math.Min(a, b) * 64L + Math.Max(a, b)); }
-        public static void IgnoreCollision(Collider a, Collider b) { }
-        public static void IgnoreCollision(Collider a, Collider b, bool ignore) { }
 
         /// <summary>The colliders a query can see: enabled, on an active object of a layer in the mask, triggers as asked.</summary>
         internal static IEnumerable<Collider> Candidates(int layerMask, QueryTriggerInteraction q) {
@@ -116,23 +93,6 @@ namespace UnityEngine {
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance) { return RaycastAll(new Ray(origin, direction), maxDistance); }
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) { return RaycastAll(new Ray(origin, direction), maxDistance, layerMask); }
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance, int layerMask, QueryTriggerInteraction q) { return RaycastAll(new Ray(origin, direction), maxDistance, layerMask, q); }
-        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results) { return RaycastNonAlloc(ray, results, Mathf.Infinity, DefaultRaycastLayers); }
-        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance) { return RaycastNonAlloc(ray, results, maxDistance, DefaultRaycastLayers); }
-        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance, int layerMask) {
-            List<RaycastHit> hits = Cast(ray, maxDistance, layerMask, QueryTriggerInteraction.UseGlobal);
-            int n = Math.Min(hits.Count, results.Length);
-            for (int i = 0; i < n; i++) results[i] = hits[i];
-            return n;
-        }
-
-        // ---- Linecast ----
-        public static bool Linecast(Vector3 start, Vector3 end) { return Linecast(start, end, out _, DefaultRaycastLayers); }
-        public static bool Linecast(Vector3 start, Vector3 end, int layerMask) { return Linecast(start, end, out _, layerMask); }
-        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo) { return Linecast(start, end, out hitInfo, DefaultRaycastLayers); }
-        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask) {
-            Vector3 d = end - start;
-            return Raycast(new Ray(start, d), out hitInfo, d.magnitude, layerMask, QueryTriggerInteraction.UseGlobal);
-        }
 
         // ---- spheres ----
         public static Collider[] OverlapSphere(Vector3 position, float radius) { return OverlapSphere(position, radius, AllLayers, QueryTriggerInteraction.UseGlobal); }
@@ -140,8 +100,6 @@ namespace UnityEngine {
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask, QueryTriggerInteraction q) {
             return Candidates(layerMask, q).Where(c => (c.ClosestPoint(position) - position).sqrMagnitude <= radius * radius).ToArray();
         }
-        public static bool CheckSphere(Vector3 position, float radius) { return CheckSphere(position, radius, DefaultRaycastLayers); }
-        public static bool CheckSphere(Vector3 position, float radius, int layerMask) { return OverlapSphere(position, radius, layerMask).Length > 0; }
         /// <summary>A swept sphere, approximated by testing the ray against each collider's shape grown by the radius (its world bounds).</summary>
         public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance, int layerMask) {
             hitInfo = default(RaycastHit);

@@ -14,27 +14,16 @@ namespace UnityEngine {
         public bool useGravity { get; set; } = true;
         public float mass { get; set; } = 1f;
         public float drag { get; set; }
-        public float angularDrag { get; set; } = 0.05f;
-        public float maxAngularVelocity { get; set; } = 7f;
-        public bool detectCollisions { get; set; } = true;
         public RigidbodyConstraints constraints { get; set; }
         public bool freezeRotation {
             get { return (constraints & RigidbodyConstraints.FreezeRotation) == RigidbodyConstraints.FreezeRotation; }
             set { constraints = value ? constraints | RigidbodyConstraints.FreezeRotation : constraints & ~RigidbodyConstraints.FreezeRotation; }
         }
         public RigidbodyInterpolation interpolation { get; set; }
-        public CollisionDetectionMode collisionDetectionMode { get; set; }
-        public Vector3 centerOfMass { get; set; }
-        public Vector3 worldCenterOfMass { get { return transform.TransformPoint(centerOfMass); } }
         public Vector3 position { get { return transform.position; } set { transform.position = value; } }
         public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
         bool sleeping;
         public void Sleep() { sleeping = true; }
-        public void WakeUp() { sleeping = false; }
-        public bool IsSleeping() { return sleeping; }
-
-        public void MovePosition(Vector3 p) { transform.position = p; }
-        public void MoveRotation(Quaternion r) { transform.rotation = r; }
 
         /// <summary>A force changes the velocity as one physics step would; nothing then moves the body.</summary>
         public void AddForce(Vector3 force) { AddForce(force, ForceMode.Force); }
@@ -45,20 +34,6 @@ namespace UnityEngine {
         }
         public void AddForce(float x, float y, float z) { AddForce(new Vector3(x, y, z), ForceMode.Force); }
         public void AddForce(float x, float y, float z, ForceMode mode) { AddForce(new Vector3(x, y, z), mode); }
-        public void AddRelativeForce(Vector3 force) { AddForce(transform.TransformDirection(force), ForceMode.Force); }
-        public void AddRelativeForce(Vector3 force, ForceMode mode) { AddForce(transform.TransformDirection(force), mode); }
-        public void AddTorque(Vector3 torque) { AddTorque(torque, ForceMode.Force); }
-        public void AddTorque(Vector3 torque, ForceMode mode) { if (!isKinematic) angularVelocity += Change(torque, mode); }
-        public void AddForceAtPosition(Vector3 force, Vector3 position) { AddForceAtPosition(force, position, ForceMode.Force); }
-        public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode) {
-            AddForce(force, mode);
-            AddTorque(Vector3.Cross(position - worldCenterOfMass, force), mode);
-        }
-        public void AddExplosionForce(float force, Vector3 position, float radius) {
-            Vector3 d = transform.position - position;
-            if (radius > 0f && d.magnitude > radius) return;
-            AddForce(d.normalized * force * (radius > 0f ? 1f - d.magnitude / radius : 1f), ForceMode.Force);
-        }
         Vector3 Change(Vector3 f, ForceMode mode) {
             float m = mass > 0f ? mass : 1f;
             switch (mode) {
@@ -68,7 +43,6 @@ namespace UnityEngine {
                 default: return f / m * Time.fixedDeltaTime;
             }
         }
-        public Vector3 GetPointVelocity(Vector3 worldPoint) { return velocity + Vector3.Cross(angularVelocity, worldPoint - worldCenterOfMass); }
     }
 
     /// <summary>Move shifts the transform; a downward move stops on the first collider below (within the move), which makes it grounded. No side collisions.</summary>
@@ -78,10 +52,7 @@ namespace UnityEngine {
         public float height { get; set; } = 2f;
         public float skinWidth { get; set; } = 0.08f;
         public float stepOffset { get; set; } = 0.3f;
-        public float slopeLimit { get; set; } = 45f;
         public float minMoveDistance { get; set; } = 0.001f;
-        public bool detectCollisions { get; set; } = true;
-        public bool enableOverlapRecovery { get; set; } = true;
         public Vector3 velocity { get; private set; }
         public bool isGrounded { get; private set; }
         public CollisionFlags collisionFlags { get; private set; }
