@@ -11,7 +11,6 @@ namespace UnityEngine {
         static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
         static readonly List<string> idNames = new List<string>();
         static readonly HashSet<string> globalKeywords = new HashSet<string>();
-        static readonly PropertySet globals = new PropertySet();
 
         Shader() { }
         Shader(string name) { this.name = name; }
@@ -22,30 +21,10 @@ namespace UnityEngine {
         }
         public bool isSupported { get { return true; } }
         public int renderQueue { get { return name.IndexOf("Transparent", StringComparison.OrdinalIgnoreCase) >= 0 || name.StartsWith("UI/") || name.StartsWith("Sprites/") ? 3000 : 2000; } }
-        public int maximumLOD { get; set; } = -1;
-        public static int globalMaximumLOD { get; set; } = int.MaxValue;
 
-        public static int PropertyToID(string name) {
-            lock (ids) {
-                if (!ids.TryGetValue(name, out int id)) { id = idNames.Count; ids[name] = id; idNames.Add(name); }
-                return id;
-            }
-        }
         internal static string IDToName(int id) { lock (ids) return id >= 0 && id < idNames.Count ? idNames[id] : "#" + id; }
 
         public static void EnableKeyword(string keyword) { globalKeywords.Add(keyword); }
-        public static void DisableKeyword(string keyword) { globalKeywords.Remove(keyword); }
-        public static bool IsKeywordEnabled(string keyword) { return globalKeywords.Contains(keyword); }
-        public static void SetGlobalColor(string name, Color value) { globals.colors[name] = value; }
-        public static void SetGlobalFloat(string name, float value) { globals.floats[name] = value; }
-        public static void SetGlobalInt(string name, int value) { globals.floats[name] = value; }
-        public static void SetGlobalVector(string name, Vector4 value) { globals.vectors[name] = value; }
-        public static void SetGlobalTexture(string name, Texture value) { globals.textures[name] = value; }
-        public static void SetGlobalMatrix(string name, Matrix4x4 value) { globals.matrices[name] = value; }
-        public static Color GetGlobalColor(string name) { return globals.colors.TryGetValue(name, out Color c) ? c : default(Color); }
-        public static float GetGlobalFloat(string name) { return globals.floats.TryGetValue(name, out float f) ? f : 0f; }
-        public static Vector4 GetGlobalVector(string name) { return globals.vectors.TryGetValue(name, out Vector4 v) ? v : default(Vector4); }
-        public static Texture GetGlobalTexture(string name) { return globals.textures.TryGetValue(name, out Texture t) ? t : null; }
     }
 
     /// <summary>Stand-in only: the named values of a material or property block.</summary>
@@ -78,11 +57,6 @@ namespace UnityEngine {
             if (colors.TryGetValue(n, out Color c)) return c;
             if (vectors.TryGetValue(n, out Vector4 v)) return new Color(v.x, v.y, v.z, v.w);
             return default(Color);
-        }
-        public Vector4 GetVector(string n) {
-            if (vectors.TryGetValue(n, out Vector4 v)) return v;
-            if (colors.TryGetValue(n, out Color c)) return new Vector4(c.r, c.g, c.b, c.a);
-            return default(Vector4);
         }
         public float GetFloat(string n) { return floats.TryGetValue(n, out float f) ? f : 0f; }
         public Texture GetTexture(string n) { return textures.TryGetValue(n, out Texture t) ? t : null; }
@@ -131,19 +105,9 @@ namespace UnityEngine {
         public bool enableInstancing { get; set; }
         public bool doubleSidedGI { get; set; }
         public MaterialGlobalIlluminationFlags globalIlluminationFlags { get; set; } = MaterialGlobalIlluminationFlags.EmissiveIsBlack;
-        public int passCount { get { return 1; } }
-        public bool SetPass(int pass) { return true; }
-        public string GetTag(string tag, bool searchFallbacks) { return GetTag(tag, searchFallbacks, ""); }
-        public string GetTag(string tag, bool searchFallbacks, string defaultValue) {
-            if (tag == "RenderType") return renderQueue >= 3000 ? "Transparent" : "Opaque";
-            return defaultValue;
-        }
-        public void SetOverrideTag(string tag, string val) { }
 
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-        public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
-        public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
 
         public bool HasProperty(string name) { return props.Has(name) || standardProperties.Contains(name); }
         public bool HasProperty(int nameID) { return HasProperty(Shader.IDToName(nameID)); }
@@ -160,13 +124,6 @@ namespace UnityEngine {
         public void SetInt(int nameID, int value) { SetInt(Shader.IDToName(nameID), value); }
         public int GetInt(string name) { return (int)props.GetFloat(name); }
         public int GetInt(int nameID) { return GetInt(Shader.IDToName(nameID)); }
-        public void SetVector(string name, Vector4 value) { props.vectors[name] = value; }
-        public void SetVector(int nameID, Vector4 value) { SetVector(Shader.IDToName(nameID), value); }
-        public Vector4 GetVector(string name) { return props.GetVector(name); }
-        public Vector4 GetVector(int nameID) { return GetVector(Shader.IDToName(nameID)); }
-        public void SetMatrix(string name, Matrix4x4 value) { props.matrices[name] = value; }
-        public void SetMatrix(int nameID, Matrix4x4 value) { SetMatrix(Shader.IDToName(nameID), value); }
-        public Matrix4x4 GetMatrix(string name) { return props.matrices.TryGetValue(name, out Matrix4x4 m) ? m : Matrix4x4.identity; }
         public void SetTexture(string name, Texture value) { props.textures[name] = value; }
         public void SetTexture(int nameID, Texture value) { SetTexture(Shader.IDToName(nameID), value); }
         public Texture GetTexture(string name) { return props.GetTexture(name); }
@@ -174,20 +131,8 @@ namespace UnityEngine {
         public void SetTextureOffset(string name, Vector2 value) { Vector4 st = props.GetST(name); props.textureST[name] = new Vector4(st.x, st.y, value.x, value.y); }
         public void SetTextureScale(string name, Vector2 value) { Vector4 st = props.GetST(name); props.textureST[name] = new Vector4(value.x, value.y, st.z, st.w); }
         public Vector2 GetTextureOffset(string name) { Vector4 st = props.GetST(name); return new Vector2(st.z, st.w); }
-        public Vector2 GetTextureScale(string name) { Vector4 st = props.GetST(name); return new Vector2(st.x, st.y); }
-        public void SetFloatArray(string name, float[] values) { props.floatArrays[name] = (float[])values.Clone(); }
-        public void SetFloatArray(string name, List<float> values) { SetFloatArray(name, values.ToArray()); }
-        public float[] GetFloatArray(string name) { return props.floatArrays.TryGetValue(name, out float[] a) ? (float[])a.Clone() : null; }
-        public void SetVectorArray(string name, Vector4[] values) { props.vectorArrays[name] = (Vector4[])values.Clone(); }
-        public void SetVectorArray(string name, List<Vector4> values) { SetVectorArray(name, values.ToArray()); }
-        public void SetColorArray(string name, Color[] values) { props.colorArrays[name] = (Color[])values.Clone(); }
-        public void SetColorArray(string name, List<Color> values) { SetColorArray(name, values.ToArray()); }
-        public string[] GetTexturePropertyNames() { return props.textures.Keys.Union(new[] { "_MainTex" }).ToArray(); }
 
         public void EnableKeyword(string keyword) { keywords.Add(keyword); }
-        public void DisableKeyword(string keyword) { keywords.Remove(keyword); }
-        public bool IsKeywordEnabled(string keyword) { return keywords.Contains(keyword); }
-        public string[] shaderKeywords { get { return keywords.ToArray(); } set { keywords = new HashSet<string>(value ?? new string[0]); } }
 
         public void CopyPropertiesFromMaterial(Material mat) {
             if (mat == null) throw new ArgumentNullException("mat");
@@ -216,19 +161,9 @@ namespace UnityEngine {
         public float GetFloat(int nameID) { return GetFloat(Shader.IDToName(nameID)); }
         public void SetInt(string name, int value) { props.floats[name] = value; }
         public int GetInt(string name) { return (int)props.GetFloat(name); }
-        public void SetVector(string name, Vector4 value) { props.vectors[name] = value; }
-        public void SetVector(int nameID, Vector4 value) { SetVector(Shader.IDToName(nameID), value); }
-        public Vector4 GetVector(string name) { return props.GetVector(name); }
         public void SetTexture(string name, Texture value) { props.textures[name] = value; }
         public void SetTexture(int nameID, Texture value) { SetTexture(Shader.IDToName(nameID), value); }
         public Texture GetTexture(string name) { return props.GetTexture(name); }
-        public void SetMatrix(string name, Matrix4x4 value) { props.matrices[name] = value; }
-        public void SetFloatArray(string name, float[] values) { props.floatArrays[name] = (float[])values.Clone(); }
-        public void SetVectorArray(string name, Vector4[] values) { props.vectorArrays[name] = (Vector4[])values.Clone(); }
         public bool HasProperty(string name) { return props.Has(name); }
-        public bool HasColor(string name) { return props.colors.ContainsKey(name); }
-        public bool HasFloat(string name) { return props.floats.ContainsKey(name); }
-        public bool HasTexture(string name) { return props.textures.ContainsKey(name); }
-        public bool HasVector(string name) { return props.vectors.ContainsKey(name); }
     }
 }

@@ -19,7 +19,6 @@ namespace UnityEngine {
 
     public struct CombineInstance {
         public Mesh mesh { get; set; }
-        public int subMeshIndex { get; set; }
         public Matrix4x4 transform { get; set; }
     }
 
@@ -52,11 +51,9 @@ namespace UnityEngine {
 
         public int vertexCount { get { return verts.Length; } }
         public bool isReadable { get; private set; } = true;
-        public IndexFormat indexFormat { get; set; } = IndexFormat.UInt16;
         public Bounds bounds { get { return meshBounds; } set { meshBounds = value; } }
         public Matrix4x4[] bindposes { get; set; } = new Matrix4x4[0];
         public BoneWeight[] boneWeights { get; set; } = new BoneWeight[0];
-        public int blendShapeCount { get { return 0; } }
 
         // ---- vertex channels (getters return copies, as Unity's do) ----
         public Vector3[] vertices {
@@ -90,8 +87,6 @@ namespace UnityEngine {
         }
         public Vector2[] uv { get { return GetUV(0); } set { SetUV(0, value); } }
         public Vector2[] uv2 { get { return GetUV(1); } set { SetUV(1, value); } }
-        public Vector2[] uv3 { get { return GetUV(2); } set { SetUV(2, value); } }
-        public Vector2[] uv4 { get { return GetUV(3); } set { SetUV(3, value); } }
         [Obsolete] public Vector2[] uv1 { get { return uv2; } set { uv2 = value; } }
         Vector2[] GetUV(int ch) { return (Vector2[])uvs[ch].Clone(); }
         void SetUV(int ch, Vector2[] v) { uvs[ch] = Channel(v, "uv") ?? uvs[ch]; }
@@ -100,7 +95,6 @@ namespace UnityEngine {
         public void SetVertices(Vector3[] inVertices) { vertices = inVertices; }
         public void SetNormals(List<Vector3> inNormals) { normals = inNormals.ToArray(); }
         public void SetNormals(Vector3[] inNormals) { normals = inNormals; }
-        public void SetTangents(List<Vector4> inTangents) { tangents = inTangents.ToArray(); }
         public void SetColors(List<Color> inColors) { colors = inColors.ToArray(); }
         public void SetColors(List<Color32> inColors) { colors32 = inColors.ToArray(); }
         public void SetColors(Color[] inColors) { colors = inColors; }
@@ -110,10 +104,6 @@ namespace UnityEngine {
         public void SetUVs(int channel, List<Vector3> inUVs) { SetUV(channel, inUVs.Select(v => new Vector2(v.x, v.y)).ToArray()); }
         public void SetUVs(int channel, List<Vector4> inUVs) { SetUV(channel, inUVs.Select(v => new Vector2(v.x, v.y)).ToArray()); }
         public void GetVertices(List<Vector3> result) { result.Clear(); result.AddRange(verts); }
-        public void GetNormals(List<Vector3> result) { result.Clear(); result.AddRange(norms); }
-        public void GetTangents(List<Vector4> result) { result.Clear(); result.AddRange(tans); }
-        public void GetColors(List<Color> result) { result.Clear(); result.AddRange(cols); }
-        public void GetColors(List<Color32> result) { result.Clear(); result.AddRange(colors32); }
         public void GetUVs(int channel, List<Vector2> result) { result.Clear(); result.AddRange(uvs[channel]); }
 
         // ---- indices ----
@@ -160,10 +150,6 @@ namespace UnityEngine {
         }
         public int[] GetTriangles(int submesh) { CheckSubmesh(submesh); return subTopology[submesh] == MeshTopology.Triangles ? (int[])subIndices[submesh].Clone() : new int[0]; }
         public void GetTriangles(List<int> triangles, int submesh) { triangles.Clear(); triangles.AddRange(GetTriangles(submesh)); }
-        public int[] GetIndices(int submesh) { CheckSubmesh(submesh); return (int[])subIndices[submesh].Clone(); }
-        public void GetIndices(List<int> indices, int submesh) { indices.Clear(); indices.AddRange(GetIndices(submesh)); }
-        public MeshTopology GetTopology(int submesh) { CheckSubmesh(submesh); return subTopology[submesh]; }
-        public uint GetIndexCount(int submesh) { CheckSubmesh(submesh); return (uint)subIndices[submesh].Length; }
 
         // ---- whole mesh ----
         public void Clear() { Clear(true); }
@@ -223,46 +209,6 @@ namespace UnityEngine {
             }
         }
 
-        public void MarkDynamic() { }
         public void Optimize() { }
-        public void OptimizeIndexBuffers() { }
-        public void OptimizeReorderVertexBuffer() { }
-        public void UploadMeshData(bool markNoLongerReadable) { if (markNoLongerReadable) isReadable = false; }
-
-        public void CombineMeshes(CombineInstance[] combine) { CombineMeshes(combine, true, true); }
-        public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes) { CombineMeshes(combine, mergeSubMeshes, true); }
-        public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices, bool hasLightmapData = false) {
-            var v = new List<Vector3>(); var n = new List<Vector3>(); var tg = new List<Vector4>(); var c = new List<Color>();
-            var uv0 = new List<Vector2>(); var uv1 = new List<Vector2>();
-            var subs = new List<int[]>();
-            bool anyN = combine.Any(ci => ci.mesh != null && ci.mesh.norms.Length > 0), anyT = combine.Any(ci => ci.mesh != null && ci.mesh.tans.Length > 0);
-            bool anyC = combine.Any(ci => ci.mesh != null && ci.mesh.cols.Length > 0);
-            bool anyU0 = combine.Any(ci => ci.mesh != null && ci.mesh.uvs[0].Length > 0), anyU1 = combine.Any(ci => ci.mesh != null && ci.mesh.uvs[1].Length > 0);
-            foreach (CombineInstance ci in combine) {
-                Mesh m = ci.mesh;
-                if (m == null) continue;
-                Matrix4x4 mat = useMatrices ? ci.transform : Matrix4x4.identity;
-                int baseIndex = v.Count;
-                foreach (Vector3 p in m.verts) v.Add(mat.MultiplyPoint3x4(p));
-                for (int i = 0; i < m.verts.Length; i++) {
-                    if (anyN) n.Add(m.norms.Length > 0 ? mat.MultiplyVector(m.norms[i]).normalized : Vector3.zero);
-                    if (anyT) { Vector4 t = m.tans.Length > 0 ? m.tans[i] : Vector4.zero; Vector3 d = mat.MultiplyVector(new Vector3(t.x, t.y, t.z)).normalized; tg.Add(new Vector4(d.x, d.y, d.z, t.w)); }
-                    if (anyC) c.Add(m.cols.Length > 0 ? m.cols[i] : Color.white);
-                    if (anyU0) uv0.Add(m.uvs[0].Length > 0 ? m.uvs[0][i] : Vector2.zero);
-                    if (anyU1) uv1.Add(m.uvs[1].Length > 0 ? m.uvs[1][i] : Vector2.zero);
-                }
-                int s = Mathf.Clamp(ci.subMeshIndex, 0, m.subIndices.Count - 1);
-                subs.Add(m.subIndices[s].Select(i => i + baseIndex).ToArray());
-            }
-            Clear();
-            if (v.Count > 65535) indexFormat = IndexFormat.UInt32;
-            verts = v.ToArray(); norms = n.ToArray(); tans = tg.ToArray(); cols = c.ToArray(); uvs[0] = uv0.ToArray(); uvs[1] = uv1.ToArray();
-            subIndices = mergeSubMeshes || subs.Count == 0 ? new List<int[]> { subs.SelectMany(x => x).ToArray() } : subs;
-            subTopology = subIndices.Select(x => MeshTopology.Triangles).ToList();
-            RecalculateBounds();
-        }
-
-        public int GetBlendShapeIndex(string blendShapeName) { return -1; }
-        public string GetBlendShapeName(int shapeIndex) { throw new ArgumentOutOfRangeException("shapeIndex"); }
     }
 }

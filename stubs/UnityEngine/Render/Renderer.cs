@@ -33,16 +33,6 @@ namespace UnityEngine {
         public int sortingOrder { get; set; }
         public string sortingLayerName { get; set; } = "Default";
         public int sortingLayerID { get; set; }
-        public int lightmapIndex { get; set; } = -1;
-        public Vector4 lightmapScaleOffset { get; set; } = new Vector4(1, 1, 0, 0);
-        public LightProbeUsage lightProbeUsage { get; set; } = LightProbeUsage.BlendProbes;
-        public ReflectionProbeUsage reflectionProbeUsage { get; set; } = ReflectionProbeUsage.BlendProbes;
-        public MotionVectorGenerationMode motionVectorGenerationMode { get; set; }
-        public bool allowOcclusionWhenDynamic { get; set; } = true;
-        public bool forceRenderingOff { get; set; }
-        public uint renderingLayerMask { get; set; } = 1;
-        public Transform probeAnchor { get; set; }
-        public bool isPartOfStaticBatch { get { return false; } }
         public Matrix4x4 localToWorldMatrix { get { return transform.localToWorldMatrix; } }
         public Matrix4x4 worldToLocalMatrix { get { return transform.worldToLocalMatrix; } }
 
@@ -67,14 +57,11 @@ namespace UnityEngine {
             get { for (int i = 0; i < mats.Length; i++) mats[i] = Own(mats[i]); return (Material[])mats.Clone(); }
             set { sharedMaterials = value; foreach (Material m in mats) if (m != null) owned.Add(m); }
         }
-        public void GetSharedMaterials(List<Material> m) { m.Clear(); m.AddRange(mats); }
-        public void GetMaterials(List<Material> m) { m.Clear(); m.AddRange(materials); }
 
         public void SetPropertyBlock(MaterialPropertyBlock properties) { block = properties == null || properties.isEmpty ? null : properties.props.Copy(); }
         public void SetPropertyBlock(MaterialPropertyBlock properties, int materialIndex) { SetPropertyBlock(properties); }
         public void GetPropertyBlock(MaterialPropertyBlock dest) { dest.props = block != null ? block.Copy() : new PropertySet(); }
         public void GetPropertyBlock(MaterialPropertyBlock dest, int materialIndex) { GetPropertyBlock(dest); }
-        public bool HasPropertyBlock() { return block != null; }
 
         // ---- bounds ----
         internal virtual Bounds? LocalMeshBounds() { return null; }
@@ -98,8 +85,6 @@ namespace UnityEngine {
     }
 
     public class MeshRenderer : Renderer {
-        public Mesh additionalVertexStreams { get; set; }
-        public int subMeshStartIndex { get { return 0; } }
         internal override Bounds? LocalMeshBounds() {
             MeshFilter f = gameObject != null ? gameObject.GetComponent<MeshFilter>() : null;
             Mesh m = f != null ? f.sharedMesh : null;
@@ -113,21 +98,9 @@ namespace UnityEngine {
         Bounds? customBounds;
         public Mesh sharedMesh { get; set; }
         public Transform[] bones { get; set; } = new Transform[0];
-        public Transform rootBone { get; set; }
         public SkinQuality quality { get; set; }
-        public bool updateWhenOffscreen { get; set; }
-        public bool skinnedMotionVectors { get; set; } = true;
         internal override Bounds? LocalMeshBounds() { return customBounds ?? sharedMesh?.bounds; }
         public new Bounds localBounds { get { return LocalMeshBounds() ?? new Bounds(); } set { customBounds = value; } }
-        public void BakeMesh(Mesh mesh) { BakeMesh(mesh, false); }
-        public void BakeMesh(Mesh mesh, bool useScale) {
-            if (mesh == null) throw new ArgumentNullException("mesh");
-            mesh.Clear();
-            if (sharedMesh != null) mesh.CombineMeshes(Enumerable.Range(0, sharedMesh.subMeshCount).Select(i => new CombineInstance { mesh = sharedMesh, subMeshIndex = i, transform = Matrix4x4.identity }).ToArray(), false, false);
-        }
-        readonly Dictionary<int, float> blendWeights = new Dictionary<int, float>();
-        public float GetBlendShapeWeight(int index) { return blendWeights.TryGetValue(index, out float w) ? w : 0f; }
-        public void SetBlendShapeWeight(int index, float value) { blendWeights[index] = value; }
     }
 
     public sealed class MeshFilter : Component {
@@ -164,7 +137,6 @@ namespace UnityEngine {
             return points[index];
         }
         public void SetPositions(Vector3[] positions) { Array.Copy(positions, points, Math.Min(positions.Length, points.Length)); }
-        public int GetPositions(Vector3[] positions) { int n = Math.Min(positions.Length, points.Length); Array.Copy(points, positions, n); return n; }
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
         public float widthMultiplier { get; set; } = 1f;
@@ -174,13 +146,7 @@ namespace UnityEngine {
         [Obsolete] public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
         public bool useWorldSpace { get; set; } = true;
         public bool loop { get; set; }
-        public int numCapVertices { get; set; }
-        public int numCornerVertices { get; set; }
         public LineAlignment alignment { get; set; }
-        public LineTextureMode textureMode { get; set; }
-        public bool generateLightingData { get; set; }
-        public float shadowBias { get; set; }
-        public void Simplify(float tolerance) { }
         public override Bounds bounds {
             get {
                 if (points.Length == 0) return new Bounds(transform.position, Vector3.zero);
@@ -200,13 +166,8 @@ namespace UnityEngine {
         public float widthMultiplier { get; set; } = 1f;
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
-        public float minVertexDistance { get; set; } = 0.1f;
-        public bool autodestruct { get; set; }
         public bool emitting { get; set; } = true;
-        public int numCapVertices { get; set; }
-        public int numCornerVertices { get; set; }
         public LineAlignment alignment { get; set; }
-        public LineTextureMode textureMode { get; set; }
         public int positionCount { get { return 0; } }
         public void Clear() { }
     }
@@ -214,13 +175,8 @@ namespace UnityEngine {
     public sealed class SpriteRenderer : Renderer {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
         public SpriteDrawMode drawMode { get; set; }
-        public SpriteTileMode tileMode { get; set; }
         public Vector2 size { get; set; } = Vector2.one;
-        public float adaptiveModeThreshold { get; set; } = 0.5f;
-        public SpriteMaskInteraction maskInteraction { get; set; }
         internal override Bounds? LocalMeshBounds() {
             if (sprite == null) return null;
             return drawMode == SpriteDrawMode.Simple ? sprite.bounds : new Bounds(sprite.bounds.center, new Vector3(size.x, size.y, 0f));
@@ -234,12 +190,10 @@ namespace UnityEngine {
         public Font font { get; set; }
         public int fontSize { get; set; }
         public FontStyle fontStyle { get; set; }
-        public float offsetZ { get; set; }
         public TextAlignment alignment { get; set; }
         public TextAnchor anchor { get; set; }
         public float characterSize { get; set; } = 1f;
         public float lineSpacing { get; set; } = 1f;
-        public float tabSize { get; set; } = 4f;
         public bool richText { get; set; } = true;
         public Color color { get; set; } = Color.white;
 
@@ -257,24 +211,10 @@ namespace UnityEngine {
         public LightType type { get; set; } = LightType.Point;
         public Color color { get; set; } = Color.white;
         public float intensity { get; set; } = 1f;
-        public float bounceIntensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
-        public float spotAngle { get; set; } = 30f;
-        public float innerSpotAngle { get; set; } = 21.8f;
-        public float colorTemperature { get; set; } = 6570f;
-        public bool useColorTemperature { get; set; }
-        public LightShadows shadows { get; set; }
-        public float shadowStrength { get; set; } = 1f;
-        public float shadowBias { get; set; } = 0.05f;
-        public float shadowNormalBias { get; set; } = 0.4f;
-        public float shadowNearPlane { get; set; } = 0.2f;
         public LightRenderMode renderMode { get; set; }
-        public LightmapBakeType lightmapBakeType { get; set; } = LightmapBakeType.Realtime;
         public int cullingMask { get; set; } = -1;
-        public Texture cookie { get; set; }
-        public float cookieSize { get; set; } = 10f;
         public Flare flare { get; set; }
-        public Vector2 areaSize { get; set; } = Vector2.one;
     }
 
     public sealed class Flare : Object { }

@@ -32,16 +32,11 @@ namespace UnityEngine {
         }
 
         public Texture2D texture { get { return tex; } }
-        public Texture2D associatedAlphaSplitTexture { get { return null; } }
         public Rect rect { get { return r; } }
-        public Rect textureRect { get { return r; } }
-        public Vector2 textureRectOffset { get { return Vector2.zero; } }
         /// <summary>The pivot in pixels from the rect's bottom-left corner.</summary>
         public Vector2 pivot { get { return pivotPixels; } }
         public float pixelsPerUnit { get { return ppu; } }
         public Vector4 border { get { return spriteBorder; } }
-        public bool packed { get { return false; } }
-        public SpritePackingMode packingMode { get { return SpritePackingMode.Rectangle; } }
         /// <summary>Local bounds in world units around the pivot.</summary>
         public Bounds bounds {
             get {
@@ -72,7 +67,6 @@ namespace UnityEngine {
         public int advance { get; set; }
         public int glyphWidth { get; set; }
         public int glyphHeight { get; set; }
-        public int bearing { get; set; }
         public int minX { get; set; }
         public int maxX { get; set; }
         public int minY { get; set; }
@@ -82,23 +76,12 @@ namespace UnityEngine {
     public sealed class Font : Object {
         public Font() { name = ""; }
         public Font(string name) { this.name = name; fontNames = new[] { name }; }
-        public static event Action<Font> textureRebuilt;
         public string[] fontNames { get; set; } = new string[0];
         public Material material { get; set; }
         public bool dynamic { get { return true; } }
         public int fontSize { get { return 16; } }
-        public int ascent { get { return 13; } }
         public int lineHeight { get { return 18; } }
-        public CharacterInfo[] characterInfo { get; set; } = new CharacterInfo[0];
 
-        public static Font CreateDynamicFontFromOSFont(string fontname, int size) { return new Font(fontname); }
-        public static Font CreateDynamicFontFromOSFont(string[] fontnames, int size) { return new Font(fontnames.FirstOrDefault() ?? "") { fontNames = fontnames }; }
-        public static string[] GetOSInstalledFontNames() { return new[] { "Arial", "LegacyRuntime" }; }
-        public static int GetMaxVertsForString(string str) { return (str ?? "").Length * 4 + 4; }
-        public bool HasCharacter(char c) { return true; }
-        public void RequestCharactersInTexture(string characters) { }
-        public void RequestCharactersInTexture(string characters, int size) { }
-        public void RequestCharactersInTexture(string characters, int size, FontStyle style) { }
         public bool GetCharacterInfo(char ch, out CharacterInfo info) { return GetCharacterInfo(ch, out info, 0, FontStyle.Normal); }
         public bool GetCharacterInfo(char ch, out CharacterInfo info, int size) { return GetCharacterInfo(ch, out info, size, FontStyle.Normal); }
         /// <summary>Glyph metrics of a plain proportional-ish font: half the size wide, spaces and narrow letters less.</summary>

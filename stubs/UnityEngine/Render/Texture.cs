@@ -27,16 +27,10 @@ namespace UnityEngine {
         public TextureWrapMode wrapMode { get { return wrapU; } set { wrapU = wrapV = value; } }
         public TextureWrapMode wrapModeU { get { return wrapU; } set { wrapU = value; } }
         public TextureWrapMode wrapModeV { get { return wrapV; } set { wrapV = value; } }
-        public TextureWrapMode wrapModeW { get; set; }
         public int anisoLevel { get; set; } = 1;
-        public float mipMapBias { get; set; }
         public virtual int mipmapCount { get { return 1; } }
         public virtual bool isReadable { get { return true; } }
-        public Vector2 texelSize { get { return new Vector2(w > 0 ? 1f / w : 0f, h > 0 ? 1f / h : 0f); } }
-        public IntPtr GetNativeTexturePtr() { return IntPtr.Zero; }
         public uint updateCount { get; protected set; }
-        public void IncrementUpdateCount() { updateCount++; }
-        public static int masterTextureLimit { get; set; }
     }
 
     public sealed class Texture2D : Texture {
@@ -72,18 +66,13 @@ namespace UnityEngine {
         public TextureFormat format { get { return fmt; } }
         public override int mipmapCount { get { return mips ? 1 + (int)Math.Floor(Math.Log(Math.Max(1, Math.Max(w, h)), 2)) : 1; } }
         public override bool isReadable { get { return readable; } }
-        public bool alphaIsTransparency { get; set; }
 
         static Texture2D white, black, gray, red, normal;
         static Texture2D Filled(ref Texture2D cache, Color32 c, string n) {
             if (cache == null) { cache = new Texture2D(4, 4) { name = n }; for (int i = 0; i < cache.px.Length; i++) cache.px[i] = c; }
             return cache;
         }
-        public static Texture2D whiteTexture { get { return Filled(ref white, new Color32(255, 255, 255, 255), "UnityWhite"); } }
         public static Texture2D blackTexture { get { return Filled(ref black, new Color32(0, 0, 0, 0), "UnityBlack"); } }
-        public static Texture2D grayTexture { get { return Filled(ref gray, new Color32(128, 128, 128, 128), "UnityGrey"); } }
-        public static Texture2D redTexture { get { return Filled(ref red, new Color32(255, 0, 0, 255), "UnityRed"); } }
-        public static Texture2D normalTexture { get { return Filled(ref normal, new Color32(128, 128, 255, 255), "UnityNormalMap"); } }
 
         // ---- pixels ----
         Color Get(int i) { return pxf != null ? pxf[i] : (Color)px[i]; }
@@ -103,15 +92,6 @@ namespace UnityEngine {
             return Get(Wrap(y, h, wrapModeV) * w + Wrap(x, w, wrapModeU));
         }
         public Color GetPixel(int x, int y, int mipLevel) { return GetPixel(x, y); }
-        public Color GetPixelBilinear(float u, float v) {
-            if (w == 0 || h == 0) return default(Color);
-            float fx = u * w - 0.5f, fy = v * h - 0.5f;
-            int x0 = Mathf.FloorToInt(fx), y0 = Mathf.FloorToInt(fy);
-            float tx = fx - x0, ty = fy - y0;
-            Color a = Color.Lerp(GetPixel(x0, y0), GetPixel(x0 + 1, y0), tx);
-            Color b = Color.Lerp(GetPixel(x0, y0 + 1), GetPixel(x0 + 1, y0 + 1), tx);
-            return Color.Lerp(a, b, ty);
-        }
         public void SetPixel(int x, int y, Color color) {
             if (x < 0 || y < 0 || x >= w || y >= h) return;
             Set(y * w + x, color);
@@ -139,19 +119,6 @@ namespace UnityEngine {
             if (colors.Length < blockWidth * blockHeight) throw new ArgumentException("Array size must be at least width*height");
             for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++) Set((y + j) * w + x + i, colors[j * blockWidth + i]);
         }
-        public void SetPixels32(Color32[] colors) { SetPixels32(colors, 0); }
-        public void SetPixels32(Color32[] colors, int miplevel) { SetPixels32(0, 0, w, h, colors, miplevel); }
-        public void SetPixels32(int x, int y, int blockWidth, int blockHeight, Color32[] colors) { SetPixels32(x, y, blockWidth, blockHeight, colors, 0); }
-        public void SetPixels32(int x, int y, int blockWidth, int blockHeight, Color32[] colors, int miplevel) {
-            CheckBlock(x, y, blockWidth, blockHeight);
-            if (colors == null) throw new ArgumentNullException("colors");
-            if (colors.Length < blockWidth * blockHeight) throw new ArgumentException("Array size must be at least width*height");
-            for (int j = 0; j < blockHeight; j++)
-                for (int i = 0; i < blockWidth; i++) {
-                    int k = (y + j) * w + x + i;
-                    if (px != null) px[k] = colors[j * blockWidth + i]; else pxf[k] = colors[j * blockWidth + i];
-                }
-        }
         void CheckBlock(int x, int y, int bw, int bh) {
             if (x < 0 || y < 0 || bw < 0 || bh < 0 || x + bw > w || y + bh > h)
                 throw new ArgumentException("Texture rectangle is out of bounds (" + x + "+" + bw + " > " + w + " or " + y + "+" + bh + " > " + h + ")");
@@ -163,62 +130,12 @@ namespace UnityEngine {
 
         public bool Resize(int width, int height) { Allocate(width, height, fmt); return true; }
         public bool Resize(int width, int height, TextureFormat format, bool hasMipMap) { Allocate(width, height, format); mips = hasMipMap; return true; }
-        public bool Reinitialize(int width, int height) { return Resize(width, height); }
-        public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap) { return Resize(width, height, format, hasMipMap); }
 
         /// <summary>The screen is never drawn here: the read area comes out opaque black.</summary>
         public void ReadPixels(Rect source, int destX, int destY) { ReadPixels(source, destX, destY, true); }
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) {
             for (int j = 0; j < (int)source.height; j++)
                 for (int i = 0; i < (int)source.width; i++) SetPixel(destX + i, destY + j, Color.black);
-        }
-
-        // ---- raw data (8-bit formats) ----
-        static int BytesPerPixel(TextureFormat f) {
-            switch (f) {
-                case TextureFormat.Alpha8: case TextureFormat.R8: return 1;
-                case TextureFormat.RGB24: return 3;
-                case TextureFormat.RGBA32: case TextureFormat.ARGB32: case TextureFormat.BGRA32: return 4;
-                default: return 0;
-            }
-        }
-        public byte[] GetRawTextureData() {
-            int bpp = BytesPerPixel(fmt);
-            if (bpp == 0 || px == null) throw new NotSupportedException("GetRawTextureData: format " + fmt + " is not held as bytes by this stand-in");
-            var data = new byte[w * h * bpp];
-            for (int i = 0; i < px.Length; i++) PutRaw(px[i], data, i * bpp);
-            return data;
-        }
-        public void LoadRawTextureData(byte[] data) {
-            int bpp = BytesPerPixel(fmt);
-            if (bpp == 0 || px == null) throw new NotSupportedException("LoadRawTextureData: format " + fmt + " is not held as bytes by this stand-in");
-            if (data == null || data.Length < w * h * bpp) throw new UnityException("LoadRawTextureData: not enough data provided (will result in overread).");
-            for (int i = 0; i < px.Length; i++) px[i] = GetRaw(data, i * bpp);
-        }
-        public void LoadRawTextureData(IntPtr data, int size) {
-            var bytes = new byte[size];
-            System.Runtime.InteropServices.Marshal.Copy(data, bytes, 0, size);
-            LoadRawTextureData(bytes);
-        }
-        void PutRaw(Color32 c, byte[] d, int o) {
-            switch (fmt) {
-                case TextureFormat.Alpha8: d[o] = c.a; break;
-                case TextureFormat.R8: d[o] = c.r; break;
-                case TextureFormat.RGB24: d[o] = c.r; d[o + 1] = c.g; d[o + 2] = c.b; break;
-                case TextureFormat.RGBA32: d[o] = c.r; d[o + 1] = c.g; d[o + 2] = c.b; d[o + 3] = c.a; break;
-                case TextureFormat.ARGB32: d[o] = c.a; d[o + 1] = c.r; d[o + 2] = c.g; d[o + 3] = c.b; break;
-                case TextureFormat.BGRA32: d[o] = c.b; d[o + 1] = c.g; d[o + 2] = c.r; d[o + 3] = c.a; break;
-            }
-        }
-        Color32 GetRaw(byte[] d, int o) {
-            switch (fmt) {
-                case TextureFormat.Alpha8: return new Color32(255, 255, 255, d[o]);
-                case TextureFormat.R8: return new Color32(d[o], 0, 0, 255);
-                case TextureFormat.RGB24: return new Color32(d[o], d[o + 1], d[o + 2], 255);
-                case TextureFormat.ARGB32: return new Color32(d[o + 1], d[o + 2], d[o + 3], d[o]);
-                case TextureFormat.BGRA32: return new Color32(d[o + 2], d[o + 1], d[o], d[o + 3]);
-                default: return new Color32(d[o], d[o + 1], d[o + 2], d[o + 3]);
-            }
         }
 
         // ---- image files ----
@@ -262,19 +179,6 @@ namespace UnityEngine {
                 return ms.ToArray();
             }
         }
-        public byte[] EncodeToJPG() { return EncodeToJPG(75); }
-        public byte[] EncodeToJPG(int quality) {
-            using (var ms = new MemoryStream()) {
-                new StbImageWriteSharp.ImageWriter().WriteJpg(TopDownRGBA(), w, h, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, ms, Mathf.Clamp(quality, 1, 100));
-                return ms.ToArray();
-            }
-        }
-        public byte[] EncodeToTGA() {
-            using (var ms = new MemoryStream()) {
-                new StbImageWriteSharp.ImageWriter().WriteTga(TopDownRGBA(), w, h, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, ms);
-                return ms.ToArray();
-            }
-        }
         public void Compress(bool highQuality) { }
     }
 
@@ -282,9 +186,6 @@ namespace UnityEngine {
         public static bool LoadImage(this Texture2D tex, byte[] data) { return tex.LoadImage(data, false); }
         public static bool LoadImage(this Texture2D tex, byte[] data, bool markNonReadable) { return tex.LoadImage(data, markNonReadable); }
         public static byte[] EncodeToPNG(this Texture2D tex) { return tex.EncodeToPNG(); }
-        public static byte[] EncodeToJPG(this Texture2D tex) { return tex.EncodeToJPG(); }
-        public static byte[] EncodeToJPG(this Texture2D tex, int quality) { return tex.EncodeToJPG(quality); }
-        public static byte[] EncodeToTGA(this Texture2D tex) { return tex.EncodeToTGA(); }
     }
 
     public class RenderTexture : Texture {
@@ -302,22 +203,9 @@ namespace UnityEngine {
         public override int height { get { return h; } set { h = value; } }
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
-        public int antiAliasing { get; set; } = 1;
-        public bool enableRandomWrite { get; set; }
-        public bool useMipMap { get; set; }
-        public bool autoGenerateMips { get; set; } = true;
         public bool sRGB { get { return false; } }
         public bool Create() { created = true; return true; }
         public void Release() { created = false; }
-        public bool IsCreated() { return created; }
-        public void DiscardContents() { }
-        public void MarkRestoreExpected() { }
-        public static RenderTexture GetTemporary(int width, int height) { return GetTemporary(width, height, 0, RenderTextureFormat.Default); }
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer) { return GetTemporary(width, height, depthBuffer, RenderTextureFormat.Default); }
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format) { return new RenderTexture(width, height, depthBuffer, format); }
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format, RenderTextureReadWrite readWrite) { return new RenderTexture(width, height, depthBuffer, format); }
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format, RenderTextureReadWrite readWrite, int antiAliasing) { return new RenderTexture(width, height, depthBuffer, format) { antiAliasing = antiAliasing }; }
-        public static void ReleaseTemporary(RenderTexture temp) { temp?.Release(); }
     }
 
     public sealed class Cubemap : Texture {
