@@ -17,7 +17,6 @@ namespace UnityEngine {
     public sealed class Canvas : Behaviour {
         static readonly List<Canvas> canvases = new List<Canvas>();
         static Canvas() { EngineLoop.BeforeGUI += RefreshRoots; }
-        public static event WillRenderCanvases willRenderCanvases;
         public delegate void WillRenderCanvases();
 
         RenderMode mode = RenderMode.ScreenSpaceOverlay;
@@ -29,14 +28,8 @@ namespace UnityEngine {
         public int sortingLayerID { get; set; }
         public string sortingLayerName { get; set; } = "Default";
         public bool overrideSorting { get; set; }
-        public bool overridePixelPerfect { get; set; }
-        public bool pixelPerfect { get; set; }
         public int targetDisplay { get; set; }
-        public float referencePixelsPerUnit { get; set; } = 100f;
-        public float normalizedSortingGridSize { get; set; } = 0.1f;
-        public AdditionalCanvasShaderChannels additionalShaderChannels { get; set; }
         public int renderOrder { get { return canvases.IndexOf(rootCanvas); } }
-        public int cachedSortingLayerValue { get { return sortingLayerID; } }
         public bool isRootCanvas { get { Transform p = transform.parent; return p == null || p.GetComponentInParent<Canvas>() == null; } }
         public Canvas rootCanvas {
             get {
@@ -45,7 +38,6 @@ namespace UnityEngine {
                 return root;
             }
         }
-        public bool isScreenSpace { get { return rootCanvas.mode != RenderMode.WorldSpace; } }
         /// <summary>The root canvas's scale (from its CanvasScaler when there is one); a nested canvas has its root's.</summary>
         public float scaleFactor {
             get {
@@ -80,10 +72,6 @@ namespace UnityEngine {
             foreach (Canvas c in canvases.ToArray()) if (c.enabled && c.gameObject.activeInHierarchy) c.UpdateRoot();
         }
         internal static IEnumerable<Canvas> All { get { return canvases.Where(c => c != null); } }
-
-        public static void ForceUpdateCanvases() { RefreshRoots(); willRenderCanvases?.Invoke(); }
-        public static Material GetDefaultCanvasMaterial() { return null; }
-        public static Material GetETC1SupportedCanvasMaterial() { return null; }
     }
 
     [DisallowMultipleComponent]
@@ -113,29 +101,12 @@ namespace UnityEngine {
         float alphaValue = 1f;
         Color colorValue = Color.white;
         public bool cull { get; set; }
-        public bool cullTransparentMesh { get; set; }
-        public bool hasMoved { get { return false; } }
-        public bool hasPopInstruction { get; set; }
-        public int materialCount { get; set; }
-        public int popMaterialCount { get; set; }
-        public int absoluteDepth { get { return 0; } }
-        public int relativeDepth { get { return 0; } }
         public void SetAlpha(float alpha) { alphaValue = alpha; }
         public float GetAlpha() { return alphaValue; }
-        public float GetInheritedAlpha() {
-            float a = alphaValue;
-            for (Transform t = transform; t != null; t = t.parent) foreach (CanvasGroup g in t.GetComponents<CanvasGroup>()) if (g.enabled) a *= g.alpha;
-            return a;
-        }
         public void SetColor(Color color) { colorValue = color; }
         public Color GetColor() { return colorValue; }
-        public void SetMaterial(Material material, int index) { }
-        public void SetMaterial(Material material, Texture texture) { }
         public void SetTexture(Texture texture) { }
         public void Clear() { }
-        public void SetMesh(Mesh mesh) { }
-        public void EnableRectClipping(Rect rect) { }
-        public void DisableRectClipping() { }
     }
 
     /// <summary>Screen/rect conversions. For screen-space canvases world space is screen pixels; a camera is used for world-space canvases.</summary>
@@ -176,45 +147,8 @@ namespace UnityEngine {
             if (cam != null) return cam.ScreenPointToRay(screenPos);
             return new Ray(new Vector3(screenPos.x, screenPos.y, -100f), Vector3.forward);
         }
-        public static Vector2 PixelAdjustPoint(Vector2 point, Transform elementTransform, Canvas canvas) {
-            if (canvas == null || !canvas.pixelPerfect) return point;
-            return new Vector2(Mathf.Round(point.x), Mathf.Round(point.y));
-        }
         /// <summary>The element's rect in its local space (pixel snapping is left out: nothing is drawn).</summary>
         public static Rect PixelAdjustRect(RectTransform rectTransform, Canvas canvas) { return rectTransform.rect; }
-        public static Bounds CalculateRelativeRectTransformBounds(Transform root, Transform child) {
-            RectTransform[] rects = child.GetComponentsInChildren<RectTransform>();
-            if (rects.Length == 0) return new Bounds(Vector3.zero, Vector3.zero);
-            Vector3 min = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue), max = -min;
-            var corners = new Vector3[4];
-            foreach (RectTransform r in rects) {
-                r.GetWorldCorners(corners);
-                foreach (Vector3 c in corners) { Vector3 p = root.InverseTransformPoint(c); min = Vector3.Min(min, p); max = Vector3.Max(max, p); }
-            }
-            var b = new Bounds(min, Vector3.zero);
-            b.Encapsulate(max);
-            return b;
-        }
-        public static Bounds CalculateRelativeRectTransformBounds(Transform trans) { return CalculateRelativeRectTransformBounds(trans, trans); }
-        public static void FlipLayoutOnAxis(RectTransform rect, int axis, bool keepPositioning, bool recursive) {
-            if (rect == null) return;
-            if (recursive) foreach (Transform c in rect) if (c is RectTransform cr) FlipLayoutOnAxis(cr, axis, false, true);
-            Vector2 p = rect.pivot; p[axis] = 1f - p[axis]; rect.pivot = p;
-            if (keepPositioning) return;
-            Vector2 ap = rect.anchoredPosition; ap[axis] = -ap[axis]; rect.anchoredPosition = ap;
-            Vector2 amin = rect.anchorMin, amax = rect.anchorMax;
-            float t = amin[axis]; amin[axis] = 1f - amax[axis]; amax[axis] = 1f - t;
-            rect.anchorMin = amin; rect.anchorMax = amax;
-        }
-        public static void FlipLayoutAxes(RectTransform rect, bool keepPositioning, bool recursive) {
-            if (rect == null) return;
-            if (recursive) foreach (Transform c in rect) if (c is RectTransform cr) FlipLayoutAxes(cr, false, true);
-            Vector2 Swap(Vector2 v) { return new Vector2(v.y, v.x); }
-            rect.pivot = Swap(rect.pivot); rect.sizeDelta = Swap(rect.sizeDelta);
-            if (keepPositioning) return;
-            rect.anchoredPosition = Swap(rect.anchoredPosition);
-            rect.anchorMin = Swap(rect.anchorMin); rect.anchorMax = Swap(rect.anchorMax);
-        }
     }
 }
 
@@ -231,16 +165,8 @@ namespace UnityEngine.UI {
         [SerializeField] ScreenMatchMode m_ScreenMatchMode;
         [SerializeField] Unit m_PhysicalUnit = Unit.Points;
 
-        public ScaleMode uiScaleMode { get { return m_UiScaleMode; } set { m_UiScaleMode = value; Changed(); } }
         public float scaleFactor { get { return m_ScaleFactor; } set { m_ScaleFactor = Mathf.Max(0.01f, value); Changed(); } }
-        public float referencePixelsPerUnit { get { return m_ReferencePixelsPerUnit; } set { m_ReferencePixelsPerUnit = value; } }
         public Vector2 referenceResolution { get { return m_ReferenceResolution; } set { m_ReferenceResolution = value; Changed(); } }
-        public ScreenMatchMode screenMatchMode { get { return m_ScreenMatchMode; } set { m_ScreenMatchMode = value; Changed(); } }
-        public float matchWidthOrHeight { get { return m_MatchWidthOrHeight; } set { m_MatchWidthOrHeight = value; Changed(); } }
-        public Unit physicalUnit { get { return m_PhysicalUnit; } set { m_PhysicalUnit = value; Changed(); } }
-        public float fallbackScreenDPI { get { return m_FallbackScreenDPI; } set { m_FallbackScreenDPI = value; } }
-        public float defaultSpriteDPI { get { return m_DefaultSpriteDPI; } set { m_DefaultSpriteDPI = value; } }
-        public float dynamicPixelsPerUnit { get { return m_DynamicPixelsPerUnit; } set { m_DynamicPixelsPerUnit = value; } }
 
         void Changed() { GetComponent<Canvas>()?.UpdateRoot(); }
         protected override void OnEnable() { base.OnEnable(); Changed(); }
@@ -271,9 +197,6 @@ namespace UnityEngine.UI {
         public enum BlockingObjects { None = 0, TwoD = 1, ThreeD = 2, All = 3 }
         [SerializeField] bool m_IgnoreReversedGraphics = true;
         [SerializeField] BlockingObjects m_BlockingObjects = BlockingObjects.None;
-        public bool ignoreReversedGraphics { get { return m_IgnoreReversedGraphics; } set { m_IgnoreReversedGraphics = value; } }
-        public BlockingObjects blockingObjects { get { return m_BlockingObjects; } set { m_BlockingObjects = value; } }
-        public LayerMask blockingMask { get; set; } = -1;
 
         Canvas canvas { get { return GetComponent<Canvas>(); } }
         public override Camera eventCamera {

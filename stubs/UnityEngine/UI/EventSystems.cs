@@ -39,7 +39,6 @@ namespace UnityEngine.EventSystems {
     public class BaseEventData : AbstractEventData {
         readonly EventSystem system;
         public BaseEventData(EventSystem eventSystem) { system = eventSystem; }
-        public BaseInputModule currentInputModule { get { return system != null ? system.currentInputModule : null; } }
         public GameObject selectedObject { get { return system?.currentSelectedGameObject; } set { system?.SetSelectedGameObject(value, this); } }
     }
 
@@ -62,7 +61,6 @@ namespace UnityEngine.EventSystems {
         public GameObject pointerPress { get { return press; } set { if (press == value) return; lastPress = press; press = value; } }
         public GameObject rawPointerPress { get; set; }
         public GameObject pointerDrag { get; set; }
-        public GameObject pointerClick { get; set; }
         public RaycastResult pointerCurrentRaycast { get; set; }
         public RaycastResult pointerPressRaycast { get; set; }
         public bool eligibleForClick { get; set; }
@@ -78,10 +76,8 @@ namespace UnityEngine.EventSystems {
         public bool useDragThreshold { get; set; }
         public bool dragging { get; set; }
         public InputButton button { get; set; }
-        public Camera enterEventCamera { get { return pointerCurrentRaycast.module != null ? pointerCurrentRaycast.module.eventCamera : null; } }
         public Camera pressEventCamera { get { return pointerPressRaycast.module != null ? pointerPressRaycast.module.eventCamera : null; } }
         public bool IsPointerMoving() { return delta.sqrMagnitude > 0f; }
-        public bool IsScrolling() { return scrollDelta.sqrMagnitude > 0f; }
         public override string ToString() { return "Position: " + position + " button: " + button + " pointerEnter: " + pointerEnter + " pointerPress: " + pointerPress; }
     }
 
@@ -193,14 +189,12 @@ namespace UnityEngine.EventSystems {
         [NonSerializedClone] BaseInputModule module;
         [NonSerializedClone] internal GameObject dispatchedHover;
 
-        public GameObject firstSelectedGameObject { get { return m_FirstSelected; } set { m_FirstSelected = value; } }
         public GameObject currentSelectedGameObject { get { return selected; } }
         [Obsolete] public GameObject lastSelectedGameObject { get { return null; } }
         public bool sendNavigationEvents { get { return m_sendNavigationEvents; } set { m_sendNavigationEvents = value; } }
         public int pixelDragThreshold { get { return m_DragThreshold; } set { m_DragThreshold = value; } }
         public bool alreadySelecting { get; private set; }
         public bool isFocused { get { return true; } }
-        public BaseInputModule currentInputModule { get { return module; } }
 
         protected override void OnEnable() { base.OnEnable(); if (!systems.Contains(this)) systems.Add(this); }
         protected override void OnDisable() { systems.Remove(this); if (module != null) { module.DeactivateModule(); module = null; } base.OnDisable(); }
@@ -298,7 +292,6 @@ namespace UnityEngine.EventSystems {
         public abstract Camera eventCamera { get; }
         public virtual int sortOrderPriority { get { return int.MinValue; } }
         public virtual int renderOrderPriority { get { return int.MinValue; } }
-        public BaseRaycaster rootRaycaster { get { return this; } }
         protected override void OnEnable() { base.OnEnable(); if (!active.Contains(this)) active.Add(this); }
         protected override void OnDisable() { active.Remove(this); base.OnDisable(); }
     }
@@ -310,10 +303,8 @@ namespace UnityEngine.EventSystems {
         protected EventSystem eventSystem { get { return GetComponent<EventSystem>(); } }
         public abstract void Process();
         public virtual bool IsModuleSupported() { return true; }
-        public virtual bool ShouldActivateModule() { return enabled && gameObject.activeInHierarchy; }
         public virtual void ActivateModule() { }
         public virtual void DeactivateModule() { }
-        public virtual void UpdateModule() { }
         public virtual bool IsPointerOverGameObject(int pointerId) { return false; }
         protected static RaycastResult FindFirstRaycast(List<RaycastResult> candidates) {
             foreach (RaycastResult r in candidates) if (r.gameObject != null) return r;
@@ -357,13 +348,6 @@ namespace UnityEngine.EventSystems {
         [SerializeField] string m_HorizontalAxis = "Horizontal", m_VerticalAxis = "Vertical", m_SubmitButton = "Submit", m_CancelButton = "Cancel";
         [SerializeField] float m_InputActionsPerSecond = 10, m_RepeatDelay = 0.5f;
         [SerializeField] bool m_ForceModuleActive;
-        public string horizontalAxis { get { return m_HorizontalAxis; } set { m_HorizontalAxis = value; } }
-        public string verticalAxis { get { return m_VerticalAxis; } set { m_VerticalAxis = value; } }
-        public string submitButton { get { return m_SubmitButton; } set { m_SubmitButton = value; } }
-        public string cancelButton { get { return m_CancelButton; } set { m_CancelButton = value; } }
-        public float inputActionsPerSecond { get { return m_InputActionsPerSecond; } set { m_InputActionsPerSecond = value; } }
-        public float repeatDelay { get { return m_RepeatDelay; } set { m_RepeatDelay = value; } }
-        public bool forceModuleActive { get { return m_ForceModuleActive; } set { m_ForceModuleActive = value; } }
 
         public override void Process() {
             EventSystem es = eventSystem;
@@ -457,8 +441,6 @@ namespace UnityEngine.EventSystems {
     }
 
     [Obsolete] public class TouchInputModule : PointerInputModule {
-        public bool allowActivationWithoutTouch { get; set; }
-        public bool forceModuleActive { get; set; }
         public override bool IsModuleSupported() { return Input.touchSupported; }
         public override void Process() { }
     }

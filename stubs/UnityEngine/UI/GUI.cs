@@ -121,9 +121,6 @@ namespace UnityEngine {
     public static class GUIUtility {
         public static int hotControl { get; set; }
         public static int keyboardControl { get; set; }
-        public static string systemCopyBuffer { get; set; } = "";
-        public static bool hasModalWindow { get { return false; } }
-        public static float pixelsPerPoint { get { return 1f; } }
         public static int GetControlID(FocusType focus) { return IMGUIState.NewId(focus); }
         public static int GetControlID(FocusType focus, Rect position) { return IMGUIState.NewId(focus); }
         public static int GetControlID(int hint, FocusType focus) { return IMGUIState.NewId(focus); }
@@ -133,19 +130,6 @@ namespace UnityEngine {
         /// <summary>Screen point (top-left origin) to the current GUI space (GUI.matrix and open groups).</summary>
         public static Vector2 ScreenToGUIPoint(Vector2 screenPoint) { return (Vector2)GUI.matrix.inverse.MultiplyPoint3x4(screenPoint) - IMGUIState.Top.offset; }
         public static Vector2 GUIToScreenPoint(Vector2 guiPoint) { return GUI.matrix.MultiplyPoint3x4(guiPoint + IMGUIState.Top.offset); }
-        public static Rect ScreenToGUIRect(Rect screenRect) { Vector2 p = ScreenToGUIPoint(screenRect.position); return new Rect(p, screenRect.size); }
-        public static Rect GUIToScreenRect(Rect guiRect) { Vector2 p = GUIToScreenPoint(guiRect.position); return new Rect(p, guiRect.size); }
-        public static void RotateAroundPivot(float angle, Vector2 pivotPoint) {
-            Vector2 p = GUIToScreenPoint(pivotPoint);
-            GUI.matrix = Matrix4x4.Translate(p) * Matrix4x4.Rotate(Quaternion.Euler(0, 0, angle)) * Matrix4x4.Translate(-p) * GUI.matrix;
-        }
-        public static void ScaleAroundPivot(Vector2 scale, Vector2 pivotPoint) {
-            Vector2 p = GUIToScreenPoint(pivotPoint);
-            GUI.matrix = Matrix4x4.Translate(p) * Matrix4x4.Scale(new Vector3(scale.x, scale.y, 1f)) * Matrix4x4.Translate(-p) * GUI.matrix;
-        }
-        public static void ExitGUI() { throw new ExitGUIException(); }
-        public static object GetStateObject(Type t, int controlID) { return Activator.CreateInstance(t); }
-        public static object QueryStateObject(Type t, int controlID) { return null; }
     }
 
     public static class GUI {
@@ -213,14 +197,6 @@ namespace UnityEngine {
             }
             return false;
         }
-        public static bool RepeatButton(Rect position, string text) { return DoRepeat(position); }
-        public static bool RepeatButton(Rect position, GUIContent content) { return DoRepeat(position); }
-        public static bool RepeatButton(Rect position, string text, GUIStyle style) { return DoRepeat(position); }
-        public static bool RepeatButton(Rect position, GUIContent content, GUIStyle style) { return DoRepeat(position); }
-        static bool DoRepeat(Rect position) {
-            GUIUtility.GetControlID(FocusType.Passive, position);
-            return enabled && Input.GetMouseButton(0) && IMGUIState.MouseIn(position);
-        }
         public static bool Toggle(Rect position, bool value, string text) { return DoToggle(position, value); }
         public static bool Toggle(Rect position, bool value, Texture image) { return DoToggle(position, value); }
         public static bool Toggle(Rect position, bool value, GUIContent content) { return DoToggle(position, value); }
@@ -261,14 +237,6 @@ namespace UnityEngine {
         public static string TextField(Rect position, string text, int maxLength) { return DoText(position, text, maxLength, false); }
         public static string TextField(Rect position, string text, GUIStyle style) { return DoText(position, text, -1, false); }
         public static string TextField(Rect position, string text, int maxLength, GUIStyle style) { return DoText(position, text, maxLength, false); }
-        public static string PasswordField(Rect position, string password, char maskChar) { return DoText(position, password, -1, false); }
-        public static string PasswordField(Rect position, string password, char maskChar, int maxLength) { return DoText(position, password, maxLength, false); }
-        public static string PasswordField(Rect position, string password, char maskChar, GUIStyle style) { return DoText(position, password, -1, false); }
-        public static string PasswordField(Rect position, string password, char maskChar, int maxLength, GUIStyle style) { return DoText(position, password, maxLength, false); }
-        public static string TextArea(Rect position, string text) { return DoText(position, text, -1, true); }
-        public static string TextArea(Rect position, string text, int maxLength) { return DoText(position, text, maxLength, true); }
-        public static string TextArea(Rect position, string text, GUIStyle style) { return DoText(position, text, -1, true); }
-        public static string TextArea(Rect position, string text, int maxLength, GUIStyle style) { return DoText(position, text, maxLength, true); }
         /// <summary>A click inside gives the field keyboard focus; while focused it takes this frame's Input.inputString ('\b' deletes).</summary>
         internal static string DoText(Rect position, string text, int maxLength, bool multiline) {
             int id = GUIUtility.GetControlID(FocusType.Keyboard, position);
@@ -293,22 +261,12 @@ namespace UnityEngine {
             return result;
         }
         public static void SetNextControlName(string name) { IMGUIState.Ensure(); IMGUIState.nextName = name; }
-        public static string GetNameOfFocusedControl() { return IMGUIState.idNames.TryGetValue(GUIUtility.keyboardControl, out string n) ? n : ""; }
         public static void FocusControl(string name) {
             if (IMGUIState.names.TryGetValue(name ?? "", out int id)) GUIUtility.keyboardControl = id;
             else if (string.IsNullOrEmpty(name)) GUIUtility.keyboardControl = 0;
             else IMGUIState.pendingFocus = name;
         }
 
-        // ---- sliders and scrollbars ----
-        public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue) { return DoSlider(position, value, 0f, leftValue, rightValue, true); }
-        public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue, GUIStyle slider, GUIStyle thumb) { return DoSlider(position, value, 0f, leftValue, rightValue, true); }
-        public static float VerticalSlider(Rect position, float value, float topValue, float bottomValue) { return DoSlider(position, value, 0f, topValue, bottomValue, false); }
-        public static float VerticalSlider(Rect position, float value, float topValue, float bottomValue, GUIStyle slider, GUIStyle thumb) { return DoSlider(position, value, 0f, topValue, bottomValue, false); }
-        public static float HorizontalScrollbar(Rect position, float value, float size, float leftValue, float rightValue) { return DoSlider(position, value, size, leftValue, rightValue, true); }
-        public static float HorizontalScrollbar(Rect position, float value, float size, float leftValue, float rightValue, GUIStyle style) { return DoSlider(position, value, size, leftValue, rightValue, true); }
-        public static float VerticalScrollbar(Rect position, float value, float size, float topValue, float bottomValue) { return DoSlider(position, value, size, topValue, bottomValue, false); }
-        public static float VerticalScrollbar(Rect position, float value, float size, float topValue, float bottomValue, GUIStyle style) { return DoSlider(position, value, size, topValue, bottomValue, false); }
         public static float Slider(Rect position, float value, float size, float start, float end, GUIStyle slider, GUIStyle thumb, bool horiz, int id) { return DoSlider(position, value, size, start, end, horiz); }
         /// <summary>Pressed inside, the value follows the mouse along the rect until the button is released.</summary>
         static float DoSlider(Rect position, float value, float size, float start, float end, bool horizontal) {
@@ -337,8 +295,6 @@ namespace UnityEngine {
         public static void BeginGroup(Rect position, string text, GUIStyle style) { BeginGroup(position); }
         public static void BeginGroup(Rect position, GUIContent content, GUIStyle style) { BeginGroup(position); }
         public static void EndGroup() { IMGUIState.PopGroup(); }
-        public static void BeginClip(Rect position) { BeginGroup(position); }
-        public static void EndClip() { EndGroup(); }
 
         public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect) { return BeginScrollView(position, scrollPosition, viewRect, false, false, null, null, null); }
         public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect, bool alwaysShowHorizontal, bool alwaysShowVertical) { return BeginScrollView(position, scrollPosition, viewRect, alwaysShowHorizontal, alwaysShowVertical, null, null, null); }
@@ -375,7 +331,6 @@ namespace UnityEngine {
         static int scrollbarAxis;
         public static void EndScrollView() { IMGUIState.PopGroup(); }
         public static void EndScrollView(bool handleScrollWheel) { IMGUIState.PopGroup(); }
-        public static void ScrollTo(Rect position) { }
 
         // ---- windows ----
         public delegate void WindowFunction(int id);
@@ -384,8 +339,6 @@ namespace UnityEngine {
         public static Rect Window(int id, Rect clientRect, WindowFunction func, GUIContent content) { return DoWindow(id, clientRect, func); }
         public static Rect Window(int id, Rect clientRect, WindowFunction func, string text, GUIStyle style) { return DoWindow(id, clientRect, func); }
         public static Rect Window(int id, Rect clientRect, WindowFunction func, GUIContent title, GUIStyle style) { return DoWindow(id, clientRect, func); }
-        public static Rect ModalWindow(int id, Rect clientRect, WindowFunction func, string text) { return DoWindow(id, clientRect, func); }
-        public static Rect ModalWindow(int id, Rect clientRect, WindowFunction func, GUIContent content) { return DoWindow(id, clientRect, func); }
         /// <summary>The window's function runs at once inside a group at the window's rect (windows are not reordered or dragged).</summary>
         static Rect DoWindow(int id, Rect clientRect, WindowFunction func) {
             IMGUIState.PushGroup(clientRect, Vector2.zero);
@@ -398,12 +351,6 @@ namespace UnityEngine {
             }
             return clientRect;
         }
-        public static void DragWindow() { }
-        public static void DragWindow(Rect position) { }
-        public static void BringWindowToFront(int windowID) { }
-        public static void BringWindowToBack(int windowID) { }
-        public static void FocusWindow(int windowID) { }
-        public static void UnfocusWindow() { }
     }
 
     /// <summary>Automatic layout: controls stack down the current vertical region (or along a horizontal one), sized from their style.</summary>
@@ -411,12 +358,9 @@ namespace UnityEngine {
         const float Spacing = 4f;
         public static GUILayoutOption Width(float width) { return new GUILayoutOption(GUILayoutOption.Type.fixedWidth, width); }
         public static GUILayoutOption Height(float height) { return new GUILayoutOption(GUILayoutOption.Type.fixedHeight, height); }
-        public static GUILayoutOption MinWidth(float minWidth) { return new GUILayoutOption(GUILayoutOption.Type.minWidth, minWidth); }
         public static GUILayoutOption MaxWidth(float maxWidth) { return new GUILayoutOption(GUILayoutOption.Type.maxWidth, maxWidth); }
         public static GUILayoutOption MinHeight(float minHeight) { return new GUILayoutOption(GUILayoutOption.Type.minHeight, minHeight); }
         public static GUILayoutOption MaxHeight(float maxHeight) { return new GUILayoutOption(GUILayoutOption.Type.maxHeight, maxHeight); }
-        public static GUILayoutOption ExpandWidth(bool expand) { return new GUILayoutOption(GUILayoutOption.Type.stretchWidth, expand ? 1 : 0); }
-        public static GUILayoutOption ExpandHeight(bool expand) { return new GUILayoutOption(GUILayoutOption.Type.stretchHeight, expand ? 1 : 0); }
 
         static IMGUIState.LayoutRegion Region { get { IMGUIState.Ensure(); return IMGUIState.layout[IMGUIState.layout.Count - 1]; } }
         /// <summary>Places an element of the given natural size in the current region and advances the cursor.</summary>
@@ -470,18 +414,12 @@ namespace UnityEngine {
         public static string TextField(string text, params GUILayoutOption[] options) { return GUI.DoText(Place(GUIContent.Of(text), GUI.skin.textField, options), text, -1, false); }
         public static string TextField(string text, int maxLength, params GUILayoutOption[] options) { return GUI.DoText(Place(GUIContent.Of(text), GUI.skin.textField, options), text, maxLength, false); }
         public static string TextField(string text, GUIStyle style, params GUILayoutOption[] options) { return GUI.DoText(Place(GUIContent.Of(text), style, options), text, -1, false); }
-        public static string PasswordField(string password, char maskChar, params GUILayoutOption[] options) { return GUI.DoText(Place(GUIContent.Of(password), GUI.skin.textField, options), password, -1, false); }
-        public static string TextArea(string text, params GUILayoutOption[] options) { return GUI.DoText(Place(GUIContent.Of(text), GUI.skin.textArea, options), text, -1, true); }
-        public static string TextArea(string text, GUIStyle style, params GUILayoutOption[] options) { return GUI.DoText(Place(GUIContent.Of(text), style, options), text, -1, true); }
-        public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) { return GUI.HorizontalSlider(Place(new Vector2(50f, 12f), GUI.skin.horizontalSlider, options, true), value, leftValue, rightValue); }
-        public static float VerticalSlider(float value, float topValue, float bottomValue, params GUILayoutOption[] options) { return GUI.VerticalSlider(Place(new Vector2(12f, 50f), GUI.skin.verticalSlider, options, false), value, topValue, bottomValue); }
         public static int Toolbar(int selected, string[] texts, params GUILayoutOption[] options) { return GUI.Toolbar(Place(new Vector2(texts.Length * 60f, 21f), GUI.skin.button, options, true), selected, texts); }
         public static int SelectionGrid(int selected, string[] texts, int xCount, params GUILayoutOption[] options) {
             int rows = (texts.Length + Mathf.Max(1, xCount) - 1) / Mathf.Max(1, xCount);
             return GUI.SelectionGrid(Place(new Vector2(Mathf.Max(1, xCount) * 60f, rows * 21f), GUI.skin.button, options, true), selected, texts, xCount);
         }
         public static void Space(float pixels) { IMGUIState.LayoutRegion r = Region; if (r.horizontal) r.cursor.x += pixels; else r.cursor.y += pixels; }
-        public static void FlexibleSpace() { }
 
         static void Push(bool horizontal, GUILayoutOption[] options, GUIStyle style) {
             IMGUIState.LayoutRegion parent = Region;
@@ -497,14 +435,6 @@ namespace UnityEngine {
             Vector2 size = r.horizontal ? new Vector2(Mathf.Max(0f, r.cursor.x - Spacing), r.cross) : new Vector2(r.cross, Mathf.Max(0f, r.cursor.y - Spacing));
             Place(size, null, null, false);
         }
-        public static void BeginHorizontal(params GUILayoutOption[] options) { Push(true, options, null); }
-        public static void BeginHorizontal(GUIStyle style, params GUILayoutOption[] options) { Push(true, options, style); }
-        public static void BeginHorizontal(string text, GUIStyle style, params GUILayoutOption[] options) { Push(true, options, style); }
-        public static void EndHorizontal() { Pop(); }
-        public static void BeginVertical(params GUILayoutOption[] options) { Push(false, options, null); }
-        public static void BeginVertical(GUIStyle style, params GUILayoutOption[] options) { Push(false, options, style); }
-        public static void BeginVertical(string text, GUIStyle style, params GUILayoutOption[] options) { Push(false, options, style); }
-        public static void EndVertical() { Pop(); }
 
         public static void BeginArea(Rect screenRect) { BeginArea(screenRect, GUIContent.none, GUIStyle.none); }
         public static void BeginArea(Rect screenRect, string text) { BeginArea(screenRect, GUIContent.Of(text), GUIStyle.none); }
@@ -551,13 +481,5 @@ namespace UnityEngine {
     }
 
     public static class GUILayoutUtility {
-        public static Rect GetRect(GUIContent content, GUIStyle style) { return GUILayout.Place(style.CalcSize(content), style, null, true); }
-        public static Rect GetRect(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { return GUILayout.Place(style.CalcSize(content), style, options, true); }
-        public static Rect GetRect(float width, float height) { return GUILayout.Place(new Vector2(width, height), null, null, false); }
-        public static Rect GetRect(float width, float height, GUIStyle style) { return GUILayout.Place(new Vector2(width, height), style, null, false); }
-        public static Rect GetRect(float width, float height, params GUILayoutOption[] options) { return GUILayout.Place(new Vector2(width, height), null, options, false); }
-        public static Rect GetRect(float width, float height, GUIStyle style, params GUILayoutOption[] options) { return GUILayout.Place(new Vector2(width, height), style, options, false); }
-        public static Rect GetRect(float minWidth, float maxWidth, float minHeight, float maxHeight) { return GUILayout.Place(new Vector2(maxWidth, maxHeight), null, null, false); }
-        public static Rect GetLastRect() { return IMGUIState.lastRect; }
     }
 }

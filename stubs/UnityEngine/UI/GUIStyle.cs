@@ -69,7 +69,6 @@ namespace UnityEngine {
         public bool stretchHeight { get; set; }
         [Obsolete] public Vector2 clipOffset { get; set; }
         public float lineHeight { get { return Mathf.Round(EffectiveFontSize * 1.15f); } }
-        public bool isHeightDependantOnWidth { get { return fixedHeight == 0f && wordWrap && imagePosition != ImagePosition.ImageOnly; } }
 
         public static GUIStyle none { get { return new GUIStyle { name = "none" }; } }
         public GUIStyle() { }
@@ -108,19 +107,6 @@ namespace UnityEngine {
             if (content?.image != null && imagePosition != ImagePosition.TextOnly) h = imagePosition == ImagePosition.ImageAbove ? h + content.image.height : Mathf.Max(h, content.image.height);
             return h + padding.vertical;
         }
-        public Vector2 CalcScreenSize(Vector2 contentSize) { return new Vector2(fixedWidth > 0f ? fixedWidth : contentSize.x + padding.horizontal, fixedHeight > 0f ? fixedHeight : contentSize.y + padding.vertical); }
-        public void CalcMinMaxWidth(GUIContent content, out float minWidth, out float maxWidth) {
-            maxWidth = CalcSize(content).x;
-            if (!wordWrap) { minWidth = maxWidth; return; }
-            float longest = 0f;
-            foreach (string word in Plain(content?.text).Split(' ', '\n')) longest = Mathf.Max(longest, UI.Text.EstimateWidth(word, EffectiveFontSize, fontStyle));
-            minWidth = longest + padding.horizontal;
-        }
-        public Vector2 GetCursorPixelPosition(Rect position, GUIContent content, int cursorStringIndex) {
-            string t = Plain(content?.text);
-            int i = Mathf.Clamp(cursorStringIndex, 0, t.Length);
-            return new Vector2(position.x + padding.left + UI.Text.EstimateWidth(t.Substring(0, i), EffectiveFontSize, fontStyle), position.y + padding.top);
-        }
         // Nothing is drawn.
         public void Draw(Rect position, bool isHover, bool isActive, bool on, bool hasKeyboardFocus) { }
         public void Draw(Rect position, string text, bool isHover, bool isActive, bool on, bool hasKeyboardFocus) { }
@@ -128,17 +114,10 @@ namespace UnityEngine {
         public void Draw(Rect position, GUIContent content, bool isHover, bool isActive, bool on, bool hasKeyboardFocus) { }
         public void Draw(Rect position, GUIContent content, int controlID) { }
         public void Draw(Rect position, GUIContent content, int controlID, bool on) { }
-        public void DrawCursor(Rect position, GUIContent content, int controlID, int character) { }
-        public void DrawWithTextSelection(Rect position, GUIContent content, int controlID, int firstSelectedCharacter, int lastSelectedCharacter) { }
         public override string ToString() { return "GUIStyle '" + name + "'"; }
     }
 
     [Serializable] public sealed class GUISettings {
-        public bool doubleClickSelectsWord { get; set; } = true;
-        public bool tripleClickSelectsLine { get; set; } = true;
-        public Color cursorColor { get; set; } = Color.white;
-        public float cursorFlashSpeed { get; set; } = -1f;
-        public Color selectionColor { get; set; } = new Color(0.5f, 0.5f, 1f, 1f);
     }
 
     /// <summary>A set of named styles. GetStyle of a name the skin lacks warns once and gives a plain style of that name (kept for later calls).</summary>
@@ -224,17 +203,10 @@ namespace UnityEngine {
         public string commandName { get; set; } = "";
         public int displayIndex { get; set; }
         public float pressure { get; set; }
-        public PointerType pointerType { get; set; }
         public bool shift { get { return (modifiers & EventModifiers.Shift) != 0; } set { Mod(EventModifiers.Shift, value); } }
         public bool control { get { return (modifiers & EventModifiers.Control) != 0; } set { Mod(EventModifiers.Control, value); } }
-        public bool alt { get { return (modifiers & EventModifiers.Alt) != 0; } set { Mod(EventModifiers.Alt, value); } }
         public bool command { get { return (modifiers & EventModifiers.Command) != 0; } set { Mod(EventModifiers.Command, value); } }
-        public bool capsLock { get { return (modifiers & EventModifiers.CapsLock) != 0; } set { Mod(EventModifiers.CapsLock, value); } }
         public bool numeric { get { return (modifiers & EventModifiers.Numeric) != 0; } set { Mod(EventModifiers.Numeric, value); } }
-        public bool functionKey { get { return (modifiers & EventModifiers.FunctionKey) != 0; } }
-        public bool isKey { get { return type == EventType.KeyDown || type == EventType.KeyUp; } }
-        public bool isMouse { get { return type == EventType.MouseDown || type == EventType.MouseUp || type == EventType.MouseMove || type == EventType.MouseDrag || type == EventType.ContextClick; } }
-        public bool isScrollWheel { get { return type == EventType.ScrollWheel; } }
         void Mod(EventModifiers m, bool on) { modifiers = on ? modifiers | m : modifiers & ~m; }
 
         public Event() { }
@@ -247,20 +219,6 @@ namespace UnityEngine {
 
         public static Event current { get { return IMGUIState.CurrentEvent; } set { IMGUIState.CurrentEvent = value ?? FrameEvent(); } }
         public void Use() { if (type == EventType.Repaint || type == EventType.Layout) return; type = EventType.Used; }
-        public EventType GetTypeForControl(int controlID) { return type; }
-        public static Event KeyboardEvent(string key) {
-            var e = new Event { type = EventType.KeyDown };
-            string k = key ?? "";
-            while (k.Length > 1 && "^%#&".IndexOf(k[0]) >= 0) {
-                e.modifiers |= k[0] == '^' ? EventModifiers.Control : k[0] == '%' ? EventModifiers.Command : k[0] == '#' ? EventModifiers.Shift : EventModifiers.Alt;
-                k = k.Substring(1);
-            }
-            if (k.Length == 1) { e.character = k[0]; if (char.IsLetterOrDigit(k[0])) e.keyCode = char.IsDigit(k[0]) ? KeyCode.Alpha0 + (k[0] - '0') : KeyCode.A + (char.ToLowerInvariant(k[0]) - 'a'); }
-            else if (Enum.TryParse(k, true, out KeyCode code)) e.keyCode = code;
-            return e;
-        }
-        public static int GetEventCount() { return 1; }
-        public static bool PopEvent(Event outEvent) { return false; }
         public override string ToString() { return "Event:" + type + " " + mousePosition; }
     }
 }

@@ -37,32 +37,22 @@ namespace UnityEngine.UI {
 
         public virtual Color color { get { return m_Color; } set { if (m_Color == value) return; m_Color = value; SetVerticesDirty(); } }
         public virtual bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
-        public Vector4 raycastPadding { get; set; }
         public virtual Material defaultMaterial { get { return defaultGraphicMaterial; } }
         public virtual Material material { get { return m_Material != null ? m_Material : defaultMaterial; } set { m_Material = value; SetMaterialDirty(); } }
-        public virtual Material materialForRendering { get { return material; } }
         public virtual Texture mainTexture { get { return null; } }
         public int depth { get { Canvas c = canvas; return c == null ? -1 : Array.IndexOf(c.GetComponentsInChildren<Graphic>(), this); } }
         public RectTransform rectTransform { get { return transform as RectTransform; } }
         public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
         public CanvasRenderer canvasRenderer { get { return GetComponent<CanvasRenderer>() ?? gameObject.AddComponent<CanvasRenderer>(); } }
-        public bool useLegacyMeshGeneration { get; set; }
 
         public virtual void SetAllDirty() { SetLayoutDirty(); SetVerticesDirty(); SetMaterialDirty(); }
         public virtual void SetLayoutDirty() { }
         public virtual void SetVerticesDirty() { }
         public virtual void SetMaterialDirty() { }
-        public void RegisterDirtyLayoutCallback(UnityAction action) { }
-        public void UnregisterDirtyLayoutCallback(UnityAction action) { }
-        public void RegisterDirtyVerticesCallback(UnityAction action) { }
-        public void UnregisterDirtyVerticesCallback(UnityAction action) { }
-        public void RegisterDirtyMaterialCallback(UnityAction action) { }
-        public void UnregisterDirtyMaterialCallback(UnityAction action) { }
         public virtual void Rebuild(CanvasUpdate update) { }
         public virtual void LayoutComplete() { }
         public virtual void GraphicUpdateComplete() { }
         public virtual void SetNativeSize() { }
-        public virtual void OnCullingChanged() { }
         /// <summary>Whether the point hits this graphic once its rect is hit: the raycast filters above it (masks, canvas groups) have their say.</summary>
         public virtual bool Raycast(Vector2 sp, Camera eventCamera) {
             if (!isActiveAndEnabled) return false;
@@ -77,8 +67,6 @@ namespace UnityEngine.UI {
             }
             return true;
         }
-        public Vector2 PixelAdjustPoint(Vector2 point) { return RectTransformUtility.PixelAdjustPoint(point, transform, canvas); }
-        public Rect GetPixelAdjustedRect() { return rectTransform.rect; }
 
         /// <summary>Nothing is drawn, so fades apply at once to the CanvasRenderer (as at the end of the tween).</summary>
         public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) { CrossFadeColor(targetColor, duration, ignoreTimeScale, useAlpha, true); }
@@ -89,7 +77,6 @@ namespace UnityEngine.UI {
             canvasRenderer.SetColor(c);
             if (useAlpha) canvasRenderer.SetAlpha(targetColor.a);
         }
-        public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { canvasRenderer.SetAlpha(alpha); }
         protected virtual void OnPopulateMesh(VertexHelper vh) { vh.Clear(); }
         protected virtual void UpdateGeometry() { }
         protected virtual void UpdateMaterial() { }
@@ -99,15 +86,11 @@ namespace UnityEngine.UI {
         [Serializable] public class CullStateChangedEvent : UnityEvent<bool> { }
         [SerializeField] bool m_Maskable = true;
         [NonSerializedClone] CullStateChangedEvent m_OnCullStateChanged = new CullStateChangedEvent();
-        public CullStateChangedEvent onCullStateChanged { get { return m_OnCullStateChanged; } set { m_OnCullStateChanged = value; } }
-        public bool maskable { get { return m_Maskable; } set { m_Maskable = value; } }
-        public bool isMaskingGraphic { get; set; }
         public virtual Material GetModifiedMaterial(Material baseMaterial) { return baseMaterial; }
         public virtual void RecalculateMasking() { }
         public virtual void RecalculateClipping() { }
         public virtual void Cull(Rect clipRect, bool validRect) { }
         public virtual void SetClipRect(Rect value, bool validRect) { }
-        public virtual void SetClipSoftness(Vector2 clipSoftness) { }
     }
 
     public interface ILayoutElement {
@@ -133,14 +116,7 @@ namespace UnityEngine.UI {
         public int fontSize { get { return m_FontSize; } set { m_FontSize = value; } }
         public FontStyle fontStyle { get { return m_FontStyle; } set { m_FontStyle = value; } }
         public TextAnchor alignment { get { return m_Alignment; } set { m_Alignment = value; } }
-        public bool supportRichText { get { return m_RichText; } set { m_RichText = value; } }
-        public bool resizeTextForBestFit { get { return m_BestFit; } set { m_BestFit = value; } }
-        public int resizeTextMinSize { get { return m_MinSize; } set { m_MinSize = value; } }
-        public int resizeTextMaxSize { get { return m_MaxSize; } set { m_MaxSize = value; } }
-        public bool alignByGeometry { get { return m_AlignByGeometry; } set { m_AlignByGeometry = value; } }
         public float lineSpacing { get { return m_LineSpacing; } set { m_LineSpacing = value; } }
-        public HorizontalWrapMode horizontalOverflow { get { return m_HorizontalOverflow; } set { m_HorizontalOverflow = value; } }
-        public VerticalWrapMode verticalOverflow { get { return m_VerticalOverflow; } set { m_VerticalOverflow = value; } }
         public float pixelsPerUnit { get { Canvas c = canvas; return c != null ? c.scaleFactor : 1f; } }
         public override Texture mainTexture { get { return null; } }
 
@@ -173,7 +149,6 @@ namespace UnityEngine.UI {
         }
         public virtual float flexibleHeight { get { return -1f; } }
         public virtual int layoutPriority { get { return 0; } }
-        public void FontTextureChanged() { }
     }
 
     public class Image : MaskableGraphic, ILayoutElement, ICanvasRaycastFilter {
@@ -196,16 +171,6 @@ namespace UnityEngine.UI {
         public Sprite sprite { get { return m_Sprite; } set { if (m_Sprite == value) return; m_Sprite = value; SetAllDirty(); } }
         public Sprite overrideSprite { get { return m_OverrideSprite != null ? m_OverrideSprite : m_Sprite; } set { m_OverrideSprite = value; } }
         public Type type { get { return m_Type; } set { m_Type = value; } }
-        public bool preserveAspect { get { return m_PreserveAspect; } set { m_PreserveAspect = value; } }
-        public bool fillCenter { get { return m_FillCenter; } set { m_FillCenter = value; } }
-        public FillMethod fillMethod { get { return m_FillMethod; } set { m_FillMethod = value; m_FillOrigin = 0; } }
-        public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
-        public bool fillClockwise { get { return m_FillClockwise; } set { m_FillClockwise = value; } }
-        public int fillOrigin { get { return m_FillOrigin; } set { m_FillOrigin = value; } }
-        public bool useSpriteMesh { get { return m_UseSpriteMesh; } set { m_UseSpriteMesh = value; } }
-        public float alphaHitTestMinimumThreshold { get { return m_AlphaHitTestMinimumThreshold; } set { m_AlphaHitTestMinimumThreshold = value; } }
-        public float pixelsPerUnitMultiplier { get { return m_PixelsPerUnitMultiplier; } set { m_PixelsPerUnitMultiplier = Mathf.Max(0.01f, value); } }
-        public bool hasBorder { get { return false; } }
         public float pixelsPerUnit { get { return 1f; } }
         public override Texture mainTexture { get { Sprite s = overrideSprite; return s != null ? s.texture : null; } }
         public override void SetNativeSize() {
@@ -230,7 +195,6 @@ namespace UnityEngine.UI {
         [SerializeField] Texture m_Texture;
         [SerializeField] Rect m_UVRect = new Rect(0f, 0f, 1f, 1f);
         public Texture texture { get { return m_Texture; } set { if (m_Texture == value) return; m_Texture = value; SetAllDirty(); } }
-        public Rect uvRect { get { return m_UVRect; } set { m_UVRect = value; } }
         public override Texture mainTexture { get { return m_Texture; } }
         public override void SetNativeSize() {
             if (m_Texture == null || rectTransform == null) return;
@@ -243,10 +207,8 @@ namespace UnityEngine.UI {
     [RequireComponent(typeof(RectTransform)), DisallowMultipleComponent]
     public class Mask : UIBehaviour, ICanvasRaycastFilter, IMaterialModifier {
         [SerializeField] bool m_ShowMaskGraphic = true;
-        public bool showMaskGraphic { get { return m_ShowMaskGraphic; } set { m_ShowMaskGraphic = value; } }
         public RectTransform rectTransform { get { return transform as RectTransform; } }
         public Graphic graphic { get { return GetComponent<Graphic>(); } }
-        public virtual bool MaskEnabled() { return IsActive() && graphic != null; }
         public virtual bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera) { return !isActiveAndEnabled || RectTransformUtility.RectangleContainsScreenPoint(rectTransform, sp, eventCamera); }
         public virtual Material GetModifiedMaterial(Material baseMaterial) { return baseMaterial; }
     }
@@ -255,11 +217,7 @@ namespace UnityEngine.UI {
     public class RectMask2D : UIBehaviour, ICanvasRaycastFilter {
         public Vector4 padding { get; set; }
         public RectTransform rectTransform { get { return transform as RectTransform; } }
-        public Rect canvasRect { get { return rectTransform.rect; } }
         public virtual bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera) { return !isActiveAndEnabled || RectTransformUtility.RectangleContainsScreenPoint(rectTransform, sp, eventCamera); }
-        public virtual void PerformClipping() { }
-        public void AddClippable(IClippable clippable) { }
-        public void RemoveClippable(IClippable clippable) { }
     }
 
     [ExecuteAlways]
@@ -273,9 +231,6 @@ namespace UnityEngine.UI {
         [SerializeField] Color m_EffectColor = new Color(0f, 0f, 0f, 0.5f);
         [SerializeField] Vector2 m_EffectDistance = new Vector2(1f, -1f);
         [SerializeField] bool m_UseGraphicAlpha = true;
-        public Color effectColor { get { return m_EffectColor; } set { m_EffectColor = value; } }
-        public Vector2 effectDistance { get { return m_EffectDistance; } set { m_EffectDistance = new Vector2(Mathf.Clamp(value.x, -600f, 600f), Mathf.Clamp(value.y, -600f, 600f)); } }
-        public bool useGraphicAlpha { get { return m_UseGraphicAlpha; } set { m_UseGraphicAlpha = value; } }
         public override void ModifyMesh(VertexHelper vh) { }
     }
     public class Outline : Shadow { }

@@ -38,35 +38,14 @@ namespace UnityEngine.UI {
         public Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; UpdateLabel(); } }
         public Graphic placeholder { get { return m_Placeholder; } set { m_Placeholder = value; UpdateLabel(); } }
         public ContentType contentType { get { return m_ContentType; } set { m_ContentType = value; ApplyContentType(); } }
-        public InputType inputType { get { return m_InputType; } set { m_InputType = value; m_ContentType = ContentType.Custom; } }
-        public LineType lineType { get { return m_LineType; } set { m_LineType = value; } }
-        public CharacterValidation characterValidation { get { return m_CharacterValidation; } set { m_CharacterValidation = value; m_ContentType = ContentType.Custom; } }
         public TouchScreenKeyboardType keyboardType { get { return m_KeyboardType; } set { m_KeyboardType = value; } }
-        public char asteriskChar { get { return m_AsteriskChar; } set { m_AsteriskChar = value; UpdateLabel(); } }
-        public int characterLimit { get { return m_CharacterLimit; } set { m_CharacterLimit = Math.Max(0, value); if (m_CharacterLimit > 0 && m_Text.Length > m_CharacterLimit) text = m_Text.Substring(0, m_CharacterLimit); } }
-        public bool multiLine { get { return m_LineType != LineType.SingleLine; } }
-        public bool readOnly { get { return m_ReadOnly; } set { m_ReadOnly = value; } }
-        public bool shouldHideMobileInput { get { return m_HideMobileInput; } set { m_HideMobileInput = value; } }
-        public bool shouldActivateOnSelect { get { return m_ShouldActivateOnSelect; } set { m_ShouldActivateOnSelect = value; } }
-        public bool customCaretColor { get { return m_CustomCaretColor; } set { m_CustomCaretColor = value; } }
-        public Color caretColor { get { return m_CaretColor; } set { m_CaretColor = value; } }
-        public Color selectionColor { get { return m_SelectionColor; } set { m_SelectionColor = value; } }
-        public float caretBlinkRate { get { return m_CaretBlinkRate; } set { m_CaretBlinkRate = value; } }
-        public int caretWidth { get { return m_CaretWidth; } set { m_CaretWidth = value; } }
         public SubmitEvent onSubmit { get { return m_OnSubmit; } set { m_OnSubmit = value; } }
         public EndEditEvent onEndEdit { get { return m_OnDidEndEdit; } set { m_OnDidEndEdit = value; } }
         public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
         [Obsolete] public OnChangeEvent onValueChange { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-        public OnValidateInput onValidateInput { get { return m_OnValidateInput; } set { m_OnValidateInput = value; } }
         public bool isFocused { get { return focused; } }
-        public bool wasCanceled { get { return wasCanceledFlag; } }
-        public TouchScreenKeyboard touchScreenKeyboard { get { return null; } }
-        public int caretPosition { get { return caret; } set { caret = anchor = Mathf.Clamp(value, 0, m_Text.Length); } }
-        public int selectionAnchorPosition { get { return anchor; } set { anchor = Mathf.Clamp(value, 0, m_Text.Length); } }
-        public int selectionFocusPosition { get { return caret; } set { caret = Mathf.Clamp(value, 0, m_Text.Length); } }
 
         public string text { get { return m_Text; } set { SetText(value, true); } }
-        public void SetTextWithoutNotify(string input) { SetText(input, false); }
         void SetText(string value, bool sendCallback) {
             if (m_Text == value) return;
             string v = value ?? "";
@@ -147,8 +126,6 @@ namespace UnityEngine.UI {
             caret = anchor = m_Text.Length;
             m_OnDidEndEdit.Invoke(m_Text);
         }
-        public void MoveTextEnd(bool shift) { caret = m_Text.Length; if (!shift) anchor = caret; }
-        public void MoveTextStart(bool shift) { caret = 0; if (!shift) anchor = 0; }
         public override void OnSelect(BaseEventData eventData) { base.OnSelect(eventData); if (m_ShouldActivateOnSelect) ActivateInputField(); }
         public override void OnDeselect(BaseEventData eventData) { DeactivateInputField(); base.OnDeselect(eventData); }
         public override void OnPointerDown(PointerEventData eventData) {
@@ -224,7 +201,6 @@ namespace UnityEngine {
     public class TouchScreenKeyboard {
         public static bool isSupported { get { return false; } }
         public static bool visible { get { return false; } }
-        public static bool hideInput { get; set; }
         public string text { get; set; } = "";
         public bool active { get; set; }
         public bool done { get { return true; } }

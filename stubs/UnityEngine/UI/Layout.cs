@@ -32,7 +32,6 @@ namespace UnityEngine.UI {
         [SerializeField] protected RectOffset m_Padding = new RectOffset();
         [SerializeField] protected TextAnchor m_ChildAlignment = TextAnchor.UpperLeft;
         public RectOffset padding { get { return m_Padding; } set { m_Padding = value; } }
-        public TextAnchor childAlignment { get { return m_ChildAlignment; } set { m_ChildAlignment = value; } }
         protected RectTransform rectTransform { get { return transform as RectTransform; } }
         protected System.Collections.Generic.List<RectTransform> rectChildren {
             get {
@@ -58,13 +57,6 @@ namespace UnityEngine.UI {
         [SerializeField] protected float m_Spacing;
         [SerializeField] protected bool m_ChildForceExpandWidth = true, m_ChildForceExpandHeight = true, m_ChildControlWidth = true, m_ChildControlHeight = true, m_ChildScaleWidth, m_ChildScaleHeight, m_ReverseArrangement;
         public float spacing { get { return m_Spacing; } set { m_Spacing = value; } }
-        public bool childForceExpandWidth { get { return m_ChildForceExpandWidth; } set { m_ChildForceExpandWidth = value; } }
-        public bool childForceExpandHeight { get { return m_ChildForceExpandHeight; } set { m_ChildForceExpandHeight = value; } }
-        public bool childControlWidth { get { return m_ChildControlWidth; } set { m_ChildControlWidth = value; } }
-        public bool childControlHeight { get { return m_ChildControlHeight; } set { m_ChildControlHeight = value; } }
-        public bool childScaleWidth { get { return m_ChildScaleWidth; } set { m_ChildScaleWidth = value; } }
-        public bool childScaleHeight { get { return m_ChildScaleHeight; } set { m_ChildScaleHeight = value; } }
-        public bool reverseArrangement { get { return m_ReverseArrangement; } set { m_ReverseArrangement = value; } }
         public override void CalculateLayoutInputVertical() { }
         public override void SetLayoutHorizontal() { }
         public override void SetLayoutVertical() { }
@@ -81,12 +73,7 @@ namespace UnityEngine.UI {
         [SerializeField] Vector2 m_CellSize = new Vector2(100, 100), m_Spacing = Vector2.zero;
         [SerializeField] Constraint m_Constraint;
         [SerializeField] int m_ConstraintCount = 2;
-        public Corner startCorner { get { return m_StartCorner; } set { m_StartCorner = value; } }
-        public Axis startAxis { get { return m_StartAxis; } set { m_StartAxis = value; } }
-        public Vector2 cellSize { get { return m_CellSize; } set { m_CellSize = value; } }
         public Vector2 spacing { get { return m_Spacing; } set { m_Spacing = value; } }
-        public Constraint constraint { get { return m_Constraint; } set { m_Constraint = value; } }
-        public int constraintCount { get { return m_ConstraintCount; } set { m_ConstraintCount = Mathf.Max(1, value); } }
         public override void CalculateLayoutInputVertical() { }
         public override void SetLayoutHorizontal() { }
         public override void SetLayoutVertical() { }
@@ -96,8 +83,6 @@ namespace UnityEngine.UI {
     public class ContentSizeFitter : UIBehaviour, ILayoutSelfController {
         public enum FitMode { Unconstrained = 0, MinSize = 1, PreferredSize = 2 }
         [SerializeField] protected FitMode m_HorizontalFit, m_VerticalFit;
-        public FitMode horizontalFit { get { return m_HorizontalFit; } set { m_HorizontalFit = value; } }
-        public FitMode verticalFit { get { return m_VerticalFit; } set { m_VerticalFit = value; } }
         public virtual void SetLayoutHorizontal() { }
         public virtual void SetLayoutVertical() { }
         protected void SetDirty() { }
@@ -108,12 +93,9 @@ namespace UnityEngine.UI {
         public enum AspectMode { None = 0, WidthControlsHeight = 1, HeightControlsWidth = 2, FitInParent = 3, EnvelopeParent = 4 }
         [SerializeField] AspectMode m_AspectMode;
         [SerializeField] float m_AspectRatio = 1f;
-        public AspectMode aspectMode { get { return m_AspectMode; } set { m_AspectMode = value; } }
         public float aspectRatio { get { return m_AspectRatio; } set { m_AspectRatio = value; } }
         public virtual void SetLayoutHorizontal() { }
         public virtual void SetLayoutVertical() { }
-        public bool IsComponentValidOnObject() { return true; }
-        public bool IsAspectModeValid() { return true; }
     }
 
     [ExecuteAlways, RequireComponent(typeof(RectTransform))]
@@ -142,7 +124,6 @@ namespace UnityEngine.UI {
         public void GraphicUpdateComplete() { }
         /// <summary>Layouts are not computed here: the rects stay as set.</summary>
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
-        public static void MarkLayoutForRebuild(RectTransform rect) { }
     }
 
     /// <summary>Layout sizes from the ILayoutElement components of an object (the highest priority, then the largest value).</summary>
@@ -159,14 +140,5 @@ namespace UnityEngine.UI {
             }
             return best;
         }
-        public static float GetMinSize(RectTransform rect, int axis) { return axis == 0 ? GetMinWidth(rect) : GetMinHeight(rect); }
-        public static float GetPreferredSize(RectTransform rect, int axis) { return axis == 0 ? GetPreferredWidth(rect) : GetPreferredHeight(rect); }
-        public static float GetFlexibleSize(RectTransform rect, int axis) { return axis == 0 ? GetFlexibleWidth(rect) : GetFlexibleHeight(rect); }
-        public static float GetMinWidth(RectTransform rect) { return Get(rect, e => e.minWidth, 0f); }
-        public static float GetPreferredWidth(RectTransform rect) { return Mathf.Max(GetMinWidth(rect), Get(rect, e => e.preferredWidth, 0f)); }
-        public static float GetFlexibleWidth(RectTransform rect) { return Get(rect, e => e.flexibleWidth, 0f); }
-        public static float GetMinHeight(RectTransform rect) { return Get(rect, e => e.minHeight, 0f); }
-        public static float GetPreferredHeight(RectTransform rect) { return Mathf.Max(GetMinHeight(rect), Get(rect, e => e.preferredHeight, 0f)); }
-        public static float GetFlexibleHeight(RectTransform rect) { return Get(rect, e => e.flexibleHeight, 0f); }
     }
 }

@@ -37,11 +37,6 @@ namespace UnityEngine.UI {
     }
 
     [Serializable] public class AnimationTriggers {
-        public string normalTrigger { get; set; } = "Normal";
-        public string highlightedTrigger { get; set; } = "Highlighted";
-        public string pressedTrigger { get; set; } = "Pressed";
-        public string selectedTrigger { get; set; } = "Selected";
-        public string disabledTrigger { get; set; } = "Disabled";
     }
 
     [Serializable] public struct Navigation : IEquatable<Navigation> {
@@ -62,14 +57,7 @@ namespace UnityEngine.UI {
         protected enum SelectionState { Normal = 0, Highlighted = 1, Pressed = 2, Selected = 3, Disabled = 4 }
 
         static readonly List<Selectable> selectables = new List<Selectable>();
-        public static Selectable[] allSelectablesArray { get { return selectables.ToArray(); } }
-        public static int allSelectableCount { get { return selectables.Count; } }
         [Obsolete] public static List<Selectable> allSelectables { get { return new List<Selectable>(selectables); } }
-        public static int AllSelectablesNoAlloc(Selectable[] selectables) {
-            int n = Math.Min(selectables.Length, Selectable.selectables.Count);
-            for (int i = 0; i < n; i++) selectables[i] = Selectable.selectables[i];
-            return n;
-        }
 
         [SerializeField] Navigation m_Navigation = Navigation.defaultNavigation;
         [SerializeField] Transition m_Transition = Transition.ColorTint;
@@ -83,9 +71,6 @@ namespace UnityEngine.UI {
         public Navigation navigation { get { return m_Navigation; } set { m_Navigation = value; } }
         public Transition transition { get { return m_Transition; } set { m_Transition = value; } }
         public ColorBlock colors { get { return m_Colors; } set { m_Colors = value; DoStateTransition(currentSelectionState, false); } }
-        public SpriteState spriteState { get { return m_SpriteState; } set { m_SpriteState = value; } }
-        public AnimationTriggers animationTriggers { get { return m_AnimationTriggers; } set { m_AnimationTriggers = value; } }
-        public Graphic targetGraphic { get { return m_TargetGraphic; } set { m_TargetGraphic = value; } }
         public Image image { get { return m_TargetGraphic as Image; } set { m_TargetGraphic = value; } }
         public bool interactable {
             get { return m_Interactable; }
@@ -203,7 +188,6 @@ namespace UnityEngine.UI {
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
         [SerializeField] bool m_IsOn;
         [SerializeField] ToggleGroup m_Group;
-        public ToggleTransition toggleTransition = ToggleTransition.Fade;
         public Graphic graphic;
         [NonSerializedClone] public ToggleEvent onValueChanged = new ToggleEvent();
 
@@ -262,13 +246,6 @@ namespace UnityEngine.UI {
         }
         public bool AnyTogglesOn() { return toggles.Any(t => t != null && t.isOn); }
         public IEnumerable<Toggle> ActiveToggles() { return toggles.Where(t => t != null && t.isOn); }
-        public Toggle GetFirstActiveToggle() { return ActiveToggles().FirstOrDefault(); }
-        public void SetAllTogglesOff(bool sendCallback = true) {
-            bool old = m_AllowSwitchOff;
-            m_AllowSwitchOff = true;
-            foreach (Toggle t in toggles.ToArray()) { if (sendCallback) t.isOn = false; else t.SetIsOnWithoutNotify(false); }
-            m_AllowSwitchOff = old;
-        }
     }
 
     public class Slider : Selectable, IDragHandler, IInitializePotentialDragHandler, ICanvasElement {
@@ -280,12 +257,9 @@ namespace UnityEngine.UI {
         [SerializeField] bool m_WholeNumbers;
         [SerializeField, NonSerializedClone] SliderEvent m_OnValueChanged = new SliderEvent();
 
-        public RectTransform fillRect { get { return m_FillRect; } set { m_FillRect = value; } }
-        public RectTransform handleRect { get { return m_HandleRect; } set { m_HandleRect = value; } }
         public Direction direction { get { return m_Direction; } set { m_Direction = value; } }
         public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value, true); } }
         public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value, true); } }
-        public bool wholeNumbers { get { return m_WholeNumbers; } set { m_WholeNumbers = value; Set(m_Value, true); } }
         public virtual float value { get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; } set { Set(value, true); } }
         public float normalizedValue {
             get { return Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, value); }
@@ -293,7 +267,6 @@ namespace UnityEngine.UI {
         }
         public SliderEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
         public virtual void SetValueWithoutNotify(float input) { Set(input, false); }
-        public void SetDirection(Direction direction, bool includeRectLayouts) { m_Direction = direction; }
 
         float Clamp(float v) {
             float lo = Mathf.Min(m_MinValue, m_MaxValue), hi = Mathf.Max(m_MinValue, m_MaxValue);
@@ -348,17 +321,14 @@ namespace UnityEngine.UI {
         [SerializeField] int m_NumberOfSteps;
         [SerializeField, NonSerializedClone] ScrollEvent m_OnValueChanged = new ScrollEvent();
 
-        public RectTransform handleRect { get { return m_HandleRect; } set { m_HandleRect = value; } }
         public Direction direction { get { return m_Direction; } set { m_Direction = value; } }
         public float value {
             get { float v = m_Value; if (m_NumberOfSteps > 1) v = Mathf.Round(v * (m_NumberOfSteps - 1)) / (m_NumberOfSteps - 1); return v; }
             set { Set(value, true); }
         }
         public float size { get { return m_Size; } set { m_Size = Mathf.Clamp01(value); } }
-        public int numberOfSteps { get { return m_NumberOfSteps; } set { m_NumberOfSteps = value; Set(m_Value, true); } }
         public ScrollEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
         public virtual void SetValueWithoutNotify(float input) { Set(input, false); }
-        public void SetDirection(Direction direction, bool includeRectLayouts) { m_Direction = direction; }
 
         void Set(float input, bool sendCallback) {
             float old = value;

@@ -18,12 +18,9 @@ namespace TMPro {
         public float fontSize { get; set; } = 36f;
         public FontStyles fontStyle { get; set; }
         public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
-        public bool enableWordWrapping { get; set; } = true;
         public bool richText { get; set; } = true;
-        public bool enableAutoSizing { get; set; }
         public float preferredWidth { get { return Text.EstimateWidth(m_text, Mathf.RoundToInt(fontSize), FontStyle.Normal); } }
         public float preferredHeight { get { return Text.EstimateHeight(m_text, Mathf.RoundToInt(fontSize), 1f, 0f); } }
-        public void ForceMeshUpdate() { }
     }
     public class TextMeshProUGUI : TMP_Text { }
     public class TextMeshPro : TMP_Text { }
