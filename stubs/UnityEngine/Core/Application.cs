@@ -19,20 +19,13 @@ namespace UnityEngine {
         public static string dataPath { get { return Ensure(Path.Combine(RootFolder, "Data")); } }
         public static string persistentDataPath { get { return Ensure(Path.Combine(RootFolder, "persistent")); } }
         public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
-        public static string temporaryCachePath { get { return Ensure(Path.Combine(RootFolder, "cache")); } }
         public static string unityVersion { get { return "2019.4.0f1"; } }
         public static string version { get { return "1.0"; } }
-        public static string productName { get { return "ARDI Virtual Environment"; } }
-        public static string companyName { get { return "Optrix"; } }
-        public static string identifier { get { return "com.optrix.ve"; } }
         /// <summary>Settable by the host (stand-in only), to run as on another platform; EngineLoop.Reset sets it back.</summary>
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
-        public static bool isEditor { get { return false; } }
         public static bool isPlaying { get { return true; } }
         public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
         public static bool isFocused { get { return true; } }
-        public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
-        public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
         public static int targetFrameRate { get; set; } = -1;
         public static bool runInBackground { get; set; }
 
@@ -73,7 +66,6 @@ namespace UnityEngine {
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
         public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
         public static Resolution[] resolutions { get { return new[] { currentResolution }; } }
-        public static Rect safeArea { get { return new Rect(0, 0, width, height); } }
         public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
         public static void SetResolution(int w, int h, FullScreenMode mode) { width = w; height = h; fullScreenMode = mode; fullScreen = mode != FullScreenMode.Windowed; }
         public static void SetResolution(int w, int h, bool full, int preferredRefreshRate) { SetResolution(w, h, full); }
@@ -94,7 +86,6 @@ namespace UnityEngine {
     public enum CursorMode { Auto = 0, ForceSoftware = 1 }
     public static class Cursor {
         public static bool visible { get; set; } = true;
-        public static CursorLockMode lockState { get; set; }
         public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { }
     }
 
@@ -102,15 +93,11 @@ namespace UnityEngine {
         public static int vSyncCount { get; set; }
         public static string[] names { get { return new[] { "Low", "Medium", "High" }; } }
         static int level = 2;
-        public static int GetQualityLevel() { return level; }
         public static void SetQualityLevel(int index) { level = index; }
         public static void SetQualityLevel(int index, bool applyExpensiveChanges) { level = index; }
     }
 
     public static class SystemInfo {
         public static string deviceName { get { return Environment.MachineName; } }
-        public static string deviceUniqueIdentifier { get { return Environment.MachineName; } }
-        public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
-        public static int processorCount { get { return Environment.ProcessorCount; } }
     }
 }

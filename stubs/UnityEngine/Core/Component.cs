@@ -18,7 +18,6 @@ namespace UnityEngine {
         public T GetComponent<T>() { return owner.GetComponent<T>(); }
         public Component GetComponent(Type type) { return owner.GetComponent(type); }
         public Component GetComponent(string type) { return owner.GetComponent(type); }
-        public bool TryGetComponent<T>(out T component) { return owner.TryGetComponent(out component); }
         public T[] GetComponents<T>() { return owner.GetComponents<T>(); }
         public void GetComponents<T>(List<T> results) { owner.GetComponents(results); }
         public Component[] GetComponents(Type type) { return owner.GetComponents(type); }
@@ -41,13 +40,6 @@ namespace UnityEngine {
         public void SendMessage(string methodName, object value) { owner.SendMessage(methodName, value); }
         public void SendMessage(string methodName, SendMessageOptions options) { owner.SendMessage(methodName, options); }
         public void SendMessage(string methodName, object value, SendMessageOptions options) { owner.SendMessage(methodName, value, options); }
-        public void SendMessageUpwards(string methodName) { owner.SendMessageUpwards(methodName); }
-        public void SendMessageUpwards(string methodName, object value) { owner.SendMessageUpwards(methodName, value); }
-        public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) { owner.SendMessageUpwards(methodName, value, options); }
-        public void BroadcastMessage(string methodName) { owner.BroadcastMessage(methodName); }
-        public void BroadcastMessage(string methodName, object parameter) { owner.BroadcastMessage(methodName, parameter); }
-        public void BroadcastMessage(string methodName, SendMessageOptions options) { owner.BroadcastMessage(methodName, options); }
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { owner.BroadcastMessage(methodName, parameter, options); }
 
         internal override void DestroyNow() {
             if (destroyed) return;
@@ -73,10 +65,6 @@ namespace UnityEngine {
     public partial class MonoBehaviour : Behaviour {
         [NonSerializedClone] internal bool awoken, onEnableCalled, started;
         [NonSerializedClone] internal readonly List<Coroutine> coroutines = new List<Coroutine>();
-        public bool useGUILayout { get; set; } = true;
-        public bool runInEditMode { get; set; }
-
-        public static void print(object message) { Debug.Log(message); }
 
         // ---- lifecycle ----
         internal void Activate() {
@@ -176,7 +164,6 @@ namespace UnityEngine {
 
         // ---- Invoke ----
         public void Invoke(string methodName, float time) { EngineLoop.AddInvoke(this, methodName, time, -1f); }
-        public void InvokeRepeating(string methodName, float time, float repeatRate) { EngineLoop.AddInvoke(this, methodName, time, repeatRate); }
         public void CancelInvoke() { EngineLoop.CancelInvoke(this, null); }
         public void CancelInvoke(string methodName) { EngineLoop.CancelInvoke(this, methodName); }
         public bool IsInvoking() { return EngineLoop.IsInvoking(this, null); }

@@ -53,7 +53,6 @@ namespace UnityEngine {
         internal volatile bool done;
         public bool isDone { get { return done; } }
         public virtual float progress { get { return done ? 1f : 0f; } }
-        public bool allowSceneActivation { get; set; } = true;
         public int priority { get; set; }
         public event Action<AsyncOperation> completed;
         internal void Complete() { done = true; completed?.Invoke(this); }

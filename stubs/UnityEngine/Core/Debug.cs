@@ -5,7 +5,6 @@ namespace UnityEngine {
     public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
 
     public static class Debug {
-        public static bool isDebugBuild { get { return true; } }
         static readonly object consoleLock = new object();
 
         static void Write(LogType type, string message, string stack) {
@@ -17,13 +16,10 @@ namespace UnityEngine {
         }
         public static void Log(object message) { Write(LogType.Log, message?.ToString() ?? "Null", null); }
         public static void Log(object message, Object context) { Log(message); }
-        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
         public static void LogWarning(object message) { Write(LogType.Warning, message?.ToString() ?? "Null", null); }
         public static void LogWarning(object message, Object context) { LogWarning(message); }
-        public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
         public static void LogError(object message) { Write(LogType.Error, message?.ToString() ?? "Null", null); }
         public static void LogError(object message, Object context) { LogError(message); }
-        public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
         public static void LogException(Exception exception) { Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace); }
         public static void LogException(Exception exception, Object context) { LogException(exception); }
         public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed", null); }

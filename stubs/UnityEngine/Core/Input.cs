@@ -27,7 +27,6 @@ namespace UnityEngine {
         public Vector2 position { get; set; }
         public Vector2 deltaPosition { get; set; }
         public float deltaTime { get; set; }
-        public int tapCount { get; set; }
         public TouchPhase phase { get; set; }
     }
 
@@ -41,7 +40,6 @@ namespace UnityEngine {
         public static Vector2 mouseScrollDelta { get; set; }
         public static string inputString { get; set; } = "";
         public static bool multiTouchEnabled { get; set; } = true;
-        public static bool mousePresent { get { return true; } }
         public static bool touchSupported { get { return false; } }
         public static Touch[] touches { get { return touchList; } set { touchList = value ?? new Touch[0]; } }
         public static int touchCount { get { return touchList.Length; } }
@@ -51,7 +49,6 @@ namespace UnityEngine {
         public static void SetKey(KeyCode key, bool down) { if (down) held.Add(key); else held.Remove(key); }
         public static void SetMouseButton(int button, bool down) { SetKey(KeyCode.Mouse0 + button, down); }
         public static void SetAxis(string axis, float value) { axes[axis] = value; }
-        public static void SetButton(string button, bool down) { if (down) buttons.Add(button); else buttons.Remove(button); }
 
         internal static void EndFrame() {
             heldBefore.Clear(); heldBefore.UnionWith(held);
@@ -73,11 +70,7 @@ namespace UnityEngine {
         public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
         public static float GetAxis(string axisName) { return axes.TryGetValue(axisName, out float v) ? v : 0f; }
         public static float GetAxisRaw(string axisName) { float v = GetAxis(axisName); return v > 0 ? 1f : v < 0 ? -1f : 0f; }
-        public static bool GetButton(string buttonName) { return buttons.Contains(buttonName); }
         public static bool GetButtonDown(string buttonName) { return buttons.Contains(buttonName) && !buttonsBefore.Contains(buttonName); }
-        public static bool GetButtonUp(string buttonName) { return !buttons.Contains(buttonName) && buttonsBefore.Contains(buttonName); }
-        public static bool anyKey { get { return held.Count > 0; } }
-        public static bool anyKeyDown { get { return held.Any(k => !heldBefore.Contains(k)); } }
 
         static KeyCode KeyFromName(string name) {
             switch (name) {

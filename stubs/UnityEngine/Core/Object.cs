@@ -15,8 +15,6 @@ namespace UnityEngine {
         string objectName = "";
 
         public virtual string name { get { return objectName; } set { objectName = value; } }
-        public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() { return instanceId; }
         public override int GetHashCode() { return instanceId; }
         public override bool Equals(object other) { return other is Object o ? this == o : (other == null && IsNull(this)); }
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }

@@ -59,24 +59,6 @@ namespace UnityEngine {
             return Vector2.Scale(anchor - refA, pr.size);
         }
 
-        public void SetSizeWithCurrentAnchors(Axis axis, float size) {
-            Vector2 s = sizeDeltaValue;
-            float parentSize = axis == Axis.Horizontal ? ParentRect.width * (anchorMaxValue.x - anchorMinValue.x) : ParentRect.height * (anchorMaxValue.y - anchorMinValue.y);
-            s[(int)axis] = size - parentSize;
-            sizeDeltaValue = s;
-        }
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size) {
-            int axis = edge == Edge.Left || edge == Edge.Right ? 0 : 1;
-            bool end = edge == Edge.Right || edge == Edge.Top;
-            Vector2 amin = anchorMinValue, amax = anchorMaxValue;
-            amin[axis] = end ? 1f : 0f; amax[axis] = amin[axis];
-            anchorMinValue = amin; anchorMaxValue = amax;
-            Vector2 sd = sizeDeltaValue; sd[axis] = size; sizeDeltaValue = sd;
-            Vector2 ap = anchoredPosition;
-            ap[axis] = end ? -inset - size * (1f - pivotValue[axis]) : inset + size * pivotValue[axis];
-            anchoredPosition = ap;
-        }
-
         public void GetLocalCorners(Vector3[] corners) {
             Rect r = rect;
             corners[0] = new Vector3(r.xMin, r.yMin, 0); corners[1] = new Vector3(r.xMin, r.yMax, 0);
@@ -86,6 +68,5 @@ namespace UnityEngine {
             GetLocalCorners(corners);
             for (int i = 0; i < 4; i++) corners[i] = TransformPoint(corners[i]);
         }
-        public void ForceUpdateRectTransforms() { }
     }
 }

@@ -91,6 +91,5 @@ namespace UnityEngine {
         }
 
         public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Complete(); return op; }
-        public static void UnloadAsset(Object assetToUnload) { }
     }
 }

@@ -3,14 +3,10 @@ namespace UnityEngine {
     public static class Time {
         static float scaledTime, unscaled;
         public static float time { get { return scaledTime; } }
-        public static float timeSinceLevelLoad { get { return scaledTime; } }
         public static float unscaledTime { get { return unscaled; } }
-        public static float realtimeSinceStartup { get { return unscaled; } }
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float smoothDeltaTime { get { return deltaTime; } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedTime { get { return scaledTime; } }
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
         public static int captureFramerate { get; set; }

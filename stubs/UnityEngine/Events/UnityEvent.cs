@@ -12,7 +12,6 @@ namespace UnityEngine.Events {
     public abstract class UnityEventBase {
         protected readonly List<Delegate> listeners = new List<Delegate>();
         public void RemoveAllListeners() { listeners.Clear(); }
-        public int GetPersistentEventCount() { return 0; }
         protected void Call(params object[] args) {
             foreach (Delegate d in listeners.ToArray()) {
                 try { d.DynamicInvoke(args); }

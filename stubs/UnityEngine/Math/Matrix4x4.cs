@@ -69,18 +69,6 @@ namespace UnityEngine
         {
             return new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
         }
-        public Vector4 GetRow(int index)
-        {
-            return new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
-        }
-        public void SetColumn(int index, Vector4 column)
-        {
-            this[0, index] = column.x; this[1, index] = column.y; this[2, index] = column.z; this[3, index] = column.w;
-        }
-        public void SetRow(int index, Vector4 row)
-        {
-            this[index, 0] = row.x; this[index, 1] = row.y; this[index, 2] = row.z; this[index, 3] = row.w;
-        }
 
         public static Matrix4x4 operator *(Matrix4x4 lhs, Matrix4x4 rhs)
         {
@@ -182,7 +170,6 @@ namespace UnityEngine
             m.m03 = pos.x; m.m13 = pos.y; m.m23 = pos.z;
             return m;
         }
-        public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) { this = TRS(pos, q, s); }
 
         /// <summary>OpenGL-style orthographic projection.</summary>
         public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar)
@@ -220,25 +207,6 @@ namespace UnityEngine
                 t.m30 = m03; t.m31 = m13; t.m32 = m23; t.m33 = m33;
                 return t;
             }
-        }
-        public static Matrix4x4 Transpose(Matrix4x4 m) { return m.transpose; }
-
-        public float determinant { get { return Determinant(this); } }
-        public static float Determinant(Matrix4x4 m)
-        {
-            double s0 = (double)m.m00 * m.m11 - (double)m.m10 * m.m01;
-            double s1 = (double)m.m00 * m.m12 - (double)m.m10 * m.m02;
-            double s2 = (double)m.m00 * m.m13 - (double)m.m10 * m.m03;
-            double s3 = (double)m.m01 * m.m12 - (double)m.m11 * m.m02;
-            double s4 = (double)m.m01 * m.m13 - (double)m.m11 * m.m03;
-            double s5 = (double)m.m02 * m.m13 - (double)m.m12 * m.m03;
-            double c5 = (double)m.m22 * m.m33 - (double)m.m32 * m.m23;
-            double c4 = (double)m.m21 * m.m33 - (double)m.m31 * m.m23;
-            double c3 = (double)m.m21 * m.m32 - (double)m.m31 * m.m22;
-            double c2 = (double)m.m20 * m.m33 - (double)m.m30 * m.m23;
-            double c1 = (double)m.m20 * m.m32 - (double)m.m30 * m.m22;
-            double c0 = (double)m.m20 * m.m31 - (double)m.m30 * m.m21;
-            return (float)(s0 * c5 - s1 * c4 + s2 * c3 + s3 * c2 - s4 * c1 + s5 * c0);
         }
 
         /// <summary>The inverse matrix, or zero when the matrix is singular.</summary>

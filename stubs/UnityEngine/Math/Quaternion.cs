@@ -111,16 +111,6 @@ namespace UnityEngine
             return new Quaternion(n.x * s, n.y * s, n.z * s, (float)Math.Cos(half));
         }
 
-        public void ToAngleAxis(out float angle, out Vector3 axis)
-        {
-            Quaternion q = Normalize(this);
-            if (q.w < 0f) { q.x = -q.x; q.y = -q.y; q.z = -q.z; q.w = -q.w; }
-            angle = 2f * (float)Math.Acos(Mathf.Clamp(q.w, -1f, 1f)) * Mathf.Rad2Deg;
-            float s = (float)Math.Sqrt(Math.Max(0.0, 1.0 - q.w * q.w));
-            if (s < 1e-6f) axis = Vector3.right;
-            else axis = new Vector3(q.x / s, q.y / s, q.z / s);
-        }
-
         /// <summary>Rotation of z degrees around Z, then x around X, then y around Y.</summary>
         public static Quaternion Euler(float x, float y, float z)
         {

@@ -123,7 +123,6 @@ namespace UnityEngine
                                       (float)(b * Math.Sin(u3)), (float)(b * Math.Cos(u3)));
             }
         }
-        public static Quaternion rotationUniform { get { return rotation; } }
 
         public static Color ColorHSV() { return ColorHSV(0f, 1f, 0f, 1f, 0f, 1f, 1f, 1f); }
         public static Color ColorHSV(float hueMin, float hueMax) { return ColorHSV(hueMin, hueMax, 0f, 1f, 0f, 1f, 1f, 1f); }

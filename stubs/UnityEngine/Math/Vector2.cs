@@ -61,7 +61,6 @@ namespace UnityEngine
             else this = zero;
         }
 
-        public static float SqrMagnitude(Vector2 a) { return a.x * a.x + a.y * a.y; }
         public static float Dot(Vector2 lhs, Vector2 rhs) { return lhs.x * rhs.x + lhs.y * rhs.y; }
         public static float Distance(Vector2 a, Vector2 b) { return (a - b).magnitude; }
         public static Vector2 Lerp(Vector2 a, Vector2 b, float t)
@@ -94,12 +93,6 @@ namespace UnityEngine
                 return vector / mag * maxLength;
             }
             return vector;
-        }
-        public static Vector2 Perpendicular(Vector2 inDirection) { return new Vector2(-inDirection.y, inDirection.x); }
-        public static Vector2 Reflect(Vector2 inDirection, Vector2 inNormal)
-        {
-            float f = -2f * Dot(inNormal, inDirection);
-            return new Vector2(f * inNormal.x + inDirection.x, f * inNormal.y + inDirection.y);
         }
         /// <summary>Unsigned angle in degrees (0..180).</summary>
         public static float Angle(Vector2 from, Vector2 to)

@@ -60,7 +60,6 @@ namespace UnityEngine
         public void Normalize() { this = Normalize(this); }
 
         public static float Magnitude(Vector3 vector) { return vector.magnitude; }
-        public static float SqrMagnitude(Vector3 vector) { return vector.sqrMagnitude; }
         /// <summary>Unit vector in the same direction, or zero when the vector is (almost) zero.</summary>
         public static Vector3 Normalize(Vector3 value)
         {
@@ -202,16 +201,6 @@ namespace UnityEngine
             float sqr = Dot(onNormal, onNormal);
             if (sqr < Mathf.Epsilon) return zero;
             return onNormal * (Dot(vector, onNormal) / sqr);
-        }
-        public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal)
-        {
-            float sqr = Dot(planeNormal, planeNormal);
-            if (sqr < Mathf.Epsilon) return vector;
-            return vector - planeNormal * (Dot(vector, planeNormal) / sqr);
-        }
-        public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal)
-        {
-            return -2f * Dot(inNormal, inDirection) * inNormal + inDirection;
         }
         /// <summary>Normalizes normal, then makes tangent normalized and orthogonal to it (Gram-Schmidt).</summary>
         public static void OrthoNormalize(ref Vector3 normal, ref Vector3 tangent)

@@ -36,7 +36,6 @@ namespace UnityEngine {
         }
         public bool legacy { get; set; }
         public WrapMode wrapMode { get; set; }
-        public Bounds localBounds { get; set; }
         public bool empty { get { return curves.Count == 0; } }
         public AnimationEvent[] events { get { return eventList.ToArray(); } set { eventList.Clear(); if (value != null) eventList.AddRange(value); } }
 
@@ -116,7 +115,6 @@ namespace UnityEngine {
         AnimationClip defaultClip;
         public AnimationClip clip { get { return defaultClip; } set { defaultClip = value; if (value != null && this[value.name] == null) AddClip(value, value.name); } }
         public WrapMode wrapMode { get; set; }
-        public Bounds localBounds { get; set; }
 
         IEnumerable<AnimationState> states { get { return clipList.Select(kv => this[kv.Key]).ToArray(); } }
         public AnimationState this[string name] {

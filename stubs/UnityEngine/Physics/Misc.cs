@@ -33,7 +33,6 @@ namespace UnityEngine.Video {
         public VideoRenderMode renderMode { get; set; } = VideoRenderMode.MaterialOverride;
         public Camera targetCamera { get; set; }
         public RenderTexture targetTexture { get; set; }
-        public VideoAspectRatio aspectRatio { get; set; } = VideoAspectRatio.FitHorizontally;
         public bool playOnAwake { get; set; } = true;
         public float playbackSpeed { get; set; } = 1f;
         public double time { get; set; }
@@ -271,8 +270,6 @@ namespace UnityEngine {
         public void Pause() { }
         public void Stop() { }
         public Color[] GetPixels() { return new Color[0]; }
-        public Color32[] GetPixels32() { return new Color32[0]; }
-        public Color32[] GetPixels32(Color32[] colors) { return colors ?? new Color32[0]; }
     }
 
     /// <summary>Legacy movie texture: no video can be decoded, so it is ready at once, has no length and never plays;

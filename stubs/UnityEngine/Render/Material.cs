@@ -19,7 +19,6 @@ namespace UnityEngine {
             if (name == null) return null;
             lock (found) { if (!found.TryGetValue(name, out Shader s)) found[name] = s = new Shader(name); return s; }
         }
-        public bool isSupported { get { return true; } }
         public int renderQueue { get { return name.IndexOf("Transparent", StringComparison.OrdinalIgnoreCase) >= 0 || name.StartsWith("UI/") || name.StartsWith("Sprites/") ? 3000 : 2000; } }
 
         internal static string IDToName(int id) { lock (ids) return id >= 0 && id < idNames.Count ? idNames[id] : "#" + id; }

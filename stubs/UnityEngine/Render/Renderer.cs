@@ -31,7 +31,6 @@ namespace UnityEngine {
         public bool receiveShadows { get; set; } = true;
         [Obsolete] public bool castShadows { get { return shadowCastingMode != ShadowCastingMode.Off; } set { shadowCastingMode = value ? ShadowCastingMode.On : ShadowCastingMode.Off; } }
         public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
         public int sortingLayerID { get; set; }
         public Matrix4x4 localToWorldMatrix { get { return transform.localToWorldMatrix; } }
         public Matrix4x4 worldToLocalMatrix { get { return transform.worldToLocalMatrix; } }
@@ -65,7 +64,6 @@ namespace UnityEngine {
 
         // ---- bounds ----
         internal virtual Bounds? LocalMeshBounds() { return null; }
-        public Bounds localBounds { get { return LocalMeshBounds() ?? new Bounds(); } set { } }
         /// <summary>The world-space box around the mesh's bounds placed by the transform.</summary>
         public virtual Bounds bounds {
             get {
@@ -100,7 +98,6 @@ namespace UnityEngine {
         public Transform[] bones { get; set; } = new Transform[0];
         public SkinQuality quality { get; set; }
         internal override Bounds? LocalMeshBounds() { return customBounds ?? sharedMesh?.bounds; }
-        public new Bounds localBounds { get { return LocalMeshBounds() ?? new Bounds(); } set { customBounds = value; } }
     }
 
     public sealed class MeshFilter : Component {

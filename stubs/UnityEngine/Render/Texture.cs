@@ -107,8 +107,6 @@ namespace UnityEngine {
             for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++) r[j * blockWidth + i] = Get((y + j) * w + x + i);
             return r;
         }
-        public Color32[] GetPixels32() { return GetPixels32(0); }
-        public Color32[] GetPixels32(int miplevel) { return px != null ? (Color32[])px.Clone() : pxf.Select(c => (Color32)c).ToArray(); }
 
         public void SetPixels(Color[] colors) { SetPixels(0, 0, w, h, colors, 0); }
         public void SetPixels(Color[] colors, int miplevel) { SetPixels(0, 0, w, h, colors, miplevel); }

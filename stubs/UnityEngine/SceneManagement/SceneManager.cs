@@ -9,10 +9,7 @@ namespace UnityEngine.SceneManagement {
         internal string sceneName;
         public string name { get { return sceneName; } }
         public int buildIndex { get { return EngineLoop.SceneIndex(sceneName); } }
-        public bool isLoaded { get { return sceneName != null; } }
         public string path { get { return "Assets/Scenes/" + sceneName + ".unity"; } }
-        public bool IsValid() { return sceneName != null; }
-        public int rootCount { get { return GetRootGameObjects().Length; } }
         public GameObject[] GetRootGameObjects() { return GameObject.all.Where(g => !g.destroyed && g.transform.parent == null && !g.dontDestroyOnLoad).ToArray(); }
     }
 
@@ -22,15 +19,10 @@ namespace UnityEngine.SceneManagement {
         internal static void SetActive(string name) { active = new Scene { sceneName = name }; }
         internal static void RaiseLoaded() { sceneLoaded?.Invoke(active, LoadSceneMode.Single); }
 
-        public static int sceneCount { get { return 1; } }
         public static Scene GetActiveScene() { return active; }
         public static void LoadScene(string sceneName) { EngineLoop.RequestScene(sceneName); }
         public static void LoadScene(string sceneName, LoadSceneMode mode) { EngineLoop.RequestScene(sceneName); }
         public static void LoadScene(int sceneBuildIndex) { EngineLoop.RequestScene(EngineLoop.SceneName(sceneBuildIndex)); }
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) { LoadScene(sceneBuildIndex); }
-        public static AsyncOperation LoadSceneAsync(string sceneName) {
-            EngineLoop.RequestScene(sceneName);
-            var op = new AsyncOperation(); op.Complete(); return op;
-        }
     }
 }

@@ -26,9 +26,7 @@ namespace UnityEngine {
         public float planeDistance { get; set; } = 100f;
         public int sortingOrder { get; set; }
         public int sortingLayerID { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
         public bool overrideSorting { get; set; }
-        public int targetDisplay { get; set; }
         public int renderOrder { get { return canvases.IndexOf(rootCanvas); } }
         public bool isRootCanvas { get { Transform p = transform.parent; return p == null || p.GetComponentInParent<Canvas>() == null; } }
         public Canvas rootCanvas {

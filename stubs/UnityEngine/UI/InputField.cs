@@ -199,7 +199,6 @@ namespace UnityEngine {
     public enum TouchScreenKeyboardType { Default = 0, ASCIICapable = 1, NumbersAndPunctuation = 2, URL = 3, NumberPad = 4, PhonePad = 5, NamePhonePad = 6, EmailAddress = 7, Social = 9, Search = 10, DecimalPad = 11 }
     /// <summary>No on-screen keyboard here: Open gives a keyboard that is never visible.</summary>
     public class TouchScreenKeyboard {
-        public static bool isSupported { get { return false; } }
         public static bool visible { get { return false; } }
         public string text { get; set; } = "";
         public bool active { get; set; }

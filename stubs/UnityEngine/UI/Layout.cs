@@ -93,7 +93,6 @@ namespace UnityEngine.UI {
         public enum AspectMode { None = 0, WidthControlsHeight = 1, HeightControlsWidth = 2, FitInParent = 3, EnvelopeParent = 4 }
         [SerializeField] AspectMode m_AspectMode;
         [SerializeField] float m_AspectRatio = 1f;
-        public float aspectRatio { get { return m_AspectRatio; } set { m_AspectRatio = value; } }
         public virtual void SetLayoutHorizontal() { }
         public virtual void SetLayoutVertical() { }
     }

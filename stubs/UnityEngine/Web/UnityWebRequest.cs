@@ -76,11 +76,6 @@ namespace UnityEngine.Networking {
             write("--" + b + "--\r\n");
             return ms.ToArray();
         }
-        public static byte[] SerializeSimpleForm(Dictionary<string, string> formFields) {
-            var form = new WWWForm();
-            if (formFields != null) foreach (var f in formFields) form.AddField(f.Key, f.Value);
-            return form.data;
-        }
 
         // ---- Settings ----
         public string url { get; set; }
@@ -96,14 +91,12 @@ namespace UnityEngine.Networking {
         public bool disposeDownloadHandlerOnDispose { get; set; } = true;
         public bool disposeUploadHandlerOnDispose { get; set; } = true;
         public bool disposeCertificateHandlerOnDispose { get; set; } = true;
-        public bool isModifiable { get { return job == null; } }
 
         public void SetRequestHeader(string name, string value) {
             if (job != null) throw new InvalidOperationException("UnityWebRequest has already been sent; its request headers cannot be altered");
             if (string.IsNullOrEmpty(name)) throw new ArgumentException("Cannot set a Request Header with a null or empty name");
             requestHeaders[name] = value ?? "";
         }
-        public string GetRequestHeader(string name) { return requestHeaders.TryGetValue(name, out string v) ? v : ""; }
 
         // ---- Sending ----
         public UnityWebRequestAsyncOperation SendWebRequest() {
@@ -147,24 +140,13 @@ namespace UnityEngine.Networking {
                 return handlerError != null ? Result.DataProcessingError : Result.Success;
             }
         }
-        public bool isNetworkError { get { return result == Result.ConnectionError; } }
-        public bool isHttpError { get { return result == Result.ProtocolError; } }
         /// <summary>Null on success; the status line ("HTTP/1.1 404 Not Found") or the failure's description otherwise.</summary>
         public string error { get { return !done ? null : job.Error ?? handlerError; } }
-        public long responseCode { get { return done ? job.ResponseCode : -1; } }
         public float downloadProgress { get { return job == null ? -1f : job.DownloadProgress; } }
         public float uploadProgress { get { return job == null ? -1f : job.UploadProgress; } }
-        public ulong downloadedBytes { get { return job == null ? 0 : (ulong)job.BytesReceived; } }
-        public ulong uploadedBytes { get { return job == null ? 0 : (ulong)job.BytesSent; } }
 
         string ResponseHeaderOrNull(string name) { return job != null && job.ResponseHeaders.TryGetValue(name, out string v) ? v : null; }
-        public string GetResponseHeader(string name) { return done ? ResponseHeaderOrNull(name) : null; }
-        public Dictionary<string, string> GetResponseHeaders() {
-            return done && job.StatusLine != null ? new Dictionary<string, string>(job.ResponseHeaders, StringComparer.OrdinalIgnoreCase) : null;
-        }
 
-        public static string EscapeURL(string s) { return HttpJob.Escape(s, Encoding.UTF8); }
-        public static string EscapeURL(string s, Encoding e) { return HttpJob.Escape(s, e); }
         public static string UnEscapeURL(string s) { return HttpJob.Unescape(s, Encoding.UTF8); }
         public static string UnEscapeURL(string s, Encoding e) { return HttpJob.Unescape(s, e); }
     }
@@ -218,7 +200,6 @@ namespace UnityEngine.Networking {
         readonly bool append;
         public DownloadHandlerFile(string path) { this.path = path; }
         public DownloadHandlerFile(string path, bool append) { this.path = path; this.append = append; }
-        public bool removeFileOnAbort { get; set; }
         protected override byte[] GetData() { throw new NotSupportedException("Raw data access is not supported"); }
         protected override string GetText() { throw new NotSupportedException("String access is not supported"); }
         internal override void Receive(byte[] body, string type) {

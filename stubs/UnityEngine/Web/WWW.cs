@@ -25,7 +25,6 @@ namespace UnityEngine {
         public override bool keepWaiting { get { return !job.Done; } }
         public float progress { get { return job.DownloadProgress; } }
         public float uploadProgress { get { return job.UploadProgress; } }
-        public int bytesDownloaded { get { return (int)job.BytesReceived; } }
         /// <summary>Null on success; the HTTP status ("404 Not Found") or the failure's message otherwise.</summary>
         public string error {
             get {
@@ -54,7 +53,6 @@ namespace UnityEngine {
 
         /// <summary>A new texture decoded from the downloaded bytes at each call, as in Unity.</summary>
         public Texture2D texture { get { return MakeTexture(); } }
-        public Texture2D textureNonReadable { get { return MakeTexture(); } }
         Texture2D MakeTexture() {
             var t = new Texture2D(2, 2);
             if (job.Done && job.Data.Length > 0) t.LoadImage(job.Data);
@@ -88,8 +86,6 @@ namespace UnityEngine {
 
         public void Dispose() { job.Abort(); }
 
-        public static string EscapeURL(string s) { return HttpJob.Escape(s, Encoding.UTF8); }
-        public static string EscapeURL(string s, Encoding e) { return HttpJob.Escape(s, e); }
         public static string UnEscapeURL(string s) { return HttpJob.Unescape(s, Encoding.UTF8); }
         public static string UnEscapeURL(string s, Encoding e) { return HttpJob.Unescape(s, e); }
     }

@@ -16,12 +16,6 @@ namespace UnityEngine {
             fields.Add(new Field { Name = fieldName, Value = (e ?? Encoding.UTF8).GetBytes(value ?? ""), MimeType = "text/plain; charset=\"" + (e ?? Encoding.UTF8).WebName + "\"" });
         }
         public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
-        public void AddBinaryData(string fieldName, byte[] contents) { AddBinaryData(fieldName, contents, null, null); }
-        public void AddBinaryData(string fieldName, byte[] contents, string fileName) { AddBinaryData(fieldName, contents, fileName, null); }
-        public void AddBinaryData(string fieldName, byte[] contents, string fileName, string mimeType) {
-            multipart = true;
-            fields.Add(new Field { Name = fieldName, Value = contents ?? new byte[0], Binary = true, FileName = fileName ?? fieldName + ".dat", MimeType = mimeType ?? "application/octet-stream" });
-        }
 
         public Dictionary<string, string> headers {
             get {
