@@ -15,7 +15,6 @@ public class OscIn : MonoBehaviour {
     Thread reader;
 
     public int port { get; private set; }
-    public bool isOpen { get { return udp != null; } }
 
     public bool Open(int port) {
         Close();

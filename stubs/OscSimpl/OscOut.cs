@@ -7,7 +7,6 @@ public class OscOut : MonoBehaviour {
     UdpClient udp;
     public int port { get; private set; }
     public string remoteIpAddress { get; private set; }
-    public bool isOpen { get { return udp != null; } }
 
     public bool Open(int port, string remoteIpAddress) {
         Close();

@@ -20,9 +20,6 @@ namespace Valve.VR {
     public enum EVROverlayError { None = 0 }
 
     public struct VREvent_t {
-        public uint eventType;
-        public uint trackedDeviceIndex;
-        public float eventAgeSeconds;
         public VREvent_Data_t data;
     }
 
