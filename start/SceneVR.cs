@@ -17,6 +17,8 @@ public static class SceneVR {
         GameObject rig = vr.SteamVRRig;
         rig.transform.position = new Vector3(0, 10, -20);
         rig.AddComponent<VROriginPoint>();   // the panel and the keyboard size themselves by the rig's starting scale
+        rig.AddComponent<VRNavigation>();   // moves the rig from the axes; the builders size its speed from the environment
+        rig.AddComponent<VRRestoreLost>().enabled = false;   // the builder sizes it to the environment and switches it on
         GameObject eye = Part("Camera (eye)", rig.transform, Vector3.zero);
         eye.tag = "MainCamera";   // the headset's camera is the main one while the desktop camera is off
         vr.SteamVRCamera = eye.AddComponent<Camera>();

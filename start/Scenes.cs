@@ -366,6 +366,7 @@ public static partial class Scenes {
         OptimisedEnvBuild builder = environment.AddComponent<OptimisedEnvBuild>();
         builder.BGLoadingIndicator = Prepare("Loading Indicator").AddComponent<Animator>();
         builder.VRBGLoadingIndicator = Prepare("VR Loading Indicator");
+        builder.VEUI = Prepare("VE UI");   // the cover a headset shows while the site loads (the builder shows it in VR, hides it once faded)
         builder.UIPlayList = Prepare("Play List").AddComponent<PlayUI>();
         builder.VEText = Prepare("VE Text").AddComponent<UnityEngine.UI.Text>();
         builder.DrawnIn = new Material(Shader.Find("Standard"));   // the environment's materials are scene art

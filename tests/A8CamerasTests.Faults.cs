@@ -15,4 +15,27 @@ public partial class A8CamerasTests {
         EngineLoop.RunFrames(2);
         Assert.Equal("Pump 1", orbit.ObjectHeading.text);
     }
+
+    // A8.10: with the SteamVR headset on from the start, the site builds and the laser held on an asset highlights it
+    // and shows its name.
+    [Fact]
+    public void VrLaserHighlightsAndNamesTheAssetItPointsAt() {
+        Engine.Fresh(0.1f);
+        ArdiServer.ArdiStandIn server = Engine.SampleSite();
+        SteamVR.active = true;   // the SteamVR stand-in's headset, connected by the host
+        try {
+            Program.HandOnServer("127.0.0.1:" + server.WebPort);
+            EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+            Assert.True(EngineLoop.RunUntil(() => { System.Threading.Thread.Sleep(1); return GameObject.Find("Pump 1") != null && !OptimisedEnvBuild.Bob.IsLoading; }, 20000));
+            VRControls laser = VRControls.Instance;
+            GameObject pump = GameObject.Find("Pump 1");
+            laser.transform.LookAt(pump.GetComponentInChildren<Renderer>().bounds.center);
+            laser.hand.controller.SetPress(Valve.VR.EVRButtonId.k_EButton_SteamVR_Trigger, true);
+            EngineLoop.RunFrames(3);
+            laser.hand.controller.SetPress(Valve.VR.EVRButtonId.k_EButton_SteamVR_Trigger, false);
+            Assert.Equal("Pump 1", laser.HighlightUI.GetComponentInChildren<UnityEngine.UI.Text>().text);
+            Assert.True(laser.HighlightUI.activeSelf && pump.GetComponentInChildren<InteractionBeacon>() != null);
+        }
+        finally { server.Stop(); SteamVR.active = false; VRCameraState.Style = VRCameraState.VRStyle.none; }
+    }
 }

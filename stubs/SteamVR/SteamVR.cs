@@ -1,5 +1,5 @@
 // Stand-in for the SteamVR 1.x plugin: SteamVR (active only while the host says a SteamVR headset is connected, as a
-// test may; the engine's own XR stays without a headset; it has no running session instance), SteamVR_Events (the system events that a headset would raise; none come here) and
+// test may; the engine's XR then has the headset present and on; it has no running session instance), SteamVR_Events (the system events that a headset would raise; none come here) and
 // SteamVR_Controller (the tracked controllers, whose buttons the host holds).
 using System;
 using System.Collections.Generic;
@@ -7,8 +7,12 @@ using UnityEngine;
 using Valve.VR;
 
 public class SteamVR {
-    /// <summary>Stand-in only: set by the host while a SteamVR headset is connected; false otherwise.</summary>
-    public static bool active { get; set; }
+    /// <summary>Stand-in only: set by the host while a SteamVR headset is connected; false otherwise. The engine's XR
+    /// follows it, as it does with the plugin's OpenVR device loaded.</summary>
+    public static bool active {
+        get { return UnityEngine.XR.XRDevice.isPresent; }
+        set { UnityEngine.XR.XRSettings.enabled = UnityEngine.XR.XRDevice.isPresent = value; }
+    }
     /// <summary>The running SteamVR session: none without a headset.</summary>
     public static SteamVR instance { get { return null; } }
     public CVROverlay overlay = new CVROverlay();

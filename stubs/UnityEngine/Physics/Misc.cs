@@ -196,7 +196,7 @@ namespace UnityEngine.XR {
     public enum TrackingSpaceType { Stationary = 0, RoomScale = 1 }
     public enum UserPresenceState { Unsupported = -1, NotPresent = 0, Present = 1, Unknown = 2 }
 
-    /// <summary>No headset is present and XR is off.</summary>
+    /// <summary>No headset is present and XR is off, unless the host connects one (the SteamVR stand-in's active).</summary>
     public static class XRSettings {
         public static bool enabled { get; set; }
         public static bool isDeviceActive { get { return false; } }
@@ -211,7 +211,7 @@ namespace UnityEngine.XR {
         public static void LoadDeviceByName(string[] prioritizedDeviceNameList) { }
     }
     public static class XRDevice {
-        public static bool isPresent { get { return false; } }
+        public static bool isPresent { get; set; }   // set by the host with the headset
         public static string model { get { return ""; } }
         public static float refreshRate { get { return 0f; } }
         public static UserPresenceState userPresence { get { return UserPresenceState.Unsupported; } }
