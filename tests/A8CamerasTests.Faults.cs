@@ -38,4 +38,22 @@ public partial class A8CamerasTests {
         }
         finally { server.Stop(); SteamVR.active = false; VRCameraState.Style = VRCameraState.VRStyle.none; }
     }
+
+    // A8.6: the site's video feed, announced by the server, connects the scene's CameraSystem to its cameras.
+    [Fact]
+    public void TheServersVideoFeedConnectsTheScenesCameraSystem() {
+        Engine.Fresh(0.1f);
+        string folder = System.IO.Path.Combine(Application.RootFolder, "Gate");
+        System.IO.Directory.CreateDirectory(folder);
+        System.IO.File.WriteAllBytes(System.IO.Path.Combine(folder, "f1.jpg"), new byte[] { 1 });
+        ArdiServer.ArdiStandIn server = Engine.SampleSite(site => System.IO.File.AppendAllText(System.IO.Path.Combine(site, "site.txt"), "videofeed=local;" + folder + ";5\n"));
+        try {
+            Program.HandOnServer("127.0.0.1:" + server.WebPort);
+            EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+            CameraSystem cctv = DataCore.GetCore().GetComponent<CameraSystem>();
+            Assert.True(EngineLoop.RunUntil(() => { System.Threading.Thread.Sleep(1); return cctv.enabled && cctv.Cameras.Contains("Gate"); }, 20000));
+            Assert.NotNull(cctv.GetFeed("Gate"));
+        }
+        finally { server.Stop(); }
+    }
 }

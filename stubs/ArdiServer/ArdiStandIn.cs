@@ -259,6 +259,7 @@ namespace ArdiServer {
             if (site.ContainsKey("site")) sb.Append("<sites>" + string.Concat(Sites().Select(x => "<site url=\"" + X(x[0]) + "\">" + X(x[1]) + "</site>")) + "</sites>");
             sb.Append("<service name=\"web\" port=\"" + WebPort + "\"/><service name=\"data\" port=\"" + DataPort + "\"/>");
             if (CollabPort != 0) sb.Append("<service name=\"collab\" host=\"127.0.0.1\" port=\"" + CollabPort + "\"/>");
+            if (site.ContainsKey("videofeed")) sb.Append("<service name=\"videofeed\" connect=\"" + X(site["videofeed"]) + "\"/>");
             foreach (var kv in site.Where(k => k.Key.StartsWith("setting.")))
                 sb.Append("<setting name=\"" + X(kv.Key.Substring(8)) + "\">" + X(kv.Value) + "</setting>");
             return Response.Text(sb + "</ardi>");
