@@ -2,7 +2,7 @@
 // smoother that the setsmooth step feeds, the floor map viewer with its button, the behaviour/binding panel, the text
 // entry popup, Tab across the editor's fields, and the MVX playback of a batch file the user names (--mvx). And the
 // variants of the scene that hold the legacy IMGUI parts in place of the parts they would fight for the same input:
-// the walk-through (the main camera walks, with the side menu), the map bars and the top bar.
+// the walk-through (the main camera walks, with the side menu), the map bars, the top bar and the second layout editor.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -152,5 +152,28 @@ public static partial class Scenes {
         BuildVirtualEnvironment();
         LegacyPicker(Camera.main.gameObject);
         DataCore.GetCore().AddComponent<DisplayUI>().Playlist = new DisplayUI.PlayListItem[0];
+    }
+
+    /// <summary>The second layout editor (EditorTwo) on the main camera, in place of the first (EditorMode) and of VEMouseUI,
+    /// which would take the same clicks, and of the orbit rig's own placing of the rig: a click selects an asset, a second zooms the rig (the camera's parent) onto it,
+    /// the arrow keys then move, size or turn it and it is saved; the orthographic camera gives the top, front and right
+    /// views, the marker stands for an AR tag (its placement adds ARTagger).</summary>
+    public const string LayoutEditor = "Virtual Environment Layout Editor";
+
+    public static void BuildLayoutEditor() {
+        BuildVirtualEnvironment();
+        GameObject camera = Camera.main.gameObject;
+        camera.GetComponent<VEMouseUI>().enabled = false;
+        camera.GetComponent<EditorMode>().enabled = false;
+        camera.transform.parent.GetComponent<OrbitalCamera>().enabled = false;   // the editor places the rig itself
+        EditorTwo editor = camera.AddComponent<EditorTwo>();
+        editor.OrthoCam = new GameObject("Ortho Camera").AddComponent<Camera>();
+        editor.OrthoCam.orthographic = true;
+        editor.OrthoCam.enabled = false;
+        editor.ARMarkerPrefab = GameObject.CreatePrimitive(PrimitiveType.Quad);   // the AR tag marker (art)
+        editor.ARMarkerPrefab.name = "AR Marker";
+        editor.ARMarkerPrefab.SetActive(false);
+        editor.PlacementMaterial = new Material(Shader.Find("Standard"));
+        editor.PlacementHitMask = ~0;
     }
 }

@@ -26,6 +26,7 @@ public static partial class Scenes {
         EngineLoop.RegisterScene(MapBars, BuildMapBars);
         EngineLoop.RegisterScene(TopBar, BuildTopBar);
         EngineLoop.RegisterScene(DragLook, BuildDragLook);
+        EngineLoop.RegisterScene(LayoutEditor, BuildLayoutEditor);
     }
 
     /// <summary>A property row template of the tweaker's adjustment list: titles, the value control, and the bind buttons.</summary>

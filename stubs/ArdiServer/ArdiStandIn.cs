@@ -170,6 +170,7 @@ namespace ArdiServer {
                     case "/api/getenvironments": return Response.Text("<environments>" + string.Concat(Rows("environments.csv").Select(r => "<asset id=\"" + r[0] + "\" name=\"" + X(r[1]) + "\"/>")) + "</environments>");
                     case "/api/getassethome": return AssetHome(q["id"]);
                     case "/api/getenvdetail": return EnvDetail(q["id"]);
+                    case "/api/getunplaceditems.php": return Response.Text("<unplaced>" + string.Concat(Rows("assets.csv").Where(r => r[2] == q["id"] && r[4] == "").Select(r => "<unplacedasset id=\"" + r[0] + "\" name=\"" + X(r[1]) + "\"/>")) + "</unplaced>");
                     case "/api/getenvmodel": return ModelReply("models/env" + q["id"] + (q["level"] != null ? "_" + q["level"] : ""));
                     case "/api/getobjmodel": return NotModified(q["md5"], "models/" + q["id"]) ?? ModelReply("models/" + q["id"]);
                     // the legacy PHP forms (shared/protocols.md 1.7) of the same answers
