@@ -1,6 +1,6 @@
 // The desktop parts of "Virtual Environment" that the code reaches by the fields and statics they hold: the variable
 // smoother that the setsmooth step feeds, the floor map viewer with its button, the behaviour/binding panel, the text
-// entry popup, Tab across the editor's fields, and the MVX playback of a batch file the user names (--mvx). And the
+// entry popup, Tab across the editor's fields, the tutorial with its translated captions, and the MVX playback of a batch file the user names (--mvx). And the
 // variants of the scene that hold the legacy IMGUI parts in place of the parts they would fight for the same input:
 // the walk-through (the main camera walks, with the side menu), the map bars, the top bar and the second layout editor.
 using UnityEngine;
@@ -102,6 +102,37 @@ public static partial class Scenes {
         editor.EditInterface.AddComponent<TabAcross>();
         foreach (GameObject panel in new[] { editor.EditorPanelTranslate, editor.EditorPanelScale, editor.EditorPanelRotate })
             for (int i = 0; i < 3; i++) panel.transform.GetChild(i).GetComponent<RectTransform>().anchoredPosition = new Vector2(i * 80, 0);
+    }
+
+    /// <summary>The tutorial (Scenario, off until its Begin button's BeginTutorial starts it) with its steps' captions and
+    /// voice-over in the user's language (Translation: StreamingAssets/ARDI/{language}/translation.txt, the default
+    /// language's when there is none, and {step}.ogg/.mp3/.wav beside it): its steps (the desktop controls: welcome, move,
+    /// look around, end), the caption title, the voice, the key and turn checks its steps switch on, the indicator it
+    /// clones and the highlight material (art).</summary>
+    static void Tutorial(RectTransform overlay) {
+        GameObject host = Prepare("Tutorial");
+        Scenario tutorial = host.AddComponent<Scenario>();
+        tutorial.enabled = false;
+        tutorial.TranslationManager = host.AddComponent<Translation>();
+        tutorial.TranslationManager.URLBase = "file://" + Application.streamingAssetsPath + "/ARDI";   // captions and voice-over alike as file URLs
+        tutorial.Audio = host.AddComponent<AudioSource>();
+        tutorial.KeyCheck = host.AddComponent<KeyPressCheck>();
+        tutorial.KeyCheck.enabled = false;
+        tutorial.RotCheck = host.AddComponent<RotateCheck>();
+        tutorial.RotCheck.enabled = false;
+        tutorial.CaptionTitle = UiPart<Text>("Tutorial Title", overlay);
+        tutorial.IndicatorPrefab = Prepare("Tutorial Indicator");
+        tutorial.IndicatorPrefab.AddComponent<Canvas>();
+        tutorial.HighlightMaterial = new Material(Shader.Find("Standard"));
+        tutorial.Steps.Add(new Scenario.Step { StepName = "Welcome", Style = Scenario.Step.StepType.description, Action = "NextPressed" });
+        tutorial.Steps.Add(new Scenario.Step { StepName = "Move", Style = Scenario.Step.StepType.KeyPress, Action = "Moved", WaitForKey = new System.Collections.Generic.List<KeyCode> { KeyCode.W } });
+        tutorial.Steps.Add(new Scenario.Step { StepName = "Look", Style = Scenario.Step.StepType.Rotation, Action = "Looked", value = 30 });
+        tutorial.Steps.Add(new Scenario.Step { StepName = "End", Style = Scenario.Step.StepType.EndOfTutorial });
+        host.SetActive(true);
+        Button begin = UiPart<Button>("Begin Tutorial", overlay);
+        BeginTutorial starter = begin.gameObject.AddComponent<BeginTutorial>();
+        starter.Tut = tutorial;
+        begin.onClick.AddListener(starter.Begin);
     }
 
     /// <summary>The walk-through: the main camera walks (CameraAndMovement with its CharacterMotor on the camera, where the

@@ -487,6 +487,7 @@ public static partial class Scenes {
         MvxPlayback(core);
         TextEntryPopup(overlay, views, collab);
         EditorTabbing(camera);
+        Tutorial(overlay);
 
         core.SetActive(true);
         camera.SetActive(true);

@@ -4,8 +4,9 @@ using Xunit;
 
 public partial class A4ScriptsTests {
     /// <summary>The caption panel of the scene, on DataCore, where the steps find it.</summary>
-    static ScriptSystemNewUI ScriptPanel() {
+    static ScriptSystemNewUI ScriptPanel(System.Action beforeLoading = null) {
         Engine.Fresh();
+        beforeLoading?.Invoke();
         EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
         ScriptSystemNewUI ui = DataCore.GetCore().GetComponent<ScriptSystemNewUI>();   // the scene's caption panel
         GameObject env = GameObject.Find("Environment");     // the scene's environment builder, its loading from ARDI left off
@@ -279,40 +280,26 @@ public partial class A4ScriptsTests {
 
     [Fact]
     public void ATutorialAdvancesOnEachCompletedActionWithItsTranslatedTextHighlightAndVoice() {
-        ScriptSystemNewUI ui = ScriptPanel();
+        ScriptSystemNewUI ui = ScriptPanel(() => {   // the captions in the default language, with the first step's voice-over
+            string ardi = System.IO.Path.Combine(Application.streamingAssetsPath, "ARDI", "en");
+            System.IO.Directory.CreateDirectory(ardi);
+            System.IO.File.WriteAllText(System.IO.Path.Combine(ardi, "translation.txt"), string.Join(System.Environment.NewLine, ":Welcome", "Hello", "Press Next to begin.", "", ":Move", "Move", "Press W."));
+            System.IO.File.WriteAllBytes(System.IO.Path.Combine(ardi, "Welcome.wav"), new byte[64]);
+        });
         Camera.main.transform.parent.GetComponent<OrbitalCamera>().enabled = false;     // the test turns the camera itself
         Camera.main.transform.rotation = Quaternion.identity;
         GameObject pump = Asset("Pump 1");
         pump.transform.position = Camera.main.transform.position + new Vector3(10, 0, 0);
-        string ardi = System.IO.Path.Combine(Application.RootFolder, "ARDI");
-        System.IO.Directory.CreateDirectory(System.IO.Path.Combine(ardi, "en"));
-        System.IO.File.WriteAllLines(System.IO.Path.Combine(ardi, "en", "translation.txt"), new[] { ":Welcome", "Hello", "Press Next to begin.", "", ":Move", "Move", "Press W." });
-        System.IO.File.WriteAllBytes(System.IO.Path.Combine(ardi, "en", "Welcome.wav"), new byte[64]);
-        Translation texts = new GameObject("Translation").AddComponent<Translation>();
-        texts.URLBase = "file://" + ardi;
-        Assert.True(EngineLoop.RunUntil(() => texts.LoadingComplete, 20000));     // files come in on a worker thread
+        Scenario tut = GameObject.Find("Tutorial").GetComponent<Scenario>();   // the scene's tutorial and its captions
+        Assert.True(EngineLoop.RunUntil(() => tut.TranslationManager.LoadingComplete, 20000));     // files come in on a worker thread
 
-        GameObject host = new GameObject("Tutorial");
-        Scenario tut = host.AddComponent<Scenario>();
-        tut.enabled = false;
-        tut.IndicatorPrefab = new GameObject("Indicator");
-        tut.IndicatorPrefab.AddComponent<Canvas>();
-        tut.HighlightMaterial = new Material(Shader.Find("Standard"));
-        tut.Audio = host.AddComponent<AudioSource>();
-        tut.CaptionTitle = new GameObject("Title").AddComponent<Text>();
-        tut.TranslationManager = texts;
-        tut.KeyCheck = host.AddComponent<KeyPressCheck>();
-        tut.KeyCheck.enabled = false;
-        tut.RotCheck = host.AddComponent<RotateCheck>();
-        tut.RotCheck.enabled = false;
+        tut.Steps.Clear();   // this tutorial's steps
         tut.Steps.Add(new Scenario.Step { StepName = "Welcome", Style = Scenario.Step.StepType.description, Action = "NextPressed" });
         tut.Steps.Add(new Scenario.Step { StepName = "Move", Style = Scenario.Step.StepType.KeyPress, Action = "Moved", WaitForKey = new System.Collections.Generic.List<KeyCode> { KeyCode.W } });
         tut.Steps.Add(new Scenario.Step { StepName = "Look", Style = Scenario.Step.StepType.Rotation, Action = "Looked", value = 30 });
         tut.Steps.Add(new Scenario.Step { StepName = "Find", Style = Scenario.Step.StepType.interaction, Action = "Spotted", Target = pump });
         tut.Steps.Add(new Scenario.Step { StepName = "End", Style = Scenario.Step.StepType.EndOfTutorial });
-        BeginTutorial begin = new GameObject("Begin").AddComponent<BeginTutorial>();
-        begin.Tut = tut;
-        begin.Begin();
+        GameObject.Find("Begin Tutorial").GetComponent<Button>().onClick.Invoke();
         Assert.True(EngineLoop.RunUntil(() => tut.Audio.clip != null && ui.Caption.text != "", 20000));
         Assert.Equal("Welcome.wav", tut.Audio.clip.name);
         Assert.Equal("Press Next to begin.", ui.Caption.text);

@@ -55,20 +55,9 @@ public partial class A9UITests {
 
     [Fact]
     public void TranslationReadsCaptionsOfTheUsersLanguageWithVoiceOverAndFallsBackToTheDefault() {
-        Engine.Fresh(0.1f);
-        string ardi = Path.Combine(Application.streamingAssetsPath, "ARDI");
-        Directory.CreateDirectory(Path.Combine(ardi, "de"));
-        Directory.CreateDirectory(Path.Combine(ardi, "en"));
-        string nl = System.Environment.NewLine;
-        File.WriteAllText(Path.Combine(ardi, "de", "translation.txt"), ":Step1" + nl + "Ventil schliessen" + nl + "Drehen Sie das Ventil zu." + nl + nl + ":Step2" + nl + "Pumpe starten" + nl + "Druecken Sie Start." + nl);
-        File.WriteAllText(Path.Combine(ardi, "en", "translation.txt"), ":Step1" + nl + "Close the valve" + nl + "Turn the valve shut." + nl);
-        File.WriteAllBytes(Path.Combine(ardi, "de", "Step1.wav"), new byte[64]);
         CultureInfo old = Thread.CurrentThread.CurrentCulture;
         try {
-            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
-            var t = new GameObject("Translation").AddComponent<Translation>();
-            t.URLBase = "file://" + ardi + "/";
-            Assert.True(EngineLoop.RunUntil(() => t.LoadingComplete));
+            Translation t = SceneTranslation("de-DE");
             Assert.Equal("Pumpe starten", t.Get("Step2").Title);
             Assert.Equal("Drehen Sie das Ventil zu.", t.Get("Step1").Description);
             Translation.ClipLoad withVoice = t.Get("Step1").GetAudioClip(), silent = t.Get("Step2").GetAudioClip();
@@ -77,16 +66,31 @@ public partial class A9UITests {
             Assert.Equal("Step1.wav", withVoice.Clip.name);
             Assert.Equal(Translation.ClipLoad.ClipState.failed, silent.State);
 
-            Thread.CurrentThread.CurrentCulture = new CultureInfo("fr-FR");
-            var f = new GameObject("Translation FR").AddComponent<Translation>();
-            f.URLBase = "file://" + ardi;
-            Assert.True(EngineLoop.RunUntil(() => f.LoadingComplete));
+            Translation f = SceneTranslation("fr-FR");
             Assert.Equal("en", f.CountryCode);
             Assert.Equal("Close the valve", f.Get("Step1").Title);
             Assert.Null(f.Get("Step2"));
         } finally {
             Thread.CurrentThread.CurrentCulture = old;
         }
+    }
+
+    /// <summary>The scene's tutorial captions (Translation), loaded for a user of the culture from StreamingAssets/ARDI:
+    /// German with a voice-over for its first step, and English, the default.</summary>
+    static Translation SceneTranslation(string culture) {
+        Engine.Fresh(0.1f);
+        string ardi = Path.Combine(Application.streamingAssetsPath, "ARDI");
+        Directory.CreateDirectory(Path.Combine(ardi, "de"));
+        Directory.CreateDirectory(Path.Combine(ardi, "en"));
+        string nl = System.Environment.NewLine;
+        File.WriteAllText(Path.Combine(ardi, "de", "translation.txt"), ":Step1" + nl + "Ventil schliessen" + nl + "Drehen Sie das Ventil zu." + nl + nl + ":Step2" + nl + "Pumpe starten" + nl + "Druecken Sie Start." + nl);
+        File.WriteAllText(Path.Combine(ardi, "en", "translation.txt"), ":Step1" + nl + "Close the valve" + nl + "Turn the valve shut." + nl);
+        File.WriteAllBytes(Path.Combine(ardi, "de", "Step1.wav"), new byte[64]);
+        Thread.CurrentThread.CurrentCulture = new CultureInfo(culture);
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        Translation t = GameObject.Find("Tutorial").GetComponent<Scenario>().TranslationManager;
+        Assert.True(EngineLoop.RunUntil(() => t.LoadingComplete));
+        return t;
     }
 
     static T Child<T>(GameObject parent, string name) where T : Component {
