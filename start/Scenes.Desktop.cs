@@ -1,6 +1,6 @@
 // The desktop parts of "Virtual Environment" that the code reaches by the fields and statics they hold: the variable
 // smoother that the setsmooth step feeds, the floor map viewer with its button, the behaviour/binding panel, the text
-// entry popup, Tab across the editor's fields, the tutorial with its translated captions, and the MVX playback of a batch file the user names (--mvx). And the
+// entry popup, Tab across the editor's fields and down the navigator's server form, the tutorial with its translated captions, and the MVX playback of a batch file the user names (--mvx). And the
 // variants of the scene that hold the legacy IMGUI parts in place of the parts they would fight for the same input:
 // the walk-through (the main camera walks, with the side menu), the map bars, the top bar and the second layout editor.
 using UnityEngine;
@@ -102,6 +102,17 @@ public static partial class Scenes {
         editor.EditInterface.AddComponent<TabAcross>();
         foreach (GameObject panel in new[] { editor.EditorPanelTranslate, editor.EditorPanelScale, editor.EditorPanelRotate })
             for (int i = 0; i < 3; i++) panel.transform.GetChild(i).GetComponent<RectTransform>().anchoredPosition = new Vector2(i * 80, 0);
+    }
+
+    /// <summary>Tab steps to the field below on a form (TabToNextField), its fields one under the other.</summary>
+    static void FormTabbing(GameObject form) {
+        InputField[] fields = form.GetComponentsInChildren<InputField>(true);
+        for (int i = 0; i < fields.Length; i++) {
+            RectTransform field = fields[i].GetComponent<RectTransform>();
+            field.sizeDelta = new Vector2(200, 30);
+            field.anchoredPosition = new Vector2(0, -40 * i);
+        }
+        form.AddComponent<TabToNextField>();
     }
 
     /// <summary>The tutorial (Scenario, off until its Begin button's BeginTutorial starts it) with its steps' captions and

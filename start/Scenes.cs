@@ -143,9 +143,10 @@ public static partial class Scenes {
         RectTransform pages = canvas.AddComponent<RectTransform>();
         ServerBrowser servers = ServerList(pages, server);
         ServerCreator creator = UiPart<ServerCreator>("Add Server", pages, false);
-        creator.URL = UiPart<Text>("Address", creator.transform);
-        creator.Username = UiPart<Text>("User", creator.transform);
+        creator.URL = UiPart<InputField>("Address", creator.transform).textComponent;   // the texts of the page's fields
+        creator.Username = UiPart<InputField>("User", creator.transform).textComponent;
         creator.Password = UiPart<InputField>("Password", creator.transform);
+        FormTabbing(creator.gameObject);
         servers.AddServerUI = creator.gameObject;
         SiteBrowser sites = UiPart<SiteBrowser>("Site List", pages, false);
         sites.ServerButton = ListRow<UISiteButton>(sites.transform, out sites.ServerList);

@@ -1,4 +1,5 @@
 // Area A9: the desktop helpers as the scene holds them.
+using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -15,6 +16,24 @@ public partial class A9UITests {
         EngineLoop.Step();
         EventSystem.current.SetSelectedGameObject(editor.TranslatePanelX.gameObject);
         foreach (GameObject next in new[] { editor.TranslatePanelY.gameObject, editor.TranslatePanelZ.gameObject }) {
+            Input.SetKey(KeyCode.Tab, true);
+            EngineLoop.Step();
+            Input.SetKey(KeyCode.Tab, false);
+            EngineLoop.Step();
+            Assert.Same(next, EventSystem.current.currentSelectedGameObject);
+        }
+    }
+
+    // A9.19: on the navigator's server form Tab moves the focus to the field below (TabToNextField): address, user, password.
+    [Fact]
+    public void TabStepsDownTheServerForm() {
+        Engine.Fresh(0.1f);
+        EngineLoop.LoadSceneNow(Scenes.ServerChoice);
+        ServerCreator form = Object.FindObjectsOfType<RectTransform>().Select(t => t.Find("Add Server")).First(t => t != null).GetComponent<ServerCreator>();
+        form.gameObject.SetActive(true);   // as the server list's add button opens it
+        EngineLoop.Step();
+        EventSystem.current.SetSelectedGameObject(form.URL.transform.parent.gameObject);
+        foreach (GameObject next in new[] { form.Username.transform.parent.gameObject, form.Password.gameObject }) {
             Input.SetKey(KeyCode.Tab, true);
             EngineLoop.Step();
             Input.SetKey(KeyCode.Tab, false);

@@ -742,9 +742,9 @@ public partial class A9UITests {
 
     // A9.19: helpers as the UI joins them: the legacy popup wraps an asset's long description at word ends to a quarter of
     // the screen (TextSplitter); a documents interaction lists its documents, then opens the chosen one (Documentation,
-    // through the pickers' Interactor); Tab moves a form's focus to the field below (TabToNextField).
+    // through the pickers' Interactor).
     [Fact]
-    public void HelpersWrapPopupTextListDocumentsAndTabToTheNextField() {
+    public void HelpersWrapPopupTextAndListDocuments() {
         Engine.Fresh(0.1f);
         EngineLoop.LoadSceneNow(Scenes.WalkThrough);
         GameObject pump = GameObject.CreatePrimitive(PrimitiveType.Cube);
@@ -772,17 +772,6 @@ public partial class A9UITests {
             interactor.Interact("Documents");
             Assert.Contains("OpenURL: http://127.0.0.1/drawing.pdf", log.Lines);
         }
-
-        var form = new GameObject("Form", typeof(RectTransform));
-        InputField user = Child<InputField>(form, "User"), password = Child<InputField>(form, "Password");
-        password.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, -150);   // below the user field (100 high)
-        form.AddComponent<TabToNextField>();
-        EngineLoop.Step();
-        EventSystem.current.SetSelectedGameObject(user.gameObject);
-        Input.SetKey(KeyCode.Tab, true);
-        EngineLoop.Step();
-        Input.SetKey(KeyCode.Tab, false);
-        Assert.Same(password.gameObject, EventSystem.current.currentSelectedGameObject);
     }
 
     // A9.19: a script's image panel: addimage shows the image in a panel cloned from the scene's draggable panel, sized as
