@@ -28,6 +28,7 @@ public static partial class Scenes {
         EngineLoop.RegisterScene(TopBar, BuildTopBar);
         EngineLoop.RegisterScene(DragLook, BuildDragLook);
         EngineLoop.RegisterScene(ScriptEditor, BuildScriptEditor);
+        EngineLoop.RegisterScene(LayoutEditor, BuildLayoutEditor);
     }
 
     /// <summary>A property row template of the tweaker's adjustment list: titles, the value control, and the bind buttons.</summary>
@@ -146,9 +147,10 @@ public static partial class Scenes {
         RectTransform pages = canvas.AddComponent<RectTransform>();
         ServerBrowser servers = ServerList(pages, server);
         ServerCreator creator = UiPart<ServerCreator>("Add Server", pages, false);
-        creator.URL = UiPart<Text>("Address", creator.transform);
-        creator.Username = UiPart<Text>("User", creator.transform);
+        creator.URL = UiPart<InputField>("Address", creator.transform).textComponent;   // the texts of the page's fields
+        creator.Username = UiPart<InputField>("User", creator.transform).textComponent;
         creator.Password = UiPart<InputField>("Password", creator.transform);
+        FormTabbing(creator.gameObject);
         servers.AddServerUI = creator.gameObject;
         SiteBrowser sites = UiPart<SiteBrowser>("Site List", pages, false);
         sites.ServerButton = ListRow<UISiteButton>(sites.transform, out sites.ServerList);
@@ -499,6 +501,7 @@ public static partial class Scenes {
         MvxPlayback(core);
         TextEntryPopup(overlay, views, collab);
         EditorTabbing(camera);
+        Tutorial(overlay);
 
         core.SetActive(true);
         camera.SetActive(true);
