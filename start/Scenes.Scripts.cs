@@ -97,4 +97,85 @@ public static partial class Scenes {
         call.Target = toggled;
         call.Method = "Toggle";
     }
+
+    /// <summary>The environment scene with a training plant of its own (a valve and a pump) and its training parts: the
+    /// guided tutorial and its Begin button, the start-up objectives checklist and an activity point on the valve.</summary>
+    public const string Training = "Training";
+
+    public static void BuildTraining() {
+        BuildVirtualEnvironment();
+        GameObject core = GameObject.Find("DataCore"), camera = GameObject.Find("Main Camera");
+        GameObject plant = Prepare("Plant");
+        GameObject valve = PlantPart("Valve 1", PrimitiveType.Cube, plant, new Vector3(30, 0, 0), "Open");
+        GameObject pump = PlantPart("Pump 1", PrimitiveType.Cube, plant, new Vector3(-10, 0, 20), "Run");
+        core.GetComponent<InteractionSystem>().BaseObject = plant;
+
+        // The start-up checklist: open the valve, then start the pump; the next target is highlighted.
+        Objective checklist = Prepare("Objectives").AddComponent<Objective>();
+        checklist.Heading = "Start up";
+        checklist.Skin = new GUISkin();
+        checklist.DefaultShader = Shader.Find("Highlight");
+        checklist.Objectives = new[] {
+            new ObjectiveElement { Name = "Open the valve", ConditionProperty = "Valve 1.Open", ConditionValue = "1", Target = valve, Sequence = 1 },
+            new ObjectiveElement { Name = "Start the pump", ConditionProperty = "Pump 1.Run", ConditionValue = "1", Target = pump, Sequence = 2 } };
+        // The activity tour: opening the valve takes the camera there (ActivityDisplay on the camera) with a caption.
+        ActivityPoint opened = valve.AddComponent<ActivityPoint>();
+        opened.PropName = "Open";
+        opened.Trigger = ActivityPoint.ActionTrigger.EqualToN;
+        opened.N = 1;
+        opened.Text = "Valve 1 opened";
+        opened.Offset = new Vector3(0, 2, -6);
+
+        // The guided tutorial: its texts (and voice-overs, when present) per step name come from ARDI/{language}/ beside
+        // the Resources files; the captions are the script panel's (ScriptSystemNewUI on DataCore).
+        GameObject tutorial = Prepare("Tutorial");
+        Translation texts = tutorial.AddComponent<Translation>();
+        texts.URLBase = "file://" + System.IO.Path.Combine(Resources.Folder, "ARDI");
+        Scenario tut = tutorial.AddComponent<Scenario>();
+        tut.enabled = false;   // until Begin
+        tut.TranslationManager = texts;
+        tut.IndicatorPrefab = Prepare("Tutorial Indicator");
+        tut.IndicatorPrefab.AddComponent<Canvas>();
+        tut.HighlightMaterial = new Material(Shader.Find("Standard"));
+        tut.Audio = tutorial.AddComponent<AudioSource>();
+        tut.KeyCheck = tutorial.AddComponent<KeyPressCheck>();
+        tut.KeyCheck.enabled = false;
+        tut.RotCheck = tutorial.AddComponent<RotateCheck>();
+        tut.RotCheck.enabled = false;
+        tut.Steps.Add(new Scenario.Step { StepName = "Welcome", Style = Scenario.Step.StepType.description, Action = "NextPressed" });
+        tut.Steps.Add(new Scenario.Step { StepName = "Move", Style = Scenario.Step.StepType.KeyPress, Action = "Moved", WaitForKey = new System.Collections.Generic.List<KeyCode> { KeyCode.W } });
+        tut.Steps.Add(new Scenario.Step { StepName = "Look", Style = Scenario.Step.StepType.Rotation, Action = "Looked", value = 30 });
+        // The "Find" step switches on the valve's sight check: looking at the valve completes the step.
+        GameObject sight = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        sight.name = "Valve 1 Sight";
+        sight.SetActive(false);
+        sight.transform.SetParent(valve.transform, false);
+        CheckRaycast spotted = sight.AddComponent<CheckRaycast>();
+        spotted.ActionComplete = "Spotted";
+        spotted.Origin = camera;
+        tut.Steps.Add(new Scenario.Step { StepName = "Find", Style = Scenario.Step.StepType.interaction, Action = "Spotted", Target = valve, activatedObject = sight, deactivateOnComplete = true });
+        tut.Steps.Add(new Scenario.Step { StepName = "End", Style = Scenario.Step.StepType.EndOfTutorial });
+        GameObject canvas = Prepare("Training Canvas");
+        canvas.AddComponent<Canvas>();
+        tut.CaptionTitle = UiPart<Text>("Tutorial Title", canvas.AddComponent<RectTransform>());
+        BeginTutorial begin = UiPart<BeginTutorial>("Begin Tutorial", canvas.transform);
+        begin.Tut = tut;
+        begin.gameObject.AddComponent<Button>().onClick.AddListener(begin.Begin);
+        plant.SetActive(true);
+        checklist.gameObject.SetActive(true);
+        tutorial.SetActive(true);
+        canvas.SetActive(true);
+    }
+
+    /// <summary>A part of the training plant with a 0/1 property.</summary>
+    static GameObject PlantPart(string name, PrimitiveType shape, GameObject plant, Vector3 at, string property) {
+        GameObject part = GameObject.CreatePrimitive(shape);
+        part.name = name;
+        part.transform.SetParent(plant.transform, false);
+        part.transform.localPosition = at;
+        SharedVariable value = part.AddComponent<SharedVariable>();
+        value.Name = property;
+        value.Value = "0";
+        return part;
+    }
 }

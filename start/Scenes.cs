@@ -24,6 +24,7 @@ public static partial class Scenes {
         EngineLoop.RegisterScene(ModelPreview, BuildModelPreview);
         EngineLoop.RegisterScene(OverlayDemo, BuildOverlayDemo);
         EngineLoop.RegisterScene(ScriptEditor, BuildScriptEditor);
+        EngineLoop.RegisterScene(Training, BuildTraining);
     }
 
     /// <summary>A property row template of the tweaker's adjustment list: titles, the value control, and the bind buttons.</summary>

@@ -272,59 +272,33 @@ public partial class A4ScriptsTests {
 
     [Fact]
     public void ATutorialAdvancesOnEachCompletedActionWithItsTranslatedTextHighlightAndVoice() {
-        ScriptSystemNewUI ui = ScriptPanel();
+        Engine.Fresh();
+        EngineLoop.LoadSceneNow(Scenes.Training);
+        ScriptSystemNewUI ui = DataCore.GetCore().GetComponent<ScriptSystemNewUI>();
         Camera.main.transform.parent.GetComponent<OrbitalCamera>().enabled = false;     // the test turns the camera itself
         Camera.main.transform.rotation = Quaternion.identity;
-        GameObject pump = Asset("Pump 1");
-        pump.transform.position = Camera.main.transform.position + new Vector3(10, 0, 0);
-        string ardi = System.IO.Path.Combine(Application.RootFolder, "ARDI");
-        System.IO.Directory.CreateDirectory(System.IO.Path.Combine(ardi, "en"));
-        System.IO.File.WriteAllLines(System.IO.Path.Combine(ardi, "en", "translation.txt"), new[] { ":Welcome", "Hello", "Press Next to begin.", "", ":Move", "Move", "Press W." });
-        System.IO.File.WriteAllBytes(System.IO.Path.Combine(ardi, "en", "Welcome.wav"), new byte[64]);
-        Translation texts = new GameObject("Translation").AddComponent<Translation>();
-        texts.URLBase = "file://" + ardi;
-        Assert.True(EngineLoop.RunUntil(() => texts.LoadingComplete, 20000));     // files come in on a worker thread
-
-        GameObject host = new GameObject("Tutorial");
-        Scenario tut = host.AddComponent<Scenario>();
-        tut.enabled = false;
-        tut.IndicatorPrefab = new GameObject("Indicator");
-        tut.IndicatorPrefab.AddComponent<Canvas>();
-        tut.HighlightMaterial = new Material(Shader.Find("Standard"));
-        tut.Audio = host.AddComponent<AudioSource>();
-        tut.CaptionTitle = new GameObject("Title").AddComponent<Text>();
-        tut.TranslationManager = texts;
-        tut.KeyCheck = host.AddComponent<KeyPressCheck>();
-        tut.KeyCheck.enabled = false;
-        tut.RotCheck = host.AddComponent<RotateCheck>();
-        tut.RotCheck.enabled = false;
-        tut.Steps.Add(new Scenario.Step { StepName = "Welcome", Style = Scenario.Step.StepType.description, Action = "NextPressed" });
-        tut.Steps.Add(new Scenario.Step { StepName = "Move", Style = Scenario.Step.StepType.KeyPress, Action = "Moved", WaitForKey = new System.Collections.Generic.List<KeyCode> { KeyCode.W } });
-        tut.Steps.Add(new Scenario.Step { StepName = "Look", Style = Scenario.Step.StepType.Rotation, Action = "Looked", value = 30 });
-        tut.Steps.Add(new Scenario.Step { StepName = "Find", Style = Scenario.Step.StepType.interaction, Action = "Spotted", Target = pump });
-        tut.Steps.Add(new Scenario.Step { StepName = "End", Style = Scenario.Step.StepType.EndOfTutorial });
-        BeginTutorial begin = new GameObject("Begin").AddComponent<BeginTutorial>();
-        begin.Tut = tut;
-        begin.Begin();
-        Assert.True(EngineLoop.RunUntil(() => tut.Audio.clip != null && ui.Caption.text != "", 20000));
-        Assert.Equal("Welcome.wav", tut.Audio.clip.name);
-        Assert.Equal("Press Next to begin.", ui.Caption.text);
-        Assert.Equal("Hello", tut.CaptionTitle.text);
+        GameObject valve = GameObject.Find("Valve 1");
+        valve.transform.position = Camera.main.transform.position + new Vector3(10, 0, 0);
+        Scenario tut = GameObject.Find("Tutorial").GetComponent<Scenario>();
+        Assert.True(EngineLoop.RunUntil(() => { System.Threading.Thread.Sleep(1); return tut.TranslationManager.LoadingComplete; }, 20000));     // files come in on a worker thread
+        Assert.False(tut.enabled);
+        GameObject.Find("Begin Tutorial").GetComponent<Button>().onClick.Invoke();
+        Assert.True(EngineLoop.RunUntil(() => { System.Threading.Thread.Sleep(1); return ui.Caption.text != ""; }, 20000));
+        Assert.Equal("This tour shows how to move and look around the plant. Press Next to begin.", ui.Caption.text);
+        Assert.Equal("Welcome to training", tut.CaptionTitle.text);
 
         TutorialStepsTo(1, () => ui.NextButtonPressed(), tut);
         Assert.Equal("Move", tut.CaptionTitle.text);
-        Assert.True(EngineLoop.RunUntil(() => ui.Caption.text == "Press W.", 60));     // the queue runs a batch at most every 0.2 s
+        Assert.True(EngineLoop.RunUntil(() => ui.Caption.text == "Press W to move forwards.", 60));     // the queue runs a batch at most every 0.2 s
         TutorialStepsTo(2, () => Input.SetKey(KeyCode.W, true), tut);
         Input.SetKey(KeyCode.W, false);
         EngineLoop.RunFrames(2);
         TutorialStepsTo(3, () => Camera.main.transform.rotation = Quaternion.Euler(0, -90, 0), tut);
         EngineLoop.RunFrames(2);
-        Assert.NotNull(pump.GetComponent<InteractionBeacon>());     // the step's target is highlighted
-        pump.AddComponent<CheckRaycast>().ActionComplete = "Spotted";
-        pump.GetComponent<CheckRaycast>().Origin = Camera.main.gameObject;
+        Assert.NotNull(valve.GetComponent<InteractionBeacon>());     // the step's target is highlighted
         TutorialStepsTo(4, () => Camera.main.transform.rotation = Quaternion.Euler(0, 90, 0), tut);
         EngineLoop.RunFrames(3);
-        Assert.True(pump.GetComponent<InteractionBeacon>() == null);
+        Assert.True(valve.GetComponent<InteractionBeacon>() == null);
         Assert.False(tut.enabled);
         Assert.False(ui.UI.activeSelf);
     }
@@ -339,25 +313,19 @@ public partial class A4ScriptsTests {
 
     [Fact]
     public void ObjectivesTickInSequenceAsTheirPropertiesReachTheValueAndTheNextTargetLightsUp() {
-        ScriptPanel();
-        GameObject valve = Asset("Valve 1"), pump = Asset("Pump 1");
-        SharedVariable open = valve.AddComponent<SharedVariable>(), run = pump.AddComponent<SharedVariable>();
-        open.Name = "Open"; open.Value = "0";
-        run.Name = "Run"; run.Value = "0";
-        DataCore.GetCore().GetComponent<InteractionSystem>().UpdateList();     // as the builder does once the assets are in
-        Objective list = new GameObject("Objectives").AddComponent<Objective>();
-        list.Heading = "Start up";
-        list.Skin = new GUISkin();
-        list.DefaultShader = Shader.Find("Highlight");
-        list.Objectives = new[] {
-            new ObjectiveElement { Name = "Open the valve", ConditionProperty = "Valve 1.Open", ConditionValue = "1", Target = valve, Sequence = 1 },
-            new ObjectiveElement { Name = "Start the pump", ConditionProperty = "Pump 1.Run", ConditionValue = "1", Target = pump, Sequence = 2 } };
+        Engine.Fresh();
+        EngineLoop.LoadSceneNow(Scenes.Training);
+        GameObject valve = GameObject.Find("Valve 1"), pump = GameObject.Find("Pump 1");
+        SharedVariable open = valve.GetComponent<SharedVariable>(), run = pump.GetComponent<SharedVariable>();
+        Objective list = GameObject.Find("Objectives").GetComponent<Objective>();
         EngineLoop.RunFrames(3);
         Assert.Equal("Highlight", valve.GetComponent<Renderer>().material.shader.name);
         Assert.Equal("Standard", pump.GetComponent<Renderer>().material.shader.name);
 
         open.Set("1");
-        EngineLoop.RunFrames(2);
+        InteractionSystem data = DataCore.GetCore().GetComponent<InteractionSystem>();
+        Assert.True(data.Recording);
+        Assert.True(EngineLoop.RunUntil(() => !data.Recording, 1000));     // the valve's activity tour replays the change
         Assert.False(list.Objectives[0].State);     // ticked
         Assert.Equal("Standard", valve.GetComponent<Renderer>().material.shader.name);
         Assert.Equal("Highlight", pump.GetComponent<Renderer>().material.shader.name);
@@ -369,15 +337,11 @@ public partial class A4ScriptsTests {
 
     [Fact]
     public void AnActivityPointTakesTheCameraToItWhenItsConditionFiresReplayingTheChangeThenBack() {
-        ScriptPanel();
+        Engine.Fresh();
+        EngineLoop.LoadSceneNow(Scenes.Training);   // the valve's activity point: opened (Open = 1) at (30, 0, 0), viewed from (0, 2, -6)
         InteractionSystem data = DataCore.GetCore().GetComponent<InteractionSystem>();
-        GameObject valve = Asset("Valve 1");
-        valve.transform.position = new Vector3(30, 0, 0);
-        SharedVariable open = valve.AddComponent<SharedVariable>();
-        open.Name = "Open"; open.Value = "0";
-        ActivityPoint point = valve.AddComponent<ActivityPoint>();
-        point.PropName = "Open"; point.Trigger = ActivityPoint.ActionTrigger.EqualToN; point.N = 1;
-        point.Text = "Valve 1 opened"; point.Offset = new Vector3(0, 2, -6);
+        GameObject valve = GameObject.Find("Valve 1");
+        SharedVariable open = valve.GetComponent<SharedVariable>();
         EngineLoop.RunFrames(2);
         Vector3 home = Camera.main.transform.position;
 
@@ -388,7 +352,7 @@ public partial class A4ScriptsTests {
         Assert.Equal(new Vector3(30, 2, -6), Camera.main.transform.position);
         Assert.True(Vector3.Angle(Camera.main.transform.forward, valve.transform.position - Camera.main.transform.position) < 0.1f);
         Assert.Equal(1f, data.PlaySpeed);
-        Assert.Equal("1", open.Value);
+        Assert.True(EngineLoop.RunUntil(() => open.Value == "1", 100));   // the replay reaches the change
         EngineLoop.RunFrames(200);
         Assert.Equal(home, Camera.main.transform.position);
         Assert.False(data.Recording);

@@ -194,6 +194,7 @@ public class Objective : MonoBehaviour, ISharedPropertyUser{
                         }
                     }
                     OE.State = true;
+                    OE.PreviousState = false;   // hidden again: shown once its turn comes back
                 }
             }
         }
