@@ -161,6 +161,7 @@ public static partial class Scenes {
         BeginTutorial begin = UiPart<BeginTutorial>("Begin Tutorial", canvas.transform);
         begin.Tut = tut;
         begin.gameObject.AddComponent<Button>().onClick.AddListener(begin.Begin);
+        TrixAssistant(camera);
         plant.SetActive(true);
         checklist.gameObject.SetActive(true);
         tutorial.SetActive(true);
@@ -177,5 +178,72 @@ public static partial class Scenes {
         value.Name = property;
         value.Value = "0";
         return part;
+    }
+
+    /// <summary>The Trix assistant drone (TrixBehaviour.Instance, which script steps ask to point at an object), on in
+    /// this desktop training scene too (ForceEnabled; elsewhere only in VR): its body (child 0: animator, engine sound) with
+    /// a blinking eye and two elbows (DynamicPoint turns the pointing arm) each holding a laser tool, its speech, and the
+    /// text it says on a projection plane.</summary>
+    static void TrixAssistant(GameObject camera) {
+        GameObject drone = Prepare("Trix");
+        drone.transform.position = new Vector3(0, 8, -10);
+        GameObject body = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+        body.name = "Body";
+        body.transform.SetParent(drone.transform, false);
+        body.AddComponent<Animator>();
+        body.AddComponent<AudioSource>();
+        GameObject eye = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+        eye.name = "Eye";
+        eye.transform.SetParent(body.transform, false);
+        eye.transform.localPosition = new Vector3(0, 0.2f, 0.45f);
+        eye.transform.localScale = Vector3.one * 0.2f;
+        eye.AddComponent<EyeMovement>();
+        TrixBehaviour trix = drone.AddComponent<TrixBehaviour>();
+        trix.ForceEnabled = true;
+        trix.MainCamera = camera;
+        trix.Speech = drone.AddComponent<AudioSource>();
+        trix.TextProjectionPlane = GameObject.CreatePrimitive(PrimitiveType.Quad);
+        trix.TextProjectionPlane.name = "Text Projection Plane";
+        trix.TextProjectionPlane.transform.SetParent(drone.transform, false);
+        trix.TextBackground = new GameObject("Text Background");
+        trix.TextBackground.transform.SetParent(drone.transform, false);
+        trix.Text = new GameObject("Text");
+        trix.Text.transform.SetParent(drone.transform, false);
+        trix.Text.AddComponent<TextMesh>();
+        if (trix.Text.GetComponent<MeshRenderer>() == null) trix.Text.AddComponent<MeshRenderer>();
+        trix.Text.AddComponent<WrapTextMesh>();
+        DynamicPoint arms = drone.AddComponent<DynamicPoint>();
+        arms.TrixBot = trix;
+        arms.LeftElbow = TrixArm("Left Elbow", "LLaser", body, trix, arms, -0.5f);
+        arms.RightElbow = TrixArm("Right Elbow", "RLaser", body, trix, arms, 0.5f);
+        drone.SetActive(true);
+    }
+
+    /// <summary>An elbow holding a laser tool: the gun (its first child, shown when fitted), the emitter, the beam and its point.</summary>
+    static GameObject TrixArm(string name, string tool, GameObject body, TrixBehaviour trix, DynamicPoint arms, float side) {
+        GameObject elbow = new GameObject(name);
+        elbow.transform.SetParent(body.transform, false);
+        elbow.transform.localPosition = new Vector3(side, 0, 0);
+        GameObject holder = new GameObject(tool);
+        holder.transform.SetParent(elbow.transform, false);
+        LaserTool laser = holder.AddComponent<LaserTool>();
+        laser.Name = tool;
+        laser.TrixBot = trix;
+        laser.DP = arms;
+        GameObject gun = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        gun.name = "Laser Gun";
+        gun.transform.SetParent(holder.transform, false);
+        gun.SetActive(false);
+        laser.LaserEmitter = new GameObject("Laser Emitter");
+        laser.LaserEmitter.transform.SetParent(holder.transform, false);
+        laser.LaserBeam = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
+        laser.LaserBeam.name = "Laser Beam";
+        laser.LaserBeam.transform.SetParent(laser.LaserEmitter.transform, false);
+        laser.LaserBeam.SetActive(false);
+        laser.LaserPoint = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+        laser.LaserPoint.name = "Laser Point";
+        laser.LaserPoint.transform.SetParent(holder.transform, false);
+        laser.LaserPoint.SetActive(false);
+        return elbow;
     }
 }

@@ -225,24 +225,12 @@ public partial class A4ScriptsTests {
 
     [Fact]
     public void TrixFliesToAPointAndSaysWrappedText() {
-        ScriptPanel();
-        GameObject drone = new GameObject("Trix");
-        drone.SetActive(false);
-        GameObject body = GameObject.CreatePrimitive(PrimitiveType.Sphere);
-        body.transform.SetParent(drone.transform);
-        body.AddComponent<Animator>();
-        body.AddComponent<AudioSource>();
-        TrixBehaviour trix = drone.AddComponent<TrixBehaviour>();
-        trix.ForceEnabled = true;
-        trix.Speech = drone.AddComponent<AudioSource>();
-        trix.TextBackground = new GameObject("TextBackground");
-        trix.Text = new GameObject("Text");
-        trix.Text.AddComponent<TextMesh>();
-        trix.Text.AddComponent<MeshRenderer>();
-        trix.Text.AddComponent<WrapTextMesh>();
-        trix.TextProjectionPlane = new GameObject("Plane");
-        trix.TextProjectionPlane.transform.SetParent(drone.transform);
-        drone.SetActive(true);
+        Engine.Fresh();
+        EngineLoop.LoadSceneNow(Scenes.Training);   // the training scene's assistant, on without VR
+        EngineLoop.RunFrames(1);
+        TrixBehaviour trix = TrixBehaviour.Instance;
+        GameObject drone = GameObject.Find("Trix");
+        Assert.Same(drone.GetComponent<TrixBehaviour>(), trix);
         trix.Say("Hello operator, this pump needs a check before the next shift", null);
         trix.FlyTo(new Vector3(0, 2, 10));
         EngineLoop.RunFrames(2);
@@ -250,6 +238,17 @@ public partial class A4ScriptsTests {
         Assert.Equal("Hello operator, this pump\nneeds a check before the next\nshift", said);
         EngineLoop.RunFrames(600);
         Assert.Equal(new Vector3(0, 2, 10), drone.transform.position);
+
+        // Pointing the laser at the valve fits a laser on the nearer arm and points that arm at the valve (the beam waits
+        // for the arm's animation, which the engine stand-in does not play).
+        GameObject valve = GameObject.Find("Valve 1");
+        trix.PointLaserAt(valve);
+        System.Func<LaserTool> fitted = () => System.Array.Find(drone.GetComponentsInChildren<LaserTool>(), l => l.transform.GetChild(0).gameObject.activeSelf);
+        Assert.True(EngineLoop.RunUntil(() => fitted() != null, 600));
+        DynamicPoint arms = drone.GetComponent<DynamicPoint>();
+        Assert.True(arms.IsPointing);
+        Assert.Same(valve, arms.Target);
+        Assert.Equal(fitted().Name == "LLaser" ? DynamicPoint.Arm.Left : DynamicPoint.Arm.Right, arms.PointingArm);
     }
 
     [Fact]
