@@ -55,4 +55,14 @@ public static partial class Scenes {
         modes.AOERenderer = engine;
         host.SetActive(true);
     }
+
+    /// <summary>The movement trail that a position-bound asset (PositionBindingCombined) shows of its compared positions:
+    /// a MovementTracking3D that draws its recorded points as a tube in the trail material (scene art).</summary>
+    public static void MovementTrailPrefab() {
+        Resources.RegisterPrefab("Prefabs/Trail", () => {
+            var trail = new GameObject("Trail");
+            trail.AddComponent<MovementTracking3D>().TrailMaterial = new Material(Shader.Find("Standard"));
+            return trail;
+        });
+    }
 }

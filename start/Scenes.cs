@@ -263,6 +263,7 @@ public static partial class Scenes {
         Resources.RegisterAsset("Ixvolix/SGVS/SGVSValue", new Material(Shader.Find("Ixvolix/SGVSValue")) { name = "SGVSValue" });
         StatusDisplayPrefab();   // the icon row an asset's StatusIndicator behaviour places over it
         AreaOfEffectRenderer(modes);
+        MovementTrailPrefab();   // the trail a position-bound asset draws of its compared positions
 
         camera.AddComponent<VEMouseUI>();
         camera.AddComponent<DisplayModeSwitch>();   // key T toggles the "Thermal" display mode
