@@ -262,7 +262,7 @@ public static partial class Scenes {
         Resources.RegisterAsset("Ixvolix/SGVS/SGVSNormal", new Material(Shader.Find("Ixvolix/SGVSNormal")) { name = "SGVSNormal" });
         Resources.RegisterAsset("Ixvolix/SGVS/SGVSValue", new Material(Shader.Find("Ixvolix/SGVSValue")) { name = "SGVSValue" });
         StatusDisplayPrefab();   // the icon row an asset's StatusIndicator behaviour places over it
-        AreaOfEffectRenderer(modes);
+        AreaOfEffectRenderer(modes);   // the display modes' area-of-effect renderer (AOERenderer)
         MovementTrailPrefab();   // the trail a position-bound asset draws of its compared positions
 
         camera.AddComponent<VEMouseUI>();
