@@ -29,6 +29,7 @@ public static partial class Scenes {
         EngineLoop.RegisterScene(DragLook, BuildDragLook);
         EngineLoop.RegisterScene(ScriptEditor, BuildScriptEditor);
         EngineLoop.RegisterScene(LayoutEditor, BuildLayoutEditor);
+        EngineLoop.RegisterScene(Training, BuildTraining);
     }
 
     /// <summary>A property row template of the tweaker's adjustment list: titles, the value control, and the bind buttons.</summary>
@@ -269,7 +270,8 @@ public static partial class Scenes {
         Resources.RegisterAsset("Ixvolix/SGVS/SGVSNormal", new Material(Shader.Find("Ixvolix/SGVSNormal")) { name = "SGVSNormal" });
         Resources.RegisterAsset("Ixvolix/SGVS/SGVSValue", new Material(Shader.Find("Ixvolix/SGVSValue")) { name = "SGVSValue" });
         StatusDisplayPrefab();   // the icon row an asset's StatusIndicator behaviour places over it
-        AreaOfEffectRenderer(modes);
+        AreaOfEffectRenderer(modes);   // the display modes' area-of-effect renderer (AOERenderer)
+        MovementTrailPrefab();   // the trail a position-bound asset draws of its compared positions
 
         camera.AddComponent<VEMouseUI>();
         camera.AddComponent<DisplayModeSwitch>();   // key T toggles the "Thermal" display mode

@@ -223,24 +223,12 @@ public partial class A4ScriptsTests {
 
     [Fact]
     public void TrixFliesToAPointAndSaysWrappedText() {
-        ScriptPanel();
-        GameObject drone = new GameObject("Trix");
-        drone.SetActive(false);
-        GameObject body = GameObject.CreatePrimitive(PrimitiveType.Sphere);
-        body.transform.SetParent(drone.transform);
-        body.AddComponent<Animator>();
-        body.AddComponent<AudioSource>();
-        TrixBehaviour trix = drone.AddComponent<TrixBehaviour>();
-        trix.ForceEnabled = true;
-        trix.Speech = drone.AddComponent<AudioSource>();
-        trix.TextBackground = new GameObject("TextBackground");
-        trix.Text = new GameObject("Text");
-        trix.Text.AddComponent<TextMesh>();
-        trix.Text.AddComponent<MeshRenderer>();
-        trix.Text.AddComponent<WrapTextMesh>();
-        trix.TextProjectionPlane = new GameObject("Plane");
-        trix.TextProjectionPlane.transform.SetParent(drone.transform);
-        drone.SetActive(true);
+        Engine.Fresh();
+        EngineLoop.LoadSceneNow(Scenes.Training);   // the training scene's assistant, on without VR
+        EngineLoop.RunFrames(1);
+        TrixBehaviour trix = TrixBehaviour.Instance;
+        GameObject drone = GameObject.Find("Trix");
+        Assert.Same(drone.GetComponent<TrixBehaviour>(), trix);
         trix.Say("Hello operator, this pump needs a check before the next shift", null);
         trix.FlyTo(new Vector3(0, 2, 10));
         EngineLoop.RunFrames(2);
@@ -248,6 +236,17 @@ public partial class A4ScriptsTests {
         Assert.Equal("Hello operator, this pump\nneeds a check before the next\nshift", said);
         EngineLoop.RunFrames(600);
         Assert.Equal(new Vector3(0, 2, 10), drone.transform.position);
+
+        // Pointing the laser at the valve fits a laser on the nearer arm and points that arm at the valve (the beam waits
+        // for the arm's animation, which the engine stand-in does not play).
+        GameObject valve = GameObject.Find("Valve 1");
+        trix.PointLaserAt(valve);
+        System.Func<LaserTool> fitted = () => System.Array.Find(drone.GetComponentsInChildren<LaserTool>(), l => l.transform.GetChild(0).gameObject.activeSelf);
+        Assert.True(EngineLoop.RunUntil(() => fitted() != null, 600));
+        DynamicPoint arms = drone.GetComponent<DynamicPoint>();
+        Assert.True(arms.IsPointing);
+        Assert.Same(valve, arms.Target);
+        Assert.Equal(fitted().Name == "LLaser" ? DynamicPoint.Arm.Left : DynamicPoint.Arm.Right, arms.PointingArm);
     }
 
     [Fact]
@@ -297,18 +296,16 @@ public partial class A4ScriptsTests {
 
         TutorialStepsTo(1, () => ui.NextButtonPressed(), tut);
         Assert.Equal("Move", tut.CaptionTitle.text);
-        Assert.True(EngineLoop.RunUntil(() => ui.Caption.text == "Press W.", 60));     // the queue runs a batch at most every 0.2 s
+        Assert.True(EngineLoop.RunUntil(() => ui.Caption.text == "Press W to move forwards.", 60));     // the queue runs a batch at most every 0.2 s
         TutorialStepsTo(2, () => Input.SetKey(KeyCode.W, true), tut);
         Input.SetKey(KeyCode.W, false);
         EngineLoop.RunFrames(2);
         TutorialStepsTo(3, () => Camera.main.transform.rotation = Quaternion.Euler(0, -90, 0), tut);
         EngineLoop.RunFrames(2);
-        Assert.NotNull(pump.GetComponent<InteractionBeacon>());     // the step's target is highlighted
-        pump.AddComponent<CheckRaycast>().ActionComplete = "Spotted";
-        pump.GetComponent<CheckRaycast>().Origin = Camera.main.gameObject;
+        Assert.NotNull(valve.GetComponent<InteractionBeacon>());     // the step's target is highlighted
         TutorialStepsTo(4, () => Camera.main.transform.rotation = Quaternion.Euler(0, 90, 0), tut);
         EngineLoop.RunFrames(3);
-        Assert.True(pump.GetComponent<InteractionBeacon>() == null);
+        Assert.True(valve.GetComponent<InteractionBeacon>() == null);
         Assert.False(tut.enabled);
         Assert.False(ui.UI.activeSelf);
     }
@@ -323,25 +320,19 @@ public partial class A4ScriptsTests {
 
     [Fact]
     public void ObjectivesTickInSequenceAsTheirPropertiesReachTheValueAndTheNextTargetLightsUp() {
-        ScriptPanel();
-        GameObject valve = Asset("Valve 1"), pump = Asset("Pump 1");
-        SharedVariable open = valve.AddComponent<SharedVariable>(), run = pump.AddComponent<SharedVariable>();
-        open.Name = "Open"; open.Value = "0";
-        run.Name = "Run"; run.Value = "0";
-        DataCore.GetCore().GetComponent<InteractionSystem>().UpdateList();     // as the builder does once the assets are in
-        Objective list = new GameObject("Objectives").AddComponent<Objective>();
-        list.Heading = "Start up";
-        list.Skin = new GUISkin();
-        list.DefaultShader = Shader.Find("Highlight");
-        list.Objectives = new[] {
-            new ObjectiveElement { Name = "Open the valve", ConditionProperty = "Valve 1.Open", ConditionValue = "1", Target = valve, Sequence = 1 },
-            new ObjectiveElement { Name = "Start the pump", ConditionProperty = "Pump 1.Run", ConditionValue = "1", Target = pump, Sequence = 2 } };
+        Engine.Fresh();
+        EngineLoop.LoadSceneNow(Scenes.Training);
+        GameObject valve = GameObject.Find("Valve 1"), pump = GameObject.Find("Pump 1");
+        SharedVariable open = valve.GetComponent<SharedVariable>(), run = pump.GetComponent<SharedVariable>();
+        Objective list = GameObject.Find("Objectives").GetComponent<Objective>();
         EngineLoop.RunFrames(3);
         Assert.Equal("Highlight", valve.GetComponent<Renderer>().material.shader.name);
         Assert.Equal("Standard", pump.GetComponent<Renderer>().material.shader.name);
 
         open.Set("1");
-        EngineLoop.RunFrames(2);
+        InteractionSystem data = DataCore.GetCore().GetComponent<InteractionSystem>();
+        Assert.True(data.Recording);
+        Assert.True(EngineLoop.RunUntil(() => !data.Recording, 1000));     // the valve's activity tour replays the change
         Assert.False(list.Objectives[0].State);     // ticked
         Assert.Equal("Standard", valve.GetComponent<Renderer>().material.shader.name);
         Assert.Equal("Highlight", pump.GetComponent<Renderer>().material.shader.name);
@@ -353,15 +344,11 @@ public partial class A4ScriptsTests {
 
     [Fact]
     public void AnActivityPointTakesTheCameraToItWhenItsConditionFiresReplayingTheChangeThenBack() {
-        ScriptPanel();
+        Engine.Fresh();
+        EngineLoop.LoadSceneNow(Scenes.Training);   // the valve's activity point: opened (Open = 1) at (30, 0, 0), viewed from (0, 2, -6)
         InteractionSystem data = DataCore.GetCore().GetComponent<InteractionSystem>();
-        GameObject valve = Asset("Valve 1");
-        valve.transform.position = new Vector3(30, 0, 0);
-        SharedVariable open = valve.AddComponent<SharedVariable>();
-        open.Name = "Open"; open.Value = "0";
-        ActivityPoint point = valve.AddComponent<ActivityPoint>();
-        point.PropName = "Open"; point.Trigger = ActivityPoint.ActionTrigger.EqualToN; point.N = 1;
-        point.Text = "Valve 1 opened"; point.Offset = new Vector3(0, 2, -6);
+        GameObject valve = GameObject.Find("Valve 1");
+        SharedVariable open = valve.GetComponent<SharedVariable>();
         EngineLoop.RunFrames(2);
         Vector3 home = Camera.main.transform.position;
 
@@ -372,7 +359,7 @@ public partial class A4ScriptsTests {
         Assert.Equal(new Vector3(30, 2, -6), Camera.main.transform.position);
         Assert.True(Vector3.Angle(Camera.main.transform.forward, valve.transform.position - Camera.main.transform.position) < 0.1f);
         Assert.Equal(1f, data.PlaySpeed);
-        Assert.Equal("1", open.Value);
+        Assert.True(EngineLoop.RunUntil(() => open.Value == "1", 100));   // the replay reaches the change
         EngineLoop.RunFrames(200);
         Assert.Equal(home, Camera.main.transform.position);
         Assert.False(data.Recording);
