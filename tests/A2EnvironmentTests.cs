@@ -378,29 +378,20 @@ public partial class A2EnvironmentTests {
         finally { server.Stop(); }
     }
 
-    // A2.11: the environment-only build waits for ARCCCollaboration's server, then loads environment 1 and object 1 from
-    // the legacy PHP API, places the object in the environment and starts its placement. Host: the builder with the
-    // placement tool beside it (its editor cameras under a parent), and the collaboration link on DataCore (not scanning).
+    // A2.11: the environment-only build (its scene: the builder with the placement tool beside it) waits for the
+    // collaboration link on DataCore to name the server, then loads environment 1 and object 1 from the legacy PHP API,
+    // places the object in the environment and starts its placement.
     [Fact]
     public void TheEnvironmentOnlyBuildLoadsOneObjectAndStartsPlacingIt() {
         Engine.Fresh();
         ArdiStandIn server = Engine.SampleSite();
         try {
-            GameObject core = new GameObject("DataCore");
-            core.AddComponent<DataCore>();
-            ARCCCollaboration link = core.AddComponent<ARCCCollaboration>();
-            link.enabled = false;
-            GameObject host = new GameObject("Builder");
-            EnvOnlyBuild builder = host.AddComponent<EnvOnlyBuild>();
-            builder.DrawnIn = new Material(Shader.Find("Standard"));
-            builder.Asset = new Material(Shader.Find("Standard"));
-            DynamicObjectPlacement placement = host.AddComponent<DynamicObjectPlacement>();
-            placement.EditorCameraParent = new GameObject("Editor Cameras");
-            for (int i = 0; i < 4; i++) new GameObject("Camera " + i).AddComponent<Camera>().transform.SetParent(placement.EditorCameraParent.transform);
+            EnvOnlyBuild builder = InItsScene<EnvOnlyBuild>(server, Scenes.EnvironmentOnly);
+            DynamicObjectPlacement placement = builder.GetComponent<DynamicObjectPlacement>();
             EngineLoop.RunFrames(3);
             Assert.Null(placement.ToPosition);   // no server yet
 
-            link.WebServerURL = "127.0.0.1:" + server.WebPort;
+            DataCore.GetCore().GetComponent<ARCCCollaboration>().WebServerURL = "127.0.0.1:" + server.WebPort;
             // (the two downloads run side by side; frames 20 ms apart let both land before the next frame, which resumes the environment's first)
             Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(20); return placement.IsPositioning; }, 300));
             GameObject environment = placement.ToPosition.transform.parent.gameObject;
@@ -412,24 +403,14 @@ public partial class A2EnvironmentTests {
         finally { server.Stop(); }
     }
 
-    // A2.9: the training builder, standing in the scene in place of the optimised one (the same server hand-on and the
-    // same DataCore managers), started once the server has connected, builds the site's assets with their models.
+    // A2.9: the training builder, in its scene in place of the optimised one (the same server hand-on and the same
+    // DataCore managers), builds the site's assets with their models.
     [Fact]
     public void TheTrainingBuilderBuildsTheSite() {
         Engine.Fresh();
         ArdiStandIn server = Engine.SampleSite();
         try {
-            OptimisedEnvBuild optimised = ConnectedWithoutTheOptimisedBuilder(server);
-            GameObject host = new GameObject("Training Environment");
-            host.SetActive(false);
-            TrainingEnvBuild builder = host.AddComponent<TrainingEnvBuild>();
-            builder.DrawnIn = builder.Asset = builder.HoloBuildingMaterial = new Material(Shader.Find("Standard"));
-            builder.UIPlayList = optimised.UIPlayList;
-            builder.LevelControl = optimised.LevelControl;
-            builder.NameBar = optimised.NameBar;
-            builder.VEText = optimised.VEText;
-            builder.EnableWhenDone = new GameObject[0];
-            host.SetActive(true);
+            TrainingEnvBuild builder = InItsScene<TrainingEnvBuild>(server, Scenes.TrainingEnvironment);
             Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return Object.FindObjectsOfType<Identity>().Select(i => i.ARDIID).Distinct().Count() >= 3; }, 3000));
             Assert.Same(builder, Object.FindObjectOfType<TrainingEnvBuild>());   // built in this scene, by this builder
             Assert.Equal(6, Asset(4).GetComponentsInChildren<MeshFilter>().Sum(f => f.sharedMesh.vertexCount));   // the Forklift's ASCII FBX
@@ -438,15 +419,11 @@ public partial class A2EnvironmentTests {
         finally { server.Stop(); }
     }
 
-    // The scene, linked to the stand-in by the program's server hand-on and connected, with its optimised builder (on
-    // "Environment", off until the environment list hands it the site) left off, so that another builder stands in its place.
-    static OptimisedEnvBuild ConnectedWithoutTheOptimisedBuilder(ArdiStandIn server) {
+    // The builder's scene, linked to the stand-in by the program's server hand-on: its builder on "Environment".
+    static T InItsScene<T>(ArdiStandIn server, string scene) where T : Component {
         Program.HandOnServer("127.0.0.1:" + server.WebPort);
-        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
-        Object.FindObjectOfType<AssetBrowser>().OptimisedBuilder = null;
-        ARDIServer ardi = DataCore.GetCore().GetComponent<ARDIServer>();
-        Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return ardi.Connected; }, 3000));
-        return GameObject.Find("Environment").GetComponent<OptimisedEnvBuild>();
+        EngineLoop.LoadSceneNow(scene);
+        return GameObject.Find("Environment").GetComponent<T>();
     }
 
     // The legacy builders take OBJ models only, so the Forklift gets an OBJ (a copy of the tank's); the full builder asks
@@ -467,15 +444,14 @@ public partial class A2EnvironmentTests {
         return shown;
     }
 
-    // A2.10: the legacy full builder, in place of the optimised one, builds the OBJ floor and places the environment's assets
+    // A2.10: the legacy full builder, in its scene in place of the optimised one, builds the OBJ floor and places the environment's assets
     // on it from getall.php: model, position and scale, values, the pipe between tank and pump, the tank's alert.
     [Fact]
     public void TheLegacyFullBuilderBuildsTheSiteFromThePhpApi() {
         Engine.Fresh();
         ArdiStandIn server = LegacySite();
         try {
-            FullEnvBuild builder = ConnectedWithoutTheOptimisedBuilder(server).gameObject.AddComponent<FullEnvBuild>();
-            builder.DrawnIn = builder.Asset = new Material(Shader.Find("Standard"));
+            FullEnvBuild builder = InItsScene<FullEnvBuild>(server, Scenes.FullEnvironment);
             Assert.True(ProgressShownUntil(() => !builder.IsLoading));
             GameObject tank = Asset(2), pump = Asset(3), floor = tank.transform.parent.gameObject;
             Assert.Equal(2, floor.GetComponent<MeshCollider>().sharedMesh.triangles.Length / 3);   // env3.obj, the floor
@@ -491,21 +467,14 @@ public partial class A2EnvironmentTests {
         finally { server.Stop(); }
     }
 
-    // A2.10: the legacy dynamic builder (the relationship walker's, with the walker's layout manager on DataCore) builds the
+    // A2.10: the legacy dynamic builder (in its scene, with the relationship walker's layout manager on DataCore) builds the
     // environment's assets from getdedetail.php with their OBJ models and live values, then their links, alerts and tags.
     [Fact]
     public void TheLegacyDynamicBuilderBuildsTheSiteFromThePhpApi() {
         Engine.Fresh();
         ArdiStandIn server = LegacySite();
         try {
-            DynamicEnvBuild builder = ConnectedWithoutTheOptimisedBuilder(server).gameObject.AddComponent<DynamicEnvBuild>();
-            builder.Asset = new Material(Shader.Find("Standard"));
-            DynamicLayoutManager walker = DataCore.GetCore().AddComponent<DynamicLayoutManager>();
-            walker.Objects = builder;
-            walker.Centerpiece = new GameObject("Centerpiece");   // the walker's wheel: its pointer holds the name and target
-            GameObject pointer = new GameObject("Pointer");
-            pointer.transform.SetParent(walker.Centerpiece.transform);
-            new GameObject("Target").transform.SetParent(pointer.transform);
+            DynamicEnvBuild builder = InItsScene<DynamicEnvBuild>(server, Scenes.DynamicEnvironment);
             Assert.True(ProgressShownUntil(() => !builder.IsLoading && Object.FindObjectOfType<Tagged>() != null && Object.FindObjectOfType<DigitalAlarmResponse>() != null));
             GameObject tank = Asset(2), pump = Asset(3);
             Assert.Equal(new[] { 2, 3, 4, 5 }, builder.Created.Select(o => o.ID).OrderBy(i => i));   // the data-only one a marker
