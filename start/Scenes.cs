@@ -23,6 +23,7 @@ public static partial class Scenes {
         EngineLoop.RegisterScene(ModelTweaker, BuildModelTweaker);
         EngineLoop.RegisterScene(ModelPreview, BuildModelPreview);
         RegisterBuilders();
+        RegisterExtras();
     }
 
     /// <summary>A property row template of the tweaker's adjustment list: titles, the value control, and the bind buttons.</summary>
@@ -493,6 +494,7 @@ public static partial class Scenes {
         OrbitalAttract attract = core.AddComponent<OrbitalAttract>();
         attract.VMUI = vision;
         attract.Builder = builder;
+        Speech();
     }
 
     /// <summary>The time-travel panel as the scene holds it: its link to the historian, the texts, buttons and

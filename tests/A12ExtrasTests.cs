@@ -5,12 +5,6 @@ using UnityEngine.SceneManagement;
 using Xunit;
 
 public partial class A12ExtrasTests {
-    static GameObject MainCamera() {
-        var cam = new GameObject("Main Camera") { tag = "MainCamera" };
-        cam.AddComponent<Camera>();
-        return cam;
-    }
-
     [Fact]
     public void MapZoomReadsItsSequenceZoomsIntoTheClickedSiteAndLoadsOutdoor() {
         Engine.Fresh(0.1f);
@@ -23,24 +17,14 @@ public partial class A12ExtrasTests {
             for (int i = 1; i <= 3; i++) File.WriteAllBytes(Path.Combine(site, i + ".png"), new Texture2D(4, 4).EncodeToPNG());
             EngineLoop.RegisterScene("Outdoor", () => new GameObject("Outdoor Terrain"));
 
-            var map = new GameObject("Map");
-            GameObject mapBase = GameObject.CreatePrimitive(PrimitiveType.Quad);
-            mapBase.name = "MapBase";
-            mapBase.transform.SetParent(map.transform);
-            mapBase.transform.localScale = new Vector3(40, 20, 1);
-            var zoom = map.AddComponent<DynamicMapZoom>();
-            zoom.StartLat = "10 0 0"; zoom.EndLat = "11 0 0"; zoom.StartLong = "20 0 0"; zoom.EndLong = "21 0 0";
-            zoom.MoveTiming = 0.5f; zoom.ZoomTiming = 1f;
-            zoom.MapMaterial = new Material(Shader.Find("Standard"));
-            GameObject pin = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            EngineLoop.LoadSceneNow(Scenes.MapZoom);
+            DynamicMapZoom zoom = Object.FindObjectOfType<DynamicMapZoom>();
+            GameObject mapBase = GameObject.Find("MapBase");
+            PointChooser chooser = Camera.main.GetComponent<PointChooser>();
+            GameObject pin = GameObject.CreatePrimitive(PrimitiveType.Cube);   // the site's pin on the map
             pin.transform.position = new Vector3(0, 0, -2);
             var point = pin.AddComponent<ClickablePoint>();
             point.Name = "Pumpstation"; point.Lat = "10 15 0"; point.Long = "20 45 0";
-            GameObject cam = MainCamera();
-            cam.transform.position = new Vector3(0, 0, -10);
-            var chooser = cam.AddComponent<PointChooser>();
-            chooser.Map = zoom;
-            chooser.Layers = ~0;
 
             EngineLoop.RunFrames(2);
             Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
@@ -112,15 +96,8 @@ public partial class A12ExtrasTests {
         Directory.CreateDirectory(Path.Combine(Application.dataPath, "data"));
         File.WriteAllLines(Path.Combine(Application.dataPath, "data", "output.3dd"), lines);
 
-        var g = new GameObject("Voxels");
-        g.SetActive(false);
-        var display = g.AddComponent<VoxelDisplay>();
-        display.Settings = new[] { new VoxelDisplaySettings { Name = "Rock", Value = 1, Colour = new Color32(120, 90, 60, 255), Visible = true } };
-        var renderer = g.AddComponent<VoxRenderer>();
-        renderer.VoxelData = g.AddComponent<VoxData>();
-        renderer.Display = display;
-        renderer.Mat = new[] { new Material(Shader.Find("Standard")) };
-        g.SetActive(true);
+        EngineLoop.LoadSceneNow(Scenes.VoxelViewer);
+        GameObject g = GameObject.Find("Voxels");
         EngineLoop.RunFrames(2);
 
         Mesh mesh = g.transform.Find("Voxel Mesh Segment #1").GetComponent<MeshFilter>().sharedMesh;
@@ -132,38 +109,12 @@ public partial class A12ExtrasTests {
     [Fact]
     public void FpsDemoReloadsFiresMarksTheWallAndCyclesTheInventory() {
         Engine.Fresh(0.1f);
-        GameObject cam = MainCamera();
-        GameObject wall = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        EngineLoop.LoadSceneNow(Scenes.FirstPerson);
+        WeaponDelivery delivery = Object.FindObjectOfType<WeaponDelivery>();
+        GameObject hand = GameObject.Find("Hand");
+        GameObject wall = GameObject.CreatePrimitive(PrimitiveType.Cube);   // a wall in the line of fire
         wall.transform.position = new Vector3(0, 0, 5);
         wall.transform.localScale = new Vector3(10, 10, 1);
-        Resources.RegisterPrefab("FPS/Impact", () => new GameObject("Impact"));
-        GameObject impact = Resources.Load<GameObject>("FPS/Impact");
-        var fire = new AnimationClip { name = "fire", wrapMode = WrapMode.ClampForever };
-        var reload = new AnimationClip { name = "reload", wrapMode = WrapMode.ClampForever };
-        fire.SetCurve("", typeof(Transform), "localPosition.z", AnimationCurve.Linear(0, 0, 0.2f, 1));
-        reload.SetCurve("", typeof(Transform), "localPosition.y", AnimationCurve.Linear(0, 0, 0.5f, 1));
-        var fireSound = AudioClip.Create("bang", 44100, 1, 44100, false);
-        Resources.RegisterPrefab("FPS/Rifle", () => {
-            var gun = new GameObject("Rifle");
-            var anim = gun.AddComponent<Animation>();
-            anim.AddClip(fire, "fire");
-            anim.AddClip(reload, "reload");
-            var flash = new GameObject("Flash");
-            flash.transform.SetParent(gun.transform);
-            var gf = gun.AddComponent<GunFire>();
-            gf.FireAnim = fire; gf.ReloadAnim = reload; gf.FireSound = fireSound;
-            gf.Flash = flash; gf.Impact = impact; gf.CollisionMask = ~0;
-            return gun;
-        });
-        Resources.RegisterPrefab("FPS/Torch", () => new GameObject("Torch"));
-        var player = new GameObject("Player");
-        var hand = new GameObject("Hand");
-        hand.transform.SetParent(player.transform);
-        var delivery = player.AddComponent<WeaponDelivery>();
-        delivery.ConnectionPoint = hand.transform;
-        delivery.Items = new[] {
-            new InventoryItem { Name = "Rifle", Prefab = Resources.Load<GameObject>("FPS/Rifle") },
-            new InventoryItem { Name = "Torch", Prefab = Resources.Load<GameObject>("FPS/Torch") } };
 
         EngineLoop.RunFrames(1);
         Input.SetKey(KeyCode.G, true); EngineLoop.RunFrames(1); Input.SetKey(KeyCode.G, false);
@@ -175,7 +126,7 @@ public partial class A12ExtrasTests {
 
         Input.SetMouseButton(0, true); EngineLoop.RunFrames(1); Input.SetMouseButton(0, false);
         Assert.Equal(31, rifle.ShotsRemaining);
-        Assert.Same(fireSound, rifle.Src.clip);
+        Assert.Equal("bang", rifle.Src.clip.name);
         Assert.True(rifle.Src.isPlaying, "playing");
         Assert.True(rifle.Flash.activeSelf, "flash");
         GameObject mark = Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Single(o => o.name == "Impact(Clone)");
@@ -318,9 +269,8 @@ public partial class A12ExtrasTests {
         pump.AddComponent<Identity>().Name = "Pump 1";
         var part = new GameObject("impeller");
         part.transform.SetParent(pump.transform);
-        var tts = new GameObject("TTS").AddComponent<TTS>();
-        tts.TTSPrefab = tts.gameObject.AddComponent<Crosstales.RTVoice.LiveSpeaker>();
         EngineLoop.RunFrames(1);
+        TTS tts = TTS.Speaker;   // the scene's speech queue
         TTS.Speaker.Say("%NAME% is running", part);
         TTS.Speaker.Say("check %NAME%");
         EngineLoop.RunFrames(2);

@@ -1,0 +1,107 @@
+// The stand-alone extras' scenes (Program --scene): the map zoom into a site, the voxel viewer and the first-person
+// demo, each with the parts its code reads; and the extra that lives in the Virtual Environment: the speech queue.
+using UnityEngine;
+
+public static partial class Scenes {
+    /// <summary>The tiled map that zooms into the clicked site and then loads "Outdoor" (DynamicMapZoom, PointChooser).</summary>
+    public const string MapZoom = "Map Zoom";
+
+    /// <summary>The voxel viewer (VoxRenderer): the voxel faces of Application.dataPath/data/output.3dd, meshed.</summary>
+    public const string VoxelViewer = "Voxel Viewer";
+
+    /// <summary>The first-person demo: the player's hand cycles the inventory (key G, WeaponDelivery); the rifle fires (GunFire).</summary>
+    public const string FirstPerson = "First Person";
+
+    static void RegisterExtras() {
+        EngineLoop.RegisterScene(MapZoom, BuildMapZoom);
+        EngineLoop.RegisterScene(VoxelViewer, BuildVoxelViewer);
+        EngineLoop.RegisterScene(FirstPerson, BuildFirstPerson);
+    }
+
+    /// <summary>The map (its "MapBase" quad, which the zoom textures with the site's tiles) spanning the latitudes and
+    /// longitudes its pins (ClickablePoint) are placed by, and the camera whose clicks choose a pin.</summary>
+    public static void BuildMapZoom() {
+        GameObject map = Prepare("Map");
+        GameObject mapBase = GameObject.CreatePrimitive(PrimitiveType.Quad);
+        mapBase.name = "MapBase";
+        mapBase.transform.SetParent(map.transform);
+        mapBase.transform.localScale = new Vector3(40, 20, 1);
+        DynamicMapZoom zoom = map.AddComponent<DynamicMapZoom>();
+        zoom.StartLat = "10 0 0"; zoom.EndLat = "11 0 0"; zoom.StartLong = "20 0 0"; zoom.EndLong = "21 0 0";
+        zoom.MoveTiming = 0.5f;
+        zoom.ZoomTiming = 1f;
+        zoom.MapMaterial = new Material(Shader.Find("Standard"));   // the tiles' look (scene art)
+        GameObject camera = Prepare("Main Camera", "MainCamera");
+        camera.AddComponent<Camera>();
+        camera.transform.position = new Vector3(0, 0, -10);
+        PointChooser chooser = camera.AddComponent<PointChooser>();
+        chooser.Map = zoom;
+        chooser.Layers = ~0;
+        map.SetActive(true);
+        camera.SetActive(true);
+    }
+
+    /// <summary>The voxel object: its data (VoxData), the display settings per voxel value (one, "Rock") and the renderer.</summary>
+    public static void BuildVoxelViewer() {
+        GameObject camera = Prepare("Main Camera", "MainCamera");
+        camera.AddComponent<Camera>();
+        GameObject voxels = Prepare("Voxels");
+        VoxelDisplay display = voxels.AddComponent<VoxelDisplay>();
+        display.Settings = new[] { new VoxelDisplaySettings { Name = "Rock", Value = 1, Colour = new Color32(120, 90, 60, 255), Visible = true } };
+        VoxRenderer renderer = voxels.AddComponent<VoxRenderer>();
+        renderer.VoxelData = voxels.AddComponent<VoxData>();
+        renderer.Display = display;
+        renderer.Mat = new[] { new Material(Shader.Find("Standard")) };
+        camera.SetActive(true);
+        voxels.SetActive(true);
+    }
+
+    /// <summary>The player (the camera, its hand holding the inventory) with the inventory's prefabs: the rifle (its fire
+    /// and reload takes, sound, muzzle flash and impact mark) and the torch.</summary>
+    public static void BuildFirstPerson() {
+        GameObject player = Prepare("Player");
+        GameObject camera = Prepare("Main Camera", "MainCamera");
+        camera.AddComponent<Camera>();
+        camera.transform.SetParent(player.transform);
+        GameObject hand = new GameObject("Hand");
+        hand.transform.SetParent(camera.transform);
+        Resources.RegisterPrefab("FPS/Impact", () => new GameObject("Impact"));
+        var fire = new AnimationClip { name = "fire", wrapMode = WrapMode.ClampForever };
+        fire.SetCurve("", typeof(Transform), "localPosition.z", AnimationCurve.Linear(0, 0, 0.2f, 1));
+        var reload = new AnimationClip { name = "reload", wrapMode = WrapMode.ClampForever };
+        reload.SetCurve("", typeof(Transform), "localPosition.y", AnimationCurve.Linear(0, 0, 0.5f, 1));
+        AudioClip bang = AudioClip.Create("bang", 44100, 1, 44100, false);
+        Resources.RegisterPrefab("FPS/Rifle", () => {
+            GameObject gun = new GameObject("Rifle");
+            Animation takes = gun.AddComponent<Animation>();
+            takes.AddClip(fire, "fire");
+            takes.AddClip(reload, "reload");
+            GameObject flash = new GameObject("Flash");
+            flash.transform.SetParent(gun.transform);
+            GunFire rifle = gun.AddComponent<GunFire>();
+            rifle.FireAnim = fire;
+            rifle.ReloadAnim = reload;
+            rifle.FireSound = bang;
+            rifle.Flash = flash;
+            rifle.Impact = Resources.Load<GameObject>("FPS/Impact");
+            rifle.CollisionMask = ~0;
+            return gun;
+        });
+        Resources.RegisterPrefab("FPS/Torch", () => new GameObject("Torch"));
+        WeaponDelivery delivery = player.AddComponent<WeaponDelivery>();
+        delivery.ConnectionPoint = hand.transform;
+        delivery.Items = new[] {
+            new InventoryItem { Name = "Rifle", Prefab = Resources.Load<GameObject>("FPS/Rifle") },
+            new InventoryItem { Name = "Torch", Prefab = Resources.Load<GameObject>("FPS/Torch") } };
+        camera.SetActive(true);
+        player.SetActive(true);
+    }
+
+    /// <summary>The Virtual Environment's speech queue (TTS, static Speaker): phrases said during a frame are spoken
+    /// together through its LiveSpeaker, from the active camera.</summary>
+    static void Speech() {
+        GameObject speech = Prepare("TTS");
+        speech.AddComponent<TTS>().TTSPrefab = speech.AddComponent<Crosstales.RTVoice.LiveSpeaker>();
+        speech.SetActive(true);
+    }
+}
