@@ -16,6 +16,7 @@ public static partial class Scenes {
         EngineLoop.RegisterScene(MapZoom, BuildMapZoom);
         EngineLoop.RegisterScene(VoxelViewer, BuildVoxelViewer);
         EngineLoop.RegisterScene(FirstPerson, BuildFirstPerson);
+        RegisterPeople();
     }
 
     /// <summary>The map (its "MapBase" quad, which the zoom textures with the site's tiles) spanning the latitudes and
@@ -103,5 +104,45 @@ public static partial class Scenes {
         GameObject speech = Prepare("TTS");
         speech.AddComponent<TTS>().TTSPrefab = speech.AddComponent<Crosstales.RTVoice.LiveSpeaker>();
         speech.SetActive(true);
+    }
+}
+
+public static partial class Scenes {
+    /// <summary>The Virtual Environment with the people location: the Wi-Fi probe, the people list and the location marker
+    /// on DataCore (where the list, the sign-in board and the collaboration link's LOCATION share fetch them) and the
+    /// sign-in board in the site.</summary>
+    public const string PeopleLocation = "People Location";
+
+    static void RegisterPeople() { EngineLoop.RegisterScene(PeopleLocation, BuildPeopleLocation); }
+
+    /// <summary>The probe polls its site's location page (its URL and access points are the site's settings); each person
+    /// gets a tracker (a marker with its TrackTarget) under the "People" parent, and the board lists who is present.</summary>
+    static void BuildPeopleLocation() {
+        BuildVirtualEnvironment();
+        GameObject core = DataCore.GetCore();
+        GameObject people = new GameObject("People");
+        Resources.RegisterPrefab("People/Tracker", () => {   // the person marker (a prefab of the scene), cloned per person
+            GameObject marker = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+            marker.AddComponent<TrackTarget>();
+            return marker;
+        });
+        GameObject tracker = Resources.Load<GameObject>("People/Tracker");
+        Material look = new Material(Shader.Find("Standard"));
+        core.AddComponent<WebProbePeopleUnifi>().APs = new WebProbePeopleUnifi.AccessPointLocation[0];
+        PeopleList list = core.AddComponent<PeopleList>();
+        list.TrackerPrefab = tracker;
+        list.TrackerParent = people.transform;
+        list.TargetMaterial = list.FloorMaterial = look;
+        ShowLocation location = core.AddComponent<ShowLocation>();
+        location.TrackerPrefab = tracker;
+        location.TrackerParent = people;
+        location.TargetMaterial = location.FloorMaterial = look;
+        GameObject board = Prepare("Sign In Board");
+        GameObject line = new GameObject("Line");
+        line.AddComponent<TextMesh>();
+        line.AddComponent<MeshRenderer>();
+        line.transform.SetParent(board.transform);
+        board.AddComponent<RealSigninBoard>().TextLine = line;
+        board.SetActive(true);
     }
 }

@@ -281,7 +281,7 @@ public partial class A12ExtrasTests {
     [Fact]
     public void PeopleProbePlacesPeopleNearTheirAccessPoints() {
         Engine.Fresh(0.5f);
-        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        EngineLoop.LoadSceneNow(Scenes.PeopleLocation);
         int port = ArdiServer.ArdiStandIn.FreePort();
         var http = new System.Net.HttpListener();
         http.Prefixes.Add("http://127.0.0.1:" + port + "/");
@@ -293,7 +293,7 @@ public partial class A12ExtrasTests {
             ctx.Response.Close();
         });
         var lobby = new GameObject("Lobby"); lobby.transform.position = new Vector3(100, 0, 0);
-        var probe = new GameObject("Probe").AddComponent<WebProbePeopleUnifi>();
+        var probe = DataCore.GetCore().GetComponent<WebProbePeopleUnifi>();   // the site's settings: its location page and access points
         probe.URL = "http://127.0.0.1:" + port + "/api.php";
         probe.ProbeTiming = 1000;
         probe.APs = new[] {
@@ -306,6 +306,8 @@ public partial class A12ExtrasTests {
         Assert.Equal("Lobby", probe.People[0].LocationName);
         Assert.InRange(probe.People[0].Location.x, 98f, 102f);
         Assert.InRange(probe.People[1].Location.z, -2f, 2f);
+        EngineLoop.RunFrames(1);
+        Assert.Equal(new[] { "Ann", "Ben" }, GameObject.Find("People").GetComponentsInChildren<TrackTarget>().Select(t => t.name));   // the list's trackers
     }
 
     /// <summary>The info panel that an AR scan fills: tag, name, description, a measurement row (value, name) and the
