@@ -17,6 +17,7 @@ public static partial class Scenes {
         EngineLoop.RegisterScene(VoxelViewer, BuildVoxelViewer);
         EngineLoop.RegisterScene(FirstPerson, BuildFirstPerson);
         RegisterPeople();
+        RegisterArMarkers();
     }
 
     /// <summary>The map (its "MapBase" quad, which the zoom textures with the site's tiles) spanning the latitudes and
@@ -144,5 +145,50 @@ public static partial class Scenes {
         line.transform.SetParent(board.transform);
         board.AddComponent<RealSigninBoard>().TextLine = line;
         board.SetActive(true);
+    }
+}
+
+public static partial class Scenes {
+    /// <summary>The Virtual Environment with the AR marker scans: the tracking (UnifiedMarkerTracking, static UMT) whose
+    /// scans fill floating info panels, the tap menu raiser (ToucherTwo) beside it and the tap menu on the camera.</summary>
+    public const string ArMarkers = "AR Markers";
+
+    static void RegisterArMarkers() { EngineLoop.RegisterScene(ArMarkers, BuildArMarkers); }
+
+    /// <summary>The tracking takes its server from the collaboration link on DataCore once that names one; a scan puts the
+    /// info panel (tag, name, description, a measurement row and the isolation plaque, with a collider to tap) on the marker.</summary>
+    static void BuildArMarkers() {
+        BuildVirtualEnvironment();
+        Camera.main.gameObject.AddComponent<InteractionMenu>();
+        GameObject rig = Prepare("AR Tracking");
+        UnifiedMarkerTracking tracking = rig.AddComponent<UnifiedMarkerTracking>();
+        tracking.LoadingPrefab = Prepare("Loading");
+        tracking.ContentPrefab = MarkerPanel();
+        tracking.ImagePrefab = Prepare("Image");
+        new GameObject("Picture").AddComponent<MeshRenderer>().transform.SetParent(tracking.ImagePrefab.transform);
+        rig.AddComponent<ToucherTwo>();
+        rig.SetActive(true);
+    }
+
+    static GameObject MarkerPanel() {
+        GameObject panel = Prepare("Panel");
+        panel.AddComponent<BoxCollider>();
+        System.Func<string, Transform, GameObject> text = (name, parent) => {
+            GameObject g = new GameObject(name);
+            g.transform.SetParent(parent, false);
+            g.AddComponent<TextMesh>();
+            return g;
+        };
+        text("Tag", panel.transform);
+        text("Name", panel.transform);
+        text("Description", panel.transform).AddComponent<MeshRenderer>();
+        GameObject measure = new GameObject("Measure");
+        measure.transform.SetParent(panel.transform, false);
+        text("Value", measure.transform);
+        text("Label", measure.transform);
+        GameObject plaque = new GameObject("IsoStatus");
+        plaque.transform.SetParent(panel.transform, false);
+        text("Isolation", plaque.transform);
+        return panel;
     }
 }

@@ -310,25 +310,6 @@ public partial class A12ExtrasTests {
         Assert.Equal(new[] { "Ann", "Ben" }, GameObject.Find("People").GetComponentsInChildren<TrackTarget>().Select(t => t.name));   // the list's trackers
     }
 
-    /// <summary>The info panel that an AR scan fills: tag, name, description, a measurement row (value, name) and the
-    /// isolation plaque, with a collider to tap.</summary>
-    static GameObject MarkerPanel() {
-        var panel = new GameObject("Panel");
-        panel.SetActive(false);
-        panel.AddComponent<BoxCollider>();
-        System.Func<string, Transform, GameObject> text = (n, parent) => {
-            var g = new GameObject(n); g.transform.SetParent(parent, false); g.AddComponent<TextMesh>(); return g; };
-        text("Tag", panel.transform); text("Name", panel.transform);
-        text("Description", panel.transform).AddComponent<MeshRenderer>();
-        var measure = new GameObject("Measure");
-        measure.transform.SetParent(panel.transform, false);
-        text("Value", measure.transform); text("Label", measure.transform);
-        var plaque = new GameObject("IsoStatus");
-        plaque.transform.SetParent(panel.transform, false);
-        text("Isolation", plaque.transform);
-        return panel;
-    }
-
     static string PanelText(Transform content, string path) { return content.Find(path).GetComponent<TextMesh>().text; }
 
     [Fact]
@@ -346,19 +327,11 @@ public partial class A12ExtrasTests {
         server.Start();
         try {
             Engine.Fresh(0.1f);
-            EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+            EngineLoop.LoadSceneNow(Scenes.ArMarkers);
             Camera cam = Camera.main;
-            cam.gameObject.AddComponent<InteractionMenu>();   // the AR view's tap menu
-            var rig = new GameObject("AR Tracking");
-            rig.SetActive(false);
-            var tracking = rig.AddComponent<UnifiedMarkerTracking>();
-            tracking.ServerName = "127.0.0.1:" + server.WebPort;
-            tracking.LoadingPrefab = new GameObject("Loading");
-            tracking.ContentPrefab = MarkerPanel();
-            tracking.ImagePrefab = new GameObject("Image");
-            new GameObject("Picture").AddComponent<MeshRenderer>().transform.SetParent(tracking.ImagePrefab.transform);
-            rig.AddComponent<ToucherTwo>();
-            rig.SetActive(true);
+            ARCCCollaboration link = DataCore.GetCore().GetComponent<ARCCCollaboration>();   // as the link does once it finds the server
+            link.WebServerURL = "127.0.0.1";
+            link.WebPortNumber = server.WebPort;
             var marker = new GameObject("Marker");
             marker.transform.position = cam.transform.position + cam.transform.forward * 10;
             EngineLoop.RunFrames(1);
