@@ -100,7 +100,7 @@ public static partial class Scenes {
 
     /// <summary>The environment scene with a training plant of its own (a valve and a pump) and its training parts: the
     /// start-up objectives checklist and an activity point on the valve.</summary>
-    public const string Training = "Training";
+    public const string Training = "Training Plant";
 
     public static void BuildTraining() {
         BuildVirtualEnvironment();

@@ -30,6 +30,8 @@ public static partial class Scenes {
         EngineLoop.RegisterScene(ScriptEditor, BuildScriptEditor);
         EngineLoop.RegisterScene(LayoutEditor, BuildLayoutEditor);
         EngineLoop.RegisterScene(Training, BuildTraining);
+        RegisterBuilders();
+        RegisterExtras();
     }
 
     /// <summary>A property row template of the tweaker's adjustment list: titles, the value control, and the bind buttons.</summary>
@@ -523,6 +525,7 @@ public static partial class Scenes {
         OrbitalAttract attract = core.AddComponent<OrbitalAttract>();
         attract.VMUI = vision;
         attract.Builder = builder;
+        Speech();
     }
 
     /// <summary>The time-travel panel as the scene holds it: its link to the historian, the texts, buttons and
