@@ -588,6 +588,7 @@ public class CollabConnection : MonoBehaviour
                     Thread.Sleep(1000);
                 }
 
+                Collaber.Disconnect();
                 Connected = Collaber.IsConnected;
                 Debug.Log("Collaboration Connection Lost");
                 ThreadAlive = false;

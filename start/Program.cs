@@ -14,12 +14,13 @@ public static class Program {
                 case "--frames": frames = int.Parse(args[++i]); break;
                 case "--server": server = args[++i]; break;
                 case "--data": Application.RootFolder = args[++i]; break;
-                case "--scene": scene = args[++i]; break;   // e.g. "Server Choice" (the navigator), "Model Tweaker" or "Model Preview"
+                case "--scene": scene = args[++i]; break;
+                case "--arcc": Scenes.ArccAddress = args[++i]; break;   // the ARCC collaboration server (an IP address)   // e.g. "Server Choice" (the navigator), "Model Tweaker" or "Model Preview"
                 // read by the code itself from the process's command line
                 case "-hwcursor": case "--kiosk": case "-igloo3DEnabled": case "-iglooSpoutReset":
                 case "-setVsync0": case "-setVsync1": case "-setVsync2": break;
                 case "-iglooCameraType": i++; break;
-                default: Console.Error.WriteLine("usage: ARDIVirtualEnvironment [--server host:port] [--scene name] [--frames N] [--data folder] [-hwcursor] [--kiosk] [-iglooCameraType T] [-igloo3DEnabled] [-iglooSpoutReset] [-setVsyncN]"); return 2;
+                default: Console.Error.WriteLine("usage: ARDIVirtualEnvironment [--server host:port] [--scene name] [--frames N] [--data folder] [--arcc address] [-hwcursor] [--kiosk] [-iglooCameraType T] [-igloo3DEnabled] [-iglooSpoutReset] [-setVsyncN]"); return 2;
             }
         }
         Scenes.Register();

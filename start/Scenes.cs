@@ -452,6 +452,7 @@ public static partial class Scenes {
         collab.GetComponent<ShareAddPin>().PUI = collab.GetComponent<ShareSendPinList>().PUI = pins;
         collab.GetComponent<ShareIconToolbar>().ICT = icons;
         collab.GetComponent<ShareAskBroadcast>().PopupList = ScenePanels.PopupList("User List", overlay);
+        ScenePanels.CollaborationUser(collab, overlay);   // its chat name (stored, or asked for) and its "Stop Broadcast" button
         InterScene handedOn = InterScene.Get();
         if (handedOn.ServerURL != "") {
             collab.ARDIServer = handedOn.ServerURL + (handedOn.Port != 80 && handedOn.ServerURL.IndexOf(':') == -1 ? ":" + handedOn.Port : "");
@@ -461,6 +462,7 @@ public static partial class Scenes {
         // reads there. Off: its Start runs a thread that never ends, retrying its server at once or scanning the LAN for
         // one, so a host that has an ARCC server names its Address and switches it on.
         core.AddComponent<ARCCCollaboration>().enabled = false;
+        CollaborationLinks(core, camera);   // the broadcast follower, the ARCC share panel, and the ARCC links switched on with --arcc
         // The VR rig's menu panel (VRUIPanel, in the SteamVR rig that a headset switches on) offers the asset search and the visual options.
         SceneVR.SteamRig(vr, SceneVR.Item("Search", overlay, "Side Panels/Search"), SceneVR.Item("Visual Options", overlay, "Options Strip"));
 

@@ -195,8 +195,7 @@ public partial class A7CollaborationTests {
     [Fact]
     public void ABroadcastOfferedAsAShareIsConfirmedFollowedAndCancelled() {
         Pair((ann, bob) => {
-            BroadcastHandler camera = new GameObject("Broadcast").AddComponent<BroadcastHandler>();
-            EngineLoop.RunFrames(1);
+            BroadcastHandler camera = Camera.main.GetComponent<BroadcastHandler>();  // the scene's follower and sender of views
 
             CollabConnection.Instance = ann;  // ann offers to broadcast to bob
             Line(ann.ChannelList, "bob").GetComponent<CollabContactUI>().ShareWithUser();
@@ -221,7 +220,8 @@ public partial class A7CollaborationTests {
                 EngineLoop.RunFrames(1);
                 if (camera.BroadcastDelay > before) break;
             }
-            new GameObject("Stop").AddComponent<StopBroadcasting>().CancelBroadcast();
+            ann.BroadcastButtons[0].GetComponent<Button>().onClick.Invoke();  // her "Stop Broadcast" button
+            Assert.False(ann.BroadcastButtons[0].activeSelf);
             Assert.False(ann.IsBroadcasting);
             rig.position = home;
             CollabConnection.Instance = bob;

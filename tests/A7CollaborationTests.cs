@@ -28,17 +28,20 @@ public partial class A7CollaborationTests {
     }
 
     [Fact]
-    public void PrototypeCollaborationLogsInToTheRelayAndReportsABadAddress() {
+    public void TheStartsArccServerTakesThePrototypeLoginAndTheArccLinkAndABadAddressIsReported() {
         Engine.Fresh();
         using (var relay = new ArccRelay(IPAddress.Loopback, 5225))
         using (var log = new LogCapture()) {
-            var a = new GameObject("Collab A").AddComponent<Collaboration>();
-            a.Address = "127.0.0.1";
+            Scenes.ArccAddress = "127.0.0.1";  // the start's --arcc
+            try { EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment); } finally { Scenes.ArccAddress = ""; }
             var bad = new GameObject("Collab bad").AddComponent<Collaboration>();
             bad.Address = "no-such-host";
-            Assert.True(Wait(() => log.Count("Logged Into " + ArccRelay.ServerName + " version 1") == 1 && log.Count("Got New User List") == 1
+            // the prototype's login and the ARCC link on DataCore each log in and get the user list (again as others join)
+            Assert.True(Wait(() => log.Count("Logged Into " + ArccRelay.ServerName + " version 1") == 2 && log.Count("Got New User List") >= 2
                 && log.Count("Failed. Delaying and trying again. - An invalid IP address") == 1));
-            UnityEngine.Object.Destroy(a.gameObject);
+            Assert.True(DataCore.GetCore().GetComponent<ARCCCollaboration>().Connected);
+            UnityEngine.Object.Destroy(DataCore.GetCore().GetComponent<Collaboration>());
+            UnityEngine.Object.Destroy(DataCore.GetCore().GetComponent<ARCCCollaboration>());
             UnityEngine.Object.Destroy(bad.gameObject);
             EngineLoop.RunFrames(1);
         }
@@ -119,7 +122,7 @@ public partial class A7CollaborationTests {
         EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
         using (var relay = new ArccRelay(IPAddress.Loopback, 5225)) {
             GameObject core = DataCore.GetCore();
-            ARCRemoteControl remote = core.AddComponent<ARCRemoteControl>();
+            ARCRemoteControl remote = core.GetComponent<ARCRemoteControl>();
             ARCCCollaboration ann = Arcc(core.GetComponent<ARCCCollaboration>(), "ann");
             Assert.True(Wait(() => ann.Users.Count == 1));  // ann first in the relay's user list
             ARCCCollaboration bob = Arcc(new GameObject("Bob").AddComponent<ARCCCollaboration>(), "bob");
@@ -170,9 +173,7 @@ public partial class A7CollaborationTests {
         EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
         using (var relay = new ArccRelay(IPAddress.Loopback, 5225)) {
             GameObject core = DataCore.GetCore();
-            core.AddComponent<ARCRemoteControl>();  // its share modules (JOINROOM among them)
             ARCCCollaboration ann = Arcc(core.GetComponent<ARCCCollaboration>(), "");
-            Camera.main.gameObject.AddComponent<ARCCServerUI>();  // where ARCCServerUI.Share looks for it
             ARCCCollaboration bob = Arcc(new GameObject("Bob").AddComponent<ARCCCollaboration>(), "bob");
             Assert.True(Wait(() => ann.Connected && ann.Users.Count == 1));
             float w = Screen.width, h = Screen.height;
@@ -220,9 +221,8 @@ public partial class A7CollaborationTests {
         try {
             using (var relay = new ArccRelay(IPAddress.Loopback, 5225)) {
                 GameObject core = DataCore.GetCore();
-                ARCRemoteControl remote = core.AddComponent<ARCRemoteControl>();
+                ARCRemoteControl remote = core.GetComponent<ARCRemoteControl>();
                 ARCCCollaboration bob = Arcc(core.GetComponent<ARCCCollaboration>(), "bob");  // bob's program: its service, share panel and AR view
-                Camera.main.gameObject.AddComponent<ARCCServerUI>();
                 IndustrialUI view = Camera.main.gameObject.AddComponent<IndustrialUI>();
                 ShowLocation locator = core.GetComponent<ShowLocation>();  // added by the location module; its art as the scene holds it
                 locator.TrackerParent = new GameObject("Floor");

@@ -1,0 +1,40 @@
+using System;
+using System.Linq;
+using System.Net;
+using ArdiServer;
+using CollabRelay;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The collaboration parts as the scene holds them: the panel's chat name (stored, or asked for in its prompt).
+public partial class A7CollaborationTests {
+    [Fact]
+    public void ThePanelJoinsUnderTheMachinesNameAsksForAChatNameAndRejoinsOnceUnderTheNameGiven() {
+        Engine.Fresh();
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        using (var relay = new MumbleRelay(IPAddress.Loopback, 0, 0)) {
+            ArdiStandIn web = Web(relay);
+            try {
+                CollabConnection cc = GameObject.Find("Overlay Canvas").transform.Find("Collaboration").GetComponent<CollabConnection>();
+                cc.ARDIServer = "127.0.0.1:" + web.WebPort;  // as the start names the site's server
+                cc.gameObject.SetActive(true);
+                Assert.True(Wait(() => Rows(cc.ChannelList).SequenceEqual(new[] { "General", Environment.MachineName })));
+                PopupTextEntry prompt = cc.PopupText;
+                Assert.True(prompt.gameObject.activeSelf);
+                Assert.Equal("Choose a Chat Username", prompt.transform.Find("Panel/Heading").GetComponent<Text>().text);
+
+                prompt.EntryField.text = "ann";
+                prompt.transform.Find("Panel/OK").GetComponent<Button>().onClick.Invoke();
+                Assert.True(Wait(() => Rows(cc.ChannelList).SequenceEqual(new[] { "General", "ann" })));
+                Assert.Equal("ann", PlayerPrefs.GetString("ARDICollabUser"));
+                int session = CollabConnection.GetSessionID();
+                float until = Time.time + 5;
+                EngineLoop.RunUntil(() => Time.time > until);
+                Assert.Equal(session, CollabConnection.GetSessionID());  // joined once under the new name
+                Assert.True(cc.ThreadAlive);
+                Close(cc);
+            } finally { web.Stop(); }
+        }
+    }
+}
