@@ -28,6 +28,7 @@ public static partial class Scenes {
         EngineLoop.RegisterScene(TopBar, BuildTopBar);
         EngineLoop.RegisterScene(DragLook, BuildDragLook);
         EngineLoop.RegisterScene(ScriptEditor, BuildScriptEditor);
+        EngineLoop.RegisterScene(RelationshipWalker, BuildRelationshipWalker);
     }
 
     /// <summary>A property row template of the tweaker's adjustment list: titles, the value control, and the bind buttons.</summary>

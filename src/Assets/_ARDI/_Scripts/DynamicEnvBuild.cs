@@ -222,7 +222,7 @@ public class DynamicEnvBuild : MonoBehaviour
 	{
 		Bob = this;
 
-		ServerName = DataCore.GetCore().GetComponent<ARDIServer>().WebURL;
+		ServerName = DataCore.GetCore().GetComponent<ARDIServer>().Connected ? DataCore.GetCore().GetComponent<ARDIServer>().WebURL : "";
 		if (ServerName != null && ServerName != "")
 		{
 			Load();
@@ -1833,7 +1833,7 @@ public class DynamicEnvBuild : MonoBehaviour
 	void Update()
 	{
 
-		if (ServerName == "")
+		if (ServerName == "" && DataCore.GetCore().GetComponent<ARDIServer>().Connected)
 		{
 			ServerName = DataCore.GetCore().GetComponent<ARDIServer>().WebURL;
 		}
