@@ -32,6 +32,7 @@ public static partial class Scenes {
         EngineLoop.RegisterScene(Training, BuildTraining);
         RegisterBuilders();
         RegisterExtras();
+        EngineLoop.RegisterScene(RelationshipWalker, BuildRelationshipWalker);
     }
 
     /// <summary>A property row template of the tweaker's adjustment list: titles, the value control, and the bind buttons.</summary>
