@@ -361,8 +361,9 @@ namespace ArdiServer {
                     sb.Append("><display><icons zero=\"" + icon + "0\" one=\"" + icon + "1\"/></display></property>");
                 else sb.Append("/>");
             }
+            // relationtypes.csv: id,name,upname,downname,type,energy (yes: an energy type, which isolation follows),passes.
             foreach (var r in Rows("relationtypes.csv"))
-                sb.Append("<relationship id=\"" + r[0] + "\" name=\"" + X(r[1]) + "\" upname=\"" + X(r[2]) + "\" downname=\"" + X(r[3]) + "\" type=\"" + X(r[4]) + "\" passes=\"" + X(r[5]) + "\"/>");
+                sb.Append("<relationship id=\"" + r[0] + "\" name=\"" + X(r[1]) + "\" upname=\"" + X(r[2]) + "\" downname=\"" + X(r[3]) + "\" type=\"" + X(r[4]) + "\"" + (r[5] == "yes" ? " energy=\"true\"" : "") + " passes=\"" + X(r[6]) + "\"/>");
             return Response.Text(sb + "</configuration>");
         }
 
@@ -522,15 +523,19 @@ namespace ArdiServer {
             return Response.Text(sb + "</environment>");
         }
 
-        // links.csv: from,to,rel. For an environment: every asset in it; with individual=true: that asset only.
+        // links.csv: from,to,rel; isolationpoints.csv: asset,rel (the asset isolates that relationship type). For an
+        // environment: every asset in it; with individual=true: that asset only.
         Response Relationships(string id, bool individual) {
             var ids = individual ? new List<string> { id } : Rows("assets.csv").Where(a => a[2] == id).Select(a => a[0]).ToList();
             var links = Rows("links.csv");
+            var isolationPoints = Rows("isolationpoints.csv");
             var sb = new StringBuilder("<relationships>");
             foreach (string a in ids) {
                 sb.Append("<asset id=\"" + a + "\">");
                 foreach (var l in links.Where(l => l[1] == a)) sb.Append("<relationship from=\"" + l[0] + "\" rel=\"" + l[2] + "\"/>");
                 foreach (var l in links.Where(l => l[0] == a)) sb.Append("<relationship to=\"" + l[1] + "\" rel=\"" + l[2] + "\"/>");
+                var isolates = isolationPoints.Where(p => p[0] == a).ToList();
+                if (isolates.Count > 0) sb.Append("<isolationpoint>" + string.Concat(isolates.Select(p => "<rel>" + p[1] + "</rel>")) + "</isolationpoint>");
                 sb.Append("</asset>");
             }
             return Response.Text(sb + "</relationships>");
