@@ -18,6 +18,7 @@ public static partial class Scenes {
         EngineLoop.RegisterScene(FirstPerson, BuildFirstPerson);
         RegisterPeople();
         RegisterArMarkers();
+        RegisterSmallExtras();
     }
 
     /// <summary>The map (its "MapBase" quad, which the zoom textures with the site's tiles) spanning the latitudes and
@@ -190,5 +191,59 @@ public static partial class Scenes {
         plaque.transform.SetParent(panel.transform, false);
         text("Isolation", plaque.transform);
         return panel;
+    }
+}
+
+public static partial class Scenes {
+    /// <summary>The mobile helpers: touch controls kept only on a mobile platform (OnlyOnMobile) and a model whose
+    /// desktop material is swapped for its mobile one there (MobileMaterial).</summary>
+    public const string Mobile = "Mobile";
+
+    /// <summary>The odds and ends: a road marking ribbon (LineMarking), the laser easter egg (EE_Sequence), the action log
+    /// (Actioneer, static Action) and a forklift whose moves are traced (MotionTracer).</summary>
+    public const string OddsAndEnds = "Odds and Ends";
+
+    static void RegisterSmallExtras() {
+        EngineLoop.RegisterScene(Mobile, BuildMobile);
+        EngineLoop.RegisterScene(OddsAndEnds, BuildOddsAndEnds);
+    }
+
+    public static void BuildMobile() {
+        GameObject camera = Prepare("Main Camera", "MainCamera");
+        camera.AddComponent<Camera>();
+        GameObject touch = Prepare("Touch Controls");
+        touch.AddComponent<OnlyOnMobile>();
+        new GameObject("Joystick").transform.SetParent(touch.transform);
+        GameObject model = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        model.name = "Pump";
+        model.SetActive(false);
+        Material desktop = new Material(Shader.Find("Standard")) { name = "Desktop" };
+        model.GetComponent<Renderer>().sharedMaterial = desktop;
+        model.AddComponent<MobileMaterial>().Swap = new[] { new SwapMat { Desktop = desktop, Mobile = new Material(Shader.Find("Standard")) { name = "Mobile" } } };
+        camera.SetActive(true);
+        touch.SetActive(true);
+        model.SetActive(true);
+    }
+
+    public static void BuildOddsAndEnds() {
+        GameObject road = Prepare("Road Marking");
+        road.AddComponent<LineMarking>().Points = new[] { new Vector3(0, 0, 0), new Vector3(0, 0, 2), new Vector3(2, 0, 2) };
+        GameObject logo = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        logo.name = "Logo";
+        logo.transform.position = new Vector3(0, 5, 10);
+        GameObject laser = Prepare("Laser");
+        laser.transform.position = new Vector3(0, 5, 0);
+        EE_Sequence egg = laser.AddComponent<EE_Sequence>();
+        egg.Logo = logo;
+        egg.LightIndicator = new GameObject("Light Indicator");
+        egg.Delay = 3;
+        GameObject actions = Prepare("Actions");
+        actions.AddComponent<Actioneer>();
+        GameObject forklift = Prepare("Forklift");
+        forklift.AddComponent<MotionTracer>();
+        road.SetActive(true);
+        laser.SetActive(true);
+        actions.SetActive(true);
+        forklift.SetActive(true);
     }
 }

@@ -143,51 +143,32 @@ public partial class A12ExtrasTests {
     [Fact]
     public void MobileHelpersRemoveObjectsAndSwapMaterialsByPlatform() {
         Engine.Fresh();
-        var desktop = new Material(Shader.Find("Standard")) { name = "Desk" };
-        var mobile = new Material(Shader.Find("Standard")) { name = "Phone" };
         GameObject MakeScene(out GameObject onlyChild, out Renderer swapped) {
-            var only = new GameObject("Touch Controls");
-            only.AddComponent<OnlyOnMobile>();
-            onlyChild = new GameObject("Joystick");
-            onlyChild.transform.SetParent(only.transform);
-            GameObject pump = GameObject.CreatePrimitive(PrimitiveType.Cube);
-            pump.GetComponent<Renderer>().sharedMaterial = desktop;
-            pump.AddComponent<MobileMaterial>().Swap = new[] { new SwapMat { Desktop = desktop, Mobile = mobile } };
-            swapped = pump.GetComponent<Renderer>();
+            EngineLoop.LoadSceneNow(Scenes.Mobile);
+            GameObject only = GameObject.Find("Touch Controls");
+            onlyChild = GameObject.Find("Joystick");
+            swapped = GameObject.Find("Pump").GetComponent<Renderer>();
             return only;
         }
 
         GameObject onDesktop = MakeScene(out GameObject desktopChild, out Renderer desktopPump);
         EngineLoop.RunFrames(2);
         Assert.True(onDesktop == null && desktopChild == null);
-        Assert.Equal("Desk", desktopPump.sharedMaterial.name.Replace(" (Instance)", ""));
+        Assert.Equal("Desktop", desktopPump.sharedMaterial.name.Replace(" (Instance)", ""));
 
         Application.platform = RuntimePlatform.Android;
         GameObject onPhone = MakeScene(out GameObject phoneChild, out Renderer phonePump);
         EngineLoop.RunFrames(2);
         Assert.True(onPhone != null && phoneChild != null);
-        Assert.Same(mobile, phonePump.sharedMaterial);
+        Assert.Equal("Mobile", phonePump.sharedMaterial.name);
     }
 
     [Fact]
     public void OddsAndEndsMarkTheRoadShowTheLogoAndLogActions() {
         Engine.Fresh();
-        var road = new GameObject("Road Marking");
-        road.SetActive(false);
-        var marking = road.AddComponent<LineMarking>();
-        marking.Points = new[] { new Vector3(0, 0, 0), new Vector3(0, 0, 2), new Vector3(2, 0, 2) };
-        road.SetActive(true);
-
-        GameObject logo = GameObject.CreatePrimitive(PrimitiveType.Cube);
-        logo.transform.position = new Vector3(0, 5, 10);
-        var laser = new GameObject("Laser");
-        laser.transform.position = new Vector3(0, 5, 0);
-        var indicator = new GameObject("Light Indicator");
-        var egg = laser.AddComponent<EE_Sequence>();
-        egg.Logo = logo; egg.LightIndicator = indicator; egg.Delay = 3;
-        new GameObject("Actions").AddComponent<Actioneer>();
-        var forklift = new GameObject("Forklift");
-        forklift.AddComponent<MotionTracer>();
+        EngineLoop.LoadSceneNow(Scenes.OddsAndEnds);
+        GameObject road = GameObject.Find("Road Marking"), logo = GameObject.Find("Logo"), forklift = GameObject.Find("Forklift");
+        GameObject indicator = GameObject.Find("Light Indicator");
         EngineLoop.RunFrames(1);
 
         Mesh ribbon = road.GetComponent<MeshFilter>().sharedMesh;
