@@ -296,16 +296,18 @@ public partial class A4ScriptsTests {
 
         TutorialStepsTo(1, () => ui.NextButtonPressed(), tut);
         Assert.Equal("Move", tut.CaptionTitle.text);
-        Assert.True(EngineLoop.RunUntil(() => ui.Caption.text == "Press W to move forwards.", 60));     // the queue runs a batch at most every 0.2 s
+        Assert.True(EngineLoop.RunUntil(() => ui.Caption.text == "Press W.", 60));     // the queue runs a batch at most every 0.2 s
         TutorialStepsTo(2, () => Input.SetKey(KeyCode.W, true), tut);
         Input.SetKey(KeyCode.W, false);
         EngineLoop.RunFrames(2);
         TutorialStepsTo(3, () => Camera.main.transform.rotation = Quaternion.Euler(0, -90, 0), tut);
         EngineLoop.RunFrames(2);
-        Assert.NotNull(valve.GetComponent<InteractionBeacon>());     // the step's target is highlighted
+        Assert.NotNull(pump.GetComponent<InteractionBeacon>());     // the step's target is highlighted
+        pump.AddComponent<CheckRaycast>().ActionComplete = "Spotted";
+        pump.GetComponent<CheckRaycast>().Origin = Camera.main.gameObject;
         TutorialStepsTo(4, () => Camera.main.transform.rotation = Quaternion.Euler(0, 90, 0), tut);
         EngineLoop.RunFrames(3);
-        Assert.True(valve.GetComponent<InteractionBeacon>() == null);
+        Assert.True(pump.GetComponent<InteractionBeacon>() == null);
         Assert.False(tut.enabled);
         Assert.False(ui.UI.activeSelf);
     }
