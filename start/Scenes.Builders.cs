@@ -66,23 +66,9 @@ public static partial class Scenes {
         InPlaceOfTheOptimisedBuilder<TrainingEnvBuild>(true, (builder, environment) => {
             builder.Lightbulb = new GameObject("Lightbulb");
             builder.Lightbulb.AddComponent<Light>();
-            builder.UIPersp = CameraList(Object.FindObjectOfType<PerspectiveUI>());
+            builder.UIPersp = Object.FindObjectOfType<PerspectiveUI>();
             builder.VEUI = UiPart<Image>("VE Fade", GameObject.Find("Overlay Canvas").transform).gameObject;
         });
-    }
-
-    /// <summary>The views panel's saved-camera list, which picking the default camera fills: the save button, and the
-    /// choose and delete button templates (a PerspectiveCamera each) cloned per camera beside it, and the movement mode.</summary>
-    static PerspectiveUI CameraList(PerspectiveUI views) {
-        Transform list = UiPart<RectTransform>("Camera List", views.transform);
-        views.SaveCamButton = UiPart<Button>("Save Camera", list);
-        views.CameraChooseButton = UiPart<Button>("Camera", list, false).gameObject;
-        views.CameraChooseButton.AddComponent<PerspectiveCamera>().UI = views;
-        UiPart<Text>("Text", views.CameraChooseButton.transform);
-        views.CameraDelButton = UiPart<Button>("Delete Camera", list, false).gameObject;
-        views.CameraDelButton.AddComponent<PerspectiveCamera>().UI = views;
-        views.MovementModeText = UiPart<Text>("Movement Mode", list);   // the saved movement mode: flight, slow flight or orbit
-        return views;
     }
 
     /// <summary>The dynamic builder and the relationship walker it feeds: the walker's wheel (a circle, and the pointer
