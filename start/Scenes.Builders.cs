@@ -30,8 +30,8 @@ public static partial class Scenes {
     /// <summary>Builds the Virtual Environment and puts the builder T on "Environment" beside the optimised one, which is
     /// switched off and taken from the environment list; T gets the optimised builder's parts of the scene (its materials,
     /// play list, level list, name bar, texts) through the fields both name alike. A builder that reads the server's
-    /// address when it starts is switched on once the server link has connected (as the environment list switches on the
-    /// optimised builder), when the address carries the port the server confirmed.</summary>
+    /// address when it starts is switched on once the server link has connected, so that the address carries the port the
+    /// server confirmed (as the environment list switches on the optimised builder once connected).</summary>
     static T InPlaceOfTheOptimisedBuilder<T>(bool onceConnected, System.Action<T, GameObject> parts = null) where T : MonoBehaviour {
         BuildVirtualEnvironment();
         GameObject environment = GameObject.Find("Environment");
