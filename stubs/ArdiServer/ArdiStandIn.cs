@@ -357,7 +357,8 @@ namespace ArdiServer {
                 sb.Append("/>");
             }
             foreach (var r in Rows("relationtypes.csv"))
-                sb.Append("<relationship id=\"" + r[0] + "\" name=\"" + X(r[1]) + "\" upname=\"" + X(r[2]) + "\" downname=\"" + X(r[3]) + "\" type=\"" + X(r[4]) + "\" passes=\"" + X(r[5]) + "\"/>");
+                sb.Append("<relationship id=\"" + r[0] + "\" name=\"" + X(r[1]) + "\" upname=\"" + X(r[2]) + "\" downname=\"" + X(r[3]) + "\" type=\"" + X(r[4]) + "\""
+                    + (r[5] == "yes" ? " energy=\"\"" : "") + " passes=\"" + X(r[6]) + "\"/>");
             return Response.Text(sb + "</configuration>");
         }
 
@@ -521,11 +522,14 @@ namespace ArdiServer {
         Response Relationships(string id, bool individual) {
             var ids = individual ? new List<string> { id } : Rows("assets.csv").Where(a => a[2] == id).Select(a => a[0]).ToList();
             var links = Rows("links.csv");
+            var isolation = Rows("isolationpoints.csv");
             var sb = new StringBuilder("<relationships>");
             foreach (string a in ids) {
                 sb.Append("<asset id=\"" + a + "\">");
                 foreach (var l in links.Where(l => l[1] == a)) sb.Append("<relationship from=\"" + l[0] + "\" rel=\"" + l[2] + "\"/>");
                 foreach (var l in links.Where(l => l[0] == a)) sb.Append("<relationship to=\"" + l[1] + "\" rel=\"" + l[2] + "\"/>");
+                var isolates = isolation.Where(i => i[0] == a).ToList();
+                if (isolates.Count > 0) sb.Append("<isolationpoint>" + string.Concat(isolates.Select(i => "<type>" + i[1] + "</type>")) + "</isolationpoint>");
                 sb.Append("</asset>");
             }
             return Response.Text(sb + "</relationships>");
