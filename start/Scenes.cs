@@ -22,6 +22,7 @@ public static partial class Scenes {
         EngineLoop.RegisterScene(ServerChoice, BuildServerChoice);
         EngineLoop.RegisterScene(ModelTweaker, BuildModelTweaker);
         EngineLoop.RegisterScene(ModelPreview, BuildModelPreview);
+        Prefabs();
     }
 
     /// <summary>A property row template of the tweaker's adjustment list: titles, the value control, and the bind buttons.</summary>

@@ -355,11 +355,6 @@ public partial class A2EnvironmentTests {
     [Fact]
     public void MarkerColliderRepeatAndShowPropertyBehavioursAddTheirParts() {
         Engine.Fresh();
-        Resources.RegisterPrefab("Prefabs/AssetPointer", () => {   // the marker prefab is art of the project
-            GameObject pointer = GameObject.CreatePrimitive(PrimitiveType.Cube);
-            new GameObject("Number").AddComponent<TextMesh>().transform.SetParent(pointer.transform);
-            return pointer;
-        });
         ArdiStandIn server = Engine.SampleSite(site => File.AppendAllText(Path.Combine(site, "behaviours.csv"),
             "3,ShowSequenceMarkers,relationship=Pipe;frequency=1\n3,MeshCollider,\n2,RepeatChildren,\n4,ShowProperty,asset=2;property=3\n4,FlipForward,\n4,PinProperty,property=3:Running\n"));
         try {

@@ -233,13 +233,8 @@ public partial class A6AlarmsTests {
         SharedVariable pump = Asset("Pump", "Status", "1", new Vector3(0, 0.5f, 0));
 
         // The "Prefabs/StatusDisplay" icon row as DynamicStatusIndicator places it over its asset.
-        var row = new GameObject("Pump Status Icons");
-        row.SetActive(false);
-        var icons = row.AddComponent<StatusIcons>();
-        icons.SampleImage = GameObject.CreatePrimitive(PrimitiveType.Quad);
-        icons.SampleImage.SetActive(false);
+        var icons = Object.Instantiate(Resources.Load<GameObject>("Prefabs/StatusDisplay")).GetComponent<StatusIcons>();
         icons.Parent = pump.gameObject;
-        row.SetActive(true);
         EngineLoop.RunFrames(3);
 
         Transform img = icons.SampleImage.transform;

@@ -727,16 +727,9 @@ public partial class A9UITests {
         Engine.Fresh(0.1f);
         EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
         EngineLoop.Step();
-        GameObject panel = GameObject.CreatePrimitive(PrimitiveType.Quad);   // a video panel as DynamicVideoPanel's prefab holds it
-        panel.SetActive(false);
+        GameObject panel = Object.Instantiate(Resources.Load<GameObject>("Prefabs/VideoOverlay"));   // a video panel as DynamicVideoPanel places it
         panel.transform.position = new Vector3(0, 2, 10);
-        FaderBillboardVideo video = panel.AddComponent<FaderBillboardVideo>();
-        video.BG = GameObject.CreatePrimitive(PrimitiveType.Quad).GetComponent<MeshRenderer>();
-        video.Value = GameObject.CreatePrimitive(PrimitiveType.Quad).GetComponent<MeshRenderer>();
-        video.Icon = new GameObject("Icon");
-        video.IR = video.Icon.AddComponent<SpriteRenderer>();
-        video.StandardVid = new Material(Shader.Find("Standard"));
-        panel.SetActive(true);
+        FaderBillboardVideo video = panel.GetComponent<FaderBillboardVideo>();
         EngineLoop.Step();
         GameObject prompt = HUDManager.GetHUDItem("ReminderPanel");
         Assert.Same(prompt, video.NotificationText);
