@@ -1,5 +1,5 @@
 // Display and status parts: the overlay demo scene (a plant view with a name/OK label over each of its listed objects and
-// a web-polled gauge), and the parts the Virtual Environment scene holds for status displays.
+// a web-polled gauge), and the Virtual Environment's area-of-effect renderer.
 using UnityEngine;
 
 public static partial class Scenes {
@@ -30,21 +30,6 @@ public static partial class Scenes {
         gauge.SetActive(true);
     }
 
-    /// <summary>The status icon row that DynamicStatusIndicator (an asset's StatusIndicator behaviour) instantiates over
-    /// its asset: StatusIcons with its icon template, a quad (cloned per property), off until placed.</summary>
-    public static void StatusDisplayPrefab() {
-        Resources.RegisterPrefab("Prefabs/StatusDisplay", () => {
-            var row = new GameObject("StatusDisplay");
-            row.SetActive(false);
-            StatusIcons icons = row.AddComponent<StatusIcons>();
-            icons.SampleImage = GameObject.CreatePrimitive(PrimitiveType.Quad);
-            icons.SampleImage.name = "Icon";
-            icons.SampleImage.SetActive(false);
-            icons.SampleImage.transform.SetParent(row.transform, false);
-            return row;
-        });
-    }
-
     /// <summary>The area-of-effect renderer, the display modes' AOERenderer (a mode switch hands it the mode's scale):
     /// on enabling, it clusters the scene's AreaOfEffect sources and draws spheres and hulls in its materials (scene art).</summary>
     public static void AreaOfEffectRenderer(DisplayModeBase modes) {
@@ -54,15 +39,5 @@ public static partial class Scenes {
         engine.AOEPointMaterial = new Material(Shader.Find("Standard"));
         modes.AOERenderer = engine;
         host.SetActive(true);
-    }
-
-    /// <summary>The movement trail that a position-bound asset (PositionBindingCombined) shows of its compared positions:
-    /// a MovementTracking3D that draws its recorded points as a tube in the trail material (scene art).</summary>
-    public static void MovementTrailPrefab() {
-        Resources.RegisterPrefab("Prefabs/Trail", () => {
-            var trail = new GameObject("Trail");
-            trail.AddComponent<MovementTracking3D>().TrailMaterial = new Material(Shader.Find("Standard"));
-            return trail;
-        });
     }
 }
