@@ -29,4 +29,53 @@ public static partial class Scenes {
         wheel.AddComponent<AngleAlpha>();
         return wheel;
     }
+
+    /// <summary>The layout editor's pipe tools: the "Pipes" button opens the selected asset's pipe (SelectPipes), asking
+    /// in the editor's popup list which physical relationship's pipe to edit or lay; the connection editor picks the ends
+    /// on the project's "Editor" layer (27, ConnectionPointEditor's own default), where it puts the asset's parts while
+    /// they are clicked.</summary>
+    static void PipeTools(EditorMode editor, RectTransform overlay) {
+        editor.PopupMenu = ScenePanels.PopupList("Editor Popup Menu", overlay);
+        editor.PipeButton.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(editor.SelectPipes);
+        LayerMask.SetLayerName(27, "Editor");
+        editor.ConnectEditor.LayerID = 27;
+        editor.ConnectEditor.EditorMask = 1 << 27;
+        PathEditor(editor.ConnectEditor);
+    }
+
+    /// <summary>The connection editor's path editor (PathEditor; it hands the drawn link back through ConEditor.Complete),
+    /// off until Connect: its rig of two editor cameras (the first orthographic) that it turns round the assets, the grid
+    /// and the smooth tube it draws through the clicked points, the point marker, the laser and its view labels.</summary>
+    static void PathEditor(ConnectionEditor connector) {
+        GameObject holder = new GameObject("Path Editor");
+        holder.SetActive(false);
+        PathEditorControl path = holder.AddComponent<PathEditorControl>();
+        GameObject rig = new GameObject("Path Editor Rig");
+        rig.transform.SetParent(holder.transform);
+        path.EditorCamera = new GameObject("Editor Camera").AddComponent<Camera>();
+        path.EditorCamera.transform.SetParent(rig.transform);
+        path.EditorCamera.orthographic = true;
+        path.EditorCamera2 = new GameObject("Editor Camera 2").AddComponent<Camera>();
+        path.EditorCamera2.transform.SetParent(rig.transform);
+        path.GridPlane = new GameObject("Grid");
+        path.GridPlane.transform.SetParent(holder.transform);
+        path.LEA = new GameObject("Path").AddComponent<LinkEditorAdjustable>();
+        path.LEA.transform.SetParent(holder.transform);
+        path.PointIndicator = connector.ConnectionPointPrefab;
+        path.Laser = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        path.Laser.name = "Laser";
+        path.Laser.transform.SetParent(holder.transform);
+        RectTransform labels = UiPart<RectTransform>("Path Editor Labels", holder.transform);
+        path.UICanvas = labels;
+        path.UIMouseText = UiPart<UnityEngine.UI.Text>("Mouse Text", labels);
+        path.UILeft = UiPart<UnityEngine.UI.Image>("Left", labels);
+        path.UITop = UiPart<UnityEngine.UI.Image>("Top", labels);
+        path.UIRight = UiPart<UnityEngine.UI.Image>("Right", labels);
+        path.UIFront = UiPart<UnityEngine.UI.Image>("Front", labels);
+        path.UIBottom = UiPart<UnityEngine.UI.Image>("Bottom", labels);
+        path.UIDirName = UiPart<UnityEngine.UI.Text>("Direction", labels);
+        path.DisableWhenActive = new GameObject[0];
+        path.ConEditor = connector;
+        connector.PathEditor = path;
+    }
 }

@@ -651,6 +651,7 @@ public static partial class Scenes {
         UiPart<Image>("LeftColour", connector.UIRelationshipButton.transform);
         connector.ConnectionPointPrefab = GameObject.CreatePrimitive(PrimitiveType.Sphere);   // the marker on each connection point (scene art)
         connector.ConnectionPointPrefab.SetActive(false);
+        PipeTools(editor, overlay);
     }
 
     /// <summary>The quad-view edit rig that an asset's "Move" interaction (MoveObject) opens through EditMode on DataCore,

@@ -343,12 +343,6 @@ public partial class A11PipesTests {
         finally { server.Stop(); }
     }
 
-    static T Part<T>(string name, Transform parent = null) where T : Component {
-        GameObject g = new GameObject(name);
-        if (parent != null) g.transform.SetParent(parent, false);
-        return g.AddComponent<T>();
-    }
-
     [Fact]
     public void KeyCOffersTheSelectedAssetsConnectionPointsAndThePathEditorDrawsTheLinkWithSnapping() {
         Core();
@@ -373,24 +367,7 @@ public partial class A11PipesTests {
         Assert.Equal(new Vector3(0.5f, 0, 0), connect.PointInfo.Position);
         EngineLoop.RunFrames(130);   // the view has flown to the pump
 
-        GameObject editorRig = new GameObject("Path Editor Rig");
-        GameObject pathEditor = new GameObject("Path Editor");
-        pathEditor.SetActive(false);
-        PathEditorControl path = pathEditor.AddComponent<PathEditorControl>();
-        path.EditorCamera = Part<Camera>("Editor Camera", editorRig.transform);
-        path.EditorCamera.orthographic = true;
-        path.EditorCamera2 = Part<Camera>("Editor Camera 2", editorRig.transform);
-        path.GridPlane = new GameObject("Grid");
-        path.LEA = Part<LinkEditorAdjustable>("Path");
-        path.PointIndicator = connect.ConnectionPointPrefab;
-        path.UIMouseText = Part<UnityEngine.UI.Text>("Mouse Text");
-        path.UICanvas = Part<RectTransform>("Canvas");
-        path.UILeft = Part<UnityEngine.UI.Image>("Left"); path.UITop = Part<UnityEngine.UI.Image>("Top"); path.UIRight = Part<UnityEngine.UI.Image>("Right");
-        path.UIFront = Part<UnityEngine.UI.Image>("Front"); path.UIBottom = Part<UnityEngine.UI.Image>("Bottom");
-        path.UIDirName = Part<UnityEngine.UI.Text>("Direction");
-        path.Laser = GameObject.CreatePrimitive(PrimitiveType.Cube);
-        path.DisableWhenActive = new GameObject[0];
-        path.ConEditor = connect;
+        PathEditorControl path = connect.PathEditor;   // the scene's path editor beside the connection editor
         path.Connect(pump, connect.PointInfo.Position, connect.PointInfo.Normal, tank, new Vector3(6, 0, 3.5f), Vector3.back, 0.2f);
         EngineLoop.RunFrames(70);   // the editor camera turns to look down on both assets
 

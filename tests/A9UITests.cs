@@ -253,7 +253,7 @@ public partial class A9UITests {
             ui.ChangeUIMode("Actions");
             Assert.False(ui.Values.activeSelf);
             string[] actions = ui.Actions.GetComponentsInChildren<Text>().Where(t => t.name == "PointName").Select(t => t.text).ToArray();
-            Assert.Equal(new[] { "Focus", "Show Dashboard", "Filter By Type", "Connected Via...", "Upstream Via..." }, actions);
+            Assert.Equal(new[] { "Focus", "Show Dashboard", "Show Isolation Points", "Filter By Type", "Connected Via...", "Upstream Via..." }, actions);
             using (var log = new Log()) {
                 ui.ChangeUIMode("Dashboard");
                 Assert.Contains("OpenURL: " + DataCore.GetCore().GetComponent<ARDIServer>().FullURL + "/dashboard/2", log.Lines);
