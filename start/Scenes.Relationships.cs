@@ -6,6 +6,11 @@ using UnityEngine;
 public static partial class Scenes {
     public const string RelationshipWalker = "Virtual Environment Relationship Walker";
 
+    /// <summary>"Virtual Environment" with the pipe layer demo: two pipe sets drawn by Superpipe (a tap tied into the
+    /// water set by SuperpipeLink), an object whose "Show Layers" action (ShowLayersInteraction) offers them, and the
+    /// chooser (ChoosePipe) it switches on from the main camera.</summary>
+    public const string PipeLayers = "Virtual Environment Pipe Layers";
+
     public static void BuildRelationshipWalker() {
         BuildVirtualEnvironment();
         Object.FindObjectOfType<AssetBrowser>().OptimisedBuilder = null;   // the environment list no longer starts the optimised builder
@@ -77,5 +82,44 @@ public static partial class Scenes {
         path.DisableWhenActive = new GameObject[0];
         path.ConEditor = connector;
         connector.PathEditor = path;
+    }
+
+    public static void BuildPipeLayers() {
+        BuildVirtualEnvironment();
+        Camera.main.gameObject.AddComponent<ChoosePipe>().enabled = false;   // until a layers action begins it
+        Superpipe water = PipeSet("Water Pipes", new Vector3(0, 0, 0), new Vector3(0, 0, 5), new Vector3(5, 0, 5));
+        Superpipe steam = PipeSet("Steam Pipes", new Vector3(0, 2, 0), new Vector3(5, 2, 0));
+        GameObject tap = new GameObject("Tap");
+        tap.transform.SetParent(water.transform);
+        tap.transform.position = new Vector3(2, 0, 7);
+        tap.AddComponent<MeshFilter>();
+        tap.AddComponent<MeshRenderer>();
+        SuperpipeLink link = tap.AddComponent<SuperpipeLink>();
+        link.Pipe = water;
+        link.Active = true;
+        GameObject layers = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        layers.name = "Pipe Layers";
+        layers.AddComponent<Identity>().Name = "Pipe Layers";
+        ShowLayersInteraction show = layers.AddComponent<ShowLayersInteraction>();
+        show.Name = "Show Layers";
+        show.Layers = new[] { water.gameObject, steam.gameObject };
+    }
+
+    /// <summary>A pipe set (hidden until chosen): a Superpipe through the points, each an element of its tree.</summary>
+    static Superpipe PipeSet(string name, params Vector3[] points) {
+        GameObject set = new GameObject(name);
+        set.AddComponent<MeshFilter>();
+        set.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+        Superpipe pipe = set.AddComponent<Superpipe>();
+        PipeElement parent = null;
+        for (int i = points.Length - 1; i >= 0; i--) {
+            GameObject point = new GameObject(name + " " + i);
+            point.transform.SetParent(set.transform);
+            point.transform.position = points[i];
+            parent = new PipeElement { Element = point, Children = parent == null ? new PipeElement[0] : new[] { parent } };
+        }
+        pipe.BaseElement = parent;
+        set.SetActive(false);
+        return pipe;
     }
 }

@@ -29,6 +29,7 @@ public static partial class Scenes {
         EngineLoop.RegisterScene(DragLook, BuildDragLook);
         EngineLoop.RegisterScene(ScriptEditor, BuildScriptEditor);
         EngineLoop.RegisterScene(RelationshipWalker, BuildRelationshipWalker);
+        EngineLoop.RegisterScene(PipeLayers, BuildPipeLayers);
     }
 
     /// <summary>A property row template of the tweaker's adjustment list: titles, the value control, and the bind buttons.</summary>

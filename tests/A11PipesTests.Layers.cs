@@ -1,0 +1,30 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public partial class A11PipesTests {
+    // A11.6: in the pipe layer demo the "Show Layers" action begins the main camera's chooser on the first set, whose
+    // Superpipe draws its tube with the tap tied in; choosing the other set swaps them; Esc hides it.
+    [Fact]
+    public void ShowLayersDrawsTheFirstPipeSetAndTheChooserSwapsIt() {
+        Engine.Fresh();
+        EngineLoop.LoadSceneNow(Scenes.PipeLayers);
+        EngineLoop.RunFrames(1);
+        ShowLayersInteraction show = GameObject.Find("Pipe Layers").GetComponent<ShowLayersInteraction>();
+        GameObject water = show.Layers[0], steam = show.Layers[1];
+        Assert.False(water.activeSelf || steam.activeSelf);
+
+        show.Interact(null);
+        EngineLoop.RunFrames(3);
+        Assert.True(water.activeSelf && !steam.activeSelf);
+        Bounds tube = water.GetComponent<MeshFilter>().sharedMesh.bounds;
+        Assert.True(tube.max.x > 4.5f && tube.max.z > 6.5f);   // along the set's bend and out to the tap at z 7
+
+        Input.mousePosition = new Vector3(Screen.width - 100, 25, 0);   // the second set's button
+        Input.SetMouseButton(0, true); EngineLoop.RunFrames(1); Input.SetMouseButton(0, false); EngineLoop.RunFrames(2);
+        Assert.True(!water.activeSelf && steam.activeSelf);
+        Assert.Equal(2f, steam.GetComponent<MeshFilter>().sharedMesh.bounds.center.y, 3);
+        Escapable.Escape();
+        Assert.False(steam.activeSelf || Camera.main.GetComponent<ChoosePipe>().enabled);
+    }
+}
