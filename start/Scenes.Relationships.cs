@@ -8,7 +8,8 @@ public static partial class Scenes {
 
     /// <summary>"Virtual Environment" with the pipe layer demo: two pipe sets drawn by Superpipe (a tap tied into the
     /// water set by SuperpipeLink), an object whose "Show Layers" action (ShowLayersInteraction) offers them, and the
-    /// chooser (ChoosePipe) it switches on from the main camera.</summary>
+    /// chooser (ChoosePipe) it switches on from the main camera; beside them a conduit (LinkEditor) and a linkage tube
+    /// (ShowLinkages) through their points.</summary>
     public const string PipeLayers = "Virtual Environment Pipe Layers";
 
     public static void BuildRelationshipWalker() {
@@ -103,6 +104,28 @@ public static partial class Scenes {
         ShowLayersInteraction show = layers.AddComponent<ShowLayersInteraction>();
         show.Name = "Show Layers";
         show.Layers = new[] { water.gameObject, steam.gameObject };
+        LinkEditor conduit = new GameObject("Conduit").AddComponent<LinkEditor>();   // a square conduit round one bend
+        conduit.First = Point("Conduit Start", new Vector3(0, 0, -4), conduit.transform);
+        conduit.Mid = Point("Conduit Bend", new Vector3(0, 0, -8), conduit.transform);
+        conduit.Last = Point("Conduit End", new Vector3(6, 0, -8), conduit.transform);
+        ShowLinkages linkage = Mesh("Linkage", new Vector3(-4, 0, 0)).AddComponent<ShowLinkages>();   // a flowing linkage tube
+        linkage.BaseElement = new Linkage { Element = Point("Linkage Start", new Vector3(-4, 0, 0), linkage.transform), Children = new[] {
+            new Linkage { Element = Point("Linkage End", new Vector3(-4, 0, 6), linkage.transform), Children = new Linkage[0] } } };
+    }
+
+    static GameObject Mesh(string name, Vector3 at) {
+        GameObject g = new GameObject(name);
+        g.transform.position = at;
+        g.AddComponent<MeshFilter>();
+        g.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+        return g;
+    }
+
+    static GameObject Point(string name, Vector3 at, Transform parent) {
+        GameObject g = new GameObject(name);
+        g.transform.SetParent(parent);
+        g.transform.position = at;
+        return g;
     }
 
     /// <summary>A pipe set (hidden until chosen): a Superpipe through the points, each an element of its tree.</summary>

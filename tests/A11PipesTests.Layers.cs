@@ -27,4 +27,16 @@ public partial class A11PipesTests {
         Escapable.Escape();
         Assert.False(steam.activeSelf || Camera.main.GetComponent<ChoosePipe>().enabled);
     }
+
+    // A11.6 / A11.9: the demo's conduit and linkage tube are built through their points from the start.
+    [Fact]
+    public void TheDemoConduitAndLinkageRunThroughTheirPoints() {
+        Engine.Fresh();
+        EngineLoop.LoadSceneNow(Scenes.PipeLayers);
+        EngineLoop.RunFrames(2);
+        Bounds conduit = GameObject.Find("Conduit").GetComponent<MeshFilter>().sharedMesh.bounds;
+        Bounds linkage = GameObject.Find("Linkage").GetComponent<MeshFilter>().sharedMesh.bounds;
+        Assert.True(conduit.size.x > 5.5f && conduit.size.z > 3.5f);   // 4 down to the bend, 6 across
+        Assert.True(linkage.size.z > 5.5f);
+    }
 }
