@@ -9,7 +9,7 @@ public static partial class Scenes {
     /// <summary>"Virtual Environment" with the pipe layer demo: two pipe sets drawn by Superpipe (a tap tied into the
     /// water set by SuperpipeLink), an object whose "Show Layers" action (ShowLayersInteraction) offers them, and the
     /// chooser (ChoosePipe) it switches on from the main camera; beside them a conduit (LinkEditor) and a linkage tube
-    /// (ShowLinkages) through their points.</summary>
+    /// (ShowLinkages) through their points; key U describes the layers object (RelationshipInfo).</summary>
     public const string PipeLayers = "Virtual Environment Pipe Layers";
 
     public static void BuildRelationshipWalker() {
@@ -104,6 +104,11 @@ public static partial class Scenes {
         ShowLayersInteraction show = layers.AddComponent<ShowLayersInteraction>();
         show.Name = "Show Layers";
         show.Layers = new[] { water.gameObject, steam.gameObject };
+        layers.AddComponent<Tagged>().Tags.Add("Pipework");
+        RelationshipInfo describe = layers.AddComponent<RelationshipInfo>();   // key U: its name, then its tags, spoken from Resources "Audio"
+        describe.ObjectToDescribe = layers;
+        describe.AudioPath = "Audio";
+        describe.TagDescriptions = new[] { new TagDescription { Name = "Pipework", Tags = new[] { "Pipework" } } };
         LinkEditor conduit = new GameObject("Conduit").AddComponent<LinkEditor>();   // a square conduit round one bend
         conduit.First = Point("Conduit Start", new Vector3(0, 0, -4), conduit.transform);
         conduit.Mid = Point("Conduit Bend", new Vector3(0, 0, -8), conduit.transform);

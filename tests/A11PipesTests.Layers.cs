@@ -39,4 +39,21 @@ public partial class A11PipesTests {
         Assert.True(conduit.size.x > 5.5f && conduit.size.z > 3.5f);   // 4 down to the bend, 6 across
         Assert.True(linkage.size.z > 5.5f);
     }
+
+    // A11.10: key U in the demo plays the layers object's name, then its tag's clip.
+    [Fact]
+    public void KeyUInTheDemoDescribesTheLayersObject() {
+        Engine.Fresh();
+        EngineLoop.LoadSceneNow(Scenes.PipeLayers);
+        EngineLoop.RunFrames(1);
+        var heard = new System.Collections.Generic.List<string>();
+        Input.SetKey(KeyCode.U, true);
+        for (int i = 0; i < 20; i++) {
+            EngineLoop.RunFrames(1);
+            AudioSource s = Camera.main.GetComponent<AudioSource>();
+            if (s != null && s.clip != null && (heard.Count == 0 || heard.Last() != s.clip.name)) heard.Add(s.clip.name);
+            Input.SetKey(KeyCode.U, false);
+        }
+        Assert.Equal(new[] { "Pipe Layers", "Pipework" }, heard);
+    }
 }
