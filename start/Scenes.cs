@@ -32,8 +32,8 @@ public static partial class Scenes {
         EngineLoop.RegisterScene(Training, BuildTraining);
         RegisterBuilders();
         RegisterExtras();
-        EngineLoop.RegisterScene(RelationshipWalker, BuildRelationshipWalker);
         Prefabs();
+        EngineLoop.RegisterScene(PipeLayers, BuildPipeLayers);
     }
 
     /// <summary>A property row template of the tweaker's adjustment list: titles, the value control, and the bind buttons.</summary>
@@ -661,6 +661,7 @@ public static partial class Scenes {
         UiPart<Image>("LeftColour", connector.UIRelationshipButton.transform);
         connector.ConnectionPointPrefab = GameObject.CreatePrimitive(PrimitiveType.Sphere);   // the marker on each connection point (scene art)
         connector.ConnectionPointPrefab.SetActive(false);
+        PipeTools(editor, overlay);
     }
 
     /// <summary>The quad-view edit rig that an asset's "Move" interaction (MoveObject) opens through EditMode on DataCore,

@@ -9,14 +9,14 @@ public partial class A11PipesTests {
     // The walker's legacy builder takes OBJ models only: the Forklift gets a copy of the tank's.
     static DynamicEnvBuild Walker(ArdiStandIn server) {
         Program.HandOnServer("127.0.0.1:" + server.WebPort);
-        EngineLoop.LoadSceneNow(Scenes.RelationshipWalker);
-        DynamicEnvBuild builder = Object.FindObjectOfType<DynamicEnvBuild>();
+        EngineLoop.LoadSceneNow(Scenes.DynamicEnvironment);
+        DynamicEnvBuild builder = GameObject.Find("Environment").GetComponent<DynamicEnvBuild>();
         Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return !builder.IsLoading && builder.Created.Count == 3; }, 3000));
         EngineLoop.RunFrames(2);
         return builder;
     }
 
-    // A11.3: the walker scene's builder gives each built asset "Focus"; focusing the tank lays the pump it pipes to
+    // A11.3: the dynamic environment's builder gives each built asset "Focus"; focusing the tank lays the pump it pipes to
     // out beside it, with the wheel on the tank.
     [Fact]
     public void TheWalkerSceneFocusesABuiltAssetAndLaysItsRelatedAssetsOut() {
