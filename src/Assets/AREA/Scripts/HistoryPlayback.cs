@@ -711,7 +711,7 @@ public class HistoryPlayback : MonoBehaviour, EscapableAction {
 
 		WWWForm form = null;
 
-		var WebGet = Srv.WebServerURL+":"+Srv.WebPortNumber+"/api/gethistorybulk.php";
+		var WebGet = Srv.WebURL+"/api/gethistorybulk.php";
 		if (WebGet.ToLower ().IndexOf ("http") == -1) {
 			WebGet = Srv.GetProtocol()+ "://" + WebGet;
 		}
@@ -800,7 +800,7 @@ public class HistoryPlayback : MonoBehaviour, EscapableAction {
 						HP.Values = new List<HistoryPoint.HistoryValue>();
 						try{
 							float x = float.Parse(Split[2]);
-							HP.Values.Add(new HistoryPoint.HistoryValue(DateTime.Parse(Split[0]),float.Parse(Split[2])));
+							HP.Values.Add(new HistoryPoint.HistoryValueFloat(DateTime.Parse(Split[0]),float.Parse(Split[2])));
 						}catch(Exception e){
 							Debug.Log("Record Not Loaded From '"+NewLine+"' ("+e.Message+")");
 						}
