@@ -10,14 +10,21 @@ using Object = UnityEngine.Object;
 
 public partial class A3LiveDataTests {
     // A3.11: the site's FollowARelationship behaviour gives the Forklift a path from the pump to the tank along the
-    // pipe; picking a time on the summary's time bar (MapUI's "Summarise", then GO) fetches the Forklift's temperature
-    // around it, and the path draws it as a movement trace between the two with its beacon running.
+    // pipe; a summary (MapUI's "Summarise", then GO on the range panel) sets the historian's cursor at the range's first
+    // split, which fetches the Forklift's temperature over that split: the path draws it as a movement trace between
+    // the two, with its beacon running.
     [Fact]
-    public void PickingATimeOnTheSummaryBarDrawsTheForkliftsPathAsAMovementTrace() {
+    public void SummarisingADayDrawsTheForkliftsPathAsAMovementTrace() {
         Engine.Fresh(0.1f);
         ArdiStandIn server = Engine.SampleSite(site => {
             File.AppendAllText(Path.Combine(site, "behaviours.csv"), "4,FollowARelationship,relationship=Pipe;startingasset=3;basedonproperty=Temperature\n");
             File.AppendAllText(Path.Combine(site, "values.csv"), "4,3,measurement,C,0,100\n");
+            // The Forklift's temperature over the last day: 0 and 100 in turn every ten minutes.
+            string rows = "code,time,value\n";
+            DateTime first = DateTime.UtcNow.AddHours(-25);
+            for (int i = 0; i <= 26 * 6; i++)
+                rows += "4:3:measurement," + first.AddMinutes(10 * i).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "," + (i % 2 * 100) + "\n";
+            File.WriteAllText(Path.Combine(site, "history.csv"), rows);
         });
         try {
             Program.HandOnServer("127.0.0.1:" + server.WebPort);
@@ -33,22 +40,14 @@ public partial class A3LiveDataTests {
             Input.mousePosition = new Vector3(250, Screen.height - 345, 0);   // the panel's GO
             for (int i = 0; i < 5 && range.ShowRangeControl; i++) { Input.SetMouseButton(0, true); EngineLoop.RunFrames(1); Input.SetMouseButton(0, false); EngineLoop.RunFrames(1); }
             Assert.False(range.ShowRangeControl);
-            // The Forklift's temperature over the summarised day: 0 and 100 in turn every ten minutes.
-            string rows = "code,time,value\n";
-            for (int i = 0; i <= 24 * 6; i++)
-                rows += "4:3:measurement," + range.From.AddMinutes(10 * i).ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "," + (i % 2 * 100) + "\n";
-            File.WriteAllText(Path.Combine(server.Folder, "history.csv"), rows);
-            Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height - 52, 0);   // the middle of the time bar
-            Input.SetMouseButton(0, true); EngineLoop.RunFrames(1); Input.SetMouseButton(0, false);
-            Transform tracker = null;
-            Assert.True(Until(() => (tracker = path.transform.Find("Tracker")) != null));
-            var trace = tracker.GetComponent<MovementTraceFromHistory>();
-            EngineLoop.RunFrames(1);
+            Assert.True(Until(() => path.transform.Find("Tracker") != null));
+            EngineLoop.RunFrames(20);
+            var trace = path.transform.Find("Tracker").GetComponent<MovementTraceFromHistory>();
             Vector3 pump = path.Points[0].RelativeTo.transform.position + trace.Offset, tank = path.Points[1].RelativeTo.transform.position + trace.Offset;
             Assert.True(trace.Points.Count >= 6);
-            Assert.All(trace.Points, p => Assert.True(Vector3.Distance(p.Position, pump) < 0.1f || p.Position == tank));   // the first is the value at the window's start, interpolated
+            Assert.All(trace.Points, p => Assert.True(Vector3.Distance(p.Position, pump) < 0.1f || p.Position == tank));   // the first is the value at the split's start, interpolated
             Assert.Contains(trace.Points, p => p.Position == tank);
-            Assert.True(tracker.GetComponent<Tracing3D>().Running);
+            Assert.True(trace.GetComponent<Tracing3D>().Running);
         }
         finally { server.Stop(); }
     }
