@@ -693,6 +693,7 @@ public static partial class Scenes {
         menu.Black = Texture2D.blackTexture;
         menu.GUIColor = Color.white;
         menu.LinkMaterial = placer.ObjectMaterial;
+        EditRigPickers(rig, menu);
         core.AddComponent<EditMode>().EditModeBase = rig;
     }
 
