@@ -41,8 +41,11 @@ public partial class A3LiveDataTests {
             for (int i = 0; i < 5 && range.ShowRangeControl; i++) { Input.SetMouseButton(0, true); EngineLoop.RunFrames(1); Input.SetMouseButton(0, false); EngineLoop.RunFrames(1); }
             Assert.False(range.ShowRangeControl);
             Assert.True(Until(() => path.transform.Find("Tracker") != null));
-            EngineLoop.RunFrames(20);
             var trace = path.transform.Find("Tracker").GetComponent<MovementTraceFromHistory>();
+            // The historian's own reload sets the cursor again within the drawn split: the trace stays.
+            core.GetComponent<HistoryPlayback>().SetCursor(core.GetComponent<HistoryPlayback>().CurrentViewTime);
+            EngineLoop.RunFrames(20);
+            Assert.Same(trace.transform, path.transform.Find("Tracker"));
             Vector3 pump = path.Points[0].RelativeTo.transform.position + trace.Offset, tank = path.Points[1].RelativeTo.transform.position + trace.Offset;
             Assert.True(trace.Points.Count >= 6);
             Assert.All(trace.Points, p => Assert.True(Vector3.Distance(p.Position, pump) < 0.1f || p.Position == tank));   // the first is the value at the split's start, interpolated

@@ -899,12 +899,10 @@ public class HistoryPlayback : MonoBehaviour, EscapableAction {
 			return;
 		}
 
-		/* We Need To Clean Up?? */
-		CleanupNonTrivial();
-
-		
 		/* Do We Need To Load More Data? */
 		if(CurrentViewTime>NTParams.To || CurrentViewTime<NTParams.From){
+			/* We Need To Clean Up?? */
+			CleanupNonTrivial();
 			LoadNonTrivial();
 			return;
 		}
