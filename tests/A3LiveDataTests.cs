@@ -349,10 +349,12 @@ public partial class A3LiveDataTests {
             var range = core.GetComponent<DateRangeUI>();
             range.ShowRangeControl = true;   // MapUI's "Time Travel"
             range.PlaybackMode();
+            // The history around the panel's start (its Start took the time), however long the scene took; written before
+            // the historian fetches its first range, which it does as soon as it is enabled.
+            DateTime now = DateTime.UtcNow;
+            File.WriteAllText(Path.Combine(server.Folder, "history.csv"), "code,time,value\n" + row(now.AddMinutes(-5), "15") + row(now.AddSeconds(3), "25"));
             core.GetComponent<HistoryPlayback>().EnableHistorian();
             EngineLoop.RunFrames(1);
-            DateTime now = DateTime.UtcNow;   // the history around the panel's start (its Start took the time), however long the scene took
-            File.WriteAllText(Path.Combine(server.Folder, "history.csv"), "code,time,value\n" + row(now.AddMinutes(-5), "15") + row(now.AddSeconds(3), "25"));
             Input.mousePosition = new Vector3(250, Screen.height - 165, 0);   // the panel's GO
             for (int i = 0; i < 5 && range.ShowRangeControl; i++) { Input.SetMouseButton(0, true); EngineLoop.RunFrames(1); Input.SetMouseButton(0, false); EngineLoop.RunFrames(1); }
             Assert.False(range.ShowRangeControl);
