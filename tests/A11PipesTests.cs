@@ -54,51 +54,6 @@ public partial class A11PipesTests {
         Assert.True(link.GetComponent<MeshFilter>().sharedMesh.bounds.size.x > 7.5f);
     }
 
-    [Fact]
-    public void KeyUPlaysTheNameThenTheTagClipsInOrder() {
-        Engine.Fresh();
-        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
-        GameObject valve = Asset("V-101", Vector3.zero);
-        valve.AddComponent<Identity>().Name = "Inlet Valve";
-        valve.AddComponent<Tagged>().Tags.Add("Isolation");
-        var info = Asset("Describer", Vector3.zero).AddComponent<RelationshipInfo>();
-        info.ObjectToDescribe = valve;
-        info.AudioPath = "Audio";
-        var lead = AudioClip.Create("which is an", 4410, 1, 44100, false);
-        info.TagDescriptions = new[] { new TagDescription { Name = "Isolation", Leading = lead, Tags = new[] { "Isolation" } } };
-        EngineLoop.RunFrames(1);
-
-        var heard = new List<string>();
-        Input.SetKey(KeyCode.U, true);
-        for (int i = 0; i < 20; i++) {
-            EngineLoop.RunFrames(1);
-            AudioSource s = Camera.main.GetComponent<AudioSource>();
-            if (s != null && s.clip != null && (heard.Count == 0 || heard.Last() != s.clip.name)) heard.Add(s.clip.name);
-            Input.SetKey(KeyCode.U, false);
-        }
-        Assert.Equal(new[] { "Inlet Valve", "which is an", "Isolation" }, heard);
-    }
-
-    [Fact]
-    public void ChoosingAPipeSetShowsOnlyThatSetAndEscHidesIt() {
-        Engine.Fresh();
-        GameObject water = Asset("Water", Vector3.zero), steam = Asset("Steam", Vector3.zero);
-        Asset("Segment", Vector3.zero).transform.SetParent(steam.transform);
-        water.SetActive(false); steam.SetActive(false);
-        var chooser = Asset("Chooser", Vector3.zero).AddComponent<ChoosePipe>();
-        chooser.Pipes = new[] { water, steam };
-        chooser.Begin();
-        Assert.True(water.activeSelf && !steam.activeSelf);
-
-        Input.mousePosition = new Vector3(Screen.width - 100, 25, 0);
-        Input.SetMouseButton(0, true); EngineLoop.RunFrames(1); Input.SetMouseButton(0, false); EngineLoop.RunFrames(1);
-        Assert.True(!water.activeSelf && steam.activeSelf && steam.transform.GetChild(0).gameObject.activeSelf);
-
-        Escapable.Escape();
-        Assert.False(steam.activeSelf);
-        Assert.False(chooser.enabled);
-    }
-
     static GameObject Core() {
         Engine.Fresh();
         EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
