@@ -1,5 +1,4 @@
 // Area A9: the second layout editor (EditorTwo) as its scene variant holds it.
-using System.Linq;
 using System.Threading;
 using ArdiServer;
 using UnityEngine;
@@ -13,9 +12,8 @@ public partial class A9EditingTests {
         Engine.Fresh();
         ArdiStandIn server = Engine.SampleSite();
         try {
-            Program.HandOnServer("127.0.0.1:" + server.WebPort);
-            EngineLoop.LoadSceneNow(Scenes.LayoutEditor);
-            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return Object.FindObjectsOfType<Identity>().Select(i => i.ARDIID).Distinct().Count() >= 3 && Asset(3).GetComponent<Collider>() != null; }, 20000));
+            StartScene(server, Scenes.LayoutEditor);
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return Asset(3).GetComponent<Collider>() != null; }, 20000));
             DataCore.GetCore().GetComponent<OrbitalAttract>().ToggleIdleTrigger(true);
             EngineLoop.RunFrames(600);   // the view's opening flight over the site ends
             GameObject pump = Asset(3);

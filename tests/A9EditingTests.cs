@@ -7,10 +7,11 @@ using UnityEngine.UI;
 using Xunit;
 
 public partial class A9EditingTests {
-    /// <summary>The program's scene, handed the stand-in's address as the start does; waits until the sample's assets are built.</summary>
-    static ARDIServer StartScene(ArdiStandIn server) {
+    /// <summary>The program's scene (or the given one), handed the stand-in's address as the start does; waits until the
+    /// sample's assets are built.</summary>
+    static ARDIServer StartScene(ArdiStandIn server, string scene = Scenes.VirtualEnvironment) {
         Program.HandOnServer("127.0.0.1:" + server.WebPort);
-        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        EngineLoop.LoadSceneNow(scene);
         Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return Object.FindObjectsOfType<Identity>().Select(i => i.ARDIID).Distinct().Count() >= 3; }, 20000));
         return DataCore.GetCore().GetComponent<ARDIServer>();
     }
