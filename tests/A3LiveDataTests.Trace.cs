@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using ArdiServer;
 using UnityEngine;
 using Xunit;

@@ -17,14 +17,6 @@ public partial class A4ScriptsTests {
         return ui;
     }
 
-    /// <summary>A part named name under parent, carrying T, as the popup prefabs hold them.</summary>
-    static T Part<T>(string name, GameObject parent) where T : Component {
-        GameObject g = new GameObject(name);
-        g.AddComponent<RectTransform>();
-        g.transform.SetParent(parent.transform, false);
-        return g.AddComponent<T>();
-    }
-
     static GameObject Asset(string name) {
         GameObject g = GameObject.CreatePrimitive(PrimitiveType.Cube);
         g.name = name;
@@ -365,18 +357,6 @@ public partial class A4ScriptsTests {
         EngineLoop.RunFrames(200);
         Assert.Equal(home, Camera.main.transform.position);
         Assert.False(data.Recording);
-    }
-
-    /// <summary>A scrolling list's content holding its inactive row template: Title text and expand Icon, each with the row's button T.</summary>
-    static GameObject RowList<T>(string name, out GameObject template) where T : MonoBehaviour {
-        GameObject content = Part<RectTransform>(name, new GameObject(name + " View")).gameObject;
-        template = Part<Image>("Row", content).gameObject;
-        template.GetComponent<RectTransform>().sizeDelta = new Vector2(200, 20);
-        template.AddComponent<T>();
-        Part<Text>("Title", template);
-        Part<Image>("Icon", template).gameObject.AddComponent<T>();
-        template.SetActive(false);
-        return content;
     }
 
     static string[] Titles(GameObject content) {

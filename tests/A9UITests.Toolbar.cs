@@ -1,7 +1,6 @@
 // Area A9: the toolbar strip's option buttons each stand at a place of their own.
 using System.Linq;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 public partial class A9UITests {
