@@ -16,9 +16,7 @@ public partial class A7CollaborationTests {
         using (var relay = new MumbleRelay(IPAddress.Loopback, 0, 0)) {
             ArdiStandIn web = Web(relay);
             try {
-                CollabConnection cc = GameObject.Find("Overlay Canvas").transform.Find("Collaboration").GetComponent<CollabConnection>();
-                cc.ARDIServer = "127.0.0.1:" + web.WebPort;  // as the start names the site's server
-                cc.gameObject.SetActive(true);
+                CollabConnection cc = SceneLink("", web);   // the scene's panel with no name of its own
                 Assert.True(Wait(() => Rows(cc.ChannelList).SequenceEqual(new[] { "General", Environment.MachineName })));
                 PopupTextEntry prompt = cc.PopupText;
                 Assert.True(prompt.gameObject.activeSelf);
