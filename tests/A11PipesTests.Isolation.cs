@@ -1,17 +1,13 @@
 using System.Linq;
-using System.Threading;
 using ArdiServer;
 using UnityEngine;
 using Xunit;
 
 public partial class A11PipesTests {
-    /// <summary>As the launcher does: the server goes into InterScene and "Virtual Environment" loads; runs until the
-    /// optimised builder is done.</summary>
+    /// <summary>As the launcher does (A2's Build): the server goes into InterScene and "Virtual Environment" loads; runs
+    /// until the optimised builder is done, and two frames more.</summary>
     static OptimisedEnvBuild BuiltScene(ArdiStandIn server) {
-        Program.HandOnServer("127.0.0.1:" + server.WebPort);
-        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
-        OptimisedEnvBuild builder = GameObject.Find("Environment").GetComponent<OptimisedEnvBuild>();
-        Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return builder.LoadingComplete && builder.AllLoadingComplete; }, 3000));
+        OptimisedEnvBuild builder = A2EnvironmentTests.Build(server);
         EngineLoop.RunFrames(2);
         return builder;
     }

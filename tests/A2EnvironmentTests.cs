@@ -134,7 +134,7 @@ public partial class A2EnvironmentTests {
     // ---------- builds against the ARDI stand-in ----------
 
     /// <summary>As the launcher does: the server goes into InterScene and "Virtual Environment" loads; runs until the builder is done.</summary>
-    static OptimisedEnvBuild Build(ArdiStandIn server) {
+    internal static OptimisedEnvBuild Build(ArdiStandIn server) {
         Program.HandOnServer("127.0.0.1:" + server.WebPort);
         EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
         OptimisedEnvBuild builder = GameObject.Find("Environment").GetComponent<OptimisedEnvBuild>();
