@@ -7,7 +7,7 @@ using Xunit;
 // as the start builds it: InteractionSystem, AlarmManager (with its three tone clips), ShaderHistory, PinSet, DisplayModeBase,
 // ARDIServer and DynamicServerSource on DataCore; AlarmPointDisplay, PointerOverlayUI (with its overlay canvas and pointer
 // templates, the change pointer carrying a ChangePopup) and VEMouseUI on the main camera, under the "Camera Rig" that camera
-// flights move, the notice column and the pins panel. The tests use those objects; the alarm panel is built here as the UI holds it.
+// flights move, the notice column, the pins panel and the "Alarms" side panel. The tests use those objects.
 public partial class A6AlarmsTests {
     static AlarmManager Alarms() {
         Engine.Fresh();
