@@ -2,8 +2,9 @@ using UnityEngine;
 using Xunit;
 
 public partial class A3LiveDataTests {
-    // A3.11: a position-bound asset under a history comparison draws its movement trail from the scene's "Prefabs/Trail"
-    // (MovementTracking3D): its recorded points and a tube renderer in the trail material under the trails' base object.
+    // A3.11 / A10.1: a position-bound asset under a history comparison draws its movement trail from the scene's
+    // "Prefabs/Trail" (MovementTracking3D): its recorded points, a tube renderer in the trail material under the trails'
+    // base object and the motion beacon at its end; cancelling the preview removes the trail.
     [Fact]
     public void AComparedPositionBoundAssetDrawsItsMovementTrail() {
         Engine.Fresh(0.1f);
@@ -21,5 +22,9 @@ public partial class A3LiveDataTests {
         Assert.Equal(2, trail.DataPoints.Count);
         GameObject tube = GameObject.Find("TrailBaseObject").transform.Find("Movement Trail for ForkliftTrail Renderer").gameObject;
         Assert.Same(trail.TrailMaterial, tube.GetComponent<MeshRenderer>().sharedMaterial);
+        Assert.Equal("MotionBeaconPrefab(Clone)", trail.Beacon.name);
+        binding.RenderCancel();
+        EngineLoop.RunFrames(1);
+        Assert.True(trail == null);
     }
 }
