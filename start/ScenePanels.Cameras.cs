@@ -47,7 +47,7 @@ public static partial class ScenePanels {
         Click(mode, views, "ToggleMovementMode");
         views.MovementModeText = Label("Text", mode.transform);
         views.PopupUI = PopupList("Direction Menu", overlay);
-        views.PopupText = TextEntry("Camera Name", overlay);
+        views.PopupText = TextEntry("Text Entry Popup", overlay);
         views.PopupConf = Confirm("Delete Camera", overlay);
         set.Items.Add(new ToggleSet.ToggleItem { Name = "Camera", Screen = views });
     }

@@ -1,6 +1,7 @@
 // The desktop parts of "Virtual Environment" that the code reaches by the fields and statics they hold: the variable
-// smoother that the setsmooth step feeds, the floor map viewer with its button, the behaviour/binding panel, the text
-// entry popup, Tab across the editor's fields and down the navigator's server form, the tutorial with its translated captions, and the MVX playback of a batch file the user names (--mvx). And the
+// smoother that the setsmooth step feeds, the floor map viewer with its button, the behaviour/binding panel, Tab across
+// the editor's fields and down the navigator's server form, the tutorial with its translated captions, and the MVX
+// playback of a batch file the user names (--mvx). And the
 // variants of the scene that hold the legacy IMGUI parts in place of the parts they would fight for the same input:
 // the walk-through (the main camera walks, with the side menu), the map bars, the top bar and the second layout editor.
 using UnityEngine;
@@ -77,22 +78,6 @@ public static partial class Scenes {
         PlaybackUI playback = core.AddComponent<PlaybackUI>();
         playback.BatchFile = System.IO.Path.GetFullPath(MvxBatch);
         playback.BaseDirectory = System.IO.Path.GetDirectoryName(playback.BatchFile) + System.IO.Path.DirectorySeparatorChar;
-    }
-
-    /// <summary>The text entry popup (hidden) that the camera views (a new view's name), the collaboration panel (the chat
-    /// user name) and its URL share ask through: its panel (the first child, where the URL share anchors it) with the
-    /// heading, the field with its placeholder, and the OK and Cancel buttons.</summary>
-    static void TextEntryPopup(RectTransform overlay, PerspectiveUI views, CollabConnection collab) {
-        GameObject entry = UiPart<RectTransform>("Text Entry Popup", overlay, false).gameObject;
-        PopupTextEntry popup = entry.AddComponent<PopupTextEntry>();
-        popup.Canvas = overlay.gameObject;
-        popup.Panel = UiPart<Image>("Panel", entry.transform).gameObject;
-        UiPart<Text>("Heading", popup.Panel.transform);
-        popup.EntryField = UiPart<InputField>("Entry", popup.Panel.transform);
-        UiPart<Text>("Placeholder", popup.EntryField.transform);
-        UiPart<Button>("OK", popup.Panel.transform).onClick.AddListener(popup.Commit);
-        UiPart<Button>("Cancel", popup.Panel.transform).onClick.AddListener(popup.Cancel);
-        views.PopupText = collab.PopupText = collab.GetComponent<ShareURL>().PopupText = popup;
     }
 
     /// <summary>Tab steps to the field on the right in the editor's panels (the X, Y and Z fields of translate, scale and

@@ -475,7 +475,7 @@ public static partial class Scenes {
         collab.GetComponent<ShareAddPin>().PUI = collab.GetComponent<ShareSendPinList>().PUI = pins;
         collab.GetComponent<ShareIconToolbar>().ICT = icons;
         collab.GetComponent<ShareAskBroadcast>().PopupList = ScenePanels.PopupList("User List", overlay);
-        ScenePanels.CollaborationUser(collab, overlay);   // its chat name (stored, or asked for) and its "Stop Broadcast" button
+        ScenePanels.CollaborationUser(collab);   // its chat name (stored, or asked for) and its "Stop Broadcast" button
         InterScene handedOn = InterScene.Get();
         if (handedOn.ServerURL != "") {
             collab.ARDIServer = handedOn.ServerURL + (handedOn.Port != 80 && handedOn.ServerURL.IndexOf(':') == -1 ? ":" + handedOn.Port : "");
@@ -505,7 +505,7 @@ public static partial class Scenes {
         SceneCameraList(overlay);
         Walking(camera, player, overlay);
         MvxPlayback(core);
-        TextEntryPopup(overlay, views, collab);
+        collab.PopupText = collab.GetComponent<ShareURL>().PopupText = views.PopupText;   // the chat user name and the URL share ask in the camera views' text entry popup
         EditorTabbing(camera);
         Tutorial(overlay);
 
