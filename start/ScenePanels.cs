@@ -16,7 +16,7 @@ public static partial class ScenePanels {
 
     /// <summary>A button whose On Click calls a method of a component (as wired in the inspector: copies of the
     /// object call their own copy of the component).</summary>
-    static void Click(GameObject button, MonoBehaviour target, string method) {
+    public static void Click(GameObject button, MonoBehaviour target, string method) {
         button.AddComponent<Button>();
         PersistentClick call = button.AddComponent<PersistentClick>();
         call.Target = target;

@@ -74,28 +74,17 @@ public static partial class Scenes {
         canvas.SetActive(true);
     }
 
-    /// <summary>A list's content holding its inactive row template: a button T with its Title and its expand Icon (also a T),
-    /// each clicking its T's Toggle.</summary>
+    /// <summary>A list's content holding its inactive row template (TreeRow): a button T with its Title and its expand Icon
+    /// (also a T), each clicking its T's Toggle.</summary>
     static GameObject EditorRows<T>(string name, Transform editor, out GameObject template) where T : MonoBehaviour {
         GameObject content = UiPart<RectTransform>(name, UiPart<ScrollRect>(name + " View", editor).transform).gameObject;
-        template = UiPart<Image>("Row", content.transform, false).gameObject;
-        template.GetComponent<RectTransform>().sizeDelta = new Vector2(200, 20);
-        EditorClick(template, template.AddComponent<T>());
-        UiPart<Text>("Title", template.transform);
-        GameObject icon = UiPart<Image>("Icon", template.transform).gameObject;
-        T expand = icon.AddComponent<T>();   // the icon opens or closes the row's branch
+        template = TreeRow<T>(content.transform);
+        ScenePanels.Click(template, template.GetComponent<T>(), "Toggle");
+        T expand = template.transform.Find("Icon").GetComponent<T>();   // the icon opens or closes the row's branch
         if (expand is TreeButton branch) branch.Action = TreeButton.ActionType.expandcontract;
         if (expand is ModelButton model) model.Action = ModelButton.ActionType.treetoggle;
-        EditorClick(icon, expand);
+        ScenePanels.Click(expand.gameObject, expand, "Toggle");
         return content;
-    }
-
-    /// <summary>A row's On Click calling its own copy's Toggle (a persistent listener of the row prefab).</summary>
-    static void EditorClick(GameObject row, MonoBehaviour toggled) {
-        row.AddComponent<Button>();
-        PersistentClick call = row.AddComponent<PersistentClick>();
-        call.Target = toggled;
-        call.Method = "Toggle";
     }
 
     /// <summary>The environment scene with a training plant of its own (a valve and a pump) and its training parts: the
