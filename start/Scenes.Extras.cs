@@ -1,5 +1,6 @@
-// The stand-alone extras' scenes (Program --scene): the map zoom into a site, the voxel viewer and the first-person
-// demo, each with the parts its code reads; and the extra that lives in the Virtual Environment: the speech queue.
+// The extras' scenes (Program --scene), each with the parts its code reads: the map zoom into a site, the voxel viewer,
+// the first-person demo, the mobile helpers and the odds and ends on their own; the people location and the AR marker
+// scans in the Virtual Environment. And the extra that lives in the Virtual Environment: the speech queue.
 using UnityEngine;
 
 public static partial class Scenes {
@@ -16,9 +17,10 @@ public static partial class Scenes {
         EngineLoop.RegisterScene(MapZoom, BuildMapZoom);
         EngineLoop.RegisterScene(VoxelViewer, BuildVoxelViewer);
         EngineLoop.RegisterScene(FirstPerson, BuildFirstPerson);
-        RegisterPeople();
-        RegisterArMarkers();
-        RegisterSmallExtras();
+        EngineLoop.RegisterScene(PeopleLocation, BuildPeopleLocation);
+        EngineLoop.RegisterScene(ArMarkers, BuildArMarkers);
+        EngineLoop.RegisterScene(Mobile, BuildMobile);
+        EngineLoop.RegisterScene(OddsAndEnds, BuildOddsAndEnds);
     }
 
     /// <summary>The map (its "MapBase" quad, which the zoom textures with the site's tiles) spanning the latitudes and
@@ -107,15 +109,11 @@ public static partial class Scenes {
         speech.AddComponent<TTS>().TTSPrefab = speech.AddComponent<Crosstales.RTVoice.LiveSpeaker>();
         speech.SetActive(true);
     }
-}
 
-public static partial class Scenes {
     /// <summary>The Virtual Environment with the people location: the Wi-Fi probe, the people list and the location marker
     /// on DataCore (where the list, the sign-in board and the collaboration link's LOCATION share fetch them) and the
     /// sign-in board in the site.</summary>
     public const string PeopleLocation = "People Location";
-
-    static void RegisterPeople() { EngineLoop.RegisterScene(PeopleLocation, BuildPeopleLocation); }
 
     /// <summary>The probe polls its site's location page (its URL and access points are the site's settings); each person
     /// gets a tracker (a marker with its TrackTarget) under the "People" parent, and the board lists who is present.</summary>
@@ -147,14 +145,10 @@ public static partial class Scenes {
         board.AddComponent<RealSigninBoard>().TextLine = line;
         board.SetActive(true);
     }
-}
 
-public static partial class Scenes {
     /// <summary>The Virtual Environment with the AR marker scans: the tracking (UnifiedMarkerTracking, static UMT) whose
     /// scans fill floating info panels, the tap menu raiser (ToucherTwo) beside it and the tap menu on the camera.</summary>
     public const string ArMarkers = "AR Markers";
-
-    static void RegisterArMarkers() { EngineLoop.RegisterScene(ArMarkers, BuildArMarkers); }
 
     /// <summary>The tracking takes its server from the collaboration link on DataCore once that names one; a scan puts the
     /// info panel (tag, name, description, a measurement row and the isolation plaque, with a collider to tap) on the marker.</summary>
@@ -192,9 +186,7 @@ public static partial class Scenes {
         text("Isolation", plaque.transform);
         return panel;
     }
-}
 
-public static partial class Scenes {
     /// <summary>The mobile helpers: touch controls kept only on a mobile platform (OnlyOnMobile) and a model whose
     /// desktop material is swapped for its mobile one there (MobileMaterial).</summary>
     public const string Mobile = "Mobile";
@@ -202,11 +194,6 @@ public static partial class Scenes {
     /// <summary>The odds and ends: a road marking ribbon (LineMarking), the laser easter egg (EE_Sequence), the action log
     /// (Actioneer, static Action) and a forklift whose moves are traced (MotionTracer).</summary>
     public const string OddsAndEnds = "Odds and Ends";
-
-    static void RegisterSmallExtras() {
-        EngineLoop.RegisterScene(Mobile, BuildMobile);
-        EngineLoop.RegisterScene(OddsAndEnds, BuildOddsAndEnds);
-    }
 
     public static void BuildMobile() {
         GameObject camera = Prepare("Main Camera", "MainCamera");

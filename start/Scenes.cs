@@ -30,10 +30,10 @@ public static partial class Scenes {
         EngineLoop.RegisterScene(ScriptEditor, BuildScriptEditor);
         EngineLoop.RegisterScene(LayoutEditor, BuildLayoutEditor);
         EngineLoop.RegisterScene(Training, BuildTraining);
+        EngineLoop.RegisterScene(PipeLayers, BuildPipeLayers);
         RegisterBuilders();
         RegisterExtras();
         Prefabs();
-        EngineLoop.RegisterScene(PipeLayers, BuildPipeLayers);
     }
 
     /// <summary>A property row template of the tweaker's adjustment list: titles, the value control, and the bind buttons.</summary>
