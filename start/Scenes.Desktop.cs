@@ -197,8 +197,7 @@ public static partial class Scenes {
         editor.OrthoCam = new GameObject("Ortho Camera").AddComponent<Camera>();
         editor.OrthoCam.orthographic = true;
         editor.OrthoCam.enabled = false;
-        editor.ARMarkerPrefab = GameObject.CreatePrimitive(PrimitiveType.Quad);   // the AR tag marker (art)
-        editor.ARMarkerPrefab.name = "AR Marker";
+        editor.ARMarkerPrefab = Primitive("AR Marker", null, PrimitiveType.Quad);   // the AR tag marker (art)
         editor.ARMarkerPrefab.SetActive(false);
         editor.PlacementMaterial = new Material(Shader.Find("Standard"));
         editor.PlacementHitMask = ~0;

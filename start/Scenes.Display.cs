@@ -11,11 +11,9 @@ public static partial class Scenes {
         GameObject camera = Prepare("Main Camera", "MainCamera");
         camera.AddComponent<Camera>();
         camera.transform.position = new Vector3(0, 2, -10);
-        GameObject pump = GameObject.CreatePrimitive(PrimitiveType.Cube);
-        pump.name = "Pump 1";
+        GameObject pump = Primitive("Pump 1", null, PrimitiveType.Cube);
         pump.transform.position = new Vector3(-2, 0, 0);
-        GameObject tank = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
-        tank.name = "Tank 1";
+        GameObject tank = Primitive("Tank 1", null, PrimitiveType.Cylinder);
         tank.transform.position = new Vector3(2, 0, 0);
         GameObject overlay = Prepare("Overlay");
         overlay.AddComponent<OverlayAlarmDetail>().Objects = new[] { pump, tank };

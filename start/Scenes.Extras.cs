@@ -27,9 +27,7 @@ public static partial class Scenes {
     /// longitudes its pins (ClickablePoint) are placed by, and the camera whose clicks choose a pin.</summary>
     public static void BuildMapZoom() {
         GameObject map = Prepare("Map");
-        GameObject mapBase = GameObject.CreatePrimitive(PrimitiveType.Quad);
-        mapBase.name = "MapBase";
-        mapBase.transform.SetParent(map.transform);
+        GameObject mapBase = Primitive("MapBase", map.transform, PrimitiveType.Quad);
         mapBase.transform.localScale = new Vector3(40, 20, 1);
         DynamicMapZoom zoom = map.AddComponent<DynamicMapZoom>();
         zoom.StartLat = "10 0 0"; zoom.EndLat = "11 0 0"; zoom.StartLong = "20 0 0"; zoom.EndLong = "21 0 0";
@@ -201,8 +199,7 @@ public static partial class Scenes {
         GameObject touch = Prepare("Touch Controls");
         touch.AddComponent<OnlyOnMobile>();
         new GameObject("Joystick").transform.SetParent(touch.transform);
-        GameObject model = GameObject.CreatePrimitive(PrimitiveType.Cube);
-        model.name = "Pump";
+        GameObject model = Primitive("Pump", null, PrimitiveType.Cube);
         model.SetActive(false);
         Material desktop = new Material(Shader.Find("Standard")) { name = "Desktop" };
         model.GetComponent<Renderer>().sharedMaterial = desktop;
@@ -215,8 +212,7 @@ public static partial class Scenes {
     public static void BuildOddsAndEnds() {
         GameObject road = Prepare("Road Marking");
         road.AddComponent<LineMarking>().Points = new[] { new Vector3(0, 0, 0), new Vector3(0, 0, 2), new Vector3(2, 0, 2) };
-        GameObject logo = GameObject.CreatePrimitive(PrimitiveType.Cube);
-        logo.name = "Logo";
+        GameObject logo = Primitive("Logo", null, PrimitiveType.Cube);
         logo.transform.position = new Vector3(0, 5, 10);
         GameObject laser = Prepare("Laser");
         laser.transform.position = new Vector3(0, 5, 0);

@@ -49,12 +49,18 @@ public static partial class Scenes {
         Resources.RegisterAsset("Textures/Blank", blank);
     }
 
-    /// <summary>A primitive's mesh and renderer (no collider) under the parent.</summary>
-    static MeshRenderer Shape(string name, Transform parent, PrimitiveType type) {
+    /// <summary>A primitive (its mesh, renderer and collider) named and placed under the parent, if one is given.</summary>
+    static GameObject Primitive(string name, Transform parent, PrimitiveType type) {
         GameObject shape = GameObject.CreatePrimitive(type);
-        Object.DestroyImmediate(shape.GetComponent<Collider>());
         shape.name = name;
         if (parent != null) shape.transform.SetParent(parent, false);
+        return shape;
+    }
+
+    /// <summary>A primitive's mesh and renderer (no collider) under the parent.</summary>
+    static MeshRenderer Shape(string name, Transform parent, PrimitiveType type) {
+        GameObject shape = Primitive(name, parent, type);
+        Object.DestroyImmediate(shape.GetComponent<Collider>());
         return shape.GetComponent<MeshRenderer>();
     }
 

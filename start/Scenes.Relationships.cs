@@ -41,9 +41,7 @@ public static partial class Scenes {
         path.LEA = new GameObject("Path").AddComponent<LinkEditorAdjustable>();
         path.LEA.transform.SetParent(holder.transform);
         path.PointIndicator = connector.ConnectionPointPrefab;
-        path.Laser = GameObject.CreatePrimitive(PrimitiveType.Cube);
-        path.Laser.name = "Laser";
-        path.Laser.transform.SetParent(holder.transform);
+        path.Laser = Primitive("Laser", holder.transform, PrimitiveType.Cube);
         RectTransform labels = UiPart<RectTransform>("Path Editor Labels", holder.transform);
         path.UICanvas = labels;
         path.UIMouseText = UiPart<UnityEngine.UI.Text>("Mouse Text", labels);
@@ -71,8 +69,7 @@ public static partial class Scenes {
         SuperpipeLink link = tap.AddComponent<SuperpipeLink>();
         link.Pipe = water;
         link.Active = true;
-        GameObject layers = GameObject.CreatePrimitive(PrimitiveType.Cube);
-        layers.name = "Pipe Layers";
+        GameObject layers = Primitive("Pipe Layers", null, PrimitiveType.Cube);
         layers.AddComponent<Identity>().Name = "Pipe Layers";
         ShowLayersInteraction show = layers.AddComponent<ShowLayersInteraction>();
         show.Name = "Show Layers";

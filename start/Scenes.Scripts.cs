@@ -12,16 +12,8 @@ public static partial class Scenes {
         BuildVirtualEnvironment();
         // The plant the editor lists and its steps act on, as the scripts' base object: a pump with a "Run" property and a tank.
         GameObject plant = Prepare("Plant");
-        GameObject pump = GameObject.CreatePrimitive(PrimitiveType.Cube);
-        pump.name = "Pump 1";
-        pump.transform.SetParent(plant.transform, false);
-        SharedVariable run = pump.AddComponent<SharedVariable>();
-        run.Name = "Run";
-        run.Value = "0";
-        GameObject tank = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
-        tank.name = "Tank 1";
-        tank.transform.SetParent(plant.transform, false);
-        tank.transform.localPosition = new Vector3(3, 0, 0);
+        PlantPart("Pump 1", PrimitiveType.Cube, plant, Vector3.zero, "Run");
+        Primitive("Tank 1", plant.transform, PrimitiveType.Cylinder).transform.localPosition = new Vector3(3, 0, 0);
         plant.SetActive(true);
         GameObject.Find("DataCore").GetComponent<InteractionSystem>().BaseObject = plant;
 
@@ -56,8 +48,7 @@ public static partial class Scenes {
         objects.baseObject = plant;
         objects.Language = language;
         objects.HighlightMaterial = new Material(Shader.Find("Standard"));
-        objects.IndicatorObject = GameObject.CreatePrimitive(PrimitiveType.Sphere);   // the marker on a chosen object without a mesh
-        objects.IndicatorObject.name = "Indicator";
+        objects.IndicatorObject = Primitive("Indicator", null, PrimitiveType.Sphere);   // the marker on a chosen object without a mesh
         objects.IndicatorObject.SetActive(false);
 
         PlayScriptButton play = editor.AddComponent<PlayScriptButton>();
@@ -122,9 +113,7 @@ public static partial class Scenes {
 
     /// <summary>A part of the training plant with a 0/1 property.</summary>
     static GameObject PlantPart(string name, PrimitiveType shape, GameObject plant, Vector3 at, string property) {
-        GameObject part = GameObject.CreatePrimitive(shape);
-        part.name = name;
-        part.transform.SetParent(plant.transform, false);
+        GameObject part = Primitive(name, plant.transform, shape);
         part.transform.localPosition = at;
         SharedVariable value = part.AddComponent<SharedVariable>();
         value.Name = property;
@@ -139,14 +128,10 @@ public static partial class Scenes {
     static void TrixAssistant(GameObject camera) {
         GameObject drone = Prepare("Trix");
         drone.transform.position = new Vector3(0, 8, -10);
-        GameObject body = GameObject.CreatePrimitive(PrimitiveType.Sphere);
-        body.name = "Body";
-        body.transform.SetParent(drone.transform, false);
+        GameObject body = Primitive("Body", drone.transform, PrimitiveType.Sphere);
         body.AddComponent<Animator>();
         body.AddComponent<AudioSource>();
-        GameObject eye = GameObject.CreatePrimitive(PrimitiveType.Sphere);
-        eye.name = "Eye";
-        eye.transform.SetParent(body.transform, false);
+        GameObject eye = Primitive("Eye", body.transform, PrimitiveType.Sphere);
         eye.transform.localPosition = new Vector3(0, 0.2f, 0.45f);
         eye.transform.localScale = Vector3.one * 0.2f;
         eye.AddComponent<EyeMovement>();
@@ -154,9 +139,7 @@ public static partial class Scenes {
         trix.ForceEnabled = true;
         trix.MainCamera = camera;
         trix.Speech = drone.AddComponent<AudioSource>();
-        trix.TextProjectionPlane = GameObject.CreatePrimitive(PrimitiveType.Quad);
-        trix.TextProjectionPlane.name = "Text Projection Plane";
-        trix.TextProjectionPlane.transform.SetParent(drone.transform, false);
+        trix.TextProjectionPlane = Primitive("Text Projection Plane", drone.transform, PrimitiveType.Quad);
         trix.TextBackground = new GameObject("Text Background");
         trix.TextBackground.transform.SetParent(drone.transform, false);
         trix.Text = new GameObject("Text");
@@ -182,19 +165,12 @@ public static partial class Scenes {
         laser.Name = tool;
         laser.TrixBot = trix;
         laser.DP = arms;
-        GameObject gun = GameObject.CreatePrimitive(PrimitiveType.Cube);
-        gun.name = "Laser Gun";
-        gun.transform.SetParent(holder.transform, false);
-        gun.SetActive(false);
+        Primitive("Laser Gun", holder.transform, PrimitiveType.Cube).SetActive(false);
         laser.LaserEmitter = new GameObject("Laser Emitter");
         laser.LaserEmitter.transform.SetParent(holder.transform, false);
-        laser.LaserBeam = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
-        laser.LaserBeam.name = "Laser Beam";
-        laser.LaserBeam.transform.SetParent(laser.LaserEmitter.transform, false);
+        laser.LaserBeam = Primitive("Laser Beam", laser.LaserEmitter.transform, PrimitiveType.Cylinder);
         laser.LaserBeam.SetActive(false);
-        laser.LaserPoint = GameObject.CreatePrimitive(PrimitiveType.Sphere);
-        laser.LaserPoint.name = "Laser Point";
-        laser.LaserPoint.transform.SetParent(holder.transform, false);
+        laser.LaserPoint = Primitive("Laser Point", holder.transform, PrimitiveType.Sphere);
         laser.LaserPoint.SetActive(false);
         return elbow;
     }
