@@ -84,9 +84,9 @@ public static partial class Scenes {
     static GameObject Indicator() {
         GameObject indicator = new GameObject("Indicator", typeof(RectTransform));
         indicator.AddComponent<Canvas>().renderMode = RenderMode.WorldSpace;
-        foreach (string part in new[] { "Background", "Foreground" })
-            new GameObject(part, typeof(RectTransform)).AddComponent<Image>().transform.SetParent(indicator.transform, false);
-        new GameObject("Text", typeof(RectTransform)).AddComponent<Text>().transform.SetParent(indicator.transform, false);
+        UiPart<Image>("Background", indicator.transform);
+        UiPart<Image>("Foreground", indicator.transform);
+        UiPart<Text>("Text", indicator.transform);
         return indicator;
     }
 }
