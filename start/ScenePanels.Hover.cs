@@ -1,6 +1,4 @@
 // The orbit camera's hover panel: the name of the asset under the pointer and the hint how to focus on it.
-using UnityEngine;
-using UnityEngine.UI;
 
 public static partial class ScenePanels {
     /// <summary>The focus hint (OrbitalCamera.FocusUI, shown while an asset is under the pointer) with its heading

@@ -1,6 +1,5 @@
 // The script caption panel's buttons: Next moves the script on, Cancel asks to stop it.
 using UnityEngine;
-using UnityEngine.UI;
 
 public static partial class ScenePanels {
     /// <summary>The caption panel's Next and Cancel as buttons calling the panel's handlers, and the confirm popup

@@ -1,6 +1,4 @@
 // The settings page's opener: the server list toggles the options window (ServerBrowser.ConfigWindow).
-using UnityEngine;
-using UnityEngine.UI;
 
 public static partial class ScenePanels {
     /// <summary>The server list's settings button, a click toggling the side panels' settings page (its ConfigWindow).</summary>
