@@ -10,7 +10,7 @@ public static partial class ScenePanels {
         GameObject panel = Part("Alarms", set.transform, 300, false);
         panel.AddComponent<Animator>();
         AlarmUI alarms = panel.AddComponent<AlarmUI>();
-        Transform content = Part("Content", Part("Scroll", panel.transform, 300).AddComponent<ScrollRect>().transform, 300).transform;
+        Transform content = Scrolled("Scroll", panel.transform);
         alarms.VMButton = Part("Alarm Row", content, 46, false);
         alarms.VMButton.AddComponent<Image>();
         Label("Text", alarms.VMButton.transform);

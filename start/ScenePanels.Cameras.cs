@@ -27,7 +27,7 @@ public static partial class ScenePanels {
         panel.AddComponent<RectTransform>();
         panel.transform.SetParent(set.transform, false);
         panel.AddComponent<Animator>();
-        views.ScrollRegion = Part("Content", Part("Views", panel.transform, 300).AddComponent<ScrollRect>().transform, 300);
+        views.ScrollRegion = Scrolled("Views", panel.transform).gameObject;
         GameObject save = Part("Save Camera", views.ScrollRegion.transform);
         Click(save, views, "SaveCamera");
         views.SaveCamButton = save.GetComponent<Button>();

@@ -8,7 +8,7 @@ public static partial class ScenePanels {
     public static void Relationships(RelationshipVis vis, Transform overlay, GameObject sidebar) {
         GameObject root = Part("Relationship List", overlay, 300, false);
         vis.RelList = root.AddComponent<RelationshipList>();
-        Transform content = Part("Content", Part("Scroll", root.transform, 300).AddComponent<ScrollRect>().transform, 300).transform;
+        Transform content = Scrolled("Scroll", root.transform);
         vis.RelList.ButtonTemplate = Part("Relationship", content);
         vis.RelList.ButtonTemplate.AddComponent<Button>();
         Label("Text", vis.RelList.ButtonTemplate.transform);

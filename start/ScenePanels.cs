@@ -27,6 +27,11 @@ public static partial class ScenePanels {
         return Part(name, parent).AddComponent<Text>();
     }
 
+    /// <summary>A side panel's scrolled list: the "Content" of a ScrollRect (named scroll) under the parent.</summary>
+    static Transform Scrolled(string scroll, Transform parent) {
+        return Part("Content", Part(scroll, parent, 300).AddComponent<ScrollRect>().transform, 300).transform;
+    }
+
     /// <summary>Popup list menu: a panel with a heading and a scrolled list of StyleButton rows (Name text) that press
     /// back into the menu.</summary>
     public static PopupListMenu PopupList(string name, Transform parent) {
@@ -464,7 +469,7 @@ public static partial class ScenePanels {
         panel.AddComponent<Animator>();
         PinnedUI pins = panel.AddComponent<PinnedUI>();
         pins.BG = Part("BG", panel.transform, 300);
-        Transform content = Part("Content", Part("Scroll", pins.BG.transform, 300).AddComponent<ScrollRect>().transform, 300).transform;
+        Transform content = Scrolled("Scroll", pins.BG.transform);
         pins.MeasurementButton = Part("Measurement", content);
         pins.EnumButton = Part("Enumeration", content);
         foreach (GameObject b in new[] { pins.MeasurementButton, pins.EnumButton })  // left active: rows find their texts
