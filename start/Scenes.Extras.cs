@@ -138,7 +138,6 @@ public static partial class Scenes {
         GameObject board = Prepare("Sign In Board");
         GameObject line = new GameObject("Line");
         line.AddComponent<TextMesh>();
-        line.AddComponent<MeshRenderer>();
         line.transform.SetParent(board.transform);
         board.AddComponent<RealSigninBoard>().TextLine = line;
         board.SetActive(true);
@@ -174,7 +173,7 @@ public static partial class Scenes {
         };
         text("Tag", panel.transform);
         text("Name", panel.transform);
-        text("Description", panel.transform).AddComponent<MeshRenderer>();
+        text("Description", panel.transform);
         GameObject measure = new GameObject("Measure");
         measure.transform.SetParent(panel.transform, false);
         text("Value", measure.transform);

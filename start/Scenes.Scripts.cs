@@ -145,7 +145,6 @@ public static partial class Scenes {
         trix.Text = new GameObject("Text");
         trix.Text.transform.SetParent(drone.transform, false);
         trix.Text.AddComponent<TextMesh>();
-        if (trix.Text.GetComponent<MeshRenderer>() == null) trix.Text.AddComponent<MeshRenderer>();
         trix.Text.AddComponent<WrapTextMesh>();
         DynamicPoint arms = drone.AddComponent<DynamicPoint>();
         arms.TrixBot = trix;
