@@ -27,7 +27,7 @@ public static partial class ScenePanels {
         panel.AddComponent<RectTransform>();
         panel.transform.SetParent(set.transform, false);
         panel.AddComponent<Animator>();
-        views.ScrollRegion = Part("Content", Part("Views", panel.transform, 300).AddComponent<ScrollRect>().transform, 300);
+        views.ScrollRegion = Scrolled("Views", panel.transform).gameObject;
         GameObject save = Part("Save Camera", views.ScrollRegion.transform);
         Click(save, views, "SaveCamera");
         views.SaveCamButton = save.GetComponent<Button>();
@@ -47,7 +47,7 @@ public static partial class ScenePanels {
         Click(mode, views, "ToggleMovementMode");
         views.MovementModeText = Label("Text", mode.transform);
         views.PopupUI = PopupList("Direction Menu", overlay);
-        views.PopupText = TextEntry("Camera Name", overlay);
+        views.PopupText = TextEntry("Text Entry Popup", overlay);
         views.PopupConf = Confirm("Delete Camera", overlay);
         set.Items.Add(new ToggleSet.ToggleItem { Name = "Camera", Screen = views });
     }

@@ -16,7 +16,7 @@ public static partial class ScenePanels {
 
     /// <summary>A button whose On Click calls a method of a component (as wired in the inspector: copies of the
     /// object call their own copy of the component).</summary>
-    static void Click(GameObject button, MonoBehaviour target, string method) {
+    public static void Click(GameObject button, MonoBehaviour target, string method) {
         button.AddComponent<Button>();
         PersistentClick call = button.AddComponent<PersistentClick>();
         call.Target = target;
@@ -25,6 +25,11 @@ public static partial class ScenePanels {
 
     static Text Label(string name, Transform parent) {
         return Part(name, parent).AddComponent<Text>();
+    }
+
+    /// <summary>A side panel's scrolled list: the "Content" of a ScrollRect (named scroll) under the parent.</summary>
+    static Transform Scrolled(string scroll, Transform parent) {
+        return Part("Content", Part(scroll, parent, 300).AddComponent<ScrollRect>().transform, 300).transform;
     }
 
     /// <summary>Popup list menu: a panel with a heading and a scrolled list of StyleButton rows (Name text) that press
@@ -464,7 +469,7 @@ public static partial class ScenePanels {
         panel.AddComponent<Animator>();
         PinnedUI pins = panel.AddComponent<PinnedUI>();
         pins.BG = Part("BG", panel.transform, 300);
-        Transform content = Part("Content", Part("Scroll", pins.BG.transform, 300).AddComponent<ScrollRect>().transform, 300).transform;
+        Transform content = Scrolled("Scroll", pins.BG.transform);
         pins.MeasurementButton = Part("Measurement", content);
         pins.EnumButton = Part("Enumeration", content);
         foreach (GameObject b in new[] { pins.MeasurementButton, pins.EnumButton })  // left active: rows find their texts

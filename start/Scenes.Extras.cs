@@ -1,5 +1,6 @@
-// The stand-alone extras' scenes (Program --scene): the map zoom into a site, the voxel viewer and the first-person
-// demo, each with the parts its code reads; and the extra that lives in the Virtual Environment: the speech queue.
+// The extras' scenes (Program --scene), each with the parts its code reads: the map zoom into a site, the voxel viewer,
+// the first-person demo, the mobile helpers and the odds and ends on their own; the people location and the AR marker
+// scans in the Virtual Environment. And the extra that lives in the Virtual Environment: the speech queue.
 using UnityEngine;
 
 public static partial class Scenes {
@@ -16,18 +17,17 @@ public static partial class Scenes {
         EngineLoop.RegisterScene(MapZoom, BuildMapZoom);
         EngineLoop.RegisterScene(VoxelViewer, BuildVoxelViewer);
         EngineLoop.RegisterScene(FirstPerson, BuildFirstPerson);
-        RegisterPeople();
-        RegisterArMarkers();
-        RegisterSmallExtras();
+        EngineLoop.RegisterScene(PeopleLocation, BuildPeopleLocation);
+        EngineLoop.RegisterScene(ArMarkers, BuildArMarkers);
+        EngineLoop.RegisterScene(Mobile, BuildMobile);
+        EngineLoop.RegisterScene(OddsAndEnds, BuildOddsAndEnds);
     }
 
     /// <summary>The map (its "MapBase" quad, which the zoom textures with the site's tiles) spanning the latitudes and
     /// longitudes its pins (ClickablePoint) are placed by, and the camera whose clicks choose a pin.</summary>
     public static void BuildMapZoom() {
         GameObject map = Prepare("Map");
-        GameObject mapBase = GameObject.CreatePrimitive(PrimitiveType.Quad);
-        mapBase.name = "MapBase";
-        mapBase.transform.SetParent(map.transform);
+        GameObject mapBase = Primitive("MapBase", map.transform, PrimitiveType.Quad);
         mapBase.transform.localScale = new Vector3(40, 20, 1);
         DynamicMapZoom zoom = map.AddComponent<DynamicMapZoom>();
         zoom.StartLat = "10 0 0"; zoom.EndLat = "11 0 0"; zoom.StartLong = "20 0 0"; zoom.EndLong = "21 0 0";
@@ -107,15 +107,11 @@ public static partial class Scenes {
         speech.AddComponent<TTS>().TTSPrefab = speech.AddComponent<Crosstales.RTVoice.LiveSpeaker>();
         speech.SetActive(true);
     }
-}
 
-public static partial class Scenes {
     /// <summary>The Virtual Environment with the people location: the Wi-Fi probe, the people list and the location marker
     /// on DataCore (where the list, the sign-in board and the collaboration link's LOCATION share fetch them) and the
     /// sign-in board in the site.</summary>
     public const string PeopleLocation = "People Location";
-
-    static void RegisterPeople() { EngineLoop.RegisterScene(PeopleLocation, BuildPeopleLocation); }
 
     /// <summary>The probe polls its site's location page (its URL and access points are the site's settings); each person
     /// gets a tracker (a marker with its TrackTarget) under the "People" parent, and the board lists who is present.</summary>
@@ -142,19 +138,14 @@ public static partial class Scenes {
         GameObject board = Prepare("Sign In Board");
         GameObject line = new GameObject("Line");
         line.AddComponent<TextMesh>();
-        line.AddComponent<MeshRenderer>();
         line.transform.SetParent(board.transform);
         board.AddComponent<RealSigninBoard>().TextLine = line;
         board.SetActive(true);
     }
-}
 
-public static partial class Scenes {
     /// <summary>The Virtual Environment with the AR marker scans: the tracking (UnifiedMarkerTracking, static UMT) whose
     /// scans fill floating info panels, the tap menu raiser (ToucherTwo) beside it and the tap menu on the camera.</summary>
     public const string ArMarkers = "AR Markers";
-
-    static void RegisterArMarkers() { EngineLoop.RegisterScene(ArMarkers, BuildArMarkers); }
 
     /// <summary>The tracking takes its server from the collaboration link on DataCore once that names one; a scan puts the
     /// info panel (tag, name, description, a measurement row and the isolation plaque, with a collider to tap) on the marker.</summary>
@@ -182,7 +173,7 @@ public static partial class Scenes {
         };
         text("Tag", panel.transform);
         text("Name", panel.transform);
-        text("Description", panel.transform).AddComponent<MeshRenderer>();
+        text("Description", panel.transform);
         GameObject measure = new GameObject("Measure");
         measure.transform.SetParent(panel.transform, false);
         text("Value", measure.transform);
@@ -192,9 +183,7 @@ public static partial class Scenes {
         text("Isolation", plaque.transform);
         return panel;
     }
-}
 
-public static partial class Scenes {
     /// <summary>The mobile helpers: touch controls kept only on a mobile platform (OnlyOnMobile) and a model whose
     /// desktop material is swapped for its mobile one there (MobileMaterial).</summary>
     public const string Mobile = "Mobile";
@@ -203,19 +192,13 @@ public static partial class Scenes {
     /// (Actioneer, static Action) and a forklift whose moves are traced (MotionTracer).</summary>
     public const string OddsAndEnds = "Odds and Ends";
 
-    static void RegisterSmallExtras() {
-        EngineLoop.RegisterScene(Mobile, BuildMobile);
-        EngineLoop.RegisterScene(OddsAndEnds, BuildOddsAndEnds);
-    }
-
     public static void BuildMobile() {
         GameObject camera = Prepare("Main Camera", "MainCamera");
         camera.AddComponent<Camera>();
         GameObject touch = Prepare("Touch Controls");
         touch.AddComponent<OnlyOnMobile>();
         new GameObject("Joystick").transform.SetParent(touch.transform);
-        GameObject model = GameObject.CreatePrimitive(PrimitiveType.Cube);
-        model.name = "Pump";
+        GameObject model = Primitive("Pump", null, PrimitiveType.Cube);
         model.SetActive(false);
         Material desktop = new Material(Shader.Find("Standard")) { name = "Desktop" };
         model.GetComponent<Renderer>().sharedMaterial = desktop;
@@ -228,8 +211,7 @@ public static partial class Scenes {
     public static void BuildOddsAndEnds() {
         GameObject road = Prepare("Road Marking");
         road.AddComponent<LineMarking>().Points = new[] { new Vector3(0, 0, 0), new Vector3(0, 0, 2), new Vector3(2, 0, 2) };
-        GameObject logo = GameObject.CreatePrimitive(PrimitiveType.Cube);
-        logo.name = "Logo";
+        GameObject logo = Primitive("Logo", null, PrimitiveType.Cube);
         logo.transform.position = new Vector3(0, 5, 10);
         GameObject laser = Prepare("Laser");
         laser.transform.position = new Vector3(0, 5, 0);
