@@ -206,26 +206,18 @@ public partial class A11PipesTests {
 
     [Fact]
     public void RelationshipWalkerLaysOutTheChainTurnsToAnotherRelationshipAndRefocuses() {
-        GameObject core = Core();
+        Engine.Fresh();
+        EngineLoop.LoadSceneNow(Scenes.DynamicEnvironment);   // the walker and its wheel on DataCore; no server, so its builder stays idle
+        GameObject core = DataCore.GetCore();
         core.GetComponent<RelationshipDetails>().Relationships = new[] { new RelDetail { ID = 1, Name = "Feeds" }, new RelDetail { ID = 2, Name = "Powers" } };
         core.AddComponent<RelationshipPathCollection>();   // as the walker's builder adds it
         GameObject pump = Block("Pump", 1), tank = Block("Tank", 2), valve = Block("Valve", 3), board = Block("Board", 4);
         RelatedTo.DefineRelationship("Feeds", pump, tank);
         RelatedTo.DefineRelationship("Feeds", tank, valve);
         RelatedTo.DefineRelationship("Powers", board, pump);
-        GameObject holder = new GameObject("Walker Build");
-        holder.SetActive(false);   // holds what the walker's builder created
-        DynamicEnvBuild built = holder.AddComponent<DynamicEnvBuild>();
-        foreach (GameObject g in new[] { pump, tank, valve, board }) built.Created.Add(new DynamicEnvBuild.ObjectIndex(g.GetComponent<Identity>().ARDIID, g));
-        GameObject wheel = new GameObject("Centerpiece"), pointer = new GameObject("Pointer");
-        new GameObject("Circle").transform.SetParent(wheel.transform);
-        pointer.transform.SetParent(wheel.transform);
-        new GameObject("Name").AddComponent<TextMesh>().transform.SetParent(pointer.transform);
-        new GameObject("Target").transform.SetParent(pointer.transform);
-        wheel.AddComponent<AngleAlpha>();
-        DynamicLayoutManager walker = core.AddComponent<DynamicLayoutManager>();
-        walker.Objects = built;
-        walker.Centerpiece = wheel;
+        DynamicLayoutManager walker = core.GetComponent<DynamicLayoutManager>();
+        foreach (GameObject g in new[] { pump, tank, valve, board }) walker.Objects.Created.Add(new DynamicEnvBuild.ObjectIndex(g.GetComponent<Identity>().ARDIID, g));   // as its builder lists what it created
+        GameObject wheel = walker.Centerpiece;
         EngineLoop.RunFrames(1);
 
         walker.FocusOn(1, "Feeds");   // as the builder does once loaded
