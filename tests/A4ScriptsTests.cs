@@ -152,6 +152,15 @@ public partial class A4ScriptsTests {
         Assert.Equal(new Vector3(0, 5, -10), rig.transform.position);
         Vector3 toPump = (pump.transform.position - Camera.main.transform.position).normalized;
         Assert.True(Vector3.Dot(Camera.main.transform.forward, toPump) > 0.999f);
+
+        // movecamera flies the rig to the offset from the target's centre and turns it to face the target; and with no input it stays there.
+        ScriptSystem2.Run(null, "<script><movecamera target='Pump 1' offset='0,2,-6' duration='0.5'/></script>");
+        EngineLoop.RunFrames(60);
+        Assert.Equal(new Vector3(0, 2, 4), rig.transform.position);
+        Assert.True(rig.GetComponent<OrbitalCamera>().FlightMode);
+        EngineLoop.RunFrames(300);   // within the attract mode's idle time (10 s), which flies the camera on its own
+        Assert.Equal(new Vector3(0, 2, 4), rig.transform.position);
+        Assert.True(Vector3.Dot(rig.transform.forward, (pump.transform.position - rig.transform.position).normalized) > 0.999f);
     }
 
     [Fact]

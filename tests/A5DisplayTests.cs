@@ -176,6 +176,9 @@ public partial class A5DisplayTests {
         EngineLoop.RunFrames(3);
         Assert.Equal("35", pointers.LowValue.ValueText.text);
         Assert.Same(tank.gameObject, dmb.GetLowestValue());
+        int count = pointers.Overlay.childCount;     // an asset keeps one value pointer: a ring gets no second (A6.5)
+        PointerOverlayUI.RegisterValue(pump.gameObject, "Temperature", pump);
+        Assert.Equal(count, pointers.Overlay.childCount);
     }
     /// <summary>A legend panel as the scene holds one: panel / group / entry template (image with a text).</summary>
     static GameObject LegendTemplate() {

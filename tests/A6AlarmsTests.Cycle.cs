@@ -113,6 +113,22 @@ public partial class A6AlarmsTests {
         Assert.False(PointerOverlayUI.OverlayExists(pump.gameObject));
     }
 
+    // A6.5: RegisterValue puts a pointer on an asset that shows its variable's live value and goes when its time is up.
+    [Fact]
+    public void AValuePointerShowsTheLiveValueUntilItsTimeIsUp() {
+        Alarms();
+        SharedVariable tank = Asset("Tank", "Temperature", "20", new Vector3(0, 0, 10));
+        PointerOverlayUI pointers = Camera.main.GetComponent<PointerOverlayUI>();
+        PointerOverlayUI.RegisterValue(tank.gameObject, "Temperature", tank, 1f);
+        Transform value = pointers.Overlay.GetChild(pointers.Overlay.childCount - 1);
+        tank.Set("25");
+        EngineLoop.RunFrames(1);
+        Assert.Equal(new[] { "Temperature", "25" }, value.GetComponentsInChildren<Text>().Select(t => t.text));
+        Assert.True(value.gameObject.activeSelf);
+        EngineLoop.RunFrames(61);
+        Assert.False(PointerOverlayUI.OverlayExists(tank.gameObject));
+    }
+
     [Fact]
     public void ClickingAnAlarmIconFliesTheCameraToItsObject() {
         AlarmManager am = Alarms();
