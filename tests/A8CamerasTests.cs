@@ -41,8 +41,7 @@ public partial class A8CamerasTests {
 
         Input.SetAxis("Mouse X", 1f);
         EngineLoop.RunFrames(2);
-        Input.SetAxis("Mouse X", 0f);
-        Assert.Equal(16f, camera.transform.eulerAngles.y, 3);
+        Assert.Equal(8f, camera.transform.eulerAngles.y, 3);
     }
 
     [Fact]
@@ -180,17 +179,14 @@ public partial class A8CamerasTests {
         OrbitalCamera orbit = Orbit(camera);
         Assert.Same(orbit, ControlSystem.GetActiveControlMethod());
 
-        Input.SetAxis("Mouse X", 1f);
+        Input.SetAxis("Mouse X", 1f);     // the mouse's movement in one frame: the rig turns once
         Input.SetAxis("Mouse Y", 1f);
-        EngineLoop.RunFrames(1);
-        Input.SetAxis("Mouse X", 0f);
-        Input.SetAxis("Mouse Y", 0f);
+        EngineLoop.RunFrames(3);
         Assert.Equal(2f, orbit.transform.eulerAngles.y, 3);     // MouseSensitivityX
         Assert.Equal(359f, orbit.transform.eulerAngles.x, 3);   // pitches up by MouseSensitivityY
 
-        Input.SetAxis("Mouse ScrollWheel", 1f);
-        EngineLoop.RunFrames(1);
-        Input.SetAxis("Mouse ScrollWheel", 0f);
+        Input.SetAxis("Mouse ScrollWheel", 1f);     // one notch zooms once (a wheel value kept zoomed on every frame, A4.5)
+        EngineLoop.RunFrames(3);
         Assert.Equal(-18f, camera.transform.localPosition.z, 3); // wheel 0.2 of half the distance
     }
 

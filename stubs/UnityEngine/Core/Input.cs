@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: Input. There is no keyboard or mouse here: the host or a test sets the state
-// (SetKey, SetMouseButton, SetAxis, mousePosition, touches); "Down"/"Up" are the changes since the previous frame.
+// (SetKey, SetMouseButton, SetAxis, mousePosition, touches); "Down"/"Up" are the changes since the previous frame, and
+// the mouse axes ("Mouse X", "Mouse Y", "Mouse ScrollWheel") the mouse's movement in the frame they are set for.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -54,6 +55,7 @@ namespace UnityEngine {
             heldBefore.Clear(); heldBefore.UnionWith(held);
             buttonsBefore.Clear(); buttonsBefore.UnionWith(buttons);
             mouseScrollDelta = Vector2.zero;
+            foreach (string mouse in new[] { "Mouse X", "Mouse Y", "Mouse ScrollWheel" }) axes.Remove(mouse);   // the mouse's movement in one frame
             inputString = "";
         }
         internal static void ResetAll() { held.Clear(); heldBefore.Clear(); axes.Clear(); buttons.Clear(); buttonsBefore.Clear(); touchList = new Touch[0]; mousePosition = Vector3.zero; }
