@@ -153,7 +153,7 @@ public partial class A4ScriptsTests {
         Vector3 toPump = (pump.transform.position - Camera.main.transform.position).normalized;
         Assert.True(Vector3.Dot(Camera.main.transform.forward, toPump) > 0.999f);
 
-        // movecamera flies the rig to the offset from the target's centre and turns it to face the target; and with no input it stays there.
+        // movecamera flies the rig to the offset from the target's centre and turns it to face the target; with no input it stays there.
         ScriptSystem2.Run(null, "<script><movecamera target='Pump 1' offset='0,2,-6' duration='0.5'/></script>");
         EngineLoop.RunFrames(60);
         Assert.Equal(new Vector3(0, 2, 4), rig.transform.position);
