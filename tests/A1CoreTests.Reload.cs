@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Threading;
 using ArdiServer;
 using UnityEngine;
@@ -21,12 +20,7 @@ public partial class A1CoreTests {
             Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return Object.FindObjectsOfType<Identity>().Length > 0; }, 20000));
             firstCore.GetComponent<SceneReloader>().SetReloadInterval(DateTime.Now.ToString("HH:mm"));   // the options page's choice
             Assert.True(EngineLoop.RunUntil(() => firstCore == null, 10));
-            int[] ids = { };
-            Assert.True(EngineLoop.RunUntil(() => {
-                Thread.Sleep(1);
-                ids = Object.FindObjectsOfType<Identity>().Select(i => i.ARDIID).Distinct().OrderBy(i => i).ToArray();
-                return ids.Length >= 3;
-            }, 20000));
+            int[] ids = Engine.SampleAssetIds();
             Assert.Equal(new[] { 2, 3, 4 }, ids);
             Assert.Equal("127.0.0.1:" + server.WebPort, DataCore.GetCore().GetComponent<ARDIServer>().FullServerName);
         }

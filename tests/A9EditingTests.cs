@@ -12,7 +12,7 @@ public partial class A9EditingTests {
     static ARDIServer StartScene(ArdiStandIn server, string scene = Scenes.VirtualEnvironment) {
         Program.HandOnServer("127.0.0.1:" + server.WebPort);
         EngineLoop.LoadSceneNow(scene);
-        Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return Object.FindObjectsOfType<Identity>().Select(i => i.ARDIID).Distinct().Count() >= 3; }, 20000));
+        Engine.SampleAssetIds();
         return DataCore.GetCore().GetComponent<ARDIServer>();
     }
 

@@ -1,6 +1,8 @@
 // Shared set-up: the engine stand-in is one static world, so tests run one at a time, each from a fresh loop.
 using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using ArdiServer;
 using UnityEngine;
 using Xunit;
@@ -51,6 +53,17 @@ static class Engine {
         "\t\tModel: \"Model::Slide\" {", "\t\t\tChannel: \"Transform\" {", "\t\t\t\tChannel: \"T\" {", "\t\t\t\t\tChannel: \"X\" {",
         "\t\t\t\t\t\tDefault: 0", "\t\t\t\t\t\tKeyCount: 2", "\t\t\t\t\t\tKey: 0,0,L,46186158000,4,L",
         "\t\t\t\t\t}", "\t\t\t\t}", "\t\t\t}", "\t\t}", "\t}", "}" });
+
+    /// <summary>Runs the loop until the scene has built the sample site's three assets; their ARDI ids, in order.</summary>
+    public static int[] SampleAssetIds() {
+        int[] ids = { };
+        Assert.True(EngineLoop.RunUntil(() => {
+            Thread.Sleep(1);
+            ids = Object.FindObjectsOfType<Identity>().Select(i => i.ARDIID).Distinct().OrderBy(i => i).ToArray();
+            return ids.Length >= 3;
+        }, 20000));
+        return ids;
+    }
 
     static string Here([CallerFilePath] string path = "") { return path; }
 

@@ -48,12 +48,7 @@ public partial class StartTests {
         try {
             Program.HandOnServer("127.0.0.1:" + server.WebPort);
             EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
-            int[] ids = { };
-            Assert.True(EngineLoop.RunUntil(() => {
-                Thread.Sleep(1);
-                ids = Object.FindObjectsOfType<Identity>().Select(i => i.ARDIID).Distinct().OrderBy(i => i).ToArray();
-                return ids.Length >= 3;
-            }, 20000));
+            int[] ids = Engine.SampleAssetIds();
             Assert.True(DataCore.GetCore().GetComponent<ARDIServer>().Connected);
             Assert.Equal(new[] { 2, 3, 4 }, ids);   // Tank 1, Pump 1 and the Forklift of the sample's assets.csv
         }
