@@ -286,6 +286,15 @@ public partial class A5DisplayTests {
         Assert.Equal(1.6f, bar.localScale.y, 3);
         Assert.Equal(5.6f, pump.transform.Find("Voxel0").localScale.y, 3);
         Assert.True(IconToolbar.GetOption("chart"));
+        // a custom mode with the chart on lists its variables in the legend; with the mode off (the legend hidden), the
+        // next mode still comes on
+        dmb.CustomDisplayMode("Twice", new[] { new Sampler.CalcElement(Sampler.CalcElement.Action.variable, "Temperature") });
+        EngineLoop.RunFrames(3);
+        dmb.ModeName = "";
+        EngineLoop.RunFrames(3);
+        dmb.ModeName = "Temperature";
+        EngineLoop.RunFrames(3);
+        Assert.Equal("20 - 70", dmb.Range);
 
         IconToolbar.SetOption("chart", false);
         EngineLoop.RunFrames(1);

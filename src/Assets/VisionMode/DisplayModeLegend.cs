@@ -205,7 +205,7 @@ public class DisplayModeLegend : MonoBehaviour
 
                         Image IM = Instance.GetComponent<Image>();
                         IM.color = Color.gray;
-                        Text TI = Instance.GetComponentInChildren<Text>();
+                        Text TI = Instance.GetComponentInChildren<Text>(true);   // the legend may be hidden (refreshed for every mode)
                         TI.text = V;
                         if ((IM.color.r + IM.color.g + IM.color.b) < (0.8f))
                         {
