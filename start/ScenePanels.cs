@@ -345,13 +345,16 @@ public static partial class ScenePanels {
         root.SetActive(true);
     }
 
-    /// <summary>The display-mode chooser's row template: the mode's "Name" and its "Toggle" lamp, a click activating its UIVMButton.</summary>
+    /// <summary>The display-mode chooser's row template: the mode's "Name" and its "Toggle" lamp, a click activating its UIVMButton,
+    /// and its "Compare" button (shown on the other modes' rows while a mode is on), which offers the comparisons.</summary>
     public static void ModeButton(GameObject button, VisionModeUI chooser) {
         Label("Name", button.transform);
         Part("Toggle", button.transform, 20).AddComponent<Image>();
-        UIVMButton press = button.AddComponent<UIVMButton>();
-        press.VMUI = chooser;
-        Click(button, press, "Activate");
+        foreach (GameObject row in new[] { button, Part("Compare", button.transform, 20, false) }) {
+            UIVMButton press = row.AddComponent<UIVMButton>();
+            press.VMUI = chooser;
+            Click(row, press, "Activate");
+        }
     }
 
     /// <summary>The voxel display editor (VoxelVisEditor), hidden until a shift-click on a voxel level opens it: the X/Y

@@ -432,6 +432,7 @@ public static partial class Scenes {
         vision.VMButton = Prepare("VM Button");
         vision.VMButton.AddComponent<RectTransform>().SetParent(modeContent, false);
         ScenePanels.ModeButton(vision.VMButton, vision);   // the row's Name and Toggle, a click activating its UIVMButton
+        vision.PopupUI = ScenePanels.PopupList("Comparison Menu", overlay);   // the comparisons (and sub-types) a row offers
         // The icon toolbar (static Instance) switches the data-change monitor on DataCore, which is off until asked.
         ChangeOverlay changes = core.AddComponent<ChangeOverlay>();
         changes.enabled = false;

@@ -116,16 +116,22 @@ public partial class A5DisplayTests {
     public void ChooserButtonAndKeyTSwitchTheMode() {
         DisplayModeBase dmb = TwoAssets(out SharedVariable tank, out SharedVariable pump, out _);
         dmb.DisplayModes = dmb.DisplayModes.Append(new DisplayModeInfo { Name = "Thermal", DefaultRange = new Vector2(0, 100) }).ToArray();
-        GameObject.Find("Environment").GetComponent<OptimisedEnvBuild>().PropertiesPresent.Add("Temperature");   // as the builder records the site's properties
+        GameObject.Find("Environment").GetComponent<OptimisedEnvBuild>().PropertiesPresent.AddRange(new[] { "Temperature", "Thermal" });   // as the builder records the site's properties
         ToggleSet.SetScreen("Display Mode");
         VisionModeUI chooser = ToggleSet.Instance.GetComponentInChildren<VisionModeUI>();
         UIVMButton row = chooser.GetComponentsInChildren<UIVMButton>().Single(b => b.VMName == "Temperature");
         Assert.Equal("Temperature", row.transform.Find("Name").GetComponent<UnityEngine.UI.Text>().text);
-        row.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        EngineLoop.Post(() => row.GetComponent<UnityEngine.UI.Button>().onClick.Invoke());   // clicks happen inside a frame
         EngineLoop.RunFrames(3);
         Assert.Equal("Temperature", dmb.ModeName);
         Assert.Equal(1f, Level(pump));
         Assert.True(chooser.IsOpen);
+        // the other mode's row offers the comparisons (A5.3): "Sum" shows the two added
+        UIVMButton compare = chooser.GetComponentsInChildren<UIVMButton>().Single(b => b.Compare == "?" && b.VMName == "Thermal");
+        EngineLoop.Post(() => compare.GetComponent<UnityEngine.UI.Button>().onClick.Invoke());
+        EngineLoop.RunFrames(1);
+        chooser.PopupUI.GetComponentsInChildren<PopupMenuButton>().Single(b => b.Code == "Sum").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        Assert.Equal("*Temperature + Thermal", dmb.ModeName);
 
         Input.SetKey(KeyCode.T, true);
         EngineLoop.RunFrames(1);
