@@ -1,12 +1,17 @@
 // Area A8: the orbit camera names the asset under the pointer in the scene's focus hint.
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
 public partial class A8CamerasTests {
+    // In the Top Bar variant, where no VEMouseUI casts first: the orbit camera's own casts find the display modes themselves.
     [Fact]
     public void OrbitCameraNamesTheHoveredAssetInTheScenesFocusHint() {
-        GameObject camera = Start();
+        Engine.Fresh();
+        typeof(InteriorRaycast).GetField("DMB", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);   // as at the program's start
+        EngineLoop.LoadSceneNow(Scenes.TopBar);
+        GameObject camera = Camera.main.gameObject;
         EngineLoop.RunFrames(1);
         Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
         Ray ray = camera.GetComponent<Camera>().ScreenPointToRay(Input.mousePosition);

@@ -14,9 +14,6 @@ public class InteriorRaycast : MonoBehaviour
 		if (VRControls.VRPanelHit)
 			return null;
 		
-		if (DMB == null)
-			DMB = DataCore.GetCore().GetComponent<DisplayModeBase>();
-
 		if (CastTime == Time.time)
 			return LastHit;
 
@@ -53,6 +50,9 @@ public class InteriorRaycast : MonoBehaviour
 			return null;
 
 		HitDetail = null;
+
+		if (DMB == null)
+			DMB = DataCore.GetCore().GetComponent<DisplayModeBase>();
 
 		float Dist = float.MaxValue;
 		RaycastHit H = new RaycastHit();
