@@ -37,19 +37,26 @@ public partial class A11PipesTests {
     }
 
     // A11.2: the walker's builder gives the related assets "Show Related Objects", which draws the pipe to the pump and
-    // lists the tank's relationships.
+    // lists the tank's relationships; shown again on the pump, the list (its row template hidden by then) lists the pump's.
     [Fact]
     public void ShowRelatedOnAWalkerBuiltAssetDrawsItsPipe() {
         Engine.Fresh();
         ArdiStandIn server = Engine.SampleSite(site => File.Copy(Path.Combine(site, "models", "1.obj"), Path.Combine(site, "models", "4.obj")));
         try {
             DynamicEnvBuild builder = Walker(server);
-            GameObject tank = builder.Created.Single(o => o.ID == 2).G;
+            GameObject tank = builder.Created.Single(o => o.ID == 2).G, pump = builder.Created.Single(o => o.ID == 3).G;
             RelationshipVis vis = DataCore.GetCore().GetComponent<RelationshipVis>();
             tank.GetComponent<ShowRelated>().Interact(null);
             EngineLoop.RunFrames(2);
             Assert.Equal("Pipe Link", vis.Links.Single().name);
             Assert.NotNull(vis.RelList.ButtonTemplate.transform.parent.Find("Pipe"));
+            Escapable.Escape();
+            EngineLoop.RunFrames(2);
+            pump.GetComponent<ShowRelated>().Interact(null);
+            EngineLoop.RunFrames(2);
+            Transform row = vis.RelList.ButtonTemplate.transform.parent.Find("Pipe");
+            Assert.True(row.gameObject.activeSelf);
+            Assert.Equal("Pipe", row.GetComponentInChildren<UnityEngine.UI.Text>().text);
         }
         finally { server.Stop(); }
     }

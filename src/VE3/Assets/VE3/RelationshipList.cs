@@ -27,11 +27,11 @@ public class RelationshipList : MonoBehaviour
             GameObject B = Instantiate<GameObject>(ButtonTemplate);
             B.transform.SetParent(P, false);
             B.name = Name;
+            B.SetActive(true);
             Text T = B.GetComponentInChildren<Text>();
             if (T != null)
                 T.text = Name;
             B.GetComponentInChildren<Button>().onClick.AddListener(delegate { RV.ShowRelationship(G, Name); });
-            B.SetActive(true);
         }
         ButtonTemplate.SetActive(false);
     }
