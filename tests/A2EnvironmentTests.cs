@@ -399,17 +399,17 @@ public partial class A2EnvironmentTests {
     }
 
     // A2.9: the training builder, in its scene in place of the optimised one (the same server hand-on and the same
-    // DataCore managers), builds the site's assets with their models.
+    // DataCore managers), builds the site's assets with their models; an asset on a model the server lacks gets a cube.
     [Fact]
     public void TheTrainingBuilderBuildsTheSite() {
         Engine.Fresh();
-        ArdiStandIn server = Engine.SampleSite();
+        ArdiStandIn server = Engine.SampleSite(site => File.AppendAllText(Path.Combine(site, "assets.csv"), "6,Spare Valve,1,9,30 30 0,0 0 0,1 1 1,\n"));
         try {
             TrainingEnvBuild builder = InItsScene<TrainingEnvBuild>(server, Scenes.TrainingEnvironment);
-            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return Object.FindObjectsOfType<Identity>().Select(i => i.ARDIID).Distinct().Count() >= 3; }, 3000));
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return Object.FindObjectsOfType<Identity>().Select(i => i.ARDIID).Distinct().Count() >= 4; }, 3000));
             Assert.Same(builder, Object.FindObjectOfType<TrainingEnvBuild>());   // built in this scene, by this builder
             Assert.Equal(6, Asset(4).GetComponentsInChildren<MeshFilter>().Sum(f => f.sharedMesh.vertexCount));   // the Forklift's ASCII FBX
-            Assert.Equal(new[] { 2, 3, 4 }, Object.FindObjectsOfType<Identity>().Select(i => i.ARDIID).Distinct().OrderBy(i => i));
+            Assert.Equal(new[] { 2, 3, 4, 6 }, Object.FindObjectsOfType<Identity>().Select(i => i.ARDIID).Distinct().OrderBy(i => i));
         }
         finally { server.Stop(); }
     }

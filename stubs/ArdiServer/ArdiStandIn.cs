@@ -231,11 +231,13 @@ namespace ArdiServer {
 
         // A model file by its base name: OBJ and PLY as text, SVG as image/svg+xml (the SVG level loader takes nothing
         // else), FBX as text when ASCII and as bytes when binary (starting "Kaydara"), as the client's loaders dispatch.
+        // No such model: the web server's HTML error page, which the loaders log and replace with a cube (not model text).
         Response ModelReply(string name) {
             foreach (string ext in new[] { "obj", "ply" })
                 if (File.Exists(PathOf(name + "." + ext))) return FileReply(PathOf(name + "." + ext), "text/plain");
             if (File.Exists(PathOf(name + ".svg"))) return FileReply(PathOf(name + ".svg"), "image/svg+xml");
             string fbx = PathOf(name + ".fbx");
+            if (!File.Exists(fbx)) return new Response { Status = 404, ContentType = "text/html", Body = Encoding.UTF8.GetBytes("<html><body>Model not found</body></html>") };
             bool binary = File.Exists(fbx) && File.ReadAllBytes(fbx).Take(7).SequenceEqual(Encoding.ASCII.GetBytes("Kaydara"));
             return FileReply(fbx, binary ? "application/octet-stream" : "text/plain");
         }
