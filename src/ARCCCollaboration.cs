@@ -30,8 +30,6 @@ public class ARCCCollaboration : MonoBehaviour {
 
 	void Start () {
 		Username = PlayerPrefs.GetString ("ARCCUsername","");
-		MonitorThread = new Thread(ClientThread);
-		MonitorThread.Start ();
 		Modules.Add (new SharablePins ());
 		Modules.Add (new SharableLocation ());
 		Modules.Add (new SharableSelectedObject ());
@@ -41,6 +39,8 @@ public class ARCCCollaboration : MonoBehaviour {
 		foreach (Sharable S in Modules) {
 			S.Initialise ();
 		}
+		MonitorThread = new Thread(ClientThread);
+		MonitorThread.Start ();
 	}
 
 	public class ShareRequest {

@@ -116,6 +116,21 @@ public partial class A7CollaborationTests {
         return c;
     }
 
+    /// <summary>A share module that notes whether the link's thread went through the modules for a server line (the
+    /// first is HDSK) before the link had set them up; it gives the thread half a second for that while set up.</summary>
+    sealed class SetUpProbe : Sharable {
+        readonly System.Threading.ManualResetEventSlim read = new System.Threading.ManualResetEventSlim();
+        volatile bool setUp;
+        public bool ReadFirst;
+        public string GetShareCode() { ReadFirst |= !setUp; read.Set(); return "PROBE"; }
+        public void Initialise() { read.Wait(500); setUp = true; }
+        public string GetShareName() { return ""; }
+        public string GetIncomingShareName() { return ""; }
+        public void IncomingShare(string settings) { }
+        public string OutgoingShare() { return ""; }
+        public bool Active() { return false; }
+    }
+
     [Fact]
     public void ArccSessionLogsInMakesAndJoinsRoomsSharesAndBroadcastsToASubscriber() {
         Engine.Fresh();
@@ -123,13 +138,16 @@ public partial class A7CollaborationTests {
         using (var relay = new ArccRelay(IPAddress.Loopback, 5225)) {
             GameObject core = DataCore.GetCore();
             ARCRemoteControl remote = core.GetComponent<ARCRemoteControl>();
+            var probe = new SetUpProbe();
+            core.GetComponent<ARCCCollaboration>().Modules.Add(probe);
             ARCCCollaboration ann = Arcc(core.GetComponent<ARCCCollaboration>(), "ann");
             Assert.True(Wait(() => ann.Users.Count == 1));  // ann first in the relay's user list
+            Assert.False(probe.ReadFirst);   // the link reads the server only once its modules are set up
             ARCCCollaboration bob = Arcc(new GameObject("Bob").AddComponent<ARCCCollaboration>(), "bob");
             Assert.True(Wait(() => ann.Connected && bob.Connected && ann.Users.Count == 2 && bob.Users.Count == 2));
             Assert.Equal(new[] { "ann", "bob" }, bob.Users.Select(u => u.Name));
             Assert.Equal(ann.UserID, bob.Users[0].ID);
-            Assert.Equal(6, ann.Modules.Count);
+            Assert.Equal(7, ann.Modules.Count);   // the probe and the six share modules
 
             ann.RoomCreate("Control");
             Assert.True(Wait(() => bob.Rooms.Contains("Control")));
