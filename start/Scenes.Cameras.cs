@@ -40,8 +40,8 @@ public static partial class Scenes {
         GameObject walker = Prepare("Walker");
         walker.transform.SetParent(player.transform, false);
         walker.transform.position = new Vector3(0, 2, -10);
-        walker.AddComponent<CameraAndMovement>();
-        walker.AddComponent<CharacterMotor>();
+        walker.AddComponent<CameraAndMovement>().FlightMode = true;   // flying, as its flight mode (Left Ctrl) sets the motor: no floor
+        walker.AddComponent<CharacterMotor>().movement.gravity = 0f;   // of the served site need lie under it, so it does not fall away
         GameObject eyes = Prepare("Walk Camera", "MainCamera");
         eyes.AddComponent<Camera>();
         TrainingUI picker = eyes.AddComponent<TrainingUI>();   // names what the mouse rests on, a click opens its actions (TrainingUI.Interact looks on Camera.main)

@@ -19,9 +19,6 @@ public partial class A8CamerasTests {
         CamTransition swap = GameObject.Find("Walk Button").GetComponent<CamTransition>();
         Assert.True(EngineLoop.RunUntil(() => swap.SecondCamera, 300));
         camera = swap.Camera2;
-        Input.SetKey(KeyCode.LeftControl, true);   // flight: no gravity
-        EngineLoop.RunFrames(1);
-        Input.SetKey(KeyCode.LeftControl, false);
         return camera.transform.parent.GetComponent<CameraAndMovement>();
     }
 

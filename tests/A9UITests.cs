@@ -333,6 +333,23 @@ public partial class A9UITests {
         finally { server.Stop(); }
     }
 
+    // A9.3: the walk camera's picker (TrainingUI) names the asset clicked from where the scene puts the walk camera.
+    [Fact]
+    public void WalkCamerasPickerNamesTheClickedAsset() {
+        Engine.Fresh(0.1f);
+        ArdiStandIn server = StartWithSampleSite();
+        try {
+            CamTransition swap = GameObject.Find("Walk Button").GetComponent<CamTransition>();
+            swap.GetComponent<Button>().onClick.Invoke();
+            Assert.True(EngineLoop.RunUntil(() => swap.SecondCamera, 300));
+            EngineLoop.RunFrames(5);
+            ClickAt(Asset(3).GetComponent<Collider>().bounds.center);
+            EngineLoop.Step();
+            Assert.Contains(GUI.DrawnLabels, l => l.Value == "Pump 1");
+        }
+        finally { server.Stop(); }
+    }
+
     // A9.10: a tag filter fades every asset without the tag and lists itself; Esc takes the last filter off again.
     [Fact]
     public void TagFilterFadesTheRestListsItselfAndEscRemovesIt() {
