@@ -242,6 +242,7 @@ public static partial class Scenes {
         core.AddComponent<SceneReloader>();
         core.AddComponent<ShowTagged>();
         core.AddComponent<InteractionSystem>();
+        core.AddComponent<EscapeKey>();   // the Esc key pops the Esc-key stack (Escapable), which the scene's menus, marks and cameras push onto
         // The alarm tones are art of the scene: blank one-second clips stand in for them.
         AlarmManager alarms = core.AddComponent<AlarmManager>();
         alarms.AlarmClip = AudioClip.Create("Alarm", 44100, 1, 44100, false);
@@ -725,5 +726,14 @@ public static partial class Scenes {
             return rig;
         });
         return (GameObject)Resources.Load(path);
+    }
+}
+
+/// <summary>Turns the Esc key into Escapable.Escape(), once per press. The code's one reader of the key, ShowLocation
+/// ("People Location", on DataCore beside this part), pops the stack itself while it is enabled: the key is left to it then.</summary>
+public class EscapeKey : MonoBehaviour {
+    void Update() {
+        ShowLocation location = GetComponent<ShowLocation>();
+        if (Input.GetKeyDown(KeyCode.Escape) && (location == null || !location.enabled)) Escapable.Escape();
     }
 }

@@ -30,7 +30,7 @@ public partial class A11PipesTests {
             tank.Interact(null);
             Alerter mark = pump.GetComponent<Alerter>();
             Assert.Equal("Pipe Isolation Point", mark.Name);
-            Escapable.Escape();
+            Engine.Press(KeyCode.Escape);
             EngineLoop.RunFrames(1);
             Assert.Null(pump.GetComponent<Alerter>());
         }

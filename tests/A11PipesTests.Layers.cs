@@ -24,7 +24,7 @@ public partial class A11PipesTests {
         Input.SetMouseButton(0, true); EngineLoop.RunFrames(1); Input.SetMouseButton(0, false); EngineLoop.RunFrames(2);
         Assert.True(!water.activeSelf && steam.activeSelf);
         Assert.Equal(2f, steam.GetComponent<MeshFilter>().sharedMesh.bounds.center.y, 3);
-        Escapable.Escape();
+        Engine.Press(KeyCode.Escape);
         Assert.False(steam.activeSelf || Camera.main.GetComponent<ChoosePipe>().enabled);
     }
 

@@ -139,7 +139,7 @@ public partial class A11PipesTests {
         Assert.Equal("Feeds", row.GetComponentInChildren<UnityEngine.UI.Text>().text);
         Assert.False(vis.Sidebar.activeSelf);
 
-        Escapable.Escape();
+        Engine.Press(KeyCode.Escape);
         EngineLoop.RunFrames(1);
         Assert.Empty(vis.Links);
         Assert.True(link == null);

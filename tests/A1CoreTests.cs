@@ -51,14 +51,17 @@ public partial class A1CoreTests {
         return g;
     }
 
+    // A1.17: the scene's Esc key pops the newest action, once per press (also in "People Location", whose ShowLocation
+    // reads the key itself while it is enabled).
     [Fact]
     public void EscapeCancelsOnlyTheNewestActionAndTellsItsKey() {
+        Core();
         var log = new List<string>();
         var older = new Action("older", log);
         var newer = new Action("newer", log);
         Escapable.AddEscapable(older, true);
         Escapable.AddEscapable(newer, "tag:Pumps");
-        Escapable.Escape();
+        Engine.Press(KeyCode.Escape);
         Assert.Equal(new[] { "newer:tag:Pumps" }, log);
         Escapable.Escape();
         Assert.Equal(new[] { "newer:tag:Pumps", "older:" }, log);
@@ -71,6 +74,13 @@ public partial class A1CoreTests {
         Escapable.RemoveEscapable(older);
         Escapable.Escape();
         Assert.Equal(new[] { "newer:tag:Pumps", "older:", "newer:b" }, log);
+
+        EngineLoop.LoadSceneNow(Scenes.PeopleLocation);
+        Escapable.AddEscapable(older, "d");
+        Escapable.AddEscapable(newer, "e");
+        Engine.Press(KeyCode.Escape);
+        Assert.Equal(new[] { "newer:tag:Pumps", "older:", "newer:b", "newer:e" }, log);
+        Escapable.RemoveEscapable(older);
     }
 
     [Fact]

@@ -210,7 +210,7 @@ public partial class A8CamerasTests {
         Assert.False(orbit.gameObject.activeSelf);
         Assert.True(walker.activeSelf);
 
-        swap.Escaped();
+        Engine.Press(KeyCode.Escape);
         Assert.True(orbit.gameObject.activeSelf);
         Assert.False(walker.activeSelf);
         Assert.True(EngineLoop.RunUntil(() => !swap.SecondCamera, 200));

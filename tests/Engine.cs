@@ -80,4 +80,12 @@ static class Engine {
         EngineLoop.RunFrames(1);
         return ardi;
     }
+
+    /// <summary>The user presses the key for one frame and lets it go (a frame).</summary>
+    public static void Press(KeyCode key) {
+        Input.SetKey(key, true);
+        EngineLoop.RunFrames(1);
+        Input.SetKey(key, false);
+        EngineLoop.RunFrames(1);
+    }
 }
