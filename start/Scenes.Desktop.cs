@@ -172,6 +172,7 @@ public static partial class Scenes {
         map.Maps = new ActiveMap[0];   // the floor maps (art), the places and the plug-in functions: none set in the scene
         map.POI = new PointsOfInterest[0];
         map.Additional = new AdditionalFunction[0];
+        map.HistoryEnabled = true;   // the clock pull-down: time travel, summary and comparison on the older historian (HistoryPlayback and DateRangeUI on DataCore)
         camera.AddComponent<AugmentedUI>().Playlist = new AugmentedUI.PlayListItem[0];
     }
 

@@ -9,7 +9,7 @@ using Object = UnityEngine.Object;
 
 public partial class A3LiveDataTests {
     // A3.11: the site's FollowARelationship behaviour gives the Forklift a path from the pump to the tank along the
-    // pipe; a summary (MapUI's "Summarise", then GO on the range panel) sets the historian's cursor at the range's first
+    // pipe; a summary ("Summarise" under the Map Bars scene's clock, then GO on the range panel) sets the historian's cursor at the range's first
     // split, which fetches the Forklift's temperature over that split: the path draws it as a movement trace between
     // the two, with its beacon running.
     [Fact]
@@ -27,15 +27,14 @@ public partial class A3LiveDataTests {
         });
         try {
             Program.HandOnServer("127.0.0.1:" + server.WebPort);
-            EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+            EngineLoop.LoadSceneNow(Scenes.MapBars);
             DynamicPath path = null;
             Assert.True(Until(() => (path = Object.FindObjectOfType<DynamicPath>()) != null && path.Var != null));
             GameObject core = DataCore.GetCore();
             var range = core.GetComponent<DateRangeUI>();
-            range.ShowRangeControl = true;   // MapUI's "Summarise"
-            range.SummaryMode();
-            core.GetComponent<HistoryPlayback>().EnableHistorian();
-            EngineLoop.RunFrames(1);
+            A9UITests.GuiClick(250 - 96 + 12, 12);   // the map bar's clock, then its "Summarise"
+            EngineLoop.RunFrames(22);
+            A9UITests.GuiClick(100, 52);
             Input.mousePosition = new Vector3(250, Screen.height - 345, 0);   // the panel's GO
             for (int i = 0; i < 5 && range.ShowRangeControl; i++) { Input.SetMouseButton(0, true); EngineLoop.RunFrames(1); Input.SetMouseButton(0, false); EngineLoop.RunFrames(1); }
             Assert.False(range.ShowRangeControl);

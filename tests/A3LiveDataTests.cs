@@ -343,18 +343,17 @@ public partial class A3LiveDataTests {
         Func<DateTime, string, string> row = (t, v) => "2:3:measurement," + t.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "," + v + "\n";
         var server = Server(0, "values.csv", BoilerValues, "live.csv", BoilerLive);
         try {
-            Engine.SceneLink(server);
+            Engine.SceneLink(server, Scenes.MapBars);
             SharedVariable temp = LiveBoiler();
             GameObject core = DataCore.GetCore();
             var range = core.GetComponent<DateRangeUI>();
-            range.ShowRangeControl = true;   // MapUI's "Time Travel"
-            range.PlaybackMode();
             // The history around the panel's start (its Start took the time), however long the scene took; written before
             // the historian fetches its first range, which it does as soon as it is enabled.
             DateTime now = DateTime.UtcNow;
             File.WriteAllText(Path.Combine(server.Folder, "history.csv"), "code,time,value\n" + row(now.AddMinutes(-5), "15") + row(now.AddSeconds(3), "25"));
-            core.GetComponent<HistoryPlayback>().EnableHistorian();
-            EngineLoop.RunFrames(1);
+            A9UITests.GuiClick(250 - 96 + 12, 12);   // the map bar's clock, then its "Time Travel"
+            EngineLoop.RunFrames(22);
+            A9UITests.GuiClick(100, 22);
             Input.mousePosition = new Vector3(250, Screen.height - 165, 0);   // the panel's GO
             for (int i = 0; i < 5 && range.ShowRangeControl; i++) { Input.SetMouseButton(0, true); EngineLoop.RunFrames(1); Input.SetMouseButton(0, false); EngineLoop.RunFrames(1); }
             Assert.False(range.ShowRangeControl);

@@ -531,7 +531,7 @@ public partial class A9UITests {
     }
 
     /// <summary>A click of the IMGUI stand-in at a point of GUI space (from the top left): down one frame, up the next.</summary>
-    static void GuiClick(float x, float y) {
+    internal static void GuiClick(float x, float y) {
         Input.mousePosition = new Vector3(x, Screen.height - y, 0);
         Input.SetMouseButton(0, true); EngineLoop.Step();
         Input.SetMouseButton(0, false); EngineLoop.Step();
@@ -675,7 +675,6 @@ public partial class A9UITests {
         map.Maps = new[] { new ActiveMap { Width = 100, Layers = new[] { new ActiveMap.Layer { LayerDepth = -10 }, new ActiveMap.Layer { LayerDepth = -1 }, new ActiveMap.Layer { LayerDepth = 5 } } } };
         map.POI = new[] { new PointsOfInterest { Name = "Control Room", Location = new[] { place.transform } } };
         map.Additional = new AdditionalFunction[0];
-        map.HistoryEnabled = true;
         AugmentedUI beside = camera.GetComponent<AugmentedUI>();
         beside.Playlist = new[] { new AugmentedUI.PlayListItem { Name = "Watch changes", File = script, ItemType = AugmentedUI.PlayListItem.PlayListItemType.Script } };
         EngineLoop.Step();

@@ -67,11 +67,11 @@ static class Engine {
 
     static string Here([CallerFilePath] string path = "") { return path; }
 
-    /// <summary>The Virtual Environment scene with its server link on DataCore pointed at the stand-in's web and
+    /// <summary>The Virtual Environment scene (or a variant of it) with its server link on DataCore pointed at the stand-in's web and
     /// live-data ports before it starts (so it never connects, and never asks for the licence).</summary>
-    public static ARDIServer SceneLink(ArdiStandIn server) {
+    public static ARDIServer SceneLink(ArdiStandIn server, string scene = Scenes.VirtualEnvironment) {
         Fresh(0.1f);
-        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        EngineLoop.LoadSceneNow(scene);
         var ardi = DataCore.GetCore().GetComponent<ARDIServer>();
         ardi.Passive = true;
         ardi.WebServerURL = "127.0.0.1:" + server.WebPort;
