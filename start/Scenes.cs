@@ -350,6 +350,7 @@ public static partial class Scenes {
         server.AccessDenied = Prepare("Access Denied").AddComponent<ADeniedUI>();
         DynamicServerSource dss = core.AddComponent<DynamicServerSource>();
         dss.ARDI = server;
+        dss.AnimateIncoming = true;   // live values glide to each new reading (and the change monitor checks analogue spikes on them)
         dss.Heartbeat = Prepare("Heartbeat").AddComponent<UnityEngine.UI.Image>();
         TimeControlUI timeControl = Prepare("Time Control").AddComponent<TimeControlUI>();
         timeControl.ProfileButton = Prepare("Profile Button");

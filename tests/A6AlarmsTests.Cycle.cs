@@ -264,6 +264,7 @@ public partial class A6AlarmsTests {
     public void ChangeMonitorMarksDigitalFlipsAndAnalogueSpikes() {
         string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ardi-" + System.IO.Path.GetRandomFileName());
         System.IO.Directory.CreateDirectory(folder);
+        System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "live.csv"), "code,value\n");
         var server = new ArdiServer.ArdiStandIn(folder, ArdiServer.ArdiStandIn.FreePort());
         server.Start();
         try { ChangeMonitor(server); } finally { server.Stop(); }
@@ -297,8 +298,10 @@ public partial class A6AlarmsTests {
         Assert.Equal("Pump", flip.Title.text);
         Assert.Equal("Running 1", flip.Changes.Single().Name);
         Assert.Equal("0", running.Value);
-        foreach (float v in new[] { 10f, 10.5f, 9.5f, 10f, 10.2f, 9.8f }) monitor.DataChange(new SharedProperty[] { flow }, v);
-        monitor.DataChange(new SharedProperty[] { flow }, 60f);
+        foreach (float v in new[] { 10f, 10.5f, 9.5f, 10f, 10.2f, 9.8f, 60f }) {   // the meter's readings through the live feed, a spike last
+            server.SetLive("8:2:measurement", v.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            Assert.True(EngineLoop.RunUntil(() => { System.Threading.Thread.Sleep(1); return flow.AsFloat == v; }, 5000));
+        }
         ChangePopup spike = Camera.main.GetComponent<PointerOverlayUI>().Overlay.GetComponentsInChildren<ChangePopup>().Last();
         Assert.Equal("Meter", spike.Title.text);
         Assert.Equal(270f, spike.Changes.Single().Base.transform.Find("Icon").localEulerAngles.z, 1);
