@@ -17,6 +17,7 @@ public static partial class ScenePanels {
         UIAlarmButton press = alarms.VMButton.AddComponent<UIAlarmButton>();
         Click(alarms.VMButton, press, "Activate");
         alarms.AlarmButton = Part("Alarms Button", overlay, 40).AddComponent<Image>();
+        alarms.AlarmButton.gameObject.AddComponent<Button>().onClick.AddListener(() => ToggleSet.ToggleScreen("Alarms"));   // opens and closes the list
         set.Items.Add(new ToggleSet.ToggleItem { Name = "Alarms", Screen = alarms, Button = alarms.AlarmButton });
         panel.SetActive(true);
         return alarms;

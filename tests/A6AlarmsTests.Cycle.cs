@@ -172,7 +172,8 @@ public partial class A6AlarmsTests {
         EngineLoop.RunFrames(1);
         Assert.Contains(am.CurrentAlarms, a => a.Name == "Hot Plant" && a.Priority == AlarmDetail.AlarmPriority.Watcher);
         Assert.NotNull(GameObject.Find("Hot Plant"));
-        ToggleSet.SetScreen("Alarms");
+        ui.AlarmButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();   // the panel's button opens it
+        Assert.True(ui.IsOpen);
         Transform content = ui.VMButton.transform.parent;
         var rows = Enumerable.Range(0, content.childCount).Select(i => content.GetChild(i).GetComponent<UIAlarmButton>())
             .Where(b => b.gameObject != ui.VMButton).ToList();
