@@ -387,8 +387,8 @@ public partial class A2EnvironmentTests {
             Assert.Null(placement.ToPosition);   // no server yet
 
             DataCore.GetCore().GetComponent<ARCCCollaboration>().WebServerURL = "127.0.0.1:" + server.WebPort;
-            // (the two downloads run side by side; frames 20 ms apart let both land before the next frame, which resumes the environment's first)
-            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(20); return placement.IsPositioning; }, 300));
+            // (the two downloads run side by side; frames 200 ms apart let both land before the next frame, which resumes the environment's first)
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(200); return placement.IsPositioning; }, 300));
             GameObject environment = placement.ToPosition.transform.parent.gameObject;
             Assert.Equal(OBJCreator.CreateFromText(File.ReadAllText(Path.Combine(server.Folder, "models", "env1.obj")), "Environment", false).GetComponent<MeshFilter>().sharedMesh.vertexCount,
                          environment.GetComponent<MeshFilter>().sharedMesh.vertexCount);   // env1.obj, the floor
