@@ -296,7 +296,7 @@ public static partial class Scenes {
         RoamingCameras roaming = camera.AddComponent<RoamingCameras>();
         roaming.FirstCam = rig;
         roaming.UpDownCanvas = Prepare("Sub Camera Buttons");
-        roaming.UpDownCanvas.AddComponent<Canvas>();
+        roaming.UpDownCanvas.AddComponent<Canvas>().renderMode = RenderMode.WorldSpace;   // a world canvas, turned by SimpleFaceCamera
         roaming.UpDownCanvas.AddComponent<SimpleFaceCamera>();
         SortButtons sorter = roaming.UpDownCanvas.AddComponent<SortButtons>();
         sorter.Roaming = roaming;

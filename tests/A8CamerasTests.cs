@@ -403,6 +403,10 @@ public partial class A8CamerasTests {
         Assert.Equal(camera.transform.position, second.transform.position);
         Rect tile = second.GetComponent<Camera>().pixelRect;   // the main view and two sub-cameras share a 2 x 2 grid
         Assert.Equal(new Vector2(Screen.width / 2f, Screen.height / 2f), tile.size);
+        camera.transform.parent.position += new Vector3(5f, 3f, -6f);   // A10.11: each buttons canvas turns to the moved main camera
+        EngineLoop.RunFrames(1);
+        Transform canvas = roaming.cameras[1].SortCanvas.transform;
+        Assert.True(Vector3.Angle(canvas.forward, camera.transform.position - canvas.position) < 0.1f);
 
         SortButtons buttons = roaming.cameras[1].SortCanvas.GetComponent<SortButtons>();
         buttons.SortUp();
