@@ -85,6 +85,10 @@ public static class SceneVR {
         laser.HighlightUI = Part("Highlight", rig.transform, Vector3.zero);   // the name of the asset the laser points at
         Part("Content", laser.HighlightUI.transform, Vector3.zero).AddComponent<Text>();
         laser.HighlightUI.SetActive(false);
+        // The Oculus rig's eyes, whose stereo convergence VRCameraState.ScaledTo sets with the others' as the laser scales this rig.
+        vr.OculusCameraL = Part("LeftEyeAnchor", vr.OculusVRRig.transform, Vector3.zero).AddComponent<Camera>();
+        vr.OculusCameraR = Part("RightEyeAnchor", vr.OculusVRRig.transform, Vector3.zero).AddComponent<Camera>();
+        vr.OculusCameraCenter = Part("CenterEyeAnchor", vr.OculusVRRig.transform, Vector3.zero).AddComponent<Camera>();
     }
 
     static T Key<T>(string name, Transform board, Vector3 at) where T : VRKeys.Key {

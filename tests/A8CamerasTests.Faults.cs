@@ -21,6 +21,8 @@ public partial class A8CamerasTests {
             laser.hand.controller.SetPress(Valve.VR.EVRButtonId.k_EButton_SteamVR_Trigger, false);
             Assert.Equal("Pump 1", laser.HighlightUI.GetComponentInChildren<UnityEngine.UI.Text>().text);
             Assert.True(laser.HighlightUI.activeSelf && pump.GetComponentInChildren<InteractionBeacon>() != null);
+            EngineLoop.RunFrames(12);   // the release carries the rig to the asset in ten steps, scaling it down
+            Assert.False(laser.Moving);
         }
         finally { server.Stop(); SteamVR.active = false; VRCameraState.Style = VRCameraState.VRStyle.none; }
     }

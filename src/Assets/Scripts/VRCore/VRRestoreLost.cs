@@ -1,6 +1,6 @@
 using UnityEngine;
 
-// On the root of a VR rig. Once enabled by the builder it scales the rig to the environment (Height is the
+// On the root of a VR rig. Once enabled by the builder it scales the rig to the environment once (Height is the
 // player's height in environment units) and brings the player back into the environment when they leave it.
 // A DelayedScale/DelayedPosition is applied on the next frame when ApplyDelayedTransform is set.
 public class VRRestoreLost : MonoBehaviour
@@ -13,6 +13,7 @@ public class VRRestoreLost : MonoBehaviour
 	public Vector3 DelayedScale = Vector3.one;
 	public Vector3 DelayedPosition;
 	public bool ApplyDelayedTransform;
+	bool Sized;
 
 	void Update()
 	{
@@ -29,11 +30,12 @@ public class VRRestoreLost : MonoBehaviour
 			return;
 		}
 
-		// The rig is built for a person 1.8 units tall.
+		// The rig is built for a person 1.8 units tall: sized once, then the laser's moves and saved views scale it.
 		float Scale = Height / 1.8f;
-		if (transform.localScale.x != Scale)
+		if (!Sized)
 		{
 			transform.localScale = new Vector3(Scale, Scale, Scale);
+			Sized = true;
 		}
 
 		Vector3 Min = EnvironmentMin;
