@@ -46,6 +46,7 @@ public static partial class ScenePanels {
         GameObject mode = Part("Movement Mode", panel.transform);
         Click(mode, views, "ToggleMovementMode");
         views.MovementModeText = Label("Text", mode.transform);
+        views.CameraView = Part("Camera View", panel.transform, 28, false);   // shown once the site announces video feeds (CamerasPresent)
         views.PopupUI = PopupList("Direction Menu", overlay);
         views.PopupText = TextEntry("Text Entry Popup", overlay);
         views.PopupConf = Confirm("Delete Camera", overlay);

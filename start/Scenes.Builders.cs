@@ -60,13 +60,12 @@ public static partial class Scenes {
         builder.enabled = true;
     }
 
-    /// <summary>The training builder with the parts its finish reads: the light it hangs over the assets, the views panel
-    /// that picks the first camera, and the black overlay it fades out once the site is shown.</summary>
+    /// <summary>The training builder with the parts its finish reads: the light it hangs over the assets and the black
+    /// overlay it fades out once the site is shown (the views panel that picks the first camera is the optimised builder's).</summary>
     static void BuildTrainingEnvironment() {
         InPlaceOfTheOptimisedBuilder<TrainingEnvBuild>(true, (builder, environment) => {
             builder.Lightbulb = new GameObject("Lightbulb");
             builder.Lightbulb.AddComponent<Light>();
-            builder.UIPersp = Object.FindObjectOfType<PerspectiveUI>();
             builder.VEUI = UiPart<Image>("VE Fade", GameObject.Find("Overlay Canvas").transform).gameObject;
         });
     }

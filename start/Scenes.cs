@@ -393,6 +393,7 @@ public static partial class Scenes {
         builder.EnableWhenDone = new GameObject[0];
         builder.ThreeSixtyBuilder = environment.AddComponent<View360.SceneBuilder360>();
         builder.TimeControl = timeControl;
+        builder.UIPersp = views;   // the camera views: the default view once the site is built, the feeds' view when the site announces video feeds
         builder.Mode = OptimisedEnvBuild.BuildMode.Primary;   // the builder's main mode: binds asset values to live codes, loads alerts and starts the live data
         builder.LevelControl = Prepare("Levels");   // ShowGrid adds its level through "Feature Controls/Levels"
         GameObject featureControls = Prepare("Feature Controls");

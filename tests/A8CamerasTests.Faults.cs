@@ -25,7 +25,8 @@ public partial class A8CamerasTests {
         finally { server.Stop(); SteamVR.active = false; VRCameraState.Style = VRCameraState.VRStyle.none; }
     }
 
-    // A8.6: the site's video feed, announced by the server, connects the scene's CameraSystem to its cameras.
+    // A8.6: the site's video feed, announced by the server, connects the scene's CameraSystem to its cameras, and the
+    // build goes on to its end (the camera views are told of the feeds).
     [Fact]
     public void TheServersVideoFeedConnectsTheScenesCameraSystem() {
         Engine.Fresh(0.1f);
@@ -39,6 +40,8 @@ public partial class A8CamerasTests {
             CameraSystem cctv = DataCore.GetCore().GetComponent<CameraSystem>();
             Assert.True(EngineLoop.RunUntil(() => { System.Threading.Thread.Sleep(1); return cctv.enabled && cctv.Cameras.Contains("Gate"); }, 20000));
             Assert.NotNull(cctv.GetFeed("Gate"));
+            OptimisedEnvBuild builder = GameObject.Find("Environment").GetComponent<OptimisedEnvBuild>();
+            Assert.True(EngineLoop.RunUntil(() => { System.Threading.Thread.Sleep(1); return builder.LoadingComplete && builder.AllLoadingComplete; }, 20000));
         }
         finally { server.Stop(); }
     }
