@@ -498,3 +498,12 @@ public class PersistentClick : MonoBehaviour {
         GetComponent<Button>().onClick.AddListener(() => Target.GetType().GetMethod(Method, System.Type.EmptyTypes).Invoke(Target, null));
     }
 }
+/// <summary>Stands in for a persistent On Value Changed entry of the scene's field, kept on its copies as PersistentClick is.</summary>
+public class PersistentEdit : MonoBehaviour {
+    public MonoBehaviour Target;
+    public string Method;
+
+    void Awake() {
+        GetComponent<InputField>().onValueChanged.AddListener(text => Target.GetType().GetMethod(Method, System.Type.EmptyTypes).Invoke(Target, null));
+    }
+}

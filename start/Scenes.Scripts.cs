@@ -15,7 +15,7 @@ public static partial class Scenes {
         PlantPart("Pump 1", PrimitiveType.Cube, plant, Vector3.zero, "Run");
         Primitive("Tank 1", plant.transform, PrimitiveType.Cylinder).transform.localPosition = new Vector3(3, 0, 0);
         plant.SetActive(true);
-        GameObject.Find("DataCore").GetComponent<InteractionSystem>().BaseObject = plant;
+        PlantAsBase(plant);
 
         GameObject canvas = Prepare("Script Editor Canvas");
         canvas.AddComponent<Canvas>();
@@ -29,7 +29,9 @@ public static partial class Scenes {
         foreach (string type in new[] { "text", "largetext", "float" }) {   // the control template per parameter type
             GameObject field = UiPart<RectTransform>(type, form.Content.transform, false).gameObject;
             UiPart<Text>("Title", field.transform);
-            UiPart<InputField>("InputField", field.transform);
+            PersistentEdit typed = UiPart<InputField>("InputField", field.transform).gameObject.AddComponent<PersistentEdit>();   // typing rewrites the step's text
+            typed.Target = form;
+            typed.Method = "ShowResult";
         }
         GameObject flag = UiPart<RectTransform>("boolean", form.Content.transform, false).gameObject;
         UiPart<Text>("Title", flag.transform);
@@ -84,11 +86,11 @@ public static partial class Scenes {
 
     public static void BuildTraining() {
         BuildVirtualEnvironment();
-        GameObject core = GameObject.Find("DataCore"), camera = GameObject.Find("Main Camera");
+        GameObject camera = GameObject.Find("Main Camera");
         GameObject plant = Prepare("Plant");
         GameObject valve = PlantPart("Valve 1", PrimitiveType.Cube, plant, new Vector3(30, 0, 0), "Open");
         GameObject pump = PlantPart("Pump 1", PrimitiveType.Cube, plant, new Vector3(-10, 0, 20), "Run");
-        core.GetComponent<InteractionSystem>().BaseObject = plant;
+        PlantAsBase(plant);
 
         // The start-up checklist: open the valve, then start the pump; the next target is highlighted.
         Objective checklist = Prepare("Objectives").AddComponent<Objective>();
@@ -109,6 +111,20 @@ public static partial class Scenes {
         TrixAssistant(camera);
         plant.SetActive(true);
         checklist.gameObject.SetActive(true);
+    }
+
+    /// <summary>The plant stays the scripts' base object (InteractionSystem.BaseObject, where `@/` paths start): the site
+    /// builder makes its own base of the site's assets that object when the first asset arrives, and again on a rebuild.</summary>
+    static void PlantAsBase(GameObject plant) {
+        InteractionSystem scripts = DataCore.GetCore().GetComponent<InteractionSystem>();
+        scripts.StartCoroutine(KeepBase(scripts, plant));
+    }
+
+    static System.Collections.IEnumerator KeepBase(InteractionSystem scripts, GameObject plant) {
+        while (true) {
+            scripts.BaseObject = plant;
+            yield return null;
+        }
     }
 
     /// <summary>A part of the training plant with a 0/1 property.</summary>

@@ -321,28 +321,35 @@ public partial class A4ScriptsTests {
         Assert.True(EngineLoop.RunUntil(() => tut.CurrentStep == step, 30));
     }
 
+    // A4.12: the training plant's checklist, its valve opened by the step a user writes (an `@/` path into the plant,
+    // the site's assets built beside it).
     [Fact]
     public void ObjectivesTickInSequenceAsTheirPropertiesReachTheValueAndTheNextTargetLightsUp() {
         Engine.Fresh();
-        EngineLoop.LoadSceneNow(Scenes.Training);
-        GameObject valve = GameObject.Find("Valve 1"), pump = GameObject.Find("Pump 1");
-        SharedVariable open = valve.GetComponent<SharedVariable>(), run = pump.GetComponent<SharedVariable>();
-        Objective list = GameObject.Find("Objectives").GetComponent<Objective>();
-        EngineLoop.RunFrames(3);
-        Assert.Equal("Highlight", valve.GetComponent<Renderer>().material.shader.name);
-        Assert.Equal("Standard", pump.GetComponent<Renderer>().material.shader.name);
+        ArdiServer.ArdiStandIn server = Engine.SampleSite();
+        try {
+            Program.HandOnServer("127.0.0.1:" + server.WebPort);
+            EngineLoop.LoadSceneNow(Scenes.Training);
+            GameObject valve = GameObject.Find("Valve 1"), pump = GameObject.Find("Pump 1");
+            SharedVariable run = pump.GetComponent<SharedVariable>();
+            Objective list = GameObject.Find("Objectives").GetComponent<Objective>();
+            Engine.SampleAssetIds();
+            Assert.Equal("Highlight", valve.GetComponent<Renderer>().material.shader.name);
+            Assert.Equal("Standard", pump.GetComponent<Renderer>().material.shader.name);
 
-        open.Set("1");
-        InteractionSystem data = DataCore.GetCore().GetComponent<InteractionSystem>();
-        Assert.True(data.Recording);
-        Assert.True(EngineLoop.RunUntil(() => !data.Recording, 1000));     // the valve's activity tour replays the change
-        Assert.False(list.Objectives[0].State);     // ticked
-        Assert.Equal("Standard", valve.GetComponent<Renderer>().material.shader.name);
-        Assert.Equal("Highlight", pump.GetComponent<Renderer>().material.shader.name);
-        run.Set("1");
-        EngineLoop.RunFrames(2);
-        Assert.Equal("", list.Heading);             // all done: the checklist closes
-        Assert.Equal("Standard", pump.GetComponent<Renderer>().material.shader.name);
+            ScriptSystem2.Run(null, "<script><setproperty target=\"@/Valve 1/Open\" amount=\"1\"/></script>");
+            InteractionSystem data = DataCore.GetCore().GetComponent<InteractionSystem>();
+            Assert.True(EngineLoop.RunUntil(() => data.Recording, 10));
+            Assert.True(EngineLoop.RunUntil(() => !data.Recording, 1000));     // the valve's activity tour replays the change
+            Assert.False(list.Objectives[0].State);     // ticked
+            Assert.Equal("Standard", valve.GetComponent<Renderer>().material.shader.name);
+            Assert.Equal("Highlight", pump.GetComponent<Renderer>().material.shader.name);
+            run.Set("1");
+            EngineLoop.RunFrames(2);
+            Assert.Equal("", list.Heading);             // all done: the checklist closes
+            Assert.Equal("Standard", pump.GetComponent<Renderer>().material.shader.name);
+        }
+        finally { server.Stop(); }
     }
 
     [Fact]
@@ -377,38 +384,43 @@ public partial class A4ScriptsTests {
     }
 
     // A4.15, A4.3: the script editor scene's command tree (from resources/Scripting/ScriptLanguage.xml) and object tree
-    // build a step for the chosen object and property, its Play button runs it; a preset button runs its preset step.
+    // build a step for the chosen object and the value typed, its Play button runs it on the plant (the site's assets
+    // built beside it); a preset button runs its preset step.
     [Fact]
     public void TheAuthoringTreesBuildARunnableStepFromTheChosenCommandObjectAndValue() {
         Engine.Fresh();
-        EngineLoop.LoadSceneNow(Scenes.ScriptEditor);
-        GameObject editor = GameObject.Find("Script Editor");
-        StepParameters form = editor.GetComponentInChildren<StepParameters>();
-        GameObject pump = GameObject.Find("Pump 1");
-        SharedVariable run = pump.GetComponent<SharedVariable>();
-        GameObject commands = GameObject.Find("Commands"), objects = GameObject.Find("Objects");
-        EngineLoop.RunFrames(2);
-        Assert.Equal(new[] { "Presentation", "Show Caption", "Pause" }, Titles(commands));
-        Click(Row(commands, "Presentation").transform.Find("Icon").gameObject);
-        Assert.Equal(new[] { "Presentation" }, Titles(commands));
-        Assert.Equal(new[] { "Plant", "Pump 1", "Tank 1" }, Titles(objects));
+        ArdiServer.ArdiStandIn server = Engine.SampleSite();   // its assets include a "Pump 1" of their own
+        try {
+            Program.HandOnServer("127.0.0.1:" + server.WebPort);
+            EngineLoop.LoadSceneNow(Scenes.ScriptEditor);
+            GameObject editor = GameObject.Find("Script Editor");
+            StepParameters form = editor.GetComponentInChildren<StepParameters>();
+            GameObject pump = GameObject.Find("Pump 1");
+            SharedVariable run = pump.GetComponent<SharedVariable>();
+            GameObject commands = GameObject.Find("Commands"), objects = GameObject.Find("Objects");
+            Engine.SampleAssetIds();
+            Assert.Equal(new[] { "Presentation", "Show Caption", "Pause" }, Titles(commands));
+            Click(Row(commands, "Presentation").transform.Find("Icon").gameObject);
+            Assert.Equal(new[] { "Presentation" }, Titles(commands));
+            Assert.Equal(new[] { "Plant", "Pump 1", "Tank 1" }, Titles(objects));
 
-        Click(Row(objects, "Pump 1"));
-        EngineLoop.RunFrames(1);
-        Assert.NotNull(pump.GetComponent<InteractionBeacon>());
-        Assert.Equal(new[] { "Objects", "Hide Object", "Show Object", "Camera", "Look At", "Data", "<b>Run</b> - Set Property" }, Titles(commands));
-        Click(Row(commands, "<b>Run</b> - Set Property"));
-        Assert.True(editor.GetComponent<Animator>().GetBool("ShowDetail"));
-        form.Content.GetComponentInChildren<InputField>().text = "1";
-        form.ShowResult();
-        Assert.Equal("<setproperty Target=\"@/Pump 1/Run\" Amount=\"1\"/>", form.Result.GetComponent<InputField>().text);
-        Click(GameObject.Find("Play Script"));
-        EngineLoop.RunFrames(2);
-        Assert.Equal("1", run.Value);
+            Click(Row(objects, "Pump 1"));
+            EngineLoop.RunFrames(1);
+            Assert.NotNull(pump.GetComponent<InteractionBeacon>());
+            Assert.Equal(new[] { "Objects", "Hide Object", "Show Object", "Camera", "Look At", "Data", "<b>Run</b> - Set Property" }, Titles(commands));
+            Click(Row(commands, "<b>Run</b> - Set Property"));
+            Assert.True(editor.GetComponent<Animator>().GetBool("ShowDetail"));
+            form.Content.GetComponentInChildren<InputField>().text = "1";
+            Assert.Equal("<setproperty Target=\"@/Pump 1/Run\" Amount=\"1\"/>", form.Result.GetComponent<InputField>().text);
+            Click(GameObject.Find("Play Script"));
+            EngineLoop.RunFrames(2);
+            Assert.Equal("1", run.Value);
 
-        Click(GameObject.Find("Run Preset"));
-        EngineLoop.RunFrames(2);
-        Assert.Equal("Check the pump before starting.", DataCore.GetCore().GetComponent<ScriptSystemNewUI>().Caption.text);
+            Click(GameObject.Find("Run Preset"));
+            EngineLoop.RunFrames(2);
+            Assert.Equal("Check the pump before starting.", DataCore.GetCore().GetComponent<ScriptSystemNewUI>().Caption.text);
+        }
+        finally { server.Stop(); }
     }
 
     static void Click(GameObject button) {
