@@ -1,9 +1,10 @@
 // The desktop parts of "Virtual Environment" that the code reaches by the fields and statics they hold: the variable
-// smoother that the setsmooth step feeds, the floor map viewer with its button, the behaviour/binding panel, Tab across
+// smoother that the setsmooth step feeds, the floor map viewer with its button, Tab across
 // the editor's fields and down the navigator's server form, the tutorial with its translated captions, and the MVX
 // playback of a batch file the user names (--mvx). And the
 // variants of the scene that hold the legacy IMGUI parts in place of the parts they would fight for the same input:
-// the walk-through (the main camera walks, with the side menu), the map bars, the top bar and the second layout editor.
+// the walk-through (the main camera walks, with the side menu), the map bars, the top bar and the second layout editor;
+// and the variant that shows the behaviour/binding panel on the selected asset.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -46,19 +47,17 @@ public static partial class Scenes {
     }
 
     /// <summary>The behaviour panel (hidden): the list of objects (the scene's, or those under its baseObject), the binding
-    /// tree that AssetBindingDetails fills from the server for the chosen asset, and the script command page that follows it.</summary>
-    static void BehaviourPanel(RectTransform overlay) {
+    /// tree that AssetBindingDetails fills from the server for the chosen asset, and the script command page that follows it;
+    /// the rows of both lists are clicked (their icons open and close a branch).</summary>
+    static BehaviourModelList BehaviourPanel(RectTransform overlay) {
         GameObject panel = UiPart<RectTransform>("Behaviour Panel", overlay, false).gameObject;
         AssetBindingDetails details = panel.AddComponent<AssetBindingDetails>();
         BehaviourTreeList bindings = panel.AddComponent<BehaviourTreeList>();
-        bindings.Content = UiPart<RectTransform>("Binding Rows", panel.transform).gameObject;
-        bindings.ToInstance = TreeRow<TreeButton>(bindings.Content.transform);
-        bindings.ToInstance.transform.Find("Icon").GetComponent<TreeButton>().Action = TreeButton.ActionType.expandcontract;
+        bindings.Content = EditorRows<TreeButton>("Binding Rows", panel.transform, out bindings.ToInstance);
         bindings.ABD = details;
         details.ListToUpdate = bindings;
         BehaviourModelList parts = panel.AddComponent<BehaviourModelList>();
-        parts.Content = UiPart<RectTransform>("Part Rows", panel.transform).gameObject;
-        parts.ToInstance = TreeRow<BehaviourModelButton>(parts.Content.transform);
+        parts.Content = EditorRows<BehaviourModelButton>("Part Rows", panel.transform, out parts.ToInstance);
         parts.ABD = details;
         bindings.ModelLst = parts;
         GameObject commands = UiPart<RectTransform>("Script Commands", panel.transform, false).gameObject;
@@ -66,6 +65,30 @@ public static partial class Scenes {
         parts.Language.Tree = commands.AddComponent<TreeList>();
         parts.Language.Tree.Content = UiPart<RectTransform>("Command Rows", commands.transform).gameObject;
         parts.Language.Tree.ToInstance = TreeRow<TreeButton>(parts.Language.Tree.Content.transform);
+        return parts;
+    }
+
+    /// <summary>The behaviour panel shown (no code of the scene opens it): when the user selects an asset (VEMouseUI) it
+    /// opens on that asset's tree, and shows the next asset's tree when another is selected.</summary>
+    public const string Behaviours = "Virtual Environment Behaviours";
+
+    public static void BuildBehaviours() {
+        BuildVirtualEnvironment();
+        BehaviourModelList parts = BehaviourPanel(GameObject.Find("Overlay Canvas").GetComponent<RectTransform>());
+        DataCore.GetCore().GetComponent<DataCore>().StartCoroutine(ShowSelected(parts));
+    }
+
+    static System.Collections.IEnumerator ShowSelected(BehaviourModelList parts) {
+        GameObject shown = null;
+        while (true) {
+            GameObject chosen = VEMouseUI.Instance == null ? null : VEMouseUI.Instance.GetSelection();
+            if (chosen != null && chosen != shown) {
+                parts.baseObject = shown = chosen;
+                if (parts.gameObject.activeSelf) parts.updateButtons();
+                else parts.gameObject.SetActive(true);
+            }
+            yield return null;
+        }
     }
 
     /// <summary>The MVX batch file (view name, data file, granularity, tag mappings) that --mvx names; null: no playback.</summary>

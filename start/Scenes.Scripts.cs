@@ -76,6 +76,7 @@ public static partial class Scenes {
         T expand = template.transform.Find("Icon").GetComponent<T>();   // the icon opens or closes the row's branch
         if (expand is TreeButton branch) branch.Action = TreeButton.ActionType.expandcontract;
         if (expand is ModelButton model) model.Action = ModelButton.ActionType.treetoggle;
+        if (expand is BehaviourModelButton part) part.Action = BehaviourModelButton.ActionType.treetoggle;
         ScenePanels.Click(expand.gameObject, expand, "Toggle");
         return content;
     }

@@ -29,6 +29,7 @@ public static partial class Scenes {
         EngineLoop.RegisterScene(DragLook, BuildDragLook);
         EngineLoop.RegisterScene(ScriptEditor, BuildScriptEditor);
         EngineLoop.RegisterScene(LayoutEditor, BuildLayoutEditor);
+        EngineLoop.RegisterScene(Behaviours, BuildBehaviours);
         EngineLoop.RegisterScene(Training, BuildTraining);
         EngineLoop.RegisterScene(PipeLayers, BuildPipeLayers);
         RegisterBuilders();
@@ -501,7 +502,6 @@ public static partial class Scenes {
         igloo.AddComponent<IglooInputController>();
         Smoother(core);
         MapViewer(overlay);
-        BehaviourPanel(overlay);
         MapCamera();
         SceneCameraList(overlay);
         Walking(camera, player, overlay);

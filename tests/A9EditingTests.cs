@@ -265,36 +265,36 @@ public partial class A9EditingTests {
         return content.GetComponentsInChildren<Text>().Where(t => t.name == "Title" && t.transform.parent.gameObject.activeSelf).Select(t => t.text).ToArray();
     }
 
-    // A9.16: the behaviour panel lists the chosen asset and its parts; clicking the asset highlights it and fetches its
-    // properties from the server into the binding tree, whose "Properties" branch opens to list them.
+    // A9.16: in its scene the behaviour panel opens on the asset the user selects, listing it and its parts; clicking the
+    // asset's row highlights it and fetches its properties from the server into the binding tree, whose "Properties"
+    // branch opens to list them.
     [Fact]
     public void BehaviourPanelListsTheAssetsPartsAndClickingItFillsTheBindingTreeFromTheServer() {
         Engine.Fresh();
         ArdiStandIn server = Engine.SampleSite();
         try {
-            StartScene(server);
+            StartScene(server, Scenes.Behaviours);
             GameObject pump = Asset(3);
-            GameObject panel = Object.FindObjectsOfType<RectTransform>().Select(t => t.Find("Behaviour Panel")).First(t => t != null).gameObject;   // the scene's panel (hidden)
+            VEMouseUI.Instance.Select(pump);
+            EngineLoop.RunFrames(2);
+            BehaviourModelList parts = Object.FindObjectOfType<BehaviourModelList>();   // the scene's panel, shown
+            GameObject panel = parts.gameObject;
             AssetBindingDetails details = panel.GetComponent<AssetBindingDetails>();
             BehaviourTreeList bindings = panel.GetComponent<BehaviourTreeList>();
-            BehaviourModelList parts = panel.GetComponent<BehaviourModelList>();
-            parts.baseObject = pump;
-            panel.SetActive(true);
-            EngineLoop.RunFrames(1);
             string[] rows = Shown(parts.Content);
             Assert.Equal("Pump 1", rows[0]);
             Assert.Equal(pump.transform.childCount + 1, rows.Length);
 
-            BehaviourModelButton pumpRow = parts.Content.GetComponentsInChildren<BehaviourModelButton>().First(b => b.G == pump && b.transform.parent == parts.Content.transform);
-            pumpRow.Toggle();
+            GameObject pumpRow = parts.Content.GetComponentsInChildren<BehaviourModelButton>().First(b => b.G == pump && b.transform.parent == parts.Content.transform).gameObject;
+            pumpRow.GetComponent<Button>().onClick.Invoke();
             Assert.NotEmpty(pump.GetComponentsInChildren<InteractionBeacon>());
             Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return details.Properties != null && details.Properties.Count > 0; }, 2000));
             Assert.Equal("3", details.AssetID);
             Assert.Equal(new[] { "Assets", "Properties" }, Shown(bindings.Content));
-            TreeButton properties = bindings.Content.GetComponentsInChildren<TreeButton>().First(b => b.name == "Icon" && b.transform.parent.GetComponentInChildren<Text>().text == "Properties");
-            properties.Toggle();
+            Button properties = bindings.Content.GetComponentsInChildren<TreeButton>().First(b => b.name == "Icon" && b.transform.parent.GetComponentInChildren<Text>().text == "Properties").GetComponent<Button>();
+            properties.onClick.Invoke();
             Assert.Equal(new[] { "Assets", "Properties", "Running", "Temperature" }, Shown(bindings.Content));
-            properties.Toggle();
+            properties.onClick.Invoke();
             Assert.Equal(new[] { "Assets", "Properties" }, Shown(bindings.Content));
         }
         finally { server.Stop(); }
