@@ -7,6 +7,9 @@ public static partial class Scenes {
     /// <summary>The tiled map that zooms into the clicked site and then loads "Outdoor" (DynamicMapZoom, PointChooser).</summary>
     public const string MapZoom = "Map Zoom";
 
+    /// <summary>The scene the map zoom leads to (DynamicMapZoom loads it by name): the site's Virtual Environment.</summary>
+    public const string Outdoor = "Outdoor";
+
     /// <summary>The voxel viewer (VoxRenderer): the voxel faces of Application.dataPath/data/output.3dd, meshed.</summary>
     public const string VoxelViewer = "Voxel Viewer";
 
@@ -15,6 +18,7 @@ public static partial class Scenes {
 
     static void RegisterExtras() {
         EngineLoop.RegisterScene(MapZoom, BuildMapZoom);
+        EngineLoop.RegisterScene(Outdoor, BuildVirtualEnvironment);
         EngineLoop.RegisterScene(VoxelViewer, BuildVoxelViewer);
         EngineLoop.RegisterScene(FirstPerson, BuildFirstPerson);
         EngineLoop.RegisterScene(PeopleLocation, BuildPeopleLocation);
@@ -24,7 +28,10 @@ public static partial class Scenes {
     }
 
     /// <summary>The map (its "MapBase" quad, which the zoom textures with the site's tiles) spanning the latitudes and
-    /// longitudes its pins (ClickablePoint) are placed by, and the camera whose clicks choose a pin.</summary>
+    /// longitudes its pins (ClickablePoint) are placed by, and the camera whose clicks choose a pin. The pipeline's stops
+    /// (PipeLine) are the sites: each gets a pin, a copy of the pipeline point (the marker a click picks, coloured by the
+    /// stop's status, and its name). The same sites as the map's asset list (AssetList); key Z zooms the map on its
+    /// target (ScaleZoom).</summary>
     public static void BuildMapZoom() {
         GameObject map = Prepare("Map");
         GameObject mapBase = Primitive("MapBase", map.transform, PrimitiveType.Quad);
@@ -34,9 +41,30 @@ public static partial class Scenes {
         zoom.MoveTiming = 0.5f;
         zoom.ZoomTiming = 1f;
         zoom.MapMaterial = new Material(Shader.Find("Standard"));   // the tiles' look (scene art)
+        PipeLine line = map.AddComponent<PipeLine>();
+        line.GoodPoint = new Material(Shader.Find("Standard"));   // the pins' looks (art)
+        line.BadPoint = new Material(Shader.Find("Standard"));
+        Resources.RegisterPrefab("MapZoom/PipelinePoint", () => {
+            GameObject point = new GameObject("PipelinePoint");
+            Primitive("Marker", point.transform, PrimitiveType.Sphere).AddComponent<ClickablePoint>();
+            new GameObject("Name").AddComponent<TextMesh>().transform.SetParent(point.transform, false);
+            return point;
+        });
+        line.PipelinePoint = Resources.Load<GameObject>("MapZoom/PipelinePoint");
+        line.Parts = new[] {
+            new PipelineStop { Name = "Reservoir", Lat = "10 39 0", Long = "20 21 0" },
+            new PipelineStop { Name = "Pumpstation", Lat = "10 30 0", Long = "20 30 0" },
+            new PipelineStop { Name = "Treatment Works", Lat = "10 21 0", Long = "20 39 0" } };
+        map.AddComponent<AssetList>().Assets = new[] {
+            new VirtualAsset { Name = "Reservoir", Lat = 10.65f, Long = 20.35f }, new VirtualAsset { Name = "Pumpstation", Lat = 10.5f, Long = 20.5f },
+            new VirtualAsset { Name = "Treatment Works", Lat = 10.35f, Long = 20.65f } };
         GameObject camera = Prepare("Main Camera", "MainCamera");
         camera.AddComponent<Camera>();
         camera.transform.position = new Vector3(0, 0, -10);
+        ScaleZoom keyZoom = map.AddComponent<ScaleZoom>();
+        keyZoom.OrthoCamera = camera.GetComponent<Camera>();
+        keyZoom.StartLat = 10; keyZoom.EndLat = 11; keyZoom.StartLong = 20; keyZoom.EndLong = 21;
+        keyZoom.TargetLat = 10.5f; keyZoom.TargetLong = 20.5f;
         PointChooser chooser = camera.AddComponent<PointChooser>();
         chooser.Map = zoom;
         chooser.Layers = ~0;

@@ -11,38 +11,33 @@ public partial class A12ExtrasTests {
         string oldFolder = Resources.Folder;
         Resources.Folder = Path.Combine(Application.RootFolder, "resources");
         try {
-            string site = Path.Combine(Resources.Folder, "Map", "Pumpstation");
+            string site = Path.Combine(Resources.Folder, "Map", "Treatment Works");
             Directory.CreateDirectory(site);
             File.WriteAllText(Path.Combine(site, "sequence.xml"), "<sequence><zoomlevel scale=\"0.5\"/><zoomlevel scale=\"0.25\"/><zoomlevel scale=\"0.5\"/></sequence>");
             for (int i = 1; i <= 3; i++) File.WriteAllBytes(Path.Combine(site, i + ".png"), new Texture2D(4, 4).EncodeToPNG());
-            EngineLoop.RegisterScene("Outdoor", () => new GameObject("Outdoor Terrain"));
 
             EngineLoop.LoadSceneNow(Scenes.MapZoom);
             DynamicMapZoom zoom = Object.FindObjectOfType<DynamicMapZoom>();
             GameObject mapBase = GameObject.Find("MapBase");
             PointChooser chooser = Camera.main.GetComponent<PointChooser>();
-            GameObject pin = GameObject.CreatePrimitive(PrimitiveType.Cube);   // the site's pin on the map
-            pin.transform.position = new Vector3(0, 0, -2);
-            var point = pin.AddComponent<ClickablePoint>();
-            point.Name = "Pumpstation"; point.Lat = "10 15 0"; point.Long = "20 45 0";
-
             EngineLoop.RunFrames(2);
-            Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
+            ClickablePoint pin = Object.FindObjectsOfType<ClickablePoint>().Single(p => p.Name == "Treatment Works");   // the scene's stop at 10°21'N 20°39'E
+            Input.mousePosition = Camera.main.WorldToScreenPoint(pin.transform.position);
             Input.SetMouseButton(0, true);
             EngineLoop.RunFrames(1);
             Input.SetMouseButton(0, false);
             Assert.True(EngineLoop.RunUntil(() => GameObject.Find("Zoom Level 3") != null, 20));
 
-            Assert.Equal("Pumpstation", zoom.Target);
+            Assert.Equal("Treatment Works", zoom.Target);
             Assert.False(chooser.enabled);
             Assert.Same(GameObject.Find("Zoom Level 2").transform, GameObject.Find("Zoom Level 3").transform.parent);
             Assert.Equal(0.25f, GameObject.Find("Zoom Level 2").transform.localScale.x);
             Assert.True(EngineLoop.RunUntil(() => zoom.transform.localScale.x > 50, 40));
             Vector2 offset = mapBase.GetComponent<Renderer>().material.GetTextureOffset("_MainTex");
-            Assert.Equal(0.25f, offset.x, 3);
-            Assert.Equal(0.25f, offset.y, 3);
+            Assert.Equal(0.15f, offset.x, 3);
+            Assert.Equal(0.15f, offset.y, 3);
             Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Outdoor", 40));
-            Assert.NotNull(GameObject.Find("Outdoor Terrain"));
+            Assert.NotNull(DataCore.GetCore().GetComponent<ARDIServer>());   // the site's Virtual Environment
         } finally {
             Resources.Folder = oldFolder;
         }
@@ -51,37 +46,20 @@ public partial class A12ExtrasTests {
     [Fact]
     public void PipelineStopsSitAtTheirLatLongAndFollowTheirStatus() {
         Engine.Fresh();
-        var map = new GameObject("Map");
-        GameObject mapBase = GameObject.CreatePrimitive(PrimitiveType.Quad);
-        mapBase.transform.SetParent(map.transform);
-        mapBase.transform.localScale = new Vector3(40, 20, 1);
-        var zoom = map.AddComponent<DynamicMapZoom>();
-        zoom.StartLat = "10 0 0"; zoom.EndLat = "11 0 0"; zoom.StartLong = "20 0 0"; zoom.EndLong = "21 0 0";
-        Resources.RegisterPrefab("Map/Stop", () => {
-            var stop = new GameObject("Stop");
-            GameObject.CreatePrimitive(PrimitiveType.Sphere).transform.SetParent(stop.transform);
-            stop.AddComponent<ClickablePoint>();
-            return stop;
-        });
-        var pipe = map.AddComponent<PipeLine>();
-        pipe.GoodPoint = new Material(Shader.Find("Standard")) { name = "Good" };
-        pipe.BadPoint = new Material(Shader.Find("Standard")) { name = "Bad" };
-        pipe.PipelinePoint = Resources.Load<GameObject>("Map/Stop");
-        pipe.Parts = new[] {
-            new PipelineStop { Name = "Well", Lat = "10 15 0", Long = "20 15 0" },
-            new PipelineStop { Name = "Terminal", Lat = "10 45 0", Long = "20 30 0" } };
+        EngineLoop.LoadSceneNow(Scenes.MapZoom);   // the map spans 10-11°N, 20-21°E over 40 x 20
+        PipeLine pipe = Object.FindObjectOfType<PipeLine>();
         EngineLoop.RunFrames(2);
 
-        Assert.Equal(2, map.GetComponent<LineRenderer>().positionCount);
-        Assert.Equal(new Vector3(-10, 5, -2), pipe.Parts[0].Point.transform.position);
-        Assert.Equal("Terminal", pipe.Parts[1].Point.GetComponent<ClickablePoint>().Name);
-        Renderer terminal = pipe.Parts[1].Point.transform.GetChild(0).GetComponent<Renderer>();
-        pipe.Parts[1].Status = 1;
+        Assert.Equal(3, pipe.GetComponent<LineRenderer>().positionCount);
+        Assert.True(Vector3.Distance(new Vector3(-6, -3, -2), pipe.Parts[0].Point.transform.position) < 1e-4f);   // Reservoir, 10°39'N 20°21'E
+        Assert.Equal("Treatment Works", pipe.Parts[2].Point.GetComponentInChildren<ClickablePoint>().Name);
+        Renderer works = pipe.Parts[2].Point.transform.GetChild(0).GetComponent<Renderer>();
+        pipe.Parts[2].Status = 1;
         EngineLoop.RunFrames(2);
-        Assert.Same(pipe.BadPoint, terminal.sharedMaterial);
-        pipe.Parts[1].Status = 0;
+        Assert.Same(pipe.BadPoint, works.sharedMaterial);
+        pipe.Parts[2].Status = 0;
         EngineLoop.RunFrames(1);
-        Assert.Same(pipe.GoodPoint, terminal.sharedMaterial);
+        Assert.Same(pipe.GoodPoint, works.sharedMaterial);
     }
 
     [Fact]
