@@ -29,6 +29,7 @@ public static partial class Scenes {
         EngineLoop.RegisterScene(DragLook, BuildDragLook);
         EngineLoop.RegisterScene(ScriptEditor, BuildScriptEditor);
         EngineLoop.RegisterScene(LayoutEditor, BuildLayoutEditor);
+        EngineLoop.RegisterScene(Behaviours, BuildBehaviours);
         EngineLoop.RegisterScene(Training, BuildTraining);
         EngineLoop.RegisterScene(PipeLayers, BuildPipeLayers);
         RegisterBuilders();
@@ -395,6 +396,7 @@ public static partial class Scenes {
         builder.EnableWhenDone = new GameObject[0];
         builder.ThreeSixtyBuilder = environment.AddComponent<View360.SceneBuilder360>();
         builder.TimeControl = timeControl;
+        builder.UIPersp = views;   // the camera views: the default view once the site is built, the feeds' view when the site announces video feeds
         builder.Mode = OptimisedEnvBuild.BuildMode.Primary;   // the builder's main mode: binds asset values to live codes, loads alerts and starts the live data
         builder.LevelControl = Prepare("Levels");   // ShowGrid adds its level through "Feature Controls/Levels"
         GameObject featureControls = Prepare("Feature Controls");
@@ -503,7 +505,6 @@ public static partial class Scenes {
         igloo.AddComponent<IglooInputController>();
         Smoother(core);
         MapViewer(overlay);
-        BehaviourPanel(overlay);
         MapCamera();
         SceneCameraList(overlay);
         Walking(camera, player, overlay);
