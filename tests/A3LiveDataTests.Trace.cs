@@ -35,6 +35,9 @@ public partial class A3LiveDataTests {
             A9UITests.GuiClick(250 - 96 + 12, 12);   // the map bar's clock, then its "Summarise"
             EngineLoop.RunFrames(22);
             A9UITests.GuiClick(100, 52);
+            // The panel fetches its day as soon as it opens; GO fetches it again. A user reads the panel first: the first fetch
+            // is replayed before GO (two answers in one frame race in HistoryPlayback.ProcessHistory and lose the data).
+            Assert.True(Until(() => core.GetComponent<HistoryPlayback>().Mode == HistoryPlayback.HistorianMode.playback));
             Input.mousePosition = new Vector3(250, Screen.height - 345, 0);   // the panel's GO
             for (int i = 0; i < 5 && range.ShowRangeControl; i++) { Input.SetMouseButton(0, true); EngineLoop.RunFrames(1); Input.SetMouseButton(0, false); EngineLoop.RunFrames(1); }
             Assert.False(range.ShowRangeControl);
