@@ -354,6 +354,7 @@ public partial class A3LiveDataTests {
             A9UITests.GuiClick(250 - 96 + 12, 12);   // the map bar's clock, then its "Time Travel"
             EngineLoop.RunFrames(22);
             A9UITests.GuiClick(100, 22);
+            Assert.True(Until(() => core.GetComponent<HistoryPlayback>().Mode == HistoryPlayback.HistorianMode.playback));   // the panel's own first fetch replayed before GO (as in the A3.11 test)
             Input.mousePosition = new Vector3(250, Screen.height - 165, 0);   // the panel's GO
             for (int i = 0; i < 5 && range.ShowRangeControl; i++) { Input.SetMouseButton(0, true); EngineLoop.RunFrames(1); Input.SetMouseButton(0, false); EngineLoop.RunFrames(1); }
             Assert.False(range.ShowRangeControl);
