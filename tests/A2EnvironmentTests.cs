@@ -103,7 +103,8 @@ public partial class A2EnvironmentTests {
         return new byte[] { (byte)'d' }.Concat(System.BitConverter.GetBytes(V.Length)).Concat(System.BitConverter.GetBytes(1)).Concat(System.BitConverter.GetBytes(Z.Length)).Concat(Z).ToArray();
     }
 
-    // A2.12: a binary FBX 7.4 (zlib-compressed vertex array, geometry linked to its model by id) becomes the named mesh.
+    // A2.12: a binary FBX 7.4 (zlib-compressed vertex array, geometry linked to its model by id, no layer elements: normals
+    // are optional) becomes the named mesh.
     [Fact]
     public void BinaryFbxBecomesTheNamedMesh() {
         Engine.Fresh();
@@ -113,8 +114,7 @@ public partial class A2EnvironmentTests {
         Node(F, "Objects", new byte[0][],
             o => Node(o, "Geometry", new[] { Long(2001), Str("Box\0\x01Geometry"), Str("Mesh") },
                 g => Node(g, "Vertices", new[] { ZDoubles(new double[] { 0, 0, 0, 1, 0, 0, 1, 1, 0, 0, 1, 0 }) }),
-                g => Node(g, "PolygonVertexIndex", new[] { Ints(new[] { 0, 1, -3, 0, 2, -4 }) }),
-                g => Node(g, "LayerElementNormal", new[] { Ints(new[] { 0 }) }, l => Node(l, "MappingInformationType", new[] { Str("ByPolygon") }))),
+                g => Node(g, "PolygonVertexIndex", new[] { Ints(new[] { 0, 1, -3, 0, 2, -4 }) })),
             o => Node(o, "Model", new[] { Long(1001), Str("Box\0\x01Model"), Str("Mesh") },
                 m => Node(m, "Properties70", new byte[0][], p => Node(p, "P", new[] { Str("Lcl Translation"), Str("Lcl Translation"), Str(""), Str("A"), Dbl(0), Dbl(0), Dbl(0) }))));
         Node(F, "Connections", new byte[0][],

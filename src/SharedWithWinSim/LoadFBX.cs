@@ -279,7 +279,7 @@ public class FBXImporter
         }
         public string Name = "";
         public List<Property> Properties;
-        public List<Node>     Children;
+        public List<Node>     Children = new List<Node>();
 
         public void LoadProperties(string s)
         {
