@@ -376,7 +376,7 @@ public static partial class Scenes {
         ScenePanels.ScriptButtons(core.GetComponent<ScriptSystemNewUI>(), overlay);   // Next, Cancel and the popup confirming a cancel
         core.AddComponent<ScriptQueue>();   // scripts queued from other threads, the tutorial and shares run here (static Instance)
         core.AddComponent<CameraSystem>().ConnectString = "";
-        core.AddComponent<AdvancedLOD>();
+        core.AddComponent<AdvancedLOD>().DMB = modes;   // a swapped-in LOD mesh is queued for the display mode's update
         core.AddComponent<ShaderHistory>();   // static Instance, read by the builder and the display modes
         core.AddComponent<LocalIPCServer>();   // the builder hands it the base of the dynamic objects (static Instance)
 

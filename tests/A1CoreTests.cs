@@ -252,7 +252,6 @@ public partial class A1CoreTests {
     /// <summary>The scene's own LOD manager, display modes and "Environment" builder (the start carries them), set up for the LOD tests.</summary>
     static GameObject LodCore() {
         GameObject core = Core();
-        core.GetComponent<AdvancedLOD>().DMB = core.GetComponent<DisplayModeBase>();
         OptimisedEnvBuild.Bob = GameObject.Find("Environment").GetComponent<OptimisedEnvBuild>();
         OptimisedEnvBuild.Bob.enabled = false;
         // The test places the camera itself: the rig's orbit control stays still.
@@ -263,7 +262,6 @@ public partial class A1CoreTests {
 
     static GameObject BusCore() {
         GameObject core = Core();
-        core.GetComponent<AdvancedLOD>().DMB = core.GetComponent<DisplayModeBase>();
         OptimisedEnvBuild.Bob = GameObject.Find("Environment").GetComponent<OptimisedEnvBuild>();
         OptimisedEnvBuild.Bob.enabled = false;
         return core;
@@ -415,11 +413,16 @@ public partial class A1CoreTests {
         Mesh loMesh = lo.GetComponent<MeshFilter>().sharedMesh;
         pump.AddComponent<LODTree>();
         DataCore.GetCore().GetComponent<AdvancedLOD>().Building = false;
+        int errors = 0;
+        Application.LogCallback count = (m, s, t) => { if (t == LogType.Exception) errors++; };
+        Application.logMessageReceived += count;
         foreach (var (z, mesh) in new[] { (-2f, hi), (-200f, loMesh), (-2f, hi) }) {
             Camera.main.transform.position = new Vector3(0, 0, z);
             EngineLoop.RunFrames(3);
             Assert.Same(mesh, pump.GetComponent<MeshFilter>().sharedMesh);
         }
+        Application.logMessageReceived -= count;
+        Assert.Equal(0, errors);   // each swap goes to the scene's display modes (AdvancedLOD.DMB)
     }
 
     [Fact]
