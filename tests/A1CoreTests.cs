@@ -502,7 +502,8 @@ public partial class A1CoreTests {
     [Fact]
     public void ARuleRowCyclesWhenItsBehaviourIsEnabled() {
         Engine.Fresh();
-        ArdiServer.ArdiStandIn server = Engine.SampleSite();
+        // Pump 1's model with a second part (a multi-object OBJ)
+        ArdiServer.ArdiStandIn server = Engine.SampleSite(site => System.IO.File.AppendAllText(System.IO.Path.Combine(site, "models", "2.obj"), "o Motor\nv 0.6 0 -0.2\nv 1 0 -0.2\nv 1 0.4 -0.2\nf 6 7 8\n"));
         try {
             Program.HandOnServer("127.0.0.1:" + server.WebPort);
             InterScene.Get().FocusAsset = 3;

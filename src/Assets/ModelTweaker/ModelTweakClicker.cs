@@ -730,7 +730,7 @@ public class ModelTweakClicker : MonoBehaviour
         else
         {
             NewModel = OBJCreator.CreateFromText(S, "ModelSample", false);
-            NewModel.GetComponent<Renderer>().material = AssetMaterial;
+            foreach (MeshRenderer MR in NewModel.GetComponentsInChildren<MeshRenderer>()) MR.material = AssetMaterial;
             NewModel.transform.parent = gameObject.transform;
             NewModel.transform.localPosition = Vector3.zero;
             NewModel.AddComponent<MeshCollider>();
