@@ -503,7 +503,7 @@ public partial class A1CoreTests {
     public void ARuleRowCyclesWhenItsBehaviourIsEnabled() {
         Engine.Fresh();
         // Pump 1's model with a second part (a multi-object OBJ)
-        ArdiServer.ArdiStandIn server = Engine.SampleSite(site => System.IO.File.AppendAllText(System.IO.Path.Combine(site, "models", "2.obj"), "o Motor\nv 0.6 0 -0.2\nv 1 0 -0.2\nv 1 0.4 -0.2\nf 6 7 8\n"));
+        ArdiServer.ArdiStandIn server = Engine.SampleSite(site => System.IO.File.AppendAllText(System.IO.Path.Combine(site, "models", "2.obj"), "o Motor\nv 0.6 0 -0.2\nv 1 0 -0.2\nv 1 0.4 -0.2\nv 0.6 0.4 -0.2\nf 6 7 8\nf 6 8 9\n"));
         try {
             Program.HandOnServer("127.0.0.1:" + server.WebPort);
             InterScene.Get().FocusAsset = 3;
@@ -511,11 +511,16 @@ public partial class A1CoreTests {
             ModelTweakClicker clicker = DataCore.GetCore().GetComponent<ModelTweakClicker>();
             Assert.True(EngineLoop.RunUntil(() => { System.Threading.Thread.Sleep(1); return clicker.PartBindings.Count > 0; }, 2000));
             ModelTweakClicker.PartBinding binding = clicker.PartBindings.Single(p => p.First);
-            Input.mousePosition = Camera.main.WorldToScreenPoint(binding.ModelPart.GetComponent<Renderer>().bounds.center);
-            Input.SetMouseButton(0, true);      // a click on the model selects it
-            EngineLoop.RunFrames(1);
-            Input.SetMouseButton(0, false);
-            EngineLoop.RunFrames(1);
+            System.Action<GameObject> click = g => {
+                Input.mousePosition = Camera.main.WorldToScreenPoint(g.GetComponent<Renderer>().bounds.center);
+                Input.SetMouseButton(0, true);
+                EngineLoop.RunFrames(1);
+                Input.SetMouseButton(0, false);
+                EngineLoop.RunFrames(1);
+            };
+            click(clicker.PartBindings.Single(p => p.ModelPart.name == "Motor").ModelPart);   // a click on a part selects it
+            Assert.True(clicker.AnimationButton.interactable);
+            click(binding.ModelPart);      // a click on the model selects it
             Assert.True(clicker.AnimationButton.interactable);
             Press(clicker.AnimationButton);
             Assert.True(clicker.ActionList.activeSelf);

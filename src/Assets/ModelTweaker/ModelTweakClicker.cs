@@ -733,7 +733,7 @@ public class ModelTweakClicker : MonoBehaviour
             foreach (MeshRenderer MR in NewModel.GetComponentsInChildren<MeshRenderer>()) MR.material = AssetMaterial;
             NewModel.transform.parent = gameObject.transform;
             NewModel.transform.localPosition = Vector3.zero;
-            NewModel.AddComponent<MeshCollider>();
+            foreach (MeshRenderer MR in NewModel.GetComponentsInChildren<MeshRenderer>()) MR.gameObject.AddComponent<MeshCollider>();
             Model3D = NewModel;
         }
 
