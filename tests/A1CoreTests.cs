@@ -252,7 +252,6 @@ public partial class A1CoreTests {
     /// <summary>The scene's own LOD manager, display modes and "Environment" builder (the start carries them), set up for the LOD tests.</summary>
     static GameObject LodCore() {
         GameObject core = Core();
-        core.GetComponent<AdvancedLOD>().DMB = core.GetComponent<DisplayModeBase>();
         OptimisedEnvBuild.Bob = GameObject.Find("Environment").GetComponent<OptimisedEnvBuild>();
         OptimisedEnvBuild.Bob.enabled = false;
         // The test places the camera itself: the rig's orbit control stays still.
@@ -263,7 +262,6 @@ public partial class A1CoreTests {
 
     static GameObject BusCore() {
         GameObject core = Core();
-        core.GetComponent<AdvancedLOD>().DMB = core.GetComponent<DisplayModeBase>();
         OptimisedEnvBuild.Bob = GameObject.Find("Environment").GetComponent<OptimisedEnvBuild>();
         OptimisedEnvBuild.Bob.enabled = false;
         return core;
@@ -415,11 +413,16 @@ public partial class A1CoreTests {
         Mesh loMesh = lo.GetComponent<MeshFilter>().sharedMesh;
         pump.AddComponent<LODTree>();
         DataCore.GetCore().GetComponent<AdvancedLOD>().Building = false;
+        int errors = 0;
+        Application.LogCallback count = (m, s, t) => { if (t == LogType.Exception) errors++; };
+        Application.logMessageReceived += count;
         foreach (var (z, mesh) in new[] { (-2f, hi), (-200f, loMesh), (-2f, hi) }) {
             Camera.main.transform.position = new Vector3(0, 0, z);
             EngineLoop.RunFrames(3);
             Assert.Same(mesh, pump.GetComponent<MeshFilter>().sharedMesh);
         }
+        Application.logMessageReceived -= count;
+        Assert.Equal(0, errors);   // each swap goes to the scene's display modes (AdvancedLOD.DMB)
     }
 
     [Fact]
@@ -499,7 +502,8 @@ public partial class A1CoreTests {
     [Fact]
     public void ARuleRowCyclesWhenItsBehaviourIsEnabled() {
         Engine.Fresh();
-        ArdiServer.ArdiStandIn server = Engine.SampleSite();
+        // Pump 1's model with a second part (a multi-object OBJ)
+        ArdiServer.ArdiStandIn server = Engine.SampleSite(site => System.IO.File.AppendAllText(System.IO.Path.Combine(site, "models", "2.obj"), "o Motor\nv 0.6 0 -0.2\nv 1 0 -0.2\nv 1 0.4 -0.2\nv 0.6 0.4 -0.2\nf 6 7 8\nf 6 8 9\n"));
         try {
             Program.HandOnServer("127.0.0.1:" + server.WebPort);
             InterScene.Get().FocusAsset = 3;
@@ -507,11 +511,16 @@ public partial class A1CoreTests {
             ModelTweakClicker clicker = DataCore.GetCore().GetComponent<ModelTweakClicker>();
             Assert.True(EngineLoop.RunUntil(() => { System.Threading.Thread.Sleep(1); return clicker.PartBindings.Count > 0; }, 2000));
             ModelTweakClicker.PartBinding binding = clicker.PartBindings.Single(p => p.First);
-            Input.mousePosition = Camera.main.WorldToScreenPoint(binding.ModelPart.GetComponent<Renderer>().bounds.center);
-            Input.SetMouseButton(0, true);      // a click on the model selects it
-            EngineLoop.RunFrames(1);
-            Input.SetMouseButton(0, false);
-            EngineLoop.RunFrames(1);
+            System.Action<GameObject> click = g => {
+                Input.mousePosition = Camera.main.WorldToScreenPoint(g.GetComponent<Renderer>().bounds.center);
+                Input.SetMouseButton(0, true);
+                EngineLoop.RunFrames(1);
+                Input.SetMouseButton(0, false);
+                EngineLoop.RunFrames(1);
+            };
+            click(clicker.PartBindings.Single(p => p.ModelPart.name == "Motor").ModelPart);   // a click on a part selects it
+            Assert.True(clicker.AnimationButton.interactable);
+            click(binding.ModelPart);      // a click on the model selects it
             Assert.True(clicker.AnimationButton.interactable);
             Press(clicker.AnimationButton);
             Assert.True(clicker.ActionList.activeSelf);
