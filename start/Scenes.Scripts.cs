@@ -146,7 +146,7 @@ public static partial class Scenes {
         GameObject drone = Prepare("Trix");
         drone.transform.position = new Vector3(0, 8, -10);
         GameObject body = Primitive("Body", drone.transform, PrimitiveType.Sphere);
-        body.AddComponent<Animator>();
+        body.AddComponent<Animator>().Play("Arms Idle", 1);   // the arm layer's state, as its controller plays it from the start (the arm and laser wait for it)
         body.AddComponent<AudioSource>();
         GameObject eye = Primitive("Eye", body.transform, PrimitiveType.Sphere);
         eye.transform.localPosition = new Vector3(0, 0.2f, 0.45f);

@@ -238,8 +238,7 @@ public partial class A4ScriptsTests {
         EngineLoop.RunFrames(600);
         Assert.Equal(new Vector3(0, 2, 10), drone.transform.position);
 
-        // Pointing the laser at the valve fits a laser on the nearer arm and points that arm at the valve (the beam waits
-        // for the arm's animation, which the engine stand-in does not play).
+        // Pointing the laser at the valve fits a laser on the nearer arm and points that arm at the valve, then at the pump.
         GameObject valve = GameObject.Find("Valve 1");
         trix.PointLaserAt(valve);
         System.Func<LaserTool> fitted = () => System.Array.Find(drone.GetComponentsInChildren<LaserTool>(), l => l.transform.GetChild(0).gameObject.activeSelf);
@@ -248,6 +247,9 @@ public partial class A4ScriptsTests {
         Assert.True(arms.IsPointing);
         Assert.Same(valve, arms.Target);
         Assert.Equal(fitted().Name == "LLaser" ? DynamicPoint.Arm.Left : DynamicPoint.Arm.Right, arms.PointingArm);
+        GameObject pump = GameObject.Find("Pump 1");
+        trix.PointLaserAt(pump);
+        Assert.True(EngineLoop.RunUntil(() => arms.Target == pump, 600));
     }
 
     [Fact]

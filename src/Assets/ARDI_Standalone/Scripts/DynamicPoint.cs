@@ -83,6 +83,7 @@ public class DynamicPoint : MonoBehaviour {
 				AnimState -= Time.deltaTime * Speed;
 			} else {
 				if (AnimState < 0f) {
+					if( NextTarget != null ) Target = NextTarget;
 					NextTarget = null;
 					if( IsPointing == false )
 					{
