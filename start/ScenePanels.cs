@@ -289,6 +289,7 @@ public static partial class ScenePanels {
     /// text, hidden until the toolbar's toggle shows it.</summary>
     public static void ToolbarStrip(IconToolbar toolbar, Transform overlay) {
         GameObject strip = Part("Options Strip", overlay, 50, false);
+        strip.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, 480);   // at the top of the screen, clear of the editor's fields in the middle
         int placed = 0;
         System.Func<string, string, Image> icon = (name, method) => {
             GameObject b = Part(name, strip.transform, 40);

@@ -14,6 +14,7 @@ public partial class A9UITests {
         editor.EditInterface.SetActive(true);   // as edit mode shows it
         editor.EditorPanelTranslate.SetActive(true);
         EngineLoop.Step();
+        IconToolbar.Instance.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();   // with the options strip shown too
         EventSystem.current.SetSelectedGameObject(editor.TranslatePanelX.gameObject);
         foreach (GameObject next in new[] { editor.TranslatePanelY.gameObject, editor.TranslatePanelZ.gameObject }) {
             Input.SetKey(KeyCode.Tab, true);
