@@ -30,8 +30,7 @@ public static partial class Scenes {
     /// <summary>The map (its "MapBase" quad, which the zoom textures with the site's tiles) spanning the latitudes and
     /// longitudes its pins (ClickablePoint) are placed by, and the camera whose clicks choose a pin. The pipeline's stops
     /// (PipeLine) are the sites: each gets a pin, a copy of the pipeline point (the marker a click picks, coloured by the
-    /// stop's status, and its name). The same sites as the map's asset list (AssetList); key Z zooms the map on its
-    /// target (ScaleZoom).</summary>
+    /// stop's status, and its name). Key Z zooms the map on its target (ScaleZoom).</summary>
     public static void BuildMapZoom() {
         GameObject map = Prepare("Map");
         GameObject mapBase = Primitive("MapBase", map.transform, PrimitiveType.Quad);
@@ -55,9 +54,6 @@ public static partial class Scenes {
             new PipelineStop { Name = "Reservoir", Lat = "10 39 0", Long = "20 21 0" },
             new PipelineStop { Name = "Pumpstation", Lat = "10 30 0", Long = "20 30 0" },
             new PipelineStop { Name = "Treatment Works", Lat = "10 21 0", Long = "20 39 0" } };
-        map.AddComponent<AssetList>().Assets = new[] {
-            new VirtualAsset { Name = "Reservoir", Lat = 10.65f, Long = 20.35f }, new VirtualAsset { Name = "Pumpstation", Lat = 10.5f, Long = 20.5f },
-            new VirtualAsset { Name = "Treatment Works", Lat = 10.35f, Long = 20.65f } };
         GameObject camera = Prepare("Main Camera", "MainCamera");
         camera.AddComponent<Camera>();
         camera.transform.position = new Vector3(0, 0, -10);

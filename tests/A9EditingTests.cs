@@ -66,15 +66,6 @@ public partial class A9EditingTests {
         finally { server.Stop(); }
     }
 
-    static void Press(KeyCode key, string typed = "") {
-        Input.SetKey(key, true);
-        Input.inputString = typed;
-        EngineLoop.RunFrames(1);
-        Input.SetKey(key, false);
-        Input.inputString = "";
-        EngineLoop.RunFrames(1);
-    }
-
     static void Type(string text) {
         Input.inputString = text;
         EngineLoop.RunFrames(1);
@@ -83,7 +74,7 @@ public partial class A9EditingTests {
 
     /// <summary>Keypad "/" on the selected asset: the editor asks a user without edit rights to log in first.</summary>
     static PopupLogin AskToEdit(ARDIServer ardi) {
-        Press(KeyCode.KeypadDivide);
+        Engine.Press(KeyCode.KeypadDivide);
         PopupLogin popup = ardi.LoginUI;
         Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return popup.Panel.activeSelf; }, 2000));   // after GET /api/auth: password sign-in
         return popup;
@@ -103,10 +94,10 @@ public partial class A9EditingTests {
             PopupLogin popup = AskToEdit(ardi);
             UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(popup.EntryField.gameObject);   // a click into the user name
             Type("builder");
-            Press(KeyCode.Tab);
+            Engine.Press(KeyCode.Tab);
             Type("wrong");
             Assert.Equal("*****", popup.EntryField2.text);
-            Press(KeyCode.Return);
+            Engine.Press(KeyCode.Return);
             Assert.False(popup.gameObject.activeSelf);
             EngineLoop.RunFrames(100);
             Assert.False(ardi.IsEditor);
@@ -116,9 +107,9 @@ public partial class A9EditingTests {
             popup = AskToEdit(ardi);
             UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(popup.EntryField.gameObject);
             Type("builder");
-            Press(KeyCode.Tab);
+            Engine.Press(KeyCode.Tab);
             Type("build");
-            Press(KeyCode.Return);
+            Engine.Press(KeyCode.Return);
             Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return editor.CurrentMode == EditorMode.EditingMode.Translate; }, 2000));
             Assert.True(ardi.IsEditor && !ardi.IsAdmin);
             Assert.True(editor.EditInterface.activeSelf);
@@ -176,7 +167,7 @@ public partial class A9EditingTests {
             Vector3 moved = pump.position;
             Assert.Equal(1f, Vector3.Distance(start, moved), 2);
             Assert.Equal(EnvironmentConstraints.UnityToARDI(moved).x.ToString(), editor.TranslatePanelX.text);   // the panel shows ARDI coordinates
-            Press(KeyCode.KeypadEnter);
+            Engine.Press(KeyCode.KeypadEnter);
             Vector3? got = null;
             Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); got = SavedPosition(server, 3); return got != null && got != new Vector3(16, 10, 0); }, 2000));
             Vector3 saved = got.Value, expected = EnvironmentConstraints.UnityToARDI(moved);
@@ -253,7 +244,7 @@ public partial class A9EditingTests {
             Input.SetKey(KeyCode.KeypadPlus, false);
             Input.SetKey(KeyCode.LeftShift, false);
             Assert.Equal("1.1", editor.ScalePanelX.text);
-            Press(KeyCode.KeypadEnter);
+            Engine.Press(KeyCode.KeypadEnter);
             string[] row = null;
             Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); row = SavedRow(server, 3); return row != null && row[6] != "1 1 1"; }, 2000));
             Assert.Equal(new[] { 1.1f, 1.1f, 1.08f }, row[6].Split(' ').Select(v => (float)System.Math.Round(float.Parse(v, System.Globalization.CultureInfo.InvariantCulture), 3)).ToArray());
@@ -383,10 +374,10 @@ public partial class A9EditingTests {
             Assert.True(editor.EditorPanelRotate.activeSelf);
             EngineLoop.RunFrames(2);   // the grid turns to face the camera: upright, across the view
             Input.SetKey(KeyCode.LeftControl, true);
-            Press(KeyCode.Keypad4);
+            Engine.Press(KeyCode.Keypad4);
             Input.SetKey(KeyCode.LeftControl, false);
             Assert.Equal("45", editor.RotatePanelZ.text);
-            Press(KeyCode.KeypadEnter);
+            Engine.Press(KeyCode.KeypadEnter);
             string[] row = null;
             Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); row = SavedRow(server, 3); return row != null && row[5] != "0 0 0"; }, 2000));
             Assert.Equal("0 0 45", row[5]);
@@ -402,7 +393,7 @@ public partial class A9EditingTests {
             Assert.True(Vector3.Distance(Base(3).localScale, Base(4).localScale) < 0.001f);
             string behaviours = Path.Combine(server.Folder, "behaviours.csv");
             Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return File.ReadAllText(behaviours).Contains("4,Spin,speed=30;axis=0,0,1"); }, 2000));
-            Press(KeyCode.KeypadEnter);
+            Engine.Press(KeyCode.KeypadEnter);
             Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); row = SavedRow(server, 4); return row != null && row[5] != "0 0 0"; }, 2000));
             Assert.Equal("0 0 45", row[5]);
         }
