@@ -212,8 +212,9 @@ public static partial class Scenes {
     /// desktop material is swapped for its mobile one there (MobileMaterial).</summary>
     public const string Mobile = "Mobile";
 
-    /// <summary>The odds and ends: a road marking ribbon (LineMarking), the laser easter egg (EE_Sequence), the action log
-    /// (Actioneer, static Action) and a forklift whose moves are traced (MotionTracer).</summary>
+    /// <summary>The odds and ends: a road marking ribbon (LineMarking), the laser easter egg (EE_Sequence, its light
+    /// indicator's switching logged by EnableMonitor), the action log (Actioneer, static Action), a forklift whose moves are
+    /// traced (MotionTracer) and a sign whose label keeps its size when the sign is scaled (LockChildrenScale).</summary>
     public const string OddsAndEnds = "Odds and Ends";
 
     public static void BuildMobile() {
@@ -242,14 +243,19 @@ public static partial class Scenes {
         EE_Sequence egg = laser.AddComponent<EE_Sequence>();
         egg.Logo = logo;
         egg.LightIndicator = new GameObject("Light Indicator");
+        egg.LightIndicator.AddComponent<EnableMonitor>();
         egg.Delay = 3;
         GameObject actions = Prepare("Actions");
         actions.AddComponent<Actioneer>();
         GameObject forklift = Prepare("Forklift");
         forklift.AddComponent<MotionTracer>();
+        GameObject sign = Prepare("Sign");
+        new GameObject("Label").transform.SetParent(sign.transform, false);
+        sign.AddComponent<LockChildrenScale>();
         road.SetActive(true);
         laser.SetActive(true);
         actions.SetActive(true);
         forklift.SetActive(true);
+        sign.SetActive(true);
     }
 }

@@ -146,7 +146,10 @@ public partial class A12ExtrasTests {
         Engine.Fresh();
         EngineLoop.LoadSceneNow(Scenes.OddsAndEnds);
         GameObject road = GameObject.Find("Road Marking"), logo = GameObject.Find("Logo"), forklift = GameObject.Find("Forklift");
-        GameObject indicator = GameObject.Find("Light Indicator");
+        GameObject indicator = GameObject.Find("Light Indicator"), sign = GameObject.Find("Sign");
+        string switched = null;
+        Application.LogCallback monitor = (message, stack, type) => { if (message.StartsWith("Light Indicator has been")) switched = message; };
+        Application.logMessageReceived += monitor;
         EngineLoop.RunFrames(1);
 
         Mesh ribbon = road.GetComponent<MeshFilter>().sharedMesh;
@@ -157,7 +160,12 @@ public partial class A12ExtrasTests {
         Assert.True(logo.GetComponent<MeshRenderer>().enabled);
         EngineLoop.RunFrames(3);
         Assert.False(indicator.activeSelf);
+        Application.logMessageReceived -= monitor;
+        Assert.Equal("Light Indicator has been disabled", switched);
         Assert.False(logo.GetComponent<MeshRenderer>().enabled);
+        sign.transform.localScale = new Vector3(2, 3, 2);   // the sign grows; its label keeps its size
+        EngineLoop.RunFrames(1);
+        Assert.Equal(Vector3.one, sign.transform.GetChild(0).lossyScale);
         forklift.transform.position = new Vector3(1, 0, 0);
         EngineLoop.RunFrames(1);
         forklift.transform.position = new Vector3(2, 0, 0);
