@@ -601,6 +601,8 @@ public static partial class Scenes {
         editor.UserInterface = camera.GetComponent<VEMouseUI>();
         editor.OrbitalCam = editor.OC = orbit;
         editor.Builder = builder;
+        camera.AddComponent<AssetPlacementUI>().enabled = false;   // the Relocate tool: EditorMode hands it the asset and switches it on
+        core.AddComponent<DevConsole>();   // the editing tools' error lines (static Instance)
         editor.EditInterface = UiPart<RectTransform>("Edit Interface", overlay, false).gameObject;
         Transform tools = editor.EditInterface.transform;
         editor.MoveButton = UiPart<Button>("Move", tools).gameObject;

@@ -400,6 +400,34 @@ public partial class A9EditingTests {
         finally { server.Stop(); }
     }
 
+    // A9.4, relocate: the Relocate tool hands the selection to the camera's AssetPlacementUI, which moves it to where the
+    // mouse points (here the pump) and, on a click, drops it there and saves its location; the editing tools' errors
+    // go to the DevConsole.
+    [Fact]
+    public void RelocateMovesTheSelectionToWhereTheMousePointsAndSavesItOnAClick() {
+        Engine.Fresh();
+        ArdiStandIn server = Engine.SampleSite();
+        try {
+            StartScene(server);
+            EditorMode editor = Camera.main.GetComponent<EditorMode>();
+            Camera.main.GetComponent<VEMouseUI>().Select(Asset(4), "Values", false);
+            editor.SwitchToEditMode();
+            editor.SetMode(EditorMode.EditingMode.Relocate);
+            Assert.True(EngineLoop.RunUntil(() => {   // the forklift follows the mouse, kept on the pump as the view flies
+                Input.mousePosition = Camera.main.WorldToScreenPoint(Asset(3).GetComponentInChildren<Renderer>().bounds.center);
+                return Vector3.Distance(Base(3).position, Base(4).position) < 2f;
+            }, 3000));
+            ClickScreen(Input.mousePosition);
+            Assert.False(Camera.main.GetComponent<AssetPlacementUI>().enabled);
+            Vector3? saved = null;
+            Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); saved = SavedPosition(server, 4); return saved != null && saved != new Vector3(5, 20, 0); }, 2000));
+            Assert.True(Vector3.Distance(Base(4).localPosition, saved.Value) < 0.1f);   // saved as Vector3.ToString gives it: one decimal
+            Assert.Null(editor.GeneratePipeFromString("1,2,3"));
+            Assert.Equal("Error Generating Pipe: Not enough defined points", DevConsole.Instance.Lines.Last());
+        }
+        finally { server.Stop(); }
+    }
+
     static void ClickScreen(Vector3 at) {
         Input.mousePosition = at;
         Input.SetMouseButton(0, true);
