@@ -373,6 +373,13 @@ public static partial class Scenes {
         core.AddComponent<PropertyFlowManager>();
         core.AddComponent<PropertyDisplay>().Overlay = pointers;
         ScenePanels.ScriptCaptions(core.AddComponent<ScriptSystemNewUI>(), overlay);
+        // The beacon that the scripts' addbeacon step copies (scriptaddbeacon.cs:21: the first child of "LShaft"; its beam's
+        // material and light take the step's colour, :58-59).
+        GameObject shaft = new GameObject("Shaft");
+        shaft.transform.SetParent(new GameObject("LShaft").transform);
+        shaft.AddComponent<LightShaft>();
+        Shape("Beam", shaft.transform, PrimitiveType.Cylinder).gameObject.AddComponent<Light>();
+        shaft.SetActive(false);
         ScenePanels.ScriptButtons(core.GetComponent<ScriptSystemNewUI>(), overlay);   // Next, Cancel and the popup confirming a cancel
         core.AddComponent<ScriptQueue>();   // scripts queued from other threads, the tutorial and shares run here (static Instance)
         core.AddComponent<CameraSystem>().ConnectString = "";

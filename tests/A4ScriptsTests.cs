@@ -165,15 +165,7 @@ public partial class A4ScriptsTests {
 
     [Fact]
     public void PresentationStepsFadeShowABeaconAndACaptionThenTakeThemAway() {
-        ScriptSystemNewUI ui = ScriptPanel();
-        GameObject shafts = new GameObject("LShaft");
-        GameObject prefab = new GameObject("Shaft");
-        prefab.transform.SetParent(shafts.transform);
-        prefab.AddComponent<LightShaft>();
-        GameObject beam = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
-        beam.transform.SetParent(prefab.transform);
-        beam.AddComponent<Light>();
-        prefab.SetActive(false);
+        ScriptSystemNewUI ui = ScriptPanel();   // the scene holds the beacon ("LShaft")
         GameObject pump = Asset("Pump 1");
         ScriptSystem2 script = ScriptSystem2.Run(null, "<script><fadeto/><addbeacon target='Pump 1' color='1,0,0'/><voiceover name='missing'/>" +
             "<showimagemedia caption='Look'/><removebeacon target='Pump 1'/><waitforclick caption='end'/></script>", "file://" + Application.RootFolder);
