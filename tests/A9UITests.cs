@@ -625,6 +625,10 @@ public partial class A9UITests {
         GuiClick(x, 557);      // Find
         GuiClick(list, 622);   // Go To
         Assert.True(EngineLoop.RunUntil(() => Vector3.Dot(camera.transform.forward, (pump.transform.position - camera.transform.position).normalized) > 0.999f, 20));
+        Assert.False(ControlSystem.isLocked);
+        Engine.Press(KeyCode.I);   // the introduction (as Overview's Show Introduction) takes the controls and clears the display mode
+        Assert.True(ControlSystem.isLocked);
+        Assert.Equal("None", dmb.ModeName);
     }
 
     // A9.8: the top bar: its modes button pulls down the display modes (a click applies one) with the plant
