@@ -240,7 +240,8 @@ public static partial class ScenePanels {
         page.DetailSlide.onValueChanged.AddListener(page.ChangeDistance);
         page.NeverDisableAnim = toggle("Always Animate", page.DisplayControls.transform);
         page.NeverDisableAnim.onValueChanged.AddListener(page.NeverDisable);
-        page.ReloadList = list("Reload", page.DisplayControls.transform, new[] { "Never", "00:30", "01:00", "04:00", "24:00" });
+        page.ReloadList = list("Reload", page.DisplayControls.transform, new[] { "Never" });
+        page.ReloadList.gameObject.AddComponent<SceneReloadOptions>().ReloadOptions = page.ReloadList;   // adds the times of day, every half hour
         page.ReloadList.onValueChanged.AddListener(i => page.SetReloadInterval());
         page.HWCursor = toggle("Hardware Cursor", page.ControlControls.transform);
         page.HWCursor.onValueChanged.AddListener(page.ChangeHWCursor);

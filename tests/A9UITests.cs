@@ -448,6 +448,7 @@ public partial class A9UITests {
         page.DetailSlide.value = 40;
         page.NeverDisableAnim.isOn = !page.NeverDisableAnim.isOn;
         page.VoxelMin.value = 2;
+        Assert.Equal("23:30", page.ReloadList.options.Last().text);   // the reload times: every half hour of the day
         page.ReloadList.value = page.ReloadList.options.FindIndex(o => o.text == "04:00");
         OrbitalCamera orbit = Camera.main.transform.parent.GetComponent<OrbitalCamera>();
         Assert.True(orbit.RemoteEnabled && orbit.InvertYAxis);
