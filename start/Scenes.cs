@@ -371,7 +371,16 @@ public static partial class Scenes {
         relationships.LineMaterial = new Material(Shader.Find("Standard"));   // the link materials are scene art
         relationships.PointMaterial = new Material(Shader.Find("Standard"));
         core.AddComponent<PropertyFlowManager>();
-        core.AddComponent<PropertyDisplay>().Overlay = pointers;
+        PropertyDisplay display = core.AddComponent<PropertyDisplay>();
+        display.Overlay = pointers;
+        // The rings button (PropertyDisplay shows the site's choice on it): a click turns the assets' status rings off or on.
+        display.RingToggle = UiPart<RectTransform>("Rings", overlay).gameObject.AddComponent<UIToggleVision>();
+        display.RingToggle.Option = PropertyDisplay.VisionOption.rings;
+        RectTransform ringsAt = display.RingToggle.GetComponent<RectTransform>();
+        ringsAt.sizeDelta = new Vector2(40, 40);
+        ringsAt.anchoredPosition = new Vector2(25 - Screen.width / 2f, 25 - Screen.height / 2f);   // in the bottom left corner
+        display.RingToggle.StateObjects = new[] { UiPart<Image>("Off", display.RingToggle.transform).gameObject, UiPart<Image>("On", display.RingToggle.transform).gameObject };
+        ScenePanels.Click(display.RingToggle.gameObject, display.RingToggle, "Toggle");
         ScenePanels.ScriptCaptions(core.AddComponent<ScriptSystemNewUI>(), overlay);
         // The beacon that the scripts' addbeacon step copies (scriptaddbeacon.cs:21: the first child of "LShaft"; its beam's
         // material and light take the step's colour, :58-59).

@@ -949,10 +949,8 @@ public partial class A10ResponsesTests {
             }, 5000));
             Assert.Equal(2, ringTexture.width);
 
-            var ringsButton = new GameObject("Rings Button").AddComponent<UIToggleVision>();
-            ringsButton.Option = PropertyDisplay.VisionOption.rings;
-            ringsButton.StateObjects = new[] { new GameObject("Off"), new GameObject("On") };
-            ringsButton.Toggle();
+            UIToggleVision ringsButton = display.RingToggle;   // the scene's rings button
+            ringsButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             EngineLoop.RunFrames(1);
             Assert.Null(GameObject.Find("Running"));
             Assert.False(ringsButton.StateObjects[1].activeSelf);
