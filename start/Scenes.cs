@@ -371,8 +371,24 @@ public static partial class Scenes {
         relationships.LineMaterial = new Material(Shader.Find("Standard"));   // the link materials are scene art
         relationships.PointMaterial = new Material(Shader.Find("Standard"));
         core.AddComponent<PropertyFlowManager>();
-        core.AddComponent<PropertyDisplay>().Overlay = pointers;
+        PropertyDisplay display = core.AddComponent<PropertyDisplay>();
+        display.Overlay = pointers;
+        // The rings button (PropertyDisplay shows the site's choice on it): a click turns the assets' status rings off or on.
+        display.RingToggle = UiPart<RectTransform>("Rings", overlay).gameObject.AddComponent<UIToggleVision>();
+        display.RingToggle.Option = PropertyDisplay.VisionOption.rings;
+        RectTransform ringsAt = display.RingToggle.GetComponent<RectTransform>();
+        ringsAt.sizeDelta = new Vector2(40, 40);
+        ringsAt.anchoredPosition = new Vector2(25 - Screen.width / 2f, 25 - Screen.height / 2f);   // in the bottom left corner
+        display.RingToggle.StateObjects = new[] { UiPart<Image>("Off", display.RingToggle.transform).gameObject, UiPart<Image>("On", display.RingToggle.transform).gameObject };
+        ScenePanels.Click(display.RingToggle.gameObject, display.RingToggle, "Toggle");
         ScenePanels.ScriptCaptions(core.AddComponent<ScriptSystemNewUI>(), overlay);
+        // The beacon that the scripts' addbeacon step copies (scriptaddbeacon.cs:21: the first child of "LShaft"; its beam's
+        // material and light take the step's colour, :58-59).
+        GameObject shaft = new GameObject("Shaft");
+        shaft.transform.SetParent(new GameObject("LShaft").transform);
+        shaft.AddComponent<LightShaft>();
+        Shape("Beam", shaft.transform, PrimitiveType.Cylinder).gameObject.AddComponent<Light>();
+        shaft.SetActive(false);
         ScenePanels.ScriptButtons(core.GetComponent<ScriptSystemNewUI>(), overlay);   // Next, Cancel and the popup confirming a cancel
         core.AddComponent<ScriptQueue>();   // scripts queued from other threads, the tutorial and shares run here (static Instance)
         core.AddComponent<CameraSystem>().ConnectString = "";
@@ -601,6 +617,8 @@ public static partial class Scenes {
         editor.UserInterface = camera.GetComponent<VEMouseUI>();
         editor.OrbitalCam = editor.OC = orbit;
         editor.Builder = builder;
+        camera.AddComponent<AssetPlacementUI>().enabled = false;   // the Relocate tool: EditorMode hands it the asset and switches it on
+        core.AddComponent<DevConsole>();   // the editing tools' error lines (static Instance)
         editor.EditInterface = UiPart<RectTransform>("Edit Interface", overlay, false).gameObject;
         Transform tools = editor.EditInterface.transform;
         editor.MoveButton = UiPart<Button>("Move", tools).gameObject;

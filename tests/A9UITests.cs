@@ -448,6 +448,7 @@ public partial class A9UITests {
         page.DetailSlide.value = 40;
         page.NeverDisableAnim.isOn = !page.NeverDisableAnim.isOn;
         page.VoxelMin.value = 2;
+        Assert.Equal("23:30", page.ReloadList.options.Last().text);   // the reload times: every half hour of the day
         page.ReloadList.value = page.ReloadList.options.FindIndex(o => o.text == "04:00");
         OrbitalCamera orbit = Camera.main.transform.parent.GetComponent<OrbitalCamera>();
         Assert.True(orbit.RemoteEnabled && orbit.InvertYAxis);
@@ -625,6 +626,10 @@ public partial class A9UITests {
         GuiClick(x, 557);      // Find
         GuiClick(list, 622);   // Go To
         Assert.True(EngineLoop.RunUntil(() => Vector3.Dot(camera.transform.forward, (pump.transform.position - camera.transform.position).normalized) > 0.999f, 20));
+        Assert.False(ControlSystem.isLocked);
+        Engine.Press(KeyCode.I);   // the introduction (as Overview's Show Introduction) takes the controls and clears the display mode
+        Assert.True(ControlSystem.isLocked);
+        Assert.Equal("None", dmb.ModeName);
     }
 
     // A9.8: the top bar: its modes button pulls down the display modes (a click applies one) with the plant
