@@ -83,6 +83,11 @@ public static partial class ScenePanels {
         rows.ExpandBackground = NewUIMode.FindAssetNamed("Background", ui.Values);
         rows.Scrollbar = NewUIMode.FindAssetNamed("Scrollbar", ui.Values).AddComponent<Scrollbar>();   // the values list's bar, which a broadcaster's scrolling moves (ShareScrollSelect)
         rows.Scrollbar.gameObject.SetActive(true);
+        BroadcastScrollBar scrolled = rows.Scrollbar.gameObject.AddComponent<BroadcastScrollBar>();   // a broadcaster's scrolling, sent to the followers
+        scrolled.Scroll = rows.Scrollbar;
+        PersistentScroll moved = scrolled.gameObject.AddComponent<PersistentScroll>();
+        moved.Target = scrolled;
+        moved.Method = "UpdateScrollBar";
         Part("Alarm", ui.Values.transform, 28, false);
         ui.RelList = List("Relationships", panel.transform);
         ui.Actions = List("Actions", panel.transform);
@@ -459,8 +464,9 @@ public static partial class ScenePanels {
         cc.RoomControls = Part("Room Controls", panel.transform, 28, false);
         cc.RoomNameField = cc.RoomControls.AddComponent<InputField>();
         cc.BroadcastButtons = new[] { Part("Stop Broadcast", panel.transform) };
-        cc.ReceiveButtons = new[] { Part("CurrentlyRecieving", panel.transform) };
+        cc.ReceiveButtons = new[] { Part("CurrentlyRecieving", panel.transform, 28, false) };
         cc.ReceiveButtons[0].AddComponent<Text>();
+        cc.ReceiveButtons[0].AddComponent<OverlayDisabler>();   // the overlays (DisableObjects) are hidden while it shows
         cc.UsernameIndicators = new System.Collections.Generic.List<Text>();
         return cc;
     }
@@ -476,8 +482,11 @@ public static partial class ScenePanels {
         Transform content = Scrolled("Scroll", pins.BG.transform);
         pins.MeasurementButton = Part("Measurement", content);
         pins.EnumButton = Part("Enumeration", content);
-        foreach (GameObject b in new[] { pins.MeasurementButton, pins.EnumButton })  // left active: rows find their texts
+        foreach (GameObject b in new[] { pins.MeasurementButton, pins.EnumButton }) {  // left active: rows find their texts
             foreach (string t in new[] { "Name", "Location", "Value" }) Label(t, b.transform);
+            GameObject name = b.transform.Find("Name").gameObject;   // its name unpins the row's value (PinButton.Var, set per row)
+            Click(name, name.AddComponent<PinButton>(), "PinToggle");
+        }
         pins.HistoryButton = Part("History", content, 22, false);
         for (int i = 0; i < 3; i++) Label("Cell" + i, pins.HistoryButton.transform).gameObject.AddComponent<Button>();
         pins.AlarmButton = Part("Alarm", panel.transform).AddComponent<Image>();
@@ -500,6 +509,15 @@ public class PersistentClick : MonoBehaviour {
 
     void Awake() {
         GetComponent<Button>().onClick.AddListener(() => Target.GetType().GetMethod(Method, System.Type.EmptyTypes).Invoke(Target, null));
+    }
+}
+/// <summary>Stands in for a persistent On Value Changed entry of the scene's scrollbar, kept on its copies as PersistentClick is.</summary>
+public class PersistentScroll : MonoBehaviour {
+    public MonoBehaviour Target;
+    public string Method;
+
+    void Awake() {
+        GetComponent<Scrollbar>().onValueChanged.AddListener(value => Target.GetType().GetMethod(Method, System.Type.EmptyTypes).Invoke(Target, null));
     }
 }
 /// <summary>Stands in for a persistent On Value Changed entry of the scene's field, kept on its copies as PersistentClick is.</summary>

@@ -353,6 +353,7 @@ public static partial class Scenes {
         dss.ARDI = server;
         dss.AnimateIncoming = true;   // live values glide to each new reading (and the change monitor checks analogue spikes on them)
         dss.Heartbeat = Prepare("Heartbeat").AddComponent<UnityEngine.UI.Image>();
+        server.ButtonAnimator.gameObject.AddComponent<UpdateConnectionButtonProps>();   // the server button shows the live subscription's state
         TimeControlUI timeControl = Prepare("Time Control").AddComponent<TimeControlUI>();
         timeControl.ProfileButton = Prepare("Profile Button");
         ARDIHistoryPlayback history = core.AddComponent<ARDIHistoryPlayback>();
@@ -510,6 +511,7 @@ public static partial class Scenes {
         Walking(camera, player, overlay);
         MvxPlayback(core);
         collab.PopupText = collab.GetComponent<ShareURL>().PopupText = views.PopupText;   // the chat user name and the URL share ask in the camera views' text entry popup
+        ScenePanels.CollaborationGroups(collab, views.PopupText, views.PopupConf);   // its "New Group" button asks there too
         EditorTabbing(camera);
         Tutorial(overlay);
 
@@ -525,6 +527,7 @@ public static partial class Scenes {
         environment.SetActive(true);
         timeControl.gameObject.SetActive(true);
         builder.LevelControl.SetActive(true);   // the level list is on screen from the start (LevelUI.Instance, where AOE volumes join a level)
+        server.ButtonAnimator.gameObject.SetActive(true);   // the server button is on screen, showing the link and the live subscription
 
         // Idle attract mode on DataCore (--kiosk and the attract button start it at once). Added once the camera rig
         // is live, so that its Start, which reads VRCameraState.Current, comes after VRCameraState's Start.
@@ -658,6 +661,7 @@ public static partial class Scenes {
         connector.UIHelpText = UiPart<Text>("Help", connector.ConnectionUI.transform);
         Transform rows = UiPart<RectTransform>("Rows", connector.ConnectionUI.transform);
         connector.UIRelationshipButton = UiPart<RectTransform>("Row", rows, false).gameObject;
+        connector.UIRelationshipButton.AddComponent<RelationshipButton>();   // a click on a row picks its entry (CE and index set per row)
         foreach (string cell in new[] { "AssetName", "RelatedBy" }) {
             UiPart<Text>(cell, connector.UIRelationshipButton.transform).gameObject.AddComponent<Button>();
             connector.UIRelationshipButton.transform.Find(cell).gameObject.AddComponent<UnityEngine.EventSystems.EventTrigger>();

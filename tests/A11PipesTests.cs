@@ -310,7 +310,7 @@ public partial class A11PipesTests {
         Input.SetKey(KeyCode.C, false);
         Assert.True(connect.ConnectionUI.activeSelf);
         Assert.Contains(connect.ConnectionUI.GetComponentsInChildren<UnityEngine.UI.Text>(), t => t.text == "Outlet");
-        connect.RelSelected(0);
+        connect.ConnectionUI.GetComponentsInChildren<RelationshipButton>().Single().OnPointerClick(null);   // a click on its row
         Assert.Equal(new Vector3(0.5f, 0, 0), connect.PointInfo.Position);
         EngineLoop.RunFrames(130);   // the view has flown to the pump
 

@@ -191,6 +191,7 @@ public partial class A3LiveDataTests {
             live.AddData(temp, "2:3:measurement", false);
             Assert.True(Until(() => temp.Value == "21.5"));
             Assert.Equal(DynamicServerSource.Status.Processing, live.Stat);
+            Assert.True(Until(() => ardi.ButtonAnimator.GetBool("Subscribed")));   // the scene's server button shows the subscription
             server.SetLive("2:3:measurement", "30");
             Assert.True(Until(() => temp.Value == "30"));
         }

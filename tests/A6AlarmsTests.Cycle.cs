@@ -332,11 +332,9 @@ public partial class A6AlarmsTests {
                 Assert.True(A7CollaborationTests.Wait(() => CollabConnection.GetConfigurationItem("Theme") == "dark"), "connected");
                 PinnedUI pins = PinnedUI.Pinnie;
                 SharedVariable flow = Meter();
-                var pin = Ui("Pin", null).AddComponent<PinButton>();
-                pin.Var = flow;
                 EngineLoop.RunFrames(1);
 
-                pin.PinToggle();
+                pins.AddTag(flow);   // the selection panel's "Pin"
                 Text value = pins.MeasurementButton.transform.parent.GetChild(3).Find("Value").GetComponent<Text>();
                 Assert.Equal("12 l/s", value.text);
                 flow.Set("15");
@@ -353,6 +351,9 @@ public partial class A6AlarmsTests {
                 PinnedUI reloaded = PinnedUI.Pinnie;
                 Assert.True(A7CollaborationTests.Wait(() => reloaded.GetList().Count == 1), "reloaded");
                 Assert.Same(flow, reloaded.GetList()[0].Var);
+                reloaded.MeasurementButton.transform.parent.GetChild(3).Find("Name").GetComponent<Button>().onClick.Invoke();   // the row's name unpins it
+                Assert.Empty(reloaded.GetList());
+                Assert.True(A7CollaborationTests.Wait(() => System.IO.File.ReadAllLines(saved).Contains("PinList=")), "saved unpinned");
                 A7CollaborationTests.Close(again);
             } finally { web.Stop(); }
         }

@@ -84,8 +84,7 @@ public partial class A7CollaborationTests {
             Assert.Equal(new[] { "bob", "Cancel" }, ask.PopupList.Items);
             ask.PopupList.GetComponentsInChildren<PopupMenuButton>().Single(b => b.Code == "bob").GetComponent<Button>().onClick.Invoke();
             Assert.Equal(CollabConnection.GetServerUserIDFromName("bob"), ann.BroadcasterID);
-            var follow = new GameObject("Following").AddComponent<OverlayDisabler>();  // ann's view while following
-            Assert.False(overlay.activeSelf);
+            Assert.True(Wait(() => !overlay.activeSelf));  // ann's panel shows that she follows, which hides the overlays
 
             CollabConnection.Instance = bob;
             Assert.True(Wait(() => Rows(bob.MessageTab).Count == 1));
@@ -99,12 +98,9 @@ public partial class A7CollaborationTests {
             SharedVariable temperature = pump.GetComponents<SharedVariable>().Single(v => v.Name == "Temperature");
             pins.AddTag(temperature);
             pins.ToggleTag(temperature);
-            var scroller = new GameObject("Scroll Sender").AddComponent<BroadcastScrollBar>();
-            scroller.Scroll = bar;
-            bar.value = 0.75f;
-            scroller.UpdateScrollBar();
-            bar.value = 0;
+            bar.value = 0.75f;  // the panel's bar sends its value while bob broadcasts
             CollabConnection.Instance = ann;
+            bar.value = 0;
             Assert.True(Wait(() => pins.GetList().Count == 1 && bar.value == 0.75f));
             Assert.Same(temperature, pins.GetList()[0].Var);
             CollabConnection.Instance = bob;  // bob picks the tank; ann's view (the panel closed) follows
@@ -113,8 +109,8 @@ public partial class A7CollaborationTests {
             VEMouseUI.Instance.Deselect();
             CollabConnection.Instance = ann;
             Assert.True(Wait(() => VEMouseUI.Instance.GetSelection() == tank));
-            follow.gameObject.SetActive(false);
-            Assert.True(overlay.activeSelf);
+            ann.BroadcasterID = -1;  // ann stops following
+            Assert.True(Wait(() => overlay.activeSelf));
         }, typeof(ShareAskBroadcast), typeof(ShareAddPin), typeof(ShareScrollSelect), typeof(ShareSelectAsset));
     }
 
@@ -130,7 +126,9 @@ public partial class A7CollaborationTests {
                 Assert.Equal("General", Rows(bob.ChannelList)[0]);
                 CollabConnection.Instance = ann;  // ann's program: a new group, joined from its row
                 Assert.Equal(CollabConnection.GetServerUserIDFromName("ann"), CollabConnection.GetSessionID());
-                ann.gameObject.AddComponent<GroupHandler>().HandleGroupChange("Team");
+                ann.transform.Find("New Group").GetComponent<Button>().onClick.Invoke();   // the panel's "New Group" asks for a name
+                ann.PopupText.EntryField.text = "Team";
+                ann.PopupText.transform.Find("Panel/OK").GetComponent<Button>().onClick.Invoke();
                 Assert.True(Wait(() => Rows(ann.ChannelList).Contains("Team")));
                 Line(ann.ChannelList, "Team").transform.Find("JoinIcon").GetComponent<UICollabJoinGroup>().OnClick();
                 Assert.True(Wait(() => ann.ChannelName() == "Team"));
