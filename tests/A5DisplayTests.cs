@@ -110,6 +110,23 @@ public partial class A5DisplayTests {
         Assert.Same(wallLook, tank.GetComponent<Renderer>().sharedMaterial);
     }
 
+    // A5.1: a text mode lists the values it meets on its assets in the mode panel.
+    [Fact]
+    public void TextModeListsTheValuesItMeets() {
+        DisplayModeBase dmb = TwoAssets(out SharedVariable tank, out SharedVariable pump, out GameObject wall);
+        StandaloneScriptPoint.RunScriptStep(new visionmode { Name = "Temperature" });   // a scaled mode first: it takes the camera (Cam)
+        EngineLoop.RunFrames(3);
+        StandaloneScriptPoint.RunScriptStep(new visionmode { Name = "" });
+        EngineLoop.RunFrames(2);
+        dmb.DisplayModes[0].RangeStyle = DisplayModeInfo.RangeType.text;
+        tank.Value = "Open";
+        pump.Value = "Shut";
+        StandaloneScriptPoint.RunScriptStep(new visionmode { Name = "Temperature" });
+        EngineLoop.RunFrames(5);
+        Transform rows = dmb.WalkerUI.transform.Find("Region");
+        Assert.Equal(new[] { "Open", "Shut" }, rows.GetComponentsInChildren<StringListButton>().Select(b => b.Text));
+    }
+
     // A5.1: the side panels' "Display Mode" chooser lists the site's modes; a mode's button switches to it and colours its
     // assets; key T toggles "Thermal" on and off.
     [Fact]
