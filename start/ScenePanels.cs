@@ -88,6 +88,12 @@ public static partial class ScenePanels {
         PersistentScroll moved = scrolled.gameObject.AddComponent<PersistentScroll>();
         moved.Target = scrolled;
         moved.Method = "UpdateScrollBar";
+        // A values row picked is marked (and its point sent to the followers while broadcasting): UIItemSelect on the list,
+        // where the selected-point share finds it, called with the row.
+        UIItemSelect points = ui.Values.AddComponent<UIItemSelect>();
+        GameObject point = NewUIMode.FindAssetNamed("SinglePoint", ui.Values);
+        Click(point, points, "SetSelection");
+        point.GetComponent<PersistentClick>().Argument = point;
         Part("Alarm", ui.Values.transform, 28, false);
         ui.RelList = List("Relationships", panel.transform);
         ui.Actions = List("Actions", panel.transform);
@@ -506,9 +512,13 @@ public static partial class ScenePanels {
 public class PersistentClick : MonoBehaviour {
     public MonoBehaviour Target;
     public string Method;
+    public GameObject Argument;   // the call's object argument, where it has one
 
     void Awake() {
-        GetComponent<Button>().onClick.AddListener(() => Target.GetType().GetMethod(Method, System.Type.EmptyTypes).Invoke(Target, null));
+        GetComponent<Button>().onClick.AddListener(() => {
+            if (Argument == null) Target.GetType().GetMethod(Method, System.Type.EmptyTypes).Invoke(Target, null);
+            else Target.GetType().GetMethod(Method, new[] { typeof(GameObject) }).Invoke(Target, new object[] { Argument });
+        });
     }
 }
 /// <summary>Stands in for a persistent On Value Changed entry of the scene's scrollbar, kept on its copies as PersistentClick is.</summary>

@@ -35,4 +35,21 @@ public partial class A7CollaborationTests {
             } finally { web.Stop(); }
         }
     }
+
+    [Fact]
+    public void AValuesRowPickedIsMarkedAndPickedAgainUnmarked() {
+        Engine.Fresh();
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        EngineLoop.RunFrames(1);
+        GameObject vessel = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        vessel.AddComponent<Identity>().ARDIID = 5;
+        vessel.AddComponent<OpenChildren>();   // its values list offers "Look Inside"
+        VEMouseUI.Interact(vessel);
+        EngineLoop.RunFrames(2);
+        GameObject row = VEMouseUI.GetSelectedUI().GetComponentsInChildren<Text>().Single(t => t.text == "Look Inside").transform.parent.gameObject;
+        row.GetComponent<Button>().onClick.Invoke();
+        Assert.All(row.GetComponentsInChildren<Text>(), t => Assert.Equal(Color.red, t.color));
+        row.GetComponent<Button>().onClick.Invoke();
+        Assert.All(row.GetComponentsInChildren<Text>(), t => Assert.Equal(Color.white, t.color));
+    }
 }
