@@ -19,6 +19,9 @@ public static class SceneVR {
         rig.AddComponent<VROriginPoint>();   // the panel and the keyboard size themselves by the rig's starting scale
         rig.AddComponent<VRNavigation>();   // moves the rig from the axes; the builders size its speed from the environment
         rig.AddComponent<VRRestoreLost>().enabled = false;   // the builder sizes it to the environment and switches it on
+        rig.AddComponent<VRTrackToObject>();   // a camera view locked to an asset (PerspectiveUI.PlayerObject) keeps the rig beside it; the laser's move frees it
+        rig.AddComponent<VRInspector>();   // the asset chosen in VR (VEMouseUI.Interact, FocusOn); the panel's Back lets it go
+        rig.AddComponent<VRARDISelector>();   // the laser hand (VRControls) and the one canvas raycaster the connection panels hand the laser
         GameObject eye = Part("Camera (eye)", rig.transform, Vector3.zero);
         eye.tag = "MainCamera";   // the headset's camera is the main one while the desktop camera is off
         vr.SteamVRCamera = eye.AddComponent<Camera>();
@@ -89,6 +92,7 @@ public static class SceneVR {
         vr.OculusCameraL = Part("LeftEyeAnchor", vr.OculusVRRig.transform, Vector3.zero).AddComponent<Camera>();
         vr.OculusCameraR = Part("RightEyeAnchor", vr.OculusVRRig.transform, Vector3.zero).AddComponent<Camera>();
         vr.OculusCameraCenter = Part("CenterEyeAnchor", vr.OculusVRRig.transform, Vector3.zero).AddComponent<Camera>();
+        vr.OculusVRRig.AddComponent<OculusVRNavigation>();   // as the SteamVR rig's VRNavigation: the builders size its speed from the environment
     }
 
     static T Key<T>(string name, Transform board, Vector3 at) where T : VRKeys.Key {

@@ -277,7 +277,11 @@ public static partial class Scenes {
         Resources.RegisterAsset("Ixvolix/SGVS/SGVSValue", new Material(Shader.Find("Ixvolix/SGVSValue")) { name = "SGVSValue" });
         AreaOfEffectRenderer(modes);   // the display modes' area-of-effect renderer (AOERenderer)
 
-        camera.AddComponent<VEMouseUI>();
+        // The light VEMouseUI puts on the point of the asset under the mouse, out while nothing is under it.
+        GameObject mouseLight = Prepare("Mouse Light");
+        mouseLight.AddComponent<Light>().enabled = false;
+        camera.AddComponent<VEMouseUI>().MLight = mouseLight.AddComponent<MouseLight>();
+        mouseLight.SetActive(true);
         camera.AddComponent<DisplayModeSwitch>();   // key T toggles the "Thermal" display mode
         camera.AddComponent<ActivityDisplay>();   // the activity tour: ActivityPoint and MenuOverview fetch it off Camera.main
         // The camera views panel: the orbit camera (PerspUI), FocusOn (ControlledBy on the camera), scriptperspective and
@@ -309,6 +313,13 @@ public static partial class Scenes {
         sorter.FollowText = sorter.BindButton.transform.Find("Text").GetComponent<UnityEngine.UI.Text>();
         views.Roaming = roaming;
         views.PIP = Prepare("Picture In Picture");   // the sub-camera panel, shown by the toolbar's "pip" option (a shared sub-camera opens it)
+        // The panel's feed cameras (SubCameraUI.Instance: the "addsubcamera" script step, the camera views and the shares add
+        // feeds to it and switch it between the picture-in-picture and view-all layouts).
+        SubCameraUI subCameras = Prepare("Sub Camera UI").AddComponent<SubCameraUI>();
+        subCameras.Roaming = roaming;
+        subCameras.Panel = views.PIP;
+        views.SubCamUI = subCameras;
+        subCameras.gameObject.SetActive(true);
         camera.AddComponent<AlarmPointDisplay>().Icon = new Texture2D(20, 20);
         GameObject canvas = Prepare("Overlay Canvas");
         canvas.AddComponent<Canvas>();
@@ -477,6 +488,8 @@ public static partial class Scenes {
         collab.GetComponent<ShareAddCamera>().roaming = collab.GetComponent<ShareRemoveCamera>().roaming = roaming;
         collab.GetComponent<ShareSortCamera>().Roaming = collab.GetComponent<ShareAttachSubCamera>().Roaming = roaming;
         collab.GetComponent<ShareSubCamResize>().Roaming = collab.GetComponent<ShareUpdateAllSubCameras>().RC = roaming;
+        collab.GetComponent<ShareToggleViewMode>().SCU = collab.GetComponent<ShareAddFeedCamera>().SCU = subCameras;
+        collab.GetComponent<ShareSubCamPanelMove>().SubCamPanel = subCameras;
         collab.GetComponent<ShareAddPin>().PUI = collab.GetComponent<ShareSendPinList>().PUI = pins;
         collab.GetComponent<ShareIconToolbar>().ICT = icons;
         collab.GetComponent<ShareAskBroadcast>().PopupList = ScenePanels.PopupList("User List", overlay);
@@ -493,6 +506,7 @@ public static partial class Scenes {
         CollaborationLinks(core, camera);   // the broadcast follower, the ARCC share panel, and the ARCC links switched on with --arcc
         // The VR rig's menu panel (VRUIPanel, in the SteamVR rig that a headset switches on) offers the asset search and the visual options.
         SceneVR.SteamRig(vr, SceneVR.Item("Search", overlay, "Side Panels/Search"), SceneVR.Item("Visual Options", overlay, "Options Strip"));
+        views.PlayerObject = vr.SteamVRRig;   // in VR the camera views move (and lock) the rig
 
         GameObject igloo = Prepare("Igloo");
         igloo.AddComponent<IglooOSC>();
@@ -531,6 +545,8 @@ public static partial class Scenes {
         OrbitalAttract attract = core.AddComponent<OrbitalAttract>();
         attract.VMUI = vision;
         attract.Builder = builder;
+        Button attractButton = UiPart<Button>("Attract Button", overlay);
+        attractButton.onClick.AddListener(attractButton.gameObject.AddComponent<AttractModeButton>().Activate);
         Speech();
     }
 

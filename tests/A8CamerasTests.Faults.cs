@@ -23,6 +23,14 @@ public partial class A8CamerasTests {
             Assert.True(laser.HighlightUI.activeSelf && pump.GetComponentInChildren<InteractionBeacon>() != null);
             EngineLoop.RunFrames(12);   // the release carries the rig to the asset in ten steps, scaling it down
             Assert.False(laser.Moving);
+            Assert.True(VRARDISelector.Instance.LaserHandSet);   // the laser hand is known to the VR selection
+            VEMouseUI.Interact(pump);   // in VR the chosen asset goes to the VR inspector, not the desktop panel
+            Assert.Same(pump, VRInspector.Instance.SelectedObject);
+            // A camera view locked to the pump carries the rig with it.
+            PerspectiveUI.Instance.ActivateCamera(new PerspectiveUI.CameraDetails { LockedTo = pump.GetComponent<Identity>().ARDIID, Position = Vector3.up });
+            pump.transform.position += Vector3.right;
+            EngineLoop.RunFrames(2);
+            Assert.Equal(pump.transform.position + Vector3.up, VRCameraState.Instance.SteamVRRig.transform.position);
         }
         finally { server.Stop(); SteamVR.active = false; VRCameraState.Style = VRCameraState.VRStyle.none; }
     }

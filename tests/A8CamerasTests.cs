@@ -380,6 +380,8 @@ public partial class A8CamerasTests {
         Input.SetAxis("Horizontal", 0f);
         Input.SetKey(KeyCode.RightArrow, false);
         Assert.False(attract.Active);
+        GameObject.Find("Attract Button").GetComponent<Button>().onClick.Invoke();   // the attract button starts it again
+        Assert.True(attract.Active);
     }
 
     [Fact]
@@ -416,5 +418,7 @@ public partial class A8CamerasTests {
         EngineLoop.RunFrames(1);
         Assert.Same(second, roaming.cameras.Single().Cam);
         Assert.True(GameObject.Find("Gate View") == null);
+        GameObject.Find("Overlay Canvas").transform.Find("Collaboration").GetComponent<ShareToggleViewMode>().HandleShare("0");   // a shared switch to view-all
+        Assert.True(SubCameraUI.Instance.ViewAll);
     }
 }
