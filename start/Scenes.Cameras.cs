@@ -54,6 +54,7 @@ public static partial class Scenes {
         swap.Camera1 = camera;
         swap.Camera2 = eyes;
         walk.onClick.AddListener(swap.Toggle);
+        camera.AddComponent<OrbitalUI>().TransitioningCamera = swap;   // the top bars (AugmentedUI, DisplayUI) walk to a chosen alarm through it
     }
 
     /// <summary>The drag-look variant: the main camera turns where the mouse drags it (MouseMovement) in place of the orbit

@@ -671,7 +671,8 @@ public partial class A9UITests {
 
     // A9.8: the map bar on the camera shows the floor under the player, lists the places of interest (a click moves the
     // view there), searches names and tags (a tag found fades all else) and starts the time travel; the augmented bar
-    // beside it plays a script of its play list. The map bar's buttons sit 32 apart, 160 left of its right end (250 wide;
+    // beside it plays a script of its play list and walks the player to an alarm chosen in its alarm list (OrbitalUI on the
+    // camera hands it the walk camera). The map bar's buttons sit 32 apart, 160 left of its right end (250 wide;
     // 200 with places or history, 206 with maps, listed below it); its pull-downs open in a second.
     [Fact]
     public void MapBarShowsFloorsPlacesAndSearchesAndTheBarBesideItPlaysScripts() {
@@ -726,6 +727,14 @@ public partial class A9UITests {
         EngineLoop.RunFrames(12);
         GuiClick(x + 100, 22);
         Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return IconToolbar.GetOption("change"); }, 200));
+        EngineLoop.RunFrames(12);
+        DataCore.GetCore().GetComponent<AlarmManager>().RegisterAlarm(new AlarmDetail { Name = "Tank 1 High", Origin = tank });
+        GuiClick(Screen.width - 30 - 18, 12);   // its alarm list: the alarm chosen walks the player to it
+        EngineLoop.RunFrames(12);
+        GuiClick(x + 100, 22);
+        CamTransition walk = GameObject.Find("Walk Button").GetComponent<CamTransition>();
+        Assert.True(EngineLoop.RunUntil(() => walk.SecondCamera, 300));
+        Assert.Equal(tank.transform.position + new Vector3(1, 0, 1), walk.Camera2.transform.parent.position);
     }
 
     // A9.8: a video panel finds its snap-to-view prompt in the HUD registry by name; the prompt shows once the view
