@@ -35,6 +35,26 @@ public partial class A8CamerasTests {
         finally { server.Stop(); SteamVR.active = false; VRCameraState.Style = VRCameraState.VRStyle.none; }
     }
 
+    // The Oculus rig's navigation is sized from the environment by the builder, as the SteamVR rig's is. The stand-in
+    // reports no Oculus headset (its XRDevice.model is empty), so the test sets the style VRCameraState would set with one.
+    [Fact]
+    public void OculusRigsNavigationIsSizedToTheEnvironment() {
+        Engine.Fresh(0.1f);
+        ArdiServer.ArdiStandIn server = Engine.SampleSite();
+        try {
+            Program.HandOnServer("127.0.0.1:" + server.WebPort);
+            EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+            EngineLoop.RunFrames(1);
+            VRCameraState.Instance.OculusVRRig.SetActive(true);
+            VRCameraState.Style = VRCameraState.VRStyle.oculus;
+            Assert.True(EngineLoop.RunUntil(() => { System.Threading.Thread.Sleep(1); return GameObject.Find("Pump 1") != null && !OptimisedEnvBuild.Bob.IsLoading; }, 20000));
+            OculusVRNavigation walk = VRCameraState.Instance.OculusVRRig.GetComponent<OculusVRNavigation>();
+            Assert.NotEqual(1f, walk.MaxSpeed);
+            Assert.Equal(walk.MaxSpeed * 1.5f, walk.MaxAcc, 4);
+        }
+        finally { server.Stop(); VRCameraState.Style = VRCameraState.VRStyle.none; }
+    }
+
     // A8.6: the site's video feed, announced by the server, connects the scene's CameraSystem to its cameras, and the
     // build goes on to its end (the camera views are told of the feeds).
     [Fact]
