@@ -40,13 +40,13 @@ static class Engine {
                                   "o Tip\nv 0 0 2\nv 1 0 2\nv 0 1 2\nf 5//1 6//1 7//1\no B\nv 0 0 1\nv 1 0 1\nv 1 1 1\nf 8//1 9//1 10//1\n";
 
     /// <summary>A tiny ASCII FBX (6.1) with a take: part "Slide" (under "Base", one triangle each) is keyed from X 0 to
-    /// X 4 over the take's one second of reference time.</summary>
+    /// X 4 over the take's one second of reference time; "Slide" leaves out its default Lcl Rotation.</summary>
     public static readonly string FbxWithTake = string.Join("\n", new[] {
         "; FBX 6.1.0 project file", "FBXHeaderExtension:  {", "\tFBXVersion: 6100", "}", "Objects:  {",
         "\tModel: \"Model::Base\", \"Mesh\" {", "\t\tVertices: 0,0,0,1,0,0,1,1,0", "\t\tPolygonVertexIndex: 0,1,-3", "\t\tProperties60:  {",
         "\t\t\tProperty: \"Lcl Scaling\", \"Lcl Scaling\", \"A+\",1,1,1", "\t\t}", "\t}",
         "\tModel: \"Model::Slide\", \"Mesh\" {", "\t\tVertices: 0,0,0,1,0,0,1,1,0", "\t\tPolygonVertexIndex: 0,1,-3", "\t\tProperties60:  {",
-        "\t\t\tProperty: \"Lcl Translation\", \"Lcl Translation\", \"A+\",0,0,0", "\t\t\tProperty: \"Lcl Rotation\", \"Lcl Rotation\", \"A+\",0,0,0",
+        "\t\t\tProperty: \"Lcl Translation\", \"Lcl Translation\", \"A+\",0,0,0",
         "\t\t\tProperty: \"Lcl Scaling\", \"Lcl Scaling\", \"A+\",1,1,1", "\t\t}", "\t}", "}",
         "Connections:  {", "\tConnect: \"OO\", \"Model::Slide\", \"Model::Base\"", "}",
         "Takes:  {", "\tCurrent: \"Take 001\"", "\tTake: \"Take 001\" {", "\t\tReferenceTime: 0,46186158000",

@@ -22,9 +22,9 @@ public class FBXMesh
 
     public MappingMode NormalMapping = MappingMode.ByPolygonVertex;
     public MappingMode UVMapping = MappingMode.ByPolygonVertex;
-    public Vertex Translation;
-    public Vertex Scale;
-    public Vertex Rotation;
+    public Vertex Translation = new Vertex();
+    public Vertex Scale = new Vertex(1.0f, 1.0f, 1.0f);
+    public Vertex Rotation = new Vertex();
     public string Name;
     public FBXMesh Parent;      // Hierachy is generated later so get a Parent pointer
 
