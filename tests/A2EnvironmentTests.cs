@@ -375,18 +375,25 @@ public partial class A2EnvironmentTests {
 
     // A2.11: the environment-only build (its scene: the builder with the placement tool beside it) waits for the
     // collaboration link on DataCore to name the server, then loads environment 1 and object 1 from the legacy PHP API,
-    // places the object in the environment and starts its placement.
+    // places the object in the environment and starts its placement. The start's --arcc names an ARCC server where none
+    // answers, so the link falls back to LAN discovery (here on loopback), which names the stand-in's host and web port apart.
     [Fact]
     public void TheEnvironmentOnlyBuildLoadsOneObjectAndStartsPlacingIt() {
         Engine.Fresh();
-        ArdiStandIn server = Engine.SampleSite();
+        int discoveryPort = ArdiStandIn.FreePort();
+        ArdiStandIn server = Engine.SampleSite(null, discoveryPort);
+        string oldAddress = ARDI.AutoDiscoveryClient.BroadcastAddress;
+        int oldPort = ARDI.AutoDiscoveryClient.DiscoveryPort;
         try {
-            EnvOnlyBuild builder = InItsScene<EnvOnlyBuild>(server, Scenes.EnvironmentOnly);
+            ARDI.AutoDiscoveryClient.BroadcastAddress = "127.0.0.1";
+            ARDI.AutoDiscoveryClient.DiscoveryPort = discoveryPort;
+            Scenes.ArccAddress = "127.0.0.2";
+            EnvOnlyBuild builder;
+            try { builder = InItsScene<EnvOnlyBuild>(server, Scenes.EnvironmentOnly); } finally { Scenes.ArccAddress = ""; }
             DynamicObjectPlacement placement = builder.GetComponent<DynamicObjectPlacement>();
             EngineLoop.RunFrames(3);
             Assert.Null(placement.ToPosition);   // no server yet
 
-            DataCore.GetCore().GetComponent<ARCCCollaboration>().WebServerURL = "127.0.0.1:" + server.WebPort;
             // (the two downloads run side by side; frames 200 ms apart let both land before the next frame, which resumes the environment's first)
             Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(200); return placement.IsPositioning; }, 300));
             GameObject environment = placement.ToPosition.transform.parent.gameObject;
@@ -395,7 +402,11 @@ public partial class A2EnvironmentTests {
             Assert.Equal(12, placement.ToPosition.GetComponent<MeshFilter>().sharedMesh.triangles.Length / 3);   // object 1, the tank cube
             Assert.NotNull(placement.ToPosition.GetComponent<BoxCollider>());
         }
-        finally { server.Stop(); }
+        finally {
+            server.Stop();
+            ARDI.AutoDiscoveryClient.BroadcastAddress = oldAddress;
+            ARDI.AutoDiscoveryClient.DiscoveryPort = oldPort;
+        }
     }
 
     // A2.9: the training builder, in its scene in place of the optimised one (the same server hand-on and the same

@@ -20,8 +20,8 @@ static class Engine {
     }
 
     /// <summary>A copy of the stand-in's sample site (stubs/ArdiServer/sample) in a new folder, edited by the test,
-    /// served on a free port.</summary>
-    public static ArdiStandIn SampleSite(System.Action<string> edit = null) {
+    /// served on a free port (answering LAN discovery on discoveryPort, when given).</summary>
+    public static ArdiStandIn SampleSite(System.Action<string> edit = null, int discoveryPort = 0) {
         string site = Path.Combine(Path.GetTempPath(), "ardi-site-" + Path.GetRandomFileName());
         string sample = Path.Combine(Path.GetDirectoryName(Here()), "..", "stubs", "ArdiServer", "sample");
         foreach (string f in Directory.GetFiles(sample, "*", SearchOption.AllDirectories)) {
@@ -30,7 +30,7 @@ static class Engine {
             File.Copy(f, to);
         }
         edit?.Invoke(site);
-        var server = new ArdiStandIn(site, ArdiStandIn.FreePort());
+        var server = new ArdiStandIn(site, ArdiStandIn.FreePort(), 0, discoveryPort);
         server.Start();
         return server;
     }

@@ -126,6 +126,8 @@ public class EnvOnlyBuild : MonoBehaviour
             else
             {
                 ServerName = ARCCC.WebServerURL;
+                if (ARCCC.WebPortNumber != 80 && ServerName.IndexOf(':') == -1)   // discovery names the host and its web port apart (as UnifiedMarkerTracking reads them); no port yet: wait
+                    ServerName = ARCCC.WebPortNumber == 0 ? "" : ServerName + ":" + ARCCC.WebPortNumber;
                 if (ServerName != "")
                 {
                     Debug.Log("Using " + ServerName);
