@@ -386,7 +386,7 @@ public partial class A2EnvironmentTests {
         int oldPort = ARDI.AutoDiscoveryClient.DiscoveryPort;
         try {
             ARDI.AutoDiscoveryClient.BroadcastAddress = "127.0.0.1";
-            ARDI.AutoDiscoveryClient.DiscoveryPort = discoveryPort;
+            ARDI.AutoDiscoveryClient.DiscoveryPort = ArdiStandIn.FreePort();   // nothing answers there
             Scenes.ArccAddress = "127.0.0.2";
             EnvOnlyBuild builder;
             try { builder = InItsScene<EnvOnlyBuild>(server, Scenes.EnvironmentOnly); } finally { Scenes.ArccAddress = ""; }
@@ -394,6 +394,7 @@ public partial class A2EnvironmentTests {
             EngineLoop.RunFrames(3);
             Assert.Null(placement.ToPosition);   // no server yet
 
+            ARDI.AutoDiscoveryClient.DiscoveryPort = discoveryPort;   // the stand-in answers the link's next scan
             // (the two downloads run side by side; frames 200 ms apart let both land before the next frame, which resumes the environment's first)
             Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(200); return placement.IsPositioning; }, 300));
             GameObject environment = placement.ToPosition.transform.parent.gameObject;
