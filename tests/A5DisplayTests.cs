@@ -114,10 +114,6 @@ public partial class A5DisplayTests {
     [Fact]
     public void TextModeListsTheValuesItMeets() {
         DisplayModeBase dmb = TwoAssets(out SharedVariable tank, out SharedVariable pump, out GameObject wall);
-        StandaloneScriptPoint.RunScriptStep(new visionmode { Name = "Temperature" });   // a scaled mode first: it takes the camera (Cam)
-        EngineLoop.RunFrames(3);
-        StandaloneScriptPoint.RunScriptStep(new visionmode { Name = "" });
-        EngineLoop.RunFrames(2);
         dmb.DisplayModes[0].RangeStyle = DisplayModeInfo.RangeType.text;
         tank.Value = "Open";
         pump.Value = "Shut";

@@ -409,6 +409,11 @@ public partial class DisplayModeBase : MonoBehaviour, EscapableAction
     /// <returns>Update Processed</returns>
     bool UpdateAssetVis(float ViewSpan)
     {
+        if (Cam == null)
+        {
+            Cam = Camera.main;
+        }
+
         if (ActiveMode != null)
         {
             if (ActiveMode.RangeStyle == DisplayModeInfo.RangeType.text)
@@ -432,11 +437,6 @@ public partial class DisplayModeBase : MonoBehaviour, EscapableAction
         LastViewMax = ViewMaximum;
 
         bool Updated = false;
-
-        if (Cam == null)
-        {
-            Cam = Camera.main;
-        }
 
         if (ViewSpan == 0.0)
         {
