@@ -18,6 +18,14 @@ public partial class A9EditingTests {
 
     static GameObject Asset(int id) { return Object.FindObjectsOfType<Identity>().First(i => i.ARDIID == id).gameObject; }
 
+    /// <summary>Selects the asset (as a click on it does) and switches the main camera's editor to edit mode.</summary>
+    static EditorMode EditAsset(int id) {
+        Camera.main.GetComponent<VEMouseUI>().Select(Asset(id), "Values", false);
+        EditorMode editor = Camera.main.GetComponent<EditorMode>();
+        editor.SwitchToEditMode();
+        return editor;
+    }
+
     static T Ui<T>(string name, Transform parent = null) where T : Component {
         var go = new GameObject(name, typeof(RectTransform));
         if (parent != null) go.transform.SetParent(parent, false);
@@ -145,10 +153,8 @@ public partial class A9EditingTests {
         ArdiStandIn server = Engine.SampleSite();
         try {
             StartScene(server);
-            EditorMode editor = Camera.main.GetComponent<EditorMode>();
             Transform pump = Base(3);   // the asset's base object, which the editor moves
-            Camera.main.GetComponent<VEMouseUI>().Select(Asset(3), "Values", false);
-            editor.SwitchToEditMode();
+            EditorMode editor = EditAsset(3);
             Assert.Equal(EditorMode.EditingMode.Translate, editor.CurrentMode);
             Assert.True(editor.EditorPanelTranslate.activeSelf);
             EngineLoop.RunFrames(2);   // the grid turns to face the camera
@@ -232,9 +238,7 @@ public partial class A9EditingTests {
         ArdiStandIn server = Engine.SampleSite();
         try {
             StartScene(server);
-            EditorMode editor = Camera.main.GetComponent<EditorMode>();
-            Camera.main.GetComponent<VEMouseUI>().Select(Asset(3), "Values", false);
-            editor.SwitchToEditMode();
+            EditorMode editor = EditAsset(3);
             editor.SetMode(EditorMode.EditingMode.Scale);
             Assert.True(editor.EditorPanelScale.activeSelf && !editor.EditorPanelTranslate.activeSelf);
             EngineLoop.RunFrames(2);
@@ -366,10 +370,8 @@ public partial class A9EditingTests {
         ArdiStandIn server = Engine.SampleSite();
         try {
             StartScene(server);
-            EditorMode editor = Camera.main.GetComponent<EditorMode>();
+            EditorMode editor = EditAsset(3);
             VEMouseUI mouse = Camera.main.GetComponent<VEMouseUI>();
-            mouse.Select(Asset(3), "Values", false);
-            editor.SwitchToEditMode();
             editor.SetMode(EditorMode.EditingMode.Rotate);
             Assert.True(editor.EditorPanelRotate.activeSelf);
             EngineLoop.RunFrames(2);   // the grid turns to face the camera: upright, across the view
@@ -409,9 +411,7 @@ public partial class A9EditingTests {
         ArdiStandIn server = Engine.SampleSite();
         try {
             StartScene(server);
-            EditorMode editor = Camera.main.GetComponent<EditorMode>();
-            Camera.main.GetComponent<VEMouseUI>().Select(Asset(4), "Values", false);
-            editor.SwitchToEditMode();
+            EditorMode editor = EditAsset(4);
             editor.SetMode(EditorMode.EditingMode.Relocate);
             Assert.True(EngineLoop.RunUntil(() => {   // the forklift follows the mouse, kept on the pump as the view flies
                 Input.mousePosition = Camera.main.WorldToScreenPoint(Asset(3).GetComponentInChildren<Renderer>().bounds.center);
