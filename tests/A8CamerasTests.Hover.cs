@@ -1,5 +1,4 @@
 // Area A8: the orbit camera names the asset under the pointer in the scene's focus hint.
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -9,7 +8,6 @@ public partial class A8CamerasTests {
     [Fact]
     public void OrbitCameraNamesTheHoveredAssetInTheScenesFocusHint() {
         Engine.Fresh();
-        typeof(InteriorRaycast).GetField("DMB", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);   // as at the program's start
         EngineLoop.LoadSceneNow(Scenes.TopBar);
         GameObject camera = Camera.main.gameObject;
         EngineLoop.RunFrames(1);

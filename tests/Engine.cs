@@ -1,6 +1,7 @@
 // Shared set-up: the engine stand-in is one static world, so tests run one at a time, each from a fresh loop.
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using ArdiServer;
@@ -17,6 +18,10 @@ static class Engine {
         EngineLoop.FrameTime = frameTime;
         Application.RootFolder = Path.Combine(Path.GetTempPath(), "ve-tests-" + Path.GetRandomFileName());
         Scenes.Register();
+        VRControls.VRPanelHit = false;   // the project's statics as at the program's start (a VR laser's last frame leaves it set)
+        var cast = BindingFlags.NonPublic | BindingFlags.Static;
+        typeof(InteriorRaycast).GetField("CastTime", cast).SetValue(null, -1f);
+        typeof(InteriorRaycast).GetField("DMB", cast).SetValue(null, null);
     }
 
     /// <summary>A copy of the stand-in's sample site (stubs/ArdiServer/sample) in a new folder, edited by the test,
