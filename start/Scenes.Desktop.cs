@@ -185,7 +185,6 @@ public static partial class Scenes {
         SideSlideMenu menu = new GameObject("Side Menu").AddComponent<SideSlideMenu>();
         menu.Skin = new GUISkin();   // the menu's skin and tab (art)
         menu.Tab = new Texture2D(40, 40);
-        new GameObject("Introduction").AddComponent<IntroDisplay>();   // key I or the menu's Show Introduction (MenuOverview.cs:22) starts it
     }
 
     public static void BuildMapBars() {

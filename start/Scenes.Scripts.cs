@@ -1,22 +1,15 @@
-// Script parts: the "Script Editor" scene (the environment scene with a script authoring panel over a plant of its own):
-// the command tree from the script language definition, the plant's object tree, the parameter form that builds a
+// Script parts: the "Script Editor" scene (the environment scene with a script authoring panel over the site's assets):
+// the command tree from the script language definition, the site's object tree, the parameter form that builds a
 // step's text, the play button that runs it, and preset command buttons that run or broadcast a step.
 using UnityEngine;
 using UnityEngine.UI;
 
 public static partial class Scenes {
-    /// <summary>The environment scene with the script authoring panel (ShellRunner) working on a plant of its own.</summary>
+    /// <summary>The environment scene with the script authoring panel (ShellRunner) working on the site's built assets.</summary>
     public const string ScriptEditor = "Script Editor";
 
     public static void BuildScriptEditor() {
         BuildVirtualEnvironment();
-        // The plant the editor lists and its steps act on, as the scripts' base object: a pump with a "Run" property and a tank.
-        GameObject plant = Prepare("Plant");
-        PlantPart("Pump 1", PrimitiveType.Cube, plant, Vector3.zero, "Run");
-        Primitive("Tank 1", plant.transform, PrimitiveType.Cylinder).transform.localPosition = new Vector3(3, 0, 0);
-        plant.SetActive(true);
-        PlantAsBase(plant);
-
         GameObject canvas = Prepare("Script Editor Canvas");
         canvas.AddComponent<Canvas>();
         RectTransform panel = canvas.AddComponent<RectTransform>();
@@ -24,7 +17,6 @@ public static partial class Scenes {
         GameObject editor = UiPart<RectTransform>("Script Editor", panel).gameObject;
         editor.AddComponent<Animator>();
         StepParameters form = UiPart<StepParameters>("Form", editor.transform);
-        form.PathRoot = plant;
         form.Content = UiPart<RectTransform>("Fields", form.transform).gameObject;
         foreach (string type in new[] { "text", "largetext", "float" }) {   // the control template per parameter type
             GameObject field = UiPart<RectTransform>(type, form.Content.transform, false).gameObject;
@@ -47,7 +39,7 @@ public static partial class Scenes {
         form.Language = language;
         ModelList objects = editor.AddComponent<ModelList>();
         objects.Content = EditorRows<ModelButton>("Objects", editor.transform, out objects.ToInstance);
-        objects.baseObject = plant;
+        DataCore.GetCore().GetComponent<DataCore>().StartCoroutine(ListSite(objects, form));
         objects.Language = language;
         objects.HighlightMaterial = new Material(Shader.Find("Standard"));
         objects.IndicatorObject = Primitive("Indicator", null, PrimitiveType.Sphere);   // the marker on a chosen object without a mesh
@@ -112,6 +104,22 @@ public static partial class Scenes {
         TrixAssistant(camera);
         plant.SetActive(true);
         checklist.gameObject.SetActive(true);
+    }
+
+    /// <summary>The site's built assets, which the editor lists and its steps reach: the builder's "Dynamic Object Base"
+    /// (made as the first asset arrives, the scripts' base object, OptimisedEnvBuild.cs:276), listed again as its parts change.</summary>
+    static System.Collections.IEnumerator ListSite(ModelList objects, StepParameters form) {
+        Transform[] listed = new Transform[0];
+        while (true) {
+            GameObject site = GameObject.Find("Dynamic Object Base");
+            Transform[] parts = site == null ? listed : site.GetComponentsInChildren<Transform>(true);
+            if (!System.Linq.Enumerable.SequenceEqual(parts, listed)) {   // an asset built, or replaced as its model arrives
+                form.PathRoot = objects.baseObject = site;
+                listed = parts;
+                objects.updateButtons();
+            }
+            yield return null;
+        }
     }
 
     /// <summary>The plant stays the scripts' base object (InteractionSystem.BaseObject, where `@/` paths start): the site

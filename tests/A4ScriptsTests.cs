@@ -378,37 +378,46 @@ public partial class A4ScriptsTests {
     }
 
     // A4.15, A4.3: the script editor scene's command tree (from resources/Scripting/ScriptLanguage.xml) and object tree
-    // build a step for the chosen object and the value typed, its Play button runs it on the plant (the site's assets
-    // built beside it); a preset button runs its preset step.
+    // (the site's built assets) build a step for the chosen object and the value typed, its Play button runs it on that
+    // asset; a preset button runs its preset step.
     [Fact]
     public void TheAuthoringTreesBuildARunnableStepFromTheChosenCommandObjectAndValue() {
         Engine.Fresh();
-        ArdiServer.ArdiStandIn server = Engine.SampleSite();   // its assets include a "Pump 1" of their own
+        ArdiServer.ArdiStandIn server = Engine.SampleSite();
         try {
             Program.HandOnServer("127.0.0.1:" + server.WebPort);
             EngineLoop.LoadSceneNow(Scenes.ScriptEditor);
             GameObject editor = GameObject.Find("Script Editor");
             StepParameters form = editor.GetComponentInChildren<StepParameters>();
-            GameObject pump = GameObject.Find("Pump 1");
-            SharedVariable run = pump.GetComponent<SharedVariable>();
             GameObject commands = GameObject.Find("Commands"), objects = GameObject.Find("Objects");
             Engine.SampleAssetIds();
+            EngineLoop.RunFrames(2);
+            GameObject pump = GameObject.Find("Pump 1"), tank = GameObject.Find("Tank 1");
+            SharedVariable run = System.Array.Find(pump.GetComponents<SharedVariable>(), v => v.Name == "Temperature");
             Assert.Equal(new[] { "Presentation", "Show Caption", "Pause" }, Titles(commands));
             Click(Row(commands, "Presentation").transform.Find("Icon").gameObject);
             Assert.Equal(new[] { "Presentation" }, Titles(commands));
-            Assert.Equal(new[] { "Plant", "Pump 1", "Tank 1" }, Titles(objects));
+            Assert.Equal(new[] { "Dynamic Object Base", "Tank 1", "Pump 1", "Forklift" }, Titles(objects));
+
+            Click(Row(objects, "Tank 1"));
+            EngineLoop.RunFrames(1);
+            Click(Row(commands, "Hide Object"));
+            Assert.Equal("<hideobject Target=\"Tank 1\"/>", form.Result.GetComponent<InputField>().text);
+            Click(GameObject.Find("Play Script"));
+            EngineLoop.RunFrames(2);
+            Assert.False(tank.GetComponent<Renderer>().enabled);
 
             Click(Row(objects, "Pump 1"));
             EngineLoop.RunFrames(1);
             Assert.NotNull(pump.GetComponent<InteractionBeacon>());
-            Assert.Equal(new[] { "Objects", "Hide Object", "Show Object", "Camera", "Look At", "Data", "<b>Run</b> - Set Property" }, Titles(commands));
-            Click(Row(commands, "<b>Run</b> - Set Property"));
+            Assert.Equal(new[] { "Objects", "Hide Object", "Show Object", "Camera", "Look At", "Data", "<b>Running</b> - Set Property", "<b>Temperature</b> - Set Property" }, Titles(commands));
+            Click(Row(commands, "<b>Temperature</b> - Set Property"));
             Assert.True(editor.GetComponent<Animator>().GetBool("ShowDetail"));
-            form.Content.GetComponentInChildren<InputField>().text = "1";
-            Assert.Equal("<setproperty Target=\"@/Pump 1/Run\" Amount=\"1\"/>", form.Result.GetComponent<InputField>().text);
+            form.Content.GetComponentInChildren<InputField>().text = "55";
+            Assert.Equal("<setproperty Target=\"@/Pump 1/Temperature\" Amount=\"55\"/>", form.Result.GetComponent<InputField>().text);
             Click(GameObject.Find("Play Script"));
             EngineLoop.RunFrames(2);
-            Assert.Equal("1", run.Value);
+            Assert.Equal("55", run.Value);
 
             Click(GameObject.Find("Run Preset"));
             EngineLoop.RunFrames(2);

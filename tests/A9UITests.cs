@@ -430,7 +430,7 @@ public partial class A9UITests {
     }
 
     // A9.17: the settings page shows the current resolution; changed settings apply to the camera, level of detail,
-    // live data and reload timer and are stored in PlayerPrefs.
+    // live data and reload timer (a time, then Never) and are stored in PlayerPrefs.
     [Fact]
     public void SettingsApplyAndAreStored() {
         Engine.Fresh(0.1f);
@@ -461,6 +461,10 @@ public partial class A9UITests {
         Assert.Equal(40, PlayerPrefs.GetInt("LODDistance"));
         Assert.Equal(smoothing, PlayerPrefs.GetInt("SmoothingThreshold"));
         Assert.Equal(0.25f, PlayerPrefs.GetFloat("VoxelMinScale"));
+        page.ReloadList.value = 0;   // then Never: the scene loaded again starts never reloading
+        EngineLoop.LoadSceneNow(Scenes.VirtualEnvironment);
+        EngineLoop.Step();
+        Assert.True(DataCore.GetCore().GetComponent<SceneReloader>().Never);
     }
 
     // A9.12: a questionnaire's choice popup lists the answers; the clicked row's index reaches the handler, which scores
@@ -626,10 +630,6 @@ public partial class A9UITests {
         GuiClick(x, 557);      // Find
         GuiClick(list, 622);   // Go To
         Assert.True(EngineLoop.RunUntil(() => Vector3.Dot(camera.transform.forward, (pump.transform.position - camera.transform.position).normalized) > 0.999f, 20));
-        Assert.False(ControlSystem.isLocked);
-        Engine.Press(KeyCode.I);   // the introduction (as Overview's Show Introduction) takes the controls and clears the display mode
-        Assert.True(ControlSystem.isLocked);
-        Assert.Equal("None", dmb.ModeName);
     }
 
     // A9.8: the top bar: its modes button pulls down the display modes (a click applies one) with the plant
