@@ -393,7 +393,7 @@ public partial class A4ScriptsTests {
             Engine.SampleAssetIds();
             EngineLoop.RunFrames(2);
             GameObject pump = GameObject.Find("Pump 1"), tank = GameObject.Find("Tank 1");
-            SharedVariable run = System.Array.Find(pump.GetComponents<SharedVariable>(), v => v.Name == "Temperature");
+            SharedVariable temperature = System.Array.Find(pump.GetComponents<SharedVariable>(), v => v.Name == "Temperature");
             Assert.Equal(new[] { "Presentation", "Show Caption", "Pause" }, Titles(commands));
             Click(Row(commands, "Presentation").transform.Find("Icon").gameObject);
             Assert.Equal(new[] { "Presentation" }, Titles(commands));
@@ -417,7 +417,7 @@ public partial class A4ScriptsTests {
             Assert.Equal("<setproperty Target=\"@/Pump 1/Temperature\" Amount=\"55\"/>", form.Result.GetComponent<InputField>().text);
             Click(GameObject.Find("Play Script"));
             EngineLoop.RunFrames(2);
-            Assert.Equal("55", run.Value);
+            Assert.Equal("55", temperature.Value);
 
             Click(GameObject.Find("Run Preset"));
             EngineLoop.RunFrames(2);
