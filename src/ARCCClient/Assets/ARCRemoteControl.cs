@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 public class ARCRemoteControl : MonoBehaviour
@@ -214,7 +215,7 @@ class SharableLocation : Sharable
         ShowLocation Loc = DataCore.GetCore().GetComponent<ShowLocation>();
 
         string[] Points = Settings.Split(',');
-        Vector3 Place = new Vector3(float.Parse(Points[0]), float.Parse(Points[1]), float.Parse(Points[2]));
+        Vector3 Place = new Vector3(float.Parse(Points[0], CultureInfo.InvariantCulture), float.Parse(Points[1], CultureInfo.InvariantCulture), float.Parse(Points[2], CultureInfo.InvariantCulture));
 
         Loc.ShowLocal(Place);
     }
@@ -224,7 +225,7 @@ class SharableLocation : Sharable
         Vector3 Loc = Camera.main.transform.position;
         Loc = DataCore.GetCore().GetComponent<ShowLocation>().LocalLocation(Loc);
 
-        return Loc.x + "," + Loc.y + "," + Loc.z;
+        return Loc.x.ToString(CultureInfo.InvariantCulture) + "," + Loc.y.ToString(CultureInfo.InvariantCulture) + "," + Loc.z.ToString(CultureInfo.InvariantCulture);
     }
 
     public bool Active()
