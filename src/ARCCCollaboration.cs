@@ -64,6 +64,7 @@ public class ARCCCollaboration : MonoBehaviour {
 	int Subscribers,OldSubscribers;
 
 	void Update () {
+		lock (ActionQueue) {
 		foreach (ActionDesc A in ActionQueue) {
 			if (A.Action == ActionDesc.ActionType.Script) {
 				Debug.Log ("Launching Script: "+A.ParamA);
@@ -71,6 +72,7 @@ public class ARCCCollaboration : MonoBehaviour {
 			}
 		}
 		ActionQueue.Clear ();
+		}
 		if (Subscribers != OldSubscribers) {
 			OldSubscribers = Subscribers;
 			ARCRemoteControl RC = DataCore.GetCore().GetComponent<ARCRemoteControl>();
@@ -148,7 +150,9 @@ public class ARCCCollaboration : MonoBehaviour {
 		ActionDesc A = new ActionDesc ();
 		A.Action = ActionDesc.ActionType.Script;
 		A.ParamA = Script;
-		ActionQueue.Add (A);
+		lock (ActionQueue) {
+			ActionQueue.Add (A);
+		}
 	}
 
 	void ClientThread(){
@@ -170,6 +174,7 @@ public class ARCCCollaboration : MonoBehaviour {
 							}
 							Execute (Ln);
 						}
+						m_Connected = false;
 					}catch(Exception e){
 						Debug.Log (e.Message+" "+e.StackTrace);
 						m_Connected = false;
@@ -214,6 +219,7 @@ public class ARCCCollaboration : MonoBehaviour {
 								}
 								Execute (Ln);
 							}
+							m_Connected = false;
 						} catch (Exception e) {
 							Debug.Log (e.Message+" "+e.StackTrace);
 							m_Connected = false;
