@@ -39,7 +39,7 @@ public class MaintainFlatVector : MonoBehaviour {
         Vector3 Pos = Parent.transform.localToWorldMatrix.MultiplyPoint(RelativeVector);
 
         transform.position = Pos;
-        Quaternion Q = Quaternion.LookRotation(-Pos, Vector3.up);
+        Quaternion Q = Quaternion.LookRotation(Parent.transform.position - Pos, Vector3.up);
         transform.rotation = Q*BaseOffset;
     }
 }
