@@ -113,7 +113,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour {
 							ContentType = "application/octet-stream";
 					}
 				} else if (CachePath.IndexOf(".assetbundle") > 0) {
-					ContentType = "application/octet-stream";
+					ContentType = "application/vnd.unity";
 				} else {
 					ContentType = "text/plain";
 				}
