@@ -194,6 +194,7 @@ public class ChangeOverlay : MonoBehaviour, IDSSSubscriber {
                 {
                     foreach (SharedProperty SSP in Properties)
                     {
+                        SP = (SharedVariable)SSP;
                         string SID = ShaderHistory.GetIdentityFor(SP.gameObject).Name;
 
                         string XValue = SP.AsString();
