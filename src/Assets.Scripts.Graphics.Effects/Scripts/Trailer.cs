@@ -183,12 +183,12 @@ public class Trailer : MonoBehaviour
                 {
                     if (edges.x != -1 && edges.y != -1)
                     {
-                        Vector3 N = Vectors[(int)edges.y] - Vectors[(int)edges.x];
-                        Vector3 M1 = Vectors[(int)edges.x + indexstart] - Vectors[(int)edges.x];
+                        Vector3 N = Vectors[(int)edges.y + EdgeCount] - Vectors[(int)edges.x + EdgeCount];
+                        Vector3 M1 = Vectors[(int)edges.x + indexstart + EdgeCount] - Vectors[(int)edges.x + EdgeCount];
                         Vector3 W = Vector3.Cross(N, M1);
 
 
-                        if ((Vectors[(int)edges.x] + W - Center).sqrMagnitude > (Vectors[(int)edges.x] - Center).sqrMagnitude)
+                        if ((Vectors[(int)edges.x + EdgeCount] + W - M.MultiplyPoint(Center)).sqrMagnitude > (Vectors[(int)edges.x + EdgeCount] - M.MultiplyPoint(Center)).sqrMagnitude)
                         {
                          
                             Indexes.Add((int)edges.x + EdgeCount);
@@ -233,6 +233,10 @@ public class Trailer : MonoBehaviour
             M2 = f.sharedMesh;
         }
 
+        if (Vectors.Count > 65535)
+        {
+            M2.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
+        }
         M2.vertices = Vectors.ToArray();
         M2.SetTriangles(Indexes.ToArray(),0);
         M2.uv = VX.ToArray();
@@ -253,8 +257,10 @@ public class Trailer : MonoBehaviour
         }
         if (FancyMaterial != null)
         {
-            r.materials = new Material[] { FancyMaterial };
-            r.material.SetColor("_TintColor", Colour);
+            r.sharedMaterials = new Material[] { FancyMaterial };
+            MaterialPropertyBlock Block = new MaterialPropertyBlock();
+            Block.SetColor("_TintColor", Colour);
+            r.SetPropertyBlock(Block);
 
         }
 

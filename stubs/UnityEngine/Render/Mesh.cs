@@ -52,6 +52,7 @@ namespace UnityEngine {
         public int vertexCount { get { return verts.Length; } }
         public bool isReadable { get; private set; } = true;
         public Bounds bounds { get { return meshBounds; } set { meshBounds = value; } }
+        public IndexFormat indexFormat { get; set; }
         public Matrix4x4[] bindposes { get; set; } = new Matrix4x4[0];
         public BoneWeight[] boneWeights { get; set; } = new BoneWeight[0];
 
