@@ -102,9 +102,18 @@ public class ModelPreviewTD : MonoBehaviour
     }
     public void ReloadTextures()
     {
-        LoadS();
-        LoadD();
-        LoadN();
+        if (SurfaceName != "")
+        {
+            LoadS();
+        }
+        if (DiffuseName != "")
+        {
+            LoadD();
+        }
+        if (NormalMapName != "")
+        {
+            LoadN();
+        }
     }
     public void OnGUI()
     {
@@ -304,7 +313,7 @@ public class ModelPreviewTD : MonoBehaviour
         }
 
 
-        G.transform.position = Vector3.zero - (B.center * Scale);
+        G.transform.position = Vector3.zero - (G.transform.rotation * (B.center * Scale));
 
 
         if (DiffuseName != "")
