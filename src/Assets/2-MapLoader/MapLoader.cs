@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Xml;
+using System.Globalization;
 
 public class MapLoader : MonoBehaviour
 {
@@ -104,14 +105,14 @@ public class MapLoader : MonoBehaviour
         }
         else
         {
-            Maps[MapTransDest].Texture = query.texture;
-            if (CurrentMap == Maps[MapTransDest])
+            M.Texture = query.texture;
+            if (CurrentMap == M)
             {
-                MapPanel.sprite = Sprite.Create(Maps[MapTransDest].Texture, new Rect(0, 0, Maps[MapTransDest].Texture.width, Maps[MapTransDest].Texture.height), new Vector2(0, 0));
+                MapPanel.sprite = Sprite.Create(M.Texture, new Rect(0, 0, M.Texture.width, M.Texture.height), new Vector2(0, 0));
             }
             LoadingPanel.SetActive(false);
             MapPanel.color = new Color(1, 1, 1, 1);
-            float Ratio = (float)Maps[MapTransDest].Texture.width / Maps[MapTransDest].Texture.height;
+            float Ratio = (float)M.Texture.width / M.Texture.height;
             RectTransform RT = MapPanel.GetComponent<RectTransform>();
             if (Ratio > 1)
             {
@@ -146,7 +147,7 @@ public class MapLoader : MonoBehaviour
             OriginalSize = RT.sizeDelta;
         }
 
-        if(CurrentMap == Maps[MapTransDest])
+        if(CurrentMap == M)
         {
             LevelName.text = CurrentMap.Name;
             Realign();
@@ -166,6 +167,10 @@ public class MapLoader : MonoBehaviour
             if(A.OnLevel == LevelNumber + 1)
             {
                 A.Ob.SetActive(true);
+            }
+            else
+            {
+                A.Ob.SetActive(false);
             }
         }
     }
@@ -195,8 +200,8 @@ public class MapLoader : MonoBehaviour
             Doc.LoadXml(S);
             XmlNodeList LNODE = Doc.GetElementsByTagName("bounds");
 
-            Vector3 Min = new Vector3(float.Parse(LNODE[0].Attributes["minx"].Value), float.Parse(LNODE[0].Attributes["miny"].Value),0);
-            Vector3 Dimensions = new Vector3(float.Parse(LNODE[0].Attributes["width"].Value), float.Parse(LNODE[0].Attributes["height"].Value), 0);
+            Vector3 Min = new Vector3(float.Parse(LNODE[0].Attributes["minx"].Value, CultureInfo.InvariantCulture), float.Parse(LNODE[0].Attributes["miny"].Value, CultureInfo.InvariantCulture),0);
+            Vector3 Dimensions = new Vector3(float.Parse(LNODE[0].Attributes["width"].Value, CultureInfo.InvariantCulture), float.Parse(LNODE[0].Attributes["height"].Value, CultureInfo.InvariantCulture), 0);
             Min = new Vector3(Min.x + Dimensions.x / 2, Min.y + Dimensions.y / 2, 0);
             Bnds = new Bounds(Min, Dimensions);
 
@@ -224,7 +229,7 @@ public class MapLoader : MonoBehaviour
                 MapAsset MA = new MapAsset();
                 MA.Name = N.Attributes["name"].Value;
                 MA.ID = int.Parse(N.Attributes["id"].Value);
-                MA.Position = new Vector2(float.Parse(N.Attributes["x"].Value), float.Parse(N.Attributes["y"].Value));
+                MA.Position = new Vector2(float.Parse(N.Attributes["x"].Value, CultureInfo.InvariantCulture), float.Parse(N.Attributes["y"].Value, CultureInfo.InvariantCulture));
                 MA.OnLevel = int.Parse(N.Attributes["onlevel"].Value);
                 Assets.Add(MA);
             }
@@ -398,6 +403,8 @@ public class MapLoader : MonoBehaviour
                     }
                     LoadingPanel.SetActive(false);
                     MapPanel.color = new Color(1, 1, 1, 1);
+                    if (CurrentMap.Texture != null)
+                    {
                     float Ratio = (float)Maps[MapTransDest].Texture.width / Maps[MapTransDest].Texture.height;
                     RectTransform RTr = MapPanel.GetComponent<RectTransform>();
                     if (Ratio > 1)
@@ -407,6 +414,7 @@ public class MapLoader : MonoBehaviour
                     else
                     {
                         RTr.sizeDelta = new Vector3(RTr.sizeDelta.y * Ratio, RTr.sizeDelta.y);
+                    }
                     }
                     LevelName.text = CurrentMap.Name;
                     Debug.Log("New Level Number: " + LevelNumber);
@@ -542,6 +550,7 @@ public class MapLoader : MonoBehaviour
         {
             LevelNumber = Assets[0].OnLevel - 1;
             CurrentMap = Maps[LevelNumber];
+            MapTransDest = LevelNumber;
 
             if (CurrentMap.Texture == null)
             {
@@ -583,6 +592,7 @@ public class MapLoader : MonoBehaviour
         {
             LevelNumber = Assets[0].OnLevel - 1;
             CurrentMap = Maps[LevelNumber];
+            MapTransDest = LevelNumber;
 
             if (CurrentMap.Texture == null)
             {
@@ -618,6 +628,7 @@ public class MapLoader : MonoBehaviour
             {
                 LevelNumber = Assets[1].OnLevel - 1;
                 CurrentMap = Maps[LevelNumber];
+                MapTransDest = LevelNumber;
 
                 if (CurrentMap.Texture == null)
                 {
