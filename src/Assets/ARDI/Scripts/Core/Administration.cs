@@ -70,8 +70,9 @@ public class Administration : MonoBehaviour
         }
         if ((Username == "!!!!!!") && (PW == "!!!!!!"))
         {
-            // Abort...
+            // Already authenticated via web...
             Debug.Log("Web-based authentication successful");
+            CheckAuthResponse(AuthServer.IsEditor ? 1 : 0);
             return;
         }
         AuthServer.AuthenticateUser(Username, PW, CheckAuthResponse);
