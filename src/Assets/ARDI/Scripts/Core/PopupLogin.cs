@@ -281,7 +281,7 @@ public class PopupLogin : MonoBehaviour {
 
     void GetRawAuthMethod(string Content)
     {
-        if(Content.IndexOf("<redirect>")>0)
+        if(Content!=null && Content.IndexOf("<redirect>")>0)
         {
             try
             {
