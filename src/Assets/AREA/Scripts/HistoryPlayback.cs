@@ -293,7 +293,7 @@ public class HistoryPlayback : MonoBehaviour, EscapableAction {
 		form = new WWWForm();
 		form.AddField("points", concatpoints);
 		form.AddField("start", RequestStart.ToString ("yyyy-MM-dd HH:mm:ss"));
-		form.AddField("end", RequestEnd.ToString ("yyyy-MM-dd HH:mm:ss"));
+		form.AddField("end", (HType==HistoryType.point ? RequestStart : RequestEnd).ToString ("yyyy-MM-dd HH:mm:ss"));
 		form.AddField("format","tdl");
 
 		foreach(ARDIServer.Service Serv in Srv.Services) {
@@ -315,7 +315,7 @@ public class HistoryPlayback : MonoBehaviour, EscapableAction {
 
 		if (function != "raw") {
 			DataSplit = DR.GetSplitLength ();
-			form.AddField ("function", DR.GetFunction ());
+			form.AddField ("function", function);
 			form.AddField ("grain", DataSplit.ToString ());
 		}
 
@@ -338,6 +338,7 @@ public class HistoryPlayback : MonoBehaviour, EscapableAction {
 			if(!string.IsNullOrEmpty(query.error))
 			{
 				Debug.Log("Error Response: " + query.error);
+				Updating = false;
 			} else {
                 HistoryContent = query.text;
 
@@ -376,6 +377,7 @@ public class HistoryPlayback : MonoBehaviour, EscapableAction {
 
 	private void ProcessHistory(){
 
+		List<HistoryPoint> NewPoints = null;
 		try{
             StringReader sr = new StringReader(HistoryContent);
 
@@ -383,7 +385,7 @@ public class HistoryPlayback : MonoBehaviour, EscapableAction {
             /* 
                Process The Loaded History
             */
-            PrimaryStream.Points = new List<HistoryPoint>();
+            NewPoints = new List<HistoryPoint>();
 
 
 			Dictionary<string,int> ts = new Dictionary<string,int>();
@@ -444,13 +446,13 @@ public class HistoryPlayback : MonoBehaviour, EscapableAction {
 								if(Good==true){
 									HP.SourceID = int.Parse(Split[1]);
 	
-									PrimaryStream.Points.Add(HP);
-									ts[Split[1]]=PrimaryStream.Points.Count-1;
+									NewPoints.Add(HP);
+									ts[Split[1]]=NewPoints.Count-1;
 								}
 							}else{
 								try{
 									if(Good==true){
-										PrimaryStream.Points[ts[Split[1]]].AddPoint(NV);
+										NewPoints[ts[Split[1]]].AddPoint(NV);
 									}
 								}catch(Exception e){
 									Debug.Log("Record Not Loaded From '"+NewLine+"' ("+e.Message+")");
@@ -462,9 +464,13 @@ public class HistoryPlayback : MonoBehaviour, EscapableAction {
                 }
 			}
 
+		} catch(ThreadAbortException){
+			return;
 		} catch(Exception e){
 			Debug.LogError ("Failed To Process History - " + e.Message +" / "+e.StackTrace);
 			ProcessingThread = null;
+			Loading = false;
+			Updating = false;
 			return;
 		}
 
@@ -473,15 +479,19 @@ public class HistoryPlayback : MonoBehaviour, EscapableAction {
 		BufferEnd = RequestEnd;
 
 		ProcessingThread = null;
-		Loading = false;
 
 		HistoryContent = "";
-		HistoryMap = new Dictionary<int,int>();
+		Dictionary<int,int> NewMap = new Dictionary<int,int>();
 		int idx = -1;
-		foreach(HistoryPoint HP in PrimaryStream.Points){
+		foreach(HistoryPoint HP in NewPoints){
 			idx++;
-			HistoryMap.Add(HP.SourceID,idx);
+			NewMap.Add(HP.SourceID,idx);
 		}
+		lock (PrimaryStream) {
+			PrimaryStream.Points = NewPoints;
+			HistoryMap = NewMap;
+		}
+		Loading = false;
 
 		Debug.Log ("History Processed");
 
@@ -1230,8 +1240,9 @@ public class HistoryPlayback : MonoBehaviour, EscapableAction {
 			int idx = -1;
 			foreach(HistoryPoint HP in Points){
 				idx++;
-				float A = (float)HP.GetValueAt(CurrentViewTime);
-				float B = (float)Other.Points[Map[HP.SourceID]].GetValueAt(CompareTime);
+				float A = 0, B = 0;
+				float.TryParse(""+HP.GetValueAt(CurrentViewTime), out A);
+				float.TryParse(""+Other.Points[Map[HP.SourceID]].GetValueAt(CompareTime), out B);
 				float C = A-B;
 				
 				foreach(SharedProperty SP in HP.Prop.Prop){
