@@ -207,8 +207,11 @@ public class AdvancedLOD : MonoBehaviour
             {
                 if ((UnityEngine.Object)lOD.Base == (UnityEngine.Object)R.gameObject)
                 {
-                    lOD.InitialMaterial.SetTexture(Name, R.sharedMaterial.GetTexture(Name));
-                    if (Instance.LODMaterials.ContainsKey(lOD.InitialMaterial))
+                    if ((UnityEngine.Object)lOD.InitialMaterial != (UnityEngine.Object)null)
+                    {
+                        lOD.InitialMaterial.SetTexture(Name, R.sharedMaterial.GetTexture(Name));
+                    }
+                    if ((UnityEngine.Object)lOD.InitialMaterial != (UnityEngine.Object)null && Instance.LODMaterials.ContainsKey(lOD.InitialMaterial))
                     {
                         foreach (KeyValuePair<int, Material> item in Instance.LODMaterials[lOD.InitialMaterial])
                         {
@@ -223,8 +226,11 @@ public class AdvancedLOD : MonoBehaviour
                 }
                 if ((UnityEngine.Object)lOD.R == (UnityEngine.Object)R)
                 {
-                    lOD.InitialMaterial.SetTexture(Name, R.sharedMaterial.GetTexture(Name));
-                    if (Instance.LODMaterials.ContainsKey(lOD.InitialMaterial))
+                    if ((UnityEngine.Object)lOD.InitialMaterial != (UnityEngine.Object)null)
+                    {
+                        lOD.InitialMaterial.SetTexture(Name, R.sharedMaterial.GetTexture(Name));
+                    }
+                    if ((UnityEngine.Object)lOD.InitialMaterial != (UnityEngine.Object)null && Instance.LODMaterials.ContainsKey(lOD.InitialMaterial))
                     {
                         foreach (KeyValuePair<int, Material> item2 in Instance.LODMaterials[lOD.InitialMaterial])
                         {
@@ -245,8 +251,11 @@ public class AdvancedLOD : MonoBehaviour
             {
                 if ((UnityEngine.Object)lOD.Base == (UnityEngine.Object)R.gameObject)
                 {
-                    lOD.InitialMaterial.SetColor(Name, R.sharedMaterial.GetColor(Name));
-                    if (Instance.LODMaterials.ContainsKey(lOD.InitialMaterial))
+                    if ((UnityEngine.Object)lOD.InitialMaterial != (UnityEngine.Object)null)
+                    {
+                        lOD.InitialMaterial.SetColor(Name, R.sharedMaterial.GetColor(Name));
+                    }
+                    if ((UnityEngine.Object)lOD.InitialMaterial != (UnityEngine.Object)null && Instance.LODMaterials.ContainsKey(lOD.InitialMaterial))
                     {
                         foreach (KeyValuePair<int, Material> item in Instance.LODMaterials[lOD.InitialMaterial])
                         {
@@ -261,8 +270,11 @@ public class AdvancedLOD : MonoBehaviour
                 }
                 if ((UnityEngine.Object)lOD.R == (UnityEngine.Object)R)
                 {
-                    lOD.InitialMaterial.SetColor(Name, R.sharedMaterial.GetColor(Name));
-                    if (Instance.LODMaterials.ContainsKey(lOD.InitialMaterial))
+                    if ((UnityEngine.Object)lOD.InitialMaterial != (UnityEngine.Object)null)
+                    {
+                        lOD.InitialMaterial.SetColor(Name, R.sharedMaterial.GetColor(Name));
+                    }
+                    if ((UnityEngine.Object)lOD.InitialMaterial != (UnityEngine.Object)null && Instance.LODMaterials.ContainsKey(lOD.InitialMaterial))
                     {
                         foreach (KeyValuePair<int, Material> item2 in Instance.LODMaterials[lOD.InitialMaterial])
                         {
@@ -370,7 +382,7 @@ public class AdvancedLOD : MonoBehaviour
         }
         if (!G.activeInHierarchy)
         {
-            return false;
+            return true;
         }
         Renderer[] renderers = null;
         if (!Children)
@@ -387,10 +399,10 @@ public class AdvancedLOD : MonoBehaviour
         {
             if (renderer.enabled)
             {
-                return true;
+                return false;
             }
         }
-        return false;
+        return true;
     }
 
     public static GameObject DetermineBase(GameObject G)
@@ -653,7 +665,27 @@ public class AdvancedLOD : MonoBehaviour
             {
                 Instance.LODChange(Instance.LODs[i], 0);
                 Instance.LODs.RemoveAt(i);
+                Instance.RemoveLookupIndex(i);
+                Instance.ChangesMade = true;
                 i--;
+            }
+        }
+    }
+
+    private void RemoveLookupIndex(int index)
+    {
+        foreach (List<BaseData> list in Lookup.Values)
+        {
+            foreach (BaseData baseData in list)
+            {
+                baseData.LODIndexes.RemoveAll(x => x == index);
+                for (int k = 0; k < baseData.LODIndexes.Count; k++)
+                {
+                    if (baseData.LODIndexes[k] > index)
+                    {
+                        baseData.LODIndexes[k]--;
+                    }
+                }
             }
         }
     }
