@@ -204,7 +204,7 @@ public class CameraSystemTexture : MonoBehaviour
             else
             {
                 // We are too wide, actually
-                float wt_to_go = Rect.sizeDelta.y - NewHeight;
+                float wt_to_go = (Rect.sizeDelta.y / AR) - Rect.sizeDelta.x;
 
                 MyRect.offsetMin = new Vector2(-(wt_to_go / 2.0f), 0);
                 MyRect.offsetMax = new Vector2((wt_to_go / 2.0f), 0);
