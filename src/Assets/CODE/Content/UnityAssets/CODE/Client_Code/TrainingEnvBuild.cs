@@ -26,12 +26,12 @@ public partial class TrainingEnvBuild : MonoBehaviour
         {
             if(Base.transform.GetChild(Scan).name == Route[Depth])
             {
-                Depth++;
-                if(Depth >= Route.Length)
+                int Next = Depth + 1;
+                if(Next >= Route.Length)
                 {
                     return Base.transform.GetChild(Scan).gameObject;
                 }
-                GameObject Search = FollowPath(Base.transform.GetChild(Scan).gameObject, Depth, ref Route);
+                GameObject Search = FollowPath(Base.transform.GetChild(Scan).gameObject, Next, ref Route);
                 if(Search != null)
                 {
                     return Search;
