@@ -86,7 +86,9 @@ public class ConnectionPointEditor : MonoBehaviour {
 	}
 
 	void Start () {
-		OnEnable();
+		if(NewMeshColliders == null) {
+			OnEnable();
+		}
 		Editor = Camera.main.GetComponent<EditorMode>();
 	}
 	
@@ -113,8 +115,8 @@ public class ConnectionPointEditor : MonoBehaviour {
 			}
 		}
 
-		foreach(MeshRenderer M in this.gameObject.GetComponents<MeshRenderer>()) {
-			this.gameObject.layer = OriginalLayer;
+		foreach(MeshRenderer M in this.gameObject.GetComponentsInChildren<MeshRenderer>()) {
+			M.gameObject.layer = OriginalLayer;
 		}
 
 	}
@@ -470,8 +472,6 @@ public class ConnectionPointEditor : MonoBehaviour {
 		
 		ConEditor.PointInfo.Position = P;
 		ConEditor.PointInfo.Normal = V;
-
-		S = this.gameObject.transform.TransformVector(S);
 
 		ConEditor.PointInfo.Radius = Mathf.Max(S.x, Mathf.Max(S.y, S.z));
 		ConEditor.Done();
