@@ -45,10 +45,12 @@ public class URLButton : MonoBehaviour {
 			if (URL[0]=='{')
 			{
 				DataChangeRecorder.StartPlayback(URL.Substring(1));
+				return;
 			}
 			if (URL[0]=='&')
 			{
 				ScriptSystem2.RunFile(DataCore.GetCore(),URL.Substring(1));
+				return;
 			}
 			if (URL[0]=='%')
 			{
@@ -62,6 +64,7 @@ public class URLButton : MonoBehaviour {
 				{
 					Debug.LogWarning("Error Running Script");
 				}
+				return;
 			}
 			if (URL[0]=='+')
 			{
