@@ -218,7 +218,7 @@ public class CosmeticLinks : MonoBehaviour {
 
 			if(Point < PCount-1) {
 				//Correct for truncated pipes
-				V = Points[Point] - Points[Point+1];
+				V = Points[Point+1] - Points[Point];
 
 				Quaternion Equa = Quaternion.LookRotation(V.normalized);
 
