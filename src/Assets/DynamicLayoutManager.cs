@@ -455,7 +455,8 @@ public class DynamicLayoutManager : MonoBehaviour
                 Centerpiece.transform.localRotation = Quaternion.Slerp(FromAngle, ToAngle, Mathf.SmoothStep(0f, 1f, Diff));
             }
 
-            FadeObject(FadePointer, 1 - Diff);
+            if (FadePointer != null)
+                FadeObject(FadePointer, 1 - Diff);
         }
 
         if (TransitionTime > -1)
