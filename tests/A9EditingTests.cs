@@ -470,7 +470,7 @@ public partial class A9EditingTests {
             Assert.True(Vector3.Distance(to, pump.transform.position) < 0.01f);
             string[] row = null;
             Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); row = SavedRow(server, 3); return row != null && row[4] != "16 10 0"; }, 2000));
-            Assert.Equal("12.0 0.0 16.0", row[4]);   // the placer saves the asset's own (local) position
+            Assert.Equal(new[] { pump.transform.localPosition.x, pump.transform.localPosition.y, pump.transform.localPosition.z }, row[4].Split(' ').Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)));   // the placer saves the asset's own (local) position, unrounded
 
             Escapable.Escape();
             Assert.True(main.gameObject.activeSelf);

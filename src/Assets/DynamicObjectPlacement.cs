@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 
 public class DynamicObjectPlacement : MonoBehaviour
 {
@@ -162,7 +163,8 @@ public class DynamicObjectPlacement : MonoBehaviour
 
                     ToPosition.transform.localScale = new Vector3(Magnitude, Magnitude, Magnitude);
 
-                    Adjustment = ToPosition.GetComponent<Renderer>().bounds.size.x + " x " + ToPosition.GetComponent<Renderer>().bounds.size.y + " x " + ToPosition.GetComponent<Renderer>().bounds.size.z;
+                    if (ToPosition.GetComponent<Renderer>() != null)
+                        Adjustment = ToPosition.GetComponent<Renderer>().bounds.size.x + " x " + ToPosition.GetComponent<Renderer>().bounds.size.y + " x " + ToPosition.GetComponent<Renderer>().bounds.size.z;
 
                     if (Input.GetMouseButtonDown(0))
                     {
@@ -212,12 +214,25 @@ public class DynamicObjectPlacement : MonoBehaviour
 
         WWW hs_get = new WWW(URL + "/api/setlocation.php", form);
         yield return hs_get;
+        if (!string.IsNullOrEmpty(hs_get.error))
+        {
+            Debug.LogError("Failed to Save Item Position - " + hs_get.error);
+            yield break;
+        }
         Debug.Log("Saved Item Position - " + hs_get.text);
     }
 
     string Shave(string S)
     {
         return S.Substring(1, S.Length - 2);
+    }
+
+    public static string FormatValues(params float[] V)
+    {
+        string[] Parts = new string[V.Length];
+        for (int i = 0; i < V.Length; i++)
+            Parts[i] = V[i].ToString("R", CultureInfo.InvariantCulture);
+        return string.Join(", ", Parts);
     }
 
     private bool OneTaskOnly = false;
@@ -274,7 +289,8 @@ public class DynamicObjectPlacement : MonoBehaviour
         }
 
         //Set Original Material back and Collsion
-        ToPosition.GetComponent<Renderer>().material = Original;
+        if (ToPosition.GetComponent<Renderer>() != null)
+            ToPosition.GetComponent<Renderer>().material = Original;
         ToPosition.layer = OriginalLayer;
 
         Vector3 P = ToPosition.transform.localPosition;
@@ -285,9 +301,9 @@ public class DynamicObjectPlacement : MonoBehaviour
         Identity IP = ToPosition.GetComponent<Identity>();
 
         Para[0] = IP.ARDIID;
-        Para[1] = Shave(P.ToString());
-        Para[2] = Shave(Q.ToString());
-        Para[3] = Shave(S.ToString());
+        Para[1] = FormatValues(P.x, P.y, P.z);
+        Para[2] = FormatValues(Q.x, Q.y, Q.z, Q.w);
+        Para[3] = FormatValues(S.x, S.y, S.z);
 
         ToPosition = null;
 
