@@ -40,6 +40,10 @@ public class EnvOnlyBuild : MonoBehaviour
         }
         WWW Model = new WWW(URL);
         yield return Model;
+        while (Environment == null)
+        {
+            yield return null;
+        }
         LoadObject(Model.text);
     }
 
