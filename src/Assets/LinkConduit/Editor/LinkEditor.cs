@@ -148,7 +148,7 @@ public class LinkEditor : MonoBehaviour
                 CornerPoint1.Scale = Vector3.Lerp(Scale1, Path[i].Scale, F1);
                 Vector3 V = M.MultiplyVector(Vector3.forward);				
                 V.Normalize();                
-				CornerPoint1.Position += P.Position  - ( V * (R / 2));				
+				CornerPoint1.Position += P.Position  - ( N1 * (R / 2));				
                 
 				// This represents the going connection line
 				PathPoint CornerPoint2 = new PathPoint();
