@@ -187,7 +187,7 @@ public class PopupChoice : MonoBehaviour {
 			Hea.GetComponent<Text>().text = Title;
 			
 			FindAssetNamed("Heading",This).SetActive(false);
-			Image.GetComponent<Image>().material.SetTexture("_MainTex",image);
+			Image.GetComponent<Image>().sprite = Sprite.Create(image, new Rect(0, 0, image.width, image.height), new Vector2(0.5f, 0.5f));
 		}
 		
 		RectTransform RT = Panel.GetComponent<RectTransform>();
