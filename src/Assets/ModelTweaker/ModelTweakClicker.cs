@@ -133,13 +133,13 @@ public class ModelTweakClicker : MonoBehaviour
 
                     foreach (ScriptedBehaviour.Property P2 in B.Properties)
                     {
-                        XMLOut.Append(P2.Node + "=\"" + P2.Value + "\" ");
+                        XMLOut.Append(P2.Node + "=\"" + System.Security.SecurityElement.Escape(P2.Value) + "\" ");
                     }
                     if (B.Enabled != "1")
                         XMLOut.Append("enabled=\"" + B.Enabled + "\"");
 
                     if (!P.First)
-                        XMLOut.Append(" appliesto=\"" + P.GetPath() + "\"");
+                        XMLOut.Append(" appliesto=\"" + System.Security.SecurityElement.Escape(P.GetPath()) + "\"");
 
                     XMLOut.Append("/>\r\n");
                 }
@@ -246,8 +246,11 @@ public class ModelTweakClicker : MonoBehaviour
     	}
     	
     	//Move to index 0
+    	if (BaseAsset!=null)
+    	{
     	Assets.Remove(BaseAsset);
     	Assets.Insert(0, BaseAsset);
+    	}
 	}
 
     GameObject FollowPath(GameObject Base,int Depth, ref string[] Route)
@@ -507,10 +510,14 @@ public class ModelTweakClicker : MonoBehaviour
                     P.BoundTo = null;
                 else
                 {
+                    if (P.BoundTo != null)
+                        foreach (Asset.Property PR in P.BoundTo.Properties)
+                            P.Properties.Remove(PR.Var);
                     P.BoundTo = Assets[id - 1];
                     foreach (Asset.Property PR in Assets[id - 1].Properties)
                     {
-                        P.Properties.Add(PR.Var);
+                        if (!P.Properties.Contains(PR.Var))
+                            P.Properties.Add(PR.Var);
                     }
 
                     LoadPropertyAdjustmentList();
@@ -1029,6 +1036,7 @@ public class ModelTweakClicker : MonoBehaviour
             ii++;
         }
         LST.Sort();
+        j = Mathf.Max(0, LST.IndexOf(Select));
         BPanel_ScriptSelect.AddOptions(LST);
         BPanel_ScriptSelect.value = j;
 
@@ -1620,7 +1628,7 @@ public class ModelTweakClicker : MonoBehaviour
 
             for (int i = 0; i < PB.Behavours.Count; i++)
             {
-                if (PB.Behavours[i].XML == B.XML)
+                if (PB.Behavours[i].XML == B.XML && PB.Behavours[i].UID == UID)
                 {
                     PB.Behavours[i].Enabled = "0";
                     break;
@@ -2065,6 +2073,28 @@ public class ModelTweakClicker : MonoBehaviour
         Var.Set(b, true);
     }
 
+    private int EnumOptionIndex(string Options, string Value)
+    {
+        int Index = 0;
+        int V;
+        bool Numeric = int.TryParse(Value, out V);
+        foreach (string PG in Options.Split(new char[] { '^' }))
+        {
+            string[] PG2 = PG.Split(new char[] { '=' });
+            if (PG2.Length > 1)
+            {
+                if (PG2[0] == Value)
+                    return Index;
+                string[] PG3 = PG2[0].Split(new char[] { '-' });
+                int Lo, Hi;
+                if (Numeric && PG3.Length == 2 && PG3[0] != "" && int.TryParse(PG3[0], out Lo) && int.TryParse(PG3[1], out Hi) && V >= Lo && V <= Hi)
+                    return Index;
+                Index++;
+            }
+        }
+        return 0;
+    }
+
     void ChangedDigitalValue(bool t, SharedVariable Var, GameObject Btn)
     {
         if (!t)
@@ -2283,7 +2313,7 @@ public class ModelTweakClicker : MonoBehaviour
                             if (SV2.Name == A.Name + "." + P.Name)
                             {
                                 SV = SV2;
-                                D.value = int.Parse(SV2.Value);
+                                D.value = EnumOptionIndex(P.Options, SV2.Value);
                                 break;
                             }
                         }
@@ -2609,6 +2639,7 @@ public class ModelTweakClicker : MonoBehaviour
                                     {
                                         foreach (ScriptedBehaviour.Property PX2 in SBB.Properties)
 	                                    {
+	                                            if (PX2.Node != P.Node) continue;
 	                                            PX2.BoundTo="" + AssigningProp.ID;
 		                                        PX2.Value = "[" + AssigningProp.ID + "]";
 	                                    }
