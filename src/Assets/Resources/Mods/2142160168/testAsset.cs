@@ -108,6 +108,7 @@ public class AOEEngine : MonoBehaviour {
 
 		foreach(KeyValuePair<int, ClusterDetail> KVP in Clusters) {
 			ClusterDetail CL = KVP.Value;
+			if(CL.MR == null) { continue; }
 			CL.MR.material.SetTexture("_Response", Tex);
 		}
 	}
@@ -334,6 +335,7 @@ public class AOEEngine : MonoBehaviour {
 		// Match the euclidian distances from AOEs within distance to vertices
 		List<Spreader> Spreaders = new List<Spreader>();
 		float[,] Mapped = new float[MVerts.Length,SD.Effectors.Count];
+		bool[,] Spread = new bool[MVerts.Length,SD.Effectors.Count];
 		for(int i = 0; i < MVerts.Length; i++) {
 			for(int j = 0; j < SD.Effectors.Count; j++) {
 				Mapped[i,j] = float.MinValue;
@@ -378,7 +380,8 @@ public class AOEEngine : MonoBehaviour {
 			Spreader SP = Spreaders[0];
 			Spreaders.RemoveAt(0);
 
-			if((Mapped[SP.VertexID,SP.Layer] >= 0 && Mapped[SP.VertexID,SP.Layer] < 99999f)){ continue; } // Already Done It - Smallest Element Wins
+			if(Spread[SP.VertexID,SP.Layer]){ continue; } // Already Done It - Smallest Element Wins
+			Spread[SP.VertexID,SP.Layer] = true;
 
 			Mapped[SP.VertexID,SP.Layer] = SP.Amount;
 			float NewAmount = SP.Amount*0.5f;
@@ -426,13 +429,13 @@ public class AOEEngine : MonoBehaviour {
 			List<SurfaceDistribution.Distribution> TV = new List<SurfaceDistribution.Distribution>();
 			float TotalVal = 0f;
 			for(int k = 0; k < SourceCount; k++) {
-				TotalVal += Mapped[i,k];
-				Amount[k] = Mapped[i,k];
+				Amount[k] = Mathf.Max(Mapped[i,k], 0f);
+				TotalVal += Amount[k];
 			}
 
 			// Normalise the weights first
 			for(int k = 0; k < SourceCount; k++) {
-				Amount[k] /= TotalVal;
+				if(TotalVal > 0f) { Amount[k] /= TotalVal; }
 
 				if(Amount[k] < 0.05f){
 					TotalVal -= Amount[k];
@@ -500,7 +503,7 @@ public class AOEEngine : MonoBehaviour {
 			} else {
 				for(int j = i+1; j < RelatedTo.Length; j++) {
 					if(Mathf.Abs((AOE[i].transform.position-AOE[j].transform.position).magnitude) < Mathf.Max(AOE[i].Size,AOE[j].Size)) {
-						if(AOE[j].PreventClustering == true) { continue; }
+						if(AOE[i].PreventClustering == true || AOE[j].PreventClustering == true) { continue; }
 						if(AOE[i].GetComponent<AOEConnection> () != null){ continue; }
 						RelatedTo[i] ++;
 						RelatedTo[j] ++;
@@ -591,6 +594,10 @@ public class AOEEngine : MonoBehaviour {
 			GameObject.Destroy(GO);
 		}
 		ShaderHistory.RemoveAllHistoryFor(this);
+		foreach(MaterialSwap MS in MSwap) {
+			if(MS.Ren != null) { MS.Ren.materials = MS.Materials; }
+		}
+		MSwap.Clear();
 		Clusters.Clear();
 	}
 
@@ -661,7 +668,7 @@ public class AOEEngine : MonoBehaviour {
 		if(InputVectors.Count > 2){
 			Plane P1 = new Plane(InputVectors[0],InputVectors[1],InputVectors[2]);
 			for(int i = 3; i < InputVectors.Count; i++) {
-				if(P1.GetDistanceToPoint(InputVectors[i]) > 0.01f) {
+				if(Mathf.Abs(P1.GetDistanceToPoint(InputVectors[i])) > 0.01f) {
 					CoPlanar = false;
 					break;
 				}
@@ -669,7 +676,7 @@ public class AOEEngine : MonoBehaviour {
 
 			if(CoPlanar == true) {
 				Debug.LogError("WARNING: This is FLAT!");
-				AddAmount = new Vector3(0f,0f,1f);
+				AddAmount = P1.normal;
 			}
 		}
 
@@ -720,7 +727,7 @@ public class AOEEngine : MonoBehaviour {
 			int ObserverID = 0;
 			bool Found = false;
 			foreach(Vector3 V in InputVectors) {
-				if(System.Math.Abs((V.x-HVP[0]) + (V.y-HVP[1]) + (V.z-HVP[2])) < 0.1) {
+				if(IsNear(V,HVP) || (CoPlanar && IsNear(V+AddAmount,HVP))) {
 					Found = true;
 					break;
 				}
@@ -802,6 +809,10 @@ public class AOEEngine : MonoBehaviour {
 
 		// All Done!
 		Created.Add(Ball);
+	}
+
+	private static bool IsNear(Vector3 V, double[] HVP) {
+		return (System.Math.Abs(V.x-HVP[0]) + System.Math.Abs(V.y-HVP[1]) + System.Math.Abs(V.z-HVP[2])) < 0.1;
 	}
 
 	void Laneways() {
