@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 public class FBXObject
@@ -105,9 +106,9 @@ public class FBXObject
                                     if (propname == "Lcl Translation")
                                     {
                                         FBXMesh.Vertex trans = new FBXMesh.Vertex();
-                                        trans.x = float.Parse(vals[4]);
-                                        trans.y = float.Parse(vals[6]);
-                                        trans.z = float.Parse(vals[5]);
+                                        trans.x = float.Parse(vals[4], CultureInfo.InvariantCulture);
+                                        trans.y = float.Parse(vals[6], CultureInfo.InvariantCulture);
+                                        trans.z = float.Parse(vals[5], CultureInfo.InvariantCulture);
 
                                         mt.Position = trans;
                                     }
@@ -115,9 +116,9 @@ public class FBXObject
                                     if (propname == "Lcl Rotation")
                                     {
                                         FBXMesh.Vertex rot = new FBXMesh.Vertex();
-                                        rot.x = -float.Parse(vals[4]);
-                                        rot.y = -float.Parse(vals[6]);
-                                        rot.z = -float.Parse(vals[5]);
+                                        rot.x = -float.Parse(vals[4], CultureInfo.InvariantCulture);
+                                        rot.y = -float.Parse(vals[6], CultureInfo.InvariantCulture);
+                                        rot.z = -float.Parse(vals[5], CultureInfo.InvariantCulture);
 
                                         if (rot.x < 0.0001 && rot.x > -0.0001) rot.x = 0;
                                         if (rot.y < 0.0001 && rot.y > -0.0001) rot.y = 0;
@@ -128,9 +129,9 @@ public class FBXObject
                                     if (propname == "Lcl Scaling")
                                     {
                                         FBXMesh.Vertex trans = new FBXMesh.Vertex();
-                                        trans.x = float.Parse(vals[4]);
-                                        trans.y = float.Parse(vals[6]);
-                                        trans.z = float.Parse(vals[5]);
+                                        trans.x = float.Parse(vals[4], CultureInfo.InvariantCulture);
+                                        trans.y = float.Parse(vals[6], CultureInfo.InvariantCulture);
+                                        trans.z = float.Parse(vals[5], CultureInfo.InvariantCulture);
                                         mt.Scale = trans;
                                     }
                                 }
@@ -172,9 +173,9 @@ public class FBXObject
                     {
                         if (split2[x] == "") break;
                         FBXMesh.Vertex v = new FBXMesh.Vertex();
-                        v.x = float.Parse(split2[x]);
-                        v.y = float.Parse(split2[x + 2]);
-                        v.z = float.Parse(split2[x + 1]);
+                        v.x = float.Parse(split2[x], CultureInfo.InvariantCulture);
+                        v.y = float.Parse(split2[x + 2], CultureInfo.InvariantCulture);
+                        v.z = float.Parse(split2[x + 1], CultureInfo.InvariantCulture);
                         m.Vertices.Add(v);
                     }
 
@@ -204,31 +205,30 @@ public class FBXObject
                             {
                                 string[] vals = card.Value.Split(',');
                                 string propname = vals[0].Substring(1, vals[0].Length - 2);
-                                if (Meshes.Count != 0)
                                 {
                                     if (propname == "Lcl Translation")
                                     {
                                         FBXMesh.Vertex trans = new FBXMesh.Vertex();
-                                        trans.x = float.Parse(vals[3]);
-                                        trans.y = float.Parse(vals[5]);
-                                        trans.z = float.Parse(vals[4]);
+                                        trans.x = float.Parse(vals[3], CultureInfo.InvariantCulture);
+                                        trans.y = float.Parse(vals[5], CultureInfo.InvariantCulture);
+                                        trans.z = float.Parse(vals[4], CultureInfo.InvariantCulture);
                                         m.Translation = trans;
                                     }
 
                                     if (propname == "Lcl Rotation")
                                     {
                                         FBXMesh.Vertex trans = new FBXMesh.Vertex();
-                                        trans.x = float.Parse(vals[3]);
-                                        trans.y = float.Parse(vals[4]);
-                                        trans.z = float.Parse(vals[5]);
+                                        trans.x = float.Parse(vals[3], CultureInfo.InvariantCulture);
+                                        trans.y = float.Parse(vals[4], CultureInfo.InvariantCulture);
+                                        trans.z = float.Parse(vals[5], CultureInfo.InvariantCulture);
                                         m.Rotation = trans;
                                     }
                                     if (propname == "Lcl Scaling")
                                     {
                                         FBXMesh.Vertex trans = new FBXMesh.Vertex();
-                                        trans.x = float.Parse(vals[3]);
-                                        trans.y = float.Parse(vals[4]);
-                                        trans.z = float.Parse(vals[5]);
+                                        trans.x = float.Parse(vals[3], CultureInfo.InvariantCulture);
+                                        trans.y = float.Parse(vals[5], CultureInfo.InvariantCulture);
+                                        trans.z = float.Parse(vals[4], CultureInfo.InvariantCulture);
                                         m.Scale = trans;
                                     }
 
@@ -249,9 +249,9 @@ public class FBXObject
                                 {
                                     if (split2[x] == "") break;
                                     FBXMesh.Vertex v = new FBXMesh.Vertex();
-                                    v.x = float.Parse(split2[x]);
-                                    v.y = float.Parse(split2[x + 2]);
-                                    v.z = float.Parse(split2[x + 1]);
+                                    v.x = float.Parse(split2[x], CultureInfo.InvariantCulture);
+                                    v.y = float.Parse(split2[x + 2], CultureInfo.InvariantCulture);
+                                    v.z = float.Parse(split2[x + 1], CultureInfo.InvariantCulture);
                                     m.Normals.Add(v);
                                 }
                             }
@@ -291,8 +291,8 @@ public class FBXObject
                                 for (int x = 0; x < split2.Length; x += 2)
                                 {
                                     FBXMesh.UV u = new FBXMesh.UV();
-                                    u.u = float.Parse(split2[x]);
-                                    u.v = float.Parse(split2[x + 1]);
+                                    u.u = float.Parse(split2[x], CultureInfo.InvariantCulture);
+                                    u.v = float.Parse(split2[x + 1], CultureInfo.InvariantCulture);
                                     if (!secondary)
                                         m.UVs.Add(u);
                                     else
@@ -311,8 +311,8 @@ public class FBXObject
                                     {
                                         int pid = int.Parse(ind) * 2;
                                         FBXMesh.UV u = new FBXMesh.UV();
-                                        u.u = float.Parse(split2[pid]);
-                                        u.v = float.Parse(split2[pid + 1]);
+                                        u.u = float.Parse(split2[pid], CultureInfo.InvariantCulture);
+                                        u.v = float.Parse(split2[pid + 1], CultureInfo.InvariantCulture);
 
                                         if (!secondary)
                                             m.UVs.Add(u);
@@ -463,6 +463,8 @@ public class FBXObject
                                         break;
                                     }
                                 }
+                                if (ObjN == null)
+                                    continue;
                                 while (ObjN.Parent != null)
                                 {
                                     if (ChanBase != "")
@@ -535,14 +537,14 @@ public class FBXObject
 
                                                             var Chanbob = This.AddChannel(ChanName);
 
-                                                            Chanbob.Default = float.Parse(Chan3.GetProperty("Default"));
+                                                            Chanbob.Default = float.Parse(Chan3.GetProperty("Default"), CultureInfo.InvariantCulture);
                                                             var CData = Chan3.GetProperty("Key").Split(',');
 
                                                             for (int i = 0; i < CData.Length; i += 3)
                                                             {
                                                                 //Grab keyframe timestamp, scaled by the reference time of the take.
                                                                 long TS = long.Parse(CData[i + 0]);
-                                                                float Value = float.Parse(CData[i + 1]);
+                                                                float Value = float.Parse(CData[i + 1], CultureInfo.InvariantCulture);
                                                                 if (TransformFrag == "Rotate:Y")
                                                                     Value = -Value;
                                                                 if (TransformFrag == "Rotate:X")
@@ -859,13 +861,13 @@ public class FBXObject
                                         var Data = KP.GetProperty("KeyValueFloat");
                                         //Delegate keyframes to the lamination builder.
                                         var That = Builder.AddChannel(Offset + ChanName);
-                                        That.Default = float.Parse(KP.GetProperty("Default"));
+                                        That.Default = float.Parse(KP.GetProperty("Default"), CultureInfo.InvariantCulture);
                                         var KS = Ticks.Split(',');
                                         var VS = Data.Split(',');
                                         for (int i = 0; i < KS.Length; i++)
                                         {
                                             long keyframe = long.Parse(KS[i]);
-                                            float val = float.Parse(VS[i]);
+                                            float val = float.Parse(VS[i], CultureInfo.InvariantCulture);
                                             float realtimestamp = ((float)keyframe / 100000000);
                                             //Huh, for some reason it wan'ts to flip all my rotates.
                                             try
