@@ -60,7 +60,7 @@ public class scriptaddlinkedpoints : ScriptStep
             LP.position = P;
             LP.rotation = BaseObject.transform.rotation;
 
-            if (Pnt == PNTS[0]) //Store the first
+            if (First == null) //Store the first
             {
                 First = LP;
             }
