@@ -200,7 +200,7 @@ public class scriptanimateposition : ScriptStep
         if (travel >= 1)
         {
             Debug.Log("Travel hit 1");
-            if (End == Points[p2])
+            if (End == Points[p2] && !Looping)
             {
                 theObject.transform.position = End;
 
@@ -239,7 +239,7 @@ public class scriptanimateposition : ScriptStep
         if (pointToNext)
         {
             Quaternion NextPoint = Quaternion.LookRotation(Points[p2] - Points[p1], Vector3.up);
-            Quaternion PrevPoint = Quaternion.LookRotation(Points[p3] - Points[p2], Vector3.up);
+            Quaternion PrevPoint = (p3 != p2) ? Quaternion.LookRotation(Points[p3] - Points[p2], Vector3.up) : NextPoint;
 
             float distance = Vector3.Distance(Points[p1], Points[p2]);
             float ThresholdDistance = TowardsNextThreshold * distance;
