@@ -19,6 +19,13 @@ public class pointat : ScriptStep
             return;
         }
 
+        if (F == null)
+        {
+            Debug.LogError("UNABLE TO FIND POINTER: " + With);
+            Finished();
+            return;
+        }
+
         Clone = GameObject.Instantiate(F) as GameObject;
         Activate(Clone);
 
