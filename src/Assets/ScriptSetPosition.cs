@@ -34,6 +34,7 @@ public class scriptsetposition : ScriptStep
                 {
                     G.transform.position = Atom.transform.position;
                     G.transform.rotation = Atom.transform.rotation;
+                    G.transform.SetParent(Atom.transform, true);
 
                     if (Position != null)
                         G.transform.localPosition = ScriptStepUtils.ParsePosition(Position);
