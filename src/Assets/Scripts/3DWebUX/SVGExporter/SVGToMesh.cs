@@ -34,6 +34,10 @@ public class SVGMesh
 		{
 			return new Color(1.0F, 1.0F, 1.0F, 0.0F);
 		}
+		if (S.Length == 4 && S[0] == '#')
+		{
+			S = "#" + S[1] + S[1] + S[2] + S[2] + S[3] + S[3];
+		}
 		try
 		{
 			if (S.Length > 6)
@@ -131,7 +135,7 @@ public class SVGMesh
 			//	transform="matrix(1.25,0,0,1.25,-274.11442,-334.80337)"
 
 			int endOfMatrix = Tfrm.IndexOf(")", matrixInstruct) + matrixInstruct;
-			string[] Parms = Tfrm.Substring(matrixInstruct + 7, endOfMatrix - (matrixInstruct + 7)).Split(' ');
+			string[] Parms = Tfrm.Substring(matrixInstruct + 7, endOfMatrix - (matrixInstruct + 7)).Split(new char[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
 			CTx = Matrix4x4.identity;
 			CTx.m00 = float.Parse(Parms[0]);
 			CTx.m10 = float.Parse(Parms[1]);
@@ -153,9 +157,9 @@ public class SVGMesh
 		{
 			foreach (string S in DD["style"].Split(';'))
 			{
-				string[] SS = S.Trim().Split('=');
+				string[] SS = S.Trim().Split(':');
 				if (SS.Length > 1)
-					DD.Add(SS[0], SS[1]);
+					DD[SS[0].Trim()] = SS[1].Trim();
 			}
 		}
 
@@ -254,6 +258,10 @@ public class SVGMesh
 			{
 				int startOfRot = transform.IndexOf("(", rotate) + rotate;
 				int endOfRot   = transform.IndexOf(",");
+				if (endOfRot == -1)
+				{
+					endOfRot = transform.IndexOf(")", rotate);
+				}
 
 				startOfRot++;
 
@@ -732,6 +740,10 @@ public class SVGMesh
 				if (endOfRot == -1)
 				{
 					endOfRot = Tfrm.IndexOf(" ");
+				}
+				if (endOfRot == -1)
+				{
+					endOfRot = Tfrm.IndexOf(")", myrot);
 				}
 				startOfRot++;
 
