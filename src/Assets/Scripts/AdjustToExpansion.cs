@@ -24,7 +24,7 @@ public class AdjustToExpansion : MonoBehaviour
         Difference = Mathf.Abs(Offset + 12);
         if (Scroll != null)
         {
-            float PercentMove = (Offset + Difference) / (ScrollRegion.sizeDelta.y);
+            float PercentMove = Difference / (ScrollRegion.sizeDelta.y);
 
             if (PercentMove < 0)
                 PercentMove = 0;
