@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -66,7 +67,7 @@ public class BroadcastHandler : MonoBehaviour
             {
                 Vector3 V = Camera.main.transform.parent.position;
                 Quaternion Q = Camera.main.transform.parent.rotation;
-                CollabConnection.Instance.BroadcastToGroup("UPDATECAMERA^" + V.x + "," + V.y + "," + V.z +"|" + Q.x + "," + Q.y + "," + Q.z + "," + Q.w);
+                CollabConnection.Instance.BroadcastToGroup("UPDATECAMERA^" + V.x.ToString(CultureInfo.InvariantCulture) + "," + V.y.ToString(CultureInfo.InvariantCulture) + "," + V.z.ToString(CultureInfo.InvariantCulture) +"|" + Q.x.ToString(CultureInfo.InvariantCulture) + "," + Q.y.ToString(CultureInfo.InvariantCulture) + "," + Q.z.ToString(CultureInfo.InvariantCulture) + "," + Q.w.ToString(CultureInfo.InvariantCulture));
                 BroadcastDelay = MaxBroadcastDelay;
             }
         }
