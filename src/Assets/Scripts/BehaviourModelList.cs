@@ -134,7 +134,7 @@ public class BehaviourModelList : MonoBehaviour
 
                 foreach (KeyValuePair<string, GameObject> obj in ABD.AssetLinks)
                 {
-                    if (obj.Value == this.gameObject)
+                    if (obj.Value == objBtn.Obj)
                     {
                         TV.text += " (" + obj.Key + ")";
                         TV.color = Color.green;
@@ -352,6 +352,11 @@ public class BehaviourModelList : MonoBehaviour
                 CurrentlyLitButton.GetComponent<Image>().color = defaultColor;
                 CurrentlyLit = RemoveHighlight(CurrentlyLit);
             }
+            else
+            {
+                CurrentlyLit = RemoveHighlight(CurrentlyLit);
+                Obj = null;
+            }
         }
         if (CurrentlyLit == null)
         {
@@ -373,7 +378,8 @@ public class BehaviourModelList : MonoBehaviour
         {
             // Probably a behaviour list, need to let them know what object it is selected ...
             Language.ChangeContext("object", baseObject);
-            ABD.SetActiveAsset(CurrentlyLit);
+            if (CurrentlyLit != null)
+                ABD.SetActiveAsset(CurrentlyLit);
             return;
         }
 
