@@ -4,6 +4,7 @@ using System.IO.Compression;
 using UnityEngine;
 using System.Xml;
 using System.Linq;
+using System.Globalization;
 using System.Text;
 
 public partial class OptimisedEnvBuild : MonoBehaviour
@@ -42,12 +43,12 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 
                             string[] Vals = LocInf.Split(',');
 
-                            Location = new Vector3(float.Parse(Vals[0]), float.Parse(Vals[1]), float.Parse(Vals[2]));
+                            Location = new Vector3(float.Parse(Vals[0], CultureInfo.InvariantCulture), float.Parse(Vals[1], CultureInfo.InvariantCulture), float.Parse(Vals[2], CultureInfo.InvariantCulture));
                             Vals = RotInf.Split(',');
-                            Facing = new Quaternion(float.Parse(Vals[0]), float.Parse(Vals[1]), float.Parse(Vals[2]), float.Parse(Vals[3]));
+                            Facing = new Quaternion(float.Parse(Vals[0], CultureInfo.InvariantCulture), float.Parse(Vals[1], CultureInfo.InvariantCulture), float.Parse(Vals[2], CultureInfo.InvariantCulture), float.Parse(Vals[3], CultureInfo.InvariantCulture));
 
                             Vals = ScaleInf.Split(',');
-                            Scaling = new Vector3(float.Parse(Vals[0]), float.Parse(Vals[1]), float.Parse(Vals[2]));
+                            Scaling = new Vector3(float.Parse(Vals[0], CultureInfo.InvariantCulture), float.Parse(Vals[1], CultureInfo.InvariantCulture), float.Parse(Vals[2], CultureInfo.InvariantCulture));
                         }
                         else
                         {
@@ -69,7 +70,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
                                 {
                                     Vals[1] = Vals[1].Substring(0, 5);
                                 }
-                                Location = new Vector3(float.Parse(Vals[0]), float.Parse(Vals[1]), 0);
+                                Location = new Vector3(float.Parse(Vals[0], CultureInfo.InvariantCulture), float.Parse(Vals[1], CultureInfo.InvariantCulture), 0);
                             }
                             Facing = Quaternion.identity;
                             Scaling = new Vector3(1, 1, 1);
