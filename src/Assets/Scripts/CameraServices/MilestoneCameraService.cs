@@ -241,7 +241,7 @@ public class XProtectCamSession
 				{
 					if (Communications.Read(ResponseBuffer, Index, 1) == 0)
 					{
-						continue;
+						return;
                     }
 
 					if (ResponseBuffer[Index] == EndOfHeaders[ByteMatch])
@@ -267,7 +267,7 @@ public class XProtectCamSession
 						}
 
 						ByteMatch = 0;
-	                    Index = 0;
+	                    Index = -1;
 
 						if (PerLine[0] == "ImageResponse")
 						{
@@ -301,6 +301,8 @@ public class XProtectCamSession
 									if (BytesLeft < ReadSize) Sizeable = BytesLeft;
 
 									Sizeable = Communications.Read(ByteData, ByteReadIndex, Sizeable);		// Attempt to read the remaining bytes
+									if (Sizeable == 0)
+										return;
 
 									ByteReadIndex += Sizeable;
 									BytesLeft -= Sizeable;
@@ -331,6 +333,7 @@ public class XProtectCamSession
 							}
 							catch
 							{
+								Index = 0;
 								continue;
 							}
 
@@ -395,6 +398,7 @@ public class XProtectCamSession
 								}
 								catch
 								{
+									Index = 0;
 									continue;
 								}
 
@@ -684,7 +688,7 @@ public class XProtectCamSession
 		{
 			Args.Add("username", "Using");		// Docs say the username and password fields don't matter here
 			Args.Add("password", "Tokens");
-			Args.Add("connectparam", "id=" + Cam.Guid + "&amp;connectiontoken=" + Srv.AuthToken);
+			Args.Add("connectparam", "id=" + Cam.Guid + "&connectiontoken=" + Srv.AuthToken);
 		}
 		Args.Add("cameraid", Cam.Guid);
 		Args.Add("alwaysstdjpeg", "yes");
@@ -730,7 +734,7 @@ public class XProtectCamSession
 		{
 			foreach (KeyValuePair<string, string> KVP in Params)
 			{
-				SB.Append("<" + KVP.Key + ">" + KVP.Value + "</" + KVP.Key + ">");
+				SB.Append("<" + KVP.Key + ">" + System.Security.SecurityElement.Escape(KVP.Value) + "</" + KVP.Key + ">");
 			}
 		}
 		SB.Append("</methodcall>");
@@ -833,7 +837,7 @@ public class XProtectCamSession
 			{
 				if (Communications.Read(ResponseBuffer, Index, 1) == 0)
 				{
-					continue;
+					return null;
 				}
 			}
 			catch
