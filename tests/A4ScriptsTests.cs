@@ -300,6 +300,9 @@ public partial class A4ScriptsTests {
         Assert.NotNull(pump.GetComponent<InteractionBeacon>());     // the step's target is highlighted
         pump.AddComponent<CheckRaycast>().ActionComplete = "Spotted";
         pump.GetComponent<CheckRaycast>().Origin = Camera.main.gameObject;
+        GameObject other = GameObject.CreatePrimitive(PrimitiveType.Cube);   // another object on the pump's layer, in view: not the target
+        other.layer = pump.layer;
+        other.transform.position = Camera.main.transform.position - new Vector3(10, 0, 0);
         TutorialStepsTo(4, () => Camera.main.transform.rotation = Quaternion.Euler(0, 90, 0), tut);
         EngineLoop.RunFrames(3);
         Assert.True(pump.GetComponent<InteractionBeacon>() == null);

@@ -17,7 +17,8 @@ public class CheckRaycast : MonoBehaviour {
 	void Update () {
         ray.origin = Origin.transform.position;
         ray.direction = Origin.transform.forward;
-        if (Physics.Raycast(ray, Mathf.Infinity, 1 << Layer))
+        RaycastHit hit;
+        if (Physics.Raycast(ray, out hit, Mathf.Infinity, 1 << Layer) && hit.transform.IsChildOf(transform))
         {
             if (Scenario.Instance != null)
                 Scenario.ActionComplete(ActionComplete);
