@@ -921,6 +921,8 @@ public partial class OptimisedEnvBuild : MonoBehaviour {
 
             yield return true;
 
+            Destroy(Test);
+
             WWW www = new WWW(ServerName + "/api/getvedetail?rels=no&val=yes&onlyid=" + AssetID + "&inenv=" + EnvironmentAsset);
             yield return www;
 
@@ -965,6 +967,19 @@ public partial class OptimisedEnvBuild : MonoBehaviour {
                 Reloaded = true;
 
                 NewItem.SetActive(true);
+
+                // Restore the stored linkages on the new item and its related assets.
+                foreach (BURel Rel in Links) {
+                    RelatedTo Fwd = NewItem.AddComponent<RelatedTo>();
+                    Fwd.Target = Rel.Obj;
+                    Fwd.Relationship = Rel.Name;
+                    Fwd.Forwards = !Rel.Upstream;
+
+                    RelatedTo Back = Rel.Obj.AddComponent<RelatedTo>();
+                    Back.Target = NewItem;
+                    Back.Relationship = Rel.Name;
+                    Back.Forwards = Rel.Upstream;
+                }
 
                 Debug.LogWarning("Updating In-Place Asset...");
 
