@@ -564,7 +564,7 @@ public class PathEditorControl : MonoBehaviour
                 ConEditor.Complete(LinkObject);
             }
         }
-        if (Input.GetMouseButtonDown(1))
+        if (Input.GetMouseButtonDown(1) && LEA.WorldPoints.Length > 1)
         {
             GameObject Victim = LEA.WorldPoints[LEA.WorldPoints.Length - 1];
             ActivePoint = Victim.transform.position;
