@@ -613,6 +613,7 @@ public class EditorMode : MonoBehaviour
         }
         else
         {
+            SelectionScale.z = Mathf.Min(SelectionScale.y, SelectionScale.z);
             Vector3 newScale = new Vector3(SelectionScale.z, SelectionScale.z, SelectionScale.z);
             if (Original.x < 0) newScale.x = -SelectionScale.z;
             if (Original.y < 0) newScale.y = -SelectionScale.z;
@@ -1347,7 +1348,7 @@ public class EditorMode : MonoBehaviour
                 EditorMode.PipeBackup Backup = new EditorMode.PipeBackup();
                 Backup.BackupString = ExportPipes();
                 Backup.Object = this.Pipes.Pipe.gameObject;
-                Backup.Saved = false;
+                Backup.Saved = true;
                 this.BackupBase.Add(Backup);
             }
         }
@@ -1788,7 +1789,7 @@ public class EditorMode : MonoBehaviour
                     {
                         if (this.LastSelected != Selected)
                         {
-                            if (this.CurrentMode == EditingMode.Copy)
+                            if (this.CurrentMode == EditingMode.Copy && Selected != null)
                             {
                                 UserInterface.Select(this.LastSelected, "Values", true);
                                 this.SetMode(EditingMode.Translate);
@@ -2906,7 +2907,7 @@ public class EditorMode : MonoBehaviour
                                         ScriptSystem2.Run(DataCore.GetCore(), "<script><unhighlight Target=\"#" + TNIndent.ARDIID + "\" /></script>", "");
                                     }
                                     Identity ID = this.MI_SelectedObject.GetComponent<Identity>();
-                                    if (ID.ARDIID == -2)
+                                    if (ID != null && ID.ARDIID == -2)
                                     {
                                         EffectHandler EH = MI_SelectedObject.GetComponent<EffectHandler>();
                                         if (EH != null)
@@ -2972,10 +2973,10 @@ public class EditorMode : MonoBehaviour
                                     // Check if we are locking to the camera - if not we do not need to use the mesh extents to calculate the difference
                                     if (CG.LockPlaneToCamera)
                                     {
-                                        Mesh TargetMesh = target.GetComponent<Mesh>();
+                                        MeshFilter TargetMesh = target.GetComponent<MeshFilter>();
                                         if (TargetMesh != null)
                                         {
-                                            MeshExtents = TargetMesh.bounds.extents;
+                                            MeshExtents = TargetMesh.mesh.bounds.extents;
                                         }
                                     }
 
@@ -4232,6 +4233,7 @@ public class EditorMode : MonoBehaviour
 
     public void DestroyPipe(PopupConfirm.Result R)
     {
+        PopupLock = false;
         if (R == PopupConfirm.Result.no)
         {
             return;
