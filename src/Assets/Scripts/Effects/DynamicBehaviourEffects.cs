@@ -6,6 +6,7 @@ using UnityEngine;
 public class DynamicFlatIndicator : DynamicBehaviour
 {
     private GameObject Targ;
+    private GameObject Indicator;
     public string Text = "HERE";
     public string Offset = "1,0,0";
     public string Facing = "-1,0,0";
@@ -42,6 +43,7 @@ public class DynamicFlatIndicator : DynamicBehaviour
 
         }
         GameObject GI = Instantiate(G);
+        Indicator = GI;
         EffectHandler EH = GI.AddComponent<EffectHandler>();
 
         // PARSE PARAMETERS
@@ -137,8 +139,8 @@ public class DynamicFlatIndicator : DynamicBehaviour
 
     public override void Unapply()
     {
-        if (Targ != null)
-            Destroy(Targ);
+        if (Indicator != null)
+            Destroy(Indicator);
     }
     public override void SavePlacement(GameObject G)
     {
