@@ -23,7 +23,7 @@ public partial class A8CamerasTests {
             Assert.Equal(new Vector3(0, 3, 0), panel.transform.localPosition);
             Assert.Equal(new Vector3(2, 1, 1), panel.transform.localScale);
             Assert.Equal(panel.transform, video.Icon.transform.parent);
-            Assert.Equal(new Vector3(0.5f, 1, 1), video.Icon.transform.localScale);   // kept at its size against the panel's scale
+            Assert.Equal(new Vector3(0.25f, 0.5f, 0.5f), video.Icon.transform.localScale);   // its icon size, kept against the panel's scale
             Assert.Contains(InSceneCameras.Instance.Cameras, c => c.G == panel && c.CamType == InSceneCameras.Type.CameraVideo);
             EngineLoop.RunFrames(2);
             Assert.NotNull(video.Value.GetComponent<CameraSystemTexture>());   // the fader started on its video quad

@@ -54,7 +54,7 @@ public class DynamicVideoPanel : DynamicBehaviour
         ComScale.y = 1.0f / Scale.y;
         ComScale.z = 1.0f / Scale.z;
 
-        FBV.Icon.transform.localScale = ComScale;
+        FBV.Icon.transform.localScale = PanelSize * ComScale;
 
         G.transform.localRotation = Quaternion.Euler(ParseVector3(this.rotation));
         G.SetActive(true);
