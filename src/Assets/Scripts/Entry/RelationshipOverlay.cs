@@ -46,6 +46,7 @@ public class RelationshipOverlay : MonoBehaviour {
 		GUI.color = new Color (0, 0, 0, 1);
 		foreach (OverlayItems OI in Items) {
 			if (OI.ScreenLocation.width > 0) {
+				Rct.Add (OI.ScreenLocation);
 				if (GUI.Button (OI.ScreenLocation, OI.Text)) {
 					RelationshipVis RV = DataCore.GetCore().GetComponent<RelationshipVis>();
 					RV.Clear ();
@@ -57,7 +58,7 @@ public class RelationshipOverlay : MonoBehaviour {
 
 	void LateUpdate () {
 		foreach (Rect Blocked in Rct) {
-			ControlSystem.BlockoutRect (new Rect (Blocked.x, Screen.height - Blocked.y, Blocked.width, Blocked.height));
+			ControlSystem.BlockoutRect (new Rect (Blocked.x, Screen.height - Blocked.y - Blocked.height, Blocked.width, Blocked.height));
 		}
 		for (int n=0; n<Items.Count; n++) {
 			Vector3 ScreenPosition = Camera.main.WorldToScreenPoint (Items[n].Location);
