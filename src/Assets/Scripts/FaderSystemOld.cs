@@ -104,7 +104,7 @@ public class FaderSystemOld : MonoBehaviour {
 						// Destroyed
 						AllItems.RemoveAt (ActiveItems [i]);
 						for (int j = 0; j < ActiveItems.Count; j++) {
-							if (ActiveItems [j] > i) {
+							if (ActiveItems [j] > ActiveItems [i]) {
 								ActiveItems [j]--;
 							}
 						}
@@ -113,8 +113,8 @@ public class FaderSystemOld : MonoBehaviour {
 						continue;
 					}
 				} else if (AI.Amount >= 0.98f) {
-					Debug.Log ("Completing FadeIn For " + AllItems [ActiveItems [i]].Obj.name);
 					try {
+						Debug.Log ("Completing FadeIn For " + AllItems [ActiveItems [i]].Obj.name);
 						if (AI.Obj.GetComponent<Renderer> () != null) {
 							for (int j = 0; j < AI.Obj.GetComponent<Renderer> ().materials.Length; j++) {
 								Debug.Log ("   Restoring Original Shader " + AI.Shaders [j].name);
@@ -126,7 +126,7 @@ public class FaderSystemOld : MonoBehaviour {
 						Debug.LogWarning ("Fade Restore Incomplete Due To Exception: " + E.Message);
 						AllItems.RemoveAt (ActiveItems [i]);
 						for (int j = 0; j < ActiveItems.Count; j++) {
-							if (ActiveItems [j] > i) {
+							if (ActiveItems [j] > ActiveItems [i]) {
 								ActiveItems [j]--;
 							}
 						}
@@ -145,7 +145,7 @@ public class FaderSystemOld : MonoBehaviour {
 						// Destroyed
 						AllItems.RemoveAt (ActiveItems [i]);
 						for (int j = 0; j < ActiveItems.Count; j++) {
-							if (ActiveItems [j] > i) {
+							if (ActiveItems [j] > ActiveItems [i]) {
 								ActiveItems [j]--;
 							}
 						}
@@ -161,7 +161,7 @@ public class FaderSystemOld : MonoBehaviour {
 					{
 						AllItems.RemoveAt (ActiveItems [i]);
 						for (int j = 0; j < ActiveItems.Count; j++) {
-							if (ActiveItems [j] > i) {
+							if (ActiveItems [j] > ActiveItems [i]) {
 								ActiveItems [j]--;
 							}
 						}
@@ -268,11 +268,14 @@ public class FaderSystemOld : MonoBehaviour {
 			G.GetComponent<Collider> ().enabled = true;
 		}
 		if (NeedFade == true) {
+			int Index = AllItems.Count;
 			FadeItem (G, 0, Children);
-			AllItems [AllItems.Count - 1].Amount = 1;
-			AllItems [AllItems.Count - 1].Initial = 0;
-			AllItems [AllItems.Count - 1].RendererDisabled = RendDisabled;
-			AllItems [AllItems.Count - 1].ObjectDisabled = ObjDisabled;
+			if (Index < AllItems.Count) {
+				AllItems [Index].Amount = 1;
+				AllItems [Index].Initial = 0;
+				AllItems [Index].RendererDisabled = RendDisabled;
+				AllItems [Index].ObjectDisabled = ObjDisabled;
+			}
 		}
 	}
 	public void AllBut()
@@ -332,11 +335,17 @@ public class FaderSystemOld : MonoBehaviour {
 				if (AllItems [i].Obj.GetComponent<Collider> () != null) {
 					AllItems [i].Obj.GetComponent<Collider> ().enabled = true;
 				}
-				ActiveItems.Add (i);
+				if (ActiveItems.Contains (i) == false) {
+					ActiveItems.Add (i);
+				}
 				ActiveListChanged = true;
 			}
 			catch
 			{
+				if (ActiveItems.Contains (i) == false) {
+					ActiveItems.Add (i);
+					ActiveListChanged = true;
+				}
 			}
 		}
 		if (DisabledSkybox)
