@@ -103,6 +103,7 @@ public class FilterSystem : MonoBehaviour, EscapableAction
 		FF._relationship = Relationship;
 		FF.Param = Distance;
 		FF.Key = "LR" + Cancel;
+		Key += Cancel;
 		Filters.Add(FF);
 		FilterDef FF2 = new FilterDef();
 		FF2.Style = FilterDef.FilterStyle.individual;
@@ -275,7 +276,11 @@ public class FilterSystem : MonoBehaviour, EscapableAction
 							}
 							if (FF.Inverted)
 							{
-								Found = !Found;
+								Found = (FF._asset != G);
+								if (!Found)
+								{
+									break;
+								}
 							}
 						}
 						if (FF.Style == FilterDef.FilterStyle.relationship)
@@ -346,6 +351,10 @@ public class FilterSystem : MonoBehaviour, EscapableAction
 					{
 						K = "T";
 					}
+					else if (FS == FilterDef.FilterStyle.relationship)
+					{
+						K = "R";
+					}
 					K += Key;
 					for (int j=0;j<Filters.Count;j++)
 					{
@@ -372,7 +381,12 @@ public class FilterSystem : MonoBehaviour, EscapableAction
 		if (Filters.Count > 0)
 		{
 			FilterDef FD = Filters[Filters.Count - 1];
-			Filters.RemoveAt(Filters.Count - 1);
+			if (FD.Parent != null)
+			{
+				FD = FD.Parent;
+			}
+			Filters.Remove(FD);
+			Filters.RemoveAll(x => x.Parent == FD);
 			Reprocess();
 		}
 		Escapable.RemoveEscapable(this, Escapable.EscapeKey);
