@@ -457,12 +457,14 @@ public partial class A2EnvironmentTests {
     public void TheLegacyFullBuilderBuildsTheSiteFromThePhpApi() {
         Engine.Fresh();
         ArdiStandIn server = LegacySite();
+        File.AppendAllText(Path.Combine(server.Folder, "assets.csv"), "6,Tank 2,1,1,20 10 0,0 0 0,1 1 1,\n");   // the tank's model again
         try {
             FullEnvBuild builder = InItsScene<FullEnvBuild>(server, Scenes.FullEnvironment);
             Assert.True(ProgressShownUntil(() => !builder.IsLoading));
             GameObject tank = Asset(2), pump = Asset(3), floor = tank.transform.parent.gameObject;
             Assert.Equal(2, floor.GetComponent<MeshCollider>().sharedMesh.triangles.Length / 3);   // env3.obj, the floor
-            Assert.Equal(new[] { 2, 3, 4 }, floor.GetComponentsInChildren<Identity>().Select(i => i.ARDIID).OrderBy(i => i));   // each placeholder cube replaced by its model
+            Assert.Equal(new[] { 2, 3, 4, 6 }, floor.GetComponentsInChildren<Identity>().Select(i => i.ARDIID).OrderBy(i => i));   // each placeholder cube replaced by its model, a shared model unconfigured
+            Assert.Equal(12, Triangles(Asset(6)));
             Assert.Equal(12, Triangles(tank));
             Assert.Equal(new Vector3(10, 10, 0), tank.transform.localPosition);
             Assert.Equal(new Vector3(2, 2, 3), tank.transform.localScale);

@@ -164,15 +164,28 @@ public class FullEnvBuild : MonoBehaviour
             Target += "&lq=true";
         WWW Request = new WWW(Target);
         yield return Request;
-        if (Request.responseHeaders["CONTENT-TYPE"] == "text/plain")
+        string ContentType = null;
+        Request.responseHeaders.TryGetValue("CONTENT-TYPE", out ContentType);
+        bool IsText = ContentType != null && ContentType.StartsWith("text/plain");
+        if (!String.IsNullOrEmpty(Request.error) || (!IsText && Request.assetBundle == null))
+        {
+            Debug.LogError("Unable To Load Object Model " + ID);
+            ObjectsPresent.RemoveAt(0);
+            Loading = false;
+            yield break;
+        }
+        if (IsText)
         {
             GameObject G = LoadObject(Request.text);
-            CachedModels.Add(IDn, new ModelCacheDetail(G, false));
+            GameObject Template = OBJCreator.CreateFromText(Request.text, "AssetInfo");
+            Template.SetActive(false);
+            CachedModels.Add(IDn, new ModelCacheDetail(Template, false));
         }
         else
         {
+            GameObject Main = (GameObject)Request.assetBundle.mainAsset;
             GameObject G = LoadBundleObject(Request.assetBundle);
-            CachedModels.Add(IDn, new ModelCacheDetail(G, true));
+            CachedModels.Add(IDn, new ModelCacheDetail(Main, true));
         }
     }
 
@@ -700,7 +713,10 @@ public class FullEnvBuild : MonoBehaviour
             G = OBJCreator.CreateFromText(S, "AssetInfo");
         }
         else
+        {
             G = Instantiate(CloneFrom);
+            G.SetActive(true);
+        }
         G.GetComponent<Renderer>().material = Asset;
         float X = Location.x;
         float Y = Location.y;
@@ -1006,6 +1022,11 @@ public class FullEnvBuild : MonoBehaviour
         catch (Exception E)
         {
             Debug.LogError(E.Message);
+            if (Loading)
+            {
+                ObjectsPresent.RemoveAt(0);
+                Loading = false;
+            }
         }
     }
 
@@ -1087,6 +1108,11 @@ public class FullEnvBuild : MonoBehaviour
                     RI = RI_;
                     break;
                 }
+            }
+            if (RI == null)
+            {
+                Debug.Log("Unknown Relationship Type " + TheRel.type);
+                continue;
             }
             Debug.Log("Relationship Type: " + RI.Name);
             if (From != null && To != null)
