@@ -69,7 +69,9 @@ public partial class DisplayModeBase : MonoBehaviour, EscapableAction
 
                     if (DisplayFormat[0] == '|')
                     {
-                        Obj = PointerOverlayUI.RegisterRingData(HighValueItem, "Highest: ", IndicatorValueLookup[(int)HighValue], true, true);
+                        string HighText;
+                        if (IndicatorValueLookup.TryGetValue((int)HighValue, out HighText))
+                            Obj = PointerOverlayUI.RegisterRingData(HighValueItem, "Highest: ", HighText, true, true);
                     }
                     else
                     {
@@ -105,7 +107,9 @@ public partial class DisplayModeBase : MonoBehaviour, EscapableAction
                     GameObject Obj = null;
                     if (DisplayFormat[0] == '|')
                     {
-                        Obj = PointerOverlayUI.RegisterRingData(LowValueItem, "Lowest: ", IndicatorValueLookup[(int)LowValue], false, true);
+                        string LowText;
+                        if (IndicatorValueLookup.TryGetValue((int)LowValue, out LowText))
+                            Obj = PointerOverlayUI.RegisterRingData(LowValueItem, "Lowest: ", LowText, false, true);
                     }
                     else
                     {
