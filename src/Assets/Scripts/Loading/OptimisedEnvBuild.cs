@@ -163,7 +163,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour {
 					 } catch {}
 					}
 					Quaternion Q = Quaternion.identity;
-                P1 = T1.Attributes["rotation"].Value;    
+                P1 = (T1.Attributes["rotation"] != null) ? T1.Attributes["rotation"].Value : "";    
 									if (P1 != null) if (P1 != "") if (P1[0] == '@') {
 						try {
 						P1 = P1.Split(':')[1];
