@@ -37,7 +37,6 @@ public class PeopleList : MonoBehaviour , AdditionalMenuFunction {
                 {
                     Contained = true;
                     Targets[i].GO.transform.position = PL.Location;
-                    Targets[i].GO.GetComponent<Renderer>().material = TargetMaterial;
                     Targets[i].GO.GetComponent<Renderer>().material.SetColor("_TintColor", PL.Colour);
                     break;
                 }
@@ -69,6 +68,7 @@ public class PeopleList : MonoBehaviour , AdditionalMenuFunction {
                Tg.GO.transform.parent=TrackerParent;
                Tg.GO.name = PL.Name;
                Tg.GO.transform.position = PL.Location;
+               Tg.GO.GetComponent<Renderer>().material = TargetMaterial;
                TrackTarget TGP=Tg.GO.GetComponent<TrackTarget>();
                TGP.Colour = PL.Colour;
                TGP.Name = PL.Name;
