@@ -102,7 +102,7 @@ public class LockChildrenScale : MonoBehaviour
         {
             foreach (var C in GetComponentsInChildren<Transform>(true))
             {
-                if (Children.Find(x => x.T == C) == null && C != transform)
+                if ((objects == null || objects.Count == 0) && Children.Find(x => x.T == C) == null && C != transform)
                 {
                     ChildScale CS = new ChildScale();
                     CS.T = C;
