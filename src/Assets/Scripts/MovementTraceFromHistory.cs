@@ -108,7 +108,7 @@ public class MovementTraceFromHistory : MonoBehaviour
         foreach (SRecord S in DataPoints)
         {
             MovementPoint P = new MovementPoint(S.Position + Offset);
-            P.TimeOffset = (S.DT.Ticks - First) / 10000000;
+            P.TimeOffset = (float)((S.DT.Ticks - First) / 10000000.0);
             Points.Add(P);
         }
 
@@ -203,7 +203,7 @@ public class MovementTraceFromHistory : MonoBehaviour
                 Dir = P2 - P1;
                 Dir.Normalize();
                 float Opacity = Mathf.Lerp(Points[i - 1].TimeOffset, Points[i].TimeOffset, step) - Points[0].TimeOffset;
-                Opacity /= TotalLength;
+                if (TotalLength > 0f) Opacity /= TotalLength;
                 Opacity = Opacity * 0.8f + 0.2f;
 
                 M = Matrix4x4.TRS(P2 + TrackStart, Quaternion.LookRotation(Dir), S);
