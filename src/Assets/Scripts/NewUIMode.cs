@@ -1080,6 +1080,8 @@ public class NewUIMode : MonoBehaviour
                     if (usedProps.Contains(MPoints[i].Prop))
                     {
                         MPoints.RemoveAt(i);
+                        i--;
+                        continue;
                     }
                     else
                     {
@@ -1092,6 +1094,7 @@ public class NewUIMode : MonoBehaviour
                         if (usedAddr.Contains(addr))
                         {
                             MPoints.RemoveAt(i);
+                            i--;
                         }
                         else
                         {
@@ -2085,6 +2088,7 @@ public class NewUIMode : MonoBehaviour
 					curHeight = 5 + (Props.Count * 29);
 
 					int OItemsBefore = numItems;
+					if (!InitialisedValues)
 					foreach (IVirtualProperty IVP in DataCore.GetCore().GetComponents<IVirtualProperty>())
 					{
 						foreach (VProp VP in IVP.GetVProperty(Ident.gameObject, Ident.ARDIID))
