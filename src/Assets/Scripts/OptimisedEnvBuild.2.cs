@@ -274,10 +274,12 @@ public partial class OptimisedEnvBuild : MonoBehaviour {
 
                                         int from = int.Parse(Family[0]);
                                         int to = int.Parse(Family[1]);
+                                        for (int ID = from; ID <= to; ID++) {
+                                            DMI.ColourLookup.Set(ID, LabelMap[ID], MFC);
+                                        }
                                         if (Icon != null) {
                                             TextureHub.Request Tex = Thub.GetTexture(Icon.Value);
                                             for (int ID = from; ID <= to; ID++) {
-                                                DMI.ColourLookup.Set(ID, LabelMap[ID], MFC);
                                                 LoadingIcon Ico = new LoadingIcon(ref DMI, ID, ref Tex);
                                                 LoadingIcons.Add(Ico);
                                             }
