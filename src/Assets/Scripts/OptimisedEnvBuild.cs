@@ -50,7 +50,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
                 MF.sharedMesh = null;
             }
 
-            if (OB.Temporary.GetComponent<FocusOn>() != null)
+            if (OB.Temporary.GetComponent<FocusOn>() == null)
             {
                 var F = OB.Temporary.AddComponent<FocusOn>();
                 F.Name = "Focus";
@@ -553,7 +553,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
         {
             Parts[2] = "0";
         }
-        Vector3 R = new Vector3(float.Parse(Parts[0]), float.Parse(Parts[1]), float.Parse(Parts[2]));
+        Vector3 R = new Vector3(float.Parse(Parts[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(Parts[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(Parts[2], System.Globalization.CultureInfo.InvariantCulture));
         return R;
     }
 
@@ -623,7 +623,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 
                         try
                         {
-                            CD.LockedTo = int.Parse(Posl[4]);
+                            CD.LockedTo = int.Parse(Bts[4]);
                         }
                         catch { }
 
@@ -862,6 +862,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
             {
                 UnityEngine.Debug.LogError("ERROR: Unable to load FBX file.");
 
+                FinishedLoadingEnvironmentPart();
                 return;
             }
 
@@ -913,6 +914,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
         }
         catch { }
 
+        if (Environment != null)
         foreach (var MR in Environment.GetComponentsInChildren<MeshRenderer>())
         {
             MR.material = HoloBuildingMaterial;
@@ -949,6 +951,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
             if (Environment == null)
             {
                 UnityEngine.Debug.LogError("ERROR: Unable to load OBJ file.");
+                FinishedLoadingEnvironmentPart();
                 return;
             }
 
