@@ -191,6 +191,8 @@ public class OptionsPage : MonoBehaviour
 
     public void ChangeResolution(int i)
     {
+        if (i >= ResSet.Count)
+            return;
         Resolution R = ResSet[i];
         Screen.SetResolution(R.width, R.height, Screen.fullScreen);
     }
