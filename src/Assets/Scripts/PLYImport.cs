@@ -235,7 +235,7 @@ public class PLYImport {
 				propertyType pType = properties [j].propType;
 
 				if (pType == propertyType.Float) {
-					float s = float.Parse (tmp [j]);
+					float s = float.Parse (tmp [j], System.Globalization.CultureInfo.InvariantCulture);
 
 					switch (properties [j].prop) {
 					case property.x:
@@ -296,7 +296,7 @@ public class PLYImport {
 				}
 
 				if (properties [j].prop == property.custom) {
-					float s = float.Parse (tmp [j]);
+					float s = float.Parse (tmp [j], System.Globalization.CultureInfo.InvariantCulture);
 					properties [j].mapping [i] = s;
 				}
 			}
