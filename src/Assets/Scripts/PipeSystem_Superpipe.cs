@@ -613,8 +613,8 @@ namespace PipeSystem
             GS.Depth = 0;
 
             Sections.Add(GS);
-            Quaternion CRotation = FirstChild.transform.rotation;
-            if (BaseElement.Children.Count > 0)
+            Quaternion CRotation = FirstChild != null ? FirstChild.transform.rotation : Quaternion.identity;
+            if (BaseElement.Children != null && BaseElement.Children.Count > 0)
             {
                 CRotation = Quaternion.LookRotation(transform.position - FirstChild.transform.position, transform.up) * Quaternion.Euler(0, 0, 0);
             }
@@ -692,7 +692,7 @@ namespace PipeSystem
             Circle = null;
 
 
-            GameObject BaseElementObj = SuperBaseElement.gameObject;
+            GameObject BaseElementObj = SuperBaseElement != null ? SuperBaseElement.gameObject : null;
 
             if (BaseElementObj != null)
             {
@@ -731,8 +731,8 @@ namespace PipeSystem
                         }
                     }
                 }
+                RefreshCollider();
             }
-            RefreshCollider();
         }
         #endregion
 
@@ -931,7 +931,7 @@ namespace PipeSystem
 
                     float Dst = float.MaxValue;
 
-                    if (P.gameObject == G)
+                    if (P.ConnectedAsset == G)
                     {
                         Dst = FindClosestPoint(ConnectedAsset.transform, P.SuperBaseElement);
                     }
