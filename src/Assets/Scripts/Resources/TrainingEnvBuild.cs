@@ -125,7 +125,7 @@ public partial class TrainingEnvBuild : MonoBehaviour {
 			VEText.text = "Waiting for Completion";
 		}
 
-		if (this.DSS.Stat != DynamicServerSource.Status.Waiting && this.DSS.Stat != DynamicServerSource.Status.Processing) {
+		if (this.DSS != null && this.DSS.Stat != DynamicServerSource.Status.Waiting && this.DSS.Stat != DynamicServerSource.Status.Processing) {
         	ConnectionDetails.SetMessage("Waiting for Live Data");
 			VEText.text = "Waiting for Live Data";
 		}
@@ -237,7 +237,7 @@ public partial class TrainingEnvBuild : MonoBehaviour {
 							End = FollowPath(Start, 0, ref Components);
 						}
 
-						if (B.Name == "Name" && End.GetComponent<Identity>() == null)
+						if (B.Name == "Name" && End != null && End.GetComponent<Identity>() == null)
 						{
 							Identity ID = End.AddComponent<Identity>();
 							ID.Name = RootNode.name + " " + B.Properties["name"];
@@ -246,7 +246,7 @@ public partial class TrainingEnvBuild : MonoBehaviour {
 							ID.ARDIID = B.TargetAsset;
 
 							if (End.GetComponent<Collider>() == null) {
-								End.AddComponent<Collider>();
+								End.AddComponent<BoxCollider>();
 							}
 						}
 					}
@@ -667,6 +667,7 @@ public partial class TrainingEnvBuild : MonoBehaviour {
 
 			List<BURel> EasyRels = new List<BURel>();
 
+			if (G != null)
 			foreach(RelatedTo RT in G.GetComponents<RelatedTo>())
 			{
 				BURel BR = new BURel();
@@ -703,6 +704,7 @@ public partial class TrainingEnvBuild : MonoBehaviour {
 			}
 
 			GameObject G2 = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+			Destroy(G2);
 			yield return true;
 
 			WWW www = new WWW("http://" + ServerName + "/api/getvedetail?rels=no&val=yes&onlyid=" + AssetID + "&inenv=" + EnvironmentAsset);
