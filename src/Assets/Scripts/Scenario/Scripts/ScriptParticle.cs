@@ -79,6 +79,12 @@ public class scriptaddparticle : ScriptStep {
             }
           }
 
+          ParticleSystem speedSystem = particle.GetComponentInChildren<ParticleSystem>();
+          if (speedSystem != null) {
+            var speedMain = speedSystem.main;
+            speedMain.simulationSpeed = ScriptStep.ParseFloat(Speed);
+          }
+
           if (Color != null && Color.Contains(","))
           {
             string[] colors = Color.Split(',');
@@ -87,7 +93,6 @@ public class scriptaddparticle : ScriptStep {
               var main = particle.GetComponentInChildren<ParticleSystem>().main;
               main.startColor = new Color(float.Parse(colors[0]), float.Parse(colors[1]), float.Parse(colors[2]));
               ParticleSystemRenderer rend = particle.GetComponentInChildren<ParticleSystemRenderer>();
-              main.simulationSpeed = ScriptStep.ParseFloat(Speed);
               if (rend!=null) {
                 if (colors.Length > 3) {
                   rend.material.color = new Color(float.Parse(colors[0]), float.Parse(colors[1]), float.Parse(colors[2]), float.Parse(colors[3]));
