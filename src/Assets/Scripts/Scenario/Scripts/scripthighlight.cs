@@ -1,5 +1,6 @@
 using UnityEngine;
 using static ScriptSystem2;
+using System.Collections.Generic;
 
 public class scripthighlight : ScriptStep {
 
@@ -13,6 +14,8 @@ public class scripthighlight : ScriptStep {
   Color C;
   GameObject Obj;
   int OldLayer;
+  List<GameObject> LayeredChildren = new List<GameObject>();
+  List<int> ChildOldLayers = new List<int>();
 
   public override void Begin () {
     HighlightMaterial = Resources.Load("Materials/HoverHighlight") as Material;
@@ -52,7 +55,11 @@ public class scripthighlight : ScriptStep {
 		        IB.Highlight = HighlightMaterial;
 		        IB.Active = true;
 	          IB.SetColor(C);
-             GO.layer = LayerMask.NameToLayer("Unfaded");
+             if (ScriptStep.ParseBool(Unfaded)) {
+               LayeredChildren.Add(GO);
+               ChildOldLayers.Add(GO.layer);
+               GO.layer = LayerMask.NameToLayer("Unfaded");
+             }
 	        }
 	      }
       }
@@ -86,6 +93,13 @@ public class scripthighlight : ScriptStep {
   }
 
   public override void Cleanup () {
+    for (int i=LayeredChildren.Count-1;i>=0;i--) {
+      if (LayeredChildren[i]!=null) {
+        LayeredChildren[i].layer = ChildOldLayers[i];
+      }
+    }
+    LayeredChildren.Clear();
+    ChildOldLayers.Clear();
     if (Obj!=null && ScriptStep.ParseBool(Unfaded)) {
       Obj.layer = OldLayer;
     }
