@@ -26,7 +26,7 @@ public class scriptviewmedia : ScriptStep {
     MediaFile = MediaFile.ToLower();
     string[] parts = MediaFile.Split('.');
     if (parts.Length > 1) {
-      if (parts[1]=="mp4" || parts[1]=="avi" || parts[1]=="mov") {
+      if (parts[parts.Length-1]=="mp4" || parts[parts.Length-1]=="avi" || parts[parts.Length-1]=="mov") {
         Type = MediaType.Movie;
       }
       else {
@@ -47,7 +47,7 @@ public class scriptviewmedia : ScriptStep {
     }
     SetMediaType(Media);
     base.Begin();
-    Parent.UI.ActiveScript = Parent;
+    if (Parent.UI!=null) Parent.UI.ActiveScript = Parent;
     if (Parent.UI!=null && Type!=MediaType.Null) {
       Parent.UI.ShowMedia();
       State = StepStyle.blocking;
