@@ -57,7 +57,7 @@ public class StepParameters : MonoBehaviour
                             float fieldval = 1;
                             try
                             {
-                                fieldval = float.Parse(F.text);
+                                fieldval = float.Parse(F.text, System.Globalization.CultureInfo.InvariantCulture);
                             } catch { }
                             if (F.gameObject.name == "InputFieldX")
                             {
@@ -73,7 +73,7 @@ public class StepParameters : MonoBehaviour
                             }
                         }
 
-                        val = V.x + "," + V.y + "," + V.z;
+                        val = V.x.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + V.y.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + V.z.ToString(System.Globalization.CultureInfo.InvariantCulture);
                     }
                     if (type == "colour")
                     {
@@ -87,7 +87,7 @@ public class StepParameters : MonoBehaviour
                             float fieldval = 1;
                             try
                             {
-                                fieldval = float.Parse(F.text);
+                                fieldval = float.Parse(F.text, System.Globalization.CultureInfo.InvariantCulture);
                             }
                             catch { }
                             if (F.gameObject.name == "InputFieldX")
@@ -104,7 +104,7 @@ public class StepParameters : MonoBehaviour
                             }
                         }
 
-                        val = V.x + "," + V.y + "," + V.z;
+                        val = V.x.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + V.y.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + V.z.ToString(System.Globalization.CultureInfo.InvariantCulture);
                     }
                     if (type == "axisf")
                     {
@@ -118,7 +118,7 @@ public class StepParameters : MonoBehaviour
                             float fieldval = 1;
                             try
                             {
-                                fieldval = float.Parse(F.text);
+                                fieldval = float.Parse(F.text, System.Globalization.CultureInfo.InvariantCulture);
                             }
                             catch { }
                             if (F.gameObject.name == "InputFieldX")
@@ -135,7 +135,7 @@ public class StepParameters : MonoBehaviour
                             }
                         }
 
-                        val = V.x + "," + V.y + "," + V.z;
+                        val = V.x.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + V.y.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + V.z.ToString(System.Globalization.CultureInfo.InvariantCulture);
                     }
                     
                     if (type == "text" || type == "largetext" || type == "float")
