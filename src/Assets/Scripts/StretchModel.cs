@@ -303,6 +303,7 @@ public class StretchModel : MonoBehaviour
         nm.vertices = vertices.ToArray();
         nm.SetTriangles(vertT.ToArray(), 0);
         nm.SetNormals(normals);
+        nm.SetUVs(0, UVs);
         nm.RecalculateBounds();
         nm.name = gameObject.name + " Stretch";
         MF.sharedMesh = nm;
@@ -327,12 +328,15 @@ public class StretchModel : MonoBehaviour
 			Destroy(BC);
 
         //Reposition end/start if needed
-        Back.transform.position = StretchPoints[0];
-        Back.transform.rotation = transform.rotation;
-        Front.transform.position = StretchPoints[StretchPoints.Count - 1];
-        Front.transform.rotation = transform.rotation;
-        Back.transform.localScale = Vector3.one;
-        Front.transform.localScale = Vector3.one;
+        if (Back != null && Front != null)
+        {
+            Back.transform.position = StretchPoints[0];
+            Back.transform.rotation = transform.rotation;
+            Front.transform.position = StretchPoints[StretchPoints.Count - 1];
+            Front.transform.rotation = transform.rotation;
+            Back.transform.localScale = Vector3.one;
+            Front.transform.localScale = Vector3.one;
+        }
     }
     void SaveModel(string S,ref Mesh M)
     {
