@@ -254,6 +254,10 @@ public partial class TrainingEnvBuild : MonoBehaviour
                                     break;
                                 }
                             }
+                            if (PropertyType == null)
+                            {
+                                continue;
+                            }
                             SVRenamer NewRenamer = Bind.AddComponent<SVRenamer>();
                             NewRenamer.Property = TestSV;
                             NewRenamer.NewName = PropertyType.Name;
@@ -275,7 +279,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
                                     {
                                         TestSV.Animatable = false;
                                     }
-                                    if (BAP.Value[0] == '@')
+                                    if (BAP.Value != "" && BAP.Value[0] == '@')
                                     {
                                         // The property is being dynamically sourced from something
                                         // Create an empty variable, and push a dynamic source update
@@ -403,7 +407,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
                                             NewSV.Animatable = false;
                                         }
 
-                                        if (BAP.Value[0] == '@')
+                                        if (BAP.Value != "" && BAP.Value[0] == '@')
                                         {
                                             // The property is being dynamically sourced from something
                                             // Create an empty variable, and push a dynamic source update
