@@ -465,7 +465,7 @@ public class PropertyFlowManager : MonoBehaviour
 		// Collapse immediate matches, append a match and extend the list at the back
 		// if no match, look for forward links to new children across the network
 
-		GameObject Current = Children[0];
+		GameObject Current = Children.Count > 0 ? Children[0] : null;
 		while(Current != null)
 		{
 			// get properties
@@ -682,10 +682,11 @@ public class PropertyFlowManager : MonoBehaviour
 						}
 					}
 				}
-				if(Bad) V.Target.Set("^",true);
+				float Cmp;
+				if(Bad || !float.TryParse(V.Comparison.Value, out Cmp)) V.Target.Set("^",true);
 				else
 				{
-					float Out = float.Parse(V.Comparison.Value) - Sum;
+					float Out = Cmp - Sum;
 					if(Out < 0f) Out = 0;
 					V.Target.Set(Out.ToString(),true);
 				}
