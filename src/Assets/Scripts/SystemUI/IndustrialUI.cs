@@ -450,7 +450,7 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
 						}
 						AdditionalData = null;
 					}
-					AdditionalData = Ident.gameObject.GetComponents<AdditionalUIData>();
+					AdditionalData = (Ident != null) ? Ident.gameObject.GetComponents<AdditionalUIData>() : null;
 					if (AdditionalData != null)
 					{
 						AdditionalUIData[] additionalData2 = AdditionalData;
@@ -522,7 +522,7 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
 						LockPosition = hitInfo2.point;
 						if (DoubleClickItem == Ident)
 						{
-							if (Time.time - DoubleClickTimer < 0.5f)
+							if (Time.time - DoubleClickTimer < 0.5f && Int != null && Int.Interactions.Count > 0)
 							{
 								Int.Interact(Int.Interactions[0]);
 								Interacting = false;
