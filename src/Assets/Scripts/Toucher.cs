@@ -259,7 +259,9 @@ public class Toucher : MonoBehaviour, EscapableAction {
 	// EscapableAction Components...
 	public void Escaped() {
 		Escapable.RemoveEscapable (this);
-		ARCamera.SetActiveRecursively (true);
+		if (ARCamera != null) {
+			ARCamera.SetActiveRecursively (true);
+		}
 		if (BGCamera != null) {
 			BGCamera.SetActiveRecursively (true);
 		}
