@@ -360,8 +360,8 @@ public partial class TrainingEnvBuild : MonoBehaviour
 		if (d != null)
 		{
 			d.enabled = false;
+			d.RegisterOOBHandler(new DynamicServerSource.OOBHandlerFunction(ARDIMessage));
 		}
-		d.RegisterOOBHandler(new DynamicServerSource.OOBHandlerFunction(ARDIMessage));
 
 		if (!Initialised)
 		{
@@ -698,6 +698,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
 			}
 
 			try{ Offsets.z = float.Parse(i.Attributes["z"].Value); }catch{}
+			float LevelZ = Offsets.z;
 			try
 			{
 				Offsets.x = float.Parse(i.Attributes["offsetx"].Value);
@@ -736,7 +737,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
 					{
 						FScaling = float.Parse(Attrib2.Value);
 					}
-					PrepareMap(ID, Target, float.Parse(i.Attributes["z"].Value), i.InnerText, FScaling);
+					PrepareMap(ID, Target, LevelZ, i.InnerText, FScaling);
 					ModelHasBeenSelected = true;
 				}
 				if (s == "photo")
@@ -753,7 +754,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
 					{
 						FScaling = float.Parse(Attrib2.Value);
 					}
-					PreparePhoto(ID, Target, float.Parse(i.Attributes["z"].Value), i.InnerText, FScaling);
+					PreparePhoto(ID, Target, LevelZ, i.InnerText, FScaling);
 					ModelHasBeenSelected = true;
 				}
 				if (s == "svgmap")
