@@ -32,7 +32,7 @@ public class RelationshipLegend : MonoBehaviour
         Transform T = LegendBase.transform.parent;
 
         RectTransform RT = LegendBase.GetComponent<RectTransform>();
-        int I = NumItems;
+        int I = NumItems + 1;
 
         RectTransform RT2 = T.parent.gameObject.GetComponent<RectTransform>();
         RT2.sizeDelta = new Vector3(RT2.sizeDelta.x, I * (RT.sizeDelta.y + 2) + 6);
