@@ -30,6 +30,6 @@ public class VibrateResponse : MonoBehaviour
         Timing += Time.deltaTime * speed;
         float change = Mathf.PingPong(Timing, 1) * (amount * 2) - amount;
         Vector3 OffsetRot = new Vector3(axis.x*change * amount, axis.y * change * amount, axis.z * change * amount);
-        transform.localRotation = Quaternion.Euler(OffsetRot);
+        transform.localRotation = BaseRotation * Quaternion.Euler(OffsetRot);
     }
 }
