@@ -164,7 +164,7 @@ public class LanguageDefinition
 		CategoryTree.Clear();
 		foreach(Command C in Commands)
 		{
-			if(C.Context != Con)
+			if(C.Context == Con)
 			{
 				CategoryTreeItem catt = DefineCategory(C.Category);
 				if(catt.Commands==null) { catt.Commands = new List<Command>(); }
