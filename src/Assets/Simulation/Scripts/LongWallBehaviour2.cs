@@ -107,7 +107,7 @@ public class LongWallBehaviour2 : MonoBehaviour
 
             //Positions and such
             Vector3 mv = -cmp.T.forward * (WorldMultiplier * npm);
-            cmp.LastPushAmount = new_push_amount;
+            cmp.LastPushAmount = (new_push_amount - Deadband < 0) ? 0 : new_push_amount - Deadband;
             cmp.Body.transform.localPosition = cmp.BasePosition + cmp.Body.transform.parent.InverseTransformVector(mv);            //Double transform? to unity space then to this local space
             cmp.LastPosition = cmp.T.position;
             cmp.RelayBar = new_push_amount;
@@ -434,7 +434,7 @@ public class LongWallBehaviour2 : MonoBehaviour
                     currDist = plane.GetDistanceToPoint(cmp.T.position);
                     if (Mathf.Abs(currDist) > DistanceThreshold)
                     {
-                        if (plane.GetDistanceToPoint(cmp.T.position) < 0)
+                        if (Vector3.Dot(plane.normal, cmp.T.forward) < 0)
                             currDist = -currDist;
 
                         if (currDist < 0)
@@ -463,13 +463,13 @@ public class LongWallBehaviour2 : MonoBehaviour
                             pp -= pp.normalized * (DistanceThreshold);
                             tx.position += pp;
 
-                            cmp.RelayBar -= (pp.magnitude / WorldMultiplier);
+                            Components[index - 1].RelayBar -= (pp.magnitude / WorldMultiplier);
 
-                            if (cmp.RelayBar < 0)
-                                cmp.RelayBar = 0;
+                            if (Components[index - 1].RelayBar < 0)
+                                Components[index - 1].RelayBar = 0;
 
-                            if (cmp.RelayBar > MaxStroke)
-                                cmp.RelayBar = MaxStroke;
+                            if (Components[index - 1].RelayBar > MaxStroke)
+                                Components[index - 1].RelayBar = MaxStroke;
 
                             //This edits the unity position directly instead of going through the position accumulator
                             Components[index - 1].LastPosition = tx.position;
