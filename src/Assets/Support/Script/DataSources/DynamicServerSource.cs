@@ -556,6 +556,7 @@ public class DynamicServerSource : MonoBehaviour
 
         foreach(DynamicData D in DataList)
         {
+            D.HPoint = null;
             foreach (var Pt in Strm.Points)
             {
                 foreach (var Prop in Pt.Prop.Prop)
@@ -681,7 +682,10 @@ public class DynamicServerSource : MonoBehaviour
         yield return query;
 
         if (Paused)
+        {
+            Working = false;
             yield break;
+        }
 
         XmlDocument Doc = null;
 
@@ -846,14 +850,14 @@ public class DynamicServerSource : MonoBehaviour
                             }
                             else  // this is a switch/text/string
                             {
-                                if (Data.Animatable && Node.Attributes["value"].Value != "^")
+                                if (Data.Animatable && UpdateVal != "^")
                                     Data.Animatable = false;
 
                                 if (Monitoring.Count > 0)
                                     foreach (IDSSSubscriber Sub in Monitoring)
                                     {
                                         try{
-                                            Sub.DataChange(Data.Prop, Node.Attributes["value"].Value);
+                                            Sub.DataChange(Data.Prop, UpdateVal);
                                         }
                                         catch (Exception Excp)
                                         {
@@ -863,7 +867,7 @@ public class DynamicServerSource : MonoBehaviour
 
                                 foreach (SharedProperty P in Data.Prop)
                                 {
-                                    P.Set(Node.Attributes["value"].Value, true);
+                                    P.Set(UpdateVal, true);
                                 }
                             }
                         }
@@ -936,7 +940,7 @@ public class DynamicServerSource : MonoBehaviour
                                     }
                                     else
                                     {
-                                        if (Node.Attributes["value"].Value != "^")
+                                        if (UpdateVal != "^")
                                             Data.Animatable = false;
 
                                         if (Monitoring.Count > 0)
@@ -944,7 +948,7 @@ public class DynamicServerSource : MonoBehaviour
                                             {
                                                 try
                                                 {
-                                                    Sub.DataChange(Data.Prop, Node.Attributes["value"].Value);
+                                                    Sub.DataChange(Data.Prop, UpdateVal);
                                                 }
                                                 catch (Exception Excp)
                                                 {
@@ -955,7 +959,7 @@ public class DynamicServerSource : MonoBehaviour
                                         foreach (SharedProperty P in Data.Prop)
                                         {
                                             if (Data.Offset == 0.0d)
-                                                P.Set(Node.Attributes["value"].Value, true);
+                                                P.Set(UpdateVal, true);
                                             else
                                             {
                                                 if (double.TryParse(Node.Attributes["value"].Value, out Hold))
@@ -975,7 +979,7 @@ public class DynamicServerSource : MonoBehaviour
                                         {
                                             try
                                             {
-                                                Sub.DataChange(Data.Prop, Node.Attributes["value"].Value);
+                                                Sub.DataChange(Data.Prop, UpdateVal);
                                             }
                                             catch (Exception Excp)
                                             {
@@ -986,7 +990,7 @@ public class DynamicServerSource : MonoBehaviour
                                     foreach (SharedProperty P in Data.Prop)
                                     {
                                         if (Data.Offset == 0.0d)
-                                            P.Set(Node.Attributes["value"].Value, true);
+                                            P.Set(UpdateVal, true);
                                         else
                                         {
                                             if (double.TryParse(Node.Attributes["value"].Value, out Hold))
