@@ -75,6 +75,10 @@ public class LOD_Distance : MonoBehaviour, ILODBehaviour
 		{
 			if (Mode == LODMode.ThisObject)
 			{
+				AbleSelf(gameObject, false);
+			}
+			else if (Mode == LODMode.ObjectAndContents)
+			{
 				Able(gameObject, false);
 			}
 			else
@@ -95,6 +99,10 @@ public class LOD_Distance : MonoBehaviour, ILODBehaviour
 		{
 			if (Mode == LODMode.ThisObject)
 			{
+				AbleSelf(gameObject, true);
+			}
+			else if (Mode == LODMode.ObjectAndContents)
+			{
 				Able(gameObject, true);
 			}
 			else
@@ -107,6 +115,25 @@ public class LOD_Distance : MonoBehaviour, ILODBehaviour
 			}
 		}
 		RuleActive = false;
+	}
+	
+	private void AbleSelf(GameObject G, bool Ab)
+	{
+		if (Exceptions != null && Array.IndexOf(Exceptions, G) >= 0)
+			return;
+		Renderer R = G.GetComponent<Renderer>();
+		if (R == null || R.enabled == Ab)
+			return;
+		if (Ab == false)
+		{
+			HiddenBy.Add(G);
+			R.enabled = false;
+		}
+		else if (HiddenBy.Contains(G))
+		{
+			R.enabled = true;
+			HiddenBy.Remove(G);
+		}
 	}
 	
 	void Able(GameObject G, bool Ab)
