@@ -139,7 +139,7 @@ public class LongWallBehaviour : MonoBehaviour
 		{
 			GameObject Previous = this.gameObject;
 			GameObject Dupe = (GameObject)Instantiate(this.gameObject);
-			Destroy(Dupe.GetComponent<LongWallBehaviour>());
+			DestroyImmediate(Dupe.GetComponent<LongWallBehaviour>());
 			
 			string BaseName = this.gameObject.name;
 			this.gameObject.name = this.gameObject.name + " 0";
@@ -201,7 +201,7 @@ public class LongWallBehaviour : MonoBehaviour
 			Comp.RoofPressure.ForceNotify();
 		}
 		
-		if (!float.IsNaN(Comp.PushAmount.AsFloat))
+		if (float.IsNaN(Comp.PushAmount.AsFloat))
 		{
 			Comp.PushAmount.SetValue(0);
 			Comp.PushAmount.ForceNotify();
