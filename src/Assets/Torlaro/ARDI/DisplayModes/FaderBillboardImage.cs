@@ -58,7 +58,7 @@ public class FaderBillboardImage : MonoBehaviour, ISharedPropertyUser
         }
 
         BG.GetPropertyBlock(MF);
-        MF.SetColor("_Color", new Color(0.0f, 0.0f, 0.0f, Perc * 0.5f));
+        MF.SetColor("_Color", new Color(BGColour.r, BGColour.g, BGColour.b, Perc * 0.5f * BGColour.a));
         BG.SetPropertyBlock(MF);
 
         Img.GetPropertyBlock(MF);
