@@ -64,6 +64,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
 
         foreach (XmlNode N in xMLNodeList)
         {
+            ShowBindingsInfo = false;
             ObjectDetail Details = new ObjectDetail();
             Details.Name = N.Attributes["name"].Value;
             Details.Data = N;
@@ -145,7 +146,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
                     }
                 }
                 Quaternion Rot = Quaternion.identity;
-                Position = N.Attributes["rotation"].Value;
+                Position = N.Attributes["rotation"] != null ? N.Attributes["rotation"].Value : "";
 
                 if (Position != null && Position != "" && Position[0] == '@')
                 {
@@ -651,7 +652,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
             return;
         Faded = true;
         GameObject FT = null;
-        if (!AwaitingFade)
+        if (!AwaitingFade && Created != null && Created.Count > 0)
             Debug.Log("Ready for display. Item #0 is at " + Created[0].G.transform.position);
         AwaitingFade = true;
         if (DSS != null && !IgnoreNoLive)
