@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
@@ -28,6 +29,7 @@ public class RoamingCameras : MonoBehaviour {
     public bool LockCameraSelect;
     public static RoamingCameras Instance;
     public Shader ImageShader;
+    private int nextCamId;
 
 
     public class SubCamera
@@ -309,7 +311,7 @@ public class RoamingCameras : MonoBehaviour {
         newSubCam.SecurityCam = newCam.AddComponent<RawImage>();
         newSubCam.SecurityCam.material = SecCamMaterial;
         if (CamName == null)
-            newCam.name = "SubCamera" + cameras.Count;
+            newCam.name = "SubCamera" + nextCamId++;
         else newCam.name = CamName;
         newSubCam.CamUI.VideoPanel = newSubCam.SecurityCam;
         newSubCam.CamUI.VideoPanel.material.shader = ImageShader;
@@ -343,7 +345,7 @@ public class RoamingCameras : MonoBehaviour {
     public GameObject AddCamera(Vector3 pos, Quaternion rot, GameObject parent=null)
     {
         GameObject subCam = new GameObject();
-        subCam.name = "SubCamera" + cameras.Count;
+        subCam.name = "SubCamera" + nextCamId++;
         subCam.AddComponent<Skybox>();
         subCam.GetComponent<Skybox>().material = FirstCam.GetComponentInChildren<Camera>().gameObject.GetComponent<Skybox>().material;
         subCam.AddComponent<Camera>();
@@ -390,8 +392,8 @@ public class RoamingCameras : MonoBehaviour {
         newSubCam.SortCanvas.GetComponent<SimpleFaceCamera>().LockCam = newSubCam.Cam;
         if (CollabConnection.Instance != null && CollabConnection.Instance.IsBroadcasting)
         {
-            string PostionString = pos.x + "," + pos.y + "," + pos.z;
-            string rotationString = rot.x + "," + rot.y + "," + rot.z + "," + rot.w;
+            string PostionString = pos.x.ToString(CultureInfo.InvariantCulture) + "," + pos.y.ToString(CultureInfo.InvariantCulture) + "," + pos.z.ToString(CultureInfo.InvariantCulture);
+            string rotationString = rot.x.ToString(CultureInfo.InvariantCulture) + "," + rot.y.ToString(CultureInfo.InvariantCulture) + "," + rot.z.ToString(CultureInfo.InvariantCulture) + "," + rot.w.ToString(CultureInfo.InvariantCulture);
             CollabConnection.Instance.BroadcastToGroup("ADDCAMERA^" + PostionString + "|" + rotationString);
         }
         return newSubCam.Cam;
