@@ -31,6 +31,7 @@ public class SortButtons : MonoBehaviour {
 
     public void SortUp()
     {
+        UpdateIndex();
         if(CollabConnection.Instance!=null&&CollabConnection.Instance.IsBroadcasting)
         {
             CollabConnection.Instance.BroadcastToGroup("SORTCAMERA^UP," + Index);
@@ -41,6 +42,7 @@ public class SortButtons : MonoBehaviour {
 
     public void SortDown()
     {
+        UpdateIndex();
         if (CollabConnection.Instance != null && CollabConnection.Instance.IsBroadcasting)
         {
             CollabConnection.Instance.BroadcastToGroup("SORTCAMERA^DOWN," + Index);
@@ -78,6 +80,8 @@ public class SortButtons : MonoBehaviour {
     public void UpdateNearest()
     {
         List<ObjDistance> objects = new List<ObjDistance>();
+        if (DynamicBase == null)
+            return;
         foreach(Transform child in DynamicBase.transform.GetComponentsInChildren<Transform>())
         {
             if (child != DynamicBase.transform)
