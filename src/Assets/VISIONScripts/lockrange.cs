@@ -8,8 +8,8 @@ public class lockrange : ScriptStep
     public override void Begin()
     {
 
-        float Min = float.Parse(minimum);
-        float Max = float.Parse(maximum);
+        float Min = float.Parse(minimum, System.Globalization.CultureInfo.InvariantCulture);
+        float Max = float.Parse(maximum, System.Globalization.CultureInfo.InvariantCulture);
 
 
         DisplayModeBase DMB = DataCore.GetCore().GetComponent<DisplayModeBase>();
