@@ -354,6 +354,11 @@ public class TrainingUI : MonoBehaviour , EscapableAction
                     }
                 }
 
+                if (Target != null)
+                {
+                    MakeVisible = true;
+                }
+
                 if ((Input.GetMouseButtonDown(0) || Input.GetKeyDown(KeyCode.E)) && !ControlSystem.isUIActive())
                 {
                     Interacting = true;
