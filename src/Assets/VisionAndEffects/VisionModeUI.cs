@@ -648,6 +648,7 @@ public class VisionModeUI : UITransition
         if (First && VRCameraState.VREnabled)   // On first display mode set.. in VR let's go for "full fat" rendering..
         {
             DMB.Voxelise = false;
+            First = false;
         }
 
         // Default Overview Mode
