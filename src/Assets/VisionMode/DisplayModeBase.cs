@@ -96,7 +96,7 @@ public partial class DisplayModeBase : MonoBehaviour, EscapableAction
         public UpdateInfo Copy()
         {
             Debug.Log("Duplicating Update Info...");
-            return new UpdateInfo(R[0], V[0])
+            return new UpdateInfo(R, V)
             {
                 R = R,
                 V = V,
@@ -284,10 +284,20 @@ public partial class DisplayModeBase : MonoBehaviour, EscapableAction
 
         public void Calculate()
         {
+            bool First = true;
+
             Bnds = new Bounds();
             foreach (Renderer r in ActiveRenderers)
             {
-                Bnds.Encapsulate(r.bounds);
+                if (First)
+                {
+                    First = false;
+                    Bnds = r.bounds;
+                }
+                else
+                {
+                    Bnds.Encapsulate(r.bounds);
+                }
             }
         }
 
