@@ -89,7 +89,6 @@ public class DisplayModeLegend : MonoBehaviour
 
     public void Refresh()
     {
-        mSummary = false;
         Transform Group = LegendBase.transform.parent;
         for (int i = 0; i < Group.childCount; i++)
         {
