@@ -437,7 +437,7 @@ public class DynamicEnvBuild : MonoBehaviour
 			FinalModel = LoadBundleObject(W.assetBundle);
 			try
 			{
-				CachedModels.Add(IDn, new ModelCacheDetail(FinalModel, true));
+				if (FinalModel != null) CachedModels.Add(IDn, new ModelCacheDetail(FinalModel, true));
 			}
 			catch
 			{
@@ -1833,11 +1833,11 @@ public class DynamicEnvBuild : MonoBehaviour
 	void Update()
 	{
 
-		if (ServerName == "")
+		if (string.IsNullOrEmpty(ServerName))
 		{
 			ServerName = DataCore.GetCore().GetComponent<ARDIServer>().WebURL;
 		}
-		if ((ServerName != "") && (Initialised == false))
+		if (!string.IsNullOrEmpty(ServerName) && (Initialised == false))
 		{
 			Load();
 		}
