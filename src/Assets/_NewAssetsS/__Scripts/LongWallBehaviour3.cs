@@ -231,6 +231,20 @@ public class LongWallBehaviour3 : MonoBehaviour
             }
         }
 
+        if (c.PushAmount == null)
+        {
+            Debug.LogWarning("Longwall Extension Not Found - /" + theObject.name + "/" + RelativeExtension);
+
+            foreach (var relationship in theObject.GetComponents<RelatedTo>())
+            {
+                if (relationship.Forwards && relationship.Relationship == Relationship && relationship.Target != null)
+                {
+                    AddRelatedComponent(relationship.Target);
+                }
+            }
+            return;
+        }
+
         c.Body = c.PushAmount.gameObject.transform.GetChild(0).gameObject;
 
         if (BasePath != "")
@@ -666,7 +680,7 @@ public class LongWallBehaviour3 : MonoBehaviour
                     {
 
 
-                        if (Mathf.Abs(Components[index].T.position.y - Components[index].T.position.y) > 1)
+                        if (Mathf.Abs(Components[index].T.position.y - (Components[index - 1].T.position.y + Components[index + 1].T.position.y) * 0.5f) > 1)
                         {
                             Components[index].T.position = Vector3.Lerp(Components[index - 1].T.position, Components[index + 1].T.position, 0.5f);
                         }
