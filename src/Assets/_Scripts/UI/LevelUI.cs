@@ -223,7 +223,7 @@ public class LevelUI : UITransition
         LevelDetail.Asset LvlA = Lvl == null ? null : Lvl.Objects.Find(x => x.Obj == G);
         if (LvlA != null && LvlA.Obj != null)
         {
-            LvlA.Obj.transform.localPosition = LvlA.InitialPoint;
+            LvlA.Obj.transform.position = LvlA.InitialPoint;
             Color R = Lvl.InitialColor;
             foreach (MeshRenderer MR in LvlA.Obj.GetComponentsInChildren<MeshRenderer>())
             {
@@ -729,7 +729,7 @@ public class LevelUI : UITransition
                             if (ast.Obj != null)
                             {
                                 foreach (Collider cldr in ast.Obj.GetComponentsInChildren<Collider>())
-                                    cldr.enabled = false;
+                                    cldr.enabled = true;
                             }
                         }
                     }
@@ -738,7 +738,7 @@ public class LevelUI : UITransition
                 foreach (LevelDetail.Asset ast in LD.Objects)
                     if (ast.Obj != null)
                     {
-                        ast.Obj.transform.localPosition = ast.InitialPoint + MovementDir * TotalTravel * X;
+                        ast.Obj.transform.position = ast.InitialPoint + MovementDir * TotalTravel * X;
                         if (LD.Style == LevelDetail.LayerType.image)
                         {
                             MeshRenderer M = ast.Obj.GetComponent<MeshRenderer>();
