@@ -41,7 +41,7 @@ public class StreamingAudio : MonoBehaviour
 	{
 		try
 		{
-			Client = new TcpClient(server, port);
+			Client = new TcpClient();
 		}
 		catch (Exception e)
 		{
@@ -71,10 +71,21 @@ public class StreamingAudio : MonoBehaviour
 		byte[] Buffer = new byte[4096];
 		try
 		{
+			C.Connect(server, port);
+		}
+		catch (Exception e)
+		{
+			Debug.LogWarning("Audio stream " + server + ":" + port + " unavailable: " + e.Message);
+			return;
+		}
+		try
+		{
 			NetworkStream S = C.GetStream();
 			int Len;
-			while ((Len = S.Read(Buffer, 0, Buffer.Length)) > 0)
+			int Keep = 0;
+			while ((Len = S.Read(Buffer, Keep, Buffer.Length - Keep)) > 0)
 			{
+				Len += Keep;
 				lock (Samples)
 				{
 					for (int i = 0; i + 1 < Len; i += 2)
@@ -86,6 +97,11 @@ public class StreamingAudio : MonoBehaviour
 					{
 						Samples.Dequeue();
 					}
+				}
+				Keep = Len % 2;
+				if (Keep == 1)
+				{
+					Buffer[0] = Buffer[Len - 1];
 				}
 			}
 		}
