@@ -495,7 +495,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
                         }
                         // Update Position
                     }
-                    return true;
+                    Dirty = true;
                 }
 
 
