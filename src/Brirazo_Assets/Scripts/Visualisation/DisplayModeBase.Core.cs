@@ -263,6 +263,7 @@ public partial class DisplayModeBase : MonoBehaviour, EscapableAction {
             Debug.LogError(E.Message + " / " + E.StackTrace);
         }
         
+        ScreenTransition.SetBool("Loading", false);
         LoadingTransition = false;
         EndTransition();
     }
