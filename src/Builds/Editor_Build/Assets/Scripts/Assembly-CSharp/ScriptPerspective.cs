@@ -447,7 +447,7 @@ public class scriptperspective : ScriptStep
                 break;
             case "below":
             case "under":
-                TargetOrientation = Quaternion.Euler(90, 0, 0);
+                TargetOrientation = Quaternion.Euler(-90, 0, 0);
                 break;
             case "right":
                 TargetOrientation = Quaternion.Euler(0, 90, 0);
