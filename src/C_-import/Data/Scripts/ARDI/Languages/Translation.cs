@@ -58,6 +58,10 @@ public class Translation: MonoBehaviour {
         {
             URLBase = URLBase.Substring(0, URLBase.Length - 1);
         }
+        if (!URLBase.Contains("://"))
+        {
+            URLBase = "file:///" + URLBase;
+        }
         string FileLocation = URLBase + "/" + CountryCode + "/" + CL.Name + ".ogg";
         WWW Request = new WWW(FileLocation);
         yield return Request;
@@ -134,7 +138,7 @@ public class Translation: MonoBehaviour {
             Debug.Log("Loading: " + URLBase);
         }
         string FileLocation = URLBase + "/" + CountryCode + "/translation.txt";
-        if (!FileLocation.Contains(":/"))
+        if (!FileLocation.Contains("://"))
         {
             FileLocation = "file:///" + FileLocation;
         }
@@ -151,7 +155,7 @@ public class Translation: MonoBehaviour {
             Debug.Log("Error loading file or couldnt find file: "+FileLocation +" Error: "+ Request.error);
             CountryCode = DefaultCountryCode;
             FileLocation = URLBase + "/" + CountryCode + "/translation.txt";
-            if (!FileLocation.Contains(":/"))
+            if (!FileLocation.Contains("://"))
             {
                 FileLocation = "file:///" + FileLocation;
             }
@@ -176,7 +180,7 @@ public class Translation: MonoBehaviour {
 
     public void LoadText( string text)
     {
-        string[] Lines = text.Split( new string[]{ Environment.NewLine }, StringSplitOptions.None);
+        string[] Lines = text.Replace("\r\n", "\n").Split( new string[]{ "\n", "\r" }, StringSplitOptions.None);
         for(int i = 0; i < Lines.Length; i++)
         {
             if(i < Lines.Length && Lines[i].Length > 0 && Lines[i][0] == ':')
