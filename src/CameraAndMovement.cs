@@ -377,6 +377,7 @@ public class CameraAndMovement : MonoBehaviour, IControlMethod {
             if (ControlSystem.isLocked) {
                 MovementVector = Vector3.zero;
                 motor.inputMoveDirection = MovementVector;
+                return;
             }
 
             motor.inputMoveDirection = transform.rotation * (movement * MovementSensitivity);
@@ -393,7 +394,7 @@ public class CameraAndMovement : MonoBehaviour, IControlMethod {
 
     public void Tare() {
         if( RedirectY )
-            rotationY = -transform.localEulerAngles.x;
+            rotationY = -RedirectY.localEulerAngles.x;
         else
             rotationY = -transform.localEulerAngles.x;
         if (rotationY > maximumY || rotationY < minimumY) {
@@ -481,7 +482,7 @@ public class CameraAndMovement : MonoBehaviour, IControlMethod {
             float CLIPREGION_WIDTH = CLIPREGION_HEIGHT * 2;
 
             GUI.color = new Color(1, 1, 1, .5f);
-            ClipRegion = new Rect(10, Screen.height - (CLIPREGION_HEIGHT * 2 + 10), CLIPREGION_HEIGHT * 2, CLIPREGION_HEIGHT * 2 * AspectRatio);
+            ClipRegion = new Rect(10, Screen.height - (CLIPREGION_HEIGHT * 2 + 10), CLIPREGION_HEIGHT * 2 * AspectRatio, CLIPREGION_HEIGHT * 2);
             
             GUI.DrawTexture(ClipRegion, MoveOverlayTexture);
             MovementVector = Vector3.zero;
