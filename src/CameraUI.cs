@@ -104,6 +104,7 @@ class MilestoneFeedWrapper : CameraFeed
       if ((Time.time - LastRequestTime) > 1)
       {
         LastRequestTime = -1;
+        QueuedNextRequest = DT;
         if (QueuedNextRequest != DateTime.MinValue)
         {
           Debug.Log("Queueing Additional Request...");
@@ -119,6 +120,7 @@ class MilestoneFeedWrapper : CameraFeed
     {
       Sess.GetFrameNear(DT);
       QueuedNextRequest = DateTime.MinValue;
+      LastRequestTime = Time.time;
     }
     WorkingRequest = DT;
     return true;
