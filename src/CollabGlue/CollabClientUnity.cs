@@ -130,22 +130,35 @@ class UnityCollabClient : CollabClient
 
         Debug.Log("Writing out a total of " + BufLen + " bytes to the audio sample.");
 
-        LastWrite = 0;
-        if (ASrc != null)
+        if (ASrc == null)
         {
-            LastWrite = ASrc.timeSamples + 1024;
+            LastWrite = 0;
+        }
+        else
+        {
+            int Ahead = (LastWrite - ASrc.timeSamples + AudioLoopPoint) % AudioLoopPoint;
+            if (Ahead < 1024 || Ahead > AudioLoopPoint / 2)
+            {
+                LastWrite = (ASrc.timeSamples + 1024) % AudioLoopPoint;
+            }
         }
 
         if (LastWrite + BufLen > AudioLoopPoint)
         {
             Debug.Log("Forget this!");
-            LastWrite = 0;
-            AC.SetData(FOut, LastWrite);
+            int First = AudioLoopPoint - LastWrite;
+            float[] Head = new float[First];
+            float[] Tail = new float[BufLen - First];
+            Array.Copy(FOut, 0, Head, 0, First);
+            Array.Copy(FOut, First, Tail, 0, BufLen - First);
+            AC.SetData(Head, LastWrite);
+            AC.SetData(Tail, 0);
         }
         else
         {
             AC.SetData(FOut, LastWrite);
         }
+        LastWrite = (LastWrite + BufLen) % AudioLoopPoint;
         if (ASrc == null)
         {
             ASrc = Camera.main.gameObject.AddComponent<AudioSource>();
