@@ -72,7 +72,7 @@ class UnityWebSocketCollabClient : WebSocketCollabClient
         if (AC == null)
         {
             // Create a new clip
-            AC = AudioClip.Create("Incoming Audio", AudioLoopPoint, 1, 44100, false);
+            AC = AudioClip.Create("Incoming Audio", AudioLoopPoint, 1, Decoder.SampleRate, false);
         }
         #endregion
 
