@@ -382,7 +382,7 @@ public partial class DisplayModeBase : MonoBehaviour, EscapableAction
     {
       if (F < 0)
       {
-        Val = F / ViewMinimum / 2.0f;
+        Val = 0.5f - F / ViewMinimum / 2.0f;
       }
       else
       {
