@@ -688,9 +688,13 @@ public class ScriptSystem2 : MonoBehaviour
             }
         }
         UI.CloseAll();
+        StopAllCoroutines();
         Steps.Clear();
+        isPlaying = false;
         ShaderHistory.RemoveAllHistoryFor(this);
         ShaderHistory.Remove(gameObject, this, true);
+        if (SelfDestruct)
+            Destroy(this);
     }
     void OnDestroy()
     {
@@ -840,7 +844,7 @@ public class ScriptSystem2 : MonoBehaviour
     {
         // New conditional step type requireds - note: any *new* step typers MUST
         // be accounted for in the sceneparser (at least until reflection is implemented)
-        Steps.Insert(CurrentStep - 1, Step);
+        Steps.Insert(Math.Max(CurrentStep - 1, 0), Step);
     }
 }
 
