@@ -14,6 +14,7 @@ public class DisplayModeVertexMaps : MonoBehaviour {
 
 	}
 
+	[System.Serializable]
 	public class BaseVertexMap {
 		public GameObject GO;
 		public int[] Mapping;
