@@ -192,8 +192,8 @@ public class SurfaceGuidedVoxelSystem : DisplayComplexData {
                 Src.Scale = value;
                 Src.Reload();
                 Changed = true;
-                Voxels = null;
-                Meshes.Clear();
+                Reset = true;
+                if (!Building) Meshes.Clear();
 
             }
         }
@@ -335,6 +335,7 @@ public class SurfaceGuidedVoxelSystem : DisplayComplexData {
             {
                 ChangeQueued = -1;
                 Reloaded = false;
+                if (Reset && !Building) { Voxels = null; Reset = false; }
                 BuildVoxels();
             }
         }
@@ -360,7 +361,7 @@ public class SurfaceGuidedVoxelSystem : DisplayComplexData {
             Changed = false;
         }
 
-        if(Reset)
+        if(Reset && !Building)
         {
             Voxels = null;
             Reloaded = false;
@@ -713,8 +714,8 @@ public class SurfaceGuidedVoxelSystem : DisplayComplexData {
                     CHa = y;
                     if (y >= h) CHa = h - 1;
 
-                    tRp = Vector3.Scale(((PointPoolPos[x, y] + PointPoolPos[x + 1, y] + PointPoolPos[x, y + 1] + PointPoolPos[x + 1, y + 1])), Divvy);
-                    Vector3 nmlsum = Vector3.Scale(((PointPoolNml[x, y] + PointPoolNml[x + 1, y] + PointPoolNml[x, y + 1] + PointPoolNml[x + 1, y + 1])), Divvy);
+                    tRp = Vector3.Scale(((PointPoolPos[CWa, CHa] + PointPoolPos[CWa + 1, CHa] + PointPoolPos[CWa, CHa + 1] + PointPoolPos[CWa + 1, CHa + 1])), Divvy);
+                    Vector3 nmlsum = Vector3.Scale(((PointPoolNml[CWa, CHa] + PointPoolNml[CWa + 1, CHa] + PointPoolNml[CWa, CHa + 1] + PointPoolNml[CWa + 1, CHa + 1])), Divvy);
 
                     tRv = nmlsum.normalized;
 
@@ -755,9 +756,10 @@ public class SurfaceGuidedVoxelSystem : DisplayComplexData {
 
                     float addMult = 0.0f;
 
-                    for (int z = 0; z < d; z++)
+                    for (int z = 0; z < ddi; z++)
                     {
                         CDa = z;
+                        if (CDa >= d) CDa = d - 1;
 
                         //Init Voxels
                         Voxel Yp = new Voxel();
@@ -768,9 +770,9 @@ public class SurfaceGuidedVoxelSystem : DisplayComplexData {
 
                         try
                         {
-                            if (PrimaryFlat) zval_s = Vals[x, y, 0];
+                            if (PrimaryFlat) zval_s = Vals[CWa, CHa, 0];
                             else
-                                zval_s = Vals[x, y, CDa];
+                                zval_s = Vals[CWa, CHa, CDa];
                         }
                         catch
                         {
@@ -782,10 +784,10 @@ public class SurfaceGuidedVoxelSystem : DisplayComplexData {
                         {
                             if (SecondaryFlat)
                             {
-                                zval = SecondaryVals[x, y, 0];
+                                zval = SecondaryVals[CWa, CHa, 0];
                             }
                             else
-                                zval = SecondaryVals[x, y, CDa];
+                                zval = SecondaryVals[CWa, CHa, CDa];
                         }
 
 
@@ -869,9 +871,9 @@ public class SurfaceGuidedVoxelSystem : DisplayComplexData {
                             if (x == w) CWa--;
                             if (y == h) CHa--;
 
-                            if (z == 0) z++;
-                            if (x == 0) x++;
-                            if (y == 0) y++;
+                            if (z == 0) CDa++;
+                            if (x == 0) CWa++;
+                            if (y == 0) CHa++;
 
                             PointPoolZ[x, y, z] = PointPoolZ[CWa, CHa, CDa];
                         }
