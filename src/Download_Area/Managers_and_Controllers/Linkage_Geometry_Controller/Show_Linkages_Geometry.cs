@@ -221,7 +221,7 @@ public class ShowLinkages : MonoBehaviour
             for (int j = 0; j < Circle.Length; j++)
             {
                 Vertices.Add(Mat.MultiplyPoint(Circle[j]));
-                UVs.Add(new Vector2((float)j / (float)(Circle.Length - 1), 1f));
+                UVs.Add(new Vector2(1f, (float)j / (float)(Circle.Length - 1)));
                 Section.Vertices.Add(Vertices.Count - 1);
             }
             for (int j = 0; j < Circle.Length; j++)
