@@ -39,6 +39,7 @@ public class ShaderHistory : MonoBehaviour
         public Collider Collider = null;
         public bool HasCollider = true;
         public List<ShaderHistoryItem> History = new List<ShaderHistoryItem>();
+        public string TintKey = null;
     }
 
     public static ShaderHistory Instance;
@@ -397,7 +398,7 @@ public class ShaderHistory : MonoBehaviour
             Objects = FindParts(G, false);
             if (Objects == null)
             {
-                Instance.RemoveItem(G, Origin);
+                Instance.ApplyMaterial(G, S, Origin, Priority, Shared, Collidable);
                 return;
             }
             foreach (GameObject O in Objects)
@@ -437,7 +438,7 @@ public class ShaderHistory : MonoBehaviour
             ShaderHistory SH = O.GetComponent<ShaderHistory>();
             if (SH != null)
             {
-                SH.RemoveItem(G, Origin);
+                SH.RemoveItem(O, Origin);
             }
         }
         Debug.Log("Unassigning Shader From " + G.name);
@@ -1150,7 +1151,7 @@ public class ShaderHistory : MonoBehaviour
 
 
 
-        if (OSH.History.Count == 1)
+        if (OSH.History.Count == 1 && !m_Paused)
         {
             ShaderHistoryItem ObjectBase = OSH.History[0];
             if (ObjectBase.Materials != null)
@@ -1292,7 +1293,7 @@ public class ShaderHistory : MonoBehaviour
                 if (SHI.Materials != null)
                 {
                     ChosenMaterials = SHI.Materials;
-                    ChosenShaders = null;
+                    ChosenShaders = SHI.Origin != null ? SHI.Shaders : null;
                     ChosenColour = Color.white;
                     ApplyColour = false;
 
@@ -1305,6 +1306,17 @@ public class ShaderHistory : MonoBehaviour
         if (ChosenMaterials != null)
         {
             MR.sharedMaterials = ChosenMaterials;
+        }
+        if (ChosenShaders != null)
+        {
+            Material[] SMs = MR.sharedMaterials;
+            for (int j = 0; j < SMs.Length && j < ChosenShaders.Length; j++)
+            {
+                if (SMs[j] != null && ChosenShaders[j] != null && SMs[j].shader != ChosenShaders[j])
+                {
+                    SMs[j].shader = ChosenShaders[j];
+                }
+            }
         }
         if (ApplyColour)
         {
@@ -1334,8 +1346,16 @@ public class ShaderHistory : MonoBehaviour
                 MR.GetPropertyBlock(MPB);
                 MPB.SetColor(Mn, ChosenColour);
                 MR.SetPropertyBlock(MPB);
+                H.TintKey = Mn;
             }
             
+        }
+        if (!ApplyColour && H.TintKey != null)
+        {
+            MR.GetPropertyBlock(MPB);
+            MPB.SetColor(H.TintKey, MR.sharedMaterials[0].HasProperty(H.TintKey) ? MR.sharedMaterials[0].GetColor(H.TintKey) : Color.white);
+            MR.SetPropertyBlock(MPB);
+            H.TintKey = null;
         }
         if (H.History.Count == 1)
         {
