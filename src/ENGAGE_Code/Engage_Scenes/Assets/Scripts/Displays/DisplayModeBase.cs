@@ -49,7 +49,7 @@ public partial class DisplayModeBase : MonoBehaviour, EscapableAction
                 GO.transform.localRotation = Quaternion.identity;
                 GO.transform.localScale = Vector3.one;
                 MeshFilter MF = GO.AddComponent<MeshFilter>();
-                MF.sharedMesh = G.GetComponent<MeshFilter>().sharedMesh;
+                MF.sharedMesh = O.GetComponent<MeshFilter>().sharedMesh;
                 MeshRenderer MR = GO.AddComponent<MeshRenderer>();
                 MR.sharedMaterial = Mat;
                 MaterialPropertyBlock M = new MaterialPropertyBlock();
@@ -957,11 +957,12 @@ public partial class DisplayModeBase : MonoBehaviour, EscapableAction
                                         if (VisibleRange != U.LastValue)
                                         {
                                             R.GetPropertyBlock(m);
+                                            float Level = VisibleRange;
                                             if (InvertResponse)
                                             {
-                                                VisibleRange = 1f - VisibleRange;
+                                                Level = 1f - VisibleRange;
                                             }
-                                            m.SetFloat("_Level", VisibleRange);
+                                            m.SetFloat("_Level", Level);
                                             try
                                             {
                                                 if (Mismatch)
