@@ -203,6 +203,7 @@ public class Scenario : MonoBehaviour {
 
 		if (skipToStep > CurrentStep)
 		{
+			WaitingForAudio = false;
 			for (int X = 0; X < skipToStep; X++)
 			{
 				switch (Steps[CurrentStep].variableDependance)
@@ -222,6 +223,7 @@ public class Scenario : MonoBehaviour {
 				}
 				MoveToNextObjective();
 			}
+			WaitingForAudio = true;
 		}
 	}
 
@@ -700,7 +702,7 @@ public class Scenario : MonoBehaviour {
 					{
 						GameObject Indicator = Instantiate(IndicatorObject);
 						Indicator.transform.position = Steps[CurrentStep].Target.transform.position;
-						Indicator.transform.parent.SetParent(Steps[CurrentStep].Target.transform);
+						Indicator.transform.SetParent(Steps[CurrentStep].Target.transform);
 						Indicator.GetComponent<Canvas>().overrideSorting = true;
 						Canvas c = Indicator.GetComponent<Canvas>();
 						if (c != null)
@@ -867,19 +869,26 @@ public class Scenario : MonoBehaviour {
 				}
 				else
 				{
-					Highlight = VEMouseUI.GetSelectedUI();
-				}
-				Transform[] children = Highlight.transform.GetComponentsInChildren<Transform>();
-				foreach (Transform child in children)
-				{
-					if (child.name == Steps[CurrentStep].HighlightObjectName)
+					Highlight = null;
+					if (VRCameraState.Style == VRCameraState.VRStyle.none)
 					{
-						Highlight = child.gameObject;
-						break;
+						Highlight = VEMouseUI.GetSelectedUI();
 					}
 				}
-				Image HighlightImg = Highlight.GetComponentInChildren<Image>();
-				HighlightImg.color = oldColor;
+				if (Highlight != null)
+				{
+					Transform[] children = Highlight.transform.GetComponentsInChildren<Transform>();
+					foreach (Transform child in children)
+					{
+						if (child.name == Steps[CurrentStep].HighlightObjectName)
+						{
+							Highlight = child.gameObject;
+							break;
+						}
+					}
+					Image HighlightImg = Highlight.GetComponentInChildren<Image>();
+					HighlightImg.color = oldColor;
+				}
 			}
 
 
