@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Xml;
 using System;
+using System.Globalization;
 
 public partial class TrainingEnvBuild : MonoBehaviour {
 
@@ -109,7 +110,7 @@ public partial class TrainingEnvBuild : MonoBehaviour {
         WWW www = new WWW(U);
         yield return www;
 
-        if (www.responseHeaders["Content-Type"] == "image/svg+xml")
+        if (www.responseHeaders.ContainsKey("CONTENT-TYPE") && www.responseHeaders["CONTENT-TYPE"].ToLower().IndexOf("image/svg+xml") != -1)
         {
             LoadSVGEnvironment(www.text, Target, (string)para[2], (Vector3)para[4], (string)para[3]);
         }
@@ -189,7 +190,7 @@ public partial class TrainingEnvBuild : MonoBehaviour {
             Idd.Name = OB.Name;
             Idd.TagName = OB.ERN;
 
-            if (OB.Temporary.GetComponent<FocusOn>() != null)
+            if (OB.Temporary.GetComponent<FocusOn>() == null)
             {
                 FocusOn F1 = OB.Temporary.AddComponent<FocusOn>();
                 F1.Name = "Focus";
@@ -641,7 +642,7 @@ public partial class TrainingEnvBuild : MonoBehaviour {
 
         //Whole object bounds
         Renderer RP = G.GetComponent<Renderer>();
-        if (RP != null)
+        if (RP != null && RP.gameObject.GetComponent(typeof(MeshFilter)) != null)
         {
                    MeshFilter MfiR = (MeshFilter)RP.gameObject.GetComponent(typeof(MeshFilter));
                         Mesh MRw = MfiR.sharedMesh;
@@ -707,7 +708,7 @@ public partial class TrainingEnvBuild : MonoBehaviour {
             parts[2] = "0";
         }
 
-        return new Vector3(float.Parse(parts[0]), float.Parse(parts[1]), float.Parse(parts[2]));
+        return new Vector3(float.Parse(parts[0], CultureInfo.InvariantCulture), float.Parse(parts[1], CultureInfo.InvariantCulture), float.Parse(parts[2], CultureInfo.InvariantCulture));
     }
 
     //Get object by ARDID
