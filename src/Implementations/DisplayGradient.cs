@@ -22,7 +22,7 @@ public class DisplayGradient : DisplayComplexData {
 
     public override void Activate() {
         MFs = this.GetComponentsInChildren<MeshFilter>();
-        theBounds = new Bounds();
+        theBounds = MFs.Length > 0 ? MFs[0].mesh.bounds : new Bounds();
         foreach (MeshFilter MF in MFs) {
             Mesh M = MF.mesh;
             theBounds.Encapsulate(M.bounds);
@@ -118,7 +118,7 @@ public class DisplayGradient : DisplayComplexData {
                 if (Values.ContainsKey(PropName)) {
                     PropVal = Values[PropName];
                 }
-                float output = (PropVal - range.x) / (range.y - range.x);
+                float output = range.y != range.x ? (PropVal - range.x) / (range.y - range.x) : 0f;
                 Colours.Add(new Color(output, output, output));
             }
             M.SetColors(Colours);
