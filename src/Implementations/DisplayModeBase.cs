@@ -86,7 +86,7 @@ public class IconLookupTable {
         if (m_SpriteTable.ContainsKey(i)) {
             return m_SpriteTable[i];
         } else {
-            Texture2D tex = (Texture2D)m_Table[i];
+            Texture2D tex = (Texture2D)GetTexture(i);
             m_SpriteTable.Add(i, Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f)));
             return m_SpriteTable[i];
         }
