@@ -88,6 +88,13 @@ public class Sampler {
                 }
             }
         }
+        if (opString != "") {
+            foreach (DisplayModeInfo DMI in DMB.DisplayModes) {
+                if ((DMI.Name == opString || DMI.Title == opString) && DMI.Special != DisplayModeInfo.SpecialMode.none) {
+                    return true;
+                }
+            }
+        }
         return false;
     }
 
@@ -262,6 +269,7 @@ public class Sampler {
                                 case '/':
                                     Total /= Working;
                                     break;
+                                case '*':
                                 case 'x':
                                     Total *= Working;
                                     break;
