@@ -438,6 +438,8 @@ namespace ColabClient
 					 long Now = DateTime.Now.Ticks - BaseTime;
 
 					 //Anyone silent for more than a second has stopped talking.
+					 lock (Speakers)
+					 {
 					 foreach (KeyValuePair<int, IncomingVoice> Speaker in Speakers)
 					 {
 						  if (Now - Speaker.Value.LastNewData > 10000000L)
@@ -450,6 +452,7 @@ namespace ColabClient
 					 foreach (int Session in Finished)
 					 {
 						  Speakers.Remove(Session);
+					 }
 					 }
 				}
 
@@ -474,6 +477,8 @@ namespace ColabClient
 								int Session = IPAddress.NetworkToHostOrder(BitConverter.ToInt32(Data, 1));
 
 								IncomingVoice Voice = null;
+								lock (Speakers)
+								{
 								if (Speakers.ContainsKey(Session))
 								{
 									 Voice = Speakers[Session];
@@ -492,6 +497,7 @@ namespace ColabClient
 										  UnityEngine.Debug.Log(e.Message + " / " + e.StackTrace);
 									 }
 									 Speakers.Add(Session, Voice);
+								}
 								}
 
 								Voice.LastNewData = Now;
