@@ -174,7 +174,7 @@ namespace ColabClient
 					if (Size < 1200000)
 					{
 						 byte[] tmp = new byte[Size];
-						 Rdr.Read(tmp, 0, Size);
+						 tmp = Rdr.ReadBytes(Size);
 						 tmp = null;
 					}
 			  }
