@@ -33,7 +33,7 @@ using UnityEngine.UI;
 					foreach (string option in Clicker.AssigningProp.Options.Split('^'))
 					{
 						string[] KV = option.Split('=');
-						ValueLookup.Add(KV[0], KV[1]);
+						ValueLookup[KV[0]] = KV[1];
 						LinkControl.text = KV[1];
 					}
 					
