@@ -24,6 +24,16 @@ namespace ColabClient
 				 seq += (uint)(i << 8);
 				 return 2;
 			}
+			else if ((i & 0xE0) == 0xC0)
+			{
+				 seq = ((UInt64)(i & 0x1F) << 16) | ((UInt64)buf[offset + 1] << 8) | buf[offset + 2];
+				 return 3;
+			}
+			else if ((i & 0xF0) == 0xE0)
+			{
+				 seq = ((UInt64)(i & 0x0F) << 24) | ((UInt64)buf[offset + 1] << 16) | ((UInt64)buf[offset + 2] << 8) | buf[offset + 3];
+				 return 4;
+			}
 			else if ((i & 0xFC) == 0xF0)
 			{
 				 seq = ((UInt64)buf[offset + 1] << 24) | ((UInt64)buf[offset + 2] << 16) | ((UInt64)buf[offset + 3] << 8) | buf[offset + 4];
