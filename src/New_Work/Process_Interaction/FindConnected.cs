@@ -73,7 +73,7 @@ public class FindConnected : Interaction
                 {
                     GUI.color = Color.black;
                     Vector2 Vs = GUI.skin.GetStyle("IsolationPoint").CalcSize(new GUIContent(IPO[i].Name));
-                    GUI.Label(new Rect(ScreenAtLocation.x - Vs.x / 2, Screen.height - (ScreenAtLocation.y + 20f + Vs.y), Vs.x, Vs.y), IPO[i].Name, Skin.GetStyle("IsolationPoint"));
+                    GUI.Label(new Rect(ScreenAtLocation.x - Vs.x / 2, Screen.height - (ScreenAtLocation.y + 20f + Vs.y), Vs.x, Vs.y), IPO[i].Name, GUI.skin.GetStyle("IsolationPoint"));
                 }
 			}
 		}
