@@ -122,7 +122,7 @@ public class ShowConnected : Interaction, EscapableAction
                     GUI.color = Color.black;
                     Vector2 Vs = GUI.skin.GetStyle("IsolationPoint").CalcSize(new GUIContent(IPO[i].Name));
 
-                    GUI.Label(new Rect(ScreenAtLocation.x - Vs.x / 2, Screen.height - (ScreenAtLocation.y + 20f + Vs.y), Vs.x, Vs.y), IPO[i].Name, Skin.GetStyle("IsolationPoint"));
+                    GUI.Label(new Rect(ScreenAtLocation.x - Vs.x / 2, Screen.height - (ScreenAtLocation.y + 20f + Vs.y), Vs.x, Vs.y), IPO[i].Name, GUI.skin.GetStyle("IsolationPoint"));
                     GUI.DrawTexture(new Rect(ScreenAtLocation.x - 15, Screen.height - (ScreenAtLocation.y + 20f), 30, 20), DetailPointer);
                 }
 			}
