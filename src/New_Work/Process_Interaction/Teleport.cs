@@ -38,7 +38,8 @@ public class Teleport : MonoBehaviour
 
 		Transform Player = Camera.main.transform;
 		NavMeshHit Hit;
-		NavMesh.SamplePosition(Dest.transform.position, out Hit, 8.0f, NavMesh.AllAreas);
+		if (!NavMesh.SamplePosition(Dest.transform.position, out Hit, 8.0f, NavMesh.AllAreas))
+			Hit.position = Dest.transform.position;
 
 		// Stand back from the object, on the side the player was
 		Vector3 Back = Player.position - Dest.transform.position;
