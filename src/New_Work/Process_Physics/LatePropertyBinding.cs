@@ -64,6 +64,7 @@ public class Interactor {
 		if (Cnt != RunningCount)
 		{
 			GetInteractions(G);
+			RunningCount = Cnt;
 		}
 	}
 
