@@ -151,6 +151,7 @@ public class PropertyAnimationManager : MonoBehaviour {
 			i++;
 			if (C.LastIndex == -1)
 			{
+				if (C.Point[0].Time > Now) continue;
 				C.LastIndex = 0;
 				if (C.Point[0].Time <= Now)
 				{
@@ -163,17 +164,18 @@ public class PropertyAnimationManager : MonoBehaviour {
 					{
 						C.AnimatingFromValue = C.Point[0].Value;
 					}
-					C.AnimatingToTime = C.Point[1].Time;
+					int ToIdx = Mathf.Min(1, C.Point.Count - 1);
+					C.AnimatingToTime = C.Point[ToIdx].Time;
 					if (float.IsNaN(C.AnimatingToValue))
 					{
 						C.AnimatingToValue = C.Prop.AsFloat;
 					}
 					else
 					{
-						C.AnimatingToValue = C.Point[1].Value;
+						C.AnimatingToValue = C.Point[ToIdx].Value;
 					}
 					C.AnimationSpan = C.AnimatingToTime - C.AnimatingFromTime;
-					C.LastIndex++;
+					C.LastIndex = ToIdx;
 				}
 			}
 			if (Now > C.AnimatingToTime)
