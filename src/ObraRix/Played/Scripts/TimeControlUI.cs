@@ -870,7 +870,7 @@ public class TimeControlUI : MonoBehaviour
     private void SubmitMonth(int i, string S)
     {
         MonthButton.GetComponent<Text>().text = S;
-        CurrentDate = new DateTime(CurrentDate.Year, i + 1, CurrentDate.Day, CurrentDate.Hour, CurrentDate.Minute, 0);
+        CurrentDate = new DateTime(CurrentDate.Year, i + 1, Math.Min(CurrentDate.Day, DateTime.DaysInMonth(CurrentDate.Year, i + 1)), CurrentDate.Hour, CurrentDate.Minute, 0);
         ShowDate(CurrentDate);
     }
     public void CommitRange()
@@ -1767,6 +1767,7 @@ public class TimeControlUI : MonoBehaviour
             if (S == "10" || S == "11" || S == "12") return;
             if(typestage == 1)
             {
+                if (Hours.text == "2" && (S == "5" || S == "6" || S == "7" || S == "8" || S == "9")) return;
                 if (S == "00")
                     S = "0";
                 Hours.text += S;
