@@ -783,7 +783,7 @@ public class OrbitalCamera : MonoBehaviour, IControlMethod
         {
             if (!EventSystem.current.IsPointerOverGameObject())
             {
-                CamRay = Controls.ScreenPointToRay(new Vector2(NTX, NTY));
+                CamRay = Controls.ScreenPointToRay(new Vector2(NCTX, NCTY));
 
                 GameObject Obj = InteriorRaycast.Cast(CamRay);
 
@@ -1197,7 +1197,7 @@ public class OrbitalCamera : MonoBehaviour, IControlMethod
                             Indicator.transform.position = new Vector3(T.position.x, 250f, T.position.z);
                         }
 
-                        if (H.point.y > T.position.y - 2f)
+                        if (H.point.y > T.position.y - 2f && T.localPosition != Vector3.zero)
                         {
                             rotationY -= 0.5f;
 
