@@ -33,7 +33,7 @@ public class RotationBinding : MonoBehaviour, ISharedPropertyUser
         
         if (PX != null || PY!=null || PZ!=null)
         {
-            AllLoaded = true;
+            AllLoaded = (XAxisProperty=="" || PX!=null) && (YAxisProperty=="" || PY!=null) && (ZAxisProperty=="" || PZ!=null);
             PropertyUpdated();
         }
     }
@@ -58,7 +58,7 @@ public class RotationBinding : MonoBehaviour, ISharedPropertyUser
     {
         if (isActiveAndEnabled == false) return;
 
-        if (AllLoaded)
+        if (PX != null || PY != null || PZ != null)
         {
             Vector3 Angle = Initial;
 
