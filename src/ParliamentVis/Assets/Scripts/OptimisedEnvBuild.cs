@@ -314,9 +314,9 @@ public partial class OptimisedEnvBuild : MonoBehaviour {
 		if (DMB != null)
 		{
 			DMB.ReloadObjectList();
-		}
 
-		DMB.ProcessSubModes();
+			DMB.ProcessSubModes();
+		}
 
 		try
 		{
@@ -657,10 +657,10 @@ public partial class OptimisedEnvBuild : MonoBehaviour {
 			}
 		}
 
-		List<GameObject> Processed = new List<GameObject>();
-
 		foreach(KeyValuePair<string, int> Kv in DataCore.GetCore().GetComponent<ARDIServer>().DynamicAlertSources)
 		{
+			List<GameObject> Processed = new List<GameObject>();
+
 			foreach (ObjectIndex O in Created)
 			{
 				GameObject G = O.G;
@@ -905,7 +905,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour {
 
 						if (TargetS.GetComponent<Collider>() == null)
 						{
-							TargetS.AddComponent<Collider>();
+							TargetS.AddComponent<BoxCollider>();
 						}
 					}
 				}
