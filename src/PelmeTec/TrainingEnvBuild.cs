@@ -320,6 +320,8 @@ public partial class TrainingEnvBuild : MonoBehaviour
                                 }
                                 float mi = 99999;
                                 float ma = -99999;
+                               if (child.Attributes.GetNamedItem("enum") != null)
+                               {
                                foreach (string Entry in child.Attributes["enum"].Value.Split('^'))
                                     {
                                         string[] SS = Entry.Split('=');
@@ -334,6 +336,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
                                         }
                                     }
                                 DMI.DefaultRange = new Vector2(mi, ma);
+                               }
                                 
                             }
                         }
@@ -683,7 +686,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
         {
             GameObject T = I.gameObject;
             MeshRenderer MR = GetNextMeshRenderer(T);
-            if (MR.gameObject != I.gameObject)
+            if (MR != null && MR.gameObject != I.gameObject)
                 if (MR.gameObject.GetComponent<Identity>() == null)
                 {
                     Identity N = MR.gameObject.AddComponent<Identity>();
@@ -911,7 +914,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
                                 }
                                 else
                                 {
-                                    for (int x = int.Parse(Para[0]); x < int.Parse(Para[1]); x++)
+                                    for (int x = int.Parse(Para[0]); x <= int.Parse(Para[1]); x++)
                                     {
                                         fmt += "|" + (x.ToString() + "=" + SS[1]);
                                         if (SV.Maximum < x)
