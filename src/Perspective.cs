@@ -827,7 +827,8 @@ public class PerspectiveUI : UITransition
         {
             foreach (CameraDetails CD in Cameras)
             {
-                TotalCamCount += CD.SubCameras.Count;
+                if (CD.SubCameras != null)
+                    TotalCamCount += CD.SubCameras.Count;
             }
         }
         catch
@@ -1171,7 +1172,7 @@ public class PerspectiveUI : UITransition
         Site = Site.Replace("http://", "");
         Site = Site.Replace("https://", "");
 
-        int NumCams = int.Parse((Output1[0].Split('^'))[1]);
+        int NumCams = Output1[0].Contains("^") ? int.Parse((Output1[0].Split('^'))[1]) : 0;
 
         
 
