@@ -184,6 +184,7 @@ public class PinnedUI : UITransition {
             {
                 Pins.RemoveAt(i);
                 RefreshList();
+                SavePins();
                 return false;
             }
         }
