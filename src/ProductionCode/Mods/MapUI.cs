@@ -528,7 +528,7 @@ public class MapUI : MonoBehaviour, EscapableAction
 			GUIStyle BS = new GUIStyle(GUI.skin.GetStyle("Map"));
 			BS.normal.background = Additional[i].Icon;
 
-			if (GUI.Button(new Rect(PullDownItemWidth - 80, NudgeAmount, 25, 25), "", BS))
+			if (GUI.Button(new Rect(PullDownItemWidth - 80 - (i * 32), NudgeAmount, 25, 25), "", BS))
 			{
 				SearchResults = null;
 				SearchText = "";
