@@ -933,7 +933,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 				SharedVariable sharedVariable = G.AddComponent<SharedVariable>();
 				sharedVariable.Name = "Position";
 				sharedVariable.Format = "{0}";
-				string text2 = Data.Attributes["position"].Value.Split(':')[0].Substring(1);
+				string text2 = Data.Attributes["position"].Value.Substring(1);
 				if (DSS == null)
 				{
 					DSS = DataCore.GetCore().GetComponent<DynamicServerSource>();
