@@ -69,7 +69,7 @@ public class LockScaleRect : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
-        if (LockedScale == Vector3.positiveInfinity)
+        if (LockedScale.Equals(Vector3.positiveInfinity))
         {
             LockedScale = GetComponent<RectTransform>().localScale;
         }
