@@ -248,7 +248,7 @@ public class VRUI : MonoBehaviour
     {
 
         if (MenuStage == 1 || MenuStage == 2)
-            MenuStage = 0;
+            LoadBaseOptions();
     }
     public static void RefreshDisplayMode()
     {
