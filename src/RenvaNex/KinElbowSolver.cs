@@ -84,7 +84,7 @@ public class KinElbowSolver : MonoBehaviour {
 		float Ang;
 
 		Vector3 right = OtherObject.transform.right;
-		Vector3 POF = OtherObject.transform.position + OtherObject.transform.rotation * right;
+		Vector3 POF = OtherObject.transform.position;
 
 		Vector3 POFptr2 = OtherObject.transform.position + right;
 
@@ -93,6 +93,10 @@ public class KinElbowSolver : MonoBehaviour {
 		POF.x = 0;
 
 		Vector3 A = POFptr2 - POF;
+
+		if (A.sqrMagnitude == 0f) {
+			return;
+		}
 
 		float AngZ = Mathf.Asin(A.z / A.magnitude) * 57.29578f;
 
