@@ -130,11 +130,12 @@ public class KinJointSolver2 : MonoBehaviour {
 
 
 
-		this.transform.LookAt (this.transform.TransformPoint(new Vector3 (RP.x, 0, RP.y)         ), this.transform.up);
+		Vector3 WorldRP = this.transform.TransformPoint(new Vector3 (RP.x, 0, RP.y));
+		this.transform.LookAt (WorldRP, this.transform.up);
 
 		this.transform.Rotate (0, 90, 0);
 
-		Link.transform.LookAt (this.transform.TransformPoint(new Vector3 (RP.x, 0, RP.y)), this.transform.up);
+		Link.transform.LookAt (WorldRP, this.transform.up);
 		Link.transform.Rotate (0, 90, 0);
 
 
