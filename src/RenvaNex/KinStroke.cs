@@ -16,7 +16,8 @@ public class KinStroke : MonoBehaviour , ISharedPropertyUser{
 
 		if (Prop == null) {
 			Prop = (SharedVariable)InteractionSystem.Depend (this.gameObject, this, PropName);
-			this.PropertyUpdated ();
+			if (Prop != null)
+				this.PropertyUpdated ();
 		}
 
 	}
