@@ -162,7 +162,8 @@ public class EditorTwo : MonoBehaviour
 				if (Input.GetMouseButtonDown(0))
 				{
 					Action = CurrentAction.Tweaking;
-					SelectedAsset.GetComponent<Renderer>().material = Original;
+					if (SelectedAsset.GetComponent<Renderer>() != null)
+						SelectedAsset.GetComponent<Renderer>().material = Original;
 					SelectedAsset.layer = OriginalLayer;
 					SaveImmediate();
 					ZoomIn();
@@ -223,7 +224,7 @@ public class EditorTwo : MonoBehaviour
 		if (SelectedAsset != null && ZoomedIn)
 		{
 			bool TypingInField = false;
-			if (EventSystem.current.gameObject.GetComponent<UnityEngine.UI.InputField>() != null)
+			if (EventSystem.current.currentSelectedGameObject != null && EventSystem.current.currentSelectedGameObject.GetComponent<UnityEngine.UI.InputField>() != null)
 				TypingInField = true;
 
 			if (Action == CurrentAction.Tweaking && !Scenario.LockKeyboard && !TypingInField)
@@ -300,7 +301,8 @@ public class EditorTwo : MonoBehaviour
 		CurrentTweak = TweakType.none;
 		PerspectiveCam.transform.parent.position = SelectedAsset.transform.position;
 		PreZoom = PerspectiveCam.transform.localPosition;
-		Bounds AssetBounds = SelectedAsset.GetComponent<Renderer>().bounds;
+		Renderer AssetRenderer = SelectedAsset.GetComponent<Renderer>();
+		Bounds AssetBounds = AssetRenderer != null ? AssetRenderer.bounds : new Bounds(SelectedAsset.transform.position, Vector3.one);
 		PerspectiveCam.transform.localPosition = new Vector3(0, 0, -Mathf.Max(Mathf.Max(AssetBounds.size.x, AssetBounds.size.y), AssetBounds.size.z) * 1.85f);
 		Debug.Log("Initial Offset " + PerspectiveCam.transform.parent.rotation);
 		Vector3 Angles = Quaternion.Inverse(SelectedAsset.transform.rotation).eulerAngles;
@@ -351,6 +353,14 @@ public class EditorTwo : MonoBehaviour
 				if (GUI.Button(new Rect(15, 35, 110, 25), "Cancel"))
 				{
 					Escapable.Escape();
+					if (Action == CurrentAction.Placing)
+					{
+						if (SelectedAsset.GetComponent<Renderer>() != null)
+							SelectedAsset.GetComponent<Renderer>().material = Original;
+						SelectedAsset.layer = OriginalLayer;
+						MakeVisible(SelectedAsset, true);
+						Visible = true;
+					}
 					Action = CurrentAction.Tweaking;
 				}
 				ControlSystem.BlockoutRect(new Rect(10, 10, 120, 60));
@@ -437,16 +447,28 @@ public class EditorTwo : MonoBehaviour
 				GUI.Box(new Rect(130, 10, 40, 180), "");
 				Y = 15;
 				if (GUI.Button(new Rect(135, Y, 30, 30), "0"))
+				{
 					SelectedAsset.transform.rotation = Quaternion.Euler(0, 0, 0);
+					SavePending();
+				}
 				Y += 35;
 				if (GUI.Button(new Rect(135, Y, 30, 30), "90"))
+				{
 					SelectedAsset.transform.rotation = Quaternion.Euler(0, 90, 0);
+					SavePending();
+				}
 				Y += 35;
 				if (GUI.Button(new Rect(135, Y, 30, 30), "180"))
+				{
 					SelectedAsset.transform.rotation = Quaternion.Euler(0, 180, 0);
+					SavePending();
+				}
 				Y += 35;
 				if (GUI.Button(new Rect(135, Y, 30, 30), "-90"))
+				{
 					SelectedAsset.transform.rotation = Quaternion.Euler(0, -90, 0);
+					SavePending();
+				}
 			}
 		}
 
