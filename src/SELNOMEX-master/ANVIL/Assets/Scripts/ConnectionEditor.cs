@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
@@ -327,17 +328,17 @@ public class ConnectionEditor : MonoBehaviour
                 G.transform.parent = StartPoint.transform;
                 paths += "A-" + StartPoint.gameObject.GetComponent<Identity>().ARDIID;
                 Vector3 L = G.transform.localPosition;
-                paths += ":" + L.x.ToString() + "," + L.y.ToString() + "," + L.z.ToString();
+                paths += ":" + L.x.ToString(CultureInfo.InvariantCulture) + "," + L.y.ToString(CultureInfo.InvariantCulture) + "," + L.z.ToString(CultureInfo.InvariantCulture);
             }
             else if(count == LEA.WorldPoints.Length - 1) {
                 G.transform.parent = Target.transform;
                 paths += "|A-" + Target.gameObject.GetComponent<Identity>().ARDIID;
                 Vector3 L = G.transform.localPosition;
-                paths += ":" + L.x.ToString() + "," + L.y.ToString() + "," + L.z.ToString();
+                paths += ":" + L.x.ToString(CultureInfo.InvariantCulture) + "," + L.y.ToString(CultureInfo.InvariantCulture) + "," + L.z.ToString(CultureInfo.InvariantCulture);
             }
             else {
                 Vector3 L = G.transform.localPosition;
-                paths += "|" + L.x.ToString() + "," + L.y.ToString() + "," + L.z.ToString();
+                paths += "|" + L.x.ToString(CultureInfo.InvariantCulture) + "," + L.y.ToString(CultureInfo.InvariantCulture) + "," + L.z.ToString(CultureInfo.InvariantCulture);
             }
         }
         StartCoroutine("SaveConnectionPoints", new object[] { paths });
