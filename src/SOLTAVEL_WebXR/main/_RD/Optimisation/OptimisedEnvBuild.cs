@@ -427,6 +427,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 					return Base.transform.GetChild (i).gameObject;
 				}
 				GameObject Found = FollowPath(Base.transform.GetChild (i).gameObject, Depth, ref Route);
+				Depth--;
 				if (Found != null) 
 				{
 					return Found;	
@@ -467,7 +468,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 				if (Target == null)
 				{
 					Debug.Log("Unable To Find Bound Object " + X.Attributes["path"].Value);
-					return;
+					continue;
 				}
 				Debug.Log("Found Bound Object!");
 				string B = X.Attributes["boundasset"].Value;
