@@ -48,6 +48,7 @@ public class MoviePlayer : MonoBehaviour
 		{
 			if (this.Started)
 			{
+				Time.captureFramerate = 0;
 				UnityEngine.Object.Destroy(this);
 				UnityEngine.Object.Destroy(this.Src);
 			}
