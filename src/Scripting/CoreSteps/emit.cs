@@ -8,13 +8,21 @@ public class emit : ScriptStep {
 	public override void Begin() {
 
 		GameObject Target2 = Parent.GetObjectByName(Target);
-		Sys = Target2.GetComponent<ParticleSystem>();
+		Sys = Target2 != null ? Target2.GetComponent<ParticleSystem>() : null;
+		if (Sys == null) {
+			Debug.LogWarning("emit: no particle system found for target " + Target);
+			Finished();
+			return;
+		}
 		Sys.enableEmission = true;
 		Sys.Play();
 		WasRunning = false;
 	}
 
 	public override void OnUpdate () {
+		if (Sys == null) {
+			return;
+		}
 		if (Sys.isPlaying) {
 			WasRunning = true;
 		}
