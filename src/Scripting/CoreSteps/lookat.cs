@@ -12,15 +12,17 @@ public class lookat : ScriptStep {
 	GameObject Ob;
 
 	public override void Begin() {
-		Start = Camera.main.transform.rotation;
+		Ob = Parent.GetObjectByName(Obj);
+		Start = Ob.transform.rotation;
 		Debug.Log("Looking At " + Target);
 		GameObject Target2 = Parent.GetObjectByName (Target);
 		if (Target2 == null) {
 			Debug.Log("Can't Find The Object!");
+			End = Start;
+			StartTime = Time.time;
 			return;
 		}
 		
-		Ob = Parent.GetObjectByName(Obj);
 		Ob.transform.LookAt(Target2.transform);
 
 		End = Ob.transform.rotation;
