@@ -5,7 +5,8 @@ public class pulseemitter : ScriptStep {
 
 	public override void Begin() {
 		GameObject Target2 = Parent.GetObjectByName (Target);
-		Target2.GetComponent<ParticleSystem>().enableEmission=true;
+		ParticleSystem ps = Target2 != null ? Target2.GetComponent<ParticleSystem>() : null;
+		if (ps != null) ps.enableEmission=true;
 		Finished();
 	}
 }
