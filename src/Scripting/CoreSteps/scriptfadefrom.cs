@@ -18,11 +18,11 @@ class scriptfadefrom: ScriptStep {
 	public override void OnUpdate() {
 		float Dur;
 		Dur = Time.time - Timing;
-		if (Dur > 1) {
-				Parent.UI.FadeTo.color = new Color(BaseColor.r, 
+		Parent.UI.FadeTo.color = new Color(BaseColor.r, 
                                            			BaseColor.g, 
                                            			BaseColor.b, 
-                                           			1 - Dur);
+                                           			Mathf.Clamp01(1 - Dur));
+		if (Dur > 1) {
 				Parent.UI.FadeTo.gameObject.SetActive(false);
 				Parent.UI.FadeTo.gameObject.transform.parent.gameObject.SetActive(false);
 				Finished();
