@@ -87,7 +87,7 @@ public class waitforclick : ScriptStep {
 		
         UI.HideLittleText();
         UI.HideBigText();
-		if (VRCameraState.Style != VRCameraState.VRStyle.none) {
+		if (VRCameraState.Style != VRCameraState.VRStyle.none && VRUIPanel.Instance != null) {
 			VRUIPanel.Close();
 			VRUIPanel.Instance.ScriptStepMode = false;
 		}
