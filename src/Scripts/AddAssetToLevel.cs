@@ -33,9 +33,9 @@ public class AddAssetToLevel : MonoBehaviour
 
     public void AddRelatedItems(GameObject Object, GameObject LevelControl, string LevelName)
     {
-        if (!ListOfChecked.Contains(gameObject))
+        if (!ListOfChecked.Contains(Object))
         {
-            ListOfChecked.Add(gameObject);
+            ListOfChecked.Add(Object);
         }
 
 
@@ -64,7 +64,7 @@ public class AddAssetToLevel : MonoBehaviour
     private List<GameObject> ListOfChecked = new List<GameObject>();
     public void RemoveRelatedItems(GameObject Object, GameObject LevelControl, string LevelName)
     {
-        ListOfChecked.Add(gameObject);
+        ListOfChecked.Add(Object);
         LC = LevelControl;
         LN = LevelName;
 
