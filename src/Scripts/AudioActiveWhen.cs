@@ -23,8 +23,10 @@ public class AudioActiveWhen : MonoBehaviour, ISharedPropertyUser {
         if (SoundSource == null) {
             SoundSource = gameObject.AddComponent<AudioSource>();
         }
-        if (Prop.Value == OnValue) {
+        if (Prop.Value == OnValue || (OnValue == "*" && Prop.Value != "0")) {
+            WasActive = true;
             SoundSource.clip = RunningSound;
+            SoundSource.loop = true;
             if (RunningSound != null) {
                 SoundSource.Play();
             }
