@@ -120,6 +120,7 @@ public class BindingResponse : MonoBehaviour, ISharedPropertyUser
 				Debug.Log ("Couldn't Find It");
 			} else {
 				Debug.Log ("Found It! - " + Prop.Prop.Value);
+				SV = null;
 			}
 			Rebind = false;
 		}
