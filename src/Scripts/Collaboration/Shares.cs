@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 using UnityEngine.UI;
 using static PinnedUI;
 
@@ -460,7 +461,11 @@ public class ShareShowAsset : MonoBehaviour, IShareHandler {
     public string GetPayload()
     {
         GameObject obj = VEMouseUI.Instance.GetSelection();
-        Identity id = obj.GetComponent<Identity>();
+        Identity id = obj != null ? obj.GetComponent<Identity>() : null;
+        if (id == null)
+        {
+            return "";
+        }
         Debug.Log("Object name is: " + obj.name);
         return "SHOWASSET^" + id.ARDIID;
     }
@@ -761,8 +766,9 @@ public class ShareUpdateCamera : MonoBehaviour, IShareHandler {
     {
         Vector3 pos = Camera.main.transform.position;
         Quaternion rot = Camera.main.transform.rotation;
-        string posterior = pos.x + "," + pos.y + "," + pos.z;
-        string rotterior = rot.x + "," + rot.y + "," + rot.z + "," + rot.w;
+        CultureInfo inv = CultureInfo.InvariantCulture;
+        string posterior = pos.x.ToString(inv) + "," + pos.y.ToString(inv) + "," + pos.z.ToString(inv);
+        string rotterior = rot.x.ToString(inv) + "," + rot.y.ToString(inv) + "," + rot.z.ToString(inv) + "," + rot.w.ToString(inv);
         return "UPDATECAMERA^" + posterior + " | " + rotterior;
     }
 
@@ -776,8 +782,9 @@ public class ShareUpdateCamera : MonoBehaviour, IShareHandler {
         string[] split = Payload.Split(new char[] { '|' });
         string[] POSTERIOR = split[0].Split(new char[] { ',' });
         string[] ROTTERIOR = split[1].Split(new char[] { ',' });
-        Vector3 position = new Vector3(float.Parse(POSTERIOR[0]), float.Parse(POSTERIOR[1]), float.Parse(POSTERIOR[2]));
-        Quaternion rotation = new Quaternion(float.Parse(ROTTERIOR[0]), float.Parse(ROTTERIOR[1]), float.Parse(ROTTERIOR[2]), float.Parse(ROTTERIOR[3]));
+        CultureInfo inv = CultureInfo.InvariantCulture;
+        Vector3 position = new Vector3(float.Parse(POSTERIOR[0], inv), float.Parse(POSTERIOR[1], inv), float.Parse(POSTERIOR[2], inv));
+        Quaternion rotation = new Quaternion(float.Parse(ROTTERIOR[0], inv), float.Parse(ROTTERIOR[1], inv), float.Parse(ROTTERIOR[2], inv), float.Parse(ROTTERIOR[3], inv));
         Camera.main.transform.parent.GetComponent<OrbitalCamera>().UpdatePosition();
         BroadcastHandler.UpdateCameraTarget(position, rotation);
     }
