@@ -52,6 +52,8 @@ public class AnimateAndSet : Interaction
             {
                 Prop.Set(VariableValue);
                 Running = false;
+                WasAnimating = false;
+                State = null;
             }
         }
     }
