@@ -498,14 +498,14 @@ public class FBXImporter
                     byte[] Tmp = new byte[4];
                     S.Read(Tmp, 0, 4);
                     float Value = (float) System.BitConverter.ToSingle(Tmp, 0);
-                    SB.Append(Value);
+                    SB.Append(Value.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 }
                 else if (TypeCode == 0x44) //Double
                 {
                     byte[] Tmp = new byte[8];
                     S.Read(Tmp, 0, 8);
                     double Value = (double) System.BitConverter.ToDouble(Tmp, 0);
-                    SB.Append(Value);
+                    SB.Append(Value.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 }
                 else if (TypeCode == 0x53) //String
                 {
@@ -593,7 +593,7 @@ public class FBXImporter
 
                             if (j != 0)
                                 NewValue.Append(",");
-                            NewValue.Append(Value.ToString("0.####"));
+                            NewValue.Append(Value.ToString("0.####", System.Globalization.CultureInfo.InvariantCulture));
                         }
                     }
 
@@ -608,7 +608,7 @@ public class FBXImporter
 
                             if (j != 0)
                                 NewValue.Append(",");
-                            NewValue.Append(Value.ToString("0.####"));
+                            NewValue.Append(Value.ToString("0.####", System.Globalization.CultureInfo.InvariantCulture));
                         }
                     }
 
