@@ -631,6 +631,7 @@ public class FullEnvBuild : MonoBehaviour
                 else
                 {
                     GameObject G = FollowPath(Base.transform.GetChild(i).gameObject, Depth, ref Route);
+                    Depth--;
                     if (G != null)
                         return G;
                 }
@@ -652,7 +653,7 @@ public class FullEnvBuild : MonoBehaviour
                 if (Child == null)
                 {
                     Debug.Log("Unable To Find Bound Object " + B.Attributes["path"].Value);
-                    return;
+                    continue;
                 }
                 Debug.Log("Found Bound Object!");
                 // Set up the binding for this asset component
@@ -945,11 +946,11 @@ public class FullEnvBuild : MonoBehaviour
                             string LScale = LocParts[1];
                             string LFace = LocParts[2];
                             string[] Values = LPos.Split(new char[] { ',' });
-                            this.Location = new Vector3(Single.Parse(Values[0]), Single.Parse(Values[1]), Single.Parse(Values[2]));
+                            this.Location = new Vector3(Single.Parse(Values[0], System.Globalization.CultureInfo.InvariantCulture), Single.Parse(Values[1], System.Globalization.CultureInfo.InvariantCulture), Single.Parse(Values[2], System.Globalization.CultureInfo.InvariantCulture));
                             Values = LFace.Split(new char[] { ',' });
-                            Facing = new Quaternion(Single.Parse(Values[0]), Single.Parse(Values[1]), Single.Parse(Values[2]), Single.Parse(Values[3]));
+                            Facing = new Quaternion(Single.Parse(Values[0], System.Globalization.CultureInfo.InvariantCulture), Single.Parse(Values[1], System.Globalization.CultureInfo.InvariantCulture), Single.Parse(Values[2], System.Globalization.CultureInfo.InvariantCulture), Single.Parse(Values[3], System.Globalization.CultureInfo.InvariantCulture));
                             Values = LScale.Split(new char[] { ',' });
-                            Scaling = new Vector3(Single.Parse(Values[0]), Single.Parse(Values[1]), Single.Parse(Values[2]));
+                            Scaling = new Vector3(Single.Parse(Values[0], System.Globalization.CultureInfo.InvariantCulture), Single.Parse(Values[1], System.Globalization.CultureInfo.InvariantCulture), Single.Parse(Values[2], System.Globalization.CultureInfo.InvariantCulture));
                         }
                         else
                         {
@@ -966,7 +967,7 @@ public class FullEnvBuild : MonoBehaviour
                                     Values[0] = Values[0].Substring(0, 5);
                                 if (Values[1].Length > 5)
                                     Values[1] = Values[1].Substring(0, 5);
-                                this.Location = new Vector3(Single.Parse(Values[0]), Single.Parse(Values[1]), 0.0f);
+                                this.Location = new Vector3(Single.Parse(Values[0], System.Globalization.CultureInfo.InvariantCulture), Single.Parse(Values[1], System.Globalization.CultureInfo.InvariantCulture), 0.0f);
                             }
                             Facing = Quaternion.identity;
                             Scaling = new Vector3(1f, 1f, 1f);
