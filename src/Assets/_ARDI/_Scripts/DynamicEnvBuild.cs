@@ -415,10 +415,11 @@ public class DynamicEnvBuild : MonoBehaviour
 
         WWW W = new WWW(FetchURL);
 		yield return W;
-		Debug.Log("Fetched http://" + ServerName + "/api/getobjmodel.php?id=" + ID + "&ts=" + System.DateTime.Now.Ticks + " - " + W.responseHeaders["CONTENT-TYPE"]);
+		string CT; W.responseHeaders.TryGetValue("CONTENT-TYPE", out CT); CT = CT ?? "";
+		Debug.Log("Fetched http://" + ServerName + "/api/getobjmodel.php?id=" + ID + "&ts=" + System.DateTime.Now.Ticks + " - " + CT);
 
         GameObject FinalModel = null;
-        if (W.responseHeaders["CONTENT-TYPE"].ToLower().IndexOf("text/plain") != -1)
+        if (CT.ToLower().IndexOf("text/plain") != -1)
         {
             Debug.Log("Loading Object...");
 			FinalModel = LoadObject(W.text, N);
@@ -565,7 +566,7 @@ public class DynamicEnvBuild : MonoBehaviour
 	{
 		string[] SP = S.Split(new char[] { ',' });
 
-		Vector3 Out = new Vector3(float.Parse(SP[0]), float.Parse(SP[1]), float.Parse(SP[2]));
+		Vector3 Out = new Vector3(float.Parse(SP[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(SP[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(SP[2], System.Globalization.CultureInfo.InvariantCulture));
 
 		return Out;
 	}
@@ -1440,6 +1441,7 @@ public class DynamicEnvBuild : MonoBehaviour
 					return Base.transform.GetChild(I).gameObject;
 				}
 				GameObject Result = FollowPath(Base.transform.GetChild(I).gameObject, Depth, ref Route);
+				Depth--;
 				if (Result != null)
 				{
 					return Result;
@@ -1464,7 +1466,7 @@ public class DynamicEnvBuild : MonoBehaviour
 				if (Target == null)
 				{
 					Debug.Log("Unable To Find Bound Object " + NI.Attributes["path"].Value);
-					return;
+					continue;
 				}
 				else
 				{
