@@ -99,7 +99,7 @@ public class ModelTweakClicker : MonoBehaviour
         {
             if (P.BoundTo != null)
             {
-                XMLOut.Append("  <identity path=\"" + P.GetPath() + "\" ");
+                XMLOut.Append("  <identity path=\"" + System.Security.SecurityElement.Escape(P.GetPath()) + "\" ");
                 XMLOut.Append("boundasset=\"" + P.BoundTo.ID + "\">\r\n");
                 XMLOut.Append("  </identity>\r\n");
             }
@@ -112,7 +112,7 @@ public class ModelTweakClicker : MonoBehaviour
                     {
                         if (P3.Var == P2)
                         {
-                            XMLOut.Append("  <property path=\"" + P.GetPath() + "\" ");
+                            XMLOut.Append("  <property path=\"" + System.Security.SecurityElement.Escape(P.GetPath()) + "\" ");
                             XMLOut.Append("boundasset=\"" + A.ID + "\" ");
                             XMLOut.Append("boundproperty=\"" + P3.ID + "\"/>\r\n");
                         }
@@ -265,6 +265,7 @@ public class ModelTweakClicker : MonoBehaviour
                 if (Depth>=Route.Length)
                 {   return Base.transform.GetChild(i).gameObject;   }
                 GameObject G = (FollowPath(Base.transform.GetChild(i).gameObject, Depth, ref Route));
+                Depth--;
                 if (G != null)
                     return G;
             }
