@@ -16,6 +16,7 @@ public class AssetBindingDetails : MonoBehaviour
 
     public void NewInfo(string s)
     {
+        if (s == null) return;
         Properties = new List<string>();
         ChildAssets = new List<string>();
         AssetLinks = new Dictionary<string, GameObject>();
