@@ -93,6 +93,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour {
             L1 = X1.GetElementsByTagName("asset");
 			Debug.Log("Total Asset Count: " + L1.Count);
             foreach (XmlNode T1 in L1) {
+                PBRSkipTestBinding = false;
             
                 ObjectDetail ObjectInfo = new ObjectDetail();
                 ObjectInfo.Name = T1.Attributes["name"].Value;
