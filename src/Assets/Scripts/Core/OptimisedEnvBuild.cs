@@ -883,6 +883,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour {
 
             List<BURel> Links = new List<BURel>();
 
+            if (G != null)
             foreach (RelatedTo rel in G.GetComponents<RelatedTo>()) {
                 BURel Rel = new BURel();
                 Rel.Obj = rel.Target;
