@@ -192,6 +192,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
             catch
             {
             }
+            float LevelZ = offset.z;
             try
             {
                 offset.x = float.Parse(item.Attributes["offsetx"].Value);
@@ -281,13 +282,13 @@ public partial class OptimisedEnvBuild : MonoBehaviour
                     {
                         Scaling = float.Parse(uses.Value);
                     }
-                    Vector3 TL = new Vector3(EnvironmentConstraints.OffsetX, EnvironmentConstraints.OffsetZ + float.Parse(item.Attributes["z"].Value), EnvironmentConstraints.OffsetY);
+                    Vector3 TL = new Vector3(EnvironmentConstraints.OffsetX, EnvironmentConstraints.OffsetZ + LevelZ, EnvironmentConstraints.OffsetY);
                     Vector3 BR = TL + new Vector3(EnvironmentConstraints.Width, 0, EnvironmentConstraints.Height);
                     uses = item.Attributes.GetNamedItem("tlx");
                     if (uses != null)
                     {
-                        TL = new Vector3(float.Parse(item.Attributes["tlx"].Value), float.Parse(item.Attributes["z"].Value), float.Parse(item.Attributes["tly"].Value));
-                        BR = new Vector3(float.Parse(item.Attributes["brx"].Value), float.Parse(item.Attributes["z"].Value), float.Parse(item.Attributes["bry"].Value));
+                        TL = new Vector3(float.Parse(item.Attributes["tlx"].Value), LevelZ, float.Parse(item.Attributes["tly"].Value));
+                        BR = new Vector3(float.Parse(item.Attributes["brx"].Value), LevelZ, float.Parse(item.Attributes["bry"].Value));
                     }
 
                     PreparePhoto(ID, osr, TL, BR, item.InnerText, Scaling);                    
@@ -671,7 +672,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
         Debug.Log("Requesting Environment Model From " + message);
         WWW www = new WWW(message);
         yield return www;
-        if (www.responseHeaders["Content-Type"] == "image/svg+xml")
+        if (www.responseHeaders.ContainsKey("CONTENT-TYPE") && www.responseHeaders["CONTENT-TYPE"].ToLower().IndexOf("image/svg+xml") != -1)
         {
             LoadSVGEnvironment(www.text, Target, (string)para[2], (Vector3)para[4], (string)para[3]);
         }
