@@ -1108,9 +1108,9 @@ public partial class TrainingEnvBuild : MonoBehaviour
         if (DMB != null)
         {
             DMB.ReloadObjectList();
+            DMB.ProcessSubModes();
         }
 
-        DMB.ProcessSubModes();
         try
         {
             PropertyFlowManager PFM = DataCore.GetCore().GetComponent<PropertyFlowManager>();
