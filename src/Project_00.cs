@@ -569,7 +569,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 								}
 								else
 								{
-									for (int k = int.Parse(array8[0]); k < int.Parse(array8[1]); k++)
+									for (int k = int.Parse(array8[0]); k <= int.Parse(array8[1]); k++)
 									{
 										text = text + "|" + k + "=" + array7[1];
 										if (sharedVariable10.Maximum < (float)k)
