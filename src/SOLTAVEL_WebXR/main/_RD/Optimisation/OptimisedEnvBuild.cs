@@ -355,7 +355,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 									}
 									else
 									{
-										for (int j = int.Parse(ENum[0]); j < int.Parse(ENum[1]); j++)
+										for (int j = int.Parse(ENum[0]); j <= int.Parse(ENum[1]); j++)
 										{
 											EnumStyle = EnumStyle + "|" + j + "=" + ParseEnum[1];
 											if (propertyComponent.Maximum < j)
