@@ -497,7 +497,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
                                                 }
                                                 else
                                                 {
-                                                    for (int i = int.Parse(Keys[0]); i < int.Parse(Keys[1]); i++)
+                                                    for (int i = int.Parse(Keys[0]); i <= int.Parse(Keys[1]); i++)
                                                     {
                                                         Build += "|" + i + "=" + Bits[1];
                                                     }
