@@ -7,6 +7,7 @@ using System.Text;
 using System.IO;
 using System.Net.Sockets;
 using System;
+using System.Globalization;
 
 public partial class TrainingEnvBuild : MonoBehaviour
 {
@@ -363,7 +364,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
                                             }
                                             else
                                             {
-                                                for (int S = int.Parse(Partitions[0]); S < int.Parse(Partitions[1]); S++)
+                                                for (int S = int.Parse(Partitions[0]); S <= int.Parse(Partitions[1]); S++)
                                                 {
                                                     EnumList = EnumList + "|" + S.ToString() + "=" + OnePair[1];
                                                     if (Shared.Maximum < S)
@@ -636,11 +637,11 @@ public partial class TrainingEnvBuild : MonoBehaviour
                             string SStr = Records[1];        //Scale
                             string FStr = Records[2];        //Facing     //Rotation
                             string[] Divs = LStr.Split(',');
-                            Location = new Vector3(float.Parse(Divs[0]),float.Parse(Divs[1]),float.Parse(Divs[2]));
+                            Location = new Vector3(float.Parse(Divs[0], CultureInfo.InvariantCulture),float.Parse(Divs[1], CultureInfo.InvariantCulture),float.Parse(Divs[2], CultureInfo.InvariantCulture));
                             Divs = FStr.Split(',');
-                            Facing = new Quaternion(float.Parse(Divs[0]), float.Parse(Divs[1]), float.Parse(Divs[2]), float.Parse(Divs[3]));
+                            Facing = new Quaternion(float.Parse(Divs[0], CultureInfo.InvariantCulture), float.Parse(Divs[1], CultureInfo.InvariantCulture), float.Parse(Divs[2], CultureInfo.InvariantCulture), float.Parse(Divs[3], CultureInfo.InvariantCulture));
                             Divs = SStr.Split(',');
-                            Scaling = new Vector3(float.Parse(Divs[0]), float.Parse(Divs[1]), float.Parse(Divs[2]));
+                            Scaling = new Vector3(float.Parse(Divs[0], CultureInfo.InvariantCulture), float.Parse(Divs[1], CultureInfo.InvariantCulture), float.Parse(Divs[2], CultureInfo.InvariantCulture));
                         }
                         else
                         {
@@ -663,7 +664,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
                                     Data[1] = Data[1].Substring(0, 5);
                                 }
                               
-                                Location = new Vector3(float.Parse(Data[0]), float.Parse(Data[1]), 0);
+                                Location = new Vector3(float.Parse(Data[0], CultureInfo.InvariantCulture), float.Parse(Data[1], CultureInfo.InvariantCulture), 0);
                             }
                             Facing = Quaternion.identity;
                             Scaling = new Vector3(1, 1, 1);
