@@ -288,6 +288,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour {
 
                                 }
 
+                                if (PropDef.Attributes.GetNamedItem("enum") != null) {
                                 float MinID = 99999;
                                 float MaxID = -99999;
                                 foreach (string SubValue in PropDef.Attributes["enum"].Value.Split('^')) {
@@ -313,6 +314,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour {
                                 }
 
                                 DMI.DefaultRange = new Vector2(MinID, MaxID);
+                                }
 
                             }
                         }
