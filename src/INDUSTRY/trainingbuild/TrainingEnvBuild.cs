@@ -348,15 +348,16 @@ public partial class TrainingEnvBuild : MonoBehaviour {
         WWW www = new WWW(URL);
         yield return www;
 
-        Debug.Log("Fetched http://" + ServerName + "/api/getobjmodel?id=" + ID + "&ts=" + DateTime.Now.Ticks + " - " + www.responseHeaders["CONTENT-TYPE"]);
+        string ContentType = www.responseHeaders.ContainsKey("CONTENT-TYPE") ? www.responseHeaders["CONTENT-TYPE"] : "";
+        Debug.Log("Fetched http://" + ServerName + "/api/getobjmodel?id=" + ID + "&ts=" + DateTime.Now.Ticks + " - " + ContentType);
 
         GameObject G = null;
-        if (www.responseHeaders["CONTENT-TYPE"].ToLower().IndexOf("text/html") != -1)
+        if (ContentType.ToLower().IndexOf("text/html") != -1)
         {
             Debug.Log("Returned HTML Content: " + www.text);
         }
 
-        if (www.responseHeaders["CONTENT-TYPE"].ToLower().IndexOf("text/plain") != -1)
+        if (ContentType.ToLower().IndexOf("text/plain") != -1)
         {
             Debug.Log("Loading Object...");
             G = LoadObject(www.text, N, null);
@@ -368,7 +369,7 @@ public partial class TrainingEnvBuild : MonoBehaviour {
             {
             }
         }
-        else if (www.responseHeaders["CONTENT-TYPE"].ToLower().IndexOf("octet-stream") != -1)
+        else if (ContentType.ToLower().IndexOf("octet-stream") != -1)
         {
             Debug.Log("Loading Object...");
             G = LoadObjectBinary(www.bytes, N, null);
