@@ -383,6 +383,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
             if (Environment == null)
             {
                 Debug.LogError("ERROR: Unable to load PLY file.");
+                FinishedLoadingEnvironmentPart();
                 return;
             }
             Environment.name = "Floor " + Level.ToString();
@@ -447,6 +448,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
             if (Environment == null)
             {
                 Debug.LogError("ERROR: Unable to load FBX file.");
+                FinishedLoadingEnvironmentPart();
                 return;
             }
             Environment.name = "Floor " + Level.ToString();
@@ -484,6 +486,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
         {
         }
 
+        if (Environment != null)
         foreach (MeshRenderer mr in Environment.GetComponentsInChildren<MeshRenderer>())
             mr.material = HoloBuildingMaterial;
 
@@ -513,6 +516,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
             if (Environment == null)
             {
                 Debug.LogError("ERROR: Unable to load OBJ file.");
+                FinishedLoadingEnvironmentPart();
                 return;
             }
             Environment.name = "Floor " + Level.ToString();
