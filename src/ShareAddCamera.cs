@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Globalization;
 
 public class ShareAddCamera : MonoBehaviour, IShareHandler {
 
@@ -29,8 +30,8 @@ public class ShareAddCamera : MonoBehaviour, IShareHandler {
         string strpos, strrot;
         Vector3 pos = Camera.main.transform.position;
         Quaternion rot = Camera.main.transform.rotation;
-        strpos = pos.x + "," + pos.y + "," + pos.z;
-        strrot = rot.x + "," + rot.y + "," + rot.z + "," + rot.w;
+        strpos = pos.x.ToString(CultureInfo.InvariantCulture) + "," + pos.y.ToString(CultureInfo.InvariantCulture) + "," + pos.z.ToString(CultureInfo.InvariantCulture);
+        strrot = rot.x.ToString(CultureInfo.InvariantCulture) + "," + rot.y.ToString(CultureInfo.InvariantCulture) + "," + rot.z.ToString(CultureInfo.InvariantCulture) + "," + rot.w.ToString(CultureInfo.InvariantCulture);
         GameObject inFocus = VEMouseUI.Instance.GetSelection();
         string strAssetName = "";
         if(inFocus != null) {
@@ -53,9 +54,9 @@ public class ShareAddCamera : MonoBehaviour, IShareHandler {
         IconToolbar.SetOption("pip", true);
         string[] split = Payload.Split('|');
         string[] strpos = split[0].Split(',');
-        Vector3 pos = new Vector3(float.Parse(strpos[0]), float.Parse(strpos[1]), float.Parse(strpos[2]));
+        Vector3 pos = new Vector3(float.Parse(strpos[0], CultureInfo.InvariantCulture), float.Parse(strpos[1], CultureInfo.InvariantCulture), float.Parse(strpos[2], CultureInfo.InvariantCulture));
         strpos = split[1].Split(',');
-        Quaternion rot = new Quaternion(float.Parse(strpos[0]), float.Parse(strpos[1]), float.Parse(strpos[2]), float.Parse(strpos[3]));
+        Quaternion rot = new Quaternion(float.Parse(strpos[0], CultureInfo.InvariantCulture), float.Parse(strpos[1], CultureInfo.InvariantCulture), float.Parse(strpos[2], CultureInfo.InvariantCulture), float.Parse(strpos[3], CultureInfo.InvariantCulture));
         Debug.Log ("Adding Camera from Share Request" + Payload);
         if (split.Length > 2) {
             string name = split[2];
