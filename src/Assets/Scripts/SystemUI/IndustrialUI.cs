@@ -432,6 +432,10 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
 						}
 					}
 				}
+				if (Target != null)
+				{
+					flag = true;
+				}
 				if ((Input.GetMouseButtonDown(0) || Input.GetKeyDown(KeyCode.E)) && !ControlSystem.isUIActive())
 				{
 					Interacting = true;
