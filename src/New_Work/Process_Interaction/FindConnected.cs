@@ -69,7 +69,7 @@ public class FindConnected : Interaction
 			for (int i = 0; i < IPO.Count; i++)
 			{
 				Vector3 ScreenAtLocation = Camera.main.WorldToScreenPoint (IPO [i].Target.transform.position);
-                if (ScreenAtLocation.x > 0 && ScreenAtLocation.x < Screen.width && ScreenAtLocation.y > 0 && ScreenAtLocation.y < Screen.height)
+                if (ScreenAtLocation.x > 0 && ScreenAtLocation.x < Screen.width && ScreenAtLocation.y > 0 && ScreenAtLocation.y < Screen.height && ScreenAtLocation.z > 0)
                 {
                     GUI.color = Color.black;
                     Vector2 Vs = GUI.skin.GetStyle("IsolationPoint").CalcSize(new GUIContent(IPO[i].Name));
