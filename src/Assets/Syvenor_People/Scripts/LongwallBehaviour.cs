@@ -195,6 +195,15 @@ public class LongWallBehaviour : MonoBehaviour
 		else
 			Comp.PushAmount = InteractionSystem.GetProp("/"+theObject.name + "." + RelativeExtension);
 		
+		if ((Comp.RoofPressure == null) || (Comp.PushAmount == null))
+		{
+			Debug.LogWarning("Longwall Pressure/Extension Not Found - /" + theObject.name + " " + RelativePressure + " " + RelativeExtension);
+			foreach (RelatedTo Rl in theObject.GetComponents<RelatedTo>())
+				if (Rl.Forwards && Rl.Relationship == Relationship && Rl.Target != null)
+					AddRelatedComponent(Rl.Target);
+			return;
+		}
+		
 		if (float.IsNaN(Comp.RoofPressure.AsFloat))
 		{
 			Comp.RoofPressure.SetValue(0);
