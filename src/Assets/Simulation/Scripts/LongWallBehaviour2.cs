@@ -132,6 +132,15 @@ public class LongWallBehaviour2 : MonoBehaviour
         else
             lwC.PushAmount = InteractionSystem.GetProp("/" + theObject.name + "." + RelativeExtension);
 
+        if (lwC.RoofPressure == null)
+        {
+            Debug.LogWarning("Longwall Pressure Not Found - /" + theObject.name + "/" + RelativePressure);
+            foreach (RelatedTo rt in theObject.GetComponents<RelatedTo>())
+                if (rt.Forwards && rt.Relationship == Relationship && rt.Target != null)
+                    AddRelatedComponent(rt.Target);
+            return;
+        }
+
         lwC.Body = lwC.RoofPressure.gameObject;
 
         for (int i = 1; i <= PressureDepth; i++)
