@@ -148,7 +148,7 @@ public class ScriptStep
 
         try
         {
-            return float.Parse(S);
+            return float.Parse(S, System.Globalization.CultureInfo.InvariantCulture);
         }
         catch
         {
@@ -202,16 +202,16 @@ public class ScriptStep
         {
             if (S2.Length > 3)
             {
-                return new Color(float.Parse(S2[0]),
-                                float.Parse(S2[1]),
-                                float.Parse(S2[2]),
-                                float.Parse(S2[3]));
+                return new Color(float.Parse(S2[0], System.Globalization.CultureInfo.InvariantCulture),
+                                float.Parse(S2[1], System.Globalization.CultureInfo.InvariantCulture),
+                                float.Parse(S2[2], System.Globalization.CultureInfo.InvariantCulture),
+                                float.Parse(S2[3], System.Globalization.CultureInfo.InvariantCulture));
             }
             else
             {
-                return new Color(float.Parse(S2[0]),
-                                float.Parse(S2[1]),
-                                float.Parse(S2[2]),
+                return new Color(float.Parse(S2[0], System.Globalization.CultureInfo.InvariantCulture),
+                                float.Parse(S2[1], System.Globalization.CultureInfo.InvariantCulture),
+                                float.Parse(S2[2], System.Globalization.CultureInfo.InvariantCulture),
                                 1.0f);
             }
         }
@@ -233,7 +233,7 @@ public class ScriptStep
                 L = S.Split(new char[] { ' ' });
             }
 
-            return new Quaternion(float.Parse(L[0]), float.Parse(L[1]), float.Parse(L[2]), float.Parse(L[3]));
+            return new Quaternion(float.Parse(L[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(L[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(L[2], System.Globalization.CultureInfo.InvariantCulture), float.Parse(L[3], System.Globalization.CultureInfo.InvariantCulture));
         }
         catch
         {
@@ -251,7 +251,7 @@ public class ScriptStep
                 L = S.Split(new char[] { ' ' });
             }
 
-            return new Vector3(float.Parse(L[0]), float.Parse(L[1]), float.Parse(L[2]));
+            return new Vector3(float.Parse(L[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(L[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(L[2], System.Globalization.CultureInfo.InvariantCulture));
 
         }
         catch
@@ -265,7 +265,7 @@ public class ScriptStep
         try
         {
             string[] L = S.Split(new char[] { ',' });
-            return new Vector3(float.Parse(L[0]), float.Parse(L[1]));
+            return new Vector3(float.Parse(L[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(L[1], System.Globalization.CultureInfo.InvariantCulture));
 
         }
         catch
@@ -279,7 +279,7 @@ public class ScriptStep
         try
         {
             string[] L = S.Split(new char[] { ',' });
-            return new Vector3(float.Parse(L[0]), float.Parse(L[1]), float.Parse(L[2]));
+            return new Vector3(float.Parse(L[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(L[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(L[2], System.Globalization.CultureInfo.InvariantCulture));
         }
         catch
         {
