@@ -70,7 +70,7 @@ class UnityMumbleCollabClient : BinaryCollabClient
         if (AC == null)
         {
             // Create a new clip
-            AC = AudioClip.Create("Incoming Audio", AudioLoopPoint, 1, 44100, false);
+            AC = AudioClip.Create("Incoming Audio", AudioLoopPoint, 1, Decoder.SampleRate, false);
         }
         #endregion
 
