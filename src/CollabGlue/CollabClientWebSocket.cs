@@ -86,22 +86,31 @@ class UnityWebSocketCollabClient : WebSocketCollabClient
 
         Debug.Log("Writing out a total of " + BufLen + " bytes to the audio sample.");
 
-        LastWrite = 0;
         if (ASrc != null)
         {
-            LastWrite = ASrc.timeSamples + 1024;
+            int Ahead = (LastWrite - ASrc.timeSamples + AudioLoopPoint) % AudioLoopPoint;
+            if (Ahead < 1024 || Ahead > AudioLoopPoint / 2)
+            {
+                LastWrite = (ASrc.timeSamples + 1024) % AudioLoopPoint;
+            }
         }
 
         if (LastWrite + BufLen > AudioLoopPoint)
         {
             Debug.Log("Forget this!");
-            LastWrite = 0;
-            AC.SetData(FOut, LastWrite);
+            int FirstLen = AudioLoopPoint - LastWrite;
+            float[] Head = new float[FirstLen];
+            float[] Tail = new float[BufLen - FirstLen];
+            Array.Copy(FOut, 0, Head, 0, FirstLen);
+            Array.Copy(FOut, FirstLen, Tail, 0, BufLen - FirstLen);
+            AC.SetData(Head, LastWrite);
+            AC.SetData(Tail, 0);
         }
         else
         {
             AC.SetData(FOut, LastWrite);
         }
+        LastWrite = (LastWrite + BufLen) % AudioLoopPoint;
         if (ASrc == null)
         {
             ASrc = Camera.main.gameObject.AddComponent<AudioSource>();
