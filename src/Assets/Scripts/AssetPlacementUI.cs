@@ -40,7 +40,7 @@ public class AssetPlacementUI : MonoBehaviour
         Form.AddField("id", id);
         Form.AddField("position", Shave(Exact(T.localPosition.x, T.localPosition.y, T.localPosition.z)));
         Form.AddField("rotation", Shave(Exact(T.localRotation.x, T.localRotation.y, T.localRotation.z, T.localRotation.w)));
-        Form.AddField("scale", Shave(T.localScale.ToString()));
+        Form.AddField("scale", Shave(Exact(T.localScale.x, T.localScale.y, T.localScale.z)));
         Form.AddField("authcode", ARDI.AuthCode);
         WWW webby = new WWW(ARDI.FullURL + "/api/setlocation", Form);
         yield return webby;
