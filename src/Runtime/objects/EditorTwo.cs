@@ -571,9 +571,9 @@ public class EditorTwo : MonoBehaviour
 		object[] Parameters = new object[4];
 		Identity Ident = SelectedAsset.GetComponent<Identity>();
 		Parameters[0] = Ident.ARDIID;
-		Parameters[1] = Shave(Position.ToString());
-		Parameters[2] = Shave(Rotation.ToString());
-		Parameters[3] = Shave(Scale.ToString());
+		Parameters[1] = DynamicObjectPlacement.FormatValues(Position.x, Position.y, Position.z);
+		Parameters[2] = DynamicObjectPlacement.FormatValues(Rotation.x, Rotation.y, Rotation.z, Rotation.w);
+		Parameters[3] = DynamicObjectPlacement.FormatValues(Scale.x, Scale.y, Scale.z);
 		StartCoroutine(SaveARPosition(Parameters));
 	}
 
@@ -619,9 +619,9 @@ public class EditorTwo : MonoBehaviour
 		object[] Parameters = new object[4];
 		Identity Ident = SelectedAsset.GetComponent<Identity>();
 		Parameters[0] = Ident.ARDIID;
-		Parameters[1] = Shave(Position.ToString());
-		Parameters[2] = Shave(Rotation.ToString());
-		Parameters[3] = Shave(Scale.ToString());
+		Parameters[1] = DynamicObjectPlacement.FormatValues(Position.x, Position.y, Position.z);
+		Parameters[2] = DynamicObjectPlacement.FormatValues(Rotation.x, Rotation.y, Rotation.z, Rotation.w);
+		Parameters[3] = DynamicObjectPlacement.FormatValues(Scale.x, Scale.y, Scale.z);
 		StartCoroutine(SavePosition(Parameters));
 	}
 
