@@ -5,6 +5,7 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using System.Threading;
 using System;
+using System.Globalization;
 using PipeSystem;
 
 // The General Editor Mode class - this controls the whole editing process
@@ -3474,9 +3475,9 @@ public class EditorMode : MonoBehaviour
             }
         }
         Para[0] = ID.ARDIID;
-        Para[1] = Position.x + "," + Position.y + "," + Position.z;
-        Para[2] = Rotation.eulerAngles.x + "," + Rotation.eulerAngles.y + "," + Rotation.eulerAngles.z;
-        Para[3] = LocalScale.x + "," + LocalScale.y + "," + LocalScale.z;
+        Para[1] = Position.x.ToString(CultureInfo.InvariantCulture) + "," + Position.y.ToString(CultureInfo.InvariantCulture) + "," + Position.z.ToString(CultureInfo.InvariantCulture);
+        Para[2] = Rotation.eulerAngles.x.ToString(CultureInfo.InvariantCulture) + "," + Rotation.eulerAngles.y.ToString(CultureInfo.InvariantCulture) + "," + Rotation.eulerAngles.z.ToString(CultureInfo.InvariantCulture);
+        Para[3] = LocalScale.x.ToString(CultureInfo.InvariantCulture) + "," + LocalScale.y.ToString(CultureInfo.InvariantCulture) + "," + LocalScale.z.ToString(CultureInfo.InvariantCulture);
         Para[4] = "";
 
         if (TranslateMode != TranslateApplyMode.direct)
