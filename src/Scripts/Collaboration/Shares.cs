@@ -390,8 +390,8 @@ public class ShareSelectAsset : MonoBehaviour, IShareHandler {
     public string GetPayload()
     {
         GameObject obj = VEMouseUI.Instance.GetSelection();
-        Identity id = obj.GetComponent<Identity>();
-        Debug.Log("Object name is: " + obj.name);
+        Identity id = obj != null ? obj.GetComponent<Identity>() : null;
+        if (obj != null) Debug.Log("Object name is: " + obj.name);
         if (id != null)
         {
             return "SELECTASSET^#" + id.ARDIID;
