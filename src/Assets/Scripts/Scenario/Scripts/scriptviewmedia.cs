@@ -164,7 +164,7 @@ public class scriptviewmedia : ScriptStep {
       if (Scenario.Instance!=null) {
         Scenario.ActionComplete ("NextPressed");
       }
-      if (VRCameraState.Style!=VRCameraState.VRStyle.none) {
+      if (VRCameraState.Style!=VRCameraState.VRStyle.none && VRUIPanel.Instance!=null) {
         VRUIPanel.Close();
         VRUIPanel.Instance.ScriptStepMode = false;
       }
