@@ -30,6 +30,7 @@ public class scriptduplicateobject : ScriptStep {
 					{
 						clone.transform.position = AttachObject.transform.position;
 						clone.transform.rotation = AttachObject.transform.rotation;
+						clone.transform.SetParent(AttachObject.transform, true);
 
 						if(Position != null)
 						{
