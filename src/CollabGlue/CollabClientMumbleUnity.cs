@@ -96,13 +96,7 @@ class UnityMumbleCollabClient : BinaryCollabClient
         if (LastWrite + BufLen > AudioLoopPoint)
         {
             Debug.Log("Forget this!");
-            int FirstLen = AudioLoopPoint - LastWrite;
-            float[] Head = new float[FirstLen];
-            float[] Tail = new float[BufLen - FirstLen];
-            Array.Copy(FOut, 0, Head, 0, FirstLen);
-            Array.Copy(FOut, FirstLen, Tail, 0, BufLen - FirstLen);
-            AC.SetData(Head, LastWrite);
-            AC.SetData(Tail, 0);
+            AC.SetData(FOut, LastWrite);   // SetData wraps past the clip's end
         }
         else
         {

@@ -146,13 +146,7 @@ class UnityCollabClient : CollabClient
         if (LastWrite + BufLen > AudioLoopPoint)
         {
             Debug.Log("Forget this!");
-            int First = AudioLoopPoint - LastWrite;
-            float[] Head = new float[First];
-            float[] Tail = new float[BufLen - First];
-            Array.Copy(FOut, 0, Head, 0, First);
-            Array.Copy(FOut, First, Tail, 0, BufLen - First);
-            AC.SetData(Head, LastWrite);
-            AC.SetData(Tail, 0);
+            AC.SetData(FOut, LastWrite);   // SetData wraps past the clip's end
         }
         else
         {

@@ -1,5 +1,4 @@
 using System.Collections;
-using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -38,21 +37,13 @@ public class AssetPlacementUI : MonoBehaviour
         ARDIServer ARDI = DataCore.GetCore().GetComponent<ARDIServer>();
         WWWForm Form = new WWWForm();
         Form.AddField("id", id);
-        Form.AddField("position", Shave(Exact(T.localPosition.x, T.localPosition.y, T.localPosition.z)));
-        Form.AddField("rotation", Shave(Exact(T.localRotation.x, T.localRotation.y, T.localRotation.z, T.localRotation.w)));
-        Form.AddField("scale", Shave(Exact(T.localScale.x, T.localScale.y, T.localScale.z)));
+        Form.AddField("position", DynamicObjectPlacement.FormatValues(T.localPosition.x, T.localPosition.y, T.localPosition.z));
+        Form.AddField("rotation", DynamicObjectPlacement.FormatValues(T.localRotation.x, T.localRotation.y, T.localRotation.z, T.localRotation.w));
+        Form.AddField("scale", DynamicObjectPlacement.FormatValues(T.localScale.x, T.localScale.y, T.localScale.z));
         Form.AddField("authcode", ARDI.AuthCode);
         WWW webby = new WWW(ARDI.FullURL + "/api/setlocation", Form);
         yield return webby;
         Debug.Log("Saved Item Position - " + webby.text);
-    }
-
-    private string Exact(params float[] V)
-    {
-        string[] S = new string[V.Length];
-        for (int i = 0; i < V.Length; i++)
-            S[i] = V[i].ToString("R", CultureInfo.InvariantCulture);
-        return "(" + string.Join(", ", S) + ")";
     }
 
     string Shave(string S)

@@ -335,17 +335,14 @@ public class FaderSystemOld : MonoBehaviour {
 				if (AllItems [i].Obj.GetComponent<Collider> () != null) {
 					AllItems [i].Obj.GetComponent<Collider> ().enabled = true;
 				}
-				if (ActiveItems.Contains (i) == false) {
-					ActiveItems.Add (i);
-				}
 				ActiveListChanged = true;
 			}
 			catch
 			{
-				if (ActiveItems.Contains (i) == false) {
-					ActiveItems.Add (i);
-					ActiveListChanged = true;
-				}
+			}
+			if (ActiveItems.Contains (i) == false) {
+				ActiveItems.Add (i);
+				ActiveListChanged = true;
 			}
 		}
 		if (DisabledSkybox)

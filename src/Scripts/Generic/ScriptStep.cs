@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 
@@ -148,7 +149,7 @@ public class ScriptStep
 
         try
         {
-            return float.Parse(S, System.Globalization.CultureInfo.InvariantCulture);
+            return float.Parse(S, CultureInfo.InvariantCulture);
         }
         catch
         {
@@ -202,16 +203,16 @@ public class ScriptStep
         {
             if (S2.Length > 3)
             {
-                return new Color(float.Parse(S2[0], System.Globalization.CultureInfo.InvariantCulture),
-                                float.Parse(S2[1], System.Globalization.CultureInfo.InvariantCulture),
-                                float.Parse(S2[2], System.Globalization.CultureInfo.InvariantCulture),
-                                float.Parse(S2[3], System.Globalization.CultureInfo.InvariantCulture));
+                return new Color(float.Parse(S2[0], CultureInfo.InvariantCulture),
+                                float.Parse(S2[1], CultureInfo.InvariantCulture),
+                                float.Parse(S2[2], CultureInfo.InvariantCulture),
+                                float.Parse(S2[3], CultureInfo.InvariantCulture));
             }
             else
             {
-                return new Color(float.Parse(S2[0], System.Globalization.CultureInfo.InvariantCulture),
-                                float.Parse(S2[1], System.Globalization.CultureInfo.InvariantCulture),
-                                float.Parse(S2[2], System.Globalization.CultureInfo.InvariantCulture),
+                return new Color(float.Parse(S2[0], CultureInfo.InvariantCulture),
+                                float.Parse(S2[1], CultureInfo.InvariantCulture),
+                                float.Parse(S2[2], CultureInfo.InvariantCulture),
                                 1.0f);
             }
         }
@@ -233,7 +234,7 @@ public class ScriptStep
                 L = S.Split(new char[] { ' ' });
             }
 
-            return new Quaternion(float.Parse(L[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(L[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(L[2], System.Globalization.CultureInfo.InvariantCulture), float.Parse(L[3], System.Globalization.CultureInfo.InvariantCulture));
+            return new Quaternion(float.Parse(L[0], CultureInfo.InvariantCulture), float.Parse(L[1], CultureInfo.InvariantCulture), float.Parse(L[2], CultureInfo.InvariantCulture), float.Parse(L[3], CultureInfo.InvariantCulture));
         }
         catch
         {
@@ -251,7 +252,7 @@ public class ScriptStep
                 L = S.Split(new char[] { ' ' });
             }
 
-            return new Vector3(float.Parse(L[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(L[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(L[2], System.Globalization.CultureInfo.InvariantCulture));
+            return new Vector3(float.Parse(L[0], CultureInfo.InvariantCulture), float.Parse(L[1], CultureInfo.InvariantCulture), float.Parse(L[2], CultureInfo.InvariantCulture));
 
         }
         catch
@@ -265,7 +266,7 @@ public class ScriptStep
         try
         {
             string[] L = S.Split(new char[] { ',' });
-            return new Vector3(float.Parse(L[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(L[1], System.Globalization.CultureInfo.InvariantCulture));
+            return new Vector3(float.Parse(L[0], CultureInfo.InvariantCulture), float.Parse(L[1], CultureInfo.InvariantCulture));
 
         }
         catch
@@ -279,7 +280,7 @@ public class ScriptStep
         try
         {
             string[] L = S.Split(new char[] { ',' });
-            return new Vector3(float.Parse(L[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(L[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(L[2], System.Globalization.CultureInfo.InvariantCulture));
+            return new Vector3(float.Parse(L[0], CultureInfo.InvariantCulture), float.Parse(L[1], CultureInfo.InvariantCulture), float.Parse(L[2], CultureInfo.InvariantCulture));
         }
         catch
         {

@@ -970,17 +970,9 @@ public partial class OptimisedEnvBuild : MonoBehaviour {
                 NewItem.SetActive(true);
 
                 // Restore the stored linkages on the new item and its related assets.
-                foreach (BURel Rel in Links) {
-                    RelatedTo Fwd = NewItem.AddComponent<RelatedTo>();
-                    Fwd.Target = Rel.Obj;
-                    Fwd.Relationship = Rel.Name;
-                    Fwd.Forwards = !Rel.Upstream;
-
-                    RelatedTo Back = Rel.Obj.AddComponent<RelatedTo>();
-                    Back.Target = NewItem;
-                    Back.Relationship = Rel.Name;
-                    Back.Forwards = Rel.Upstream;
-                }
+                foreach (BURel Rel in Links)
+                    if (Rel.Upstream) RelatedTo.DefineRelationship(Rel.Name, Rel.Obj, NewItem);
+                    else RelatedTo.DefineRelationship(Rel.Name, NewItem, Rel.Obj);
 
                 Debug.LogWarning("Updating In-Place Asset...");
 

@@ -744,17 +744,9 @@ public partial class TrainingEnvBuild : MonoBehaviour {
 
 				Reloaded = true;
 				G3.SetActive(true);
-				foreach(BURel BR in EasyRels)
-				{
-					RelatedTo Fwd = G3.AddComponent<RelatedTo>();
-					Fwd.Target = BR.Obj;
-					Fwd.Relationship = BR.Name;
-					Fwd.Forwards = !BR.Upstream;
-					RelatedTo Back = BR.Obj.AddComponent<RelatedTo>();
-					Back.Target = G3;
-					Back.Relationship = BR.Name;
-					Back.Forwards = BR.Upstream;
-				}
+				foreach (BURel BR in EasyRels)
+					if (BR.Upstream) RelatedTo.DefineRelationship(BR.Name, BR.Obj, G3);
+					else RelatedTo.DefineRelationship(BR.Name, G3, BR.Obj);
 				Debug.LogWarning("Updating In-Place Asset...");
 
 				InteractionSystem RIB = DataCore.GetCore().GetComponent<InteractionSystem>();

@@ -75,7 +75,7 @@ public class LOD_Distance : MonoBehaviour, ILODBehaviour
 		{
 			if (Mode == LODMode.ThisObject)
 			{
-				AbleSelf(gameObject, false);
+				Able(gameObject, false, false);
 			}
 			else if (Mode == LODMode.ObjectAndContents)
 			{
@@ -99,7 +99,7 @@ public class LOD_Distance : MonoBehaviour, ILODBehaviour
 		{
 			if (Mode == LODMode.ThisObject)
 			{
-				AbleSelf(gameObject, true);
+				Able(gameObject, true, false);
 			}
 			else if (Mode == LODMode.ObjectAndContents)
 			{
@@ -117,26 +117,7 @@ public class LOD_Distance : MonoBehaviour, ILODBehaviour
 		RuleActive = false;
 	}
 	
-	private void AbleSelf(GameObject G, bool Ab)
-	{
-		if (Exceptions != null && Array.IndexOf(Exceptions, G) >= 0)
-			return;
-		Renderer R = G.GetComponent<Renderer>();
-		if (R == null || R.enabled == Ab)
-			return;
-		if (Ab == false)
-		{
-			HiddenBy.Add(G);
-			R.enabled = false;
-		}
-		else if (HiddenBy.Contains(G))
-		{
-			R.enabled = true;
-			HiddenBy.Remove(G);
-		}
-	}
-	
-	void Able(GameObject G, bool Ab)
+	void Able(GameObject G, bool Ab, bool Recurse = true)
 	{
 		
 		if (Exceptions!=null)
@@ -145,6 +126,7 @@ public class LOD_Distance : MonoBehaviour, ILODBehaviour
 					return;
 		
 		int Count = G.transform.childCount;
+		if (Recurse)
 		for (int Index = 0; Index<Count; Index++)
 		{
 			Able(G.transform.GetChild(Index).gameObject, Ab);
