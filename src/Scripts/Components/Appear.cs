@@ -97,7 +97,7 @@ public class Appear : Interaction
         {
             if (WasAnimating)
             {
-                if (Prop.Value == DisappearValue)
+                if (Prop.Value != AppearValue)
                 {
                     Name = DisappearText;
                     Prop.Set(AppearValue);
