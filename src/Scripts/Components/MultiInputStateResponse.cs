@@ -46,7 +46,7 @@ public class MultiInputStateResponse : MonoBehaviour, ISharedPropertyUser
         string Val = DefaultPropertyValue;
         for (int i=0;i<Properties.Length;i++)
         {
-            if (Properties[i].Prop.Value==Properties[i].TargetValue)
+            if (Properties[i].Prop!=null && Properties[i].Prop.Value==Properties[i].TargetValue)
             {
                 Val=Properties[i].State;
             }
