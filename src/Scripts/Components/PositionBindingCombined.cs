@@ -87,8 +87,8 @@ public class PositionBindingCombined : MonoBehaviour, ISharedPropertyUser, ARDIH
         {
         }
         Vector3 Position = new Vector3((float)(Offsets[0] - xoffset), (float)(Offsets[2] - yoffset), (float)(Offsets[1] - zoffset));
-        Motion.DataPoints.Add(new MovementTracking3D.SRecord(new Vector3(0, 0, 0), Quaternion.identity, System.DateTime.Now.AddSeconds(-2)));
-        Motion.DataPoints.Add(new MovementTracking3D.SRecord(new Vector3(0, 0, 0), Quaternion.identity, System.DateTime.Now));
+        Motion.DataPoints.Add(new MovementTracking3D.SRecord(transform.position, Quaternion.identity, System.DateTime.Now.AddSeconds(-2)));
+        Motion.DataPoints.Add(new MovementTracking3D.SRecord(Position, Quaternion.identity, System.DateTime.Now));
         Motion.ChangedPoints();
     }
 
