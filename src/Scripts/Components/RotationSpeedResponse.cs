@@ -28,7 +28,8 @@ public class RotationSpeedResponse : MonoBehaviour, ISharedPropertyUser
 
     public void PropertyUpdated()
     {
-        float F = (float)Single.Parse(Prop.Value);
+        float F;
+        if (Prop == null || !Single.TryParse(Prop.Value, out F)) return;
         Speed = F / 60 * 360;
     }
 
