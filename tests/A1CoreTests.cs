@@ -293,6 +293,8 @@ public partial class A1CoreTests {
         Assert.Equal("Off", onoff.AsString());
         Assert.Same(asset, VEAssetHierarchy.Find("Asset"));
         Assert.Same(asset, VEAssetHierarchy.Find("/Asset"));
+        temp.SetValue(5f); temp.Set("42"); temp.SetValue(5f);   // a number after a string update is not skipped
+        Assert.Equal("5", temp.Value);
     }
 
     [Fact]

@@ -63,7 +63,7 @@ public class SharedProperty : MonoBehaviour
             }
             else
             {
-                if (Single.IsNaN(FloatValue))
+                if (Changed || Single.IsNaN(FloatValue))
                 {
                     try
                     {
@@ -83,7 +83,7 @@ public class SharedProperty : MonoBehaviour
         }
         else
         {
-            if (Single.IsNaN(FloatValue))
+            if (Changed || Single.IsNaN(FloatValue))
             {
                 try
                 {
@@ -107,8 +107,8 @@ public class SharedProperty : MonoBehaviour
         switch (Name)
         {
             case "Single":
-                Changed = false;
                 if (Mathf.Abs((float)o - AsFloat) < 0.01) return;
+                Changed = false;
                 FloatValue = (float)o;
                 Value = FloatValue.ToString();
                 Notify();
@@ -193,6 +193,7 @@ public class SharedProperty : MonoBehaviour
     {
         if (V != Value)
         {
+            Changed = true;
             Value = V;
             Notify();
         }
