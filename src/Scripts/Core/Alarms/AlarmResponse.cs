@@ -82,7 +82,7 @@ public class AlarmResponse : MonoBehaviour, ISharedPropertyUser {
             if (AlarmActive) {
                 AlarmManager.Remove(AlarmName, gameObject);
                 AlarmActive = false;
-                if (AlarmAnimation!=null) {
+                if (AlarmAnimation!=null && GetComponent<Animation>()!=null) {
                     GetComponent<Animation>().Stop("Alarm");
                 }
                 if (GetComponent<Renderer>()!=null) {
