@@ -117,10 +117,10 @@ public class LevelAlarmResponse : MonoBehaviour, ISharedPropertyUser {
             if (AlarmActive) {
                 AlarmManager.Remove(AlarmName, gameObject);
                 AlarmActive = false;
-                if (AlarmAnimation != null) {
+                if (AlarmAnimation != null && GetComponent<Animation>() != null) {
                     GetComponent<Animation>().Stop("Alarm");
                 }
-                if (GetComponent<Renderer>() != null) {
+                if (GetComponent<Renderer>() != null && BackupShaders != null) {
                     for (int i = 0; i < GetComponent<Renderer>().materials.Length; i++) {
                         GetComponent<Renderer>().materials[i].shader = BackupShaders[i];
                     }
