@@ -156,10 +156,10 @@ public class VoxelVisEditor : MonoBehaviour
             Vector2 Range = Sys.GetRange();
             TrimMin.minValue = Range.x;
             TrimMin.maxValue = Range.y;
-            TrimMin.value = Sys.XThreshold.x;
+            TrimMin.value = Sys.VisThreshold.x;
             TrimMax.minValue = Range.x;
             TrimMax.maxValue = Range.y;
-            TrimMax.value = Sys.XThreshold.y;
+            TrimMax.value = Sys.VisThreshold.y;
 
             TrimMinText.text = "Trim - Min (" + TrimMin.value + ")";
             TrimMaxText.text = "Trim - Max (" + TrimMax.value + ")";
