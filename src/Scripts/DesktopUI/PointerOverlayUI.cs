@@ -505,7 +505,7 @@ public class PointerOverlayUI : MonoBehaviour
 					}
 					else
 					{
-						p.Item.gameObject.SetActive(true);
+						p.Item.gameObject.SetActive(p.ParentRenderer == null || p.ParentRenderer.enabled);
 					}
 				}
 				catch { }
