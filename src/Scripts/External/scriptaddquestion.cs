@@ -38,6 +38,16 @@ public class scriptaddquestion : ScriptStep
 
     public override void OnUpdate()
     {
+        if (TextureResource == null || (TextureResource.State != ScriptSystem2.ScriptResource.DownloadState.success && TextureResource.Content != null && TextureResource.Content.isDone && !string.IsNullOrEmpty(TextureResource.Content.error)))
+        {
+            // The image could not be found or downloaded, so add the question without it
+            string[] AnswerList = Answers.Split(',');
+            CorrectAnswerNum = ParseInt(CorrectAnswer, 0);
+            Questionnaire.AddQuestion(Question, AnswerList, CorrectAnswerNum, Index);
+            Finished();
+            return;
+        }
+
         if (TextureResource.State == ScriptSystem2.ScriptResource.DownloadState.success)            // If the image successfuly was downloaded
         {
             Debug.Log("Succeeded in finding image");
