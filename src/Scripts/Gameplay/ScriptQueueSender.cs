@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -63,8 +64,8 @@ public class ScriptQueueSender : MonoBehaviour {
         Vector3 Pos = Camera.main.transform.parent.position;
         Quaternion Quat = Camera.main.transform.parent.rotation;
 
-        Value[0] = Pos.x.ToString() + "," + Pos.y.ToString() + "," + Pos.z.ToString();
-        Value[1] = Quat.x.ToString() + "," + Quat.y.ToString() + "," + Quat.z.ToString() + "," + Quat.w.ToString(); ;
+        Value[0] = Pos.x.ToString(CultureInfo.InvariantCulture) + "," + Pos.y.ToString(CultureInfo.InvariantCulture) + "," + Pos.z.ToString(CultureInfo.InvariantCulture);
+        Value[1] = Quat.x.ToString(CultureInfo.InvariantCulture) + "," + Quat.y.ToString(CultureInfo.InvariantCulture) + "," + Quat.z.ToString(CultureInfo.InvariantCulture) + "," + Quat.w.ToString(CultureInfo.InvariantCulture); ;
         Value[2] = "2";            // Position, Quaternion, Duration
 
         ScriptQueue.AssembleScript("updatecamera", Param, Value);
