@@ -37,6 +37,11 @@ public static class ScriptStepUtils
         {
             float Scale = System.Convert.ToInt32(S.Substring(1, 2), 16) / 255f;
             string ScaleS = Scale.ToString();
+            Color HexColour;
+            if (ColorUtility.TryParseHtmlString(S, out HexColour))
+            {
+                return HexColour;
+            }
         }
 
         string[] S2 = (S.Split(new char[] { ',' }));
