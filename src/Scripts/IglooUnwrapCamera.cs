@@ -227,7 +227,7 @@ public class IglooUnwrapCamera : IglooSpoutCamera3D {
 		parentObject.transform.localPosition = new Vector3 (0f, 0f, 0f);
 		parentObject.name = "Camera" + i.ToString ();
         //Set cameraPair to face forward
-		numberOfCameras = 4;
+		numberOfCameras = numWalls;
 		parentObject.transform.localRotation = Quaternion.Euler (0, cameraRotY (i-1), 0);
 
 	}
@@ -257,7 +257,7 @@ public class IglooUnwrapCamera : IglooSpoutCamera3D {
 		int iTemp = (int)((i*0.5f) + 1); //Set the cameraName to its correct index
 		if (i % 2 != 0) 
         {
-			iTemp = iTemp + 5;
+			iTemp = iTemp + numWalls + 1;
 		}
 
 		return this.cameraName  + (iTemp).ToString();
