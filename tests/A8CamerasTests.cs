@@ -60,6 +60,13 @@ public partial class A8CamerasTests {
         Assert.Equal(90f, camera.transform.eulerAngles.y, 2);
         Assert.False(ControlSystem.isLocked);
         Assert.True(CameraAndMovement.Active);
+        target.position += new Vector3(5f, 0f, 0f);   // a second move whose target is unset midway gives control back
+        move.enabled = true;
+        EngineLoop.RunFrames(1);
+        Assert.True(ControlSystem.isLocked);
+        move.Target = null;
+        EngineLoop.RunFrames(2);
+        Assert.False(ControlSystem.isLocked);
     }
 
     [Fact]

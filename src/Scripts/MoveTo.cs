@@ -43,6 +43,7 @@ public class MoveTo : MonoBehaviour
 		}
 		catch 
 		{
+			ControlSystem.UnlockControl(gameObject);
 			Destroy(this);
 			return;
 		}
@@ -84,6 +85,7 @@ public class MoveTo : MonoBehaviour
 		{
 			
 			transform.rotation = Target.rotation;
+			transform.position = Target.position;
 
 			ControlSystem.UnlockControl(gameObject);
 			MLActive = true;
