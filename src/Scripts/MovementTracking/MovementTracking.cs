@@ -12,6 +12,7 @@ public class MovementTracking : MonoBehaviour
     private MeshRenderer Rend;
     private GameObject Base;
     private bool RedrawNext = true;
+    private int LastPointCount = 0;
     private float TotalLength = 0;
 
     void Start()
@@ -217,6 +218,11 @@ public class MovementTracking : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
+        if (Points.Count != LastPointCount)
+        {
+            LastPointCount = Points.Count;
+            ChangedPoints();
+        }
         if (RedrawNext)
         {
             Redraw();
