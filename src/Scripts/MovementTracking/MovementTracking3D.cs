@@ -110,7 +110,7 @@ public class MovementTracking3D : MonoBehaviour
         foreach (SRecord item in DataPoints)
         {
             MovementPoint P = new MovementPoint(item.Position);
-            P.Offset = (item.DT.Ticks - Start) / 10000000;
+            P.Offset = (item.DT.Ticks - Start) / 10000000f;
             Points.Add(P);
         }
     
