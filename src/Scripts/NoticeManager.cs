@@ -144,7 +144,7 @@ public class NoticeManager : MonoBehaviour {
             if (Req.Texture != null && Req.Texture.Loaded == TextureHub.TextureBank.TexStatus.loaded){
                 No.Obj.GetComponent<RawImage>().texture = Req.Texture.Tex;
             }
-            else if (Req.Texture.Loaded == TextureHub.TextureBank.TexStatus.loading){
+            else if (Req.Texture != null && Req.Texture.Loaded == TextureHub.TextureBank.TexStatus.loading){
                 LoadingIcon L = new LoadingIcon(ref Req, No.InstanceID);
                 Icons.Add(L);
             }
