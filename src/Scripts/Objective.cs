@@ -66,13 +66,13 @@ public class Objective : MonoBehaviour, ISharedPropertyUser{
         //Background panel
         GUI.Box(new Rect(10, 20, 150, Objectives.Length * 25 + 30), "");
 
-        GUIStyle HeadingSt = Skin.GetStyle("Header");
+        GUIStyle HeadingSt = GUI.skin.GetStyle("Header");
         GUI.Label(new Rect(10, 10, 150, 30), Heading, HeadingSt);
 
         float Top = 40;
 
-        GUIStyle Inc = Skin.GetStyle("Incomplete");
-        GUIStyle Comp = Skin.GetStyle("Complete");
+        GUIStyle Inc = GUI.skin.GetStyle("Incomplete");
+        GUIStyle Comp = GUI.skin.GetStyle("Complete");
 
 
         foreach (ObjectiveElement OE in Objectives)
