@@ -86,13 +86,16 @@ public class playanimation : ScriptStep
 	{
 		// This condition can occur if script execution is aborted before
 		// this ScriptStep has had a chance to Begin.
-		if (Anim == null)
+		if (TargetObject == null)
 			return;
 
-		Anim.normalizedTime = 0.05f;
-		Anim.normalizedSpeed = -1;
+		if (Anim != null)
+		{
+			Anim.normalizedTime = 0.05f;
+			Anim.normalizedSpeed = -1;
 
-		TargetObject.GetComponent<Animation>().Play(AnimationName);
+			TargetObject.GetComponent<Animation>().Play(AnimationName);
+		}
 
 		if (!WasActive)
 		{
