@@ -20,7 +20,8 @@ public class rotatecamera : ScriptStep {
 
 		InitialRotation = Camera.main.transform.rotation;
 
-		Camera.main.transform.LookAt(TargetObject.transform);
+		if (TargetObject != null)
+			Camera.main.transform.LookAt(TargetObject.transform);
 
 		FinalRotation = Camera.main.transform.rotation;
 
