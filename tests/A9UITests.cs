@@ -827,6 +827,10 @@ public partial class A9UITests {
         EngineLoop.RunFrames(2);
         Assert.True(panel == null);
         Assert.Null(DynamicPanelHandler.FindPanelByName("Plan"));
+
+        // an image that is not there: the step gives up, so a later block goes on and the script ends
+        ScriptSystem2 missing = ScriptSystem2.Run(DataCore.GetCore(), "<script><addimage name='Gone' image='gone.png'/><block/></script>", "file://" + folder);
+        Assert.True(EngineLoop.RunUntil(() => { Thread.Sleep(1); return missing == null; }, 200));
     }
 
     // A9.13: with a SteamVR headset connected the rig's VR panel clones the desktop search panel onto its canvas,

@@ -45,6 +45,11 @@ public class scriptaddimage : ScriptStep
 	{
 		base.OnUpdate();
 		
+		if (TextureResource == null || TextureResource.State == ScriptSystem2.ScriptResource.DownloadState.failed)
+		{
+			Finished();
+			return;
+		}
 		if (TextureResource.State == ScriptSystem2.ScriptResource.DownloadState.success && Image != null)
 		{
             Texture2D TextureToUse = new Texture2D(TextureResource.Content.texture.width, TextureResource.Content.texture.height);
