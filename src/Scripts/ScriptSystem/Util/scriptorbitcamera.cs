@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Globalization;
 
 public class scriptorbitcamera : ScriptStep
 {
@@ -34,14 +35,14 @@ public class scriptorbitcamera : ScriptStep
 		float HO = float.Parse(HeightOffset);
 		float St = float.Parse(Steps);
 		float Step = 0;
-		float Amount = (St/360);
+		float Amount = (360/St);
 		float Dist = float.Parse(Distance);
 		string Output = "";
 		while (Step < 360)
 		{
 			Vector3 TargetPos = TempObject.transform.position + (TempObject.transform.forward * Dist);
 			Debug.Log("Adding to String " + TargetPos.ToString());
-			Output += TargetPos.x + "," + (TargetPos.y + HO) + "," + TargetPos.z;
+			Output += TargetPos.x.ToString(CultureInfo.InvariantCulture) + "," + (TargetPos.y + HO).ToString(CultureInfo.InvariantCulture) + "," + TargetPos.z.ToString(CultureInfo.InvariantCulture);
 			if (Step + Amount < 360)
 			{
 				Output += " ";
