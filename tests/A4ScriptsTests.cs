@@ -229,6 +229,10 @@ public partial class A4ScriptsTests {
         Assert.Equal("Hello operator, this pump\nneeds a check before the next\nshift", said);
         EngineLoop.RunFrames(600);
         Assert.Equal(new Vector3(0, 2, 10), drone.transform.position);
+        trix.Say("Arrived", null);   // a say after the move shows its text again
+        EngineLoop.RunFrames(2);
+        Assert.True(trix.Text.activeSelf);
+        Assert.Equal("Arrived", trix.Text.GetComponent<TextMesh>().text);
 
         // Pointing the laser at the valve fits a laser on the nearer arm and points that arm at the valve, then at the pump.
         GameObject valve = GameObject.Find("Valve 1");

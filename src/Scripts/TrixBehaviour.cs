@@ -420,6 +420,7 @@ public class TrixBehaviour : MonoBehaviour
     {
         if (Text != null)
         {
+            Text.SetActive(true);
             if (Text.activeSelf)
             {
                 AnimEngine.SetInteger("Projection", 1);
