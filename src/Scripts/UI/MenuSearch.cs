@@ -249,6 +249,12 @@ public class MenuSearch : MenuModule
                     GameObject.Destroy(Route.gameObject);
                 }
 
+                if (FRoute != null)
+                {
+                    FRoute.Cancel();
+                    GameObject.Destroy(FRoute.gameObject);
+                }
+
                 FRoute = Robj.AddComponent<FlyRoute>();
 				FRoute.Target = Chosen.GO;
 				FRoute.Destination = Chosen.GO;
