@@ -61,6 +61,6 @@ public class UIScaling {
     }
 
     public static float SliderBarPercentage(ScaleDetails SD, float xoffset, float width, float pointer) {
-        return (pointer - (xoffset * SD.Scaling)) / width * SD.Scaling;
+        return (pointer - (xoffset * SD.Scaling)) / (width * SD.Scaling);
     }
 }
