@@ -61,7 +61,7 @@ public class ChangingIndicator : MonoBehaviour, ISharedPropertyUser {
 
     public void PropertyUpdated() {
 	foreach (ChangingIndicator.ChangingReason CR in Changes) {
-	    if (Monitoring.Value == CR.Value) {
+	    if (Monitoring != null && Monitoring.Value == CR.Value) {
 		if (LastActiveProperty == CR.Variable) {
 		    break;
 		}
