@@ -20,7 +20,7 @@ public class VariableSwitchIndicator : MonoBehaviour, ISharedPropertyUser {
 
     public void PropertyUpdated() {
 	float Off = 0.5f;
-	if (Prop.Value == "1") {
+	if (Prop != null && Prop.Value == "1") {
 	    Off = 0;
 	}
 	
