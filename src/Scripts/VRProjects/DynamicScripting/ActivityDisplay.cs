@@ -148,6 +148,7 @@ public class ActivityDisplay : MonoBehaviour {
 		ControlSystem.LockControl(gameObject);
 		
 		State = ADState.MovingTo;
+		HasTransitioned = false;
 
 		StartPos = Camera.main.transform.position;
 		StartRot = Camera.main.transform.rotation;
