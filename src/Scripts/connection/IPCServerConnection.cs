@@ -244,12 +244,12 @@ public class ControlClient
         {
             if (WebResource == "script")
             {
-                string S = "<" + Parameters["func"];
+                string S = "<" + System.Xml.XmlConvert.VerifyName(Parameters["func"]);
                 foreach (var P in Parameters)
                 {
                     if (P.Key != "func")
                     {
-                        S += " " + P.Key + "=\"" + System.Security.SecurityElement.Escape(P.Value) + "\"";
+                        S += " " + System.Xml.XmlConvert.VerifyName(P.Key) + "=\"" + System.Security.SecurityElement.Escape(P.Value) + "\"";
                     }
                 }
                 S += "/>";
