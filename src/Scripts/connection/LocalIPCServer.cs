@@ -99,9 +99,9 @@ public class LocalIPCServer : MonoBehaviour
             QC.Type = QueuedCommand.QCType.webrequest;
         QC.Originator = Orig;
      
+        QueueUpdate.WaitOne();
         try
         {
-            QueueUpdate.WaitOne(500);
             Commands.Add(QC);
         }
         finally
@@ -311,7 +311,14 @@ public class LocalIPCServer : MonoBehaviour
                             break;
                         }
                     }
-                    HoldScripts.Add(scriptid, ScriptSystem2.Run(this.gameObject, "<script>" + CC.Command + "<hold/></script>", ""));
+                    try
+                    {
+                        HoldScripts.Add(scriptid, ScriptSystem2.Run(this.gameObject, "<script>" + CC.Command + "<hold/></script>", ""));
+                    }
+                    catch (Exception E)
+                    {
+                        Debug.LogError("Unable to play script - " + E.Message);
+                    }
                     CC.Originator.SendResponse(scriptid.ToString());
                 }
                 if (CC.Type == QueuedCommand.QCType.other)
