@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -202,7 +203,7 @@ public class ServerBrowser : UITransition
         int NumberOfNames = int.Parse(PlayerPrefs.GetString("ServerNameCount", "0"));
         Debug.Log("There are " + NumberOfNames + " Server Names!");
 
-        Address = Address.Replace(":80", "");
+        Address = Regex.Replace(Address, @":80(?!\d)", "");
 
         bool Processed = false;
         for(int x = 0; x < NumberOfNames; x++) {                                            // Cycle through each server name to see if it has been previously entered.
