@@ -377,6 +377,10 @@ public class ModelList : MonoBehaviour
             CurrentlyLit = AddHighlight(Obj);
             col = HighlightButtonColour;
         }
+        else if (CurrentlyLit != null)
+        {
+            CurrentlyLit = RemoveHighlight(CurrentlyLit);
+        }
         CurrentlyLitButton = B.gameObject;
         B.gameObject.GetComponent<Image>().color = col;
 
