@@ -353,7 +353,7 @@ public class ARDIServer : MonoBehaviour {
 	
 	IEnumerator GetPersistentData()
 	{
-		string Addr = Sign(GetProtocol() + "://" + WebURL + "/api/getuserpersistent"+"&camera=true");
+		string Addr = Sign(GetProtocol() + "://" + WebURL + "/api/getuserpersistent"+"?camera=true");
 		
 		Debug.LogWarning("Requesting Persistent Data- " + WebURL);
 		
@@ -1395,6 +1395,10 @@ public class ARDIServer : MonoBehaviour {
             XmlResultsDoc.LoadXml(S);
             
             List<DisplayModeInfo> DMI = new List<DisplayModeInfo>();
+
+            ARDIProperties.Clear();
+            ARDIRelationships.Clear();
+            ARDIComparisons.Clear();
 
             XmlAttribute A = null;
             //load property types
