@@ -176,7 +176,7 @@ public class PinList : UITransition
             {
                 Destroy(D.Base);
                 Pins.RemoveAt(i);
-                Instance.ybase -= 55;
+                Instance.ybase += 55;
                 break;
             }
             else
@@ -202,7 +202,7 @@ public class PinList : UITransition
         int i = 0;
         for (i = 0; i < p.childCount; i++)
         {
-            if (p.GetChild(i).gameObject != ToDuplicate)
+            if (p.GetChild(i).gameObject != ToDuplicate && !Pins.Any(d => d.Base == p.GetChild(i).gameObject))
             {
                 Destroy(p.GetChild(i).gameObject);
             }
