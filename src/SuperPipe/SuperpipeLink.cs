@@ -143,7 +143,7 @@ public class SuperpipeLink : MonoBehaviour, ISharedPropertyUser
 
 	public void Remove()
 	{
-		if (Active) {
+		if (WasActive && Element != null) {
 			MeshFilter MF = GetComponent<MeshFilter>();
 			MeshRenderer R = GetComponent<MeshRenderer>();
 			if (MF != null) {
@@ -157,6 +157,7 @@ public class SuperpipeLink : MonoBehaviour, ISharedPropertyUser
 			for (int i = 0; i < Siblings.Length; i++) {
 				if (Siblings[i] == Element.Parent) {
 					Siblings[i] = Element.Parent.Children[0];
+					Element.Parent.Children[0].Parent = Element.Parent.Parent;
 				}
 			}
 			Element = null;
