@@ -218,9 +218,8 @@ public partial class TrainingEnvBuild : MonoBehaviour {
 					{
 
 						TC = G.AddComponent<Tagged>();
-					} else {
-						TC.Add( N.Attributes ["name"].Value );
 					}
+					TC.Add( N.Attributes ["name"].Value );
 
 				}
 			}
