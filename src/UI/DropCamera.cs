@@ -14,7 +14,9 @@ public class DropCamera : MonoBehaviour
 		if (Target == null || !Input.GetMouseButtonDown(0)) return;
 
 		Ray R = Camera.main.ScreenPointToRay(Input.mousePosition);
-		foreach (RaycastHit H in Physics.RaycastAll(R))
+		RaycastHit[] Hits = Physics.RaycastAll(R);
+		System.Array.Sort(Hits, (a, b) => a.distance.CompareTo(b.distance));
+		foreach (RaycastHit H in Hits)
 		{
 			if (!H.transform.IsChildOf(Target.transform)) continue;
 
@@ -35,7 +37,7 @@ public class DropCamera : MonoBehaviour
 		WWWForm Form = new WWWForm();
 		Form.AddField("id", Tag.ID);
 		Form.AddField("position", Shave(Tag.Position.ToString()));
-		Form.AddField("rotation", Shave(Tag.Rotation.ToString()));
+		Form.AddField("rotation", Shave(Tag.Rotation.ToString("F5")));
 		Form.AddField("scale", Shave(Tag.Scaling.ToString()));
 		WWW www = new WWW(URL + "/api/setarlocation.php", Form);
 		yield return www;
