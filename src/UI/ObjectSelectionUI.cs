@@ -160,12 +160,15 @@ public class ObjectSelectionUI : MonoBehaviour {
 									Holder.transform.parent = TargetObject.transform;
 									LEA.WorldPoints = new GameObject[]{ LinkFrom, TargetObject };
 									LEA.MaterialToUse = LinkMaterial;
+									LinkFrom.AddComponent<RebuildOnChange>().Master = LEA;
+									TargetObject.AddComponent<RebuildOnChange>().Master = LEA;
 								}
 										ButtonY += 35;
 								}
 
 								if (GUI.Button (new Rect (P.x + 10, P.y + ButtonY, 180, 30), "Cancel")) {
 									State = MenuType.ConnectionTo;
+									SelectedObject = OriginObject;
 								}
 		}
 				}
