@@ -121,7 +121,7 @@ public class UnifiedMarkerTracking : MonoBehaviour, EscapableAction {
 					Threshold = OriginalThreshold + Threshold;
 					S = S.Substring(0,i)+"\n"+S.Substring(i+1,S.Length-(i+1));
 					Splits++;
-					break;
+					i = Threshold-6;
 				}
 			}
 		}
@@ -267,7 +267,7 @@ public class UnifiedMarkerTracking : MonoBehaviour, EscapableAction {
 
 		float IncompleteMin = 10;
 		int CountersCounter = 0;
-		Vector2 OriginalPosition=Vector2.zero;
+		Vector3 OriginalPosition=Vector3.zero;
 		foreach (XmlNode N in nodes[0].ChildNodes) {
 			if (N.Attributes != null) {
 				XmlNode Att = N.Attributes ["type"];
