@@ -42,7 +42,8 @@ public class VariableSmoother : MonoBehaviour
 
     public static void Smooth(string Name, float To, float Speed)
     {
-        VarSmooth S = null;
+        SharedProperty P = InteractionSystem.GetProp(Name);
+        VarSmooth S = P == null ? null : Smoothers.Find(x => x.Prop == P);
         if (S == null)
         {
             S = new VarSmooth();
