@@ -31,6 +31,7 @@ public class Superpipe : MonoBehaviour
     List<GeoSection> Sections = new List<GeoSection>();
     List<GameObject> Route = new List<GameObject>();
     List<SuperpipeLink> DisabledLinks = new List<SuperpipeLink>();
+    List<GeoSection> SectionPath = new List<GeoSection>();
     
     public bool UpdateNeeded = true;
 
@@ -180,7 +181,7 @@ public class Superpipe : MonoBehaviour
         }
        
         float largest = 0.0f;
-        MinimumValue = 0.0f;
+        if (ValueScaleMode != VarScaleMode.manual) MinimumValue = 0.0f;
 
         float lastTotal = 0.0f;
         foreach (SuperpipeLink G in Sections[0].Links)
@@ -189,7 +190,7 @@ public class Superpipe : MonoBehaviour
 
            
         }
-        MaximumValue = lastTotal;
+        if (ValueScaleMode != VarScaleMode.manual) MaximumValue = lastTotal;
       
         largest += lastTotal;
 
@@ -297,7 +298,7 @@ public class Superpipe : MonoBehaviour
 
                     foreach (int i in S.Vertices)
                     {
-                        V2[i] = new Vector2(1f, damg / Range);
+                        V2[i] = new Vector2(1f, (damg - MinimumValue) / Range);
                     }
                 }
             }
@@ -313,7 +314,7 @@ public class Superpipe : MonoBehaviour
                     }
                     foreach (int i in S.Vertices)
                     {
-                        V2[i] = new Vector2(1f, dmg / Range);
+                        V2[i] = new Vector2(1f, (dmg - MinimumValue) / Range);
                     }
                 }
             }
@@ -373,6 +374,8 @@ public class Superpipe : MonoBehaviour
             return;
         }
 
+        if (Ele.Children.Length > 1) SectionPath.Add(Section);
+
         for (int x = 0; x <Ele.Children.Length; x++)
         {
             PipeElement Child = Ele.Children[x];
@@ -400,7 +403,7 @@ public class Superpipe : MonoBehaviour
             if (Ele.Children.Length > 1)
             {
                 GeoSection New = new GeoSection();
-                New.Depth = Section.Depth + 1;
+                New.Depth = Depth + 1;
                 New.Links = new List<SuperpipeLink>();
                 New.Vertices = new List<int>();
                 New.Name = "Branch: " + Ele.Element.name + " to " + Child.Element.name;
@@ -500,10 +503,9 @@ public class Superpipe : MonoBehaviour
           
             if (Link != null)
             {                
-                for (int i= 0;i<Sections.Count;i++)
+                for (int i= 0;i<SectionPath.Count;i++)
                 {
-                    if (Sections [i].Depth<=Depth)
-                    Sections[i].Links.Add(Link);
+                    SectionPath[i].Links.Add(Link);
                 }
                 Section.Links.Add(Link);
 
@@ -514,7 +516,9 @@ public class Superpipe : MonoBehaviour
                 New.Name = "Data Provider @: " + Child.Element.name;
                 Sections.Add(New);
 
+                SectionPath.Add(Section);
                 DrawChildren(Child, New);
+                SectionPath.RemoveAt(SectionPath.Count - 1);
 
                 //Let's Remove Empty Sections. Doing EndPoint Stuff Later
                 if (New.Vertices.Count ==0)
@@ -528,6 +532,7 @@ public class Superpipe : MonoBehaviour
             }
             First = false;
         } // Next Child -->
+        if (Ele.Children.Length > 1) SectionPath.RemoveAt(SectionPath.Count - 1);
         if (!NoChildrenToDraw)
         {
             EPI.Add(new EndPointInfo(Vertices.Count, Mat));
@@ -664,7 +669,7 @@ public class Superpipe : MonoBehaviour
         {
             Rotation = Quaternion.LookRotation(Root.transform.position - Root.transform.GetChild(0).position, transform.up) * Quaternion.Euler(new Vector3(0.0f, 180.0f, 0.0f));
         }
-        Mat = Matrix4x4.TRS(Root.transform.position - transform.position, Rotation, Root.transform.localScale);
+        Mat = Matrix4x4.TRS(Root.transform.position - transform.position, Rotation, Vector3.one);
         EPI.Add(new EndPointInfo(0, Mat));
 
         for (int i = 0; i < Circle.Length; i++)
