@@ -66,21 +66,25 @@ public abstract class Interaction : MonoBehaviour
         int ConditionMet = 0;
         foreach (InteractionLink C in Conditions)
         {
+            bool Met = true;
             if (C.Prop == null)
             {
                 C.Prop = InteractionSystem.Link(gameObject, C.Variable);
                 if(C.Prop == null)
                 {
                     Debug.Log("Unable To Find Property " + C.Variable);
+                    GotAny = false;
+                    continue;
                 }
 
             }
             if (C.Comparison == InteractionLink.ComparisonType.equal && C.Value != C.Prop.Value)
             {
                 GotAny = false;
+                Met = false;
             }
-            if(Action == ConditionType.any) { if (GotAny) { return true; } }
-            if (GotAny) { ConditionMet++; }
+            if(Action == ConditionType.any) { if (Met) { return true; } }
+            if (Met) { ConditionMet++; }
         }
         if(Action == ConditionType.all) { if (GotAny) { return true; } }
         if(Action == ConditionType.none)
