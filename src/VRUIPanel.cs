@@ -78,7 +78,10 @@ public class VRUIPanel : MonoBehaviour {
         {
             Debug.Log("BackStep found, stepping back");
         }
-        Instance.UIQueue.RemoveAt(Instance.UIQueue.Count - 1);
+        if (Instance.UIQueue.Count > 0)
+        {
+            Instance.UIQueue.RemoveAt(Instance.UIQueue.Count - 1);
+        }
         try
         {
             Instance.DestroyUI();
@@ -754,12 +757,12 @@ public class VRUIPanel : MonoBehaviour {
         Instance = this;
         if (DuplicateUI != null)
         {
-            DuplicateUI.layer = UILayer.value;
-            Transform[] GT = newUI.GetComponentsInChildren<Transform>(true);
+            DuplicateUI.layer = LayerIndex(UILayer);
+            Transform[] GT = DuplicateUI.GetComponentsInChildren<Transform>(true);
             foreach (Transform T in GT)
             {
                 Debug.Log("Changing layer from " + T.gameObject.layer + " to " + UILayer.value);
-                T.gameObject.layer = UILayer.value;
+                T.gameObject.layer = LayerIndex(UILayer);
                 Debug.Log(T.gameObject.layer + " was the change");
             }
             Canvas[] CN = DuplicateUI.GetComponentsInChildren<Canvas>(true);
@@ -781,6 +784,18 @@ public class VRUIPanel : MonoBehaviour {
             Texture MainTex = GetComponent<Renderer>().material.mainTexture;
             UICam.targetTexture = MainTex as RenderTexture;
         }
+    }
+
+    private int LayerIndex(LayerMask mask)
+    {
+        int v = mask.value;
+        int i = 0;
+        while (v != 0 && (v & 1) == 0)
+        {
+            v >>= 1;
+            i++;
+        }
+        return i;
     }
 
     public float KeyboardDisableDistance = 30f;
