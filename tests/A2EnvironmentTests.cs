@@ -49,6 +49,10 @@ public partial class A2EnvironmentTests {
         Assert.NotNull(G);
         Assert.Equal(3, Triangles(G));
         Assert.Contains(G.GetComponentsInChildren<Transform>(), t => t.name.Contains("Tip"));
+        // An object of 135000 vertices loads as three sub-meshes (64000 vertices at most each), every face kept.
+        var Big = new StringBuilder("o Big\n");
+        for (int i = 0; i < 45000; i++) Big.Append("v 0 0 " + i + "\nv 1 0 " + i + "\nv 0 1 " + i + "\nf " + (3 * i + 1) + " " + (3 * i + 2) + " " + (3 * i + 3) + "\n");
+        Assert.Equal(45000, Triangles(OBJCreator.CreateFromText(Big.ToString(), "Big")));
     }
 
     // A2.14: an ASCII PLY becomes a mesh with its vertices and faces.

@@ -48,8 +48,9 @@ public class OBJCreator
 
             while (TempVCount > 0)
             {
+                int PrevVCount = TempVCount;
                 TempVCount = PartialLoad(ref GO, ref Fl, ObjStart, TempVCount);
-                ObjStart = ObjStart + FriCount - TempVCount;
+                ObjStart = ObjStart + PrevVCount - TempVCount;
 
                 if (RootObject == null)
                 {
@@ -348,7 +349,7 @@ public class OBJCreator
             UsesColours = true;
         }
 
-        Dictionary<int, int> IndexDatabase = new Dictionary<int, int>();
+        Dictionary<string, int> IndexDatabase = new Dictionary<string, int>();
 
         int HighestInd = 0;
         List<int> Triangles = new List<int>();
@@ -361,7 +362,7 @@ public class OBJCreator
                 break;
             }
             {
-                int VertNo = Fl.Faces[TCount].a;
+                var VertNo = Fl.Faces[TCount].a + "/" + Fl.Faces[TCount].auv + "/" + Fl.Faces[TCount].anm;
                 int Index = -1;
                 var FinalPos = Fl.Verticies[Fl.Faces[TCount].a - 1].ToVec3();
                 var FinalUV = new Vector2();
@@ -380,7 +381,7 @@ public class OBJCreator
                     FinalForColours = new Color32((byte)Fl.Faces[TCount].cr, (byte)Fl.Faces[TCount].cg, (byte)Fl.Faces[TCount].cb, 255);
                 }
 
-                Index = VertNo;
+                Index = -1;
                 if (!IndexDatabase.ContainsKey(VertNo))
                 {
                     V3s.Add(FinalPos);
@@ -405,7 +406,7 @@ public class OBJCreator
 
                 Index = -1;
 
-                VertNo = Fl.Faces[TCount].c;
+                VertNo = Fl.Faces[TCount].c + "/" + Fl.Faces[TCount].cuv + "/" + Fl.Faces[TCount].cnm;
                 FinalPos = Fl.Verticies[Fl.Faces[TCount].c - 1].ToVec3();
                 if (UsesUVs && Fl.Faces[TCount].cuv != 0)
                 {
@@ -416,7 +417,7 @@ public class OBJCreator
                     FinalNM = Fl.Normals[Fl.Faces[TCount].cnm - 1].ToVec3();
                 }
 
-                Index = VertNo;
+                Index = -1;
                 if (!IndexDatabase.ContainsKey(VertNo))
                 {
                     V3s.Add(FinalPos);
@@ -440,7 +441,7 @@ public class OBJCreator
                 Triangles.Add(Index);
 
                 Index = -1;
-                VertNo = Fl.Faces[TCount].b;
+                VertNo = Fl.Faces[TCount].b + "/" + Fl.Faces[TCount].buv + "/" + Fl.Faces[TCount].bnm;
                 FinalPos = Fl.Verticies[Fl.Faces[TCount].b - 1].ToVec3();
                 if (UsesUVs && Fl.Faces[TCount].buv != 0)
                 {
@@ -450,7 +451,7 @@ public class OBJCreator
                 {
                     FinalNM = Fl.Normals[Fl.Faces[TCount].bnm - 1].ToVec3();
                 }
-                Index = VertNo;
+                Index = -1;
                 if (!IndexDatabase.ContainsKey(VertNo))
                 {
                     V3s.Add(FinalPos);
@@ -516,7 +517,7 @@ public class OBJCreator
             return -1;
         }
 
-        return (FCount - TCount - 1);
+        return (SFace + FCount - TCount - 1);
 
     }
 
