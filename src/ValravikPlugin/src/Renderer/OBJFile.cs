@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 public class OBJFile
@@ -65,7 +66,7 @@ public class OBJFile
         NewAve = (Highest + Lowest) / 2f;
         for (int i = 0; i < Verticies.Count; i++)
         {
-            Verticies[i].y = Verticies[i].y - (NewAve - Verticies[i].y);
+            Verticies[i].y = NewAve - (Verticies[i].y - NewAve);
         }
     }
 
@@ -137,20 +138,20 @@ public class OBJFile
             }
 
             Vertex V = new Vertex();
-            float.TryParse(Args[1], out V.x);
-            float.TryParse(Args[2], out V.y);
-            float.TryParse(Args[3], out V.z);
+            float.TryParse(Args[1], NumberStyles.Float, CultureInfo.InvariantCulture, out V.x);
+            float.TryParse(Args[2], NumberStyles.Float, CultureInfo.InvariantCulture, out V.y);
+            float.TryParse(Args[3], NumberStyles.Float, CultureInfo.InvariantCulture, out V.z);
             Verticies.Add(V);
         }
 
         if (Args[0] == "vt")
         {
             UV V = new UV();
-            float.TryParse(Args[1], out V.u);
-            float.TryParse(Args[2], out V.v);
+            float.TryParse(Args[1], NumberStyles.Float, CultureInfo.InvariantCulture, out V.u);
+            float.TryParse(Args[2], NumberStyles.Float, CultureInfo.InvariantCulture, out V.v);
             if (Args.Length >= 4)
             {
-                float.TryParse(Args[3], out V.w);
+                float.TryParse(Args[3], NumberStyles.Float, CultureInfo.InvariantCulture, out V.w);
             }
             UVs.Add(V);
         }
@@ -158,9 +159,9 @@ public class OBJFile
         if (Args[0] == "vn")
         {
             Vertex V = new Vertex();
-            float.TryParse(Args[1], out V.x);
-            float.TryParse(Args[2], out V.y);
-            float.TryParse(Args[3], out V.z);
+            float.TryParse(Args[1], NumberStyles.Float, CultureInfo.InvariantCulture, out V.x);
+            float.TryParse(Args[2], NumberStyles.Float, CultureInfo.InvariantCulture, out V.y);
+            float.TryParse(Args[3], NumberStyles.Float, CultureInfo.InvariantCulture, out V.z);
             Normals.Add(V);
         }
 
@@ -333,9 +334,9 @@ public class OBJFile
 
         public void CalculateFaceNormal(OBJFile F)
         {
-            Vector3 A = F.Verticies[a].ToVec3();
-            Vector3 B = F.Verticies[b].ToVec3();
-            Vector3 C = F.Verticies[c].ToVec3();
+            Vector3 A = F.Verticies[a - 1].ToVec3();
+            Vector3 B = F.Verticies[b - 1].ToVec3();
+            Vector3 C = F.Verticies[c - 1].ToVec3();
 
             FaceNormal = Vector3.Cross(B - A, C - A);
         }
