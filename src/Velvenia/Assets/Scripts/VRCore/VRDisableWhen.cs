@@ -19,6 +19,11 @@ public class VRDisableWhen : MonoBehaviour {
 			}
 
 		}
+		if (Mode==VRDisableMode.novr) {
+			if (OVRManager.instance==null && !SteamVR.active) {
+				disableme = true;
+			}
+		}
 		if (Not) {
 			disableme = !disableme;
 		}
