@@ -590,6 +590,7 @@ public class DateRangeUI : MonoBehaviour
                     if (AlphaChange > 1.0f)
                     {
                         QuickFade = -1.0f;
+                        GUI.color = Color.white;
                         return;
                     }
                     else
