@@ -11,7 +11,7 @@ public class CrawlingAnimation : MonoBehaviour, ISharedPropertyUser
     public float Multiplier = 0.001f;
 
     public int PhaseOverride = -1;
-    public bool Inverted = true;
+    public bool Inverted = false;
 
     private SharedVariable Var;
     private SharedVariable PhaseProp;
@@ -72,7 +72,6 @@ public class CrawlingAnimation : MonoBehaviour, ISharedPropertyUser
         if (V == -9999) return;
 
         float Diff = V - LastValue;
-        if (Inverted) Diff = -Diff;
 
         if (Diff < 0)
         {
