@@ -68,10 +68,10 @@ public class GridLocation : MonoBehaviour, IVirtualProperty
         R[1].Name = YAxisName;
 
         float DistanceToX = DistanceToLine(new Ray(new Vector3(GC.Corner.x, 0, GC.Corner.y),
-            (new Vector3(GC.XAxisPoint.x, 0, GC.XAxisPoint.y) - new Vector3(GC.Corner.x, 0, GC.Corner.y)).normalized), G.transform.position);
+            (new Vector3(GC.XAxisPoint.x, 0, GC.XAxisPoint.y) - new Vector3(GC.Corner.x, 0, GC.Corner.y)).normalized), new Vector3(G.transform.position.x, 0, G.transform.position.z));
 
         float DistanceToY = DistanceToLine(new Ray(new Vector3(GC.Corner.x, 0, GC.Corner.y),
-            (new Vector3(GC.YAxisPoint.x, 0, GC.YAxisPoint.y) - new Vector3(GC.Corner.x, 0, GC.Corner.y)).normalized), G.transform.position);
+            (new Vector3(GC.YAxisPoint.x, 0, GC.YAxisPoint.y) - new Vector3(GC.Corner.x, 0, GC.Corner.y)).normalized), new Vector3(G.transform.position.x, 0, G.transform.position.z));
 
         Debug.Log("Distance Between X-Axis Line & " + G.transform.name + " = " + DistanceToX);
 
