@@ -126,7 +126,7 @@ public class FBXCreator
 
         // If the Base has somehow drifted, we should try putting it back on track here.
         foreach (FBXMesh T in f.Meshes) {
-            if ((T.Name == Base.name) && (T.Parent != null))
+            if ((Base != null) && (T.Name == Base.name) && (T.Parent != null))
             {
                 Debug.Log("Double-checking for Redundancy - " + T.Name + " is suppoed to be a child of " + T.Parent.Name + ". Trying to decouple...");
                 Base.transform.SetParent(ObjectTypes[T.Parent.Name].transform, true);
@@ -183,7 +183,7 @@ public class FBXCreator
                 FBXed_GameObject.transform.position = new Vector3();
                 FBXed_GameObject.transform.localScale = new Vector3(1f, 1f, 1f);
 
-                if (i != 0)
+                if (Base != null)
                 {
                     FBXed_GameObject.transform.SetParent(Base.transform);
                 }
@@ -200,7 +200,7 @@ public class FBXCreator
         // Set parents and transforms
         foreach (FBXMesh OBB in f.Meshes)
         {
-            if (OBB.Parent != null)
+            if (OBB.Parent != null && ObjectTypes.ContainsKey(OBB.Name) && ObjectTypes.ContainsKey(OBB.Parent.Name))
             {
                 ObjectTypes[OBB.Name].transform.SetParent(ObjectTypes[OBB.Parent.Name].transform);
                 ObjectTypes[OBB.Name].transform.localPosition = OBB.Translation.ToVec3();
