@@ -350,7 +350,7 @@ public class DynamicBehaviour : IComparable<DynamicBehaviour>
             Internals.Add(BR);
             return "";
         }
-        return "";
+        return S;
     }
 
     public Color ParseColour(string S, string BindPoint = "", MonoBehaviour MB = null)
