@@ -120,17 +120,21 @@ public class AlarmUI : UITransition {
                         try
                         {
                             Alms = DataCore.GetCore().GetComponent<AlarmManager>();
-                            Alms.UnregisterAlarm(VW.Alm);
-                            NoticeManager.Remove(VW.NoticeID);
                         }
                         catch
                         {
                             Debug.LogError("Wierd Error trying to get AlarmManager from Datacore");
                         }
                     }
+                    if (Alms != null)
+                    {
+                        Alms.UnregisterAlarm(VW.Alm);
+                    }
+                    NoticeManager.Remove(VW.NoticeID);
                 }
             }
         }
+        Watchers.Remove(VW);
     }
 
     // Update is called once per frame
