@@ -965,14 +965,15 @@ public partial class OptimisedEnvBuild : MonoBehaviour
     //Find the bounds of the virtual environment...
     public Bounds GetEnvironmentObjectBounds()
     {
-        if ((EnvironmentObjects == null) || (EnvironmentObjects.Count == 0) || (EnvironmentObjects[0] == null))
+        int First = (EnvironmentObjects == null) ? -1 : EnvironmentObjects.FindIndex( o => (o != null) && (o.GetComponent<MeshRenderer>() != null) );
+        if (First < 0)
         {
             return new Bounds( new Vector3( 0.5f, 0.5f, 0.5f ), new Vector3( 100, 100, 100 ) );
         }
 
-        Bounds b = new Bounds( EnvironmentObjects[0].GetComponent<MeshRenderer>().bounds.center, EnvironmentObjects[0].GetComponent<MeshRenderer>().bounds.size );
+        Bounds b = new Bounds( EnvironmentObjects[First].GetComponent<MeshRenderer>().bounds.center, EnvironmentObjects[First].GetComponent<MeshRenderer>().bounds.size );
 
-        for (int n = 1; n < EnvironmentObjects.Count; n++)
+        for (int n = First + 1; n < EnvironmentObjects.Count; n++)
         {
             MeshRenderer mr = EnvironmentObjects[n] != null ? EnvironmentObjects[n].GetComponent<MeshRenderer>() : null;
             if (mr != null)
