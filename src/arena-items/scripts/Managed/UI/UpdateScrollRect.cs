@@ -17,7 +17,7 @@ public class UpdateScrollRect : MonoBehaviour
             }
             else
             {
-                ScrollArea.verticalNormalizedPosition = -Bar.value;
+                ScrollArea.verticalNormalizedPosition = 1f - Bar.value;
             }
         }
     }
