@@ -101,7 +101,7 @@ public class BoneController : MonoBehaviour
             {
                 if (B.Axis == BoneControlSetup.BAxis.XAxis)
                 {
-                    B.Bone.transform.Rotate(new Vector3(B.Offset + B.AxisOffset, 0, 0));
+                    B.Bone.transform.Rotate(new Vector3(B.Offset, 0, 0));
                 }
                 if (B.Axis == BoneControlSetup.BAxis.YAxis)
                 {
@@ -116,7 +116,7 @@ public class BoneController : MonoBehaviour
                 }
                 if (B.Axis == BoneControlSetup.BAxis.ZAxis)
                 {
-                    B.Bone.transform.Rotate(new Vector3(0, 0, B.Offset + B.AxisOffset));
+                    B.Bone.transform.Rotate(new Vector3(0, 0, B.Offset));
                 }
             }
         }
