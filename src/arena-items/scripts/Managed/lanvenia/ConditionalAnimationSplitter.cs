@@ -16,6 +16,10 @@ public class ConditionalAnimationSplitter : MonoBehaviour, ISharedPropertyUser
 
     public void PropertyUpdated()
     {
+        if (Condition == null || Position == null)
+        {
+            return;
+        }
         // Check our condition, and see if we have a new animation
         // to be playing as a base.
         if (float.Parse(Condition.Value) > PlayTwoWhenOver)
@@ -57,11 +61,13 @@ public class ConditionalAnimationSplitter : MonoBehaviour, ISharedPropertyUser
 
     private void Start()
     {
-        if (Condition == null)
+        if (Condition == null || Position == null)
         {
-            Condition = (SharedVariable)InteractionSystem.Depend(gameObject, this, ConditionProperty);
-            Position = (SharedVariable)InteractionSystem.Depend(gameObject, this, AnimateProperty);
-            if (Condition != null)
+            if (Condition == null)
+                Condition = (SharedVariable)InteractionSystem.Depend(gameObject, this, ConditionProperty);
+            if (Position == null)
+                Position = (SharedVariable)InteractionSystem.Depend(gameObject, this, AnimateProperty);
+            if (Condition != null && Position != null)
             {
                 PropertyUpdated();
             }
@@ -73,11 +79,13 @@ public class ConditionalAnimationSplitter : MonoBehaviour, ISharedPropertyUser
         // We only need to obtain dependencies if we don't have our
         // watched item, we don't need to even use our animations
         // as they are a pure function of the watched parameter.
-        if (Condition == null)
+        if (Condition == null || Position == null)
         {
-            Condition = (SharedVariable)InteractionSystem.Depend(gameObject, this, ConditionProperty);
-            Position = (SharedVariable)InteractionSystem.Depend(gameObject, this, AnimateProperty);
-            if (Condition != null)
+            if (Condition == null)
+                Condition = (SharedVariable)InteractionSystem.Depend(gameObject, this, ConditionProperty);
+            if (Position == null)
+                Position = (SharedVariable)InteractionSystem.Depend(gameObject, this, AnimateProperty);
+            if (Condition != null && Position != null)
             {
                 PropertyUpdated();
             }
