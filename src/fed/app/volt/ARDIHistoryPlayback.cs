@@ -89,6 +89,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 	private float ComparisonDistance = 600f;
 	private float DataSplit = -1f;
 	private List<bool> IsDiscrete = new List<bool>();
+	private List<bool> CmpIsDiscrete = new List<bool>();
 	private List<DynamicServerSource.DynamicData> DData = new List<DynamicServerSource.DynamicData>();
 	private string HistoryContent = "";
 	private HistoryStream PrimaryStream = new HistoryStream();
@@ -264,7 +265,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 				ComparisonStream = null;
 			}
 			CompareRequestStart = ComparisonBase;
-			CompareRequestEnd = ComparisonBase.AddSeconds((RequestStart - RequestEnd).TotalSeconds);
+			CompareRequestEnd = ComparisonBase.AddSeconds((RequestEnd - RequestStart).TotalSeconds);
 			if (CompLoading != null)
 				StopCoroutine(CompLoading);
 			if (CompBuffering != null)
@@ -293,7 +294,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 					ComparisonStream = null;
 				}
 				CompareRequestStart = ComparisonBase;
-				CompareRequestEnd = ComparisonBase.AddSeconds((RequestStart - RequestEnd).TotalSeconds);
+				CompareRequestEnd = ComparisonBase.AddSeconds((RequestEnd - RequestStart).TotalSeconds);
 				if (CompLoading != null)
 					StopCoroutine(CompLoading);
 				if (CompBuffering != null)
@@ -315,7 +316,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 				PrimaryStream = new HistoryStream();
 				if (Comparison) {
 					CompareRequestStart = ComparisonBase;
-					CompareRequestEnd = ComparisonBase.AddSeconds((RequestStart - RequestEnd).TotalSeconds);
+					CompareRequestEnd = ComparisonBase.AddSeconds((RequestEnd - RequestStart).TotalSeconds);
 					if (CompLoading != null)
 						StopCoroutine(CompLoading);
 					if (CompBuffering != null)
@@ -357,7 +358,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 			LoadingRoutine = StartCoroutine(RequestData());
 			if (Comparison) {
 				CompareRequestStart = ComparisonBase;
-				CompareRequestEnd = ComparisonBase.AddSeconds((RequestStart - RequestEnd).TotalSeconds);
+				CompareRequestEnd = ComparisonBase.AddSeconds((RequestEnd - RequestStart).TotalSeconds);
 				if (CompLoading != null)
 					StopCoroutine(CompLoading);
 				if (CompBuffering != null)
@@ -720,7 +721,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 						if (HV != null) {
 							if (!Lookup.ContainsKey(Elem[1])) {
 								HistoryPoint HP = new HistoryPoint();
-								HP.Prop = Src.DataList[ValueID];
+								HP.Prop = DData[ValueID];
 								HP.Values = new List<HistoryPoint.HistoryValue>();
 								try {
 									if (ByDate)
@@ -829,7 +830,8 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 		int C = -1;
 		foreach (DynamicServerSource.DynamicData DD in DS.DataList) {
 			C++;
-			DI.Add(DD.Source, C);
+			if (!DI.ContainsKey(DD.Source))
+				DI.Add(DD.Source, C);
 		}
 
 		DateTime Earliest = DateTime.MaxValue;
@@ -1434,7 +1436,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 		if (URL.ToLower().IndexOf("http") == -1)
 			URL = Srv.GetProtocol() + "://" + URL;
 		
-		IsDiscrete = new List<bool>();
+		CmpIsDiscrete = new List<bool>();
 
 		string Pts = "";
 		StringBuilder SB = new StringBuilder();
@@ -1450,7 +1452,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 				Bl = false;
 				break;
 			}
-			IsDiscrete.Add(Bl);
+			CmpIsDiscrete.Add(Bl);
 			
 			SB.Append(DD.Source);
 		}
@@ -1510,6 +1512,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 		try {
 			if (!string.IsNullOrEmpty(query.error)) {
 				Debug.Log("Error Response: " + query.error);
+				BufferingComparison = false;
 			}
 			else {
 				ComparisonContent = query.text;
@@ -1536,6 +1539,11 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 		StringReader Rdr = null;
 		Dictionary<string, int> Lookup = null;
 		WasComparing = true;
+		if (ComparisonStream == null) {
+			ComparisonStatus = HistorianStatus.waiting;
+			BufferingComparison = false;
+			yield break;
+		}
 		if (FirstCallCmp) {
 			ComparisonStream.Clear();
 		} else {
@@ -1603,10 +1611,10 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 					// We extract float / non-float ingredients
 					HistoryPoint.HistoryValue HV = null;
 					try {
-						if (!IsDiscrete[ValueID]) {
+						if (!CmpIsDiscrete[ValueID]) {
 							try {
 								float F = float.Parse(Evaluator);
-								HV = new HistoryPoint.HistoryValueFloat(Stamp, F, DData[ValueID].Offset);
+								HV = new HistoryPoint.HistoryValueFloat(Stamp, F, Src.DataList[ValueID].Offset);
 							}
 							catch {
 								HV = new HistoryPoint.HistoryValueString(Stamp, Evaluator);
@@ -1973,7 +1981,7 @@ public class ARDIHistoryPlayback : MonoBehaviour, EscapableAction
 				if (Off != 0d) {
 					double From = (double)A + Off;
 					double To = (double)B + Off;
-					return (float)(From * (1f - Perc)) + To * Perc;
+					return (float)(From * (1f - Perc) + To * Perc);
 				}
 				float FA = (float)(double)A;
 				float FB = (float)(double)B;
