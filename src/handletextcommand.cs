@@ -8,7 +8,7 @@ public class handletextcommand : ScriptStep {
 
 	public override void Begin(){
 		string[] Words = cmd.Split (' ');
-		if (Words [0] == "show" || Words [0] == "highlight" || Words [0] == "hide") {
+		if (Words.Length > 2 && (Words [0] == "show" || Words [0] == "highlight" || Words [0] == "hide")) {
 			ShowTagged ST = DataCore.GetCore().GetComponent<ShowTagged>();
 			TagVis.VisMode VM = TagVis.VisMode.shown;
 			if(Words[0]=="hide"){
