@@ -242,7 +242,7 @@ public class FillStretched : MonoBehaviour
                 Direction.z = 0;
 
                 FillObjectScale = FillObject.transform.lossyScale;
-                Biggest = FillObjectScale.x - (FillObjectScale.y - FillObjectScale.x);
+                Biggest = FillObjectScale.x - (FillObjectScale.x - FillObjectScale.y);
                 FillObjectScale.x = Biggest;
                 Debug.Log("Correcting along X");
             }
@@ -346,7 +346,7 @@ public class FillStretched : MonoBehaviour
 
             if (AdjustToFill == false)
             {
-                while (Travel < Distance)
+                while (Travel < Distance && ObjectWidth + OffsetDistance > 0)
                 {
                     if (Travel + ObjectWidth < Distance)
                     {
