@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using System.Globalization;
 
 public class scriptupdatecamera : ScriptStep
 {
@@ -30,7 +31,7 @@ public class scriptupdatecamera : ScriptStep
 		if (Position != "")
 		{
             string[] positions = Position.Split(',');
-            newPos = new Vector3(float.Parse(positions[0]), float.Parse(positions[1]), float.Parse(positions[2]));
+            newPos = new Vector3(float.Parse(positions[0], CultureInfo.InvariantCulture), float.Parse(positions[1], CultureInfo.InvariantCulture), float.Parse(positions[2], CultureInfo.InvariantCulture));
 
 		}
 
@@ -39,9 +40,9 @@ public class scriptupdatecamera : ScriptStep
         if (QRotation != "")
         {
             string[] rotations = QRotation.Split(',');
-            newRotation = new Quaternion(float.Parse(rotations[0]), float.Parse(rotations[1]), float.Parse(rotations[2]),float.Parse(rotations[3]));
+            newRotation = new Quaternion(float.Parse(rotations[0], CultureInfo.InvariantCulture), float.Parse(rotations[1], CultureInfo.InvariantCulture), float.Parse(rotations[2], CultureInfo.InvariantCulture),float.Parse(rotations[3], CultureInfo.InvariantCulture));
         }
-		dur = float.Parse(Duration);
+		dur = float.Parse(Duration, CultureInfo.InvariantCulture);
 
         TargetCameraOrientation = newRotation;
         TargetCameraPos = newPos;
