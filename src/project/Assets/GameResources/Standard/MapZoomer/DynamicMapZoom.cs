@@ -80,9 +80,10 @@ public class DynamicMapZoom : MonoBehaviour {
         if( parts.Length == 1 ) {
             parts = A.Split( new char[] { ',' } );
         }
+        float Sign = parts[0].Trim().StartsWith( "-" ) ? -1.0f : 1.0f;
         B += float.Parse( parts[0] );
-        B += float.Parse( parts[1] ) / 60.0f;
-        B += float.Parse( parts[2] ) / 3600.0f;
+        B += Sign * float.Parse( parts[1] ) / 60.0f;
+        B += Sign * float.Parse( parts[2] ) / 3600.0f;
         return B;
     }
 
