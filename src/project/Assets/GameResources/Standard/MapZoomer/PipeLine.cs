@@ -59,6 +59,7 @@ public class PipeLine : MonoBehaviour {
 
             //Have we processed Bounding yet?
             if( MapInfo.MaxWidth == 0.0f ) {
+                MapInfo = null;
                 return;
             }
 
