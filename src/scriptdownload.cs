@@ -72,6 +72,13 @@ public class scriptaddmesh : ScriptStep
 				break;
 			}
 			
+			if(theObject == null)
+			{
+				Debug.Log("Error: Unable to create mesh from " + File);
+				Finished();
+				return;
+			}
+
 			if(theObject.GetComponent<MeshRenderer>() == null)
 				theObject.AddComponent<MeshRenderer> ();
 	
