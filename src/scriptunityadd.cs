@@ -32,6 +32,7 @@ public class scriptaddshape : ScriptStep
 	{
 		Debug.Log ("Begin Adding Shape");
 		if (Shape == null) {		
+			Finished ();
 			return;
 		}
 
@@ -140,7 +141,7 @@ public class scriptaddshape : ScriptStep
 		
 
 			}
-			theObject.GetComponent<MeshRenderer>().material  = meshMaterial;
+			if (theObject.GetComponent<MeshRenderer>() != null) theObject.GetComponent<MeshRenderer>().material  = meshMaterial;
 
 
 		}
@@ -296,7 +297,7 @@ public class scriptaddshape : ScriptStep
 					tri.Add(tris[i]);
 				}
 
-				for(int i=0;i<tris.Length;i++){
+				for(int i=0;Extrude != null && i<tris.Length;i++){
 					tri.Add(tris[i]+vNum);
 				}
 			}
@@ -304,8 +305,8 @@ public class scriptaddshape : ScriptStep
 			
 			//make extruded face
 			float dist = 0;
-			float fScale = 1/float.Parse(Extrude);
-			for (int i = 0; i < vNum ;i++){
+			float fScale = Extrude != null ? 1/float.Parse(Extrude) : 0;
+			for (int i = 0; Extrude != null && i < vNum ;i++){
 				
 				int inext = i + 1;
 				if (inext >= vNum) inext = 0;
