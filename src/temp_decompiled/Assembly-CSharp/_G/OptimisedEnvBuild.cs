@@ -118,7 +118,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 				GameObject walker = target;
 				for (; walker.transform.parent != null; walker = walker.transform.parent.gameObject)
 				{
-					Identity parentIdentity = target.transform.parent.GetComponent<Identity>();
+					Identity parentIdentity = walker.transform.parent.GetComponent<Identity>();
 					if (parentIdentity != null && parentIdentity.ARDIID == detail.ID)
 					{
 						identity.Searchable = false;
@@ -252,11 +252,11 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 							{
 								continue;
 							}
-							if (property.Format[0] == '|')
+							if (!string.IsNullOrEmpty(property.Format) && property.Format[0] == '|')
 							{
 								variable.Animatable = false;
 							}
-							if (property.Value.Length > 0 && property.Value[0] == '@')
+							if (!string.IsNullOrEmpty(property.Value) && property.Value[0] == '@')
 							{
 								string[] parts = property.Value.Split(':');
 								string source = parts[0].Substring(1);
@@ -384,11 +384,11 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 						{
 							PropertiesPresent.Add(added.Name);
 						}
-						if (property.Format[0] == '|')
+						if (!string.IsNullOrEmpty(property.Format) && property.Format[0] == '|')
 						{
 							added.Animatable = false;
 						}
-						if (property.Value.Length > 0 && property.Value[0] == '@')
+						if (!string.IsNullOrEmpty(property.Value) && property.Value[0] == '@')
 						{
 							string[] parts = property.Value.Split(':');
 							string source = parts[0].Substring(1);
