@@ -29,7 +29,9 @@ public static partial class ScenePanels {
 
     /// <summary>A side panel's scrolled list: the "Content" of a ScrollRect (named scroll) under the parent.</summary>
     static Transform Scrolled(string scroll, Transform parent) {
-        return Part("Content", Part(scroll, parent, 300).AddComponent<ScrollRect>().transform, 300).transform;
+        ScrollRect rect = Part(scroll, parent, 300).AddComponent<ScrollRect>();
+        rect.content = Part("Content", rect.transform, 300).GetComponent<RectTransform>();
+        return rect.content;
     }
 
     /// <summary>Popup list menu: a panel with a heading and a scrolled list of StyleButton rows (Name text) that press
@@ -409,7 +411,7 @@ public static partial class ScenePanels {
         ui.ScriptImagePanel = Part("Script Image Panel", overlay, 0);
         ui.ScriptImagePanel.AddComponent<Animator>();
         Part("Player", ui.ScriptImagePanel.transform).AddComponent<UniversalMediaPlayer>();
-        ui.FadeTo = Part("Fade To", new GameObject("Fade Canvas", typeof(RectTransform)).transform).AddComponent<Image>();
+        ui.FadeTo = Part("Fade To", new GameObject("Fade Canvas", typeof(RectTransform), typeof(Canvas)).transform).AddComponent<Image>();
     }
     /// <summary>The share handlers of the collaboration panel: every IShareHandler of the code, found on the panel by
     /// their ShareCommand (incoming shares and broadcasts) and listed in its share menu (those not of type Broadcast).</summary>
