@@ -12,7 +12,7 @@ public static partial class Scenes {
         BuildVirtualEnvironment();
         GameObject canvas = Prepare("Script Editor Canvas");
         canvas.AddComponent<Canvas>();
-        RectTransform panel = canvas.AddComponent<RectTransform>();
+        RectTransform panel = canvas.GetComponent<RectTransform>();
         // The editor: its animator slides the parameter form in ("ShowDetail") when a command needs values.
         GameObject editor = UiPart<RectTransform>("Script Editor", panel).gameObject;
         editor.AddComponent<Animator>();
