@@ -131,7 +131,7 @@ public class IglooCubeCameraBasic : IglooSpoutCamera3D {
         // set the parents name
         parentObject.name = "Camera" + i.ToString();
 
-        numberOfCameras = 4;
+        numberOfCameras = numWalls;
 
         // set the parents rotation
         parentObject.transform.localRotation = Quaternion.Euler(0, cameraRotY(i - 1), 0);
@@ -155,7 +155,7 @@ public class IglooCubeCameraBasic : IglooSpoutCamera3D {
         
         int num = (int)((i*.5f)+1);
         if(i % 2 != 0){
-            num += 5;
+            num += numWalls + 1;
         }
 
         return cameraName + num;
