@@ -223,7 +223,7 @@ public class ValueRibbon : DisplayComplexData
         foreach (SRecord S in DataPoints)
         {
             MovementPoint M = new MovementPoint(EnvironmentConstraints.ARDIToUnity(S.Position));
-            M.Age = (S.DT.Ticks - Start) / TimeSpan.TicksPerSecond;
+            M.Age = (S.DT.Ticks - Start) / (float)TimeSpan.TicksPerSecond;
             M.Value = S.Value;
             Points.Add(M);
         }
