@@ -16,7 +16,9 @@ public class AssetPlacementUI : MonoBehaviour
 
         RaycastHit Hit;
         Ray R = GetComponent<Camera>().ScreenPointToRay(Input.mousePosition);
-        foreach (RaycastHit H in Physics.RaycastAll(R))
+        RaycastHit[] Hits = Physics.RaycastAll(R);
+        System.Array.Sort(Hits, (a, b) => a.distance.CompareTo(b.distance));
+        foreach (RaycastHit H in Hits)
         {
             if (H.transform.IsChildOf(ToRelocate.transform)) continue;
             Hit = H;
