@@ -36,7 +36,7 @@ public class VariableIndicatorSpin : MonoBehaviour, ISharedPropertyUser {
 	if (Title != null) {
 	    Title.text = Name;
 	}
-	if (Value != null) {
+	if (Value != null && Var != null) {
 	    if (ForceFormat != "") {
 		float fval = float.Parse(Var.Value);
 		Value.text = string.Format(ForceFormat, string.Format("{0:0}", fval));
