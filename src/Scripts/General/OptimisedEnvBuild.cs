@@ -84,7 +84,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
         }
         try
         {
-            HumanScaling = float.Parse(User360Height);
+            HumanScaling = float.Parse(User360Height, System.Globalization.CultureInfo.InvariantCulture);
         }
         catch
         {
