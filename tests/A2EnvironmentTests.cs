@@ -85,16 +85,18 @@ public partial class A2EnvironmentTests {
     }
 
     // Binary FBX records: a node is (end offset, property count, property bytes, name, properties, children, null record).
+    // From 7.5 (Wide) the offset, count and length are 64-bit, so a null record is 25 bytes.
+    static bool Wide;
     static void Node(MemoryStream Out, string Name, byte[][] Props, params System.Action<MemoryStream>[] Children) {
         long Start = Out.Position;
         var W = new BinaryWriter(Out);
         int PropLen = Props.Sum(p => p.Length);
-        W.Write(0); W.Write(Props.Length); W.Write(PropLen); W.Write((byte)Name.Length); W.Write(Encoding.ASCII.GetBytes(Name));
+        if (Wide) { W.Write(0L); W.Write((long)Props.Length); W.Write((long)PropLen); } else { W.Write(0); W.Write(Props.Length); W.Write(PropLen); } W.Write((byte)Name.Length); W.Write(Encoding.ASCII.GetBytes(Name));
         foreach (byte[] P in Props) W.Write(P);
         foreach (var C in Children) C(Out);
-        if (Children.Length > 0) W.Write(new byte[13]);
+        if (Children.Length > 0) W.Write(new byte[Wide ? 25 : 13]);
         long End = Out.Position;
-        Out.Position = Start; W.Write((int)End); Out.Position = End;
+        Out.Position = Start; if (Wide) W.Write(End); else W.Write((int)End); Out.Position = End;
     }
     static byte[] Str(string S) { var B = Encoding.ASCII.GetBytes(S); return new byte[] { (byte)'S' }.Concat(System.BitConverter.GetBytes(B.Length)).Concat(B).ToArray(); }
     static byte[] Dbl(double V) { return new byte[] { (byte)'D' }.Concat(System.BitConverter.GetBytes(V)).ToArray(); }
@@ -108,13 +110,14 @@ public partial class A2EnvironmentTests {
     }
 
     // A2.12: a binary FBX 7.4 (zlib-compressed vertex array, geometry linked to its model by id, no layer elements: normals
-    // are optional) becomes the named mesh.
-    [Fact]
-    public void BinaryFbxBecomesTheNamedMesh() {
+    // are optional) becomes the named mesh; so does the same file as 7.5, with 64-bit record headers.
+    [Theory, InlineData(7400), InlineData(7500)]
+    public void BinaryFbxBecomesTheNamedMesh(int Version) {
         Engine.Fresh();
+        Wide = Version >= 7500;
         var F = new MemoryStream();
         F.Write(Encoding.ASCII.GetBytes("Kaydara FBX Binary  \0\x1a\0"), 0, 23);
-        F.Write(System.BitConverter.GetBytes(7400), 0, 4);
+        F.Write(System.BitConverter.GetBytes(Version), 0, 4);
         Node(F, "Objects", new byte[0][],
             o => Node(o, "Geometry", new[] { Long(2001), Str("Box\0\x01Geometry"), Str("Mesh") },
                 g => Node(g, "Vertices", new[] { ZDoubles(new double[] { 0, 0, 0, 1, 0, 0, 1, 1, 0, 0, 1, 0 }) }),
@@ -124,7 +127,7 @@ public partial class A2EnvironmentTests {
         Node(F, "Connections", new byte[0][],
             c => Node(c, "C", new[] { Str("OO"), Long(2001), Long(1001) }),
             c => Node(c, "C", new[] { Str("OO"), Long(1001), Long(0) }));
-        F.Write(new byte[13], 0, 13);
+        F.Write(new byte[Wide ? 25 : 13], 0, Wide ? 25 : 13);
         F.Position = 0;
 
         GameObject G = FBXCreator.CreateFromBinary(F);

@@ -18,6 +18,8 @@ public class FBXImporter
 
     private Node Base;
 
+    private bool Wide = false;
+
     public string Version = "6.1";
 
     public string GetValue(string S)
@@ -59,6 +61,7 @@ public class FBXImporter
             Tabs += "  ";
 
         BinaryRecord Next = new BinaryRecord();
+        Next.Wide = Wide;
         Next.Load(S);
 
         while (Next.Name != "")
@@ -108,6 +111,7 @@ public class FBXImporter
 
         float FBXVersion = 0f;
         FBXVersion = System.BitConverter.ToInt32(Header, 23) / 1000.0f;
+        Wide = System.BitConverter.ToInt32(Header, 23) >= 7500;
         Console.WriteLine("Loading Binary FBX - Version " + FBXVersion);
 
         Version = FBXVersion.ToString();
@@ -307,7 +311,7 @@ public class FBXImporter
 
                 if (Success == false)
                 {
-                    foreach (Property P in N.Properties)
+                    foreach (Property P in N.Properties ?? new List<Property>())
                     {
                         if (P.Name == Part)
                         {
@@ -343,7 +347,7 @@ public class FBXImporter
 
                 if (Success == false)
                 {
-                    foreach (Property P in N.Properties)
+                    foreach (Property P in N.Properties ?? new List<Property>())
                     {
                         if (P.Name == Part)
                         {
@@ -382,7 +386,7 @@ public class FBXImporter
 
                 if (Success == false)
                 {
-                    foreach (Property P in N.Properties)
+                    foreach (Property P in N.Properties ?? new List<Property>())
                     {
                         if (P.Name == Part)
                         {
@@ -400,7 +404,7 @@ public class FBXImporter
 
         public string GetProperty(string Target = "", string Default = "")
         {
-            foreach (Property P in this.Properties)
+            foreach (Property P in this.Properties ?? new List<Property>())
             {
                 if(P.Name == Target)
                 {
@@ -455,6 +459,7 @@ public class FBXImporter
     {
         public string Name = "";
         public long Beginning;
+        public bool Wide;
 
         int EndPoint;
         int PropertyListLength;
@@ -593,7 +598,7 @@ public class FBXImporter
 
                             if (j != 0)
                                 NewValue.Append(",");
-                            NewValue.Append(Value.ToString("0.####", System.Globalization.CultureInfo.InvariantCulture));
+                            NewValue.Append(Value.ToString("R", System.Globalization.CultureInfo.InvariantCulture));
                         }
                     }
 
@@ -608,7 +613,7 @@ public class FBXImporter
 
                             if (j != 0)
                                 NewValue.Append(",");
-                            NewValue.Append(Value.ToString("0.####", System.Globalization.CultureInfo.InvariantCulture));
+                            NewValue.Append(Value.ToString("R", System.Globalization.CultureInfo.InvariantCulture));
                         }
                     }
 
@@ -707,14 +712,15 @@ public class FBXImporter
             Beginning = S.Position;
 
             //Read Header
-            byte[] Header = new byte[13];
-            S.Read(Header, 0, 13);
+            int HeaderLength = Wide ? 25 : 13;
+            byte[] Header = new byte[HeaderLength];
+            S.Read(Header, 0, HeaderLength);
 
-            EndPoint = System.BitConverter.ToInt32(Header, 0);
-            PropertyCount = System.BitConverter.ToInt32(Header, 4);
-            PropertyListLength = System.BitConverter.ToInt32(Header, 8);
+            EndPoint = Wide ? (int)System.BitConverter.ToInt64(Header, 0) : System.BitConverter.ToInt32(Header, 0);
+            PropertyCount = Wide ? (int)System.BitConverter.ToInt64(Header, 8) : System.BitConverter.ToInt32(Header, 4);
+            PropertyListLength = Wide ? (int)System.BitConverter.ToInt64(Header, 16) : System.BitConverter.ToInt32(Header, 8);
 
-            int NameLength = Header[12];
+            int NameLength = Header[HeaderLength - 1];
 
             if (NameLength != 0)
             {
