@@ -275,11 +275,11 @@ public partial class TrainingEnvBuild : MonoBehaviour
                             {
                                 if (BAP.ID == BP.ARDIProperty)
                                 {
-                                    if (BAP.Format[0] == 124)
+                                    if (!string.IsNullOrEmpty(BAP.Format) && BAP.Format[0] == 124)
                                     {
                                         TestSV.Animatable = false;
                                     }
-                                    if (BAP.Value != "" && BAP.Value[0] == '@')
+                                    if (!string.IsNullOrEmpty(BAP.Value) && BAP.Value[0] == '@')
                                     {
                                         // The property is being dynamically sourced from something
                                         // Create an empty variable, and push a dynamic source update
@@ -402,12 +402,12 @@ public partial class TrainingEnvBuild : MonoBehaviour
                                         {
                                             PropertiesPresent.Add(NewSV.Name);
                                         }
-                                        if (BAP.Format[0] == 124)
+                                        if (!string.IsNullOrEmpty(BAP.Format) && BAP.Format[0] == 124)
                                         {
                                             NewSV.Animatable = false;
                                         }
 
-                                        if (BAP.Value != "" && BAP.Value[0] == '@')
+                                        if (!string.IsNullOrEmpty(BAP.Value) && BAP.Value[0] == '@')
                                         {
                                             // The property is being dynamically sourced from something
                                             // Create an empty variable, and push a dynamic source update
@@ -560,7 +560,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
                                 BAP.Value = "";
                             }
 
-                            if (BAP.Format[0] == 124)
+                            if (!string.IsNullOrEmpty(BAP.Format) && BAP.Format[0] == 124)
                             {
                                 NewSV.Animatable = false;
                             }
