@@ -48,7 +48,7 @@ public class Switch : Interaction
             Target.GetComponent<Animation>().Play(Anim.name);
             State = Target.GetComponent<Animation>()[Anim.name];
 
-            if (SwitchValue.Value == SwitchOffValue)
+            if (SwitchValue.Value == "" || SwitchValue.Value == SwitchOffValue)
             {
 
                 if (!AnimationTurnsOff)
@@ -79,7 +79,7 @@ public class Switch : Interaction
         }
         catch
         {
-            if (SwitchValue.Value == SwitchOffValue)
+            if (SwitchValue.Value == "" || SwitchValue.Value == SwitchOffValue)
             {
                 Name = SwitchOffText;
                 SwitchValue.Set(SwitchOnValue);
@@ -121,7 +121,7 @@ public class Switch : Interaction
         {
             if (WasAnimating)
             {
-                if (SwitchValue.Value == SwitchOffValue)
+                if (SwitchValue.Value == "" || SwitchValue.Value == SwitchOffValue)
                 {
                     Name = SwitchOffText;
                     SwitchValue.Set(SwitchOnValue);
