@@ -195,6 +195,11 @@ public class ScriptStep
         {
             float Scale = System.Convert.ToInt32(S.Substring(1, 2), 16) / 255f;
             string ScaleS = Scale.ToString();
+            Color HexColour;
+            if (ColorUtility.TryParseHtmlString(S, out HexColour))
+            {
+                return HexColour;
+            }
         }
 
         string[] S2 = (S.Split(new char[] { ',' }));
