@@ -155,6 +155,7 @@ public class scriptviewmedia : ScriptStep {
           VRUIPanel.Instance.ScriptStepMode = true;
         }
     }
+    if (!WaitNext && TextureResource!=null && TextureResource.State==ScriptResource.DownloadState.failed) { Finished(); }
     if (WaitNext && Parent.UI.NextPressed) {
       Debug.Log("ViewImage Next Pressed");
       Parent.UI.ScriptImagePanel.GetComponentInChildren<RawImage>().enabled = true;
