@@ -364,6 +364,11 @@ public class DynamicBehaviour : IComparable<DynamicBehaviour>
             int test = Convert.ToInt32(S.Substring(1,2), 16);
             float t = (float)test / 255f;
             string r = t.ToString();
+            Color HexColour;
+            if (ColorUtility.TryParseHtmlString(S, out HexColour))
+            {
+                return HexColour;
+            }
         }
         string[] colourvs = S.Split(',');
         try
