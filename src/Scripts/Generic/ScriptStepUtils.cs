@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 public static class ScriptStepUtils
@@ -102,7 +103,7 @@ public static class ScriptStepUtils
         try
         {
             string[] L = S.Split(new char[] { ',' });
-            return new Vector3(float.Parse(L[0]), float.Parse(L[1]), float.Parse(L[2]));
+            return new Vector3(float.Parse(L[0], CultureInfo.InvariantCulture), float.Parse(L[1], CultureInfo.InvariantCulture), float.Parse(L[2], CultureInfo.InvariantCulture));
 
         }
         catch
@@ -130,7 +131,7 @@ public static class ScriptStepUtils
         try
         {
             string[] L = S.Split(new char[] { ',' });
-            return new Vector3(float.Parse(L[0]), float.Parse(L[2]), float.Parse(L[1]));
+            return new Vector3(float.Parse(L[0], CultureInfo.InvariantCulture), float.Parse(L[2], CultureInfo.InvariantCulture), float.Parse(L[1], CultureInfo.InvariantCulture));
         }
         catch
         {
