@@ -13,7 +13,8 @@ public class cameralookat : ScriptStep {
 		Start = Camera.main.transform.rotation;
 		GameObject Target2 = Parent.Get (Target);
 		Cam = Camera.main;
-		Cam.transform.LookAt(Target2.transform);
+		if (Target2 != null)
+			Cam.transform.LookAt(Target2.transform);
 		End = Cam.transform.rotation;
 		Cam.transform.rotation = Start;
 		StartTime = Time.time;
