@@ -82,11 +82,11 @@ public class movecamera : ScriptStep
 		{
 			UseRotation = true;
 			string[] arg = Rotation.Split(',');
-			Rot = new Vector3(float.Parse(arg[0]), float.Parse(arg[1]), float.Parse(arg[2]));
+			Rot = new Vector3(float.Parse(arg[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(arg[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(arg[2], System.Globalization.CultureInfo.InvariantCulture));
 		}
         
 		
-			dur = float.Parse(Duration);
+			dur = float.Parse(Duration, System.Globalization.CultureInfo.InvariantCulture);
 		
 		
 
