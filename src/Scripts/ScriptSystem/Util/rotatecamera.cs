@@ -29,7 +29,7 @@ public class rotatecamera : ScriptStep {
 
 
 
-		RealDuration = float.Parse(Duration);
+		RealDuration = float.Parse(Duration, System.Globalization.CultureInfo.InvariantCulture);
 
 		StartTime = Time.time;
 	}
