@@ -32,11 +32,11 @@ public class scriptorbitcamera : ScriptStep
             TempObject.transform.position = TargetObject.transform.position;
         }
 		TempObject.transform.rotation = Quaternion.identity;
-		float HO = float.Parse(HeightOffset);
-		float St = float.Parse(Steps);
+		float HO = float.Parse(HeightOffset, CultureInfo.InvariantCulture);
+		float St = float.Parse(Steps, CultureInfo.InvariantCulture);
 		float Step = 0;
 		float Amount = (360/St);
-		float Dist = float.Parse(Distance);
+		float Dist = float.Parse(Distance, CultureInfo.InvariantCulture);
 		string Output = "";
 		while (Step < 360)
 		{
