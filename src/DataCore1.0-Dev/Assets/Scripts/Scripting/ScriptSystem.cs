@@ -304,10 +304,10 @@ public class ScriptSystem2 : MonoBehaviour
                                                         switch (FI.FieldType.Name)
                                                         {
                                                             case "Single":
-                                                                FI.SetValue(NewStep, float.Parse(la.InnerText));
+                                                                FI.SetValue(NewStep, float.Parse(la.InnerText, System.Globalization.CultureInfo.InvariantCulture));
                                                                 break;
                                                             case "Double":
-                                                                FI.SetValue(NewStep, double.Parse(la.InnerText));
+                                                                FI.SetValue(NewStep, double.Parse(la.InnerText, System.Globalization.CultureInfo.InvariantCulture));
                                                                 break;
                                                             case "Int32":
                                                                 FI.SetValue(NewStep, int.Parse(la.InnerText));
@@ -384,10 +384,10 @@ public class ScriptSystem2 : MonoBehaviour
                                                                 switch (FI.FieldType.Name)
                                                                 {
                                                                     case "Single":
-                                                                        FI.SetValue(SubStep, float.Parse(la.InnerText));
+                                                                        FI.SetValue(SubStep, float.Parse(la.InnerText, System.Globalization.CultureInfo.InvariantCulture));
                                                                         break;
                                                                     case "Double":
-                                                                        FI.SetValue(SubStep, double.Parse(la.InnerText));
+                                                                        FI.SetValue(SubStep, double.Parse(la.InnerText, System.Globalization.CultureInfo.InvariantCulture));
                                                                         break;
                                                                     case "Int32":
                                                                         FI.SetValue(SubStep, int.Parse(la.InnerText));
@@ -481,10 +481,10 @@ public class ScriptSystem2 : MonoBehaviour
                                         switch (FI.FieldType.Name)
                                         {
                                             case "Single":
-                                                FI.SetValue(NewStep, float.Parse(la.InnerText));
+                                                FI.SetValue(NewStep, float.Parse(la.InnerText, System.Globalization.CultureInfo.InvariantCulture));
                                                 break;
                                             case "Double":
-                                                FI.SetValue(NewStep, double.Parse(la.InnerText));
+                                                FI.SetValue(NewStep, double.Parse(la.InnerText, System.Globalization.CultureInfo.InvariantCulture));
                                                 break;
                                             case "Int32":
                                                 FI.SetValue(NewStep, int.Parse(la.InnerText));
