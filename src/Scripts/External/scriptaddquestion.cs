@@ -38,7 +38,7 @@ public class scriptaddquestion : ScriptStep
 
     public override void OnUpdate()
     {
-        if (TextureResource == null || (TextureResource.State != ScriptSystem2.ScriptResource.DownloadState.success && TextureResource.Content != null && TextureResource.Content.isDone && !string.IsNullOrEmpty(TextureResource.Content.error)))
+        if (TextureResource.State == ScriptSystem2.ScriptResource.DownloadState.failed)
         {
             // The image could not be found or downloaded, so add the question without it
             string[] AnswerList = Answers.Split(',');

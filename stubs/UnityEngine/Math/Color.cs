@@ -152,22 +152,19 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>HTML colour strings: "#RGB", "#RGBA", "#RRGGBB" and "#RRGGBBAA".</summary>
+    /// <summary>HTML colour strings "#RRGGBB" and "#RRGGBBAA".</summary>
     public static class ColorUtility
     {
         public static bool TryParseHtmlString(string htmlString, out Color color)
         {
             color = new Color(0f, 0f, 0f, 1f);
-            if (string.IsNullOrEmpty(htmlString) || htmlString[0] != '#') return false;
-            string hex = htmlString.Substring(1);
-            int width = hex.Length <= 4 ? 1 : 2;
-            if ((hex.Length != 3 && hex.Length != 4 && hex.Length != 6 && hex.Length != 8)) return false;
+            if (string.IsNullOrEmpty(htmlString) || htmlString[0] != '#' || (htmlString.Length != 7 && htmlString.Length != 9)) return false;
             float[] parts = { 0f, 0f, 0f, 1f };
-            for (int i = 0; i * width < hex.Length; i++)
+            for (int i = 0; 1 + i * 2 < htmlString.Length; i++)
             {
                 int v;
-                if (!int.TryParse(hex.Substring(i * width, width), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out v)) return false;
-                parts[i] = width == 1 ? v * 17 / 255f : v / 255f;
+                if (!int.TryParse(htmlString.Substring(1 + i * 2, 2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out v)) return false;
+                parts[i] = v / 255f;
             }
             color = new Color(parts[0], parts[1], parts[2], parts[3]);
             return true;
