@@ -323,7 +323,7 @@ public class DynamicPath : MonoBehaviour, ISharedPropertyUser, INonTrivialHistor
         //  Start Position
         if (!Comparison)
         {
-            TraceGen.BeaconPrefab = (GameObject)DataCore.LoadDefaultPrefab("MotionBeaconPrefab");
+            TraceGen.BeaconPrefab = DataCore.LoadDefaultPrefab("MotionBeaconPrefab");
         }
         TraceGen.TrailMaterial = DataCore.LoadDefaultMaterial("MotionTracker");
 
