@@ -76,7 +76,7 @@ public class AdvancedLOD : MonoBehaviour
     public string GetSummary(GameObject G)
     {
         StringBuilder stringBuilder = new StringBuilder();
-        GameObject baseObject = (GameObject)null;
+        GameObject baseObject = null;
         try
         {
             baseObject = AdvancedLOD.DetermineBase(G);
