@@ -779,7 +779,7 @@ public class AOEEngine : MonoBehaviour {
 
 		foreach(KeyValuePair<int,AreaOfEffect> KVP in Map) {
 			Vector3 Here = Vertices[KVP.Key];
-			Vector3 OffsetAmount = new Vector3(Here.x-(float)AverageX,Here.y-(float)AverageY,((float)(Here.z-(float)AverageZ))).normalized*KVP.Value.Size;
+			Vector3 OffsetAmount = new Vector3(Here.x-(float)AverageX,Here.y-(float)AverageY,(Here.z-(float)AverageZ)).normalized*KVP.Value.Size;
 			if(ApplySizeOffsets){ Vertices[KVP.Key] += OffsetAmount; }
 			Col.Add(new Color(KVP.Value.Value,0f,0f));
 		}
