@@ -179,14 +179,14 @@ public class LinkEditor : MonoBehaviour
                         Vector3 Scl = new Vector3(1, 1, 1);
 
                         // Need to interpolate the corner between
-                        float NumStages = (float)Mathf.Floor(Angle / 5);
+                        float NumStages = Mathf.Floor(Angle / 5);
                         if (NumStages < 2)
                         {
                             NumStages = 2;
                         }
                         for (int j = 0; j < (int)(NumStages); j++)
                         {
-                            float Time = (float)((float)j / ((float)NumStages - 1));
+                            float Time = (float)j / (NumStages - 1);
                             Matrix4x4 RotationAroundOrigin = Matrix4x4.TRS(Center, Quaternion.Inverse(CornerPoint1.Rotation), Scl);
                             try
                             {
@@ -323,10 +323,10 @@ public class LinkEditor : MonoBehaviour
                             Vector3 Scl = new Vector3(1, 1, 1);
 
                             // Need to interpolate the corner between
-                            float NumStages = (float)Mathf.Floor(Angle / 8);
+                            float NumStages = Mathf.Floor(Angle / 8);
                             for (int j = 1; j < (int)(NumStages - 1); j++)
                             {
-                                float Time = (float)((float)j / ((float)NumStages - 1));
+                                float Time = (float)j / (NumStages - 1);
                                 Matrix4x4 RotationAroundOrigin = Matrix4x4.TRS(Center, Quaternion.Inverse(CornerPoint1.Rotation), Scl);
                                 RotationAroundOrigin *= Matrix4x4.TRS(Vector3.zero, Quaternion.Slerp(CornerPoint1.Rotation, CornerPoint2.Rotation, Time), Scl);
                                 RotationAroundOrigin *= Matrix4x4.TRS(-Center, Quaternion.identity, Scl);
