@@ -347,41 +347,41 @@ public class DynamicPath : MonoBehaviour, ISharedPropertyUser, INonTrivialHistor
 
         //  Renderer Bounds
 
-        Vector3 MaximumV = new Vector3(9999, 9999, 9999);
-        Vector3 MinimumV = new Vector3(-9999, -9999, -9999);
+        Vector3 MinimumV = new Vector3(9999, 9999, 9999);
+        Vector3 MaximumV = new Vector3(-9999, -9999, -9999);
         foreach (Renderer Entity in gameObject.GetComponentsInChildren<Renderer>())
         {
             Bounds B = Entity.bounds;
 
-            if (B.min.x < MaximumV.x)
+            if (B.min.x < MinimumV.x)
             {
-                MaximumV.x = B.min.x;
+                MinimumV.x = B.min.x;
             }
-            if (B.min.y < MaximumV.y)
+            if (B.min.y < MinimumV.y)
             {
-                MaximumV.y = B.min.y;
+                MinimumV.y = B.min.y;
             }
-            if (B.min.z < MaximumV.z)
+            if (B.min.z < MinimumV.z)
             {
-                MaximumV.z = B.min.z;
+                MinimumV.z = B.min.z;
             }
-            if (B.max.x > MinimumV.x)
+            if (B.max.x > MaximumV.x)
             {
-                MinimumV.x = B.max.x;
+                MaximumV.x = B.max.x;
             }
-            if (B.max.y > MinimumV.y)
+            if (B.max.y > MaximumV.y)
             {
-                MinimumV.y = B.max.y;
+                MaximumV.y = B.max.y;
             }
-            if (B.max.z > MinimumV.z)
+            if (B.max.z > MaximumV.z)
             {
-                MinimumV.z = B.max.z;
+                MaximumV.z = B.max.z;
             }
         }
-        Vector3 Scale = ((MinimumV - MaximumV) / 2);
+        Vector3 Scale = ((MaximumV - MinimumV) / 2);
         Vector3 S = transform.lossyScale;
         TraceGen.Offset = Scale;
-        TraceGen.Scaling = (MinimumV - MaximumV).magnitude / 8;
+        TraceGen.Scaling = (MaximumV - MinimumV).magnitude / 8;
 
         FirstComparison = true;
 
