@@ -133,12 +133,12 @@ public class Trailer : MonoBehaviour
 
         Vector3 Center = Vector3.zero;
 
-        Vector3 SClale = G.transform.lossyScale;
+        Vector3 Scale = G.transform.lossyScale;
 
         Vector3 Off = Vector3.zero;
-        if (axis.x != 0) { Off.x = Extrude / (axis.x * SClale.x); }
-        if (axis.y != 0) { Off.y = Extrude / (axis.y * SClale.y); }
-        if (axis.z != 0) { Off.z = Extrude / (axis.z * SClale.z); }
+        if (axis.x != 0) { Off.x = Extrude / (axis.x * Scale.x); }
+        if (axis.y != 0) { Off.y = Extrude / (axis.y * Scale.y); }
+        if (axis.z != 0) { Off.z = Extrude / (axis.z * Scale.z); }
         float OffTotal = Off.magnitude;
         float add = Out.OffsetLength;
 
@@ -296,12 +296,12 @@ public class Trailer : MonoBehaviour
         List<int> Tries = new List<int>();
         Vector3 Center = Vector3.zero;
 
-        Vector3 SClale = Temporary.transform.lossyScale;
+        Vector3 Scale = Temporary.transform.lossyScale;
 
         Vector3 Off = Vector3.zero;
-        if (axis.x != 0) { Off.x = Extrude / (axis.x * SClale.x); }
-        if (axis.y != 0) { Off.y = Extrude / (axis.y * SClale.y); }
-        if (axis.z != 0) { Off.z = Extrude / (axis.z * SClale.z); }
+        if (axis.x != 0) { Off.x = Extrude / (axis.x * Scale.x); }
+        if (axis.y != 0) { Off.y = Extrude / (axis.y * Scale.y); }
+        if (axis.z != 0) { Off.z = Extrude / (axis.z * Scale.z); }
 
        float OffTotal = Off.magnitude;
         OffTotal += O.OffsetLength;
