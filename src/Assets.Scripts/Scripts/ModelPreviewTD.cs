@@ -192,9 +192,9 @@ public class ModelPreviewTD : MonoBehaviour
         string[] TempFiles = null;
         if (Path.GetExtension(ModelName).Contains("zip"))
         {
-            string UserPript = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
+            string LocalAppData = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
 
-            string FolderPath = UserPript + Path.DirectorySeparatorChar + "IxvolixTemp";
+            string FolderPath = LocalAppData + Path.DirectorySeparatorChar + "IxvolixTemp";
 
 
 
