@@ -79,7 +79,7 @@ class UnityMumbleCollabClient : BinaryCollabClient
         float[] FOut = new float[BufLen];
         for (int i = 0; i < BufLen; i++)
         {
-            FOut[i] = (float)(((float)DecodeBuffer[i]) / 32767f);
+            FOut[i] = ((float)DecodeBuffer[i]) / 32767f;
         }
 
         Debug.Log("Writing out a total of " + BufLen + " bytes to the audio sample.");
