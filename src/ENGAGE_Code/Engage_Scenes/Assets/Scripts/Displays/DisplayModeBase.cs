@@ -602,7 +602,7 @@ public partial class DisplayModeBase : MonoBehaviour, EscapableAction
                                                 S = V1.magnitude;
                                                 try
                                                 {
-                                                    VoxScale = 1f + (Mathf.Sqrt(MinimumVoxelSize / (float)S) * Factor);
+                                                    VoxScale = 1f + (Mathf.Sqrt(MinimumVoxelSize / S) * Factor);
                                                 }
                                                 catch (Exception Er)
                                                 {
@@ -1018,7 +1018,7 @@ public partial class DisplayModeBase : MonoBehaviour, EscapableAction
                                         if (m_BarchartMode)
                                         {
                                             V = U.V[0];
-                                            ActualValue_N = ((float)(ScaleVal) - V.Minimum) / (U.V[0].Maximum - U.V[0].Minimum);
+                                            ActualValue_N = (ScaleVal - V.Minimum) / (U.V[0].Maximum - U.V[0].Minimum);
                                             if (ActualValue_N < 0)
                                             {
                                                 ActualValue_N = 0;
