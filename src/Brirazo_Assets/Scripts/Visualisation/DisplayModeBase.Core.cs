@@ -42,7 +42,7 @@ public partial class DisplayModeBase : MonoBehaviour, EscapableAction {
                 if (AHP.Mode == ARDIHistoryPlayback.HistorianMode.range)
                 {
                     TS = "&timefrom=" + EpochTime(AHP.StartTime) + "&timeto=" + EpochTime(AHP.EndTime);
-                    Timespan = ((System.TimeSpan)(AHP.EndTime - AHP.StartTime)).TotalSeconds;
+                    Timespan = (AHP.EndTime - AHP.StartTime).TotalSeconds;
                 }
                 else
                 {
