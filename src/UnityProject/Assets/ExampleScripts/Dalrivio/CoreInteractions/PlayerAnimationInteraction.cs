@@ -101,7 +101,7 @@ public class PlayerAnimationInteraction : Interaction
 
         float ab = Quaternion.Dot(FromRotation, StartingRotation);
         float angDelta = Mathf.Acos(ab);
-        angDelta = 57.2957795130823f * angDelta;
+        angDelta = Mathf.Rad2Deg * angDelta;
         angDelta = angDelta / AnimationTurnSpeed;
         if (angDelta > TotalTime)
         {
