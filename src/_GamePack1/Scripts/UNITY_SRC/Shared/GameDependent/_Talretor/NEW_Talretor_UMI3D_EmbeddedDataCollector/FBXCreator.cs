@@ -447,9 +447,9 @@ public class FBXCreator
             Vector3 n = normals[i];
             Vector3 t = tan1[i];
             Vector3.OrthoNormalize(ref n, ref t);
-            tangents[i].x = (float)(t.x);
-            tangents[i].y = (float)(t.y);
-            tangents[i].z = (float)(t.z);
+            tangents[i].x = t.x;
+            tangents[i].y = t.y;
+            tangents[i].z = t.z;
             // Handedness is stored as -1 or +1, so Math.Sign can't be used for a zero dot product.
             int handedness = Vector3.Dot(Vector3.Cross(n, t), tan2[i]) < 0 ? -1 : 1;
             tangents[i].w = (float)(handedness);
