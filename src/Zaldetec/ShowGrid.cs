@@ -38,7 +38,7 @@ public class ShowGrid : DynamicBehaviour
             if (Rig.GetChild(i).gameObject.name == "Grid")
             {
                 GridCreator GridComponent = Rig.GetChild(i).gameObject.GetComponent<GridCreator>();
-                GridComponent.Corner = new Vector3((float)(double.Parse(cx) - EnvironmentConstraints.OffsetX), (float)(double.Parse(cy) - EnvironmentConstraints.OffsetY), (float)(float.Parse(cz) - EnvironmentConstraints.OffsetZ));
+                GridComponent.Corner = new Vector3((float)(double.Parse(cx) - EnvironmentConstraints.OffsetX), (float)(double.Parse(cy) - EnvironmentConstraints.OffsetY), (float.Parse(cz) - EnvironmentConstraints.OffsetZ));
                 GridComponent.XAxisPoint = new Vector2((float)(double.Parse(xax) - EnvironmentConstraints.OffsetX), (float)(double.Parse(xay) - EnvironmentConstraints.OffsetY));
                 GridComponent.YAxisPoint = new Vector2((float)(double.Parse(yax) - EnvironmentConstraints.OffsetX), (float)(double.Parse(yay) - EnvironmentConstraints.OffsetY));
                 GridComponent.LineEvery = float.Parse(lineevery);
