@@ -59,13 +59,12 @@ public class DynamicBehaviour : IComparable<DynamicBehaviour>
     }
     public virtual Created Apply()
     {
-        Created C = new Created(Internals.ToArray());
+        return new Created(Internals.ToArray());
 
 
 
 
 
-        return C;
     }
 
     protected static T Instantiate<T>(T Original) where T : UnityEngine.Object
