@@ -848,8 +848,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
                     {
                         t = Adding.AddComponent<Tagged>();
                     }
-                    string n2 = N.Attributes["name"].Value;
-                    t.Add( n2 );
+                    t.Add( N.Attributes["name"].Value );
                 }
 
                 // Allow a frame pause for responsiveness after 'X' loads
