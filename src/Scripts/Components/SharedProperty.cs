@@ -280,7 +280,7 @@ public class SharedProperty : MonoBehaviour
     {
         for (int i = 0; i < Users.Count; i++)
         {
-            if ((ISharedPropertyUser)Users[i].User == P)
+            if (Users[i].User == P)
             {
                 Users.RemoveAt(i);
                 return;
