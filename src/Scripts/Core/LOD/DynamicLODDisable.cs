@@ -3,8 +3,8 @@ using UnityEngine;
 public class DynamicLODDisable : DynamicBehaviour {
 
     public override Created Apply() {
-        foreach (GameObject SuccessfulApply in ShaderHistory.FindParts(gameObject)) { 
-            AdvancedLOD.RemoveObject(SuccessfulApply);
+        foreach (GameObject Part in ShaderHistory.FindParts(gameObject)) { 
+            AdvancedLOD.RemoveObject(Part);
         }
 
         return new Created(Internals.ToArray());
