@@ -75,7 +75,7 @@ public class MoveTo : MonoBehaviour
 
 		}
 
-		float Percentage = ((float)TotalDistance - Distance) / (float)TotalDistance;
+		float Percentage = (TotalDistance - Distance) / TotalDistance;
 
 		if (Percentage < 0.98)
 		{
