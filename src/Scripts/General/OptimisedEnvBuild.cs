@@ -159,7 +159,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
             }
             else
             {
-                para2[1] = (int)(Progressor + 1);
+                para2[1] = (Progressor + 1);
                 try
                 {
                     para2[1] = int.Parse(item.Attributes["id"].Value);
