@@ -65,7 +65,7 @@ public class movecamera : ScriptStep
         OriginalCameraOrientation = Camera.main.transform.rotation;
         
         Vector3 Pos = new Vector3(1,1,1);
-        bool BoutToBeReallyBad = ScriptStep.ParseBool(UseWorld);
+        bool UseWorldPos = ScriptStep.ParseBool(UseWorld);
         if (Target != "" && Offset != "")
         {
             Pos = ScriptStep.ParsePosition(Offset);
@@ -95,7 +95,7 @@ public class movecamera : ScriptStep
         {
             AssetBounds = scriptperspective.GetAssetBounds(TargetObject);
 
-			if (BoutToBeReallyBad) {
+			if (UseWorldPos) {
 				TargetCameraPos = Pos;
 			} else {
 				TargetCameraPos = AssetBounds.center + Pos;
