@@ -16,7 +16,7 @@ public class PivotTrack : MonoBehaviour {
 
 	    dy = (transform.position.x - Camera.main.transform.position.x);
 
-	    float dx = Mathf.Atan2((transform.position.z - Camera.main.transform.position.z),dy)*180/3.1415927f-90;
+	    float dx = Mathf.Atan2((transform.position.z - Camera.main.transform.position.z),dy)*180/Mathf.PI-90;
 	    Debug.Log("Rotation: "+dx);
 	    transform.rotation = Quaternion.AngleAxis(dx, new Vector3(0,-1,0));
 	}
