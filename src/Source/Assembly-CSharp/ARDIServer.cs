@@ -1411,7 +1411,7 @@ public class ARDIServer : MonoBehaviour {
                 P.ID = int.Parse(SchemaService.Attributes["id"].Value);
 
                 //Check for group
-                A = (XmlAttribute) SchemaService.Attributes["group"];
+                A = SchemaService.Attributes["group"];
                 if (A != null)
                 {
                     P.Group = A.Value;
