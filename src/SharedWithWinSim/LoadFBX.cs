@@ -495,28 +495,28 @@ public class FBXImporter
                 {
                     byte[] Tmp = new byte[4];
                     S.Read(Tmp, 0, 4);
-                    int Value = (int) System.BitConverter.ToInt32(Tmp, 0);
+                    int Value = System.BitConverter.ToInt32(Tmp, 0);
                     SB.Append(Value);
                 }
                 else if (TypeCode == 0x46) //Float
                 {
                     byte[] Tmp = new byte[4];
                     S.Read(Tmp, 0, 4);
-                    float Value = (float) System.BitConverter.ToSingle(Tmp, 0);
+                    float Value = System.BitConverter.ToSingle(Tmp, 0);
                     SB.Append(Value.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 }
                 else if (TypeCode == 0x44) //Double
                 {
                     byte[] Tmp = new byte[8];
                     S.Read(Tmp, 0, 8);
-                    double Value = (double) System.BitConverter.ToDouble(Tmp, 0);
+                    double Value = System.BitConverter.ToDouble(Tmp, 0);
                     SB.Append(Value.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 }
                 else if (TypeCode == 0x53) //String
                 {
                     byte[] Tmp = new byte[4];
                     S.Read(Tmp, 0, 4);
-                    int Length = (int)System.BitConverter.ToInt32(Tmp, 0);
+                    int Length = System.BitConverter.ToInt32(Tmp, 0);
 
                     Tmp = new byte[Length];
                     S.Read(Tmp, 0, Length);
@@ -537,16 +537,16 @@ public class FBXImporter
                 {
                     byte[] Tmp = new byte[8];
                     S.Read(Tmp, 0, 8);
-                    long Value = (long) System.BitConverter.ToInt64(Tmp, 0);
+                    long Value = System.BitConverter.ToInt64(Tmp, 0);
                     SB.Append(Value);
                 }
                 else if (TypeCode >= 0x62)//Any Array-like type
                 {
                     byte[] Tmp = new byte[12];
                     S.Read(Tmp, 0, 12);
-                    int ArrayLength = (int) System.BitConverter.ToInt32(Tmp, 0);
-                    int Encoding = (int) System.BitConverter.ToInt32(Tmp, 4);
-                    int CompressedLength = (int) System.BitConverter.ToInt32(Tmp, 8);
+                    int ArrayLength = System.BitConverter.ToInt32(Tmp, 0);
+                    int Encoding = System.BitConverter.ToInt32(Tmp, 4);
+                    int CompressedLength = System.BitConverter.ToInt32(Tmp, 8);
 
                     Stream UncompressedStream = S;
 
@@ -594,7 +594,7 @@ public class FBXImporter
                         for (int j = 0; j < ArrayLength; j++)
                         {
                             UncompressedStream.Read(Tmp, 0, 8);
-                            double Value = (double) System.BitConverter.ToDouble(Tmp, 0);
+                            double Value = System.BitConverter.ToDouble(Tmp, 0);
 
                             if (j != 0)
                                 NewValue.Append(",");
@@ -609,7 +609,7 @@ public class FBXImporter
                         for (int j = 0; j < ArrayLength; j++)
                         {
                             UncompressedStream.Read(Tmp, 0, 4);
-                            float Value = (float) System.BitConverter.ToSingle(Tmp, 0);
+                            float Value = System.BitConverter.ToSingle(Tmp, 0);
 
                             if (j != 0)
                                 NewValue.Append(",");
@@ -624,7 +624,7 @@ public class FBXImporter
                         for (int j = 0; j < ArrayLength; j++)
                         {
                             UncompressedStream.Read(Tmp, 0, 4);
-                            int Value = (int) System.BitConverter.ToInt32(Tmp, 0);
+                            int Value = System.BitConverter.ToInt32(Tmp, 0);
                             if (j != 0)
                                 NewValue.Append(",");
                             NewValue.Append(Value);
@@ -638,7 +638,7 @@ public class FBXImporter
                         for (int j = 0; j < ArrayLength; j++)
                         {
                             UncompressedStream.Read(Tmp, 0, 8);
-                            long Value = (long) System.BitConverter.ToInt64(Tmp, 0);
+                            long Value = System.BitConverter.ToInt64(Tmp, 0);
                             if (j != 0)
                                 NewValue.Append(",");
                             NewValue.Append(Value);
