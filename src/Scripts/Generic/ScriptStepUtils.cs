@@ -80,9 +80,7 @@ public static class ScriptStepUtils
         Vector3 d = -p0 + 3f * p1 - 3f * p2 + p3;
 
         // The cubic polynomial: a + b * t + c * t^2 + d * t^3
-        Vector3 pos = 0.5f * (a + (b * t) + (c * t * t) + (d * t * t * t));
-
-        return pos;
+        return 0.5f * (a + (b * t) + (c * t * t) + (d * t * t * t));
     }
 
     public static float GetCatmullRomFloat(float t, float p0, float p1, float p2, float p3)
