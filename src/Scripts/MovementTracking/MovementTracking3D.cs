@@ -313,9 +313,7 @@ public class MovementTracking3D : MonoBehaviour
         Vector3 tA = Matrix4x4.TRS(new Vector3(0, 0, 0), A.rotation, new Vector3(1, 1, 1)).MultiplyPoint(new Vector3(1, 0, 0)) * AS;
         Vector3 tB = Matrix4x4.TRS(new Vector3(0, 0, 0), B.rotation, new Vector3(1, 1, 1)).MultiplyPoint(new Vector3(1, 0, 0)) * BS;
 
-        Vector3 P = h0 * pA + h1 * pB + h2 * tA + h3 * tB;
-
-        return P;
+        return h0 * pA + h1 * pB + h2 * tA + h3 * tB;
     }
     Vector3 SimpleSplineSolver(Vector3 A, float AS, Vector3 B, float BS, float s)
     {
@@ -330,9 +328,7 @@ public class MovementTracking3D : MonoBehaviour
         Vector3 tA = Matrix4x4.TRS(new Vector3(0, 0, 0), Quaternion.identity, new Vector3(1, 1, 1)).MultiplyPoint(new Vector3(1, 0, 0)) * AS;
         Vector3 tB = Matrix4x4.TRS(new Vector3(0, 0, 0), Quaternion.identity, new Vector3(1, 1, 1)).MultiplyPoint(new Vector3(1, 0, 0)) * BS;
 
-        Vector3 P = h0 * pA + h1 * pB + h2 * tA + h3 * tB;
-
-        return P;
+        return h0 * pA + h1 * pB + h2 * tA + h3 * tB;
     }
     Vector3 SplineSolver(Vector3 p0, Vector3 p1, Vector3 p2, Vector3 p3, float t)
     {
