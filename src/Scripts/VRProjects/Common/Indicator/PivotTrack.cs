@@ -12,13 +12,13 @@ public class PivotTrack : MonoBehaviour {
     
     void Update () {
 	if (PivotOn == PivotAxisName.PivotOnZ) {
-	    float dy;
+	    float dx;
 
-	    dy = (transform.position.x - Camera.main.transform.position.x);
+	    dx = (transform.position.x - Camera.main.transform.position.x);
 
-	    float dx = Mathf.Atan2((transform.position.z - Camera.main.transform.position.z),dy)*180/Mathf.PI-90;
-	    Debug.Log("Rotation: "+dx);
-	    transform.rotation = Quaternion.AngleAxis(dx, new Vector3(0,-1,0));
+	    float Angle = Mathf.Atan2((transform.position.z - Camera.main.transform.position.z),dx)*180/Mathf.PI-90;
+	    Debug.Log("Rotation: "+Angle);
+	    transform.rotation = Quaternion.AngleAxis(Angle, new Vector3(0,-1,0));
 	}
 	if (PivotOn == PivotAxisName.PivotOnX) {
 	    Vector3 Target = new Vector3(transform.position.x, Camera.main.transform.position.y, Camera.main.transform.position.z);
