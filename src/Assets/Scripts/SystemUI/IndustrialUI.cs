@@ -213,7 +213,7 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
 			}
 			if (Interacting)
 			{
-				num2 += (float)((Int.Interactions.Count + 1) * style2.fixedHeight);
+				num2 += ((Int.Interactions.Count + 1) * style2.fixedHeight);
 				num2 += 10f;
 			}
 			GUI.color = new Color(1f, 1f, 1f, 0.85f);
@@ -223,9 +223,9 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
 			}
 			mousePosition = new Vector3(mousePosition.x, (float)Screen.height - mousePosition.y, 0f);
 			ScaleDetails scaleDetails = UIScaling.Scale(mousePosition.x, mousePosition.y);
-			if (num > (float)scaleDetails.ScreenWidth / 4f)
+			if (num > scaleDetails.ScreenWidth / 4f)
 			{
-				num = (float)scaleDetails.ScreenWidth / 4f;
+				num = scaleDetails.ScreenWidth / 4f;
 			}
 			if (MouseHover != null)
 			{
@@ -310,7 +310,7 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
 			{
 				if (l == ActiveInteraction)
 				{
-					PopupY = mousePosition.y + num3 + (float)style2.fixedHeight / 2f;
+					PopupY = mousePosition.y + num3 + style2.fixedHeight / 2f;
 				}
 				if (GUI.Button(new Rect(mousePosition.x + 5f, mousePosition.y + num3, num + 20f, style2.fixedHeight), Int.Interactions[l], style2))
 				{
@@ -325,7 +325,7 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
 						ActiveInteraction = l;
 					}
 				}
-				num3 += (float)style2.fixedHeight;
+				num3 += style2.fixedHeight;
 			}
 			if (GUI.Button(new Rect(mousePosition.x + 5f, mousePosition.y + num3, num + 20f, style2.fixedHeight), "Cancel / Close", style2))
 			{
@@ -337,17 +337,17 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
 				GUI.color = Color.white;
 				return;
 			}
-			Rect rect = new Rect(PopupRect.x + PopupRect.width - 25f, PopupY, PopupRect.width, (float)((Int.Subs.Count + 1) * style2.fixedHeight));
+			Rect rect = new Rect(PopupRect.x + PopupRect.width - 25f, PopupY, PopupRect.width, ((Int.Subs.Count + 1) * style2.fixedHeight));
 			if (PopupRect.x + PopupRect.width > (float)Screen.width)
 			{
-				rect = new Rect(PopupRect.x - PopupRect.width + 25f, PopupY, PopupRect.width, (float)((Int.Subs.Count + 1) * style2.fixedHeight));
+				rect = new Rect(PopupRect.x - PopupRect.width + 25f, PopupY, PopupRect.width, ((Int.Subs.Count + 1) * style2.fixedHeight));
 				style2.alignment = TextAnchor.MiddleRight;
 			}
 			SubMenuRect = rect;
 			GUI.matrix = matrix;
 			scaleDetails = UIScaling.Scale(rect.x, rect.y);
 			GUI.Box(rect, "", GUI.skin.GetStyle("Popup"));
-			float num4 = rect.y + (float)style2.fixedHeight / 2f;
+			float num4 = rect.y + style2.fixedHeight / 2f;
 			for (int m = 0; m < Int.Subs.Count; m++)
 			{
 				if (GUI.Button(new Rect(rect.x + 4f, num4, rect.width - 4f, style2.fixedHeight), Int.Subs[m].Name, style2))
@@ -359,7 +359,7 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
 						EndInteraction();
 					}
 				}
-				num4 += (float)style2.fixedHeight;
+				num4 += style2.fixedHeight;
 			}
 			GUI.color = Color.white;
 		}
