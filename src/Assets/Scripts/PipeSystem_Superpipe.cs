@@ -198,7 +198,7 @@ namespace PipeSystem
 
 
             Circle = new Vector3[F];
-            float step = (float)(2 * Mathf.PI) / F;
+            float step = (2 * Mathf.PI) / F;
             for (int i = 0; i < Faces; i++)
             {
                 float angle = step * i;
