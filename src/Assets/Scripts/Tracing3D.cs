@@ -37,7 +37,7 @@ public class Tracing3D : MonoBehaviour
             TimeScale = BaseLength / 5;
         }
         CurrentOffset += Time.deltaTime * TimeScale;
-        float Percent = (float)CurrentOffset / (float)BaseLength;
+        float Percent = CurrentOffset / BaseLength;
         //We've moved on to the next point
         if (Percent > 1)
         {
