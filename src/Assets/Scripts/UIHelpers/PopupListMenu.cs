@@ -193,7 +193,7 @@ public class PopupListMenu : MonoBehaviour
         UpdateList(ListPanelRoot, SplitChar);
 
         GameObject Heading = FindAssetNamed("Heading", ListPanelRoot);
-        Text HeadingText = (Text) Heading.GetComponent<Text>();
+        Text HeadingText = Heading.GetComponent<Text>();
         HeadingText.text = Title;
 
 
@@ -255,7 +255,7 @@ public class PopupListMenu : MonoBehaviour
 
 
         GameObject Heading = FindAssetNamed("Heading", ListPanelRoot);
-        Text HeadingText = (Text)Heading.GetComponent<Text>();
+        Text HeadingText = Heading.GetComponent<Text>();
         HeadingText.text = Title;
 
 

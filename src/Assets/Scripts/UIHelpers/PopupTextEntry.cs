@@ -60,11 +60,11 @@ public class PopupTextEntry : MonoBehaviour
         ListPanelRoot.SetActive(true);
 
         GameObject Heading = FindAssetNamed("Heading", ListPanelRoot);
-        Text HeadingText = (Text)Heading.GetComponent<Text>();
+        Text HeadingText = Heading.GetComponent<Text>();
         HeadingText.text = Title;
 
         GameObject Placeholders = FindAssetNamed("Placeholder", ListPanelRoot);
-        Text PlaceholderText = (Text)Placeholders.GetComponent<Text>();
+        Text PlaceholderText = Placeholders.GetComponent<Text>();
         PlaceholderText.text = Placeholder;
 
 
