@@ -366,7 +366,7 @@ public class LongWallBehaviour : MonoBehaviour
 		}
 		
 		
-		int ClosestTo = (int)Mathf.Ceil((float)((float)MinSnakeLength)/2f);
+		int ClosestTo = (int)Mathf.Ceil(((float)MinSnakeLength)/2f);
 		
 		/* Step 2 - Averaging */
 		float Avg = 0;
