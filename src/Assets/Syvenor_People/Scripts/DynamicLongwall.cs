@@ -93,9 +93,7 @@ public class DynamicLongwall : DynamicBehaviour
 			Internals.Add(Gearsnake);
 		}
 
-		Created Ret = new Created(Internals.ToArray(), null);
-		
-		return Ret;
+		return new Created(Internals.ToArray(), null);
 	}
 	#endregion
 }
