@@ -125,7 +125,7 @@ public class FaderBillboardImage : MonoBehaviour, ISharedPropertyUser
         if (Fade)
         {
 
-            float F = 180.0f - Mathf.Acos(Vector3.Dot(Camera.main.transform.forward, transform.forward)) * 57.29578f;
+            float F = 180.0f - Mathf.Acos(Vector3.Dot(Camera.main.transform.forward, transform.forward)) * Mathf.Rad2Deg;
             Perc = 1.0f;
             if (F > 10.0f)
             {

@@ -171,7 +171,7 @@ public class FaderBillboardVideo : MonoBehaviour
 
 
         float F = 1.0f;
-        float camDirection = Mathf.Acos(Vector3.Dot(MainCam.transform.forward, -transform.forward)) * 57.29578f;
+        float camDirection = Mathf.Acos(Vector3.Dot(MainCam.transform.forward, -transform.forward)) * Mathf.Rad2Deg;
 
         float max = (SweetSpot - transform.position).magnitude * 2;
         float Deg = 10.0f;
