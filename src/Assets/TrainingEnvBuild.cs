@@ -153,17 +153,17 @@ public partial class TrainingEnvBuild : MonoBehaviour
                     try
                     {
                         Position = Position.Split(':')[1];
-                        bool FreezeBehaviour = false;
+                        bool NewBinding = false;
                         PhysicalBinding PB = null;
                         if (PhysicalBindings.ContainsKey(Details.ID))
                             PB = PhysicalBindings[Details.ID];
                         else
                         {
                             PB = new PhysicalBinding();
-                            FreezeBehaviour = true;
+                            NewBinding = true;
                         }
                         PB.Rotation = Details.ID + ":13:rotation";
-                        if (FreezeBehaviour)
+                        if (NewBinding)
                             PhysicalBindings.Add(Details.ID, PB);
                     }
                     catch
