@@ -299,7 +299,7 @@ out T.V2);
 
 
 
-		float AngZ = -57.29578f * (Mathf.Asin (Q.z / Q.magnitude));
+		float AngZ = -Mathf.Rad2Deg * (Mathf.Asin (Q.z / Q.magnitude));
 
 		Vector3 dir = HingedObject.TransformDirection (HingedObject.right);
 
@@ -311,7 +311,7 @@ out T.V2);
 		if (Q.magnitude == 0) {
 			return;
 		}
-		AngZ = 57.29578f * (Mathf.Asin (Q.z / Q.magnitude));
+		AngZ = Mathf.Rad2Deg * (Mathf.Asin (Q.z / Q.magnitude));
 		if (float.IsNaN(AngZ))
 		{
 			return;

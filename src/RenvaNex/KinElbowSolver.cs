@@ -98,7 +98,7 @@ public class KinElbowSolver : MonoBehaviour {
 			return;
 		}
 
-		float AngZ = Mathf.Asin(A.z / A.magnitude) * 57.29578f;
+		float AngZ = Mathf.Asin(A.z / A.magnitude) * Mathf.Rad2Deg;
 
 		if (A.y < 0) {
 			AngZ = -AngZ;
@@ -115,7 +115,7 @@ public class KinElbowSolver : MonoBehaviour {
 
 
 		Kang = new Vector2 (Reference.y, Reference.z) - new Vector2 (OtherObject.transform.position.y, OtherObject.transform.position.z);
-		Ang = 57.29578f * Mathf.Acos (Kang.y / Kang.magnitude);
+		Ang = Mathf.Rad2Deg * Mathf.Acos (Kang.y / Kang.magnitude);
 
 
 		AngZ = AngZ + Ang;

@@ -74,7 +74,7 @@ public class KinLevelOut : MonoBehaviour {
 		Vector3 No = new Vector3 (right.x, this.transform.position.y, right.z);
 		Vector3 A = right - this.transform.position;
 		Vector3 B = No - this.transform.position;
-		float AngZ = Mathf.Acos (B.magnitude / A.magnitude) * 57.29578f;
+		float AngZ = Mathf.Acos (B.magnitude / A.magnitude) * Mathf.Rad2Deg;
 
 
 		if (right.y <= No.y) {

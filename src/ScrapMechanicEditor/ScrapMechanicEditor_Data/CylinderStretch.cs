@@ -53,7 +53,7 @@ public class CylinderStretch : MonoBehaviour
 		{
 			vector.y = vector.z;
 		}
-		this.OffsetAngle = 57.29578f * Mathf.Atan2(vector.y, vector.x);
+		this.OffsetAngle = Mathf.Rad2Deg * Mathf.Atan2(vector.y, vector.x);
 		Vector3 eulerAngles = this.transform.localRotation.eulerAngles;
 		eulerAngles.x *= this.HingeVector.x;
 		eulerAngles.y *= this.HingeVector.y;
@@ -77,7 +77,7 @@ public class CylinderStretch : MonoBehaviour
 		{
 			vector.y = vector.z;
 		}
-		float num = 57.29578f * Mathf.Atan2(vector.y, vector.x);
+		float num = Mathf.Rad2Deg * Mathf.Atan2(vector.y, vector.x);
 		if (this.Invert)
 		{
 			num = -(num + this.RotationOffset);
