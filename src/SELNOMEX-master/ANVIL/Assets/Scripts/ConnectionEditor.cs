@@ -396,7 +396,7 @@ public class ConnectionEditor : MonoBehaviour
             int counter = -1;
             UIHelpText.text = "Draw the relationship where this asset...";
             EraseUIList();
-            RelatedTo[] Filter = (RelatedTo[])StartPoint.GetComponents<RelatedTo>();
+            RelatedTo[] Filter = StartPoint.GetComponents<RelatedTo>();
             foreach (ARDIServer.Rel R in DataCore.GetCore().GetComponent<ARDIServer>().ARDIRelationships) {
                 counter++;
                 if (R.Style.ToLower() == "physical") {
@@ -416,7 +416,7 @@ public class ConnectionEditor : MonoBehaviour
                             Text T = V.transform.Find("AssetName").gameObject.GetComponent<Text>();
                             Identity Iden = RT.Target.GetComponent<Identity>();
                             T.text = Iden.Name;
-                            Button B = (Button)T.gameObject.GetComponent<Button>();
+                            Button B = T.gameObject.GetComponent<Button>();
                             B.onClick.AddListener(delegate { RelSelected(indx); });
                             EventTrigger RR = B.gameObject.GetComponent<EventTrigger>();
                             EventTrigger.Entry ET = new EventTrigger.Entry();
@@ -436,7 +436,7 @@ public class ConnectionEditor : MonoBehaviour
                                 T.text = R.Upstream;
                             }
 
-                            Button B2 = (Button)T.gameObject.GetComponent<Button>();
+                            Button B2 = T.gameObject.GetComponent<Button>();
                             B2.onClick.AddListener(delegate { RelSelected(indx); });
                             EventTrigger RR2 = B2.gameObject.GetComponent<EventTrigger>();
                             EventTrigger.Entry ET2 = new EventTrigger.Entry();
@@ -450,7 +450,7 @@ public class ConnectionEditor : MonoBehaviour
 
                             Image LeftColourButton = V.transform.Find("LeftColour").gameObject.GetComponent<Image>();
                             LeftColourButton.color = R.Colour;
-                            Button B3 = (Button)T.gameObject.GetComponent<Button>();
+                            Button B3 = T.gameObject.GetComponent<Button>();
                             B3.onClick.AddListener(delegate { RelSelected(indx); });
                             EventTrigger RR3 = B3.gameObject.GetComponent<EventTrigger>();
                             EventTrigger.Entry ET3 = new EventTrigger.Entry();
@@ -490,14 +490,14 @@ public class ConnectionEditor : MonoBehaviour
                 }
                 Text T = V.transform.Find("AssetName").gameObject.GetComponent<Text>();
                 T.text = CP2.Name;
-                Button B = (Button)T.gameObject.GetComponent<Button>();
+                Button B = T.gameObject.GetComponent<Button>();
                 B.onClick.AddListener(delegate { RelSelected(indx); });
 
                 T = V.transform.Find("RelatedBy").gameObject.GetComponent<Text>();
 
                 T.text = "Connection Point";
 
-                Button B2 = (Button)T.gameObject.GetComponent<Button>();
+                Button B2 = T.gameObject.GetComponent<Button>();
                 B2.onClick.AddListener(delegate { RelSelected(indx); });
 
                 YOffset -= Component.sizeDelta.y + 5;
@@ -523,14 +523,14 @@ public class ConnectionEditor : MonoBehaviour
                 Component.anchoredPosition = new Vector3(0, YOffset);
                 Text T = V.transform.Find("AssetName").gameObject.GetComponent<Text>();
                 T.text = CP2.Name;
-                Button B = (Button)T.gameObject.GetComponent<Button>();
+                Button B = T.gameObject.GetComponent<Button>();
                 B.onClick.AddListener(delegate { RelSelected(indx); });
 
                 T = V.transform.Find("RelatedBy").gameObject.GetComponent<Text>();
 
                 T.text = "Connection Point";
 
-                Button B2 = (Button)T.gameObject.GetComponent<Button>();
+                Button B2 = T.gameObject.GetComponent<Button>();
                 B2.onClick.AddListener(delegate { RelSelected(indx); });
 
                 YOffset -= Component.sizeDelta.y + 5;
