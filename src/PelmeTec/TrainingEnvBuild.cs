@@ -665,7 +665,7 @@ public partial class TrainingEnvBuild : MonoBehaviour
                 Debug.Log("Loading Bundle Object With No Bundle or Clone!");
                 return null;
             }
-            Object = (GameObject)Instantiate(CloneFrom);
+            Object = Instantiate(CloneFrom);
         }
         foreach(SharedProperty SP in Object.GetComponentsInChildren<SharedProperty>())
         {
