@@ -98,13 +98,13 @@ public class IglooCameraCreator : MonoBehaviour
 
     }
     public void CreateCamera(int index){
-        if((int)activeCamera == (int)index) {
+        if((int)activeCamera == index) {
             Debug.Log("Camera already exists");
 
             return;
         }
 
-        CreateCamera(iglooCameras[(int)index]);
+        CreateCamera(iglooCameras[index]);
         activeCamera = (CameraType)index;
 
         // don't want to send the reset message unnecessarly on startup - also dont want too much osc traffic at startup
