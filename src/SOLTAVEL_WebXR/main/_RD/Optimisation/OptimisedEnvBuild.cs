@@ -12,9 +12,9 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 			color = "FFFFFF";
 		if (color[0] == '#')
 			color = color.Substring(1);
-		float r = (float)((HexToInt(color[1]) + HexToInt(color[0]) * 16) / 255.0f);
-		float g = (float)((HexToInt(color[3]) + HexToInt(color[2]) * 16) / 255.0f);
-		float b = (float)((HexToInt(color[5]) + HexToInt(color[4]) * 16) / 255.0f);
+		float r = (HexToInt(color[1]) + HexToInt(color[0]) * 16) / 255.0f;
+		float g = (HexToInt(color[3]) + HexToInt(color[2]) * 16) / 255.0f;
+		float b = (HexToInt(color[5]) + HexToInt(color[4]) * 16) / 255.0f;
 		Color newColor = new Color();
 		newColor.r = r;
 		newColor.g = g;
