@@ -1340,7 +1340,7 @@ public class TimeControlUI : MonoBehaviour
             TimeSlider.value = (float)(YYY - new DateTime(YYY.Year, YYY.Month, YYY.Day, 0, 0, 0)).TotalSeconds / ( 10 * 60f);
 
 
-            DateTime ZZZ = DateTime.Now;
+            DateTime Today = DateTime.Now;
             for (int j=0;j<CalendarBase.transform.childCount;j++)
             {
                 Transform Row = CalendarBase.transform.GetChild(j);
@@ -1359,7 +1359,7 @@ public class TimeControlUI : MonoBehaviour
                             T.gameObject.SetActive(true);
                             Var = true;
                             T.color = new Color(0, 0, 0, 0.8f);
-                            if (Tm.Year == ZZZ.Year && Tm.Month == ZZZ.Month && ZZZ.Day == i+ 1)
+                            if (Tm.Year == Today.Year && Tm.Month == Today.Month && Today.Day == i+ 1)
                                 T.color = new Color(0.8f, 0.1f, 0.1f, 1);
                             if(Tm.Day == i+1)
                                 T.color=new Color(0.1f, 0.1f, 0.8f, 1);
