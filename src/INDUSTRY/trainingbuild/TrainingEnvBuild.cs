@@ -522,8 +522,8 @@ public partial class TrainingEnvBuild : MonoBehaviour {
                         D.tag = "Visualisation";
                         D.name = Orig.Name;
 
-                        Vector3 X34 = (CachedModels[OB.ModelID].CompensatingScale);
-                        D.transform.localScale = new Vector3(D.transform.localScale.x * X34.x, D.transform.localScale.y * X34.y, D.transform.localScale.z * X34.z);
+                        Vector3 Compensation = (CachedModels[OB.ModelID].CompensatingScale);
+                        D.transform.localScale = new Vector3(D.transform.localScale.x * Compensation.x, D.transform.localScale.y * Compensation.y, D.transform.localScale.z * Compensation.z);
 
 
                         for (int i = Orig.Temporary.transform.childCount - 1; i >= 0; i--)
