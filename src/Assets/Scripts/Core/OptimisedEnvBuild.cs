@@ -47,8 +47,6 @@ public partial class OptimisedEnvBuild : MonoBehaviour {
         // OK, The behaviours are not in the order of the environment.   The earlier behaviours may include nudges and contours that are required in order for materials to change. This is why materials
         // may momentarily fail to change, so what we need to do is add all the behaviours here, then sort them in the correct order (probably with a comparer using the priority value in the dynamic objects)
 
-        // This is **New** as of AR-1730 Point 1
-
         Property = "";
         Value = "";
 
@@ -63,11 +61,10 @@ public partial class OptimisedEnvBuild : MonoBehaviour {
             TargetObject = null;
 
             OverrideTarget = null;
-            //AR-1825  
             ToAttach.Clear();
 
 
-            //AR-1422 - Try to make multiple assettargets work, I know it technically goes against the current behaviour, but sometimes its helpful.
+            //Try to make multiple assettargets work, I know it technically goes against the current behaviour, but sometimes its helpful.
             foreach (ObjectIndex OI in Created)
             {
                 if (OI.ID == BD.TargetAsset)
@@ -602,7 +599,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour {
                            
                         r.sharedMaterial.SetTexture("_MainTex", t);
 
-                        ShaderHistory.UpdateBaseMaterials(r.gameObject);    // AR-1739 - One of the problems I encoutnered here was that it can replace material with an existing one. This needs to be reapplied - although all the materials will ideally be replaced individually     (which is a bit mega).
+                        ShaderHistory.UpdateBaseMaterials(r.gameObject);    // One of the problems I encoutnered here was that it can replace material with an existing one. This needs to be reapplied - although all the materials will ideally be replaced individually     (which is a bit mega).
                         AdvancedLOD.UpdateBaseMaterial("_MainTex", r);
 
                     }
@@ -687,7 +684,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour {
                             
                                 r.sharedMaterial.SetTexture("_Surfacing", t);
 
-                            ShaderHistory.UpdateBaseMaterials(r.gameObject);    // AR-1739 - One of the problems I encoutnered here was that it can replace material with an existing one. This needs to be reapplied - although all the materials will ideally be replaced individually     (which is a bit mega).
+                            ShaderHistory.UpdateBaseMaterials(r.gameObject);    // One of the problems I encoutnered here was that it can replace material with an existing one. This needs to be reapplied - although all the materials will ideally be replaced individually     (which is a bit mega).
                             AdvancedLOD.UpdateBaseMaterial("_Surfacing", r);
                         }
                     }
