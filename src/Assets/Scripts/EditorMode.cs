@@ -3158,9 +3158,9 @@ public class EditorMode : MonoBehaviour
                             switch (this.TranslateMode)
                             {
                                 case TranslateApplyMode.followasset:
-                                    FollowPosition FPositioin = ((FollowPosition)this.TranslateApply);
-                                    Vector3 TransVecWorld = FPositioin.gameObject.transform.TransformVector(TranslateVector);
-                                    FPositioin.Offset += TransVecWorld;
+                                    FollowPosition FPosition = ((FollowPosition)this.TranslateApply);
+                                    Vector3 TransVecWorld = FPosition.gameObject.transform.TransformVector(TranslateVector);
+                                    FPosition.Offset += TransVecWorld;
                                     break;
                                 case TranslateApplyMode.followrel:
                                     DynamicPath FRelpath = ((DynamicPath)this.TranslateApply);
@@ -3373,8 +3373,8 @@ public class EditorMode : MonoBehaviour
                                 switch (this.TranslateMode)
                                 {
                                     case TranslateApplyMode.followasset:
-                                        FollowPosition FPositioin = ((FollowPosition)this.TranslateApply);
-                                        FPositioin.ROffset += RotateVector;
+                                        FollowPosition FPosition = ((FollowPosition)this.TranslateApply);
+                                        FPosition.ROffset += RotateVector;
                                         break;
                                     case TranslateApplyMode.followrel:
                                         DynamicPath FRelpath = ((DynamicPath)this.TranslateApply);
