@@ -4284,8 +4284,8 @@ public class EditorMode : MonoBehaviour
         Debug.Log("Saving Pipe: " + PipeString);
         string[] Bits = PipeString.Split(new char[] { ' ' });
 
-        ARDIServer Wallpluglers = DataCore.GetCore().GetComponent<ARDIServer>();
-        ARDIServer.Rel Rel = Wallpluglers.GetRelationshipFromName(this.PipeRelationship);
+        ARDIServer ARDI = DataCore.GetCore().GetComponent<ARDIServer>();
+        ARDIServer.Rel Rel = ARDI.GetRelationshipFromName(this.PipeRelationship);
 
         int id = int.Parse(Bits[0].Split(new char[] {','})[1]);
 
@@ -4300,7 +4300,7 @@ public class EditorMode : MonoBehaviour
             i++;
         }
 
-        Wallpluglers.CallAPI("ve/pipework", Params, Callback);
+        ARDI.CallAPI("ve/pipework", Params, Callback);
     }
 
     private void Callback(string S)
