@@ -3994,11 +3994,11 @@ public class EditorMode : MonoBehaviour
 
                 GameObject ResolvedObject = null;
 
-                foreach (PipeSystem.PipeSystem_SuperpipeElement EFDSD in CPs)
+                foreach (PipeSystem.PipeSystem_SuperpipeElement Element in CPs)
                 {
-                    if (EFDSD.ControlPointIndex == CP1)
+                    if (Element.ControlPointIndex == CP1)
                     {
-                        ResolvedObject = EFDSD.gameObject;
+                        ResolvedObject = Element.gameObject;
                         break;
                     }
                 }
@@ -4034,11 +4034,11 @@ public class EditorMode : MonoBehaviour
 
                     if (CP1 != -1)
                     {
-                        foreach (PipeSystem.PipeSystem_SuperpipeElement EFDSD in CPs)
+                        foreach (PipeSystem.PipeSystem_SuperpipeElement Element in CPs)
                         {
-                            if (EFDSD.ControlPointIndex == CP1)
+                            if (Element.ControlPointIndex == CP1)
                             {
-                                ResolvedObject = EFDSD.gameObject;
+                                ResolvedObject = Element.gameObject;
                                 break;
                             }
                         }
