@@ -4144,16 +4144,16 @@ public class EditorMode : MonoBehaviour
 
         foreach (KeyValuePair<GameObject, PipeSystem.PipeSystem_SuperpipeElement> KVP in this.Pipes.ControlPointLinks)
         {
-            PipeSystem.PipeSystem_Superpipe Sublime = KVP.Value.GetComponent<PipeSystem.PipeSystem_Superpipe>();
-            if (Sublime != null)
+            PipeSystem.PipeSystem_Superpipe Superpipe = KVP.Value.GetComponent<PipeSystem.PipeSystem_Superpipe>();
+            if (Superpipe != null)
             {
-                PipeRelationship = Sublime.Relationship;
+                PipeRelationship = Superpipe.Relationship;
                 if (KVP.Value.ConnectedAssetID != null)
                 {
                     GameObject BasePoint = KVP.Value.ConnectedAssetID.gameObject;
                     Vector3 Pos = KVP.Key.transform.position - BasePoint.transform.position;
                     //Reference
-                    Result += " a,"+ KVP.Value.ConnectedAssetID.ARDIID +","+Pos.x+","+Pos.y + "," + Pos.z + "," + Sublime.Radius + ",-1,0";
+                    Result += " a,"+ KVP.Value.ConnectedAssetID.ARDIID +","+Pos.x+","+Pos.y + "," + Pos.z + "," + Superpipe.Radius + ",-1,0";
                 }
                 else
                 {
