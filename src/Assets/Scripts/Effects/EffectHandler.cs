@@ -98,12 +98,12 @@ public class EffectHandler : MonoBehaviour
                 if (this.WasEnabled)
                 {
                     Renderer[] SubRenderers = gameObject.GetComponentsInChildren<Renderer>();
-                    Canvas[] Cansv = gameObject.GetComponentsInChildren<Canvas>();
+                    Canvas[] Canvases = gameObject.GetComponentsInChildren<Canvas>();
                     foreach (Renderer R in SubRenderers)
                     {
                         R.enabled = false;
                     }
-                    foreach (Canvas C in Cansv)
+                    foreach (Canvas C in Canvases)
                     {
                         C.enabled = false;
                     }
@@ -115,12 +115,12 @@ public class EffectHandler : MonoBehaviour
                 if (!this.WasEnabled)
                 {
                     Renderer[] SubRenderers = gameObject.GetComponentsInChildren<Renderer>();
-                    Canvas[] Cansv = gameObject.GetComponentsInChildren<Canvas>();
+                    Canvas[] Canvases = gameObject.GetComponentsInChildren<Canvas>();
                     foreach (Renderer R in SubRenderers)
                     {
                         R.enabled = true;
                     }
-                    foreach (Canvas C in Cansv)
+                    foreach (Canvas C in Canvases)
                     {
                         C.enabled = true;
                     }
