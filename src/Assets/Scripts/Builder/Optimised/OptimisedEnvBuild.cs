@@ -521,27 +521,27 @@ public partial class OptimisedEnvBuild : MonoBehaviour
             }
         }
 
-        RelInfo Blah = null;
+        RelInfo Relation = null;
         for (int i = Relations.Count - 1; i >= 0; i--)
         {
             GameObject From = null;
             GameObject To = null;
-            Blah = Relations[i];
-            if (IDMapping.ContainsKey(Blah.from))
+            Relation = Relations[i];
+            if (IDMapping.ContainsKey(Relation.from))
             {
-                From = IDMapping[Blah.from];
+                From = IDMapping[Relation.from];
             }
-            if (IDMapping.ContainsKey(Blah.to))
+            if (IDMapping.ContainsKey(Relation.to))
             {
-                To = IDMapping[Blah.to];
+                To = IDMapping[Relation.to];
             }
             foreach (ObjectIndex OI in Created)
             {
-                if (OI.ID == Blah.from)
+                if (OI.ID == Relation.from)
                 {
                     From = OI.G;
                 }
-                if (OI.ID == Blah.to)
+                if (OI.ID == Relation.to)
                 {
                     To = OI.G;
                 }
@@ -551,12 +551,12 @@ public partial class OptimisedEnvBuild : MonoBehaviour
                 }
             }
 
-            if (Blah.type != 0)
+            if (Relation.type != 0)
             {
                 RelationInfo Info = null;
                 foreach (RelationInfo RI in Relationships)
                 {
-                    if (RI.ID == Blah.type)
+                    if (RI.ID == Relation.type)
                     {
                         Info = RI;
                         break;
@@ -564,7 +564,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
                 }
                 if (Info == null)
                 {
-                    Debug.LogError("ERROR - Relationship Information Not Found For " + Blah.type);
+                    Debug.LogError("ERROR - Relationship Information Not Found For " + Relation.type);
                 }
                 else
                 {
@@ -611,7 +611,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
                         }
                         else
                         {
-                            Debug.Log("  Coundn't Find GameObjects For A Relationship Between " + Blah.from + " and " + Blah.to);
+                            Debug.Log("  Coundn't Find GameObjects For A Relationship Between " + Relation.from + " and " + Relation.to);
                         }
                     }
                 }
