@@ -170,11 +170,11 @@ public class FaderSystemOld : MonoBehaviour {
 				ActiveItems.RemoveAt (i);
 				ActiveListChanged = true;
 			} else {
-				T = Mathf.SmoothStep (AI.Initial, AI.Amount, (float)T);
+				T = Mathf.SmoothStep (AI.Initial, AI.Amount, T);
 				try {
 				if (AI.Obj.GetComponent<Renderer> () != null) {
 					for (int j = 0; j < AI.Obj.GetComponent<Renderer> ().materials.Length; j++) {
-						AI.Obj.GetComponent<Renderer> ().materials [j].SetColor (AI.AlphaColours [j], new Color (1, 1, 1, (float)T));
+						AI.Obj.GetComponent<Renderer> ().materials [j].SetColor (AI.AlphaColours [j], new Color (1, 1, 1, T));
 					}
 				}
 				} catch {
