@@ -3435,15 +3435,15 @@ public class EditorMode : MonoBehaviour
         if (OptimisedEnvBuild.InvertY)
         {
             Position = new Vector3(
-                (float)EnvironmentConstraints.OffsetX + Position.x,
-                (float)EnvironmentConstraints.OffsetY - Position.z,
+                EnvironmentConstraints.OffsetX + Position.x,
+                EnvironmentConstraints.OffsetY - Position.z,
                 Position.y);
         }
         else
         {
             Position = new Vector3(
-                (float)EnvironmentConstraints.OffsetX + Position.x,
-                (float)EnvironmentConstraints.OffsetY + Position.z,
+                EnvironmentConstraints.OffsetX + Position.x,
+                EnvironmentConstraints.OffsetY + Position.z,
                 Position.y);
         }
 
