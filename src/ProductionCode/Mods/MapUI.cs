@@ -956,7 +956,7 @@ public class MapUI : MonoBehaviour, EscapableAction
 					FS.AllBut(true);
 
 					ActiveTag = SelectedSearchResult.Name;
-					Escapable.AddEscapable((EscapableAction)this, true);
+					Escapable.AddEscapable(this, true);
 				}
 				else
 				{
@@ -1397,7 +1397,7 @@ public class MapUI : MonoBehaviour, EscapableAction
 
 			FS.Cancel();
 			ActiveTag = "";
-			Escapable.RemoveEscapable((EscapableAction)this);
+			Escapable.RemoveEscapable(this);
 		}
 	}
 
