@@ -131,8 +131,7 @@ public class MapUI : MonoBehaviour, EscapableAction
 			{
 				if (Behaviours[j].GetType().Name == Additional[i].BehaviourName)
 				{
-					AdditionalMenuFunction ValidC = Behaviours[j] as AdditionalMenuFunction;
-					Additional[i].Func = ValidC;
+					Additional[i].Func = Behaviours[j] as AdditionalMenuFunction;
 				}
 			}
 		}
@@ -948,9 +947,7 @@ public class MapUI : MonoBehaviour, EscapableAction
 						}
 					}
 
-					float Alpha2 = 0.2f;
-
-					FS.DefaultAlpha = Alpha2;
+					FS.DefaultAlpha = 0.2f;
 
 					//Assume the Node is a grouping.
 					FS.AllBut(true);
