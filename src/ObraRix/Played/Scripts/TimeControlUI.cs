@@ -1178,7 +1178,7 @@ public class TimeControlUI : MonoBehaviour
         }
         if (Denominator > 1) Res += "s";
         BalanceOfSpan -= (Denominator * 86400);
-        Denominator = (int)BalanceOfSpan / 3600;
+        Denominator = BalanceOfSpan / 3600;
         if (Denominator > 0)
         {
             if (Res != "") Res += ", ";
@@ -1186,7 +1186,7 @@ public class TimeControlUI : MonoBehaviour
         }
         if (Denominator > 1) Res += "s";
         BalanceOfSpan -= (Denominator * 3600);
-        Denominator = (int)BalanceOfSpan / 60;
+        Denominator = BalanceOfSpan / 60;
         if (Denominator > 0)
         {
             if (Res != "") Res += ", ";
