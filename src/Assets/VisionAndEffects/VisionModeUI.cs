@@ -641,7 +641,7 @@ public class VisionModeUI : UITransition
             DMB.ModeName = "";
             DMB.SubModeName = "";
 
-            if (TogglePanel) ((ToggleSet)transform.parent.gameObject.GetComponent<ToggleSet>()).ToggleTo("Display Mode");
+            if (TogglePanel) transform.parent.gameObject.GetComponent<ToggleSet>().ToggleTo("Display Mode");
             return;
         }
 
@@ -656,7 +656,7 @@ public class VisionModeUI : UITransition
         {
             DMB.ModeName = Mode;
             DMB.SubModeName = SubType;
-            if (TogglePanel) ((ToggleSet)transform.parent.gameObject.GetComponent<ToggleSet>()).ToggleTo("Display Mode");
+            if (TogglePanel) transform.parent.gameObject.GetComponent<ToggleSet>().ToggleTo("Display Mode");
             return;
         }
         // Other Mode
@@ -683,7 +683,7 @@ public class VisionModeUI : UITransition
             DMB.ModeName = D;
             DMB.SubModeName = "";
             UnityEngine.Debug.Log("Switching Mode: '" + D + "'");
-            if (TogglePanel) ((ToggleSet)transform.parent.gameObject.GetComponent<ToggleSet>()).ToggleTo("Display Mode");
+            if (TogglePanel) transform.parent.gameObject.GetComponent<ToggleSet>().ToggleTo("Display Mode");
             return;
         }
 
