@@ -937,7 +937,7 @@ public class SVGMesh
 		MeshFilter MF = G.GetComponent<MeshFilter> ();
 		if (MF == null)
 		{
-			MF = (MeshFilter)G.AddComponent<MeshFilter> ();
+			MF = G.AddComponent<MeshFilter> ();
 		}
 
 		if (G.GetComponent<MeshRenderer>() == null)
