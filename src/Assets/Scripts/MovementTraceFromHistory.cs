@@ -164,7 +164,7 @@ public class MovementTraceFromHistory : MonoBehaviour
         float[] Steps = new float[(int)Divisions];
         for (int i = 0; i < Divisions / 2; i++)
         {
-            Steps[i] = 1f - Mathf.Sqrt((float)(Divisions - (i + 1)) / Divisions);
+            Steps[i] = 1f - Mathf.Sqrt((Divisions - (i + 1)) / Divisions);
         }
         for (int i = (int)Divisions / 2; i < Divisions; i++)
         {
