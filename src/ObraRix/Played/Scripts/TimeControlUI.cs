@@ -675,7 +675,7 @@ public class TimeControlUI : MonoBehaviour
             t = CompareProfileButton.GetComponentInChildren<Text>();
             if (t.text == "Actual Data") t.text = "NULL";
             gameObject.GetComponent<Animator>().SetBool("ComparisonOpen", true);
-            ARDIHistoryPlayback TCUI = DataCore.GetCore().GetComponent<ARDIHistoryPlayback>();
+            ARDIHistoryPlayback ARDIHP = DataCore.GetCore().GetComponent<ARDIHistoryPlayback>();
             foreach (KeyValuePair<string, string> KVP in EnumValues)
             {
                 if (KVP.Value == S)
@@ -684,13 +684,13 @@ public class TimeControlUI : MonoBehaviour
                     break;
                 }
             }
-            if (TCUI.Aggregator == "")
+            if (ARDIHP.Aggregator == "")
             {
                 HandleMeAgg(1, "avg");
             }
             else
             {
-                TCUI.ForceUpdate();
+                ARDIHP.ForceUpdate();
             }
         }
         else if (Context == CompareContext.B)
