@@ -1543,7 +1543,7 @@ public class DynamicEnvBuild : MonoBehaviour
         
 		GameObject.GetComponent<Renderer>().material = Asset;
 
-		string NameStr = Data.Attributes["colour"].Value;
+		string ColourStr = Data.Attributes["colour"].Value;
 
 		GameObject.AddComponent<BoxCollider>();
 		GameObject.AddComponent<FocusOnDynamic>().Name = "Focus";
@@ -1555,7 +1555,7 @@ public class DynamicEnvBuild : MonoBehaviour
 
 		{
 			TextureDetail TD = new TextureDetail();
-			TD.Colour = HexToRGB(NameStr);
+			TD.Colour = HexToRGB(ColourStr);
 			TD.Ob = GameObject;
 
 			int SkinInt = int.Parse(Data.Attributes["skin"].Value);
@@ -2470,7 +2470,7 @@ public class DynamicEnvBuild : MonoBehaviour
             Destroy(It);
         }
 
-		string NameStr = Data.Attributes["colour"].Value;
+		string ColourStr = Data.Attributes["colour"].Value;
 
         Identity KO = G.GetComponent<Identity>();
         if(KO == null)
@@ -2491,7 +2491,7 @@ public class DynamicEnvBuild : MonoBehaviour
 
 		{
 			TextureDetail TD = new TextureDetail();
-			TD.Colour = HexToRGB(NameStr);
+			TD.Colour = HexToRGB(ColourStr);
 			TD.Ob = G;
 
 			int SkinInt = int.Parse(Data.Attributes["skin"].Value);
