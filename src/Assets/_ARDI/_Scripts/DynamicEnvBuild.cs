@@ -1597,12 +1597,12 @@ public class DynamicEnvBuild : MonoBehaviour
 
 										if (Mode == BuildMode.Interactive)
 										{
-											string[] Depth = Value.Split(new char[] { ':' });
-											DSS.AddData(SV, Data.Attributes["id"].Value + ":" + CheckData.Attributes["id"].Value + ":" + Depth[0].Substring(1), true, 0.0);
+											string[] Parts = Value.Split(new char[] { ':' });
+											DSS.AddData(SV, Data.Attributes["id"].Value + ":" + CheckData.Attributes["id"].Value + ":" + Parts[0].Substring(1), true, 0.0);
 
-											if (Depth.Length > 3)
+											if (Parts.Length > 3)
 											{
-												SV.Value = Depth[3];
+												SV.Value = Parts[3];
 											}
 										}
 								}
@@ -2533,12 +2533,12 @@ public class DynamicEnvBuild : MonoBehaviour
 
 									if (Mode == BuildMode.Interactive)
 									{
-										string[] Depth = Value.Split(new char[] { ':' });
-										DSS.AddData(SV, Data.Attributes["id"].Value + ":" + CheckData.Attributes["id"].Value + ":" + Depth[0].Substring(1), true, 0.0);
+										string[] Parts = Value.Split(new char[] { ':' });
+										DSS.AddData(SV, Data.Attributes["id"].Value + ":" + CheckData.Attributes["id"].Value + ":" + Parts[0].Substring(1), true, 0.0);
 
-										if (Depth.Length > 3)
+										if (Parts.Length > 3)
 										{
-											SV.Value = Depth[3];
+											SV.Value = Parts[3];
 										}
 									}
 								}
