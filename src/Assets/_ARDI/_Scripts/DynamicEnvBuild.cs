@@ -2119,10 +2119,10 @@ public class DynamicEnvBuild : MonoBehaviour
             }
         }
 
-        InteractionSystem LLL = DataCore.GetCore().GetComponent<InteractionSystem>();
-        if (LLL != null)
+        InteractionSystem IS = DataCore.GetCore().GetComponent<InteractionSystem>();
+        if (IS != null)
         {
-            LLL.UpdateList();
+            IS.UpdateList();
         }
     }
 
