@@ -566,9 +566,7 @@ public class DynamicEnvBuild : MonoBehaviour
 	{
 		string[] SP = S.Split(new char[] { ',' });
 
-		Vector3 Out = new Vector3(float.Parse(SP[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(SP[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(SP[2], System.Globalization.CultureInfo.InvariantCulture));
-
-		return Out;
+		return new Vector3(float.Parse(SP[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(SP[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(SP[2], System.Globalization.CultureInfo.InvariantCulture));
 	}
 
 	private GameObject GetObjectByARDIID(int id)
