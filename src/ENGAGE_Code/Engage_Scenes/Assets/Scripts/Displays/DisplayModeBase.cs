@@ -597,8 +597,7 @@ public partial class DisplayModeBase : MonoBehaviour, EscapableAction
                                             {
                                                 Vector3 V1_N = Cam.WorldToScreenPoint(BB.min);
                                                 Vector3 V2 = Cam.WorldToScreenPoint(BB.max);
-                                                Vector3 V3 = V2 - V1_N;
-                                                V1 = V3;
+                                                V1 = V2 - V1_N;
                                                 S = V1.magnitude;
                                                 try
                                                 {
