@@ -903,8 +903,7 @@ public class CollabConnection : MonoBehaviour
             if (BroadcastDelay <= 0)
             {
                 BroadcastDelay = BroadcastMaxDelay;
-                string N = BroadcastQueue.Dequeue();
-                SendTextMessageToGroup("BROADCAST^" + N);
+                SendTextMessageToGroup("BROADCAST^" + BroadcastQueue.Dequeue());
             }
         }
         if (Connected)
@@ -1036,8 +1035,7 @@ public class CollabConnection : MonoBehaviour
             PlayBuffer Wrtr = AudioBuffers[buf.Speaker];
             if (buf.Position < 0)
             {
-                int ClosingBuff = buf.Speaker;
-                Discard.Add(ClosingBuff);
+                Discard.Add(buf.Speaker);
                 Debug.Log("Destroying Audio Source");
             }
             else
