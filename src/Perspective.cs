@@ -471,8 +471,7 @@ public class PerspectiveUI : UITransition
 
             bool Lockon = true;
 
-            string SwitchStr = Alpha;
-            switch (SwitchStr)
+            switch (Alpha)
             {
                 case "all":
                 case "everything":
