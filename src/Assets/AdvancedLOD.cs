@@ -394,8 +394,7 @@ public class AdvancedLOD : MonoBehaviour
         {
             renderers = G.GetComponentsInChildren<Renderer>();
         }
-        Renderer[] renderersToCheck = renderers;
-        foreach (Renderer renderer in renderersToCheck)
+        foreach (Renderer renderer in renderers)
         {
             if (renderer.enabled)
             {
