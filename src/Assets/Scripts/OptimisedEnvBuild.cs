@@ -553,8 +553,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
         {
             Parts[2] = "0";
         }
-        Vector3 R = new Vector3(float.Parse(Parts[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(Parts[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(Parts[2], System.Globalization.CultureInfo.InvariantCulture));
-        return R;
+        return new Vector3(float.Parse(Parts[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(Parts[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(Parts[2], System.Globalization.CultureInfo.InvariantCulture));
     }
 
     public GameObject GetObjectByARDIID(int id)
