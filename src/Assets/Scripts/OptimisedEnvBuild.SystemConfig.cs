@@ -263,8 +263,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour {
                                                 DMI.ColourLookup.Set(ID, LabelMap[ID], MFC);
                                                 if (Icon != null) {
                                                     TextureHub.Request Tex = Thub.GetTexture(Icon.Value);
-                                                    LoadingIcon Ico = new LoadingIcon(ref DMI, ID, ref Tex);
-                                                    LoadingIcons.Add(Ico);
+                                                    LoadingIcons.Add(new LoadingIcon(ref DMI, ID, ref Tex));
                                                 }
                                             }
                                             catch { }
@@ -280,8 +279,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour {
                                         if (Icon != null) {
                                             TextureHub.Request Tex = Thub.GetTexture(Icon.Value);
                                             for (int ID = from; ID <= to; ID++) {
-                                                LoadingIcon Ico = new LoadingIcon(ref DMI, ID, ref Tex);
-                                                LoadingIcons.Add(Ico);
+                                                LoadingIcons.Add(new LoadingIcon(ref DMI, ID, ref Tex));
                                             }
                                         }
                                     }
@@ -605,14 +603,12 @@ public partial class OptimisedEnvBuild : MonoBehaviour {
 
                                             if (Feature.Attributes["zero"].Value != "") {
                                                 TextureHub.Request ZeroTex = Thub.GetTexture(Feature.Attributes["zero"].Value);
-                                                LoadingIcon LIcon = new LoadingIcon(ref DMI, 0, ref ZeroTex);
-                                                LoadingIcons.Add(LIcon);
+                                                LoadingIcons.Add(new LoadingIcon(ref DMI, 0, ref ZeroTex));
                                             }
 
                                             if (Feature.Attributes["one"].Value != "") {
                                                 TextureHub.Request OneTex = Thub.GetTexture(Feature.Attributes["one"].Value);
-                                                LoadingIcon LIcon = new LoadingIcon(ref DMI, 1, ref OneTex);
-                                                LoadingIcons.Add(LIcon);
+                                                LoadingIcons.Add(new LoadingIcon(ref DMI, 1, ref OneTex));
                                             }
                                         }
 
