@@ -984,7 +984,7 @@ public class PerspectiveUI : UITransition
         float Offset = 1.2f;
         foreach (CameraDetails D in Cameras)
         {
-            GameObject GO = (GameObject)Instantiate(CameraChooseButton.gameObject);
+            GameObject GO = Instantiate(CameraChooseButton.gameObject);
             GO.transform.SetParent(SaveCamButton.gameObject.transform.parent, false);
             GO.transform.GetChild(0).GetComponent<Text>().text = D.Name;
             RectTransform RT = GO.GetComponent<RectTransform>();
@@ -999,7 +999,7 @@ public class PerspectiveUI : UITransition
 
             if (!D.Fixed)
             {
-                GO = (GameObject)Instantiate(CameraDelButton.gameObject);
+                GO = Instantiate(CameraDelButton.gameObject);
                 GO.transform.SetParent(SaveCamButton.gameObject.transform.parent, false);
 
                 RT = GO.GetComponent<RectTransform>();
