@@ -37,7 +37,7 @@ public class AdvancedLOD : MonoBehaviour
     {
         get
         {
-            if ((UnityEngine.Object)Instance == (UnityEngine.Object)null)
+            if (Instance == null)
             {
                 return -1;
             }
@@ -45,7 +45,7 @@ public class AdvancedLOD : MonoBehaviour
         }
         set
         {
-            if ((UnityEngine.Object)Instance != (UnityEngine.Object)null)
+            if (Instance != null)
             {
                 Instance.LockDistance = value;
                 GlobalRefresh();
@@ -57,7 +57,7 @@ public class AdvancedLOD : MonoBehaviour
     {
         get
         {
-            if ((UnityEngine.Object)Instance == (UnityEngine.Object)null)
+            if (Instance == null)
             {
                 return false;
             }
@@ -65,7 +65,7 @@ public class AdvancedLOD : MonoBehaviour
         }
         set
         {
-            if ((UnityEngine.Object)Instance != (UnityEngine.Object)null)
+            if (Instance != null)
             {
                 Instance.PreventFalloff = value;
                 GlobalRefresh();
@@ -85,7 +85,7 @@ public class AdvancedLOD : MonoBehaviour
         {
             return "Exception Finding Base";
         }
-        if ((UnityEngine.Object)baseObject == (UnityEngine.Object)null)
+        if (baseObject == null)
         {
             return "";
         }
@@ -98,9 +98,9 @@ public class AdvancedLOD : MonoBehaviour
                 {
                     try
                     {
-                        if ((UnityEngine.Object)LODs[lODIndex].R != (UnityEngine.Object)null)
+                        if (LODs[lODIndex].R != null)
                         {
-                            if ((UnityEngine.Object)LODs[lODIndex].R.gameObject == (UnityEngine.Object)G)
+                            if (LODs[lODIndex].R.gameObject == G)
                             {
                                 stringBuilder.Append("  " + LODs[lODIndex].CullLevel + " - ");
                                 if (LODs[lODIndex].Mode == LODItem.HideMode.replace)
@@ -129,7 +129,7 @@ public class AdvancedLOD : MonoBehaviour
         {
             stringBuilder.Append("Could not find " + baseObject.name + " anywhere in " + LODs.Count + " items.\r\n");
         }
-        if ((UnityEngine.Object)baseObject != (UnityEngine.Object)G)
+        if (baseObject != G)
         {
             baseObject = G;
             if (Lookup.ContainsKey(baseObject))
@@ -141,9 +141,9 @@ public class AdvancedLOD : MonoBehaviour
                     {
                         try
                         {
-                            if ((UnityEngine.Object)LODs[lODIndex2].R != (UnityEngine.Object)null)
+                            if (LODs[lODIndex2].R != null)
                             {
-                                if ((UnityEngine.Object)LODs[lODIndex2].R.gameObject == (UnityEngine.Object)G)
+                                if (LODs[lODIndex2].R.gameObject == G)
                                 {
                                     stringBuilder.Append("  " + LODs[lODIndex2].CullLevel + " - ");
                                     if (LODs[lODIndex2].Mode == LODItem.HideMode.replace)
@@ -203,34 +203,34 @@ public class AdvancedLOD : MonoBehaviour
     {
         foreach (LODItem lOD in Instance.LODs)
         {
-            if ((UnityEngine.Object)lOD.R != (UnityEngine.Object)null)
+            if (lOD.R != null)
             {
-                if ((UnityEngine.Object)lOD.Base == (UnityEngine.Object)R.gameObject)
+                if (lOD.Base == R.gameObject)
                 {
-                    if ((UnityEngine.Object)lOD.InitialMaterial != (UnityEngine.Object)null)
+                    if (lOD.InitialMaterial != null)
                     {
                         lOD.InitialMaterial.SetTexture(Name, R.sharedMaterial.GetTexture(Name));
                     }
-                    if ((UnityEngine.Object)lOD.InitialMaterial != (UnityEngine.Object)null && Instance.LODMaterials.ContainsKey(lOD.InitialMaterial))
+                    if (lOD.InitialMaterial != null && Instance.LODMaterials.ContainsKey(lOD.InitialMaterial))
                     {
                         foreach (KeyValuePair<int, Material> item in Instance.LODMaterials[lOD.InitialMaterial])
                         {
                             item.Value.SetTexture(Name, R.sharedMaterial.GetTexture(Name));
                         }
                     }
-                    if ((UnityEngine.Object)lOD.LODMaterial != (UnityEngine.Object)null)
+                    if (lOD.LODMaterial != null)
                     {
                         lOD.LODMaterial.SetTexture(Name, R.sharedMaterial.GetTexture(Name));
                     }
                     lOD.R.sharedMaterial.SetTexture(Name, R.sharedMaterial.GetTexture(Name));
                 }
-                if ((UnityEngine.Object)lOD.R == (UnityEngine.Object)R)
+                if (lOD.R == R)
                 {
-                    if ((UnityEngine.Object)lOD.InitialMaterial != (UnityEngine.Object)null)
+                    if (lOD.InitialMaterial != null)
                     {
                         lOD.InitialMaterial.SetTexture(Name, R.sharedMaterial.GetTexture(Name));
                     }
-                    if ((UnityEngine.Object)lOD.InitialMaterial != (UnityEngine.Object)null && Instance.LODMaterials.ContainsKey(lOD.InitialMaterial))
+                    if (lOD.InitialMaterial != null && Instance.LODMaterials.ContainsKey(lOD.InitialMaterial))
                     {
                         foreach (KeyValuePair<int, Material> item2 in Instance.LODMaterials[lOD.InitialMaterial])
                         {
@@ -247,34 +247,34 @@ public class AdvancedLOD : MonoBehaviour
     {
         foreach (LODItem lOD in Instance.LODs)
         {
-            if ((UnityEngine.Object)lOD.R != (UnityEngine.Object)null)
+            if (lOD.R != null)
             {
-                if ((UnityEngine.Object)lOD.Base == (UnityEngine.Object)R.gameObject)
+                if (lOD.Base == R.gameObject)
                 {
-                    if ((UnityEngine.Object)lOD.InitialMaterial != (UnityEngine.Object)null)
+                    if (lOD.InitialMaterial != null)
                     {
                         lOD.InitialMaterial.SetColor(Name, R.sharedMaterial.GetColor(Name));
                     }
-                    if ((UnityEngine.Object)lOD.InitialMaterial != (UnityEngine.Object)null && Instance.LODMaterials.ContainsKey(lOD.InitialMaterial))
+                    if (lOD.InitialMaterial != null && Instance.LODMaterials.ContainsKey(lOD.InitialMaterial))
                     {
                         foreach (KeyValuePair<int, Material> item in Instance.LODMaterials[lOD.InitialMaterial])
                         {
                             item.Value.SetColor(Name, R.sharedMaterial.GetColor(Name));
                         }
                     }
-                    if ((UnityEngine.Object)lOD.LODMaterial != (UnityEngine.Object)null)
+                    if (lOD.LODMaterial != null)
                     {
                         lOD.LODMaterial.SetColor(Name, R.sharedMaterial.GetColor(Name));
                     }
                     lOD.R.sharedMaterial.SetColor(Name, R.sharedMaterial.GetColor(Name));
                 }
-                if ((UnityEngine.Object)lOD.R == (UnityEngine.Object)R)
+                if (lOD.R == R)
                 {
-                    if ((UnityEngine.Object)lOD.InitialMaterial != (UnityEngine.Object)null)
+                    if (lOD.InitialMaterial != null)
                     {
                         lOD.InitialMaterial.SetColor(Name, R.sharedMaterial.GetColor(Name));
                     }
-                    if ((UnityEngine.Object)lOD.InitialMaterial != (UnityEngine.Object)null && Instance.LODMaterials.ContainsKey(lOD.InitialMaterial))
+                    if (lOD.InitialMaterial != null && Instance.LODMaterials.ContainsKey(lOD.InitialMaterial))
                     {
                         foreach (KeyValuePair<int, Material> item2 in Instance.LODMaterials[lOD.InitialMaterial])
                         {
@@ -297,7 +297,7 @@ public class AdvancedLOD : MonoBehaviour
 
     public void RecalcObjectLOD(GameObject G, LODItem I = null)
     {
-        if ((UnityEngine.Object)G == (UnityEngine.Object)null)
+        if (G == null)
         {
             return;
         }
@@ -323,7 +323,7 @@ public class AdvancedLOD : MonoBehaviour
         {
             try
             {
-                if ((UnityEngine.Object)VRCameraState.Current == (UnityEngine.Object)null)
+                if (VRCameraState.Current == null)
                 {
                     return;
                 }
@@ -359,7 +359,7 @@ public class AdvancedLOD : MonoBehaviour
 
     public static void GlobalRefresh()
     {
-        if ((UnityEngine.Object)Instance == (UnityEngine.Object)null)
+        if (Instance == null)
         {
             return;
         }
@@ -375,7 +375,7 @@ public class AdvancedLOD : MonoBehaviour
         GameObject gameObject = AdvancedLOD.DetermineBase(G);
         foreach (LODItem lOD in Instance.LODs)
         {
-            if ((UnityEngine.Object)lOD.Base == (UnityEngine.Object)gameObject)
+            if (lOD.Base == gameObject)
             {
                 return lOD.HideOverride;
             }
@@ -413,7 +413,7 @@ public class AdvancedLOD : MonoBehaviour
             result = transform;
             transform = transform.parent;
         }
-        if ((UnityEngine.Object)transform.gameObject.GetComponent<MeshRenderer>() == (UnityEngine.Object)null)
+        if (transform.gameObject.GetComponent<MeshRenderer>() == null)
         {
             return result.gameObject;
         }
@@ -422,7 +422,7 @@ public class AdvancedLOD : MonoBehaviour
 
     public static void Refresh(GameObject G)
     {
-        if ((UnityEngine.Object)Instance == (UnityEngine.Object)null)
+        if (Instance == null)
         {
             return;
         }
@@ -450,13 +450,13 @@ public class AdvancedLOD : MonoBehaviour
 
     public static void RegisterVanishing(GameObject G, int level = 3)
     {
-        if ((UnityEngine.Object)Instance == (UnityEngine.Object)null)
+        if (Instance == null)
         {
             return;
         }
         LODItem lODItem = new LODItem();
         lODItem.R = G.GetComponent<Renderer>();
-        if ((UnityEngine.Object)lODItem.R == (UnityEngine.Object)null)
+        if (lODItem.R == null)
         {
             return;
         }
@@ -469,17 +469,17 @@ public class AdvancedLOD : MonoBehaviour
 
     public static void RegisterHideContents(GameObject G, LODItem.HideMode Mode = AdvancedLOD.LODItem.HideMode.hidecontents, int level = 3)
     {
-        if ((UnityEngine.Object)G == (UnityEngine.Object)null)
+        if (G == null)
         {
             return;
         }
-        if ((UnityEngine.Object)Instance == (UnityEngine.Object)null)
+        if (Instance == null)
         {
             return;
         }
         LODItem lODItem = new LODItem();
         lODItem.R = G.GetComponent<Renderer>();
-        if ((UnityEngine.Object)lODItem.R == (UnityEngine.Object)null)
+        if (lODItem.R == null)
         {
             return;
         }
@@ -501,7 +501,7 @@ public class AdvancedLOD : MonoBehaviour
                 {
                     foreach (int lODIndex in item.LODIndexes)
                     {
-                        if ((UnityEngine.Object)Instance.LODs[lODIndex].R == (UnityEngine.Object)NI.R && Instance.LODs[lODIndex].Mode != AdvancedLOD.LODItem.HideMode.replace)
+                        if (Instance.LODs[lODIndex].R == NI.R && Instance.LODs[lODIndex].Mode != AdvancedLOD.LODItem.HideMode.replace)
                         {
                             if (Instance.LODs[lODIndex].CullLevel > NI.CullLevel)
                             {
@@ -542,7 +542,7 @@ public class AdvancedLOD : MonoBehaviour
         {
             Instance.LODMeshMaterials.Add(FromMesh, new Dictionary<int, Material>());
         }
-        if (!Instance.LODMaterials[FromMaterial].ContainsKey(level) && (UnityEngine.Object)To != (UnityEngine.Object)null)
+        if (!Instance.LODMaterials[FromMaterial].ContainsKey(level) && To != null)
         {
             Material material = UnityEngine.Object.Instantiate(To);
             material.name = To.name + " LOD " + level.ToString();
@@ -554,7 +554,7 @@ public class AdvancedLOD : MonoBehaviour
             {
             }
         }
-        if (!Instance.LODMeshMaterials[FromMesh].ContainsKey(level) && (UnityEngine.Object)To != (UnityEngine.Object)null)
+        if (!Instance.LODMeshMaterials[FromMesh].ContainsKey(level) && To != null)
         {
             Material material2 = UnityEngine.Object.Instantiate(To);
             material2.name = To.name + " LOD " + level.ToString();
@@ -580,29 +580,29 @@ public class AdvancedLOD : MonoBehaviour
     {
         LODItem lODItem = new LODItem();
         lODItem.R = G.GetComponent<Renderer>();
-        if ((UnityEngine.Object)lODItem.R == (UnityEngine.Object)null)
+        if (lODItem.R == null)
         {
             return;
         }
-        if ((UnityEngine.Object)Instance == (UnityEngine.Object)null)
+        if (Instance == null)
         {
             return;
         }
         MeshFilter swapFilter = T.GetComponent<MeshFilter>();
-        if ((UnityEngine.Object)swapFilter != (UnityEngine.Object)null)
+        if (swapFilter != null)
         {
             lODItem.LODModel = swapFilter.sharedMesh;
-            if ((UnityEngine.Object)lODItem.LODModel == (UnityEngine.Object)null)
+            if (lODItem.LODModel == null)
             {
                 lODItem.LODModel = swapFilter.mesh;
             }
             MeshFilter originalFilter = G.GetComponent<MeshFilter>();
-            if ((UnityEngine.Object)originalFilter != (UnityEngine.Object)null)
+            if (originalFilter != null)
             {
                 lODItem.OriginalModel = originalFilter.sharedMesh;
                 MeshRenderer swapRenderer = T.gameObject.GetComponent<MeshRenderer>();
                 lODItem.InitialMaterial = G.GetComponent<MeshRenderer>().sharedMaterial;
-                if ((UnityEngine.Object)lODItem.OriginalModel == (UnityEngine.Object)null)
+                if (lODItem.OriginalModel == null)
                 {
                     lODItem.OriginalModel = originalFilter.mesh;
                 }
@@ -620,7 +620,7 @@ public class AdvancedLOD : MonoBehaviour
         lODItem.CullLevel = level;
         for (int i = 0; i < Instance.LODs.Count; i++)
         {
-            if ((UnityEngine.Object)Instance.LODs[i].R == (UnityEngine.Object)lODItem.R)
+            if (Instance.LODs[i].R == lODItem.R)
             {
                 if (Instance.LODs[i].CullLevel > lODItem.CullLevel)
                 {
@@ -654,13 +654,13 @@ public class AdvancedLOD : MonoBehaviour
 
     public static void RemoveObject(GameObject G)
     {
-        if ((UnityEngine.Object)Instance == (UnityEngine.Object)null)
+        if (Instance == null)
         {
             return;
         }
         for (int i = 0; i < Instance.LODs.Count; i++)
         {
-            if ((UnityEngine.Object)Instance.LODs[i].R.gameObject == (UnityEngine.Object)G)
+            if (Instance.LODs[i].R.gameObject == G)
             {
                 Instance.LODChange(Instance.LODs[i], 0);
                 Instance.LODs.RemoveAt(i);
@@ -691,15 +691,15 @@ public class AdvancedLOD : MonoBehaviour
 
     public static void Register(GameObject G)
     {
-        if ((UnityEngine.Object)G == (UnityEngine.Object)null)
+        if (G == null)
         {
             return;
         }
-        if ((UnityEngine.Object)G.GetComponent<LODTree>() != (UnityEngine.Object)null)
+        if (G.GetComponent<LODTree>() != null)
         {
             return;
         }
-        if ((UnityEngine.Object)Instance == (UnityEngine.Object)null)
+        if (Instance == null)
         {
             return;
         }
@@ -721,7 +721,7 @@ public class AdvancedLOD : MonoBehaviour
                     lodLevel = 0;
                 }
                 Renderer childRenderer = G.transform.GetChild(i).GetComponent<Renderer>();
-                if ((UnityEngine.Object)childRenderer != (UnityEngine.Object)null)
+                if (childRenderer != null)
                 {
                     try
                     {
@@ -745,30 +745,30 @@ public class AdvancedLOD : MonoBehaviour
         {
             LODItem lODItem = new LODItem();
             lODItem.R = null;
-            if ((UnityEngine.Object)lODItem.R == (UnityEngine.Object)null)
+            if (lODItem.R == null)
             {
                 lODItem.R = G.GetComponent<Renderer>();
             }
-            if (!((UnityEngine.Object)lODItem.R == (UnityEngine.Object)null))
+            if (!(lODItem.R == null))
             {
                 lODItem.InitialMaterial = lODItem.R.sharedMaterial;
                 int key = item.Key;
                 registered = true;
                 MeshFilter lodFilter = item.Value.GetComponent<MeshFilter>();
-                if ((UnityEngine.Object)lodFilter != (UnityEngine.Object)null)
+                if (lodFilter != null)
                 {
                     lODItem.LODModel = lodFilter.sharedMesh;
-                    if ((UnityEngine.Object)lODItem.LODModel == (UnityEngine.Object)null)
+                    if (lODItem.LODModel == null)
                     {
                         lODItem.LODModel = lodFilter.mesh;
                     }
                     MeshRenderer lodRenderer = lodFilter.gameObject.GetComponent<MeshRenderer>();
                     lODItem.LODMaterial = Instance.RegisterMaterial(lodFilter.sharedMesh, lODItem.InitialMaterial, lodRenderer.sharedMaterial, item.Key);
                     MeshFilter originalFilter = G.GetComponent<MeshFilter>();
-                    if ((UnityEngine.Object)originalFilter != (UnityEngine.Object)null)
+                    if (originalFilter != null)
                     {
                         lODItem.OriginalModel = originalFilter.sharedMesh;
-                        if ((UnityEngine.Object)lODItem.OriginalModel == (UnityEngine.Object)null)
+                        if (lODItem.OriginalModel == null)
                         {
                             lODItem.OriginalModel = originalFilter.mesh;
                         }
@@ -781,7 +781,7 @@ public class AdvancedLOD : MonoBehaviour
                 lODItem.Sz = GetSize(lODItem.Base);
                 for (int j = 0; j < Instance.LODs.Count; j++)
                 {
-                    if ((UnityEngine.Object)Instance.LODs[j].R == (UnityEngine.Object)lODItem.R)
+                    if (Instance.LODs[j].R == lODItem.R)
                     {
                         if (Instance.LODs[j].CullLevel > lODItem.CullLevel)
                         {
@@ -813,11 +813,11 @@ public class AdvancedLOD : MonoBehaviour
                 UnityEngine.Object.Destroy(item.Value.gameObject);
             }
         }
-        if (!registered && Instance.LongDistance != LongDistanceMod.none && (UnityEngine.Object)G.GetComponent<MeshFilter>() != (UnityEngine.Object)null)
+        if (!registered && Instance.LongDistance != LongDistanceMod.none && G.GetComponent<MeshFilter>() != null)
         {
             LODItem lODItem2 = new LODItem();
             lODItem2.R = G.GetComponent<Renderer>();
-            if ((UnityEngine.Object)lODItem2.R == (UnityEngine.Object)null)
+            if (lODItem2.R == null)
             {
                 return;
             }
@@ -854,7 +854,7 @@ public class AdvancedLOD : MonoBehaviour
         }
         int index = 0;
         LODItem lODItem = Ix;
-        if ((UnityEngine.Object)Ix.R == (UnityEngine.Object)null)
+        if (Ix.R == null)
         {
             return;
         }
@@ -917,7 +917,7 @@ public class AdvancedLOD : MonoBehaviour
                     while (index < R.Length)
                     {
                         Rx = R[index];
-                        if ((UnityEngine.Object)Rx != (UnityEngine.Object)lODItem.R)
+                        if (Rx != lODItem.R)
                         {
                             ShaderHistory.Hide(Rx.gameObject, this, false, 9000);
                         }
@@ -947,7 +947,7 @@ public class AdvancedLOD : MonoBehaviour
                 while (index < R.Length)
                 {
                     Rx = R[index];
-                    if ((UnityEngine.Object)Rx != (UnityEngine.Object)lODItem.R)
+                    if (Rx != lODItem.R)
                     {
                         ShaderHistory.Unhide(Rx.gameObject, this, false);
                     }
@@ -1021,7 +1021,7 @@ public class AdvancedLOD : MonoBehaviour
         GameObject sphereBase = LookupR[e.index];
         foreach (LODItem lOD in LODs)
         {
-            if ((UnityEngine.Object)lOD.Base == (UnityEngine.Object)sphereBase)
+            if (lOD.Base == sphereBase)
             {
                 LODChange(lOD, e.currentDistance);
                 lOD.LastRange = e.currentDistance;
@@ -1044,7 +1044,7 @@ public class AdvancedLOD : MonoBehaviour
             QueueGlobalRefresh = false;
             Debug.Log("Starting Global Refresh");
             Instance.Cam = VRCameraState.Current;
-            if ((UnityEngine.Object)Instance.Cam != (UnityEngine.Object)null)
+            if (Instance.Cam != null)
             {
                 foreach (LODItem lOD in Instance.LODs)
                 {
@@ -1075,7 +1075,7 @@ public class AdvancedLOD : MonoBehaviour
             }
             Debug.Log("Finishing Global Refresh!");
         }
-        if ((UnityEngine.Object)Cam == (UnityEngine.Object)null)
+        if (Cam == null)
         {
             Cam = VRCameraState.Current;
         }
@@ -1159,7 +1159,7 @@ public class AdvancedLOD : MonoBehaviour
             {
                 foreach (MeshRenderer item2 in Trim)
                 {
-                    if ((UnityEngine.Object)LODs[i].R == (UnityEngine.Object)item2)
+                    if (LODs[i].R == item2)
                     {
                         LODs.RemoveAt(i);
                         i--;
