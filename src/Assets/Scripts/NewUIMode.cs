@@ -1728,7 +1728,7 @@ public class NewUIMode : MonoBehaviour
 						}
 						else
 						{
-							string PirateName = Ident.ARDIID.ToString();
+							string AssetID = Ident.ARDIID.ToString();
 							string Sp = DataCore.GetCore().GetComponent<DynamicServerSource>().GetAddressForProperty(M.Prop);
 
 							GetTemplateObject(Prefab, "FieldName").GetComponent<Text>().text = CleanPropName(N);
@@ -1741,7 +1741,7 @@ public class NewUIMode : MonoBehaviour
 								MIDI.ShowAsset = false;
 							}
 
-							MIDI.LinkedURL = Server.FullURL + "/chart/trend/live/" + PirateName + "/" + M.PropID;
+							MIDI.LinkedURL = Server.FullURL + "/chart/trend/live/" + AssetID + "/" + M.PropID;
 							MIDI.ARDIID = Source;
 							MIDI.Dash = "";
 							
@@ -1806,11 +1806,11 @@ public class NewUIMode : MonoBehaviour
 						CHK.Circle = PT.transform.GetChild(0).GetComponent<Image>();
                         CHK.Tab = CLT2;
 
-						string PirateName = Ident.ARDIID.ToString();
+						string AssetID = Ident.ARDIID.ToString();
 
 						MoreButton MIDI = GetTemplateObject(Prefab, "MoreButton").GetComponent<MoreButton>();
 						MIDI.Prop = M.Prop;
-						MIDI.LinkedURL = Server.FullURL + "/chart/trend/live/" + PirateName + "/" + M.PropID;
+						MIDI.LinkedURL = Server.FullURL + "/chart/trend/live/" + AssetID + "/" + M.PropID;
 						MIDI.ARDIID = M.Source;
 						if (Ident.ARDIID.ToString() == M.Source)
 						{
@@ -1872,11 +1872,11 @@ public class NewUIMode : MonoBehaviour
                             TUIU.ToUpdate = TA;
                             TUIU.SetProperty((SharedVariable)M.Prop);
 
-							string PirateName = Ident.ARDIID.ToString();
+							string AssetID = Ident.ARDIID.ToString();
 
 							MoreButton MIDI = GetTemplateObject(Prefab, "MoreButton").GetComponent<MoreButton>();
 							MIDI.Prop = M.Prop;
-							MIDI.LinkedURL = Server.FullURL + "/chart/trend/live/" + PirateName + "/" + M.PropID;
+							MIDI.LinkedURL = Server.FullURL + "/chart/trend/live/" + AssetID + "/" + M.PropID;
 							MIDI.ARDIID = M.Source;
 
 							if (Ident.ARDIID.ToString() == M.Source)
@@ -1915,11 +1915,11 @@ public class NewUIMode : MonoBehaviour
 
 						Val = ((SharedVariable)M.Prop).AsString();
 
-						string PirateName = Ident.ARDIID.ToString();
+						string AssetID = Ident.ARDIID.ToString();
 
 						MoreButton MIDI = GetTemplateObject(Prefab, "MoreButton").GetComponent<MoreButton>();
 						MIDI.Prop = M.Prop;
-						MIDI.LinkedURL = Server.FullURL + "/chart/trend/live/" + PirateName + "/" + M.PropID;
+						MIDI.LinkedURL = Server.FullURL + "/chart/trend/live/" + AssetID + "/" + M.PropID;
 						MIDI.ARDIID = M.Source;
 
 						try
@@ -1977,11 +1977,11 @@ public class NewUIMode : MonoBehaviour
 						GetTemplateObject(Prefab, "FieldName").GetComponent<Text>().text = CleanPropName(N);
 						Text TA = GetTemplateObject(Prefab, "Value").GetComponent<Text>();
 
-						string PirateName = Ident.ARDIID.ToString();
+						string AssetID = Ident.ARDIID.ToString();
 
 						MoreButton MIDI = GetTemplateObject(Prefab, "MoreButton").GetComponent<MoreButton>();
 						MIDI.Prop = M.Prop;
-						MIDI.LinkedURL = Server.FullURL + "/chart/trend/live/" + PirateName + "/" + M.PropID;
+						MIDI.LinkedURL = Server.FullURL + "/chart/trend/live/" + AssetID + "/" + M.PropID;
 						MIDI.ARDIID = Ident.ARDIID.ToString();
 
 						TA.text = Val;
@@ -2066,7 +2066,7 @@ public class NewUIMode : MonoBehaviour
 					}
 					if ( M.Type == "RANGE" )
 					{
-						string PirateName = Ident.ARDIID.ToString();
+						string AssetID = Ident.ARDIID.ToString();
                         string Sp = DataCore.GetCore().GetComponent<DynamicServerSource>().GetAddressForProperty(M.Prop);
 
 						GetTemplateObject(Prefab, "FieldName").GetComponent<Text>().text = CleanPropName(N);
@@ -2077,7 +2077,7 @@ public class NewUIMode : MonoBehaviour
 					}
 					if ( M.Type == "URL" )
 					{
-						string PirateName = Ident.ARDIID.ToString();
+						string AssetID = Ident.ARDIID.ToString();
 
 						GetTemplateObject(Prefab, "FieldName").GetComponent<Text>().text = CleanPropName(M.Name);
 
