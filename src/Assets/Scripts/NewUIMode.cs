@@ -1733,17 +1733,17 @@ public class NewUIMode : MonoBehaviour
 
 							GetTemplateObject(Prefab, "FieldName").GetComponent<Text>().text = CleanPropName(N);
 
-							MoreButton MIDI = GetTemplateObject(Prefab, "MoreButton").GetComponent<MoreButton>();
-							MIDI.Prop = M.Prop;
+							MoreButton More = GetTemplateObject(Prefab, "MoreButton").GetComponent<MoreButton>();
+							More.Prop = M.Prop;
 
 							if (Ident.ARDIID.ToString() == M.Source)
 							{
-								MIDI.ShowAsset = false;
+								More.ShowAsset = false;
 							}
 
-							MIDI.LinkedURL = Server.FullURL + "/chart/trend/live/" + AssetID + "/" + M.PropID;
-							MIDI.ARDIID = Source;
-							MIDI.Dash = "";
+							More.LinkedURL = Server.FullURL + "/chart/trend/live/" + AssetID + "/" + M.PropID;
+							More.ARDIID = Source;
+							More.Dash = "";
 							
 							try
 							{
@@ -1751,8 +1751,8 @@ public class NewUIMode : MonoBehaviour
 								{
 									if ( OptimisedEnvBuild.Bob.ReferencedAssets.ContainsKey( int.Parse(Source) ) )
 									{
-										MIDI.Dash = Server.FullURL + "/dashboard/" + Source;
-										MIDI.ARDIID = M.Prop.gameObject.GetComponent<Identity>().ARDIID.ToString();
+										More.Dash = Server.FullURL + "/dashboard/" + Source;
+										More.ARDIID = M.Prop.gameObject.GetComponent<Identity>().ARDIID.ToString();
 									}
 								}
 							}
@@ -1808,21 +1808,21 @@ public class NewUIMode : MonoBehaviour
 
 						string AssetID = Ident.ARDIID.ToString();
 
-						MoreButton MIDI = GetTemplateObject(Prefab, "MoreButton").GetComponent<MoreButton>();
-						MIDI.Prop = M.Prop;
-						MIDI.LinkedURL = Server.FullURL + "/chart/trend/live/" + AssetID + "/" + M.PropID;
-						MIDI.ARDIID = M.Source;
+						MoreButton More = GetTemplateObject(Prefab, "MoreButton").GetComponent<MoreButton>();
+						More.Prop = M.Prop;
+						More.LinkedURL = Server.FullURL + "/chart/trend/live/" + AssetID + "/" + M.PropID;
+						More.ARDIID = M.Source;
 						if (Ident.ARDIID.ToString() == M.Source)
 						{
-							MIDI.ShowAsset = false;
+							More.ShowAsset = false;
 						}
 
 						try
 						{
 							if ( OptimisedEnvBuild.Bob.ReferencedAssets.ContainsKey( int.Parse(M.Source) ) )
 							{
-								MIDI.Dash = "http://" + Server.WebURL + "/dashboard/" + M.Source;
-								MIDI.ARDIID = M.Prop.gameObject.GetComponent<Identity>().ARDIID.ToString();
+								More.Dash = "http://" + Server.WebURL + "/dashboard/" + M.Source;
+								More.ARDIID = M.Prop.gameObject.GetComponent<Identity>().ARDIID.ToString();
 							}
 						}
 						catch
@@ -1874,14 +1874,14 @@ public class NewUIMode : MonoBehaviour
 
 							string AssetID = Ident.ARDIID.ToString();
 
-							MoreButton MIDI = GetTemplateObject(Prefab, "MoreButton").GetComponent<MoreButton>();
-							MIDI.Prop = M.Prop;
-							MIDI.LinkedURL = Server.FullURL + "/chart/trend/live/" + AssetID + "/" + M.PropID;
-							MIDI.ARDIID = M.Source;
+							MoreButton More = GetTemplateObject(Prefab, "MoreButton").GetComponent<MoreButton>();
+							More.Prop = M.Prop;
+							More.LinkedURL = Server.FullURL + "/chart/trend/live/" + AssetID + "/" + M.PropID;
+							More.ARDIID = M.Source;
 
 							if (Ident.ARDIID.ToString() == M.Source)
 							{
-								MIDI.ShowAsset = false;
+								More.ShowAsset = false;
 							}
 
 							if ( T != "good" )
@@ -1917,17 +1917,17 @@ public class NewUIMode : MonoBehaviour
 
 						string AssetID = Ident.ARDIID.ToString();
 
-						MoreButton MIDI = GetTemplateObject(Prefab, "MoreButton").GetComponent<MoreButton>();
-						MIDI.Prop = M.Prop;
-						MIDI.LinkedURL = Server.FullURL + "/chart/trend/live/" + AssetID + "/" + M.PropID;
-						MIDI.ARDIID = M.Source;
+						MoreButton More = GetTemplateObject(Prefab, "MoreButton").GetComponent<MoreButton>();
+						More.Prop = M.Prop;
+						More.LinkedURL = Server.FullURL + "/chart/trend/live/" + AssetID + "/" + M.PropID;
+						More.ARDIID = M.Source;
 
 						try
 						{
 							if ( OptimisedEnvBuild.Bob.ReferencedAssets.ContainsKey( int.Parse(M.Source) ) )
 							{
-								MIDI.Dash = "http://" + Server.WebURL + "/dashboard/" + M.Source;
-								MIDI.ARDIID = M.Prop.gameObject.GetComponent<Identity>().ARDIID.ToString();
+								More.Dash = "http://" + Server.WebURL + "/dashboard/" + M.Source;
+								More.ARDIID = M.Prop.gameObject.GetComponent<Identity>().ARDIID.ToString();
 							}
 						}
 						catch
@@ -1979,10 +1979,10 @@ public class NewUIMode : MonoBehaviour
 
 						string AssetID = Ident.ARDIID.ToString();
 
-						MoreButton MIDI = GetTemplateObject(Prefab, "MoreButton").GetComponent<MoreButton>();
-						MIDI.Prop = M.Prop;
-						MIDI.LinkedURL = Server.FullURL + "/chart/trend/live/" + AssetID + "/" + M.PropID;
-						MIDI.ARDIID = Ident.ARDIID.ToString();
+						MoreButton More = GetTemplateObject(Prefab, "MoreButton").GetComponent<MoreButton>();
+						More.Prop = M.Prop;
+						More.LinkedURL = Server.FullURL + "/chart/trend/live/" + AssetID + "/" + M.PropID;
+						More.ARDIID = Ident.ARDIID.ToString();
 
 						TA.text = Val;
 
