@@ -1188,13 +1188,13 @@ public class NewUIMode : MonoBehaviour
 
                     DetectionCount.ToString();
 
-                    Text BLABLA = GetTemplateObject(NewObject2, "FieldName").GetComponent<Text>();
-                    BLABLA.text = TAR.AlarmName;
+                    Text Label = GetTemplateObject(NewObject2, "FieldName").GetComponent<Text>();
+                    Label.text = TAR.AlarmName;
                     Server = DataCore.GetCore().GetComponent<ARDIServer>();
 
-                    URLButton BLABLAURL = GetTemplateObject(NewObject2, "URLButton").GetComponent<URLButton>();
-                    BLABLAURL.URL = "";
-                    BLABLAURL.UseSSO = true;
+                    URLButton LinkButton = GetTemplateObject(NewObject2, "URLButton").GetComponent<URLButton>();
+                    LinkButton.URL = "";
+                    LinkButton.UseSSO = true;
 
                     SharedProperty[] SPS = TAR.gameObject.GetComponents<SharedProperty>();
                     SharedProperty Prop = null;
@@ -1244,21 +1244,21 @@ public class NewUIMode : MonoBehaviour
                                 }
                                 else
                                 {
-                                    BLABLA = GetTemplateObject(NewObject2, "Origin").GetComponent<Text>();
-                                    BLABLA.text = "From A Related Asset";
+                                    Label = GetTemplateObject(NewObject2, "Origin").GetComponent<Text>();
+                                    Label.text = "From A Related Asset";
                                     GetTemplateObject(NewObject2, "FieldName").GetComponent<Text>().alignment = TextAnchor.UpperLeft;
 
                                     GameObject SGO = OptimisedEnvBuild.Bob.GetObjectForID(int.Parse(Split[0]));
                                     if (SGO != null)
                                     {
-                                        BLABLA.text = SGO.GetComponent<Identity>().Name;
+                                        Label.text = SGO.GetComponent<Identity>().Name;
                                     }
                                     else
                                     {
                                         try
                                         {
                                             SGO = OptimisedEnvBuild.Bob.IDMapping[int.Parse(Split[0])];
-                                            BLABLA.text = "From " + SGO.GetComponent<Identity>().Name;
+                                            Label.text = "From " + SGO.GetComponent<Identity>().Name;
                                         }
                                         catch
                                         {
@@ -1267,7 +1267,7 @@ public class NewUIMode : MonoBehaviour
 
                                         try
                                         {
-                                            BLABLA.text = OptimisedEnvBuild.Bob.ReferencedAssets[int.Parse(Split[0])];
+                                            Label.text = OptimisedEnvBuild.Bob.ReferencedAssets[int.Parse(Split[0])];
                                         }
                                         catch
                                         {
@@ -1358,13 +1358,13 @@ public class NewUIMode : MonoBehaviour
 
                     DetectionCount.ToString();
 
-                    Text BLABLA = GetTemplateObject(NewObject2, "FieldName").GetComponent<Text>();
-                    BLABLA.text = TAR.AlarmName;
+                    Text Label = GetTemplateObject(NewObject2, "FieldName").GetComponent<Text>();
+                    Label.text = TAR.AlarmName;
                     Server = DataCore.GetCore().GetComponent<ARDIServer>();
 
-                    URLButton BLABLAURL = GetTemplateObject(NewObject2, "URLButton").GetComponent<URLButton>();
-                    BLABLAURL.URL = Server.FullURL + "/alert/" + TAR.ARDIID;
-                    BLABLAURL.UseSSO = true;
+                    URLButton LinkButton = GetTemplateObject(NewObject2, "URLButton").GetComponent<URLButton>();
+                    LinkButton.URL = Server.FullURL + "/alert/" + TAR.ARDIID;
+                    LinkButton.UseSSO = true;
 
                     SharedProperty[] SPS = TAR.gameObject.GetComponents<SharedProperty>();
                     SharedProperty Prop = null;
@@ -1411,21 +1411,21 @@ public class NewUIMode : MonoBehaviour
                                 }
                                 else
                                 {
-                                    BLABLA = GetTemplateObject(NewObject2, "Origin").GetComponent<Text>();
-                                    BLABLA.text = "From A Related Asset";
+                                    Label = GetTemplateObject(NewObject2, "Origin").GetComponent<Text>();
+                                    Label.text = "From A Related Asset";
                                     GetTemplateObject(NewObject2, "FieldName").GetComponent<Text>().alignment = TextAnchor.UpperLeft;
 
                                     GameObject SGO = OptimisedEnvBuild.Bob.GetObjectForID(int.Parse(Split[0]));
                                     if (SGO != null)
                                     {
-                                        BLABLA.text = SGO.GetComponent<Identity>().Name;
+                                        Label.text = SGO.GetComponent<Identity>().Name;
                                     }
                                     else
                                     {
                                         try
                                         {
                                             SGO = OptimisedEnvBuild.Bob.IDMapping[int.Parse(Split[0])];
-                                            BLABLA.text = "From " + SGO.GetComponent<Identity>().Name;
+                                            Label.text = "From " + SGO.GetComponent<Identity>().Name;
                                         }
                                         catch
                                         {
@@ -1434,7 +1434,7 @@ public class NewUIMode : MonoBehaviour
 
                                         try
                                         {
-                                            BLABLA.text = OptimisedEnvBuild.Bob.ReferencedAssets[int.Parse(Split[0])];
+                                            Label.text = OptimisedEnvBuild.Bob.ReferencedAssets[int.Parse(Split[0])];
                                         }
                                         catch
                                         {
