@@ -923,13 +923,13 @@ public class VEMouseUI : MonoBehaviour, EscapableAction {
                                 Ray backRay = new Ray();
                                 backRay.origin = ray.origin + ray.direction * (Vector3.Distance(ray.origin, hit.point) * 2);
                                 backRay.direction = -ray.direction;
-                                RaycastHit byah;
+                                RaycastHit backHit;
 
                                 SelectedPosition = hit.point;
                                 SelectedPositionOffset = SelectedPosition - Hovered.transform.position;
-                                if (c.Raycast(backRay, out byah, Vector3.Distance(ray.origin, backRay.origin)))
+                                if (c.Raycast(backRay, out backHit, Vector3.Distance(ray.origin, backRay.origin)))
                                 {
-                                    Vector3 D = byah.point - hit.point;
+                                    Vector3 D = backHit.point - hit.point;
                                     D.Normalize();
                                     SelectedPosition = hit.point + 0.5f*(D);
                                     SelectedPositionOffset = SelectedPosition - Hovered.transform.position;
