@@ -68,9 +68,9 @@ public class FBXObject
 
     public bool CreateFromFBX(FBXImporter FBX)
     {
-        bool old = false;
+        bool v7 = false;
         if (FBX.Version[0] > '6') // Version 5 seems to be similar enough to 6 to not get in our way
-            old = true;
+            v7 = true;
 
         FBXImporter.Node node = FBX.GetNode("Objects");
         if (node == null)
@@ -141,7 +141,7 @@ public class FBXObject
                 }
                 else
                 {
-                    if (old) // Version 7+: GeometryID is the unique ID, which the model uses to bind to. The name of the object is separate from this.
+                    if (v7) // Version 7+: GeometryID is the unique ID, which the model uses to bind to. The name of the object is separate from this.
                     {
                         split[1] = split[1].Trim();
                         string ID = split[1].Substring(1, split[1].Length - 2);                 // Get ID Reference
@@ -432,7 +432,7 @@ public class FBXObject
                 Meshes[ChildIndx].Parent = Meshes[ParentIndx];
         }
 
-        if (!old)
+        if (!v7)
         {
             node = FBX.GetNode("Takes");
             if (node != null && node.Children != null && node.Children.Count > 0) //We have some animation data. Better grab it huh?
