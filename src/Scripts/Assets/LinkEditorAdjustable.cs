@@ -104,18 +104,18 @@ public class LinkEditorAdjustable : MonoBehaviour
 
     private void GenerateProfile()
     {
-        int num = Faces;
+        int sides = Faces;
         if (Faces == 1)
         {
-            num = 2;
+            sides = 2;
         }
         Profile = new List<Vector3>();
-        float num2 = (float)Math.PI * 2f / (float)num;
+        float angleStep = (float)Math.PI * 2f / (float)sides;
         for (int i = 0; i < Faces; i++)
         {
-            float f = num2 * (float)i;
-            float x = 0.5f * Mathf.Cos(f);
-            float y = 0.5f * Mathf.Sin(f);
+            float angle = angleStep * (float)i;
+            float x = 0.5f * Mathf.Cos(angle);
+            float y = 0.5f * Mathf.Sin(angle);
             Profile.Add(new Vector3(x, y, 0f));
         }
         if (Profile.Count <= 4)
@@ -134,15 +134,15 @@ public class LinkEditorAdjustable : MonoBehaviour
         if (!(PathPointPrefab == null))
         {
             GameObject[] worldPoints = WorldPoints;
-            foreach (GameObject gameObject in worldPoints)
+            foreach (GameObject worldPoint in worldPoints)
             {
-                if (gameObject.transform.childCount == 0)
+                if (worldPoint.transform.childCount == 0)
                 {
-                    GameObject gameObject2 = UnityEngine.Object.Instantiate(PathPointPrefab);
-                    gameObject2.transform.parent = gameObject.transform;
-                    gameObject2.transform.localPosition = Vector3.zero;
-                    gameObject2.transform.localRotation = Quaternion.Euler(-90f, -90f, 0f);
-                    gameObject2.transform.localScale = new Vector3(5f, 5f, 5f);
+                    GameObject widget = UnityEngine.Object.Instantiate(PathPointPrefab);
+                    widget.transform.parent = worldPoint.transform;
+                    widget.transform.localPosition = Vector3.zero;
+                    widget.transform.localRotation = Quaternion.Euler(-90f, -90f, 0f);
+                    widget.transform.localScale = new Vector3(5f, 5f, 5f);
                 }
             }
         }
@@ -151,11 +151,11 @@ public class LinkEditorAdjustable : MonoBehaviour
     public void DestroyWidgets()
     {
         GameObject[] worldPoints = WorldPoints;
-        foreach (GameObject gameObject in worldPoints)
+        foreach (GameObject worldPoint in worldPoints)
         {
-            if (gameObject.transform.childCount > 0)
+            if (worldPoint.transform.childCount > 0)
             {
-                UnityEngine.Object.Destroy(gameObject.transform.GetChild(0).gameObject);
+                UnityEngine.Object.Destroy(worldPoint.transform.GetChild(0).gameObject);
             }
         }
     }
@@ -163,59 +163,59 @@ public class LinkEditorAdjustable : MonoBehaviour
     private void GeneratePath()
     {
         CreateWidgets();
-        float num = 999f;
+        float minScale = 999f;
         for (int i = 0; i < WorldPoints.Length; i++)
         {
-            if (WorldPoints[i].transform.lossyScale.x < num)
+            if (WorldPoints[i].transform.lossyScale.x < minScale)
             {
-                num = WorldPoints[i].transform.lossyScale.x;
+                minScale = WorldPoints[i].transform.lossyScale.x;
             }
-            if (WorldPoints[i].transform.lossyScale.y < num)
+            if (WorldPoints[i].transform.lossyScale.y < minScale)
             {
-                num = WorldPoints[i].transform.lossyScale.y;
+                minScale = WorldPoints[i].transform.lossyScale.y;
             }
-            if (WorldPoints[i].transform.lossyScale.z < num)
+            if (WorldPoints[i].transform.lossyScale.z < minScale)
             {
-                num = WorldPoints[i].transform.lossyScale.z;
+                minScale = WorldPoints[i].transform.lossyScale.z;
             }
         }
-        Vector3 value = new Vector3(num, num, num);
+        Vector3 uniformScale = new Vector3(minScale, minScale, minScale);
         for (int j = 0; j < WorldPoints.Length; j++)
         {
-            GameObject gameObject = WorldPoints[j];
-            Vector3 scale = value;
+            GameObject worldPoint = WorldPoints[j];
+            Vector3 scale = uniformScale;
             if (j > 0 && AutoSplit)
             {
-                Vector3 vector = WorldPoints[j].transform.position - WorldPoints[j - 1].transform.position;
-                PathPoint pathPoint = Path[Path.Count - 1];
-                if (vector.x > 0.1f)
+                Vector3 delta = WorldPoints[j].transform.position - WorldPoints[j - 1].transform.position;
+                PathPoint lastPoint = Path[Path.Count - 1];
+                if (delta.x > 0.1f)
                 {
-                    Vector3 vector2 = new Vector3(WorldPoints[j].transform.position.x, WorldPoints[j - 1].transform.position.y, WorldPoints[j - 1].transform.position.z);
-                    if (vector2 != pathPoint.Position)
+                    Vector3 xCorner = new Vector3(WorldPoints[j].transform.position.x, WorldPoints[j - 1].transform.position.y, WorldPoints[j - 1].transform.position.z);
+                    if (xCorner != lastPoint.Position)
                     {
-                        PathPoint pathPoint2 = new PathPoint();
-                        vector2.x -= MinBendLength;
-                        pathPoint2.Position = vector2;
-                        pathPoint2.Rotation = Quaternion.LookRotation(WorldPoints[j].transform.position - vector2, Vector3.up);
-                        pathPoint2.Scale = pathPoint.Scale;
-                        Path.Add(pathPoint2);
+                        PathPoint xBend = new PathPoint();
+                        xCorner.x -= MinBendLength;
+                        xBend.Position = xCorner;
+                        xBend.Rotation = Quaternion.LookRotation(WorldPoints[j].transform.position - xCorner, Vector3.up);
+                        xBend.Scale = lastPoint.Scale;
+                        Path.Add(xBend);
                     }
                 }
-                if (vector.y > 0.1f)
+                if (delta.y > 0.1f)
                 {
-                    Vector3 vector3 = new Vector3(WorldPoints[j].transform.position.x, WorldPoints[j].transform.position.y, WorldPoints[j - 1].transform.position.z);
-                    if (vector3 != pathPoint.Position)
+                    Vector3 yCorner = new Vector3(WorldPoints[j].transform.position.x, WorldPoints[j].transform.position.y, WorldPoints[j - 1].transform.position.z);
+                    if (yCorner != lastPoint.Position)
                     {
-                        vector3.y -= MinBendLength;
-                        PathPoint pathPoint3 = new PathPoint();
-                        pathPoint3.Position = vector3;
-                        pathPoint3.Rotation = Quaternion.LookRotation(WorldPoints[j].transform.position - vector3, Vector3.up);
-                        pathPoint3.Scale = pathPoint.Scale;
-                        Path.Add(pathPoint3);
+                        yCorner.y -= MinBendLength;
+                        PathPoint yBend = new PathPoint();
+                        yBend.Position = yCorner;
+                        yBend.Rotation = Quaternion.LookRotation(WorldPoints[j].transform.position - yCorner, Vector3.up);
+                        yBend.Scale = lastPoint.Scale;
+                        Path.Add(yBend);
                     }
                 }
             }
-            Path.Add(new PathPoint(gameObject.transform.position, gameObject.transform.rotation, scale));
+            Path.Add(new PathPoint(worldPoint.transform.position, worldPoint.transform.rotation, scale));
         }
         BasicPath();
     }
@@ -233,36 +233,36 @@ public class LinkEditorAdjustable : MonoBehaviour
     {
         float y = 0f;
         float z = 0f;
-        float num = t * t;
-        float num2 = num * t;
-        float x = 0.5f * (2f * p1.x + (-p0.x + p2.x) * t + (2f * p0.x - 5f * p1.x + 4f * p2.x - p3.x) * num + (-p0.x + 3f * p1.x - 3f * p2.x + p3.x) * num2);
-        y = 0.5f * (2f * p1.y + (-p0.y + p2.y) * t + (2f * p0.y - 5f * p1.y + 4f * p2.y - p3.y) * num + (-p0.y + 3f * p1.y - 3f * p2.y + p3.y) * num2);
-        z = 0.5f * (2f * p1.z + (-p0.z + p2.z) * t + (2f * p0.z - 5f * p1.z + 4f * p2.z - p3.z) * num + (-p0.z + 3f * p1.z - 3f * p2.z + p3.z) * num2);
+        float t2 = t * t;
+        float t3 = t2 * t;
+        float x = 0.5f * (2f * p1.x + (-p0.x + p2.x) * t + (2f * p0.x - 5f * p1.x + 4f * p2.x - p3.x) * t2 + (-p0.x + 3f * p1.x - 3f * p2.x + p3.x) * t3);
+        y = 0.5f * (2f * p1.y + (-p0.y + p2.y) * t + (2f * p0.y - 5f * p1.y + 4f * p2.y - p3.y) * t2 + (-p0.y + 3f * p1.y - 3f * p2.y + p3.y) * t3);
+        z = 0.5f * (2f * p1.z + (-p0.z + p2.z) * t + (2f * p0.z - 5f * p1.z + 4f * p2.z - p3.z) * t2 + (-p0.z + 3f * p1.z - 3f * p2.z + p3.z) * t3);
         return new Vector3(x, y, z);
     }
 
     private void BasicPath()
     {
-        float[] array = new float[7] { 0.05f, 0.1f, 0.2f, 0.5f, 0.8f, 0.9f, 0.95f };
+        float[] samples = new float[7] { 0.05f, 0.1f, 0.2f, 0.5f, 0.8f, 0.9f, 0.95f };
         for (int i = 0; i < Path.Count - 1; i++)
         {
-            Vector3 vector = Path[i].Position;
-            Vector3 position = Path[i + 1].Position;
-            if (vector == position)
+            Vector3 startPos = Path[i].Position;
+            Vector3 endPos = Path[i + 1].Position;
+            if (startPos == endPos)
             {
                 continue;
             }
-            Vector3 vector2 = vector - position;
-            vector2.Normalize();
-            Vector3 b = position + vector2 * (MinBendLength * 2f);
-            Vector3 a = vector - vector2 * (MinBendLength * 2f);
-            float[] array2 = array;
+            Vector3 direction = startPos - endPos;
+            direction.Normalize();
+            Vector3 endControl = endPos + direction * (MinBendLength * 2f);
+            Vector3 startControl = startPos - direction * (MinBendLength * 2f);
+            float[] array2 = samples;
             foreach (float t in array2)
             {
-                Vector3 position2 = SplineSolver(a, vector, position, b, t);
-                Quaternion q = Quaternion.LookRotation(vector2, base.transform.up);
-                Vector3 s = Vector3.Lerp(Path[i].Scale, Path[i + 1].Scale, t);
-                FinalPath.Add(Matrix4x4.TRS(position2, q, s));
+                Vector3 point = SplineSolver(startControl, startPos, endPos, endControl, t);
+                Quaternion rotation = Quaternion.LookRotation(direction, base.transform.up);
+                Vector3 scale = Vector3.Lerp(Path[i].Scale, Path[i + 1].Scale, t);
+                FinalPath.Add(Matrix4x4.TRS(point, rotation, scale));
             }
             if (i == Path.Count - 2)
             {
@@ -275,87 +275,87 @@ public class LinkEditorAdjustable : MonoBehaviour
     {
         for (int i = 0; i < Path.Count; i++)
         {
-            Vector3 vector = Path[i].Rotation * Vector3.forward;
-            Vector3 vector2 = vector;
-            Vector3 scale = Path[i].Scale;
-            Vector3 scale2 = Path[i].Scale;
+            Vector3 incoming = Path[i].Rotation * Vector3.forward;
+            Vector3 outgoing = incoming;
+            Vector3 prevScale = Path[i].Scale;
+            Vector3 nextScale = Path[i].Scale;
             if (i > 0)
             {
-                vector = Path[i].Position - Path[i - 1].Position;
-                scale = Path[i - 1].Scale;
+                incoming = Path[i].Position - Path[i - 1].Position;
+                prevScale = Path[i - 1].Scale;
             }
             if (i < Path.Count - 1)
             {
-                vector2 = Path[i + 1].Position - Path[i].Position;
-                scale2 = Path[i + 1].Scale;
+                outgoing = Path[i + 1].Position - Path[i].Position;
+                nextScale = Path[i + 1].Scale;
             }
-            Vector3 normalized = vector.normalized;
-            Vector3 normalized2 = vector2.normalized;
-            float num = Vector3.Angle(normalized, normalized2);
-            if (!(Mathf.Abs(num) < 0.01f))
+            Vector3 incomingDir = incoming.normalized;
+            Vector3 outgoingDir = outgoing.normalized;
+            float bendAngle = Vector3.Angle(incomingDir, outgoingDir);
+            if (!(Mathf.Abs(bendAngle) < 0.01f))
             {
-                float num2 = MinBendLength * 100f / 180f;
-                PathPoint pathPoint = Path[i];
-                Matrix4x4 m = Matrix4x4.TRS(Vector3.zero, pathPoint.Rotation, new Vector3(1f, 1f, 1f));
-                float magnitude = vector.magnitude;
-                float magnitude2 = vector2.magnitude;
-                float value = 1f - num2 / 2f / magnitude;
-                float num3 = num2 / 2f / magnitude2;
-                PathPoint pathPoint2 = new PathPoint();
-                pathPoint2.Rotation = Quaternion.LookRotation(normalized, Path[i].Rotation * Vector3.up);
-                pathPoint2.Scale = Vector3.Lerp(scale, Path[i].Scale, value);
-                Vector3 vector3 = m.MultiplyVector(Vector3.forward);
-                vector3.Normalize();
-                pathPoint2.Position += pathPoint.Position - vector3 * (num2 / 2f);
-                PathPoint pathPoint3 = new PathPoint();
-                pathPoint3.Position = Path[i].Position + normalized2 * (num2 / 2f);
-                pathPoint3.Rotation = Quaternion.LookRotation(normalized2, Path[i].Rotation * Vector3.up);
-                pathPoint3.Scale = Vector3.Lerp(Path[i].Scale, scale2, num3);
-                pathPoint2.SmoothedPath = true;
-                pathPoint3.SmoothedPath = true;
-                Vector3 planeNormal = pathPoint2.Rotation * Vector3.forward;
-                Vector3 planePosition = pathPoint2.Position;
-                Vector3 plane2Normal = pathPoint3.Rotation * Vector3.forward;
-                Vector3 plane2Position = pathPoint3.Position;
+                float bendLength = MinBendLength * 100f / 180f;
+                PathPoint corner = Path[i];
+                Matrix4x4 rotationMatrix = Matrix4x4.TRS(Vector3.zero, corner.Rotation, new Vector3(1f, 1f, 1f));
+                float incomingLength = incoming.magnitude;
+                float outgoingLength = outgoing.magnitude;
+                float startFraction = 1f - bendLength / 2f / incomingLength;
+                float endFraction = bendLength / 2f / outgoingLength;
+                PathPoint bendStart = new PathPoint();
+                bendStart.Rotation = Quaternion.LookRotation(incomingDir, Path[i].Rotation * Vector3.up);
+                bendStart.Scale = Vector3.Lerp(prevScale, Path[i].Scale, startFraction);
+                Vector3 cornerForward = rotationMatrix.MultiplyVector(Vector3.forward);
+                cornerForward.Normalize();
+                bendStart.Position += corner.Position - cornerForward * (bendLength / 2f);
+                PathPoint bendEnd = new PathPoint();
+                bendEnd.Position = Path[i].Position + outgoingDir * (bendLength / 2f);
+                bendEnd.Rotation = Quaternion.LookRotation(outgoingDir, Path[i].Rotation * Vector3.up);
+                bendEnd.Scale = Vector3.Lerp(Path[i].Scale, nextScale, endFraction);
+                bendStart.SmoothedPath = true;
+                bendEnd.SmoothedPath = true;
+                Vector3 planeNormal = bendStart.Rotation * Vector3.forward;
+                Vector3 planePosition = bendStart.Position;
+                Vector3 plane2Normal = bendEnd.Rotation * Vector3.forward;
+                Vector3 plane2Position = bendEnd.Position;
                 Vector3 linePoint;
                 Vector3 lineVec;
                 if (PlanePlaneIntersection(out linePoint, out lineVec, planeNormal, planePosition, plane2Normal, plane2Position))
                 {
                     Vector3 intersection;
-                    if (LinePlaneIntersection(out intersection, linePoint, lineVec, lineVec, pathPoint2.Position))
+                    if (LinePlaneIntersection(out intersection, linePoint, lineVec, lineVec, bendStart.Position))
                     {
-                        Vector3 vector4 = new Vector3(1f, 1f, 1f);
-                        float num4 = Mathf.Floor(num / (360f / (float)SplitsPer360));
-                        if (num4 < 2f)
+                        Vector3 unitScale = new Vector3(1f, 1f, 1f);
+                        float steps = Mathf.Floor(bendAngle / (360f / (float)SplitsPer360));
+                        if (steps < 2f)
                         {
-                            num4 = 2f;
+                            steps = 2f;
                         }
-                        for (int j = 0; j < (int)num4; j++)
+                        for (int j = 0; j < (int)steps; j++)
                         {
-                            float t = (float)j / (num4 - 1f);
-                            Matrix4x4 matrix4x = Matrix4x4.TRS(intersection, Quaternion.Inverse(pathPoint2.Rotation), vector4);
+                            float t = (float)j / (steps - 1f);
+                            Matrix4x4 bendMatrix = Matrix4x4.TRS(intersection, Quaternion.Inverse(bendStart.Rotation), unitScale);
                             try
                             {
-                                matrix4x *= Matrix4x4.TRS(Vector3.zero, Quaternion.Slerp(pathPoint2.Rotation, pathPoint3.Rotation, t), vector4);
-                                matrix4x *= Matrix4x4.TRS(-intersection, Quaternion.identity, vector4);
+                                bendMatrix *= Matrix4x4.TRS(Vector3.zero, Quaternion.Slerp(bendStart.Rotation, bendEnd.Rotation, t), unitScale);
+                                bendMatrix *= Matrix4x4.TRS(-intersection, Quaternion.identity, unitScale);
                             }
                             catch (Exception)
                             {
                                 Debug.Log("Failed Slerping!");
                             }
-                            FinalPath.Add(matrix4x * Matrix4x4.TRS(pathPoint2.Position, pathPoint2.Rotation, pathPoint2.Scale));
+                            FinalPath.Add(bendMatrix * Matrix4x4.TRS(bendStart.Position, bendStart.Rotation, bendStart.Scale));
                         }
                     }
                     else
                     {
-                        FinalPath.Add(Matrix4x4.TRS(pathPoint2.Position, pathPoint2.Rotation, pathPoint2.Scale));
-                        FinalPath.Add(Matrix4x4.TRS(pathPoint3.Position, pathPoint3.Rotation, pathPoint3.Scale));
+                        FinalPath.Add(Matrix4x4.TRS(bendStart.Position, bendStart.Rotation, bendStart.Scale));
+                        FinalPath.Add(Matrix4x4.TRS(bendEnd.Position, bendEnd.Rotation, bendEnd.Scale));
                     }
                 }
                 else
                 {
-                    FinalPath.Add(Matrix4x4.TRS(pathPoint2.Position, pathPoint2.Rotation, pathPoint2.Scale));
-                    FinalPath.Add(Matrix4x4.TRS(pathPoint3.Position, pathPoint3.Rotation, pathPoint3.Scale));
+                    FinalPath.Add(Matrix4x4.TRS(bendStart.Position, bendStart.Rotation, bendStart.Scale));
+                    FinalPath.Add(Matrix4x4.TRS(bendEnd.Position, bendEnd.Rotation, bendEnd.Scale));
                 }
             }
             else
@@ -374,78 +374,78 @@ public class LinkEditorAdjustable : MonoBehaviour
             {
                 continue;
             }
-            Vector3 vector = Path[i].Rotation * Vector3.forward;
-            Vector3 vector2 = Path[i + 1].Position - Path[i].Position;
-            vector.Normalize();
-            vector2.Normalize();
-            float num = Vector3.Angle(vector, vector2);
-            if (!(Mathf.Abs(num) < 0.01f))
+            Vector3 facing = Path[i].Rotation * Vector3.forward;
+            Vector3 outgoingDir = Path[i + 1].Position - Path[i].Position;
+            facing.Normalize();
+            outgoingDir.Normalize();
+            float bendAngle = Vector3.Angle(facing, outgoingDir);
+            if (!(Mathf.Abs(bendAngle) < 0.01f))
             {
-                float num2 = MinBendLength * num / 180f;
-                PathPoint pathPoint = Path[i];
-                Matrix4x4 m = Matrix4x4.TRS(Vector3.zero, pathPoint.Rotation, new Vector3(1f, 1f, 1f));
-                float magnitude = (Path[i].Position - Path[i - 1].Position).magnitude;
-                float magnitude2 = (Path[i + 1].Position - Path[i].Position).magnitude;
-                float value = 1f - num2 / 2f / magnitude;
-                float num3 = num2 / 2f / magnitude2;
-                if (num2 / 2f > magnitude)
+                float bendLength = MinBendLength * bendAngle / 180f;
+                PathPoint corner = Path[i];
+                Matrix4x4 rotationMatrix = Matrix4x4.TRS(Vector3.zero, corner.Rotation, new Vector3(1f, 1f, 1f));
+                float incomingLength = (Path[i].Position - Path[i - 1].Position).magnitude;
+                float outgoingLength = (Path[i + 1].Position - Path[i].Position).magnitude;
+                float startFraction = 1f - bendLength / 2f / incomingLength;
+                float endFraction = bendLength / 2f / outgoingLength;
+                if (bendLength / 2f > incomingLength)
                 {
-                    float d = num2 / 2f - magnitude;
-                    Path[i].Position += Path[i].Rotation * Vector3.forward * d;
-                    magnitude = (Path[i].Position - Path[i - 1].Position).magnitude;
-                    magnitude2 = (Path[i + 1].Position - Path[i].Position).magnitude;
-                    value = 1f - num2 / 2f / magnitude;
-                    num3 = num2 / 2f / magnitude2;
-                    pathPoint = Path[i];
+                    float overshoot = bendLength / 2f - incomingLength;
+                    Path[i].Position += Path[i].Rotation * Vector3.forward * overshoot;
+                    incomingLength = (Path[i].Position - Path[i - 1].Position).magnitude;
+                    outgoingLength = (Path[i + 1].Position - Path[i].Position).magnitude;
+                    startFraction = 1f - bendLength / 2f / incomingLength;
+                    endFraction = bendLength / 2f / outgoingLength;
+                    corner = Path[i];
                 }
-                PathPoint pathPoint2 = new PathPoint();
-                pathPoint2.Rotation = pathPoint.Rotation;
-                pathPoint2.Scale = Vector3.Lerp(Path[i - 1].Scale, Path[i].Scale, value);
-                Vector3 vector3 = m.MultiplyVector(Vector3.forward);
-                vector3.Normalize();
-                pathPoint2.Position += pathPoint.Position - vector3 * (num2 / 2f);
-                Vector3 normalized = (Path[i + 1].Position - Path[i].Position).normalized;
-                PathPoint pathPoint3 = new PathPoint();
-                pathPoint3.Position = Path[i].Position + normalized * (num2 / 2f);
-                pathPoint3.Rotation = Quaternion.LookRotation(normalized, Path[i].Rotation * Vector3.up);
-                pathPoint3.Scale = Vector3.Lerp(Path[i].Scale, Path[i + 1].Scale, num3);
-                pathPoint2.SmoothedPath = true;
-                pathPoint3.SmoothedPath = true;
-                Vector3 planeNormal = pathPoint2.Rotation * Vector3.forward;
-                Vector3 planePosition = pathPoint2.Position;
-                Vector3 plane2Normal = pathPoint3.Rotation * Vector3.forward;
-                Vector3 plane2Position = pathPoint3.Position;
+                PathPoint bendStart = new PathPoint();
+                bendStart.Rotation = corner.Rotation;
+                bendStart.Scale = Vector3.Lerp(Path[i - 1].Scale, Path[i].Scale, startFraction);
+                Vector3 cornerForward = rotationMatrix.MultiplyVector(Vector3.forward);
+                cornerForward.Normalize();
+                bendStart.Position += corner.Position - cornerForward * (bendLength / 2f);
+                Vector3 bendEndDir = (Path[i + 1].Position - Path[i].Position).normalized;
+                PathPoint bendEnd = new PathPoint();
+                bendEnd.Position = Path[i].Position + bendEndDir * (bendLength / 2f);
+                bendEnd.Rotation = Quaternion.LookRotation(bendEndDir, Path[i].Rotation * Vector3.up);
+                bendEnd.Scale = Vector3.Lerp(Path[i].Scale, Path[i + 1].Scale, endFraction);
+                bendStart.SmoothedPath = true;
+                bendEnd.SmoothedPath = true;
+                Vector3 planeNormal = bendStart.Rotation * Vector3.forward;
+                Vector3 planePosition = bendStart.Position;
+                Vector3 plane2Normal = bendEnd.Rotation * Vector3.forward;
+                Vector3 plane2Position = bendEnd.Position;
                 Vector3 linePoint;
                 Vector3 lineVec;
                 if (PlanePlaneIntersection(out linePoint, out lineVec, planeNormal, planePosition, plane2Normal, plane2Position))
                 {
-                    if (LinePlaneIntersection(out var intersection, linePoint, lineVec, lineVec, pathPoint2.Position))
+                    if (LinePlaneIntersection(out var intersection, linePoint, lineVec, lineVec, bendStart.Position))
                     {
-                        FinalPath.Add(Matrix4x4.TRS(pathPoint2.Position, pathPoint2.Rotation, pathPoint2.Scale));
-                        Vector3 vector4 = new Vector3(1f, 1f, 1f);
-                        float num4 = Mathf.Floor(num / 8f);
-                        for (int j = 1; j < (int)num4 - 1; j++)
+                        FinalPath.Add(Matrix4x4.TRS(bendStart.Position, bendStart.Rotation, bendStart.Scale));
+                        Vector3 unitScale = new Vector3(1f, 1f, 1f);
+                        float steps = Mathf.Floor(bendAngle / 8f);
+                        for (int j = 1; j < (int)steps - 1; j++)
                         {
-                            float t = (float)j / (num4 - 1f);
-                            Matrix4x4 matrix4x = Matrix4x4.TRS(intersection, Quaternion.Inverse(pathPoint2.Rotation), vector4);
-                            matrix4x *= Matrix4x4.TRS(Vector3.zero, Quaternion.Slerp(pathPoint2.Rotation, pathPoint3.Rotation, t), vector4);
-                            matrix4x *= Matrix4x4.TRS(-intersection, Quaternion.identity, vector4);
-                            FinalPath.Add(matrix4x * Matrix4x4.TRS(pathPoint2.Position, pathPoint2.Rotation, pathPoint2.Scale));
+                            float t = (float)j / (steps - 1f);
+                            Matrix4x4 bendMatrix = Matrix4x4.TRS(intersection, Quaternion.Inverse(bendStart.Rotation), unitScale);
+                            bendMatrix *= Matrix4x4.TRS(Vector3.zero, Quaternion.Slerp(bendStart.Rotation, bendEnd.Rotation, t), unitScale);
+                            bendMatrix *= Matrix4x4.TRS(-intersection, Quaternion.identity, unitScale);
+                            FinalPath.Add(bendMatrix * Matrix4x4.TRS(bendStart.Position, bendStart.Rotation, bendStart.Scale));
                         }
-                        FinalPath.Add(Matrix4x4.TRS(pathPoint3.Position, pathPoint3.Rotation, pathPoint3.Scale));
+                        FinalPath.Add(Matrix4x4.TRS(bendEnd.Position, bendEnd.Rotation, bendEnd.Scale));
                     }
                     else
                     {
                         Debug.LogError("WTF? No intersection? That makes no sense!");
-                        FinalPath.Add(Matrix4x4.TRS(pathPoint2.Position, pathPoint2.Rotation, pathPoint2.Scale));
-                        FinalPath.Add(Matrix4x4.TRS(pathPoint3.Position, pathPoint3.Rotation, pathPoint3.Scale));
+                        FinalPath.Add(Matrix4x4.TRS(bendStart.Position, bendStart.Rotation, bendStart.Scale));
+                        FinalPath.Add(Matrix4x4.TRS(bendEnd.Position, bendEnd.Rotation, bendEnd.Scale));
                     }
                 }
                 else
                 {
                     Debug.LogError("WTF? No plane intersection? These must be unrelated.");
-                    FinalPath.Add(Matrix4x4.TRS(pathPoint2.Position, pathPoint2.Rotation, pathPoint2.Scale));
-                    FinalPath.Add(Matrix4x4.TRS(pathPoint3.Position, pathPoint3.Rotation, pathPoint3.Scale));
+                    FinalPath.Add(Matrix4x4.TRS(bendStart.Position, bendStart.Rotation, bendStart.Scale));
+                    FinalPath.Add(Matrix4x4.TRS(bendEnd.Position, bendEnd.Rotation, bendEnd.Scale));
                 }
             }
             else
@@ -461,13 +461,13 @@ public class LinkEditorAdjustable : MonoBehaviour
         linePoint = Vector3.zero;
         lineVec = Vector3.zero;
         lineVec = Vector3.Cross(plane1Normal, plane2Normal);
-        Vector3 lhs = Vector3.Cross(plane2Normal, lineVec);
-        float num = Vector3.Dot(plane1Normal, lhs);
-        if (Mathf.Abs(num) > 0.006f)
+        Vector3 inPlaneDir = Vector3.Cross(plane2Normal, lineVec);
+        float denominator = Vector3.Dot(plane1Normal, inPlaneDir);
+        if (Mathf.Abs(denominator) > 0.006f)
         {
-            Vector3 vector = plane1Position - plane2Position;
-            float d = Vector3.Dot(plane1Normal, vector) / num;
-            linePoint = plane2Position + d * lhs;
+            Vector3 plane1ToPlane2 = plane1Position - plane2Position;
+            float t = Vector3.Dot(plane1Normal, plane1ToPlane2) / denominator;
+            linePoint = plane2Position + t * inPlaneDir;
             return true;
         }
         return false;
@@ -476,14 +476,14 @@ public class LinkEditorAdjustable : MonoBehaviour
     public static bool LinePlaneIntersection(out Vector3 intersection, Vector3 linePoint, Vector3 lineVec, Vector3 planeNormal, Vector3 planePoint)
     {
         intersection = Vector3.zero;
-        float num = 0f;
-        float num2 = Vector3.Dot(planePoint - linePoint, planeNormal);
-        float num3 = Vector3.Dot(lineVec, planeNormal);
-        if (num3 != 0f)
+        float length = 0f;
+        float dotNumerator = Vector3.Dot(planePoint - linePoint, planeNormal);
+        float dotDenominator = Vector3.Dot(lineVec, planeNormal);
+        if (dotDenominator != 0f)
         {
-            num = num2 / num3;
-            Vector3 d = LinkEditorAdjustable.SetVectorLength(lineVec, num);
-            intersection = linePoint + d;
+            length = dotNumerator / dotDenominator;
+            Vector3 offset = LinkEditorAdjustable.SetVectorLength(lineVec, length);
+            intersection = linePoint + offset;
             return true;
         }
         return false;
@@ -493,14 +493,14 @@ public class LinkEditorAdjustable : MonoBehaviour
     {
         planeNormal = Vector3.zero;
         planePoint = Vector3.zero;
-        Vector3 vector = pointB - pointA;
-        Vector3 vector2 = pointC - pointA;
-        planeNormal = Vector3.Normalize(Vector3.Cross(vector, vector2));
-        Vector3 linePoint = pointA + vector / 2f;
-        Vector3 linePoint2 = pointA + vector2 / 2f;
-        Vector3 lineVec = pointC - linePoint;
-        Vector3 lineVec2 = pointB - linePoint2;
-        ClosestPointsOnTwoLines(out planePoint, out var _, linePoint, lineVec, linePoint2, lineVec2);
+        Vector3 toB = pointB - pointA;
+        Vector3 toC = pointC - pointA;
+        planeNormal = Vector3.Normalize(Vector3.Cross(toB, toC));
+        Vector3 middleAB = pointA + toB / 2f;
+        Vector3 middleAC = pointA + toC / 2f;
+        Vector3 lineVecA = pointC - middleAB;
+        Vector3 lineVecB = pointB - middleAC;
+        ClosestPointsOnTwoLines(out planePoint, out var _, middleAB, lineVecA, middleAC, lineVecB);
     }
 
     public static Vector3 SetVectorLength(Vector3 vector, float size)
@@ -512,19 +512,19 @@ public class LinkEditorAdjustable : MonoBehaviour
     {
         closestPointLine1 = Vector3.zero;
         closestPointLine2 = Vector3.zero;
-        float num = Vector3.Dot(lineVec1, lineVec1);
-        float num2 = Vector3.Dot(lineVec1, lineVec2);
-        float num3 = Vector3.Dot(lineVec2, lineVec2);
-        float num4 = num * num3 - num2 * num2;
-        if (num4 != 0f)
+        float dot11 = Vector3.Dot(lineVec1, lineVec1);
+        float dot12 = Vector3.Dot(lineVec1, lineVec2);
+        float dot22 = Vector3.Dot(lineVec2, lineVec2);
+        float denominator = dot11 * dot22 - dot12 * dot12;
+        if (denominator != 0f)
         {
-            Vector3 vector = linePoint1 - linePoint2;
-            float num5 = Vector3.Dot(lineVec1, vector);
-            float num6 = Vector3.Dot(lineVec2, vector);
-            float num7 = (num2 * num6 - num5 * num3) / num4;
-            float num8 = (num * num6 - num5 * num2) / num4;
-            closestPointLine1 = linePoint1 + lineVec1 * num7;
-            closestPointLine2 = linePoint2 + lineVec2 * num8;
+            Vector3 offset = linePoint1 - linePoint2;
+            float dot1Offset = Vector3.Dot(lineVec1, offset);
+            float dot2Offset = Vector3.Dot(lineVec2, offset);
+            float t1 = (dot12 * dot2Offset - dot1Offset * dot22) / denominator;
+            float t2 = (dot11 * dot2Offset - dot1Offset * dot12) / denominator;
+            closestPointLine1 = linePoint1 + lineVec1 * t1;
+            closestPointLine2 = linePoint2 + lineVec2 * t2;
             return true;
         }
         return false;
@@ -539,48 +539,48 @@ public class LinkEditorAdjustable : MonoBehaviour
         FinalPath.Add(Matrix4x4.TRS(Path[0].Position, Path[0].Rotation, Path[0].Scale));
         for (int j = 1; j < Path.Count; j++)
         {
-            float num = Quaternion.Angle(Path[j].Rotation, Path[j - 1].Rotation);
-            if (Mathf.Abs(num) >= 0.01f)
+            float rotationAngle = Quaternion.Angle(Path[j].Rotation, Path[j - 1].Rotation);
+            if (Mathf.Abs(rotationAngle) >= 0.01f)
             {
-                Debug.Log("Smoothing Required At Point " + j + " - " + num + " Degrees");
+                Debug.Log("Smoothing Required At Point " + j + " - " + rotationAngle + " Degrees");
             }
             if (!(j < Path.Count - 1))
             {
                 FinalPath.Add(Matrix4x4.TRS(Path[j].Position, Path[j].Rotation, Path[j].Scale));
                 continue;
             }
-            Vector3 normalized = (Path[j].Position - Path[j - 1].Position).normalized;
-            Vector3 normalized2 = (Path[j + 1].Position - Path[j].Position).normalized;
-            float num2 = Vector3.Angle(normalized, normalized2);
-            if (!(Mathf.Abs(num2) < 0.01f))
+            Vector3 incomingDir = (Path[j].Position - Path[j - 1].Position).normalized;
+            Vector3 outgoingDir = (Path[j + 1].Position - Path[j].Position).normalized;
+            float bendAngle = Vector3.Angle(incomingDir, outgoingDir);
+            if (!(Mathf.Abs(bendAngle) < 0.01f))
             {
                 Debug.Log("Smoothing Required For Movement Between " + j + " and " + (j + 1));
-                float num3 = MinBendLength * num2 / 90f;
+                float bendLength = MinBendLength * bendAngle / 90f;
                 if (!Path[j].SmoothedPath)
                 {
-                    PathPoint pathPoint = Path[j];
-                    Matrix4x4 m = Matrix4x4.TRS(Vector3.zero, pathPoint.Rotation, new Vector3(1f, 1f, 1f));
-                    float magnitude = (Path[j].Position - Path[j - 1].Position).magnitude;
-                    float magnitude2 = (Path[j + 1].Position - Path[j].Position).magnitude;
-                    float num4 = 1f - num3 / 2f / magnitude;
-                    float num5 = num3 / 2f / magnitude2;
-                    PathPoint pathPoint2 = new PathPoint();
-                    pathPoint2.Rotation = pathPoint.Rotation;
-                    pathPoint2.Scale = Vector3.Lerp(Path[j - 1].Scale, Path[j].Scale, num4);
-                    Vector3 vector = m.MultiplyVector(Vector3.forward);
-                    vector.Normalize();
-                    pathPoint2.Position += pathPoint.Position - vector * (num3 / 2f);
-                    Vector3 normalized3 = (Path[j + 1].Position - Path[j].Position).normalized;
-                    PathPoint pathPoint3 = new PathPoint();
-                    pathPoint3.Position = Path[j].Position + normalized3 * (num3 / 2f);
-                    pathPoint3.Rotation = Quaternion.LookRotation(normalized3, Path[j].Rotation * Vector3.up);
-                    pathPoint3.Scale = Vector3.Lerp(Path[j].Scale, Path[j + 1].Scale, num5);
-                    pathPoint2.SmoothedPath = true;
-                    pathPoint3.SmoothedPath = true;
+                    PathPoint corner = Path[j];
+                    Matrix4x4 rotationMatrix = Matrix4x4.TRS(Vector3.zero, corner.Rotation, new Vector3(1f, 1f, 1f));
+                    float incomingLength = (Path[j].Position - Path[j - 1].Position).magnitude;
+                    float outgoingLength = (Path[j + 1].Position - Path[j].Position).magnitude;
+                    float startFraction = 1f - bendLength / 2f / incomingLength;
+                    float endFraction = bendLength / 2f / outgoingLength;
+                    PathPoint bendStart = new PathPoint();
+                    bendStart.Rotation = corner.Rotation;
+                    bendStart.Scale = Vector3.Lerp(Path[j - 1].Scale, Path[j].Scale, startFraction);
+                    Vector3 cornerForward = rotationMatrix.MultiplyVector(Vector3.forward);
+                    cornerForward.Normalize();
+                    bendStart.Position += corner.Position - cornerForward * (bendLength / 2f);
+                    Vector3 bendEndDir = (Path[j + 1].Position - Path[j].Position).normalized;
+                    PathPoint bendEnd = new PathPoint();
+                    bendEnd.Position = Path[j].Position + bendEndDir * (bendLength / 2f);
+                    bendEnd.Rotation = Quaternion.LookRotation(bendEndDir, Path[j].Rotation * Vector3.up);
+                    bendEnd.Scale = Vector3.Lerp(Path[j].Scale, Path[j + 1].Scale, endFraction);
+                    bendStart.SmoothedPath = true;
+                    bendEnd.SmoothedPath = true;
                     Debug.Log("Removing Item " + j + " At " + Path[j].Position);
                     Path.RemoveAt(j);
-                    Path.Insert(j, pathPoint2);
-                    Path.Insert(j + 1, pathPoint3);
+                    Path.Insert(j, bendStart);
+                    Path.Insert(j + 1, bendEnd);
                     Debug.Log("Adding Corners @ " + Path[j].Position + " and " + Path[j + 1].Position);
                 }
                 FinalPath.Add(Matrix4x4.TRS(Path[j].Position, Path[j].Rotation, Path[j].Scale));
@@ -609,57 +609,57 @@ public class LinkEditorAdjustable : MonoBehaviour
         Triangles = new List<int>();
         for (int i = 0; i < FinalPath.Count; i++)
         {
-            Matrix4x4 matrix4x = FinalPath[i];
+            Matrix4x4 ringMatrix = FinalPath[i];
             for (int j = 0; j < Profile.Count; j++)
             {
-                Vertices.Add(base.transform.InverseTransformPoint(matrix4x.MultiplyPoint(Profile[j])));
+                Vertices.Add(base.transform.InverseTransformPoint(ringMatrix.MultiplyPoint(Profile[j])));
             }
             if (!SmoothShaded)
             {
                 for (int k = 0; k < Profile.Count; k++)
                 {
-                    Vertices.Add(base.transform.InverseTransformPoint(matrix4x.MultiplyPoint(Profile[k])));
+                    Vertices.Add(base.transform.InverseTransformPoint(ringMatrix.MultiplyPoint(Profile[k])));
                 }
             }
             if (i == 0)
             {
                 continue;
             }
-            int num = Vertices.Count - Profile.Count * 2;
-            int num2 = num + Profile.Count;
+            int prevRingStart = Vertices.Count - Profile.Count * 2;
+            int ringStart = prevRingStart + Profile.Count;
             if (!SmoothShaded)
             {
-                num = Vertices.Count - Profile.Count * 4;
-                num2 = num + Profile.Count * 2;
+                prevRingStart = Vertices.Count - Profile.Count * 4;
+                ringStart = prevRingStart + Profile.Count * 2;
             }
             for (int l = 0; l < Profile.Count; l++)
             {
-                bool flag = false;
+                bool evenFace = false;
                 if (l == 0 || l % 2 == 0)
                 {
-                    flag = true;
+                    evenFace = true;
                 }
-                int num3 = num + l + 1;
+                int prevRingNext = prevRingStart + l + 1;
                 if (l == Profile.Count - 1)
                 {
-                    num3 = num;
+                    prevRingNext = prevRingStart;
                 }
-                int num4 = num2 + l + 1;
+                int ringNext = ringStart + l + 1;
                 if (l == Profile.Count - 1)
                 {
-                    num4 = num2;
+                    ringNext = ringStart;
                 }
-                if (!SmoothShaded && !flag)
+                if (!SmoothShaded && !evenFace)
                 {
-                    num3 += Profile.Count;
-                    num4 += Profile.Count;
+                    prevRingNext += Profile.Count;
+                    ringNext += Profile.Count;
                 }
-                Triangles.Add(num2 + l);
-                Triangles.Add(num4);
-                Triangles.Add(num + l);
-                Triangles.Add(num4);
-                Triangles.Add(num3);
-                Triangles.Add(num + l);
+                Triangles.Add(ringStart + l);
+                Triangles.Add(ringNext);
+                Triangles.Add(prevRingStart + l);
+                Triangles.Add(ringNext);
+                Triangles.Add(prevRingNext);
+                Triangles.Add(prevRingStart + l);
             }
         }
         if (MF.sharedMesh != null)
