@@ -78,10 +78,10 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
 			Escapable.RemoveEscapable(this);
 			if (Ident != null)
 			{
-				SelectedBehaviour[] componentsInChildren = Ident.GetComponentsInChildren<SelectedBehaviour>();
-				foreach (SelectedBehaviour selectedBehaviour in componentsInChildren)
+				SelectedBehaviour[] oldBehaviours = Ident.GetComponentsInChildren<SelectedBehaviour>();
+				foreach (SelectedBehaviour oldBehaviour in oldBehaviours)
 				{
-					selectedBehaviour.AssetUnselected();
+					oldBehaviour.AssetUnselected();
 				}
 			}
 		}
@@ -118,10 +118,10 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
 		Vector3 eulers = new Vector3(eulerAngles.x, eulerAngles.y, 0f);
 		DestinationRot = Quaternion.Euler(eulers);
 		Camera.main.transform.rotation = OriginRot;
-		SelectedBehaviour[] componentsInChildren2 = G.GetComponentsInChildren<SelectedBehaviour>();
-		foreach (SelectedBehaviour selectedBehaviour2 in componentsInChildren2)
+		SelectedBehaviour[] newBehaviours = G.GetComponentsInChildren<SelectedBehaviour>();
+		foreach (SelectedBehaviour newBehaviour in newBehaviours)
 		{
-			selectedBehaviour2.AssetSelected();
+			newBehaviour.AssetSelected();
 		}
 	}
 
@@ -146,8 +146,8 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
 		{
 			GUI.skin = Skin;
 		}
-		Matrix4x4 matrix = GUI.matrix;
-		bool flag = false;
+		Matrix4x4 savedMatrix = GUI.matrix;
+		bool hideCrosshair = false;
 		if (Mode == UsageMode.view)
 		{
 			if (Int != null)
@@ -158,15 +158,15 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
 					if (Int.Interactions.Count >= 1)
 					{
 						GUI.DrawTexture(new Rect(Screen.width / 2 - 20, Screen.height / 2 - 20, 40f, 40f), ActiveCrosshair);
-						flag = true;
+						hideCrosshair = true;
 					}
 				}
 				else
 				{
-					flag = true;
+					hideCrosshair = true;
 				}
 			}
-			if (!flag && Crosshair != null)
+			if (!hideCrosshair && Crosshair != null)
 			{
 				GUI.DrawTexture(new Rect(Screen.width / 2 - 15, Screen.height / 2 - 15, 30f, 30f), Crosshair);
 			}
@@ -182,39 +182,39 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
 			{
 				mousePosition = Camera.main.WorldToScreenPoint(LockPosition);
 			}
-			GUIStyle style = GUI.skin.GetStyle("PopupLabel");
-			GUIStyle style2 = GUI.skin.GetStyle("BubbleButton");
-			Vector2 vector = GUI.skin.GetStyle("PopupTag").CalcSize(new GUIContent(Ident.Name));
-			Vector2 vector2 = style.CalcSize(new GUIContent(Ident.Description));
+			GUIStyle labelStyle = GUI.skin.GetStyle("PopupLabel");
+			GUIStyle buttonStyle = GUI.skin.GetStyle("BubbleButton");
+			Vector2 nameSize = GUI.skin.GetStyle("PopupTag").CalcSize(new GUIContent(Ident.Name));
+			Vector2 bodySize = labelStyle.CalcSize(new GUIContent(Ident.Description));
 			if (HoverProperties != null)
 			{
 				for (int i = 0; i < HoverProperties.Length; i++)
 				{
-					float x = style.CalcSize(new GUIContent(HoverProperties[i].Name + " = " + HoverProperties[i].AsString())).x;
-					if (x > vector2.x)
+					float propertyWidth = labelStyle.CalcSize(new GUIContent(HoverProperties[i].Name + " = " + HoverProperties[i].AsString())).x;
+					if (propertyWidth > bodySize.x)
 					{
-						vector2.x = x;
+						bodySize.x = propertyWidth;
 					}
 				}
 			}
-			float num = Mathf.Max(vector.x, vector2.x);
-			float num2 = 20f;
+			float contentWidth = Mathf.Max(nameSize.x, bodySize.x);
+			float popupHeight = 20f;
 			if (HoverProperties != null)
 			{
-				num2 += (float)(HoverProperties.Length * 12);
+				popupHeight += (float)(HoverProperties.Length * 12);
 			}
 			if (AdditionalData != null)
 			{
 				AdditionalUIData[] additionalData = AdditionalData;
 				foreach (AdditionalUIData additionalUIData in additionalData)
 				{
-					num2 += additionalUIData.TotalHeight();
+					popupHeight += additionalUIData.TotalHeight();
 				}
 			}
 			if (Interacting)
 			{
-				num2 += ((Int.Interactions.Count + 1) * style2.fixedHeight);
-				num2 += 10f;
+				popupHeight += ((Int.Interactions.Count + 1) * buttonStyle.fixedHeight);
+				popupHeight += 10f;
 			}
 			GUI.color = new Color(1f, 1f, 1f, 0.85f);
 			if (mousePosition.z < 0f)
@@ -223,9 +223,9 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
 			}
 			mousePosition = new Vector3(mousePosition.x, (float)Screen.height - mousePosition.y, 0f);
 			ScaleDetails scaleDetails = UIScaling.Scale(mousePosition.x, mousePosition.y);
-			if (num > scaleDetails.ScreenWidth / 4f)
+			if (contentWidth > scaleDetails.ScreenWidth / 4f)
 			{
-				num = scaleDetails.ScreenWidth / 4f;
+				contentWidth = scaleDetails.ScreenWidth / 4f;
 			}
 			if (MouseHover != null)
 			{
@@ -238,20 +238,20 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
 					GUI.color = new Color(1f, 1f, 1f, MouseHover.Percentage * 0.5f);
 				}
 			}
-			GUIStyle style3 = GUI.skin.GetStyle("PopupTag");
-			string text = TextSplitter.Split(Ident.Name, num, style3);
-			float totalHeight = TextSplitter.TotalHeight;
-			string text2 = TextSplitter.Split(Ident.Description, num, style);
-			float totalHeight2 = TextSplitter.TotalHeight;
-			num2 += totalHeight + totalHeight2;
-			PopupRect = new Rect(mousePosition.x, mousePosition.y, num + scaleDetails.Offset(24f), num2);
+			GUIStyle tagStyle = GUI.skin.GetStyle("PopupTag");
+			string nameText = TextSplitter.Split(Ident.Name, contentWidth, tagStyle);
+			float nameHeight = TextSplitter.TotalHeight;
+			string descriptionText = TextSplitter.Split(Ident.Description, contentWidth, labelStyle);
+			float descriptionHeight = TextSplitter.TotalHeight;
+			popupHeight += nameHeight + descriptionHeight;
+			PopupRect = new Rect(mousePosition.x, mousePosition.y, contentWidth + scaleDetails.Offset(24f), popupHeight);
 			GUI.Box(PopupRect, "", GUI.skin.GetStyle("Popup"));
-			float num3 = 0f;
-			GUI.Label(new Rect(mousePosition.x + scaleDetails.Offset(12f), mousePosition.y + scaleDetails.Offset(10f), num + 20f, totalHeight), text, style3);
-			num3 += totalHeight + 3f;
-			GUI.Label(new Rect(mousePosition.x + scaleDetails.Offset(12f), mousePosition.y + num3 + 10f, num + 20f, totalHeight2), text2, style);
-			num3 += totalHeight2;
-			num3 += 10f;
+			float rowTop = 0f;
+			GUI.Label(new Rect(mousePosition.x + scaleDetails.Offset(12f), mousePosition.y + scaleDetails.Offset(10f), contentWidth + 20f, nameHeight), nameText, tagStyle);
+			rowTop += nameHeight + 3f;
+			GUI.Label(new Rect(mousePosition.x + scaleDetails.Offset(12f), mousePosition.y + rowTop + 10f, contentWidth + 20f, descriptionHeight), descriptionText, labelStyle);
+			rowTop += descriptionHeight;
+			rowTop += 10f;
 			if (HoverProperties != null)
 			{
 				if (MouseHover != null)
@@ -271,8 +271,8 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
 				}
 				for (int k = 0; k < HoverProperties.Length; k++)
 				{
-					GUI.Button(new Rect(mousePosition.x + 12f, mousePosition.y + num3, num + 20f, 15f), HoverProperties[k].Name + " = " + HoverProperties[k].AsString(), style);
-					num3 += 12f;
+					GUI.Button(new Rect(mousePosition.x + 12f, mousePosition.y + rowTop, contentWidth + 20f, 15f), HoverProperties[k].Name + " = " + HoverProperties[k].AsString(), labelStyle);
+					rowTop += 12f;
 				}
 			}
 			if (!Interacting)
@@ -282,15 +282,15 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
 			}
 			if (AdditionalData != null)
 			{
-				AdditionalUIData[] additionalData2 = AdditionalData;
-				foreach (AdditionalUIData additionalUIData2 in additionalData2)
+				AdditionalUIData[] additionalData = AdditionalData;
+				foreach (AdditionalUIData additionalUIData in additionalData)
 				{
-					GUI.BeginGroup(new Rect(PopupRect.x, mousePosition.y + num3, PopupRect.width, additionalUIData2.TotalHeight()));
-					num3 += additionalUIData2.DrawIt(style);
+					GUI.BeginGroup(new Rect(PopupRect.x, mousePosition.y + rowTop, PopupRect.width, additionalUIData.TotalHeight()));
+					rowTop += additionalUIData.DrawIt(labelStyle);
 					GUI.EndGroup();
 				}
 			}
-			num3 += 10f;
+			rowTop += 10f;
 			if (MouseHover != null)
 			{
 				if (Interacting)
@@ -310,9 +310,9 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
 			{
 				if (l == ActiveInteraction)
 				{
-					PopupY = mousePosition.y + num3 + style2.fixedHeight / 2f;
+					PopupY = mousePosition.y + rowTop + buttonStyle.fixedHeight / 2f;
 				}
-				if (GUI.Button(new Rect(mousePosition.x + 5f, mousePosition.y + num3, num + 20f, style2.fixedHeight), Int.Interactions[l], style2))
+				if (GUI.Button(new Rect(mousePosition.x + 5f, mousePosition.y + rowTop, contentWidth + 20f, buttonStyle.fixedHeight), Int.Interactions[l], buttonStyle))
 				{
 					Int.Interact(Int.Interactions[l]);
 					if (Int.Subs.Count == 0)
@@ -325,9 +325,9 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
 						ActiveInteraction = l;
 					}
 				}
-				num3 += style2.fixedHeight;
+				rowTop += buttonStyle.fixedHeight;
 			}
-			if (GUI.Button(new Rect(mousePosition.x + 5f, mousePosition.y + num3, num + 20f, style2.fixedHeight), "Cancel / Close", style2))
+			if (GUI.Button(new Rect(mousePosition.x + 5f, mousePosition.y + rowTop, contentWidth + 20f, buttonStyle.fixedHeight), "Cancel / Close", buttonStyle))
 			{
 				ActiveInteraction = -1;
 				EndInteraction();
@@ -337,20 +337,20 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
 				GUI.color = Color.white;
 				return;
 			}
-			Rect rect = new Rect(PopupRect.x + PopupRect.width - 25f, PopupY, PopupRect.width, ((Int.Subs.Count + 1) * style2.fixedHeight));
+			Rect subRect = new Rect(PopupRect.x + PopupRect.width - 25f, PopupY, PopupRect.width, ((Int.Subs.Count + 1) * buttonStyle.fixedHeight));
 			if (PopupRect.x + PopupRect.width > (float)Screen.width)
 			{
-				rect = new Rect(PopupRect.x - PopupRect.width + 25f, PopupY, PopupRect.width, ((Int.Subs.Count + 1) * style2.fixedHeight));
-				style2.alignment = TextAnchor.MiddleRight;
+				subRect = new Rect(PopupRect.x - PopupRect.width + 25f, PopupY, PopupRect.width, ((Int.Subs.Count + 1) * buttonStyle.fixedHeight));
+				buttonStyle.alignment = TextAnchor.MiddleRight;
 			}
-			SubMenuRect = rect;
-			GUI.matrix = matrix;
-			scaleDetails = UIScaling.Scale(rect.x, rect.y);
-			GUI.Box(rect, "", GUI.skin.GetStyle("Popup"));
-			float num4 = rect.y + style2.fixedHeight / 2f;
+			SubMenuRect = subRect;
+			GUI.matrix = savedMatrix;
+			scaleDetails = UIScaling.Scale(subRect.x, subRect.y);
+			GUI.Box(subRect, "", GUI.skin.GetStyle("Popup"));
+			float subRowTop = subRect.y + buttonStyle.fixedHeight / 2f;
 			for (int m = 0; m < Int.Subs.Count; m++)
 			{
-				if (GUI.Button(new Rect(rect.x + 4f, num4, rect.width - 4f, style2.fixedHeight), Int.Subs[m].Name, style2))
+				if (GUI.Button(new Rect(subRect.x + 4f, subRowTop, subRect.width - 4f, buttonStyle.fixedHeight), Int.Subs[m].Name, buttonStyle))
 				{
 					Int.ActiveSubItem = m;
 					Int.Interact(Int.Interactions[ActiveInteraction]);
@@ -359,7 +359,7 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
 						EndInteraction();
 					}
 				}
-				num4 += style2.fixedHeight;
+				subRowTop += buttonStyle.fixedHeight;
 			}
 			GUI.color = Color.white;
 		}
@@ -390,15 +390,15 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
 				MouseHover = null;
 			}
 		}
-		bool flag = false;
+		bool keepTarget = false;
 		if (Mode == UsageMode.view)
 		{
-			RaycastHit hitInfo = default(RaycastHit);
-			if (Physics.Raycast(base.transform.position, base.transform.forward, out hitInfo, Distance, ColliderLayer))
+			RaycastHit lookHit = default(RaycastHit);
+			if (Physics.Raycast(base.transform.position, base.transform.forward, out lookHit, Distance, ColliderLayer))
 			{
-				if (hitInfo.transform.gameObject != Target)
+				if (lookHit.transform.gameObject != Target)
 				{
-					Target = hitInfo.transform.gameObject;
+					Target = lookHit.transform.gameObject;
 					Int = new Interactor(Target);
 					if (Int.Interactions.Count == 0)
 					{
@@ -434,7 +434,7 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
 				}
 				if (Target != null)
 				{
-					flag = true;
+					keepTarget = true;
 				}
 				if ((Input.GetMouseButtonDown(0) || Input.GetKeyDown(KeyCode.E)) && !ControlSystem.isUIActive())
 				{
@@ -457,10 +457,10 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
 					AdditionalData = (Ident != null) ? Ident.gameObject.GetComponents<AdditionalUIData>() : null;
 					if (AdditionalData != null)
 					{
-						AdditionalUIData[] additionalData2 = AdditionalData;
-						foreach (AdditionalUIData additionalUIData2 in additionalData2)
+						AdditionalUIData[] additionalData = AdditionalData;
+						foreach (AdditionalUIData additionalUIData in additionalData)
 						{
-							additionalUIData2.Activate();
+							additionalUIData.Activate();
 						}
 					}
 				}
@@ -468,8 +468,8 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
 		}
 		else if (ControlSystem.BlockoutTest(Input.mousePosition))
 		{
-			RaycastHit hitInfo2 = default(RaycastHit);
-			if (Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out hitInfo2, Distance * 4f, ColliderLayer))
+			RaycastHit mouseHit = default(RaycastHit);
+			if (Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out mouseHit, Distance * 4f, ColliderLayer))
 			{
 				if (Input.GetMouseButtonDown(0))
 				{
@@ -477,20 +477,20 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
 				}
 				if (Input.GetMouseButtonUp(0))
 				{
-					float num = 2f;
+					float clickTolerance = 2f;
 					if (Screen.dpi > 10f)
 					{
-						num = Screen.dpi / 10f;
+						clickTolerance = Screen.dpi / 10f;
 					}
-					if ((InitialClickPoint - Input.mousePosition).magnitude < num)
+					if ((InitialClickPoint - Input.mousePosition).magnitude < clickTolerance)
 					{
 						if (Interacting)
 						{
 							Escapable.RemoveEscapable(this);
 						}
-						Target = hitInfo2.transform.gameObject;
+						Target = mouseHit.transform.gameObject;
 						Int = new Interactor(Target);
-						flag = true;
+						keepTarget = true;
 						Ident = Target.GetComponent<Identity>();
 						if (Ident == null)
 						{
@@ -517,13 +517,13 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
 						}
 						if (CurrentMode == SpecialModes.walker)
 						{
-							RelationshipDetails component = DataCore.GetCore().GetComponent<RelationshipDetails>();
+							RelationshipDetails relationships = DataCore.GetCore().GetComponent<RelationshipDetails>();
 							Vector3 focus = Vector3.zero;
-							component.RefocusOn(Target, focus);
+							relationships.RefocusOn(Target, focus);
 							return;
 						}
 						Interacting = true;
-						LockPosition = hitInfo2.point;
+						LockPosition = mouseHit.point;
 						if (DoubleClickItem == Ident)
 						{
 							if (Time.time - DoubleClickTimer < 0.5f && Int != null && Int.Interactions.Count > 0)
@@ -549,10 +549,10 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
 						Escapable.AddEscapable(this, addBackButton: true);
 						if (AdditionalData != null)
 						{
-							AdditionalUIData[] additionalData3 = AdditionalData;
-							foreach (AdditionalUIData additionalUIData3 in additionalData3)
+							AdditionalUIData[] additionalData = AdditionalData;
+							foreach (AdditionalUIData additionalUIData in additionalData)
 							{
-								additionalUIData3.Cancel();
+								additionalUIData.Cancel();
 							}
 							AdditionalData = null;
 						}
@@ -561,10 +561,10 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
 							AdditionalData = Ident.gameObject.GetComponents<AdditionalUIData>();
 							if (AdditionalData != null)
 							{
-								AdditionalUIData[] additionalData4 = AdditionalData;
-								foreach (AdditionalUIData additionalUIData4 in additionalData4)
+								AdditionalUIData[] additionalData = AdditionalData;
+								foreach (AdditionalUIData additionalUIData in additionalData)
 								{
-									additionalUIData4.Activate();
+									additionalUIData.Activate();
 								}
 							}
 						}
@@ -592,9 +592,9 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
 						{
 							Camera.main.transform.LookAt(Target.transform, Camera.main.transform.up);
 						}
-						catch (System.Exception ex2)
+						catch (System.Exception ex)
 						{
-							Debug.Log("WTF.... " + ex2.Message);
+							Debug.Log("WTF.... " + ex.Message);
 						}
 						DestinationRot = Camera.main.transform.rotation;
 						Vector3 eulerAngles = DestinationRot.eulerAngles;
@@ -606,11 +606,11 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
 				}
 				else
 				{
-					if (hitInfo2.transform.gameObject != null && !Interacting)
+					if (mouseHit.transform.gameObject != null && !Interacting)
 					{
 						if (!Input.GetMouseButton(0))
 						{
-							Target = hitInfo2.transform.gameObject;
+							Target = mouseHit.transform.gameObject;
 							Ident = Target.GetComponent<Identity>();
 							if (Ident == null)
 							{
@@ -645,7 +645,7 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
 						}
 						else
 						{
-							Target = hitInfo2.transform.gameObject;
+							Target = mouseHit.transform.gameObject;
 						}
 					}
 					else if (!Interacting)
@@ -658,18 +658,18 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
 					}
 					else
 					{
-						flag = true;
+						keepTarget = true;
 					}
 					return;
 				}
 			}
 			else if (Interacting)
 			{
-				flag = true;
+				keepTarget = true;
 			}
 			if (Target != null)
 			{
-				flag = true;
+				keepTarget = true;
 			}
 		}
 		else if (!Interacting)
@@ -683,9 +683,9 @@ public class IndustrialUI : MonoBehaviour, EscapableAction
 		}
 		else
 		{
-			flag = true;
+			keepTarget = true;
 		}
-		if (!flag)
+		if (!keepTarget)
 		{
 			if (Interacting)
 			{
