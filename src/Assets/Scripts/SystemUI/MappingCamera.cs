@@ -21,20 +21,20 @@ public class MappingCamera : MonoBehaviour
 	{
 		if (!Camera.main.transform.parent.GetComponent<OrbitalCamera>().LockControls)
 		{
-			float num = Mult * Time.deltaTime;
+			float step = Mult * Time.deltaTime;
 			if (Input.GetKey(KeyCode.LeftShift))
 			{
-				num *= 10f;
+				step *= 10f;
 			}
 			if (Input.GetKey(KeyCode.RightShift))
 			{
-				num *= 10f;
+				step *= 10f;
 			}
-			base.transform.Translate(Input.GetAxis("Horizontal") * num, Input.GetAxis("Vertical") * num, 0f);
+			base.transform.Translate(Input.GetAxis("Horizontal") * step, Input.GetAxis("Vertical") * step, 0f);
 			float axis = Input.GetAxis("Mouse ScrollWheel");
 			if (axis != 0f)
 			{
-				Cam.orthographicSize -= axis * WheelSensitivity * num;
+				Cam.orthographicSize -= axis * WheelSensitivity * step;
 			}
 		}
 	}
