@@ -173,17 +173,17 @@ public partial class OptimisedEnvBuild : MonoBehaviour {
 				if (Upper != null && Lower != null)
 				{
 					Relations.RemoveAt(z);
-					bool flag = false;
+					bool AlreadyRelated = false;
 
 					foreach (RelatedTo RT in Upper.GetComponents<RelatedTo>())
 					{
 						if (RT.Target == Lower && RT.Relationship == Rel.Name)
 						{
-							flag = true;
+							AlreadyRelated = true;
 							break;
 						}
 					}
-					if (flag)
+					if (AlreadyRelated)
 					{
 						continue;
 					}
@@ -396,7 +396,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour {
 
 			foreach (XmlNode N in Available)
 			{
-				bool flag = false;
+				bool Found = false;
 
 				string PointingAt = N.Attributes["propertyname"].Value;
 
@@ -408,11 +408,11 @@ public partial class OptimisedEnvBuild : MonoBehaviour {
 
 						Debug.Log("Display mode " + DMI.Name + " includes additional server-side data.");
 
-						flag = true;
+						Found = true;
 					}
 				}
 
-				if (!flag)
+				if (!Found)
 				{
 					DisplayModeInfo Parent = null;
 
