@@ -9,504 +9,504 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 {
 	private void ApplyGOValues(GameObject G, XmlNodeList Nx, string AssetID, List<int> Skip = null)
 	{
-		foreach (XmlNode item in Nx)
+		foreach (XmlNode ValueNode in Nx)
 		{
-			if (!(item.Name == "value"))
+			if (!(ValueNode.Name == "value"))
 			{
 				continue;
 			}
 			try
 			{
-				int result = int.Parse(item.Attributes["id"].Value);
-				if (Skip != null && Skip.Contains(result))
+				int PropID = int.Parse(ValueNode.Attributes["id"].Value);
+				if (Skip != null && Skip.Contains(PropID))
 				{
 					continue;
 				}
 				foreach (PropertyInfo property in PropertyList)
 				{
-					if (property.ID != result)
+					if (property.ID != PropID)
 					{
 						continue;
 					}
 					if (property.TypeName == "AOE")
 					{
-						ARDIAOEData aRDIAOEData = G.AddComponent<ARDIAOEData>();
-						aRDIAOEData.Radius = float.Parse(item.Attributes["radius"].Value);
-						if (item.Attributes["cluster"].Value == "1")
+						ARDIAOEData AOE = G.AddComponent<ARDIAOEData>();
+						AOE.Radius = float.Parse(ValueNode.Attributes["radius"].Value);
+						if (ValueNode.Attributes["cluster"].Value == "1")
 						{
-							aRDIAOEData.DontCluster = true;
+							AOE.DontCluster = true;
 						}
 					}
 					if (property.TypeName == "URL")
 					{
-						AssetWebLink assetWebLink = G.AddComponent<AssetWebLink>();
-						assetWebLink.URL = item.Attributes["address"].Value;
-						assetWebLink.LinkName = property.Name;
+						AssetWebLink WebLink = G.AddComponent<AssetWebLink>();
+						WebLink.URL = ValueNode.Attributes["address"].Value;
+						WebLink.LinkName = property.Name;
 					}
 					if (property.TypeName == "MEASUREMENT")
 					{
-						SharedVariable component = null;
+						SharedVariable Shared = null;
 						SharedVariable[] components = G.GetComponents<SharedVariable>();
-						foreach (SharedVariable sharedVariable in components)
+						foreach (SharedVariable Existing in components)
 						{
-							if (sharedVariable.Name == property.Name)
+							if (Existing.Name == property.Name)
 							{
-								component = sharedVariable;
+								Shared = Existing;
 								break;
 							}
 						}
-						if (component == null)
+						if (Shared == null)
 						{
-							component = G.AddComponent<SharedVariable>();
+							Shared = G.AddComponent<SharedVariable>();
 						}
 						G.tag = "Visualisation";
-						component.Name = property.Name;
+						Shared.Name = property.Name;
 						if (!PropertiesPresent.Contains(property.Name))
 						{
 							PropertiesPresent.Add(property.Name);
 						}
 						try
 						{
-							string value = item.Attributes["measurement"].Value;
-							if (value.Length > 0)
+							string Value = ValueNode.Attributes["measurement"].Value;
+							if (Value.Length > 0)
 							{
-								if (value[0] == '@')
+								if (Value[0] == '@')
 								{
-									component.Value = "0";
+									Shared.Value = "0";
 									if (DSS == null)
 									{
 										DSS = DataCore.GetCore().GetComponent<DynamicServerSource>();
 									}
 									if (Mode == BuildMode.GENERATE)
 									{
-										string[] array = value.Substring(1).Split(':');
-										if (array.Length == 2)
+										string[] AddressParts = Value.Substring(1).Split(':');
+										if (AddressParts.Length == 2)
 										{
-											DSS.AddData(component, AssetID + ":" + item.Attributes["id"].Value + ":" + array[0].Substring(1), true);
-											if (array.Length > 1)
+											DSS.AddData(Shared, AssetID + ":" + ValueNode.Attributes["id"].Value + ":" + AddressParts[0].Substring(1), true);
+											if (AddressParts.Length > 1)
 											{
-												component.Value = array[1];
+												Shared.Value = AddressParts[1];
 											}
 										}
 										else
 										{
 											try
 											{
-												DSS.AddData(component, array[0] + ":" + array[1] + ":" + array[2], true);
-												if (array.Length > 3 && array[3] != "^")
+												DSS.AddData(Shared, AddressParts[0] + ":" + AddressParts[1] + ":" + AddressParts[2], true);
+												if (AddressParts.Length > 3 && AddressParts[3] != "^")
 												{
-													component.Value = array[3];
+													Shared.Value = AddressParts[3];
 												}
 											}
 											catch
 											{
-												Debug.LogError("Unable To Link To Live Data Value: " + value);
+												Debug.LogError("Unable To Link To Live Data Value: " + Value);
 											}
 										}
 									}
 								}
 								else
 								{
-									component.Value = value;
+									Shared.Value = Value;
 								}
 							}
 						}
 						catch
 						{
-							component.Value = "0";
+							Shared.Value = "0";
 						}
 						try
 						{
-							component.Minimum = float.Parse(item.Attributes["min"].Value);
-							component.Maximum = float.Parse(item.Attributes["max"].Value);
-							if (!IncomingRange.ContainsKey(component.Name))
+							Shared.Minimum = float.Parse(ValueNode.Attributes["min"].Value);
+							Shared.Maximum = float.Parse(ValueNode.Attributes["max"].Value);
+							if (!IncomingRange.ContainsKey(Shared.Name))
 							{
-								IncomingRange.Add(component.Name, new Vector2(component.Minimum, float.MinValue));
+								IncomingRange.Add(Shared.Name, new Vector2(Shared.Minimum, float.MinValue));
 							}
-							else if (IncomingRange[component.Name].x > component.Minimum)
+							else if (IncomingRange[Shared.Name].x > Shared.Minimum)
 							{
-								IncomingRange[component.Name] = new Vector2(component.Minimum, IncomingRange[component.Name].y);
+								IncomingRange[Shared.Name] = new Vector2(Shared.Minimum, IncomingRange[Shared.Name].y);
 							}
-							if (!IncomingRange.ContainsKey(component.Name))
+							if (!IncomingRange.ContainsKey(Shared.Name))
 							{
-								IncomingRange.Add(component.Name, new Vector2(component.Minimum, float.MinValue));
+								IncomingRange.Add(Shared.Name, new Vector2(Shared.Minimum, float.MinValue));
 							}
-							else if (IncomingRange[component.Name].y < component.Maximum)
+							else if (IncomingRange[Shared.Name].y < Shared.Maximum)
 							{
-								IncomingRange[component.Name] = new Vector2(IncomingRange[component.Name].x, component.Maximum);
+								IncomingRange[Shared.Name] = new Vector2(IncomingRange[Shared.Name].x, Shared.Maximum);
 							}
-							component.Format = "{0:f" + item.Attributes["places"].Value + "}" + item.Attributes["units"].Value;
-							XmlNode namedItem = item.Attributes.GetNamedItem("origin");
-							if (namedItem != null)
+							Shared.Format = "{0:f" + ValueNode.Attributes["places"].Value + "}" + ValueNode.Attributes["units"].Value;
+							XmlNode Origin = ValueNode.Attributes.GetNamedItem("origin");
+							if (Origin != null)
 							{
-								if (namedItem.Value == "reference")
+								if (Origin.Value == "reference")
 								{
-									component.Visible = false;
-									if (item.Attributes["name"].Value != "")
+									Shared.Visible = false;
+									if (ValueNode.Attributes["name"].Value != "")
 									{
-										component.Name = item.Attributes["name"].Value;
+										Shared.Name = ValueNode.Attributes["name"].Value;
 									}
 								}
-								if (namedItem.Value == "secondary")
+								if (Origin.Value == "secondary")
 								{
-									component.Secondary = true;
+									Shared.Secondary = true;
 								}
 							}
 						}
 						catch
 						{
-							Object.Destroy(component);
+							Object.Destroy(Shared);
 						}
 					}
 					if (property.TypeName == "LOOKUP")
 					{
-						SharedVariable sharedVariable2 = null;
+						SharedVariable Shared = null;
 						SharedVariable[] components = G.GetComponents<SharedVariable>();
-						foreach (SharedVariable sharedVariable3 in components)
+						foreach (SharedVariable Existing in components)
 						{
-							if (sharedVariable3.Name == property.Name)
+							if (Existing.Name == property.Name)
 							{
-								sharedVariable2 = sharedVariable3;
+								Shared = Existing;
 								break;
 							}
 						}
-						if (sharedVariable2 == null)
+						if (Shared == null)
 						{
-							sharedVariable2 = G.AddComponent<SharedVariable>();
+							Shared = G.AddComponent<SharedVariable>();
 						}
 						G.tag = "Visualisation";
-						sharedVariable2.Name = property.Name;
+						Shared.Name = property.Name;
 						if (!PropertiesPresent.Contains(property.Name))
 						{
 							PropertiesPresent.Add(property.Name);
 						}
 						try
 						{
-							string value2 = item.Attributes["text"].Value;
-							if (value2.Length > 0)
+							string Value = ValueNode.Attributes["text"].Value;
+							if (Value.Length > 0)
 							{
-								if (value2[0] == '@')
+								if (Value[0] == '@')
 								{
-									sharedVariable2.Value = "0";
+									Shared.Value = "0";
 									if (DSS == null)
 									{
 										DSS = DataCore.GetCore().GetComponent<DynamicServerSource>();
 									}
 									if (Mode == BuildMode.GENERATE)
 									{
-										string[] array2 = value2.Substring(1).Split(':');
-										if (array2.Length == 2)
+										string[] AddressParts = Value.Substring(1).Split(':');
+										if (AddressParts.Length == 2)
 										{
-											DSS.AddData(sharedVariable2, AssetID + ":" + item.Attributes["id"].Value + ":" + array2[0].Substring(1), true);
-											if (array2.Length > 1)
+											DSS.AddData(Shared, AssetID + ":" + ValueNode.Attributes["id"].Value + ":" + AddressParts[0].Substring(1), true);
+											if (AddressParts.Length > 1)
 											{
-												sharedVariable2.Value = array2[1];
+												Shared.Value = AddressParts[1];
 											}
 										}
 										else
 										{
 											try
 											{
-												DSS.AddData(sharedVariable2, array2[0] + ":" + array2[1] + ":" + array2[2], true);
-												if (array2.Length > 3 && array2[3] != "^")
+												DSS.AddData(Shared, AddressParts[0] + ":" + AddressParts[1] + ":" + AddressParts[2], true);
+												if (AddressParts.Length > 3 && AddressParts[3] != "^")
 												{
-													sharedVariable2.Value = array2[3];
+													Shared.Value = AddressParts[3];
 												}
 											}
 											catch
 											{
-												Debug.LogError("Unable To Link To Live Data Value: " + value2);
+												Debug.LogError("Unable To Link To Live Data Value: " + Value);
 											}
 										}
 									}
 								}
 								else
 								{
-									sharedVariable2.Value = value2;
+									Shared.Value = Value;
 								}
 							}
 						}
 						catch
 						{
-							sharedVariable2.Value = "";
+							Shared.Value = "";
 						}
 						try
 						{
-							sharedVariable2.Minimum = 0f;
-							sharedVariable2.Maximum = 0f;
-							sharedVariable2.Format = "{0}";
-							XmlNode namedItem2 = item.Attributes.GetNamedItem("origin");
-							if (namedItem2 != null)
+							Shared.Minimum = 0f;
+							Shared.Maximum = 0f;
+							Shared.Format = "{0}";
+							XmlNode Origin = ValueNode.Attributes.GetNamedItem("origin");
+							if (Origin != null)
 							{
-								if (namedItem2.Value == "reference")
+								if (Origin.Value == "reference")
 								{
-									sharedVariable2.Visible = false;
-									if (item.Attributes["name"].Value != "")
+									Shared.Visible = false;
+									if (ValueNode.Attributes["name"].Value != "")
 									{
-										sharedVariable2.Name = item.Attributes["name"].Value;
+										Shared.Name = ValueNode.Attributes["name"].Value;
 									}
 								}
-								if (namedItem2.Value == "secondary")
+								if (Origin.Value == "secondary")
 								{
-									sharedVariable2.Secondary = true;
+									Shared.Secondary = true;
 								}
 							}
 						}
 						catch
 						{
-							Object.Destroy(sharedVariable2);
+							Object.Destroy(Shared);
 						}
 					}
 					if (property.TypeName == "TEXT")
 					{
-						SharedVariable sharedVariable4 = null;
+						SharedVariable Shared = null;
 						SharedVariable[] components = G.GetComponents<SharedVariable>();
-						foreach (SharedVariable sharedVariable5 in components)
+						foreach (SharedVariable Existing in components)
 						{
-							if (sharedVariable5.Name == property.Name)
+							if (Existing.Name == property.Name)
 							{
-								sharedVariable4 = sharedVariable5;
+								Shared = Existing;
 								break;
 							}
 						}
-						if (sharedVariable4 == null)
+						if (Shared == null)
 						{
-							sharedVariable4 = G.AddComponent<SharedVariable>();
+							Shared = G.AddComponent<SharedVariable>();
 						}
 						G.tag = "Visualisation";
-						sharedVariable4.Name = property.Name;
+						Shared.Name = property.Name;
 						if (!PropertiesPresent.Contains(property.Name))
 						{
 							PropertiesPresent.Add(property.Name);
 						}
 						try
 						{
-							string value3 = item.Attributes["text"].Value;
-							if (value3.Length > 0)
+							string Value = ValueNode.Attributes["text"].Value;
+							if (Value.Length > 0)
 							{
-								if (value3[0] == '@')
+								if (Value[0] == '@')
 								{
-									sharedVariable4.Value = "0";
+									Shared.Value = "0";
 									if (DSS == null)
 									{
 										DSS = DataCore.GetCore().GetComponent<DynamicServerSource>();
 									}
 									if (Mode == BuildMode.GENERATE)
 									{
-										string[] array3 = value3.Substring(1).Split(':');
-										if (array3.Length == 2)
+										string[] AddressParts = Value.Substring(1).Split(':');
+										if (AddressParts.Length == 2)
 										{
-											DSS.AddData(sharedVariable4, AssetID + ":" + item.Attributes["id"].Value + ":" + array3[0].Substring(1), true);
-											if (array3.Length > 1)
+											DSS.AddData(Shared, AssetID + ":" + ValueNode.Attributes["id"].Value + ":" + AddressParts[0].Substring(1), true);
+											if (AddressParts.Length > 1)
 											{
-												sharedVariable4.Value = array3[1];
+												Shared.Value = AddressParts[1];
 											}
 										}
 										else
 										{
 											try
 											{
-												DSS.AddData(sharedVariable4, array3[0] + ":" + array3[1] + ":" + array3[2], true);
-												if (array3.Length > 3 && array3[3] != "^")
+												DSS.AddData(Shared, AddressParts[0] + ":" + AddressParts[1] + ":" + AddressParts[2], true);
+												if (AddressParts.Length > 3 && AddressParts[3] != "^")
 												{
-													sharedVariable4.Value = array3[3];
+													Shared.Value = AddressParts[3];
 												}
 											}
 											catch
 											{
-												Debug.LogError("Unable To Link To Live Data Value: " + value3);
+												Debug.LogError("Unable To Link To Live Data Value: " + Value);
 											}
 										}
 									}
 								}
 								else
 								{
-									sharedVariable4.Value = value3;
+									Shared.Value = Value;
 								}
 							}
 						}
 						catch
 						{
-							sharedVariable4.Value = "";
+							Shared.Value = "";
 						}
 						try
 						{
-							sharedVariable4.Minimum = 0f;
-							sharedVariable4.Maximum = 0f;
-							sharedVariable4.Format = "{0}";
-							XmlNode namedItem3 = item.Attributes.GetNamedItem("origin");
-							if (namedItem3 != null && namedItem3.Value == "reference")
+							Shared.Minimum = 0f;
+							Shared.Maximum = 0f;
+							Shared.Format = "{0}";
+							XmlNode Origin = ValueNode.Attributes.GetNamedItem("origin");
+							if (Origin != null && Origin.Value == "reference")
 							{
-								sharedVariable4.Visible = false;
-								if (item.Attributes["name"].Value != "")
+								Shared.Visible = false;
+								if (ValueNode.Attributes["name"].Value != "")
 								{
-									sharedVariable4.Name = item.Attributes["name"].Value;
+									Shared.Name = ValueNode.Attributes["name"].Value;
 								}
 							}
 						}
 						catch
 						{
-							Object.Destroy(sharedVariable4);
+							Object.Destroy(Shared);
 						}
 					}
 					if (property.TypeName == "RANGE")
 					{
-						SharedVariable sharedVariable6 = null;
+						SharedVariable Shared = null;
 						SharedVariable[] components = G.GetComponents<SharedVariable>();
-						foreach (SharedVariable sharedVariable7 in components)
+						foreach (SharedVariable Existing in components)
 						{
-							if (sharedVariable7.Name == property.Name)
+							if (Existing.Name == property.Name)
 							{
-								sharedVariable6 = sharedVariable7;
+								Shared = Existing;
 								break;
 							}
 						}
-						if (sharedVariable6 == null)
+						if (Shared == null)
 						{
-							sharedVariable6 = G.AddComponent<SharedVariable>();
+							Shared = G.AddComponent<SharedVariable>();
 						}
 						G.tag = "Visualisation";
-						sharedVariable6.Name = property.Name;
+						Shared.Name = property.Name;
 						if (!PropertiesPresent.Contains(property.Name))
 						{
 							PropertiesPresent.Add(property.Name);
 						}
 						try
 						{
-							sharedVariable6.Value = item.Attributes["min"].Value + "-" + item.Attributes["max"].Value + item.Attributes["units"].Value;
+							Shared.Value = ValueNode.Attributes["min"].Value + "-" + ValueNode.Attributes["max"].Value + ValueNode.Attributes["units"].Value;
 						}
 						catch
 						{
-							sharedVariable6.Value = "";
+							Shared.Value = "";
 						}
 						try
 						{
-							sharedVariable6.Minimum = 0f;
-							sharedVariable6.Maximum = 0f;
-							sharedVariable6.Format = "{0}";
-							XmlNode namedItem4 = item.Attributes.GetNamedItem("origin");
-							if (namedItem4 != null && namedItem4.Value == "reference")
+							Shared.Minimum = 0f;
+							Shared.Maximum = 0f;
+							Shared.Format = "{0}";
+							XmlNode Origin = ValueNode.Attributes.GetNamedItem("origin");
+							if (Origin != null && Origin.Value == "reference")
 							{
-								sharedVariable6.Visible = false;
-								if (item.Attributes["name"].Value != "")
+								Shared.Visible = false;
+								if (ValueNode.Attributes["name"].Value != "")
 								{
-									sharedVariable6.Name = item.Attributes["name"].Value;
+									Shared.Name = ValueNode.Attributes["name"].Value;
 								}
 							}
 						}
 						catch
 						{
-							Object.Destroy(sharedVariable6);
+							Object.Destroy(Shared);
 						}
 					}
 					if (property.TypeName == "STATUS")
 					{
-						SharedVariable sharedVariable8 = null;
+						SharedVariable Shared = null;
 						SharedVariable[] components = G.GetComponents<SharedVariable>();
-						foreach (SharedVariable sharedVariable9 in components)
+						foreach (SharedVariable Existing in components)
 						{
-							if (sharedVariable9.Name == property.Name)
+							if (Existing.Name == property.Name)
 							{
-								sharedVariable8 = sharedVariable9;
+								Shared = Existing;
 								break;
 							}
 						}
-						if (sharedVariable8 == null)
+						if (Shared == null)
 						{
-							sharedVariable8 = G.AddComponent<SharedVariable>();
+							Shared = G.AddComponent<SharedVariable>();
 						}
 						G.tag = "Visualisation";
-						sharedVariable8.Name = property.Name;
-						sharedVariable8.Animatable = false;
+						Shared.Name = property.Name;
+						Shared.Animatable = false;
 						if (!PropertiesPresent.Contains(property.Name))
 						{
 							PropertiesPresent.Add(property.Name);
 						}
-						string value4 = item.Attributes["state"].Value;
-						if (value4.Length > 0)
+						string Value = ValueNode.Attributes["state"].Value;
+						if (Value.Length > 0)
 						{
-							if (value4[0] == '@')
+							if (Value[0] == '@')
 							{
-								sharedVariable8.Value = "0";
+								Shared.Value = "0";
 								if (DSS == null)
 								{
 									DSS = DataCore.GetCore().GetComponent<DynamicServerSource>();
 								}
-								if (Mode == BuildMode.GENERATE && value4 != "@")
+								if (Mode == BuildMode.GENERATE && Value != "@")
 								{
-									string[] array4 = value4.Substring(1).Split(':');
+									string[] AddressParts = Value.Substring(1).Split(':');
 									try
 									{
-										if (array4.Length == 2)
+										if (AddressParts.Length == 2)
 										{
-											DSS.AddData(sharedVariable8, AssetID + ":" + item.Attributes["id"].Value + ":" + array4[0].Substring(1));
-											if (array4.Length > 1)
+											DSS.AddData(Shared, AssetID + ":" + ValueNode.Attributes["id"].Value + ":" + AddressParts[0].Substring(1));
+											if (AddressParts.Length > 1)
 											{
-												sharedVariable8.Value = array4[1];
+												Shared.Value = AddressParts[1];
 											}
 										}
 										else
 										{
-											DSS.AddData(sharedVariable8, array4[0] + ":" + array4[1] + ":" + array4[2]);
-											if (array4.Length > 3)
+											DSS.AddData(Shared, AddressParts[0] + ":" + AddressParts[1] + ":" + AddressParts[2]);
+											if (AddressParts.Length > 3)
 											{
-												sharedVariable8.Value = array4[3];
+												Shared.Value = AddressParts[3];
 											}
 										}
 									}
 									catch
 									{
-										Debug.LogError("Unable To Link To Live Data Value: " + value4);
+										Debug.LogError("Unable To Link To Live Data Value: " + Value);
 									}
 								}
 							}
 							else
 							{
-								sharedVariable8.Value = value4;
+								Shared.Value = Value;
 							}
 						}
-						sharedVariable8.Minimum = 0f;
-						sharedVariable8.Maximum = 1f;
-						sharedVariable8.Format = "|0=" + item.Attributes["off"].Value + "|1=" + item.Attributes["on"].Value;
-						XmlNode namedItem5 = item.Attributes.GetNamedItem("origin");
-						if (namedItem5 != null && namedItem5.Value == "reference")
+						Shared.Minimum = 0f;
+						Shared.Maximum = 1f;
+						Shared.Format = "|0=" + ValueNode.Attributes["off"].Value + "|1=" + ValueNode.Attributes["on"].Value;
+						XmlNode Origin = ValueNode.Attributes.GetNamedItem("origin");
+						if (Origin != null && Origin.Value == "reference")
 						{
-							sharedVariable8.Visible = false;
-							if (item.Attributes["name"].Value != "")
+							Shared.Visible = false;
+							if (ValueNode.Attributes["name"].Value != "")
 							{
-								sharedVariable8.Name = item.Attributes["name"].Value;
+								Shared.Name = ValueNode.Attributes["name"].Value;
 							}
 						}
 					}
 					if (property.TypeName == "ENUM")
 					{
-						SharedVariable sharedVariable10 = null;
+						SharedVariable Shared = null;
 						SharedVariable[] components = G.GetComponents<SharedVariable>();
-						foreach (SharedVariable sharedVariable11 in components)
+						foreach (SharedVariable Existing in components)
 						{
-							if (sharedVariable11.Name == property.Name)
+							if (Existing.Name == property.Name)
 							{
-								sharedVariable10 = sharedVariable11;
+								Shared = Existing;
 								break;
 							}
 						}
-						if (sharedVariable10 == null)
+						if (Shared == null)
 						{
-							sharedVariable10 = G.AddComponent<SharedVariable>();
+							Shared = G.AddComponent<SharedVariable>();
 						}
 						G.tag = "Visualisation";
-						sharedVariable10.Name = property.Name;
-						sharedVariable10.Animatable = false;
+						Shared.Name = property.Name;
+						Shared.Animatable = false;
 						if (!PropertiesPresent.Contains(property.Name))
 						{
 							PropertiesPresent.Add(property.Name);
 						}
-						string value5 = item.Attributes["value"].Value;
-						if (value5.Length > 0)
+						string Value = ValueNode.Attributes["value"].Value;
+						if (Value.Length > 0)
 						{
-							if (value5[0] == '@')
+							if (Value[0] == '@')
 							{
-								sharedVariable10.Value = "0";
+								Shared.Value = "0";
 								if (DSS == null)
 								{
 									DSS = DataCore.GetCore().GetComponent<DynamicServerSource>();
@@ -515,66 +515,66 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 								{
 									try
 									{
-										string[] array5 = value5.Substring(1).Split(':');
-										if (array5.Length == 2)
+										string[] AddressParts = Value.Substring(1).Split(':');
+										if (AddressParts.Length == 2)
 										{
-											if (array5.Length > 1)
+											if (AddressParts.Length > 1)
 											{
-												sharedVariable10.Value = array5[1];
+												Shared.Value = AddressParts[1];
 											}
-											DSS.AddData(sharedVariable10, AssetID + ":" + item.Attributes["id"].Value + ":" + array5[0].Substring(1));
+											DSS.AddData(Shared, AssetID + ":" + ValueNode.Attributes["id"].Value + ":" + AddressParts[0].Substring(1));
 										}
 										else
 										{
-											if (array5.Length > 3)
+											if (AddressParts.Length > 3)
 											{
-												sharedVariable10.Value = array5[3];
+												Shared.Value = AddressParts[3];
 											}
-											DSS.AddData(sharedVariable10, array5[0] + ":" + array5[1] + ":" + array5[2]);
+											DSS.AddData(Shared, AddressParts[0] + ":" + AddressParts[1] + ":" + AddressParts[2]);
 										}
 									}
 									catch
 									{
-										Debug.LogError("Unable To Link To Live Data Value: " + value5);
+										Debug.LogError("Unable To Link To Live Data Value: " + Value);
 									}
 								}
 							}
 							else
 							{
-								sharedVariable10.Value = value5;
+								Shared.Value = Value;
 							}
 						}
-						sharedVariable10.Minimum = 0f;
-						sharedVariable10.Maximum = 1f;
-						string text = "";
+						Shared.Minimum = 0f;
+						Shared.Maximum = 1f;
+						string EnumFormat = "";
 						try
 						{
-							string[] array6 = item.Attributes["enum"].Value.Split('^');
-							foreach (string text2 in array6)
+							string[] Entries = ValueNode.Attributes["enum"].Value.Split('^');
+							foreach (string EnumEntry in Entries)
 							{
-								string[] array7 = text2.Split('=');
-								if (array7.Length <= 1)
+								string[] Pair = EnumEntry.Split('=');
+								if (Pair.Length <= 1)
 								{
 									continue;
 								}
-								string[] array8 = EnumRange(array7[0]);
-								if (array8.Length == 1)
+								string[] RangeEnds = EnumRange(Pair[0]);
+								if (RangeEnds.Length == 1)
 								{
-									string text3 = array8[array8.Length - 1];
-									text = text + "|" + text3 + "=" + array7[1];
-									if (sharedVariable10.Maximum < (float)int.Parse(text3))
+									string EnumValue = RangeEnds[RangeEnds.Length - 1];
+									EnumFormat = EnumFormat + "|" + EnumValue + "=" + Pair[1];
+									if (Shared.Maximum < (float)int.Parse(EnumValue))
 									{
-										sharedVariable10.Maximum = int.Parse(text3);
+										Shared.Maximum = int.Parse(EnumValue);
 									}
 								}
 								else
 								{
-									for (int k = int.Parse(array8[0]); k <= int.Parse(array8[1]); k++)
+									for (int k = int.Parse(RangeEnds[0]); k <= int.Parse(RangeEnds[1]); k++)
 									{
-										text = text + "|" + k + "=" + array7[1];
-										if (sharedVariable10.Maximum < (float)k)
+										EnumFormat = EnumFormat + "|" + k + "=" + Pair[1];
+										if (Shared.Maximum < (float)k)
 										{
-											sharedVariable10.Maximum = k;
+											Shared.Maximum = k;
 										}
 									}
 								}
@@ -584,21 +584,21 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 						{
 							Debug.LogError(ex.Message + " when loading values for enumeration '" + property.Name + "' on " + G.name + ".");
 						}
-						sharedVariable10.Format = text;
-						XmlNode namedItem6 = item.Attributes.GetNamedItem("origin");
-						if (namedItem6 != null && namedItem6.Value == "reference")
+						Shared.Format = EnumFormat;
+						XmlNode Origin = ValueNode.Attributes.GetNamedItem("origin");
+						if (Origin != null && Origin.Value == "reference")
 						{
-							sharedVariable10.Visible = false;
-							if (item.Attributes["name"].Value != "")
+							Shared.Visible = false;
+							if (ValueNode.Attributes["name"].Value != "")
 							{
-								sharedVariable10.Name = item.Attributes["name"].Value;
+								Shared.Name = ValueNode.Attributes["name"].Value;
 							}
 						}
 					}
 					if (property.TypeName == "NRPOINT")
 					{
 						NonReturnPoint nonReturnPoint = G.AddComponent<NonReturnPoint>();
-						nonReturnPoint.Relationships = item.Attributes.GetNamedItem("type").Value.Split(',');
+						nonReturnPoint.Relationships = ValueNode.Attributes.GetNamedItem("type").Value.Split(',');
 					}
 					if (property.TypeName == "ISOPOINT")
 					{
@@ -607,9 +607,9 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 					break;
 				}
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				Debug.LogError("Unable to load property on " + G.name + " - " + ex2.Message);
+				Debug.LogError("Unable to load property on " + G.name + " - " + ex.Message);
 			}
 		}
 	}
@@ -617,36 +617,36 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 	private void SetMeshNames(GameObject G, string ID)
 	{
 		MeshFilter[] componentsInChildren = G.GetComponentsInChildren<MeshFilter>();
-		int num = -1;
+		int MeshIndex = -1;
 		MeshFilter[] array = componentsInChildren;
 		foreach (MeshFilter meshFilter in array)
 		{
-			num++;
-			meshFilter.sharedMesh.name = ID + "_" + num;
+			MeshIndex++;
+			meshFilter.sharedMesh.name = ID + "_" + MeshIndex;
 		}
 	}
 
 	private GameObject LoadObject(string S, string ID, XmlNode Data, GameObject CloneFrom = null)
 	{
-		GameObject gameObject = null;
+		GameObject NewObject = null;
 		if (S != "")
 		{
 			try
 			{
 				if (S[0] == '#')
 				{
-					gameObject = OBJCreator.CreateFromText(S, "AssetInfo");
+					NewObject = OBJCreator.CreateFromText(S, "AssetInfo");
 				}
 				else
 				{
-					gameObject = FBXCreator.CreateFromText(S);
+					NewObject = FBXCreator.CreateFromText(S);
 				}
 			}
 			catch (Exception ex)
 			{
 				Debug.LogError("Unable to load 3D model due to exception - " + ex.Message + " / " + ex.StackTrace);
 				Debug.Log(S);
-				gameObject = GameObject.CreatePrimitive(PrimitiveType.Cube);
+				NewObject = GameObject.CreatePrimitive(PrimitiveType.Cube);
 			}
 		}
 		else if (CloneFrom == null)
@@ -655,28 +655,28 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 		}
 		else
 		{
-			gameObject = Instantiate(CloneFrom);
+			NewObject = Instantiate(CloneFrom);
 			Debug.Log("Cloning!");
 		}
-		if (gameObject != null)
+		if (NewObject != null)
 		{
-			SetChildLayers(gameObject, LayerNumber);
-			SetMeshNames(gameObject, ID);
+			SetChildLayers(NewObject, LayerNumber);
+			SetMeshNames(NewObject, ID);
 			if (ShaderHistory.Instance.RenderQueueTweaking)
 			{
-				EnableInstancing(gameObject);
+				EnableInstancing(NewObject);
 			}
 		}
-		ApplyObjectXML(gameObject, Data, CloneFrom);
-		return gameObject;
+		ApplyObjectXML(NewObject, Data, CloneFrom);
+		return NewObject;
 	}
 
 	private void SetChildLayers(GameObject G, int Layer)
 	{
 		G.layer = Layer;
-		foreach (Transform item in G.transform)
+		foreach (Transform Child in G.transform)
 		{
-			SetChildLayers(item.gameObject, Layer);
+			SetChildLayers(Child.gameObject, Layer);
 		}
 	}
 
@@ -699,54 +699,54 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 	private GameObject LoadObjectBinary(byte[] buf, string ID, XmlNode Data, GameObject CloneFrom = null)
 	{
 		MemoryStream stream = new MemoryStream(buf);
-		GameObject gameObject = null;
+		GameObject NewObject = null;
 		if (buf.Length != 0)
 		{
 			try
 			{
-				gameObject = FBXCreator.CreateFromBinary(stream);
+				NewObject = FBXCreator.CreateFromBinary(stream);
 			}
 			catch (Exception ex)
 			{
 				Debug.LogError("Unable to load 3D model due to exception - " + ex.Message + " / " + ex.StackTrace);
-				gameObject = GameObject.CreatePrimitive(PrimitiveType.Cube);
+				NewObject = GameObject.CreatePrimitive(PrimitiveType.Cube);
 			}
 		}
 		else
 		{
-			gameObject = Instantiate(CloneFrom);
+			NewObject = Instantiate(CloneFrom);
 			Debug.Log("Cloning!");
 		}
-		if (gameObject != null)
+		if (NewObject != null)
 		{
-			SetChildLayers(gameObject, LayerNumber);
-			SetMeshNames(gameObject, ID);
+			SetChildLayers(NewObject, LayerNumber);
+			SetMeshNames(NewObject, ID);
 			if (ShaderHistory.Instance.RenderQueueTweaking)
 			{
-				EnableInstancing(gameObject);
+				EnableInstancing(NewObject);
 			}
-			ApplyObjectXML(gameObject, Data, CloneFrom);
+			ApplyObjectXML(NewObject, Data, CloneFrom);
 		}
-		return gameObject;
+		return NewObject;
 	}
 
 	private void ApplySinglePosition(GameObject G, string Address, string PropertyName)
 	{
 		try
 		{
-			SharedVariable sharedVariable = G.AddComponent<SharedVariable>();
-			sharedVariable.Name = PropertyName;
-			sharedVariable.Format = "{0}";
-			double num = 0.0;
+			SharedVariable Shared = G.AddComponent<SharedVariable>();
+			Shared.Name = PropertyName;
+			Shared.Format = "{0}";
+			double AxisMin = 0.0;
 			if (DSS == null)
 			{
 				DSS = DataCore.GetCore().GetComponent<DynamicServerSource>();
 			}
-			string[] array = Address.Split(':');
-			sharedVariable.Value = "0";
-			if (array.Length > 3)
+			string[] AddressParts = Address.Split(':');
+			Shared.Value = "0";
+			if (AddressParts.Length > 3)
 			{
-				sharedVariable.Value = array[3];
+				Shared.Value = AddressParts[3];
 			}
 			SinglePositionResponse singlePositionResponse = G.GetComponent<SinglePositionResponse>();
 			if (singlePositionResponse == null)
@@ -760,15 +760,15 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 			{
 			case "Position_X":
 				singlePositionResponse.PosX = PropertyName;
-				num = EnvBoundMin.x;
+				AxisMin = EnvBoundMin.x;
 				break;
 			case "Position_Y":
 				singlePositionResponse.PosZ = PropertyName;
-				num = EnvBoundMin.z;
+				AxisMin = EnvBoundMin.z;
 				break;
 			case "Position_Z":
 				singlePositionResponse.PosY = PropertyName;
-				num = EnvBoundMin.y;
+				AxisMin = EnvBoundMin.y;
 				break;
 			case "Rotation_R":
 				singlePositionResponse.RotX = PropertyName;
@@ -789,7 +789,7 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 				singlePositionResponse.ScaleZ = PropertyName;
 				break;
 			}
-			DSS.AddData(sharedVariable, array[0] + ":" + array[1] + ":" + array[2], true, 0.0 - num);
+			DSS.AddData(Shared, AddressParts[0] + ":" + AddressParts[1] + ":" + AddressParts[2], true, 0.0 - AxisMin);
 		}
 		catch
 		{
@@ -802,11 +802,11 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 		{
 			return;
 		}
-		XmlNode namedItem = Data.Attributes.GetNamedItem("colour");
-		string text = "#FFFFFF";
-		if (namedItem != null)
+		XmlNode ColourAttribute = Data.Attributes.GetNamedItem("colour");
+		string HexCode = "#FFFFFF";
+		if (ColourAttribute != null)
 		{
-			text = namedItem.Value;
+			HexCode = ColourAttribute.Value;
 		}
 		if (G.GetComponent<FocusOn>() == null)
 		{
@@ -816,45 +816,45 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 			showDashboard.Name = "Show Dashboard";
 		}
 		TextureDetail textureDetail = new TextureDetail();
-		int num = 0;
-		textureDetail.Colour = HexToRGB(text.ToUpper());
+		int SkinID = 0;
+		textureDetail.Colour = HexToRGB(HexCode.ToUpper());
 		textureDetail.Ob = G;
 		try
 		{
 			try
 			{
-				num = int.Parse(Data.Attributes["skin"].Value);
+				SkinID = int.Parse(Data.Attributes["skin"].Value);
 			}
 			catch
 			{
 			}
-			if (num > 0)
+			if (SkinID > 0)
 			{
-				if (TextureList.ContainsKey(num))
+				if (TextureList.ContainsKey(SkinID))
 				{
-					TextureList[num].Add(textureDetail);
+					TextureList[SkinID].Add(textureDetail);
 				}
 				else
 				{
-					TextureList.Add(num, new List<TextureDetail>());
-					TextureList[num].Add(textureDetail);
+					TextureList.Add(SkinID, new List<TextureDetail>());
+					TextureList[SkinID].Add(textureDetail);
 				}
 			}
 			else
 			{
-				if (num == -2)
+				if (SkinID == -2)
 				{
 					Debug.LogError("Using Holographic Skin");
 					MeshRenderer[] componentsInChildren = G.GetComponentsInChildren<MeshRenderer>();
 					foreach (MeshRenderer meshRenderer in componentsInChildren)
 					{
-						Material[] array = new Material[meshRenderer.sharedMaterials.Length];
-						for (int j = 0; j < array.Length; j++)
+						Material[] Materials = new Material[meshRenderer.sharedMaterials.Length];
+						for (int j = 0; j < Materials.Length; j++)
 						{
-							array[j] = Glassy;
+							Materials[j] = Glassy;
 						}
-						meshRenderer.materials = array;
-						meshRenderer.sharedMaterials = array;
+						meshRenderer.materials = Materials;
+						meshRenderer.sharedMaterials = Materials;
 						try
 						{
 							ShaderHistory.UpdateBaseMaterials(meshRenderer.gameObject, doTranslucencyShift: true);
@@ -866,28 +866,28 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 						Debug.LogError("Setting Holographic Shader: " + meshRenderer.materials[0].shader.name + " / " + meshRenderer.materials[0].name + " on " + G.name);
 					}
 				}
-				if (num == -1)
+				if (SkinID == -1)
 				{
 					Debug.LogError("Using Translucent Skin");
 					MeshRenderer[] componentsInChildren = G.GetComponentsInChildren<MeshRenderer>();
-					foreach (MeshRenderer meshRenderer2 in componentsInChildren)
+					foreach (MeshRenderer meshRenderer in componentsInChildren)
 					{
-						Material[] array2 = new Material[meshRenderer2.sharedMaterials.Length];
-						for (int j = 0; j < array2.Length; j++)
+						Material[] Materials = new Material[meshRenderer.sharedMaterials.Length];
+						for (int j = 0; j < Materials.Length; j++)
 						{
-							array2[j] = Translucent;
+							Materials[j] = Translucent;
 						}
-						meshRenderer2.materials = array2;
-						meshRenderer2.sharedMaterials = array2;
+						meshRenderer.materials = Materials;
+						meshRenderer.sharedMaterials = Materials;
 						try
 						{
-							ShaderHistory.UpdateBaseMaterials(meshRenderer2.gameObject, doTranslucencyShift: true);
+							ShaderHistory.UpdateBaseMaterials(meshRenderer.gameObject, doTranslucencyShift: true);
 						}
 						catch
 						{
 							Debug.LogError("Couldn't Update Shader History.");
 						}
-						Debug.LogError("Setting Translucent Shader: " + meshRenderer2.materials[0].shader.name + " / " + meshRenderer2.materials[0].name + " on " + G.name);
+						Debug.LogError("Setting Translucent Shader: " + meshRenderer.materials[0].shader.name + " / " + meshRenderer.materials[0].name + " on " + G.name);
 					}
 				}
 			}
@@ -896,29 +896,29 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 		{
 			try
 			{
-				MeshRenderer component = G.GetComponent<MeshRenderer>();
-				component.material = Holographic;
-				component.material.SetColor("_TintColor", textureDetail.Colour);
-				string value = Data.Attributes["path"].Value;
-				if (value[0] == '#')
+				MeshRenderer MainRenderer = G.GetComponent<MeshRenderer>();
+				MainRenderer.material = Holographic;
+				MainRenderer.material.SetColor("_TintColor", textureDetail.Colour);
+				string TexturePath = Data.Attributes["path"].Value;
+				if (TexturePath[0] == '#')
 				{
-					string[] array3 = value.Substring(1).Split('+');
+					string[] ImageParts = TexturePath.Substring(1).Split('+');
 					foreach (ImageLookup image in Images)
 					{
-						if (image.Lookup == array3[0])
+						if (image.Lookup == ImageParts[0])
 						{
-							component.material.SetTexture("_MainTex", image.Image);
-							ShaderHistory.UpdateBaseMaterials(component.gameObject);
+							MainRenderer.material.SetTexture("_MainTex", image.Image);
+							ShaderHistory.UpdateBaseMaterials(MainRenderer.gameObject);
 						}
 					}
 				}
 				else
 				{
-					if (!SimpleTextures.ContainsKey(value))
+					if (!SimpleTextures.ContainsKey(TexturePath))
 					{
-						SimpleTextures.Add(value, new List<GameObject>());
+						SimpleTextures.Add(TexturePath, new List<GameObject>());
 					}
-					SimpleTextures[value].Add(G);
+					SimpleTextures[TexturePath].Add(G);
 				}
 			}
 			catch
@@ -930,31 +930,31 @@ public partial class OptimisedEnvBuild : MonoBehaviour
 			DynamicPositions = true;
 			if (Mode == BuildMode.GENERATE)
 			{
-				SharedVariable sharedVariable = G.AddComponent<SharedVariable>();
-				sharedVariable.Name = "Position";
-				sharedVariable.Format = "{0}";
-				string text2 = Data.Attributes["position"].Value.Substring(1);
+				SharedVariable Shared = G.AddComponent<SharedVariable>();
+				Shared.Name = "Position";
+				Shared.Format = "{0}";
+				string PositionAddress = Data.Attributes["position"].Value.Substring(1);
 				if (DSS == null)
 				{
 					DSS = DataCore.GetCore().GetComponent<DynamicServerSource>();
 				}
 				if (Mode == BuildMode.GENERATE)
 				{
-					string[] array4 = text2.Split(':');
-					if (array4.Length <= 2)
+					string[] AddressParts = PositionAddress.Split(':');
+					if (AddressParts.Length <= 2)
 					{
-						DSS.AddData(sharedVariable, Data.Attributes["id"].Value + ":" + Data.Attributes["id"].Value + ":" + array4[0], true);
-						if (array4.Length > 1)
+						DSS.AddData(Shared, Data.Attributes["id"].Value + ":" + Data.Attributes["id"].Value + ":" + AddressParts[0], true);
+						if (AddressParts.Length > 1)
 						{
-							sharedVariable.Value = array4[1];
+							Shared.Value = AddressParts[1];
 						}
 					}
 					else
 					{
-						DSS.AddData(sharedVariable, array4[0] + ":" + array4[1] + ":" + array4[2], true);
-						if (array4.Length > 3)
+						DSS.AddData(Shared, AddressParts[0] + ":" + AddressParts[1] + ":" + AddressParts[2], true);
+						if (AddressParts.Length > 3)
 						{
-							sharedVariable.Value = array4[3];
+							Shared.Value = AddressParts[3];
 						}
 					}
 				}
