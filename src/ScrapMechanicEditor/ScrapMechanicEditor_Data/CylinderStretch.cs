@@ -38,66 +38,66 @@ public class CylinderStretch : MonoBehaviour
 		this.Neg = new int[3];
 		this.m_Target = this.ConnectedTo.InverseTransformPoint(this.RodEnd.position);
 		this.CylLength = (this.Rod.transform.position - this.transform.position).magnitude;
-		float num = (this.RodEnd.transform.position - this.transform.position).magnitude - this.CylLength;
+		float Extension = (this.RodEnd.transform.position - this.transform.position).magnitude - this.CylLength;
 		this.m_OriginalDiff = this.Rod.transform.localScale;
-		this.m_OriginalDist = num;
-		Vector3 a = this.transform.parent.InverseTransformPoint(this.ConnectedTo.position) - this.transform.parent.InverseTransformPoint(this.transform.position);
-		a.Normalize();
-		Vector3 vector = a;
+		this.m_OriginalDist = Extension;
+		Vector3 ToConnected = this.transform.parent.InverseTransformPoint(this.ConnectedTo.position) - this.transform.parent.InverseTransformPoint(this.transform.position);
+		ToConnected.Normalize();
+		Vector3 InPlane = ToConnected;
 		if (this.HingeVector.x == 1f)
 		{
-			vector.x = vector.y;
-			vector.y = vector.z;
+			InPlane.x = InPlane.y;
+			InPlane.y = InPlane.z;
 		}
 		if (this.HingeVector.y == 1f)
 		{
-			vector.y = vector.z;
+			InPlane.y = InPlane.z;
 		}
-		this.OffsetAngle = Mathf.Rad2Deg * Mathf.Atan2(vector.y, vector.x);
+		this.OffsetAngle = Mathf.Rad2Deg * Mathf.Atan2(InPlane.y, InPlane.x);
 		Vector3 eulerAngles = this.transform.localRotation.eulerAngles;
 		eulerAngles.x *= this.HingeVector.x;
 		eulerAngles.y *= this.HingeVector.y;
 		eulerAngles.z *= this.HingeVector.z;
-		float num2 = eulerAngles.x + eulerAngles.y + eulerAngles.z;
-		this.OffsetAngle = num2 - this.OffsetAngle;
+		float HingeAngle = eulerAngles.x + eulerAngles.y + eulerAngles.z;
+		this.OffsetAngle = HingeAngle - this.OffsetAngle;
 		this.OffsetAngle = this.RotationOffset;
 	}
 
 	private void SolveLockedAxisRotation()
 	{
-		Vector3 a = this.transform.parent.InverseTransformPoint(this.ConnectedTo.position) - this.transform.parent.InverseTransformPoint(this.transform.position);
-		a.Normalize();
-		Vector3 vector = a;
+		Vector3 ToConnected = this.transform.parent.InverseTransformPoint(this.ConnectedTo.position) - this.transform.parent.InverseTransformPoint(this.transform.position);
+		ToConnected.Normalize();
+		Vector3 InPlane = ToConnected;
 		if (this.HingeVector.x == 1f)
 		{
-			vector.x = vector.y;
-			vector.y = vector.z;
+			InPlane.x = InPlane.y;
+			InPlane.y = InPlane.z;
 		}
 		if (this.HingeVector.y == 1f)
 		{
-			vector.y = vector.z;
+			InPlane.y = InPlane.z;
 		}
-		float num = Mathf.Rad2Deg * Mathf.Atan2(vector.y, vector.x);
+		float HingeAngle = Mathf.Rad2Deg * Mathf.Atan2(InPlane.y, InPlane.x);
 		if (this.Invert)
 		{
-			num = -(num + this.RotationOffset);
+			HingeAngle = -(HingeAngle + this.RotationOffset);
 		}
 		else
 		{
-			num += this.RotationOffset;
+			HingeAngle += this.RotationOffset;
 		}
-		this.transform.localRotation = Quaternion.Euler(this.HingeVector * num);
+		this.transform.localRotation = Quaternion.Euler(this.HingeVector * HingeAngle);
 	}
 
 	private void Update()
 	{
-		Vector3 from = this.RodEnd.transform.position - this.transform.position;
-		float num = (from.magnitude - this.CylLength) / this.m_OriginalDist;
-		Mathf.Acos(Vector3.Dot(this.LocalReferenceVector, from));
+		Vector3 ToRodEnd = this.RodEnd.transform.position - this.transform.position;
+		float StretchRatio = (ToRodEnd.magnitude - this.CylLength) / this.m_OriginalDist;
+		Mathf.Acos(Vector3.Dot(this.LocalReferenceVector, ToRodEnd));
 		this.SolveLockedAxisRotation();
 		this.transform.Rotate(this.ForceRotationOffset);
-		Vector3 b = this.m_OriginalDiff * num;
-		this.Rod.transform.localScale = new Vector3(Mathf.Lerp(this.Rod.transform.localScale.x, b.x, this.ScaleMultiplier.x), Mathf.Lerp(this.Rod.transform.localScale.y, b.y, this.ScaleMultiplier.y), Mathf.Lerp(this.Rod.transform.localScale.z, b.z, this.ScaleMultiplier.z));
+		Vector3 TargetScale = this.m_OriginalDiff * StretchRatio;
+		this.Rod.transform.localScale = new Vector3(Mathf.Lerp(this.Rod.transform.localScale.x, TargetScale.x, this.ScaleMultiplier.x), Mathf.Lerp(this.Rod.transform.localScale.y, TargetScale.y, this.ScaleMultiplier.y), Mathf.Lerp(this.Rod.transform.localScale.z, TargetScale.z, this.ScaleMultiplier.z));
 	}
 
 	private void OnDrawGizmos()
