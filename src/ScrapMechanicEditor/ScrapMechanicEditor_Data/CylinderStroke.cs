@@ -25,12 +25,12 @@ public class CylinderStroke : MonoBehaviour
 	{
 		if (this.Last != this.Percentage)
 		{
-			float d = this.Percentage / 100f;
+			float Fraction = this.Percentage / 100f;
 			if (this.Inverted)
 			{
-				d = 1f - d;
+				Fraction = 1f - Fraction;
 			}
-			this.Rod.transform.localPosition = this.Offset * d;
+			this.Rod.transform.localPosition = this.Offset * Fraction;
 			this.Last = this.Percentage;
 		}
 	}
