@@ -11,10 +11,10 @@ public class ExpansionHost : MonoBehaviour
 	{
 		if (this.Active != null)
 		{
-			RectTransform component = this.Active.gameObject.GetComponent<RectTransform>();
-			component.sizeDelta = new Vector2(component.sizeDelta.x, this.Active.CollapsedSize);
+			RectTransform CollapsingRect = this.Active.gameObject.GetComponent<RectTransform>();
+			CollapsingRect.sizeDelta = new Vector2(CollapsingRect.sizeDelta.x, this.Active.CollapsedSize);
 			this.Active.ExpandToFit.gameObject.SetActive(false);
-			component.gameObject.GetComponent<LayoutElement>().minHeight = this.Active.CollapsedSize;
+			CollapsingRect.gameObject.GetComponent<LayoutElement>().minHeight = this.Active.CollapsedSize;
 			this.Active.ToggleButton.GetComponent<Image>().transform.rotation = Quaternion.Euler(new Vector3(0f, 0f, 0f));
 			if (this.Active == A)
 			{
@@ -23,10 +23,10 @@ public class ExpansionHost : MonoBehaviour
 			}
 		}
 		this.Active = A;
-		RectTransform component2 = A.gameObject.GetComponent<RectTransform>();
-		component2.sizeDelta = new Vector2(component2.sizeDelta.x, this.Active.CollapsedSize + this.Active.ExpandToFit.sizeDelta.y);
+		RectTransform ExpandingRect = A.gameObject.GetComponent<RectTransform>();
+		ExpandingRect.sizeDelta = new Vector2(ExpandingRect.sizeDelta.x, this.Active.CollapsedSize + this.Active.ExpandToFit.sizeDelta.y);
 		this.Active.ExpandToFit.gameObject.SetActive(true);
-		component2.gameObject.GetComponent<LayoutElement>().minHeight = this.Active.CollapsedSize + this.Active.ExpandToFit.sizeDelta.y;
+		ExpandingRect.gameObject.GetComponent<LayoutElement>().minHeight = this.Active.CollapsedSize + this.Active.ExpandToFit.sizeDelta.y;
 		A.ToggleButton.GetComponent<Image>().transform.rotation = Quaternion.Euler(new Vector3(0f, 0f, -90f));
 	}
 }
