@@ -46,20 +46,20 @@ public class MechanimAnimate : MonoBehaviour
 		{
 			return;
 		}
-		float num = this.Percentage / 100f;
+		float NormalizedTime = this.Percentage / 100f;
 		if (this.Reverse)
 		{
-			num = 1f - num;
+			NormalizedTime = 1f - NormalizedTime;
 		}
-		if (num == 0f)
+		if (NormalizedTime == 0f)
 		{
-			num = 0.01f;
+			NormalizedTime = 0.01f;
 		}
-		if (num == 1f)
+		if (NormalizedTime == 1f)
 		{
-			num = 0.99f;
+			NormalizedTime = 0.99f;
 		}
-		this.ToOperate.Play(this.StateName, -1, num);
+		this.ToOperate.Play(this.StateName, -1, NormalizedTime);
 		this.FrameDelay = 3;
 	}
 }
