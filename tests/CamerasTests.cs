@@ -389,6 +389,13 @@ public partial class CamerasTests {
         Assert.False(attract.Active);
         GameObject.Find("Attract Button").GetComponent<Button>().onClick.Invoke();   // the attract button starts it again
         Assert.True(attract.Active);
+
+        IconToolbar.SetOption("change", false);   // the change option off, the orbital cancelled (as a teleport does): it stays off
+        attract.StartImmediately();
+        Assert.True(IconToolbar.GetOption("change"));
+        OrbitalAttract.CancelOrbital();
+        EngineLoop.RunFrames(1);
+        Assert.False(IconToolbar.GetOption("change"));
     }
 
     [Fact]

@@ -84,8 +84,8 @@ public class OrbitalAttract : MonoBehaviour
         DMB.SetRangeMode(DisplayModeBase.RangeMode.scene);
         DMB.MinMaxMode = DisplayModeBase.ValueMode.Indicators;
 
-        IconToolbar.SetOption("change", true);
         WasInChangeMode = IconToolbar.GetOption("change");
+        IconToolbar.SetOption("change", true);
     }
 
     private void NextDisplayMode()
