@@ -501,6 +501,12 @@ public partial class ResponsesTests {
         Assert.Equal(new Color(1, 0, 0, 1), run.GetComponent<Renderer>().material.GetColor("_Tint"));
         Assert.True(inRange.ToEnable.enabled);
 
+        var atLeast = pressure.gameObject.AddComponent<VibrateResponse>();   // a behaviour's "at least" condition holds at its bound
+        new DynamicBehaviour { EnabledValue = "[Pressure>=10]" }.OnlyActiveWhenEnabled(atLeast);
+        pressure.Set("10");
+        EngineLoop.RunFrames(2);
+        Assert.True(atLeast.enabled);
+
         // A tint flashes between its two colours at its rate; a colour map tints by the vision mode's scale;
         // a translucent response swaps the shader while enabled.
         var heat = new DisplayModeInfo { Name = "Heat", DefaultRange = new Vector2(0, 100), ScaleImage = new Texture2D(4, 2) };
