@@ -69,6 +69,30 @@ public partial class CollaborationTests {
     }
 
     [Fact]
+    public void TheScriptEditorsPresetIsBroadcastAndAStepWaitingInTheQueueStaysThere() {
+        using (var relay = new MumbleRelay(System.Net.IPAddress.Loopback, 0, 0)) {
+            Engine.Fresh();
+            EngineLoop.LoadSceneNow(Scenes.ScriptEditor);
+            ArdiServer.ArdiStandIn web = Web(relay);
+            CollabConnection ann = Panel("ann", web, false), bob = Panel("bob", web, false, typeof(ShareRunScript));
+            try {
+                Assert.True(Wait(() => Rows(ann.ChannelList).Count == 3 && Rows(bob.ChannelList).Count == 3));
+                bob.BroadcasterID = CollabConnection.GetServerUserIDFromName("ann");   // bob follows ann
+                CollabConnection.Instance = ann;
+                ScriptQueue.AddScript("<hideobject Target=\"Tank 1\"/>");   // a step waiting its turn here
+                GameObject.Find("Broadcast Preset").GetComponent<Button>().onClick.Invoke();
+                Assert.Equal(new[] { "<hideobject Target=\"Tank 1\"/>" }, ScriptQueue.Instance.Queue);
+                string came = null;   // bob's program queues what came
+                Application.LogCallback log = (m, st, t) => { if (m.StartsWith("New Script arrived into queue: <script>")) came = m.Substring(31); };
+                Application.logMessageReceived += log;
+                Assert.True(Wait(() => came != null));
+                Application.logMessageReceived -= log;
+                Assert.Equal("<script> <comment Text=\"Check the pump before starting.\" /></script>", came);
+            } finally { Close(ann, bob); web.Stop(); }
+        }
+    }
+
+    [Fact]
     public void AUserAsksAnotherToBroadcastThenFollowsTheirPinsScrollingAndSelectionWithOverlaysHidden() {
         PairOnSite((ann, bob) => {
             PinnedUI pins = PinnedUI.Pinnie;  // the scene's pins panel, where ann's pin shares go

@@ -31,7 +31,7 @@ public class ScriptQueueSender : MonoBehaviour {
         }
         Debug.Log("Sending Command: " + Command);
         ScriptQueue.AssembleScript(Command, Param, Value);
-        CollabConnection.Instance.BroadcastToGroup("RUNSCRIPT^" + ScriptQueue.ProcessNext());
+        CollabConnection.Instance.BroadcastToGroup("RUNSCRIPT^" + TakeAssembled());
 
 
     }
@@ -69,7 +69,7 @@ public class ScriptQueueSender : MonoBehaviour {
         Value[2] = "2";            // Position, Quaternion, Duration
 
         ScriptQueue.AssembleScript("updatecamera", Param, Value);
-        CollabConnection.Instance.BroadcastToGroup("RUNSCRIPT^" + ScriptQueue.ProcessNext());
+        CollabConnection.Instance.BroadcastToGroup("RUNSCRIPT^" + TakeAssembled());
 
 
     }
@@ -96,8 +96,17 @@ public class ScriptQueueSender : MonoBehaviour {
             Value[0] = s;            // Target path
 
             ScriptQueue.AssembleScript(Command, Param, Value);
-            CollabConnection.Instance.BroadcastToGroup("RUNSCRIPT^" + ScriptQueue.ProcessNext());
+            CollabConnection.Instance.BroadcastToGroup("RUNSCRIPT^" + TakeAssembled());
         }
+    }
+
+    // The step just assembled, taken back off the end of the queue (other scripts may be waiting before it)
+    static string TakeAssembled()
+    {
+        int Last = ScriptQueue.Instance.Queue.Count - 1;
+        string Script = ScriptQueue.Instance.Queue[Last];
+        ScriptQueue.RemoveScript(Last);
+        return "<script> " + Script + "</script>";
     }
 
     public void ToggleBroadcasting()
