@@ -1752,6 +1752,8 @@ public class CollabConnection : MonoBehaviour
             }
             if (IFace.ShareCommand == "REQUESTBROADCAST" || IFace.ShareCommand == "ASKBROADCAST")
             {
+                if (IFace.ShareCommand == "ASKBROADCAST" && Payload != GetServerUserIDFromName(Username).ToString())
+                    return;   // asked of another user
                 Payload = Origin.ToString();
             }
             if (ByName == "")

@@ -109,9 +109,12 @@ public partial class CollaborationTests {
             ask.PopupList.GetComponentsInChildren<PopupMenuButton>().Single(b => b.Code == "bob").GetComponent<Button>().onClick.Invoke();
             Assert.Equal(CollabConnection.GetServerUserIDFromName("bob"), ann.BroadcasterID);
             Assert.True(Wait(() => !overlay.activeSelf));  // ann's panel shows that she follows, which hides the overlays
+            ann.SendTextMessageToGroup("SHARE^ASKBROADCAST^" + (CollabConnection.GetServerUserIDFromName("bob") + 1));  // an ask of another user
+            ann.SendTextMessageToGroup("asked");
 
             CollabConnection.Instance = bob;
-            Assert.True(Wait(() => Rows(bob.MessageTab).Count == 1));
+            Assert.True(Wait(() => Rows(bob.MessageTab).Contains("ann: asked")));
+            Assert.Equal(new[] { "ann is asking for you to broadcast to them", "ann: asked" }, Rows(bob.MessageTab));
             bob.Texts();
             Line(bob.MessageTab, "ann is asking for you to broadcast to them").GetComponent<MessageShareData>().AcceptShare();
             Assert.True(bob.IsBroadcasting);
