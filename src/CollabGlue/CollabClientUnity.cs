@@ -14,7 +14,6 @@ class UnityCollabClient : CollabClient
 
         int BufLen = 0;
         int LastWrite = 0;
-        int SpeakerID = -1;
 
         public override void NewVoiceData()
         {

@@ -212,6 +212,7 @@ namespace ColabClient
 
 				
 				public User UserSpeaking;
+				public int SpeakerID = -1;
 
 
 				public long LastNewData;
@@ -486,6 +487,7 @@ namespace ColabClient
 								else
 								{
 									 Voice = Collab.CreateIVoice();
+									 Voice.SpeakerID = Session;
 									 Voice.Decoder = new NSpeex.SpeexDecoder(Mode, true);
 									 Voice.Buffer = new NSpeex.SpeexJitterBuffer(Voice.Decoder);
 									 try
