@@ -171,6 +171,10 @@ public static partial class Scenes {
         trix.Text.transform.SetParent(drone.transform, false);
         trix.Text.AddComponent<TextMesh>();
         trix.Text.AddComponent<WrapTextMesh>();
+        trix.ImagePlane = Primitive("Image Plane", drone.transform, PrimitiveType.Quad);   // where an image or video it shows plays
+        trix.ImagePlane.SetActive(false);
+        trix.UICanvas = new GameObject("UI Canvas");
+        trix.UICanvas.transform.SetParent(drone.transform, false);
         DynamicPoint arms = drone.AddComponent<DynamicPoint>();
         arms.TrixBot = trix;
         arms.LeftElbow = TrixArm("Left Elbow", "LLaser", body, trix, arms, -0.5f);

@@ -233,6 +233,12 @@ public partial class ScriptsTests {
         EngineLoop.RunFrames(2);
         Assert.True(trix.Text.activeSelf);
         Assert.Equal("Arrived", trix.Text.GetComponent<TextMesh>().text);
+        var clip = (UnityEngine.Video.VideoClip)System.Activator.CreateInstance(typeof(UnityEngine.Video.VideoClip), true);
+        Resources.RegisterAsset("Trix/Videos/Pump Check", clip);   // a video it shows plays on its image plane
+        trix.ShowVideo("Pump Check");
+        EngineLoop.RunFrames(2);
+        Assert.True(trix.ImagePlane.activeSelf);
+        Assert.Same(clip, trix.ImagePlane.GetComponent<UnityEngine.Video.VideoPlayer>().clip);
 
         // Pointing the laser at the valve fits a laser on the nearer arm and points that arm at the valve, then at the pump.
         GameObject valve = GameObject.Find("Valve 1");

@@ -627,7 +627,16 @@ public class TrixBehaviour : MonoBehaviour
                         Text.SetActive(false);
                         ImagePlane.SetActive(true);
                         UICanvas.SetActive(false);
-                        ImagePlane.GetComponent<MeshRenderer>().material.SetTexture("_MainTex", (Texture2D)Resources.Load((string)Act.Parameter));
+                        Object Media = Resources.Load((string)Act.Parameter);
+                        if (Media is UnityEngine.Video.VideoClip)
+                        {
+                            UnityEngine.Video.VideoPlayer Player = ImagePlane.GetComponent<UnityEngine.Video.VideoPlayer>();
+                            if (Player == null) Player = ImagePlane.AddComponent<UnityEngine.Video.VideoPlayer>();
+                            Player.clip = (UnityEngine.Video.VideoClip)Media;
+                            Player.Play();
+                        }
+                        else
+                            ImagePlane.GetComponent<MeshRenderer>().material.SetTexture("_MainTex", (Texture2D)Media);
                     }
                     break;
                 case TrixActionType.laserpointer:
