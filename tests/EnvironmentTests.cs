@@ -67,20 +67,22 @@ public partial class EnvironmentTests {
         Assert.Equal(4, G.GetComponentsInChildren<MeshFilter>().Sum(f => f.sharedMesh.vertexCount));
     }
 
-    // An SVG floor plan becomes one vertex-coloured mesh (polygons triangulated) plus TextMesh labels.
+    // An SVG floor plan becomes one vertex-coloured mesh (polygons triangulated, placed by their transforms) plus TextMesh labels.
     [Fact]
     public void SvgPlanBecomesAColouredMeshWithLabels() {
         Engine.Fresh();
         string svg = "<svg><polygon points=\"0,0 40,0 40,20 0,20\" fill=\"#ff0000\"/>" +
                      "<polygon points=\"50,0 60,0 60,10 55,5 50,10\" fill=\"#0000ff\"/>" +
-                     "<text x=\"5\" y=\"5\" font-size=\"3\" fill=\"#000000\">Pump Room</text></svg>";
+                     "<text x=\"5\" y=\"5\" font-size=\"3\" fill=\"#000000\">Pump Room</text>" +
+                     "<g transform=\"matrix(1,0,0,1,100,0)\"><polygon transform=\"matrix(2,0,0,2,0,0)\" points=\"0,0 10,0 0,10\" fill=\"#00ff00\"/></g></svg>";
         var G = new GameObject("Floor 1");
         Assert.True(new SVGMesh().FromText(G, svg));
         Mesh M = G.GetComponent<MeshFilter>().sharedMesh;
-        Assert.Equal(9, M.vertexCount);
-        Assert.Equal(2 + 3, M.triangles.Length / 3);
+        Assert.Equal(12, M.vertexCount);
+        Assert.Equal(2 + 3 + 1, M.triangles.Length / 3);
         Assert.Equal(Color.red, M.colors[0]);
         Assert.Equal(Color.blue, M.colors[8]);
+        Assert.Equal(new[] { new Vector3(100, 0, 0), new Vector3(120, 0, 0), new Vector3(100, 0, -20) }, M.vertices.Skip(9));   // scaled, then moved by its group
         Assert.Equal("Pump Room", G.GetComponentInChildren<TextMesh>().text);
     }
 

@@ -151,7 +151,7 @@ public class SVGMesh
 		{
 		}
 
-		CTx *= Tx;
+		CTx = Tx * CTx;
 
 		if (DD.ContainsKey("style"))
 		{
@@ -187,6 +187,7 @@ public class SVGMesh
 				}
 			}
 		}
+		int OwnVertex = Verticies.Count;
 
 		if (DD.ContainsKey("opacity"))
 		{
@@ -326,6 +327,7 @@ public class SVGMesh
 					Triangles.Add(FirstVertex+I);
 				}
 			}
+			PlaceVertices(OwnVertex, CTx);
 			return;
 		}
 		if (N.Name == "polyline")
@@ -864,6 +866,17 @@ public class SVGMesh
 			}
 			TM.text = Txt;
 			TM.color = Fill;
+		}
+		PlaceVertices(OwnVertex, CTx);
+	}
+
+	// Places the node's own vertices (from First on) through its transform; SVG x,y lie on x,z
+	private void PlaceVertices(int First, Matrix4x4 Tx)
+	{
+		for (int i = First; i < Verticies.Count; i++)
+		{
+			Vector3 P = Tx.MultiplyPoint(new Vector3(Verticies[i].x, Verticies[i].z, 0));
+			Verticies[i] = new Vector3(P.x, Verticies[i].y, P.y);
 		}
 	}
 	public static Quaternion MatrixToQuaternion (Matrix4x4 m) 
