@@ -3,11 +3,12 @@ using ColabClient;
 
 /// <summary>
 /// CollabClient over the chat websocket (ws://host:port/ws, MELDANORChatWebSocket): the channel/user tree, text and
-/// SHARE^ messages reach the client's events as the binary link's do. No voice on this link.
+/// SHARE^ messages reach the client's events as the binary link's do, on the engine's thread (Update). No voice on this link.
 /// </summary>
 class WebSocketCollabClient : CollabClient
 {
     protected MELDANORChatWebSocket Socket;
+    readonly Queue<System.Action> Arrived = new Queue<System.Action>();   // messages from the socket's thread, handed on in Update
 
     public override bool IsConnected
     {
@@ -20,8 +21,8 @@ class WebSocketCollabClient : CollabClient
         Socket.Username = username;
         Socket.onConnected += (s, e) => Connected(Socket.SessionID);
         Socket.onGroupsUpdated += (s, e) => GroupsUpdated();
-        Socket.onIncomingMessage += (s, m) => NewTextMessage(m.Content, (uint)m.FromID, m.Private);
-        Socket.onIncomingShare += (s, m) => NewTextMessage("SHARE^" + m.Name + "^" + m.Payload, (uint)m.FromID, m.Private);
+        Socket.onIncomingMessage += (s, m) => { lock (Arrived) Arrived.Enqueue(() => NewTextMessage(m.Content, (uint)m.FromID, m.Private)); };
+        Socket.onIncomingShare += (s, m) => { lock (Arrived) Arrived.Enqueue(() => NewTextMessage("SHARE^" + m.Name + "^" + m.Payload, (uint)m.FromID, m.Private)); };
         return Socket.Connect(server);
     }
 
@@ -46,6 +47,14 @@ class WebSocketCollabClient : CollabClient
         }
         UpdateRequired = true;
         ChannelsChanged();
+    }
+
+    public override void Update()
+    {
+        lock (Arrived)
+        {
+            while (Arrived.Count > 0) Arrived.Dequeue()();
+        }
     }
 
     public override void Disconnect()
