@@ -7,6 +7,7 @@ using System.Text;
 namespace UnityEngine {
     public class WWW : CustomYieldInstruction, IDisposable {
         readonly HttpJob job;
+        readonly int startFrame = Time.frameCount;
         Dictionary<string, string> headers;
 
         public WWW(string url) : this(url, (byte[])null, null) { }
@@ -22,7 +23,8 @@ namespace UnityEngine {
 
         public string url { get; private set; }
         public bool isDone { get { return job.Done; } }
-        public override bool keepWaiting { get { return !job.Done; } }
+        /// <summary>As in the engine, a coroutine that yields a request resumes in a later frame than the one that made it.</summary>
+        public override bool keepWaiting { get { return !job.Done || Time.frameCount == startFrame; } }
         public float progress { get { return job.DownloadProgress; } }
         public float uploadProgress { get { return job.UploadProgress; } }
         /// <summary>Null on success; the HTTP status ("404 Not Found") or the failure's message otherwise.</summary>
